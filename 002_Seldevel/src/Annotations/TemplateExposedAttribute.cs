@@ -1,0 +1,9 @@
+namespace Annotations
+{
+    public class TemplateExposedAttribute : System.Attribute
+    {
+        public TemplateExposedAttribute ()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Seldevel.Model;
+
+namespace App.Metrics
+{
+    public class ObjectQualityTracker : QualityTracker<object>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace App.Metrics
+{
+    public class TimeRangeEventArgs : EventArgs
+    {
+        public DateTime StartTime;
+        public DateTime EndTime;
+    }
+}

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using AlertClient;
+using Caching;
+using ErrorReporting;
+using Utils;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Utils;
+
+namespace Archive
+{
+    public class CollectorWatcher
+    {
+        private const double PollIntervalSeconds = 30.0;
+
+        private const double PendingExpirySeconds = 120.0;
+
+        private const double LookbackSeconds = 600.0;
+
+        private readonly Func<CallSession[]> sessionProvider;
+
+        private readonly AutoResetEvent wakeEvent;
+
+        private readonly CancellationTokenSource cancellation;
+
+        private readonly Func<LicenseStatusMode> licenseModeProvider;
+
+        private readonly Action<Exception> errorHandler;
+
+        private readonly Task worker;
+
+        public Action<CallSession, DateTime, System.Collections.Generic.List<CachedEntry>> Pruned;
+
+        public CollectorWatcher(CancellationTokenSource cancellation, AutoResetEvent wakeEvent, Action<Exception> errorHandler, Func<LicenseStatusMode> licenseModeProvider, Func<CallSession[]> sessionProvider)
+        {
+            this.cancellation = cancellation;
+            this.wakeEvent = wakeEvent;
+            this.sessionProvider = sessionProvider;
+            this.licenseModeProvider = licenseModeProvider;
+            this.errorHandler = errorHandler;
+            worker = Task.Factory.StartNew(Run, TaskCreationOptions.LongRunning);
+        }
+
+        private void Run()
+        {
+            FileWatch.Logger.A(aka.Messages2.GU());
+            while (!cancellation.IsCancellationRequested)
+            {
+                wakeEvent.WaitOne(TimeSpan.FromSeconds(PollIntervalSeconds));
+                try
+                {
+                    if (cancellation.IsCancellationRequested)
+                    {
+                        break;
+                    }
+
+                    CallSession[] array = sessionProvider();
+                    foreach (CallSession session in array)
+                    {
+                        ProcessCollector(session);
+                    }
+                }
+                catch (Exception obj)
+                {
+                    errorHandler(obj);
+                }
+            }
+        }
+
+        public void ProcessCollector(CallSession session)
+        {
+            try
+            {
+                TimedEntry entry = null;
+                if (session.k() == CollectorStatus.Closed)
+                {
+                    return;
+                }
+
+                if (!System.Threading.Monitor.TryEnter(session.l(), TimeSpan.FromSeconds(2.0)))
+                {
+                    return;
+                }
+
+                System.Threading.Monitor.Exit(session.l());
+                session.l().a(aka.Messages2.Gu());
+                try
+                {
+                    DateTime dateTime = Clock.UtcNow - TimeSpan.FromSeconds(LookbackSeconds);
+                    if (licenseModeProvider() == LicenseStatusMode.Free)
+                    {
+                        using (session.l().A(aka.Messages2.GV()))
+                        {
+                            if (session.l().C().Count() > 1000)
+                            {
+                                TimedEntry boundary = session.l().C().c()[session.l().C().Count() - 1000];
+                                if (!boundary.IsDirty())
+                                {
+                                    boundary.IsDirty(true);
+                                }
+
+                                dateTime = session.l().C().B()[session.l().C().Count() - 1000];
+                                session.h().a(session.l(), session.M(), DateTimeExtensions.FromUnixTime(0L), dateTime - TimeSpan.FromSeconds(1.0));
+                            }
+                            else if (session.l().C().Count > 0)
+                            {
+                                dateTime = session.l().C().c()[0].Timestamp();
+                            }
+                        }
+
+                        lock (session.zD)
+                        {
+                            session.zD.Clear();
+                        }
+                    }
+                    else
+                    {
+                        lock (session.zD)
+                        {
+                            session.zD.RemoveAll(times => Clock.UtcNow - times.GetModified() > TimeSpan.FromSeconds(PendingExpirySeconds));
+                            if (session.zD.Count > 0)
+                            {
+                                dateTime = new DateTime[1]
+                                {
+                                    dateTime
+                                }.Concat(new DateTime[1]
+                                {
+                                    session.zD.Min(times => times.GetCreated())
+                                }).Min();
+                            }
+                        }
+                    }
+
+                    int num = session.l().C().A(dateTime);
+                    if (num < 0)
+                    {
+                        num = ~num - 1;
+                        if (num == session.l().C().Count)
+                        {
+                            return;
+                        }
+                    }
+
+                    if (num > -1)
+                    {
+                        while (num > 0)
+                        {
+                            entry = session.l().C().c()[num];
+                            if (entry.Version() != 0L && entry.IsPinned())
+                            {
+                                break;
+                            }
+
+                            num--;
+                        }
+
+                        if (num > 0)
+                        {
+                            ((BucketList<DateTime, TimedEntry>)session.l().C()).A(0, num);
+                            if (((BucketList<DateTime, TimedEntry>)session.l().C()).A() - session.l().C().Count > 1000)
+                            {
+                                ((BucketList<DateTime, TimedEntry>)session.l().C()).A(session.l().C().Count + 1000);
+                            }
+                        }
+
+                        System.Collections.Generic.List<CachedEntry> list = (from timed in session.l().C().c()
+                            select timed.Entry()).Distinct().ToList();
+                        Pruned?.Invoke(session, dateTime, list);
+                        lock (session.Zp)
+                        {
+                            list.AddRange(session.Zp);
+                            var hashSet = list.ToImmutableHashSet();
+                            foreach (CachedEntry item in session.l().b().B().ToList())
+                            {
+                                if (item.A() != 0L && !hashSet.Contains(item))
+                                {
+                                    session.l().b().A(item);
+                                }
+                            }
+                        }
+                    }
+                }
+                finally
+                {
+                    session.l().A();
+                }
+            }
+            catch (Exception obj)
+            {
+                errorHandler(obj);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Remoting;
+
+namespace Archive
+{
+    [Contract(1)]
+    public interface IRemotingFlag
+    {
+        [Member(1)]
+        bool IsEnabled { get; set; }
+    }
+}

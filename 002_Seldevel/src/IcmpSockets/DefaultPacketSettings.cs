@@ -1,0 +1,8 @@
+using Seldevel.PacketGenerator;
+
+namespace IcmpSockets
+{
+    public class DefaultPacketSettings : IPacketGeneratorSettings
+    {
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Threading.Tasks;
+using Remoting;
+
+namespace Seldevel.Licensing
+{
+	[ Contract( 1 ) ]
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+		public enum EntitlementSource
+	{
+		None = 0,
+		Bundle,
+		KeyCode,
+		Trial
+	}
+
+	[ Contract( 1 ) ]
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+	public interface ILicense : IDisposable
+	{
+		void Apply( LicenseStatusMode effectiveMode );
+		void ContinueOveruse();
+		void RefreshFromServer();
+		bool HasServerFlag( string FlagName );
+		string ServerValue( string ParamName );
+		void LockLicense();
+
+		bool IsFreeMode();
+		bool IsStdMode();
+		bool IsProMode();
+		bool IsSidekickMode();
+
+		bool IsCloudConnectEnabled();
+
+		bool IsMaintenanceActive();
+	}
+
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+	public interface ILicenseService
+	{
+		event DeviceDiscovery.LicenseHandler LicenseApplied;
+		event DeviceDiscovery.LicenseHandler RemoteLicenseApplied;
+		bool CanApplyLicenseKey( string licenseKey, out DeviceDiscovery.KeyApplyResult parsedKey, out string error );
+		ILicense ValidateLicense();
+		Task<ILicense> ValidateLicenseKey( string licenseKey, string username, string email, string overuseOverride );
+		Task<ILicense> HandlePowerUpUrl( Uri uri );
+		void ApplyLicense( string licenseID, LicenseStatusMode effectiveMode );
+		void ContinueOveruse( string licenseID );
+		void RefreshFromServer( string licenseID );
+		ILicense ChangeEffectiveMode( LicenseStatusMode mode );
+		void ApplyLicenseOnRestart( string licenseID, LicenseStatusMode mode );
+		ILicense GetCurrent();
+		string[] GetDebugInfo( bool incBundleValues, bool includeKey );
+		LicenseStatusMode GetStoredEffectiveMode();
+	}
+
+	[Contract(1)]
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+		public enum InvalidReason
+	{
+		None = 0,
+		KeyNotOK = 1,
+		InvalidSignature = 2,
+		BundleExpired = 3,
+		MaintenanceExpired = 4,
+		StopTimeExpired = 5,
+		SubscriptionExpired = 6,
+		EditionNotEntitled = 7,
+		MachineIDMismatch = 8,
+		VersionMismatch = 9,
+		KeyCodeMismatch = 10,
+		InvalidKeyString = 11,
+		ServerCheckRequired = 12,
+		KeyMaintenanceExpired = 13,
+		TempKeyExpired = 14,
+		WrongProduct = 15,
+		TrialExpired = 16,
+		Overuse = 17,
+		EffectiveModeNotEntitled = 18,
+		ExceptionOccured = 19,
+	}
+
+	[Contract(1)]
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+		public enum LicenseStatusMode
+	{
+		Unknown = 0,
+		Standard = 1,
+		Professional = 3,
+		Sidekick = 112,
+		Free = 100
+	}
+
+	[Contract(1)]
+	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
+		public enum SubscriptionStatus
+	{
+		Terminated = 0,
+		Active = 1,
+		Cancelled = 2,
+		Failed = 3,
+		ExpiredNoServer = 4
+	}
+}

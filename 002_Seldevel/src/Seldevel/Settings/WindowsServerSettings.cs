@@ -1,0 +1,8 @@
+using System.Reflection;
+
+namespace Seldevel.Settings;
+
+[Obfuscation(ApplyToMembers = true)]
+public class WindowsServerSettings : ServerSettings
+{
+}

@@ -1,0 +1,12 @@
+using System.Reflection;
+
+namespace Seldevel.PacketGenerator
+{
+  [
+    Obfuscation( ApplyToMembers = true )
+  ]
+  public interface IPacketGeneratorSettings
+  {
+
+  }
+}

@@ -1,0 +1,11 @@
+using System.IO.Compression;
+
+namespace DataAccess
+{
+    public enum ResultKind
+    {
+        Unknown,
+        Found,
+        Missing,
+    }
+}

@@ -1,0 +1,34 @@
+using System.Data;
+using App.Strings;
+using DataAccess;
+using Microsoft.Data.Sqlite;
+
+namespace Lookups
+{
+	public class ConnectedSingleCommand : CommandBase
+	{
+		private SqliteParameter firstParameter;
+
+		public SqliteParameter FirstParameter
+		{
+			get { return firstParameter; }
+			set { firstParameter = value; }
+		}
+
+		public SqliteConnection Connection
+		{
+			get { return aNA; }
+			set { aNA = value; }
+		}
+
+		protected override void B()
+		{
+			FirstParameter = A(StringTable.DecodedString19(), DbType.String);
+		}
+
+		protected override string A()
+		{
+			return StringTable.LookupText645();
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System.Data;
+using App.Strings;
+using DataAccess;
+using Microsoft.Data.Sqlite;
+
+namespace Lookups
+{
+	public class SingleIntFilterCommand : CommandBase
+	{
+		private SqliteParameter firstParameter;
+
+		public SqliteParameter FirstParameter
+		{
+			get { return firstParameter; }
+			set { firstParameter = value; }
+		}
+
+		protected override void B()
+		{
+			FirstParameter = A(StringTable.DecodedString16(), DbType.Int64);
+		}
+
+		protected override string A()
+		{
+			return StringTable.LookupText653();
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.Data.Common;
+using App.Strings;
+using DataAccess;
+
+namespace Lookups
+{
+	public class TextCommandD : CommandBase
+	{
+		public void SetCommandText(string text)
+		{
+			((DbCommand)amZ).CommandText = A() + StringTable.DecodedString56() + text + StringTable.DecodedString84();
+		}
+
+		protected override void B()
+		{
+		}
+
+		protected override string A()
+		{
+			return StringTable.LookupText663();
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System.Data;
+using App.Strings;
+using DataAccess;
+using Microsoft.Data.Sqlite;
+
+namespace Lookups
+{
+	public class TripleMixedCommand : CommandBase
+	{
+		private SqliteParameter firstParameter;
+
+		private SqliteParameter secondParameter;
+
+		private SqliteParameter thirdParameter;
+
+		public SqliteParameter FirstParameter
+		{
+			get { return firstParameter; }
+			set { firstParameter = value; }
+		}
+
+		public SqliteParameter SecondParameter
+		{
+			get { return secondParameter; }
+			set { secondParameter = value; }
+		}
+
+		public SqliteParameter ThirdParameter
+		{
+			get { return thirdParameter; }
+			set { thirdParameter = value; }
+		}
+
+		protected override void B()
+		{
+			FirstParameter = A(StringTable.LookupText608(), DbType.Int64);
+			SecondParameter = A(StringTable.LookupText609(), DbType.Int64);
+			ThirdParameter = A(StringTable.DecodedString16(), DbType.Int64);
+		}
+
+		protected override string A()
+		{
+			return StringTable.LookupText647();
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using AppKit;
+using Controls;
+using Ui;
+using LocalizationResources;
+using PingPlotter.Mac;
+
+namespace AlertLog.Views
+{
+    public class GraphRowMenu : MenuBase
+    {
+        private GridRowView rowView;
+        private ActivatableMenuItem primaryItem = new ActivatableMenuItem();
+
+        public ActivatableMenuItem GetPrimaryItem() => primaryItem;
+
+        private ActionMenuItem primaryAction = new ActionMenuItem(null, null);
+
+        public ActionMenuItem GetPrimaryAction() => primaryAction;
+
+        private ActivatableMenuItem primaryCopyItem = new ActivatableMenuItem(Strings.TraceGraphRowMenuClipboardCopyName);
+
+        public ActivatableMenuItem GetPrimaryCopyItem() => primaryCopyItem;
+
+        private ActivatableMenuItem secondaryItem = new ActivatableMenuItem();
+
+        public ActivatableMenuItem GetSecondaryItem() => secondaryItem;
+
+        private ActionMenuItem secondaryAction = new ActionMenuItem(null, null);
+
+        public ActionMenuItem GetSecondaryAction() => secondaryAction;
+
+        private ActivatableMenuItem secondaryCopyItem = new ActivatableMenuItem(Strings.TraceGraphRowMenuClipboardCopyIP);
+
+        public ActivatableMenuItem GetSecondaryCopyItem() => secondaryCopyItem;
+
+        private ActivatableMenuItem showGraphItem = new ActivatableMenuItem(Strings.TraceGraphRowMenuShowTimeGraph);
+
+        public ActivatableMenuItem GetShowGraphItem() => showGraphItem;
+
+        protected override void BuildMenu()
+        {
+            this.A(new MenuEntries[] {
+                new MenuEntries(this.GetPrimaryAction(), this.GetPrimaryItem(), new NSMenuItem[] { this.GetPrimaryCopyItem() }),
+                new MenuEntries(this.GetSecondaryAction(), this.GetSecondaryItem(), new NSMenuItem[] { this.GetSecondaryCopyItem() })
+            });
+        }
+
+        public GridRowView GetRowView() => rowView;
+
+        private void SetRowView(GridRowView row) => rowView = row;
+
+        public void RefreshMenu(GridRowView row, bool graphVisible, bool canShowGraph)
+        {
+            GetShowGraphItem().Title = graphVisible ? Strings.TraceGraphRowMenuHideTimeGraph : Strings.TraceGraphRowMenuShowTimeGraph;
+            SetRowView(row);
+            GetPrimaryItem().Title = row.GetRowData().A().PreferredName;
+            GetSecondaryItem().Title = row.GetRowData().K();
+            GetShowGraphItem().Hidden = !canShowGraph;
+        }
+    }
+}

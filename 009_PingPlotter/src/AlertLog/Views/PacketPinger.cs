@@ -1,0 +1,81 @@
+namespace AlertLog.Views
+{
+	using System;
+	using System.Collections.Concurrent;
+	using System.Net;
+	using System.Threading;
+	using System.Threading.Tasks;
+	using b;
+	using e;
+	using Foundation;
+	using Seldevel.PacketGenerator;
+
+
+	public class PacketPinger : PingSessionBase, IDisposable
+	{
+		private PacketSender packetSender;
+		private ConcurrentDictionary<PacketInformation, TaskCompletionSource<object>> pendingPackets;
+
+
+		public PacketPinger()
+		{
+			pendingPackets = new ();
+		
+			packetSender = new PacketSender();
+			packetSender.A(() => NSThread.Priority = 1);
+			packetSender.Start();
+			
+			packetSender.A(OnPacketReceived);
+		}
+		
+		/// <exception cref="OperationCanceledException">Operation was cancelled.</exception>
+		public async Task<PingReply> PingAsync(IPAddress targetAddress, IPAddress sourceAddress, byte ttl, byte serviceType, int timeoutMs, byte[] payload, CancellationToken cancellationToken)
+		{
+			var current = new TaskCompletionSource<object>();
+			var pi = new PacketInformation(
+				(string)null,
+				DateTime.UtcNow,
+				targetAddress,
+				(string)null,
+				ttl,
+				payload.Length,
+				TimeSpan.FromMilliseconds(timeoutMs),
+				TimeSpan.Zero,
+				0,
+				payload,
+				false,
+				(string)null
+			);
+			
+			pendingPackets.TryAdd(pi, current);
+			
+			packetSender.SendPackets(new[] { pi });
+			
+			await current.Task;
+			
+			if (pi.Latency >= 0)
+				return new PingReply(pi.TargetAddress, pi.ReplyAddress, TimeSpan.FromTicks((long)(pi.Latency * 10000)), string.Empty);
+				
+			return new PingReply(pi.TargetAddress, string.Empty);
+		}
+		
+		private void OnPacketReceived(object sender, PacketInformation packet)
+		{
+			TaskCompletionSource<object> e;
+			if (pendingPackets.TryRemove(packet, out e))
+			{
+				e.TrySetResult(null);
+			}
+		}
+
+		public void Dispose()
+		{
+			packetSender.a(OnPacketReceived);
+			packetSender.Stop();
+			
+			// Cancel all pending pings.
+			foreach (var pi in pendingPackets)
+				pi.Value.TrySetCanceled();
+		}
+	}
+}

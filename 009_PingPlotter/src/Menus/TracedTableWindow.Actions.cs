@@ -1,0 +1,117 @@
+using System;
+using a;
+using Ui;
+using Seldevel.Persistence;
+using ScanCommandRunner = A.ScanCommandRunner;
+
+namespace Menus
+{
+    public partial class TraceWindowController
+	{
+		#region Menu Item Actions
+
+		private void KeepHistoryOnlyMenuItem_Activated(object sender, EventArgs e)
+		{
+			ScanCommandRunner.A(
+				ViewModel.A(SessionPersistenceMode.SaveOnClose),
+				ExceptionReporter.Current().ShowExceptionDialog
+			);
+		}
+
+		private void ClearHistoryMenuItem_Activated(object sender, EventArgs e)
+		{
+			ScanCommandRunner.A(
+				ViewModel.A(SessionPersistenceMode.NotSaving),
+				ExceptionReporter.Current().ShowExceptionDialog
+			);
+		}
+
+		private void CloseTabMenuItem_Activated(object sender, EventArgs e)
+		{
+			try
+			{
+				Session();
+			}
+			catch (Exception ex)
+			{
+				ExceptionReporter.Current()
+					.ShowExceptionDialog(ex);
+			}
+
+			Close();
+		}
+
+		private void DiscardAndCloseMenuItem_Activated(object sender, EventArgs e)
+		{
+			ViewModel.a(false);
+			((TraceViewModel)ViewModel).Dispose();
+			Close();
+		}
+
+		protected override void HandleMenuAction(object sender, EventArgs e)
+		{
+			try
+			{
+				Session();
+			}
+			catch (Exception ex)
+			{
+				ExceptionReporter.Current()
+					.ShowExceptionDialog(ex);
+			}
+
+			Close();
+		}
+
+		protected override async void HandleMenuCommand(object sender, EventArgs e)
+		{
+			try
+			{
+				GridTableView()
+					.Reset();
+				SessionPersistenceMode? persistenceMode = await ViewModel.i();
+				if (ViewModel.d() == null)
+				{
+					return;
+				}
+
+				await OpenTraceTargetAsync(
+					ViewModel.I()
+						.GetOriginalTargetWithAlias(),
+					false
+				);
+
+				if (persistenceMode.HasValue && ViewModel.f())
+				{
+					await ViewModel.A(persistenceMode.Value);
+				}
+			}
+			catch (Exception ex)
+			{
+				ExceptionReporter.Current()
+					.ShowException(
+						ex,
+						false,
+						Window,
+						null,
+						null
+					);
+			}
+		}
+
+		private async void OnViewActivated()
+		{
+			SessionPersistenceMode? persistenceMode = await ViewModel.i();
+			if (persistenceMode == SessionPersistenceMode.SaveOnClose)
+			{
+				await ViewModel.A(SessionPersistenceMode.NotSaving);
+			}
+			else
+			{
+				await ViewModel.A(SessionPersistenceMode.SaveOnClose);
+			}
+		}
+
+		#endregion
+	}
+}

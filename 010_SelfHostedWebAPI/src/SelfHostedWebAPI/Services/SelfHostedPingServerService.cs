@@ -1,0 +1,684 @@
+using AddressChecks;
+using C;
+using Hosting;
+using Resolution;
+using Strings;
+using Support;
+using Targets;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Nito.AsyncEx;
+using SharedWebAPI.Models;
+using SharedWebAPI.Services;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Model;
+using Seldevel.PacketGenerator;
+using Seldevel.Persistence;
+using Seldevel.Settings;
+using Seldevel.ViewModel;
+using ExpandoObject = System.Dynamic.ExpandoObject;
+using NGraphics;
+using ScreenService;
+using Size = NGraphics.Size;
+
+namespace SelfHostedWebAPI.Services
+{
+    [System.Reflection.Obfuscation(ApplyToMembers = true)]
+    public class SelfHostedPingServerService
+    {
+        private ColumnDefList TargetColDefs { get; set; }
+
+        private ColumnDefList SummaryColDefs { get; set; }
+
+        private Dictionary<string, string> _collectorToSessionMap = new Dictionary<string, string>();
+        private AsyncLock _collectorToSessionMapLock = new AsyncLock();
+
+        private IPingServer PingServer { get => Connection.PingServer; }
+        private ServerConnection Connection { get; set; }
+        public SettingStorage SettingStorage { get; set; }
+
+        public async Task<string> GetSessionIDFromCollectorID(string CollectorID)
+        {
+            using (await _collectorToSessionMapLock.LockAsync())
+            {
+                if (_collectorToSessionMap.TryGetValue(CollectorID, out string sessionID))
+                {
+                    return sessionID;
+                }
+
+                var collector = await PingServer.GetCollectorByIDAsync(CollectorID);
+                if (collector == null)
+                {
+                    //server tree may not have this collector
+                    throw new Exception(StringDecoder.GetString087() + CollectorID + StringDecoder.GetString091());
+                }
+                _collectorToSessionMap[CollectorID] = collector.SummaryId;
+                return collector.SummaryId;
+            }
+        }
+
+        private bool _useLocalPingEngine = true;
+
+        public bool UseLocalPingEngine
+        {
+            get { return _useLocalPingEngine; }
+            set { _useLocalPingEngine = value; }
+        }
+
+        private readonly IExceptionHandlerService _exHandler;
+
+        public void OnThreadException(Exception ex)
+        {
+            _exHandler.HandleException(ex);
+        }
+
+        public SelfHostedPingServerService(
+            ServerConnection serverConnection,
+            SettingStorage settingStorage,
+            IExceptionHandlerService exHandler,
+            SelfHostedEventBroadcastingService eventBroadcastingService,
+            CanvasCreatorHolder nGraphicsService = null)
+        {
+            _nGraphicsService = nGraphicsService;
+            _exHandler = exHandler;
+            _eventBroadcastingService = eventBroadcastingService;
+            Connection = serverConnection;
+            SettingStorage = settingStorage;
+
+            SetupServerConnection();
+        }
+
+        public void SetupServerConnection()
+        {
+            //
+            // Read all the column definitions
+            //
+            TargetColDefs = (ColumnDefList)Connection.TargetColumnDefs.Clone();
+            foreach (var def in TargetColDefs)
+                def.Width *= 1.4;
+
+            // Clone because we don't want the shared configuration's column definitions modified, since this column width is only for one user
+            // in this particular shared configuration.
+            SummaryColDefs = (ColumnDefList)Connection.SummaryColumnDefs.Clone();
+
+            foreach (var def in SummaryColDefs)
+                def.Width *= 1.4;
+            Connection.PingServer.CloudConnectAccountUpdated += CloudConnectAccountUpdated;
+            Connection.PingServer.SettingsChangedEventHandler += SettingsChangedEventHandler;
+            Connection.PingServer.SummaryListChanged += SummaryListChanged;
+
+            Connection.PingServer.CollectionStatusEvent += PingServerOnCollectionStatusEvent;
+
+            updateSummaryEvents();
+
+            var collectorIDs = Connection.PingServer.GetRunningCollectorsIDs();
+            foreach (var collectorId in collectorIDs)
+            {
+                RegisterCollectorEvents(collectorId);
+            }
+        }
+
+        private void PingServerOnCollectionStatusEvent(ICollectorStatusEventArgs args)
+        {
+            if (args.NewStatus == CollectorStatus.Stopping || args.NewStatus == CollectorStatus.Starting)
+                return;
+
+            RegisterCollectorEvents(args.CollectorID);
+        }
+
+        private void RegisterCollectorEvents(string collectorId)
+        {
+            var collector = this.GetCollectorByID(collectorId);
+            collector.CommentChanged -= CollectorOnCommentsChanged;
+            collector.TraceHopEvent -= CollectorTraceHopEventHandler;
+            collector.CommentChanged += CollectorOnCommentsChanged;
+            collector.TraceHopEvent += CollectorTraceHopEventHandler;
+        }
+
+        private void SummaryListChanged()
+        {
+            _eventBroadcastingService.SummaryListChanged();
+        }
+
+        private void SettingsChangedEventHandler(ISettingsChangedEventArgs args)
+        {
+            _eventBroadcastingService.SettingsChanged();
+        }
+
+        private void CloudConnectAccountUpdated(ICloudConnectAccountUpdatedDelegateArgs args)
+        {
+            _eventBroadcastingService.CloudConnectAccountUpdated();
+        }
+
+        private readonly SelfHostedEventBroadcastingService _eventBroadcastingService;
+        private readonly CanvasCreatorHolder _nGraphicsService;
+
+        private readonly Dictionary<string, ISummary> summaryEventSubscribed = new Dictionary<string, ISummary>();
+
+        public List<ISummaryDetails> updateSummaryEvents()
+        {
+            List<ISummaryDetails> serverSummaries;
+            serverSummaries = new List<ISummaryDetails>(PingServer.GetAllSummaryDetails());
+
+            lock (summaryEventSubscribed)
+            {
+                // add new ones
+                foreach (ISummaryDetails ss in serverSummaries.Where(ss => !summaryEventSubscribed.ContainsKey(ss.UniqueID)))
+                {
+                    var sm = PingServer.FindSummaryByUniqueID(ss.UniqueID);
+                    sm.SummaryChanged += SvmOnSummaryChanged;
+                    sm.SummaryRenamedEvent += SvmOnSummaryRenamed;
+                    sm.SummaryTraceHopEvent += SvmOnTraceHopEvent;
+                    summaryEventSubscribed[ss.UniqueID] = sm;
+                }
+
+                // check for summaries that have been deleted since
+                foreach (var ls in summaryEventSubscribed.Where(ls => !serverSummaries.Exists(ss => ss.UniqueID == ls.Key)).ToList())
+                {
+                    ls.Value.SummaryChanged -= SvmOnSummaryChanged;
+                    ls.Value.SummaryRenamedEvent -= SvmOnSummaryRenamed;
+                    ls.Value.SummaryTraceHopEvent -= SvmOnTraceHopEvent;
+                    summaryEventSubscribed.Remove(ls.Key);
+                }
+            }
+
+            return serverSummaries;
+        }
+
+        private void SvmOnSummaryChanged(ISummaryChangedEventArgs args)
+        {
+            _eventBroadcastingService.SummaryListChanged();
+            _eventBroadcastingService.SummaryChanged(new ParsedSummaryIds(args.Summary.UniqueID, IdKind.Collector).Serialize());
+        }
+
+        private async void SvmOnTraceHopEvent(string summaryId, ITraceEventArgs args)
+        {
+            try
+            {
+                ParsedSummaryIds summaryIds = new ParsedSummaryIds(summaryId, IdKind.Collector);
+                ParsedSessionId lsCollectorId = new ParsedSessionId(await GetSessionIDFromCollectorID(args.CollectorId), args.HostID);
+                
+                _eventBroadcastingService.Summary_TraceHopEvent(summaryIds.Serialize(), lsCollectorId.Serialize(), args.Serialize());
+            }
+            catch (Exception) { }
+
+        }
+
+        public Task<CollectorViewModel> GetVMforCollector(string webID)
+        {
+            string[] webids = webID.Split(new[] { @"_" }, StringSplitOptions.RemoveEmptyEntries);
+            if (webids.Length > 1)
+                webID = webids[0];
+            string collectorID = null;
+            if (!string.IsNullOrEmpty(webID))
+            {
+                collectorID = webID;
+            }
+
+            CollectorViewModel vm;
+            var sessionID = PingServer.GetCollectorIDBySessionID(collectorID);
+            var collector = PingServer.GetCollectorByID(sessionID);
+            vm = new CollectorViewModel(PingServer, Connection.LicenseService, GetCurrentDisplaySettings(collector?.GetConfigurationID()), GeneralSettings.GetDefaults(), TargetColDefs.Clone(), (action, delay) => { action(); })
+            {
+                OnExceptionHandler = OnThreadException
+            };
+            if (collector != null)
+            {
+                vm.LoadTrace(collector);
+                // reset graph
+                var focusPeriod = TimeSpan.FromMinutes(5);
+                vm.ZoomableViewModel.Period = focusPeriod;
+                vm.ZoomableViewModel.FocusPeriod = focusPeriod;
+                vm.ZoomableViewModel.VisiblePeriod = focusPeriod;
+                vm.DisplaySettingsViewModel.FocusPeriod = focusPeriod;
+                vm.ZoomableViewModel.VmEndTime = collector.GetDataTemporals().End;
+                vm.ZoomableViewModel.XTranslation = 0;
+                vm.ZoomableViewModel.AutoScroll = true;
+            }
+
+            return vm == null ? throw new Exception(@"Can not find collector trace for ID: " + webID) : Task.FromResult(vm);
+        }
+
+        public IHost GetHost(CollectorViewModel tgm, string webID)
+        {
+            var hostIds = webID.Split(new[] { @"_" }, StringSplitOptions.RemoveEmptyEntries);
+            IHost h;
+            if (hostIds.Length == 1)
+            {
+                h = tgm.GetTargetHost();
+            }
+            else
+            {
+                var ldx = int.Parse(hostIds[1]);
+                h = tgm.GetHost(ldx);
+            }
+
+            return h == null ? throw new Exception(webID + @" can not find a valid host") : h;
+        }
+
+
+        // This can return a summary or a target
+        public async Task<SummaryRecord> GetSummary(string summaryID)
+        {
+            var webid = summaryID.Substring(4);
+            if (!string.IsNullOrEmpty(webid))
+            {
+                webid = webid.DecodeString();
+            }
+
+            ISummary sm = PingServer.GetAllTargetsSummary();
+            if (sm.UniqueID == webid)
+            {
+                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), Connection.License.IsNotFree());
+                await targetVM.LoadTrace();
+                targetVM.OnExceptionHandler = ex => OnThreadException(ex);
+                targetVM.ZoomableViewModel.AutoScroll = true;
+                targetVM.ZoomableViewModel.XTranslation = 0;
+                targetVM.ZoomableViewModel.Period = TimeSpan.FromMinutes(5);
+                targetVM.ZoomableViewModel.FocusPeriod = TimeSpan.FromMinutes(5);
+                targetVM.ZoomableViewModel.VisiblePeriod = TimeSpan.FromMinutes(5);
+                return targetVM;
+            }
+
+            else
+            {
+                ISummary sm1 = PingServer.FindSummaryByUniqueID(webid);
+                if (sm1 != null)
+                {
+
+                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), Connection.License.IsNotFree());
+                    await targetVM.LoadTrace();
+                    targetVM.OnExceptionHandler = OnThreadException;
+                    targetVM.ZoomableViewModel.AutoScroll = true;
+                    targetVM.ZoomableViewModel.XTranslation = 0;
+                    targetVM.ZoomableViewModel.Period = TimeSpan.FromMinutes(5);
+                    targetVM.ZoomableViewModel.FocusPeriod = TimeSpan.FromMinutes(5);
+                    targetVM.ZoomableViewModel.VisiblePeriod = TimeSpan.FromMinutes(5);
+                    return targetVM;
+                }
+                throw new TargetNotFoundException(@$"Summary with webID '{summaryID}' not found.  GetSummary");
+            }
+        }
+
+        public void SvmOnSummaryRenamed(string summaryuniqueid, string newname)
+        {
+            _eventBroadcastingService.SummaryListChanged();
+            _eventBroadcastingService.SummaryChanged(summaryuniqueid);
+        }
+
+        public DisplaySettings GetCurrentDisplaySettings(string configId)
+        {
+            return SettingStorage.GetClientConfiguration(configId)?.DisplaySettings ?? DisplaySettings.GetDefaults();
+        }
+
+        public IScreenResponse LoadPage(string TemplateName, object requestParams, object workingState)
+        {
+            var req = new ScreenRequest
+            {
+                Page = TemplateName,
+                RequestParams = (ExpandoObject)requestParams,
+                WorkingStateData = (ExpandoObject)workingState
+            };
+
+            return Connection.ScreenService.GetPage(req);
+        }
+
+        /// <summary>
+        /// Settings page
+        /// </summary>
+        public IScreenResponse LoadSettingsPage(string TemplateName, string NamedConfigServerRoot)
+        {
+            var vmsettings = new SettingsViewModel(() => Connection.LicenseService.GetCurrent(), PingServer, SettingStorage);
+            vmsettings.Load();
+
+            var request = new ScreenRequest
+            {
+                Page = TemplateName,
+                RequestParams = new ExpandoObject()
+            };
+
+            ((IDictionary<string, object>)request.RequestParams)["TargetType"] = vmsettings.GetPingType();
+            var ntfs_enabled = vmsettings.Settings.GetSetting("NTFS_ENABLED").GetValue<bool>();
+            ((IDictionary<string, object>)request.RequestParams)["NTFSEnabled"] = ntfs_enabled;
+            var resp = Connection.ScreenService.GetPage(request);
+            resp.SerializedTraits = vmsettings.TraitTree.Serialize();
+            resp.SerializedEditableSettings = vmsettings.Settings.Serialize();
+
+            return resp;
+        }
+
+        public async Task<string> GetSharePageForCollector(string webId)
+        {
+            if (string.IsNullOrEmpty(webId))
+                throw new ArgumentNullException(@"webId");
+
+            var shareLink = new ScreenshotUploader(Connection.License, StringDecoder.GetString130() + Connection.License.Email);
+
+            var collectorId = PingServer.GetCollectorIDBySessionID(webId.Split('_').First());
+            var collector = await PingServer.GetCollectorByIDAsync(collectorId);
+            var DataTemporals = collector.GetDataTemporals();
+
+            var focusStart = DataTemporals.Start;
+            var timeSpan = DataTemporals.End - DataTemporals.Start;
+
+            if (timeSpan.TotalDays > 7)
+            {
+                focusStart = DataTemporals.End - TimeSpan.FromDays(7);
+            }
+
+            using var screenshot = await GetTraceScreenshotStream(webId, 75, 1080, focusStart, DataTemporals.End);
+
+            var vmcoll = await GetVMforCollector(webId);
+
+            var link = await shareLink.GeneratePublicShareLink(screenshot, vmcoll);
+            return link;
+
+        }
+
+
+        public async Task<MemoryStream> GetTraceScreenshotStream(string collectorID, double timeGraphHeight, double width, DateTime focusStart, DateTime focusEnd)
+        {
+            IImageCanvas screenshotCanvas = null;
+
+            if (_nGraphicsService.CanvasCreator == null)
+            {
+                throw new Exception(@"PlatformCanvasFactory is not defined");
+            }
+            var vm = await GetVMforCollector(collectorID);
+            var displaySettings = vm.DisplaySettingsViewModel;
+            var temporals = vm.GetCollectorTemporals();
+            var sampleData = vm.GetSampleDataCache();
+            var context = vm.ZoomableViewModel;
+
+            context.Period = displaySettings.FocusPeriod;
+            context.VisiblePeriod = focusEnd - focusStart;
+            context.FocusPeriod = focusEnd - focusStart;
+            context.CurrentTime = focusEnd;
+
+
+            context.NowPeriod = focusEnd;
+            context.VmEndTime = temporals.End;
+            context.VmStartTime = temporals.Start;
+
+            var host = GetHost(vm, collectorID);
+            var sd = sampleData.GetSampleDataContext(host) ?? sampleData.GetTextReadyForNetworkTimeSample(host, vm.GetNetworkTimeSampleOptions());
+
+            sd.ZoomContext = context.GetZoomContext();
+
+            var sc = vm.GetSampleContext(host);
+            sc.Width = (int)width;
+            sc.Refresh(true, false);
+
+            vm.GetGraphTemporals().End = temporals.End;
+
+            var rt = new RenderTimeGraph(vm, vm.GetGraphTemporals());
+
+            screenshotCanvas = null;
+
+            rt.CreateTimeGraph(width, timeGraphHeight, TargetColDefs, null,
+                (canvasWidth, canvasHeight) => screenshotCanvas = _nGraphicsService.CanvasCreator(new Size(canvasWidth, canvasHeight)),
+                null);
+
+            var stream = new MemoryStream();
+            screenshotCanvas.GetImage().SaveAsPng(stream);
+            stream.Position = 0;
+
+            return stream;
+        }
+
+
+        public List<ISummaryDetails> GetAllSummaryDetails()
+        {
+            return PingServer.GetAllSummaryDetails();
+        }
+
+        public ISummary FindSummaryByUniqueID(string actualSummaryId)
+        {
+            return PingServer.FindSummaryByUniqueID(actualSummaryId);
+        }
+
+        public ICollector GetCollectorByID(string collectorID)
+        {
+            return PingServer?.GetCollectorByID(collectorID);
+        }
+
+        public async Task<ICollector> GetCollectorBySessionID(string sessionID)
+        {
+            return await PingServer.GetCollectorBySessionId(sessionID);
+        }
+
+        private void CollectorOnCommentsChanged(ICommentChangeArgs args)
+        {
+            ICollector collector = GetCollectorByID(args?.CollectorID);
+
+            if (collector == null) return;
+
+            ParsedSessionId summaryId = new ParsedSessionId(collector.SummaryId, null);
+
+            _eventBroadcastingService.CommentChanged(
+                summaryId,
+                args?.Comment?.Time ?? DateTime.MinValue,
+                args?.Action.ToString() ?? @"change");
+        }
+
+        private void CollectorTraceHopEventHandler(ITraceEventArgs args)
+        {
+            if (args == null) return;
+
+            ICollector collector = GetCollectorByID(args.CollectorId);
+
+            if (collector == null) return;
+
+            ParsedSessionId collectorId = new ParsedSessionId(collector.SummaryId, args.HostID);
+
+            _eventBroadcastingService?.Coll_TraceHopEvent(collectorId, args.Serialize());
+
+            if ((args.RouteSignature?.Length ?? 0) > 0)
+            {
+                _eventBroadcastingService?.SignalRouteChanged(collectorId);
+            }
+        }
+
+
+        public IBaseConfiguration[] GetConfigurations()
+        {
+            return PingServer.GetConfigurations();
+        }
+
+        public ClientSettings GetClientSettings()
+        {
+            return SettingStorage.GetClientSettings();
+        }
+
+        public bool IsMagnetoEnabled()
+        {
+            return PingServer.IsMagnetoEnabled();
+        }
+
+        public SessionContext GetStatDefs()
+        {
+            return Connection.AllStatDefs;
+        }
+
+        public ColumnDefList GetTargetColDefs(string target = null)
+        {
+            return TargetColDefs;
+        }
+
+        public ColumnDefList GetSummaryColDefs(string summary)
+        {
+            return SummaryColDefs;
+        }
+
+
+
+        public Task<string> CreateNewTraceAsync(
+            string targetInfoNormalizedTarget,
+            IPAddress targetIp,
+            string targetInfoHostname,
+            string configId,
+            TimeSpan traceIntervalTimeSpan,
+            string newSessionID,
+            bool autoStart)
+        {
+            return PingServer.CreateNewTraceAsync(
+                targetInfoNormalizedTarget,
+                targetIp,
+                targetInfoHostname,
+                configId,
+                traceIntervalTimeSpan,
+                newSessionID,
+                autoStart);
+        }
+
+        public ISummary CreateNewSummary(string name = @"")
+        {
+            var result = string.IsNullOrEmpty(name) ? PingServer.CreateNewSummaryAutoNamed() : PingServer.CreateNewSummary(name);
+
+            updateSummaryEvents();
+
+            return result;
+        }
+
+
+        public Task<ICollector> GetCollectorByIDAsync(string collectorId)
+        {
+            return PingServer.GetCollectorByIDAsync(collectorId);
+        }
+
+        public bool GetDisplayCloudConnectPage()
+        {
+            return PingServer.GetDisplayCloudConnectPage();
+        }
+
+        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels()
+        {
+            return PingServer.GetSentinels();
+        }
+
+        public Task DeleteSentinel(string sentinelId, bool shouldUninstall)
+        {
+            return PingServer.DeleteSentinel(sentinelId, shouldUninstall);
+        }
+
+        public Task<ClientSentinelInfo> CreateSentinel(string name)
+        {
+            return PingServer.CreateSentinel(name);
+        }
+
+        public Task ForceReconnect(string sentinelId)
+        {
+            return PingServer.ForceReconnect(sentinelId);
+        }
+
+        public Task<string> GetSentinelConfigLinkID(string agentId)
+        {
+            return PingServer.GetSentinelConfigLinkID(agentId);
+        }
+
+        public Task UpdateSentinelName(string sentinelUniqueId, string newName)
+        {
+            return PingServer.UpdateSentinelName(sentinelUniqueId, newName);
+        }
+
+        public void SendSupportTicket(string name, string email, string problemStatement, string webClientLog)
+        {
+            PingServer.SendSupportTicket(name, email, problemStatement, webClientLog);
+        }
+
+        public Task<string> DeleteSessionAsync(string id)
+        {
+            return PingServer.DeleteSessionAsync(id);
+        }
+
+        public Task<string> LoadSession(string id)
+        {
+            return Task.FromResult(PingServer.LoadSession(id));
+        }
+
+        public Task<long> GetSampleCountForSession(string sessionId)
+        {
+            return PingServer.GetSampleCountForSession(sessionId);
+        }
+
+        public Task<ISessionSnapshot[]> GetAllStoredSessions()
+        {
+            // Return all the sessions, except sentinels
+            var result = PingServer.GetAllStoredSessions().Where(x => x.Mode != CollectorMode.Sentinel).ToArray();
+
+            return Task.FromResult(result);
+        }
+
+        public void SendSentinelSupportTicketMessage(long sentinelId)
+        {
+            PingServer.SendSentinelSupportTicketMessage(sentinelId);
+        }
+
+        public ILicense GetLicense()
+        {
+            return Connection.License;
+        }
+
+        public string GetDefaultConfigID()
+        {
+            return PingServer.GetDefaultConfigID();
+        }
+
+        public ServerSettings GetServerSettings()
+        {
+            return SettingStorage.GetServerSettings();
+        }
+
+        public string[] GetTraceHistory()
+        {
+            return GetServerSettings().WebServerSettings.DefaultTraceTargetHistory ??
+                   new[] { @"www.google.com", @"www.facebook.com", @"www.twitter.com", @"www.fqdn.loc", @"8.8.8.8" };
+        }
+
+        public IPingServer GetPingServer()
+        {
+            return PingServer;
+        }
+
+        public List<IPacketGenInfo> GetPacketConfigs()
+        {
+            return PingServer.PacketGenerators();
+        }
+
+        public List<INetworkInterfaceData> GetNetworkInterfaces()
+        {
+            return PingServer.NetworkInterfaces();
+        }
+
+        public IScreenResponse GetPage(ScreenRequest req)
+        {
+            return Connection.ScreenService.GetPage(req);
+        }
+
+        public ILicenseService GetLicenseService()
+        {
+            return Connection.LicenseService;
+        }
+
+
+        public void RenameSummary(string uniqueID, string newName)
+        {
+            PingServer.RenameSummary(newName, uniqueID);
+        }
+
+        public void DeleteSummary(string uniqueID)
+        {
+            PingServer.DeleteSummary(uniqueID);
+        }
+
+        public Task<string[]> GetSummaryIdsForCollector(string collectorId, int hostId)
+        {
+            return PingServer.GetSummaryIdsForCollector(collectorId, hostId);
+        }
+    }
+}
