@@ -141,6 +141,7 @@ namespace Seldevel.Utils {
 			//记录异常结果，当promise任务执行状态改变后调用catch，不必再次执行任务
 			Status = PromiseStatus.Rejected;
 			RejectedException = ex;
+			_taskCompletionSource.TrySetException(ex);
 
 			//由于可能出现异常，而then操作的是之前返回的Promise，所以多个promise的异常尽量统一到当前一个promise中
 			lock (rejectLock) {
@@ -148,7 +149,6 @@ namespace Seldevel.Utils {
 					var cb = queueRejectCallbacks.Dequeue();
 					try {
 						cb(ex);
-						_taskCompletionSource.TrySetException(ex);
 					} catch (Exception exception) {
 						//异常向后传递给最后catch捕获一下，传递异常类型AggregateException
 						throw new AggregateException(exception.Message, exception, ex);

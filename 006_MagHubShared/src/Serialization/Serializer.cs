@@ -15,7 +15,7 @@ namespace MagHubShared.Serialization
                 return null;
             }
             
-            return MessagePackSerializer.NonGeneric.Serialize(item.GetType(), item);
+            return MessagePackSerializer.Serialize(item.GetType(), item);
         }
 
         public byte[] Pack(Type type, object item)
@@ -25,7 +25,7 @@ namespace MagHubShared.Serialization
                 return null;
             }
 
-            return MessagePackSerializer.NonGeneric.Serialize(type, item);
+            return MessagePackSerializer.Serialize(type, item);
         }
 
         public T Unpack<T>(byte[] buffer)
@@ -40,7 +40,7 @@ namespace MagHubShared.Serialization
         
         public object Unpack(Type t, byte[] data)
         {
-            return MessagePackSerializer.NonGeneric.Deserialize(t, data);
+            return MessagePackSerializer.Deserialize(t, data);
         }
 
         public T Unpack<T>(Stream stream)

@@ -1,0 +1,7 @@
+namespace MagHubShared.Messaging
+{
+    public enum MagHubMessageRootType : byte
+    {
+        SentinelMessage = 1
+    }
+}

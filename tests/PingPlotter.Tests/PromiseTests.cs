@@ -1,0 +1,48 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Seldevel.Utils;
+using Xunit;
+
+namespace PingPlotter.Tests
+{
+    public class PromiseTests
+    {
+        [Fact]
+        public async Task ResolvedValuePassesThroughTheThenChain()
+        {
+            var gate = new ManualResetEventSlim();
+            object seenByLast = null;
+            var promise = new Promise((resolve, reject) => { gate.Wait(); resolve(1); });
+            promise.then(v => (int)v + 1).then(v => { seenByLast = v; return null; });
+            gate.Set();
+
+            Assert.Equal(1, await promise.GetTask());
+            Assert.Equal(2, seenByLast);
+        }
+
+        [Fact]
+        public async Task RejectionReachesCatchAndFaultsTheTask()
+        {
+            var gate = new ManualResetEventSlim();
+            Exception caught = null;
+            var promise = new Promise((resolve, reject) => { gate.Wait(); reject(new InvalidOperationException("refused")); });
+            promise.@catch(e => caught = e);
+            gate.Set();
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => promise.GetTask());
+            Assert.Equal("refused", caught.Message);
+        }
+
+        [Fact]
+        public async Task RejectionWithoutCatchStillFaultsTheTask()
+        {
+            var promise = new Promise((resolve, reject) => reject(new TimeoutException()));
+
+            var finished = await Task.WhenAny(promise.GetTask(), Task.Delay(5000));
+
+            Assert.Same(promise.GetTask(), finished);
+            await Assert.ThrowsAsync<TimeoutException>(() => promise.GetTask());
+        }
+    }
+}
