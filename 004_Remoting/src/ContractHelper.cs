@@ -153,9 +153,9 @@ namespace Remoting
 
                 foreach (Type @interface in markedInterfaces)
                 {
-                    if (@interface.IsAssignableFrom(markedConcreteType))
+                    if (@interface.IsAssignableFrom(markedConcreteType) && (!_subTypes.ContainsKey(@interface) || cc.ConstructType == constructType))
                     {
-                        _subTypes.Add(@interface, markedConcreteType);
+                        _subTypes[@interface] = markedConcreteType;
                     }
                 }
             }

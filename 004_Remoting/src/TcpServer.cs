@@ -260,6 +260,8 @@ namespace Remoting
 
             _host = host;
             _port = port;
+            _wasDisconnected = false;
+            _handshakeTaskResult = new TaskCompletionSource<HandshakeResponse>();
 
             _serverHost = host.Trim() + ":" + port;
 
