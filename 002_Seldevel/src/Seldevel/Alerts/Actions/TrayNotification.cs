@@ -17,7 +17,7 @@ using Environment = System.Environment;
 namespace Seldevel.Alerts.Actions
 {
     [Obfuscation(ApplyToMembers = true)]
-    public class TrayNotification : AlertAction
+    public partial class TrayNotification : AlertAction
     {
         private Boolean _ChangeIconRed;
         private Boolean _ShouldPopupMessage;

@@ -25,7 +25,7 @@ using Environment = System.Environment;
 namespace Seldevel.Alerts.Actions
 {
     [Obfuscation(ApplyToMembers = true)]
-    public class WebRestCall : AlertAction
+    public partial class WebRestCall : AlertAction
     {
         private readonly AsyncManualResetEvent _waitEvent = new AsyncManualResetEvent(false);
         private readonly CancellationTokenSource _cancelToken = new CancellationTokenSource();

@@ -1,0 +1,7 @@
+namespace Seldevel.Alerts.Actions
+{
+    public static class TypeIds
+    {
+        public const string SendEmail = "SendEmail";
+    }
+}

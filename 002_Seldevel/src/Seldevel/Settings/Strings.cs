@@ -1,0 +1,8 @@
+namespace Seldevel.Settings
+{
+    public static class Strings
+    {
+        public const string MetaUIClientSettingsType = "ClientSettings";
+        public const string TabConfigurationNew = "New Configuration";
+    }
+}
