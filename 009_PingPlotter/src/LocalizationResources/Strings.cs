@@ -1,0 +1,117 @@
+using System.Globalization;
+
+namespace LocalizationResources
+{
+    // The interface text of the windows, menus and dialogs; each member returns its English text, chosen from how its callers use it.
+    public static class Strings
+    {
+        public static CultureInfo Culture { get; set; }
+
+        public static string AdHocButtonMenuClose => "Close";
+        public static string AdHocButtonMenuDiscardOnClose => "Discard When Closed";
+        public static string AdHocButtonMenuHideTarget => "Hide Target";
+        public static string AdHocButtonMenuKeep => "Keep When Closed";
+        public static string CloudConnectControllerDeprecatedMessage => "This Cloud connection setting is no longer supported. Please set up the connection again.";
+        public static string DataDirectoryChangedMessage => "PingPlotter must restart to use the new data folder. Save the settings and restart now?";
+        public static string DataDirectoryChangedTitle => "Restart Required";
+        public static string DialogCancelButton => "Cancel";
+        public static string DialogCloseButton => "Close";
+        public static string DialogOkayButton => "OK";
+        public static string DialogSaveButton => "Save";
+        public static string DnsCancelLookup => "Cancel";
+        public static string DnsLookingUpMessage => "Looking up ";
+        public static string DnsLookingUpTitle => "Resolving Target";
+        public static string ExceptionAlertDialogClose => "Close";
+        public static string ExceptionAlertDialogSubmitSupportTicket => "Send Support Ticket";
+        public static string ExceptionAlertDialogTitle => "PingPlotter ran into a problem";
+        public static string ExportAsTextDialogAllSamples => "All samples";
+        public static string ExportAsTextDialogExportFormatHeader => "Export format";
+        public static string ExportAsTextDialogInFocus => "Samples in focus ({0})";
+        public static string ExportAsTextDialogOptionExportDatesEuro => "Day/Month/Year";
+        public static string ExportAsTextDialogOptionExportDatesLocal => "Local format";
+        public static string ExportAsTextDialogOptionExportDatesUTC => "UTC";
+        public static string ExportAsTextDialogOptionLong => "Long (one row per sample)";
+        public static string ExportAsTextDialogOptionWide => "Wide (one column per hop)";
+        public static string ExportAsTextDialogSamplesToExportHeader => "Samples to export";
+        public static string ExportAsTextDialogTitle => "Export as Text";
+        public static string ExportAsTextOkayOption => "Export";
+        public static string FocusTimeLabel => "Focus:";
+        public static string FocusTimeOptionAll => "All";
+        public static string FocusTimeOptionAuto => "Auto";
+        public static string FocusTimePlaceholder => "Focus time";
+        public static string FocusTimePresetValues => "10 seconds|30 seconds|1 minute|5 minutes|10 minutes|30 minutes|1 hour|6 hours|24 hours";
+        public static string FreeLimitationSimultaneousTargets => "PingPlotter Free traces one target at a time. Stop the current trace and start the new one?";
+        public static string FreeTimegraphLimitation => "PingPlotter Free shows the last 10 minutes of the time graph. Upgrade to see more history.";
+        public static string HostRenameMenu => "Rename...";
+        public static string ImageExportDialogTitle => "Save Image";
+        public static string ImageExportWatermark => "Created by PingPlotter {0}";
+        public static string InvalidTraceTarget => "The target is not a valid host name or IP address.";
+        public static string LicenseEntryKeycodeRequired => "Enter your license key.";
+        public static string LicenseEntryUsernameRequired => "Enter the name the license is registered to.";
+        public static string LicenseServerCheckRequired => "PingPlotter could not reach the license server to check this license. Check your internet connection and try again.";
+        public static string LoadingSheetInitialPercentage => "0%";
+        public static string LoadingSheetPercentSignPostfix => "%";
+        public static string MaintenanceMenuHideNotification => "Hide This Notification";
+        public static string MaintenanceMenuNeverRemind => "Never Remind Me";
+        public static string MaintenanceMenuRecheckStatus => "Recheck Status";
+        public static string MaintenanceMenuRemindInWeek => "Remind Me in a Week";
+        public static string MaintenanceMenuRenewNow => "Renew Now";
+        public static string MaintenanceMenuVisitAccount => "Visit My Account";
+        public static string MaintenanceMenuWhatIsMaintenance => "What Is Maintenance?";
+        public static string ManualTraceFinalHopComment => "Changed to trace the final hop only";
+        public static string ManualTraceFullRouteComment => "Changed to trace the full route";
+        public static string MenuAppQuit => "Quit PingPlotter";
+        public static string PP2FileDialogSaveTitle => "Save Trace";
+        public static string PP2FileLoading => "Loading the trace file...";
+        public static string PP2FileLoadingCancelButton => "Cancel";
+        public static string PPSampleFileLoading => "Loading samples...";
+        public static string PlayButtonMenuNewTarget => "New Target";
+        public static string PlayButtonMenuReset => "Reset";
+        public static string SentinelComboBoxCreateANewOption => "Create a New Agent...";
+        public static string SentinelComboBoxLocalMachineOption => "This Computer";
+        public static string StandardLimitationSimultaneousTargets => "PingPlotter Standard cannot trace more targets at the same time. Close a trace first.";
+        public static string StatusBarMenuHideWindows => "Hide Windows";
+        public static string StatusBarMenuShow => "Show Windows";
+        public static string SupportTicketDialogBodyMessageHint => "How can we help?";
+        public static string SupportTicketDialogEmailHint => "Email";
+        public static string SupportTicketDialogEmailInvalid => "Enter a valid email address.";
+        public static string SupportTicketDialogEmailNote => "We will reply to this address.";
+        public static string SupportTicketDialogEmailRequired => "Enter your email address.";
+        public static string SupportTicketDialogNameHint => "Name";
+        public static string SupportTicketDialogNameRequired => "Enter your name.";
+        public static string SupportTicketDialogScreenshotNote => "Include a screenshot";
+        public static string SupportTicketDialogSendNow => "Send Now";
+        public static string SupportTicketDialogSending => "Sending the support ticket...";
+        public static string SupportTicketDialogSent => "Your support ticket was sent.";
+        public static string SupportTicketDialogSubmissionNote => "System details and logs are sent with the ticket to help us find the problem.";
+        public static string SupportTicketDialogTabException => "Exception";
+        public static string SupportTicketDialogTabRunningProcesses => "Running Processes";
+        public static string SupportTicketDialogTabScreenshot => "Screenshot";
+        public static string SupportTicketDialogTabSupportRequest => "Support Request";
+        public static string SupportTicketDialogTabSystemDetails => "System Details";
+        public static string SwitchModeRestartPrompt => "PingPlotter must restart to change its license mode. Restart now?";
+        public static string TextFileExportSaveDialogTitle => "Export as Text";
+        public static string TimeGraphContextMenuHideGraph => "Hide Time Graph";
+        public static string TimeGraphContextMenuResetFocus => "Reset Focus";
+        public static string TimeGraphHistoryAnalysisNag => "Upgrade to PingPlotter Professional to analyze the full history.";
+        public static string TimeGraphHopLabel => "Hop";
+        public static string TimeGraphLatencyAxisLabel => "Latency (ms)";
+        public static string TimeGraphLatencyAxisLabelShort => "ms";
+        public static string TimeGraphPacketLossLabel => "Packet Loss %";
+        public static string TimeGraphPacketLossLabelShort => "PL%";
+        public static string TimeGraphPresetIntervalsFree => "1 minute|5 minutes|10 minutes";
+        public static string TimeGraphPresetIntervalsPro => "1 minute|5 minutes|10 minutes|30 minutes|1 hour|2 hours|6 hours|12 hours|24 hours|48 hours|7 days";
+        public static string TimeGraphPresetIntervalsStandard => "1 minute|5 minutes|10 minutes|30 minutes|1 hour|2 hours|6 hours|12 hours|24 hours|48 hours";
+        public static string TimeGraphQuickLiveScrollToolTip => "Scroll to live data";
+        public static string TraceGraphRoundTrip => "Round Trip (ms)";
+        public static string TraceGraphRowMenuClipboardCopyIP => "Copy IP Address";
+        public static string TraceGraphRowMenuClipboardCopyName => "Copy Name";
+        public static string TraceGraphRowMenuHideTimeGraph => "Hide Time Graph";
+        public static string TraceGraphRowMenuShowTimeGraph => "Show Time Graph";
+        public static string TraceGraphRowMenuTraceFinalHopOnly => "Trace Final Hop Only";
+        public static string TraceGraphRowMenuTraceFullRoute => "Trace Full Route";
+        public static string TraceIntervalLabel => "Interval:";
+        public static string TraceIntervalPlaceholder => "Trace interval";
+        public static string TraceIntervalPresetValues => "0.5 seconds|1 second|2.5 seconds|5 seconds|10 seconds|15 seconds|30 seconds|1 minute|5 minutes|10 minutes|15 minutes|30 minutes|1 hour";
+    }
+}
