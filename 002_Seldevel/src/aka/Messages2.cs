@@ -85,7 +85,7 @@ namespace aka
         public static string dT() => "Name";
 
         // Licence service (IcmpSockets/LicenseService.cs)
-        public static string ik() => "LicenseService";
+        public static string ik() => "ILicenseService";
         public static string fr() => "register";
         public static string FC() => "key";
         public static string Jg() => "name";
