@@ -1,4 +1,4 @@
-namespace Seldevel.Settings
+namespace Seldevel
 {
     public static class Strings
     {
