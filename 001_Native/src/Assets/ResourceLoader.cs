@@ -141,7 +141,7 @@ namespace Assets
 
 		public static string LocatePath (string name, string folder)
 		{
-			return FindUrl (name, folder, StringTable.GetText11 (), throwIfNotFound: true).Path;
+			return FindUrl (folder, name, StringTable.GetText11 (), throwIfNotFound: true).Path;
 		}
 
 		public static string LocatePathInMain (string name)

@@ -1,0 +1,9 @@
+using System;
+
+namespace a {
+	public class HostLookupException : Exception {
+		public HostLookupException (string message) : base (message)
+		{
+		}
+	}
+}

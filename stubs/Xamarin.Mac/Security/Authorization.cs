@@ -1,0 +1,44 @@
+// Stand-in for the macOS Security framework: authorization and trust. No privileges can be had here: a privileged run reports the user cancelled.
+using System;
+
+namespace Security
+{
+    public class Authorization : IDisposable
+    {
+        public static Authorization Create(AuthorizationFlags flags) => new Authorization();
+
+        public int ExecuteWithPrivileges(string pathToTool, AuthorizationFlags flags, string[] args) => (int)AuthorizationStatus.Canceled;
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class SecTrust
+    {
+        public SecTrustResult Evaluate() => SecTrustResult.Unspecified;
+    }
+
+    [Flags]
+    public enum AuthorizationFlags
+    {
+        Defaults = 0,
+        InteractionAllowed = 1,
+        ExtendRights = 2,
+        PreAuthorize = 16
+    }
+
+    public enum AuthorizationStatus
+    {
+        Success = 0,
+        Canceled = -60006
+    }
+
+    public enum SecTrustResult
+    {
+        Invalid = 0,
+        Proceed = 1,
+        Deny = 3,
+        Unspecified = 4
+    }
+}
