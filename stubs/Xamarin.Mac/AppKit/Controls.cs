@@ -78,7 +78,7 @@ namespace AppKit
             return true;
         }
 
-        public void PerformClick(NSObject sender) => SendAction(Action, Target);
+        internal void PerformClick(NSObject sender) => SendAction(Action, Target);
 
         public void SizeToFit()
         {

@@ -14,14 +14,6 @@ namespace AppKit
 
         public CGColor CGColor { get; }
 
-        public nfloat RedComponent => CGColor.Components[0];
-
-        public nfloat GreenComponent => CGColor.Components[1];
-
-        public nfloat BlueComponent => CGColor.Components[2];
-
-        public nfloat AlphaComponent => CGColor.Components[3];
-
         public static NSColor FromRgba(nfloat red, nfloat green, nfloat blue, nfloat alpha) => new NSColor(red, green, blue, alpha);
 
         public static NSColor FromRgb(nfloat red, nfloat green, nfloat blue) => new NSColor(red, green, blue, 1);
@@ -46,7 +38,7 @@ namespace AppKit
             }
         }
 
-        public NSColor ColorWithAlphaComponent(nfloat alpha) => new NSColor(RedComponent, GreenComponent, BlueComponent, alpha);
+        public NSColor ColorWithAlphaComponent(nfloat alpha) => new NSColor(CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
 
         public void SetFill()
         {

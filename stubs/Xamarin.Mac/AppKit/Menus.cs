@@ -64,7 +64,6 @@ namespace AppKit
         public NSMenuItem(string title, string charCode)
         {
             Title = title;
-            KeyEquivalent = charCode;
         }
 
         public NSMenuItem(string title, EventHandler handler) : this(title)
@@ -81,8 +80,6 @@ namespace AppKit
         public event EventHandler Activated;
 
         public string Title { get; set; } = string.Empty;
-
-        public string KeyEquivalent { get; set; } = string.Empty;
 
         public bool Enabled { get; set; } = true;
 

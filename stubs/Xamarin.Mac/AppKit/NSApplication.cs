@@ -54,13 +54,13 @@ namespace AppKit
 
         public void Run()
         {
-            var notification = new NSNotification(new NSString("NSApplicationDidFinishLaunchingNotification"), this);
-            if (!running)
+            var launching = !running;
+            running = true;
+            MainLoop.Run(() =>
             {
-                running = true;
-                Delegate?.DidFinishLaunching(notification);
-            }
-            MainLoop.Run();
+                if (launching)
+                    Delegate?.DidFinishLaunching(new NSNotification(new NSString("NSApplicationDidFinishLaunchingNotification"), this));
+            });
         }
 
         public void Terminate(NSObject sender)
@@ -237,8 +237,6 @@ namespace AppKit
         public static readonly NSString NSFilenamesType = new NSString("NSFilenamesPboardType");
 
         public static readonly NSString NSUrlType = new NSString("NSURLPboardType");
-
-        public static readonly NSString NSStringType = new NSString("NSStringPboardType");
 
         public nint ClearContents()
         {

@@ -266,9 +266,5 @@ namespace AppKit
         public void StartAnimation(NSObject sender)
         {
         }
-
-        public void StopAnimation(NSObject sender)
-        {
-        }
     }
 }

@@ -210,17 +210,7 @@ namespace AppKit
 
         public CGRect ConvertRectToView(CGRect aRect, NSView aView) => aRect;
 
-        public CGRect ConvertRectFromView(CGRect aRect, NSView aView) => aRect;
-
-        public CGPoint ConvertPointToView(CGPoint aPoint, NSView aView) => aPoint;
-
         public CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;
-
-        public void SetNeedsDisplayInRect(CGRect invalidRect) => NeedsDisplay = true;
-
-        public void Display()
-        {
-        }
 
         public virtual void DrawRect(CGRect dirtyRect)
         {
@@ -254,13 +244,9 @@ namespace AppKit
         {
         }
 
-        public void AddTrackingArea(NSTrackingArea trackingArea) => trackingAreas.Add(trackingArea);
-
-        public void RemoveTrackingArea(NSTrackingArea trackingArea) => trackingAreas.Remove(trackingArea);
-
-        public NSTrackingArea[] TrackingAreas() => trackingAreas.ToArray();
-
-        readonly List<NSTrackingArea> trackingAreas = new List<NSTrackingArea>();
+        public void AddTrackingArea(NSTrackingArea trackingArea)
+        {
+        }
 
         public virtual void ResetCursorRects()
         {
@@ -301,13 +287,7 @@ namespace AppKit
     {
         public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo)
         {
-            Rect = rect;
-            Options = options;
         }
-
-        public CGRect Rect { get; }
-
-        public NSTrackingAreaOptions Options { get; }
     }
 
     public class NSGestureRecognizer : NSObject

@@ -212,8 +212,6 @@ namespace AppKit
 
     public class NSSavePanel : NSPanel
     {
-        public static NSSavePanel SavePanel => new NSSavePanel();
-
         public NSUrl DirectoryUrl { get; set; } = NSUrl.FromFilename(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
 
         public string Directory
@@ -256,8 +254,6 @@ namespace AppKit
 
     public class NSWindowController : NSResponder
     {
-        NSWindow window;
-
         public NSWindowController()
         {
         }
@@ -271,16 +267,7 @@ namespace AppKit
         {
         }
 
-        public NSWindow Window
-        {
-            get
-            {
-                if (window == null)
-                    LoadWindow();
-                return window;
-            }
-            set => window = value;
-        }
+        public NSWindow Window { get; set; }
 
         public NSViewController ContentViewController
         {
@@ -290,17 +277,7 @@ namespace AppKit
 
         public bool ShouldCloseDocument { get; set; }
 
-        public virtual void LoadWindow()
-        {
-        }
-
-        public virtual void WindowDidLoad()
-        {
-        }
-
-        public void ShowWindow(NSObject sender) => Window?.MakeKeyAndOrderFront(sender);
-
-        public virtual void Close() => window?.Close();
+        public virtual void Close() => Window?.Close();
     }
 
     public class NSViewController : NSResponder
@@ -320,10 +297,7 @@ namespace AppKit
             get
             {
                 if (view == null)
-                {
                     LoadView();
-                    ViewDidLoad();
-                }
                 return view;
             }
             set => view = value;
@@ -332,10 +306,6 @@ namespace AppKit
         public virtual void LoadView()
         {
             view ??= new NSView();
-        }
-
-        public virtual void ViewDidLoad()
-        {
         }
 
         public virtual void ViewWillAppear()

@@ -1,41 +1,26 @@
-// Stand-in for the macOS CoreGraphics framework: contexts, paths, colours and images. Nothing draws: a context keeps only its state.
+// Stand-in for the macOS CoreGraphics framework: contexts, paths, colours and images. Nothing draws.
 using System;
-using System.Collections.Generic;
 
 namespace CoreGraphics
 {
     public class CGContext : IDisposable
     {
-        readonly Stack<CGAffineTransform> saved = new Stack<CGAffineTransform>();
-
         public CGAffineTransform TextMatrix { get; set; } = CGAffineTransform.MakeIdentity();
 
-        public CGAffineTransform Transform { get; private set; } = CGAffineTransform.MakeIdentity();
-
-        public CGColor FillColor { get; private set; }
-
-        public CGColor StrokeColor { get; private set; }
-
-        public nfloat LineWidth { get; private set; } = 1;
-
-        public void SaveState() => saved.Push(Transform);
+        public void SaveState()
+        {
+        }
 
         public void RestoreState()
         {
-            if (saved.Count > 0)
-                Transform = saved.Pop();
         }
 
         public void ScaleCTM(nfloat sx, nfloat sy)
         {
-            var t = Transform;
-            Transform = new CGAffineTransform(t.xx * sx, t.yx * sx, t.xy * sy, t.yy * sy, t.x0, t.y0);
         }
 
         public void TranslateCTM(nfloat tx, nfloat ty)
         {
-            var t = Transform;
-            Transform = new CGAffineTransform(t.xx, t.yx, t.xy, t.yy, t.x0 + tx * t.xx + ty * t.xy, t.y0 + tx * t.yx + ty * t.yy);
         }
 
         public CGInterpolationQuality InterpolationQuality { get; set; }
@@ -60,11 +45,17 @@ namespace CoreGraphics
         {
         }
 
-        public void SetFillColor(CGColor color) => FillColor = color;
+        public void SetFillColor(CGColor color)
+        {
+        }
 
-        public void SetStrokeColor(CGColor color) => StrokeColor = color;
+        public void SetStrokeColor(CGColor color)
+        {
+        }
 
-        public void SetLineWidth(nfloat width) => LineWidth = width;
+        public void SetLineWidth(nfloat width)
+        {
+        }
 
         public void SetLineDash(nfloat phase, nfloat[] lengths)
         {
@@ -171,11 +162,6 @@ namespace CoreGraphics
 
         public nfloat[] Components { get; }
 
-        public nfloat Alpha => Components[3];
-    }
-
-    public class CGColorSpace
-    {
     }
 
     public class CGImage

@@ -60,8 +60,6 @@ namespace Foundation
 
         public bool BoolValue => value != 0;
 
-        public int Int32Value => (int)value;
-
         public override bool Equals(object obj) => obj is NSNumber other && other.value == value;
 
         public override int GetHashCode() => value.GetHashCode();

@@ -45,13 +45,14 @@ namespace Foundation
                 ExceptionDispatchInfo.Throw(error);
         }
 
-        internal static void Run()
+        internal static void Run(Action first = null)
         {
             Adopt();
             stopRequested = false;
             depth++;
             try
             {
+                first?.Invoke();
                 while (!stopRequested)
                     queue.Take()();
             }

@@ -76,14 +76,7 @@ namespace Foundation
     {
         public NSOperatingSystemVersion(nint major, nint minor, nint patchVersion)
         {
-            Major = major;
-            Minor = minor;
-            PatchVersion = patchVersion;
         }
-
-        public nint Major;
-        public nint Minor;
-        public nint PatchVersion;
     }
 
     public class NSUserDefaults : NSObject

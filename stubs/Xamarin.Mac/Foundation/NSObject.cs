@@ -33,8 +33,6 @@ namespace Foundation
 
         public void SetValueForKey(NSObject value, NSString key) => values[key] = value;
 
-        public NSObject ValueForKey(NSString key) => values.TryGetValue(key, out var value) ? value : null;
-
         public IDisposable AddObserver(string keyPath, NSKeyValueObservingOptions options, Action<NSObservedChange> observer)
         {
             var entry = (keyPath, observer);
@@ -105,8 +103,6 @@ namespace Foundation
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers;
-
-        public bool Conditional;
     }
 
     [AttributeUsage(AttributeTargets.Class)]

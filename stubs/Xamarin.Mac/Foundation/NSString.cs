@@ -1,6 +1,7 @@
 // Stand-in for the macOS Foundation framework: strings and attributed strings over System.String and System.Text.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using CoreGraphics;
 
@@ -45,7 +46,7 @@ namespace Foundation
     public static class NSUrlUtilities_NSString
     {
         public static NSString CreateStringByAddingPercentEscapes(NSString value, NSStringEncoding encoding) =>
-            new NSString(Uri.EscapeUriString(value));
+            new NSString(string.Join("/", ((string)value).Split('/').Select(Uri.EscapeDataString)));
     }
 
     public struct NSRange

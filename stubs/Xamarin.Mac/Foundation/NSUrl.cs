@@ -40,9 +40,7 @@ namespace Foundation
 
         public string Host => uri.IsAbsoluteUri ? uri.Host : null;
 
-        public string AbsoluteString => uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString;
-
-        public override string ToString() => AbsoluteString;
+        public override string ToString() => uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString;
     }
 
     public class NSUrlRequest : NSObject

@@ -21,7 +21,6 @@ namespace System
         public static explicit operator int(nint value) => (int)value.v;
         public static explicit operator float(nint value) => value.v;
         public static explicit operator uint(nint value) => (uint)value.v;
-        public static explicit operator ulong(nint value) => (ulong)value.v;
 
         public static nint operator +(nint a, nint b) => new nint(a.v + b.v);
         public static nint operator -(nint a, nint b) => new nint(a.v - b.v);
