@@ -138,14 +138,14 @@ namespace AlertClient
 
         public bool IsSameAddressAs(NetworkHost other)
         {
-            bool result = AddressComparer.A(this.IPAddress, other.IPAddress);
+            bool result = AddressComparer.AreSame(this.IPAddress, other.IPAddress);
 
             return result;
         }
 
         public bool MatchesAddress(IPAddress address)
         {
-            bool result = AddressComparer.A(this.IPAddress, address);
+            bool result = AddressComparer.AreSame(this.IPAddress, address);
 
             return result;
         }

@@ -22,8 +22,8 @@ namespace Annotations {
     public async Task<string> ParseStreamAsync(System.IO.Stream stream, Annotations.CollectorSession session) {
       string serviceUrl = aka.Messages2.mk();
 
-      if (Caching.RuntimeInfo.A() && Caching.RuntimeInfo.a()[aka.Messages2.mL()] != null)
-        serviceUrl = Caching.RuntimeInfo.a()
+      if (Caching.RuntimeInfo.HasSettings() && Caching.RuntimeInfo.Settings()[aka.Messages2.mL()] != null)
+        serviceUrl = Caching.RuntimeInfo.Settings()
             .Value<string>(aka.Messages2.mL());
 
       DateTime start = session.Timer.g();
@@ -127,7 +127,7 @@ namespace Annotations {
           hash = memStream.ToArray();
         }
 
-        HttpClient httpClient = FileWatch.HttpClientFactory.A(this.GetType()
+        HttpClient httpClient = FileWatch.HttpClientFactory.CreateHttpClient(this.GetType()
             .Name);
         MultipartFormDataContent multipartContent = new MultipartFormDataContent();
         multipartContent.Add(new StringContent(session.GetSessionId()), aka.Messages2.gN());
@@ -135,7 +135,7 @@ namespace Annotations {
         multipartContent.Add(new StringContent(Convert.ToBase64String(hash)), aka.Messages2.mN());
         multipartContent.Add(new StringContent(this.license?.LicenseKeyCode ?? aka.Messages2.F()), aka.Messages2.mn());
         multipartContent.Add(new StringContent(this.license?.EffectiveMode.ToString() ?? aka.Messages2.F()), aka.Messages2.Dw());
-        multipartContent.Add(new StringContent(Caching.AppEnvironment.a().B().ToString()), aka.Messages2.KH());
+        multipartContent.Add(new StringContent(Caching.AppEnvironment.Current().GetVersion().ToString()), aka.Messages2.KH());
 
         string fileName = session.GetGeneralSettings()
             .PreferredName;

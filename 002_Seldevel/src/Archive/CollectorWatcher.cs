@@ -47,7 +47,7 @@ namespace Archive
 
         private void Run()
         {
-            FileWatch.Logger.A(aka.Messages2.GU());
+            FileWatch.Logger.Log(aka.Messages2.GU());
             while (!cancellation.IsCancellationRequested)
             {
                 wakeEvent.WaitOne(TimeSpan.FromSeconds(PollIntervalSeconds));

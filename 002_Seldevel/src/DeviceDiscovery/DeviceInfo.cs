@@ -45,7 +45,7 @@ namespace DeviceDiscovery
             DeviceInfoColumnType.MacVender => Vendor,
             DeviceInfoColumnType.PingLatency => PingLatency,
             DeviceInfoColumnType.Protocols => Protocols,
-            _ => (IComparable)FileWatch.AddressComparer.B(IPAddress),
+            _ => (IComparable)FileWatch.AddressComparer.ToNumber(IPAddress),
         };
 
         public IPAddress IPAddress => ip;

@@ -91,7 +91,7 @@ namespace DeviceDiscovery
                 while (!token.IsCancellationRequested)
                 {
                     var buffer = new BufferBlock<HostAddressPair>();
-                    TaskHelper.a(Task.Run(() =>
+                    TaskHelper.OnFault(Task.Run(() =>
                     {
                         var probeResults = _probeResultsFactory();
                         var entries = probeResults.GetEntries();
@@ -125,7 +125,7 @@ namespace DeviceDiscovery
                             bool updated = false;
                             if (!ie.ProtocolList.Contains(StringConstants.PROTO_ARP_NAME))
                             {
-                                ie.SetProtocolList(CollectionHelper.A(ie.ProtocolList, StringConstants.PROTO_ARP_NAME));
+                                ie.SetProtocolList(CollectionHelper.Append(ie.ProtocolList, StringConstants.PROTO_ARP_NAME));
                                 updated = true;
                             }
                             if (ie.MacAddress == null || !ie.MacAddress.Equals(result.MacAddress))
@@ -240,7 +240,7 @@ namespace DeviceDiscovery
                             bool updated = false;
                             if (!ie.ProtocolList.Contains(StringConstants.PROTO_SSDP_NAME))
                             {
-                                ie.SetProtocolList(CollectionHelper.A(ie.ProtocolList, StringConstants.PROTO_SSDP_NAME));
+                                ie.SetProtocolList(CollectionHelper.Append(ie.ProtocolList, StringConstants.PROTO_SSDP_NAME));
                                 updated = true;
                             }
                             if (ie.DescriptionList == null)
@@ -252,7 +252,7 @@ namespace DeviceDiscovery
                             {
                                 if (!ie.DescriptionList.Contains(friendlyName))
                                 {
-                                    ie.SetDescriptionList(CollectionHelper.A(ie.DescriptionList, friendlyName));
+                                    ie.SetDescriptionList(CollectionHelper.Append(ie.DescriptionList, friendlyName));
                                     updated = true;
                                 }
                             }
@@ -283,7 +283,7 @@ namespace DeviceDiscovery
                         {
                             var bufferMdns =
                                 new BufferBlock<IZeroconfHost>();
-                            var domainsTask = TaskHelper.A(
+                            var domainsTask = TaskHelper.OnFault(
                                 ZeroconfResolver.BrowseDomainsAsync(TimeSpan.FromMilliseconds(500), 1, 2000, null, token), HandleCommonErrors);
                             if (await Task.WhenAny(domainsTask, taskCancelledSource.Task) == taskCancelledSource.Task)
                                 return;
@@ -301,12 +301,12 @@ namespace DeviceDiscovery
                                 {
                                 }
                             }
-                            var resolveTask = TaskHelper.A(ZeroconfResolver
+                            var resolveTask = TaskHelper.OnFault(ZeroconfResolver
                                 .ResolveAsync(protocols, TimeSpan.FromSeconds(2), 1, 2000, (IZeroconfHost result) =>
                                 {
                                     bufferMdns.Post(result);
                                 }, token), (Exception ex) => { });
-                            TaskHelper.a(resolveTask.ContinueWith(task =>
+                            TaskHelper.OnFault(resolveTask.ContinueWith(task =>
                             {
                                 bufferMdns.Complete();
                             }), HandleCommonErrors);
@@ -334,7 +334,7 @@ namespace DeviceDiscovery
                                         bool updated = false;
                                         if (!ie.ProtocolList.Contains(StringConstants.PROTO_MDNS_NAME))
                                         {
-                                            ie.SetProtocolList(CollectionHelper.A(ie.ProtocolList, StringConstants.PROTO_MDNS_NAME));
+                                            ie.SetProtocolList(CollectionHelper.Append(ie.ProtocolList, StringConstants.PROTO_MDNS_NAME));
                                             updated = true;
                                         }
                                         if (ie.DescriptionList == null)
@@ -346,7 +346,7 @@ namespace DeviceDiscovery
                                         {
                                             if (!ie.DescriptionList.Contains(result.DisplayName))
                                             {
-                                                ie.SetDescriptionList(CollectionHelper.A(ie.DescriptionList, result.DisplayName));
+                                                ie.SetDescriptionList(CollectionHelper.Append(ie.DescriptionList, result.DisplayName));
                                                 updated = true;
                                             }
                                         }
@@ -408,7 +408,7 @@ namespace DeviceDiscovery
                         {
                             if (!ie.ProtocolList.Contains(StringConstants.PROTO_SUBNET_SCAN_NAME))
                             {
-                                ie.SetProtocolList(CollectionHelper.A(ie.ProtocolList, StringConstants.PROTO_SUBNET_SCAN_NAME));
+                                ie.SetProtocolList(CollectionHelper.Append(ie.ProtocolList, StringConstants.PROTO_SUBNET_SCAN_NAME));
                             }
                             ie.SetPingLatency(time);
                             return true;

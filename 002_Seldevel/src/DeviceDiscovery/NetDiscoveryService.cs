@@ -207,7 +207,7 @@ namespace DeviceDiscovery
 		{
 			this.ProbeSet = new DeviceScanner(pingClientFactory, probeResultsFactory, addressResolverFactory);
 			Protocols = new DiscoveryProtocol[] { SubnetScan, Mdns, Ssdp, Arp };
-			FileWatch.CollectionHelper.A<DiscoveryProtocol>(Protocols, new Action<DiscoveryProtocol>(this.WatchProtocol));
+			FileWatch.CollectionHelper.ForEach<DiscoveryProtocol>(Protocols, new Action<DiscoveryProtocol>(this.WatchProtocol));
 		}
 
 		public static NetworkScanner Create<TPingClient, TProbeResults, TAddressResolver>()
@@ -392,22 +392,22 @@ namespace DeviceDiscovery
 
 		private void StartScans(DeviceRegistry registry, CancellationToken cancellationToken)
 		{
-			FileWatch.TaskHelper.a(ProbeSet.ScanHostnamesAsync(registry, cancellationToken), new Action<Exception>(HandleError));
+			FileWatch.TaskHelper.OnFault(ProbeSet.ScanHostnamesAsync(registry, cancellationToken), new Action<Exception>(HandleError));
 			if (SubnetScan.IsEnabled)
 			{
-				FileWatch.TaskHelper.a(ProbeSet.ScanSubnetAsync(registry, cancellationToken), new Action<Exception>(HandleError));
+				FileWatch.TaskHelper.OnFault(ProbeSet.ScanSubnetAsync(registry, cancellationToken), new Action<Exception>(HandleError));
 			}
 			if (Mdns.IsEnabled)
 			{
-				FileWatch.TaskHelper.a(ProbeSet.ScanZeroconfAsync(registry, cancellationToken), new Action<Exception>(HandleError));
+				FileWatch.TaskHelper.OnFault(ProbeSet.ScanZeroconfAsync(registry, cancellationToken), new Action<Exception>(HandleError));
 			}
 			if (Ssdp.IsEnabled)
 			{
-				FileWatch.TaskHelper.a(ProbeSet.ScanSsdpAsync(registry, cancellationToken), new Action<Exception>(HandleError));
+				FileWatch.TaskHelper.OnFault(ProbeSet.ScanSsdpAsync(registry, cancellationToken), new Action<Exception>(HandleError));
 			}
 			if (Arp.IsEnabled)
 			{
-				FileWatch.TaskHelper.a(ProbeSet.ScanArpAsync(registry, cancellationToken), new Action<Exception>(HandleError));
+				FileWatch.TaskHelper.OnFault(ProbeSet.ScanArpAsync(registry, cancellationToken), new Action<Exception>(HandleError));
 			}
 		}
 

@@ -217,13 +217,13 @@ namespace IcmpSockets
 		}
 		public static string ReadEndpointSetting()
 		{
-			return RuntimeInfo.a().Value<string>(Messages2.IZ());
+			return RuntimeInfo.Settings().Value<string>(Messages2.IZ());
 		}
 		private void RunDispatchLoop()
 		{
 			while (!this.cancellationToken.IsCancellationRequested)
 			{
-				var now = Clock2.A();
+				var now = Clock2.GetTimestamp();
 				t wait;
 				lock (this.pending)
 				{
@@ -304,7 +304,7 @@ namespace IcmpSockets
 					var delay = packet.IsTimeout
 						? packet.Timeout
 						: TimeSpan.FromMilliseconds(packet.Latency);
-					var bg = Clock2.A();
+					var bg = Clock2.GetTimestamp();
 					var dp = bg + delay.Ticks;
 					lock (this.pending)
 						this.pending.Add(dp, packet);

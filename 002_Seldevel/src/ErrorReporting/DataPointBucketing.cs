@@ -62,7 +62,7 @@ namespace ErrorReporting {
 
                         float latency;
                         if (slot == 0 || !entry.Hosts.TryGetValue (slot, out latency)) {
-                            latency = FloatComparer.KI;
+                            latency = FloatComparer.Missing;
                         }
 
                         float delta = float.NaN;
@@ -97,7 +97,7 @@ namespace ErrorReporting {
                             continue;
                         }
 
-                        latency = FloatComparer.KI;
+                        latency = FloatComparer.Missing;
                     }
 
                     if (unitNumber == current.UnitNumber) {

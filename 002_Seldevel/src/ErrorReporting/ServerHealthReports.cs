@@ -18,7 +18,7 @@ namespace ErrorReporting
         {
             try
             {
-                return await TimeoutRunner.A(() =>
+                return await TimeoutRunner.RunAsync(() =>
                 {
                     string[] integrity = server.GetDatabaseIntegrity();
                     return Messages2.JL() + string.Join(Messages2.cV(), integrity);
@@ -38,7 +38,7 @@ namespace ErrorReporting
         {
             try
             {
-                return await TimeoutRunner.A(() => licenseService.GetDebugInfo(true, true), TimeSpan.FromSeconds(2.5), cancellationToken).ConfigureAwait(false);
+                return await TimeoutRunner.RunAsync(() => licenseService.GetDebugInfo(true, true), TimeSpan.FromSeconds(2.5), cancellationToken).ConfigureAwait(false);
             }
             catch (OperationCanceledException _)
             {
@@ -58,7 +58,7 @@ namespace ErrorReporting
         {
             try
             {
-                return await TimeoutRunner.A(() =>
+                return await TimeoutRunner.RunAsync(() =>
                 {
                     int collectorCount = server.CollectorCount();
                     int runningCount = server.RunningCollectorCount();
@@ -127,7 +127,7 @@ namespace ErrorReporting
             var lines = new List<string>();
             try
             {
-                lines = await TimeoutRunner.A(() =>
+                lines = await TimeoutRunner.RunAsync(() =>
                 {
                     lines.Add(string.Format(Messages2.JR(), settings.IsSentinelClient));
                     if (settings.IsSentinelClient)
@@ -167,7 +167,7 @@ namespace ErrorReporting
             {
                 try
                 {
-                    string result = await TimeoutRunner.A(() =>
+                    string result = await TimeoutRunner.RunAsync(() =>
                     {
                         string basePath = target.BasePath;
                         string header = target.Title + Messages2.Ju();
@@ -181,7 +181,7 @@ namespace ErrorReporting
                                 if (File.Exists(path))
                                 {
                                     var info = new FileInfo(path);
-                                    sizes.Add(FileSizeFormatter.A(info.Length, 1, Messages2.F()) + fileName);
+                                    sizes.Add(FileSizeFormatter.ToFullByteWithSuffix(info.Length, 1, Messages2.F()) + fileName);
                                     found = true;
                                 }
                             }

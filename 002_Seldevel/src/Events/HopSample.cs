@@ -14,6 +14,6 @@ public class HopSample {
 		if (first == null || second == null) {
 			return false;
 		}
-		return first.Hops == second.Hops && Caching.FloatComparer.A(first.Milliseconds, second.Milliseconds, tolerance);
+		return first.Hops == second.Hops && Caching.FloatComparer.AreEqual(first.Milliseconds, second.Milliseconds, tolerance);
 	}
 }

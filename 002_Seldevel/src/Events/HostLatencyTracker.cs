@@ -459,11 +459,11 @@ namespace Events
             {
                 return this.GetHost2().PreferredName;
             }
-            if (this.GetHost2() == null || FileWatch.AddressComparer.A(this.GetHost2().IPAddress))
+            if (this.GetHost2() == null || FileWatch.AddressComparer.IsEmpty(this.GetHost2().IPAddress))
             {
                 return Messages2.Bh();
             }
-            return FileWatch.AddressComparer.C(this.GetHost2().IPAddress);
+            return FileWatch.AddressComparer.ToText(this.GetHost2().IPAddress);
         }
 
         public int GetPosition()
@@ -559,14 +559,14 @@ namespace Events
         {
             if (this.GetState().StartTime == DateTime.MinValue || this.GetState().StartTime == DateTime.MaxValue || this.GetState().EndTime == DateTime.MinValue || this.GetState().EndTime == DateTime.MaxValue)
             {
-                return TimeSpanParser.ToDisplayString(GetWindow());
+                return TimeSpanParser.TimeSpanToDisplay(GetWindow());
             }
             var start = this.GetState().StartTime.ToLocalTime();
             var end = this.GetState().EndTime.ToLocalTime();
             bool shortRange = end - start < TimeSpan.FromHours(1);
             var startLabel = aP.A(start, global::Utils.Clock.Now - start > TimeSpan.FromDays(1), shortRange);
             var endLabel = aP.A(end, global::Utils.Clock.Now - end > TimeSpan.FromDays(1), shortRange);
-            return TimeSpanParser.ToDisplayString(GetWindow()) + Messages2.BI() + startLabel + Messages2.ah() + endLabel + Messages2.Bi();
+            return TimeSpanParser.TimeSpanToDisplay(GetWindow()) + Messages2.BI() + startLabel + Messages2.ah() + endLabel + Messages2.Bi();
         }
 
         public DateTime ClampTimestamp(DateTime assumedDateTime)
@@ -894,7 +894,7 @@ namespace Events
 
         private void WorkerLoop()
         {
-            FileWatch.Logger.A(Messages2.Bj());
+            FileWatch.Logger.Log(Messages2.Bj());
             try
             {
                 while (true)
@@ -1127,7 +1127,7 @@ namespace Events
                             if (index == 0)
                             {
                                 sliceDisplayPoint.IsPaused = true;
-                                maxNext.AverageLatency = FloatComparer.KI;
+                                maxNext.AverageLatency = FloatComparer.Missing;
                                 sliceDisplayPoint.TotalCount = i;
                                 sliceDisplayPoint.IsActive = true;
                                 continue;
@@ -1148,8 +1148,8 @@ namespace Events
                                 sliceDisplayPoint.Flags = maxNext.RouteLength;
                                 sliceDisplayPoint.MinLatency = maxNext.FirstLatency;
                                 sliceDisplayPoint.Threshold = maxNext.Jitter;
-                                sliceDisplayPoint.SucceededCount2 = FloatComparer.A(maxNext.FirstLatency) ? 0 : 1;
-                                sliceDisplayPoint.FailedCount = FloatComparer.A(maxNext.FirstLatency) ? 1 : 0;
+                                sliceDisplayPoint.SucceededCount2 = FloatComparer.IsLoss(maxNext.FirstLatency) ? 0 : 1;
+                                sliceDisplayPoint.FailedCount = FloatComparer.IsLoss(maxNext.FirstLatency) ? 1 : 0;
                                 sliceDisplayPoint.IsPaused = maxNext.FirstIsNotParticipating;
                             }
                             prev = -1;

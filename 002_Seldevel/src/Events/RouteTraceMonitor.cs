@@ -434,7 +434,7 @@ namespace Events
                     float.IsNaN(hop.AverageLatency) ? Messages2.aj() : hop.AverageLatency.ToString(Messages2.HK()),
                     float.IsNaN(hop.PeakLatency) ? Messages2.aj() : hop.PeakLatency.ToString(Messages2.HK()),
                     float.IsNaN(hop.MaxLatency) ? Messages2.aj() : hop.MaxLatency.ToString(Messages2.HK()),
-                    string.Format(Messages2.Hk(), hop.Host.PreferredName, FileWatch.AddressComparer.C(hop.Host.IPAddress)),
+                    string.Format(Messages2.Hk(), hop.Host.PreferredName, FileWatch.AddressComparer.ToText(hop.Host.IPAddress)),
                 });
                 rows.Add(row);
             }
@@ -844,7 +844,7 @@ namespace Events
         /// </summary>
         private void SessionLedgerMonitor(CancellationTokenSource cts)
         {
-			FileWatch.Logger.A(Messages2.Bv());
+			FileWatch.Logger.Log(Messages2.Bv());
 
 			ManualResetEvent pollInterval = new ManualResetEvent(false);
 

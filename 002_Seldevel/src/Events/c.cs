@@ -391,8 +391,8 @@ namespace Events
 			set
 			{
 				this.address = value;
-				this.AddressNumeric = AddressComparer.B(this.address);
-				this.HostName = AddressComparer.C(this.address);
+				this.AddressNumeric = AddressComparer.ToNumber(this.address);
+				this.HostName = AddressComparer.ToText(this.address);
 			}
 		}
 
@@ -524,7 +524,7 @@ namespace Events
 
 		private int CompareFloats(float first, float second)
 		{
-			bool equal = FloatComparer.A(first, second, RouteTraceMonitor.Epsilon);
+			bool equal = FloatComparer.AreEqual(first, second, RouteTraceMonitor.Epsilon);
 			int result;
 			if (equal)
 			{
@@ -594,7 +594,7 @@ namespace Events
 
 		public bool SetLatency(float latency)
 		{
-			bool result = !FloatComparer.A(latency, this.Score, RouteTraceMonitor.Epsilon);
+			bool result = !FloatComparer.AreEqual(latency, this.Score, RouteTraceMonitor.Epsilon);
 			this.Score = latency;
 			return result;
 		}

@@ -38,7 +38,7 @@ namespace IcmpSockets
 				}
 			}
 			singleton = new LicenseRecord (this);
-			singleton.B (AppEnvironment.A ().C ());
+			singleton.B (AppEnvironment.Current ().GetMachineId ());
 			LicenseChanged += OnService;
 		}
 		public bool IsRetrying {
@@ -96,7 +96,7 @@ namespace IcmpSockets
 			return new RemoteLicense (singleton);
 		}
 		public Task<ILicense> HandlePowerUpUrl(Uri url){
-			NameValueCollection collection = QueryParser.A (url.Query);
+			NameValueCollection collection = QueryParser.Parse (url.Query);
 			string key = collection [aka.Messages2.FC ()];
 			string ec = collection [aka.Messages2.Jg ()];
 			if (url.Host != aka.Messages2.fr () || key == null || ec == null) {
@@ -224,7 +224,7 @@ namespace IcmpSockets
 		async Task<ILicense> ValidateKeyCoreAsync(string key, string ec, string ex, string loc = null)
 		{
 			LicenseRecord license = new LicenseRecord (this);
-			license.B (AppEnvironment.A ().C ());
+			license.B (AppEnvironment.Current ().GetMachineId ());
 			try {
 				DeviceDiscovery.LicenseRecord record = await SendLicenseRequestAsync (key, ec, ex, false, loc).ConfigureAwait (false);
 				if (record != null) {
@@ -282,15 +282,15 @@ namespace IcmpSockets
 			Dictionary<string, string> data = new Dictionary<string, string> ();
 			data [aka.Messages2.dT ()] = ec;
 			data [aka.Messages2.mZ ()] = key;
-			data [aka.Messages2.mz ()] = AppEnvironment.A ().C ();
-			data [aka.Messages2.KH ()] = AppEnvironment.a ().c ();
-			data [aka.Messages2.NA ()] = aka.Messages2.Na () + AppEnvironment.a ().A ();
+			data [aka.Messages2.mz ()] = AppEnvironment.Current ().GetMachineId ();
+			data [aka.Messages2.KH ()] = AppEnvironment.Current ().GetVersion ();
+			data [aka.Messages2.NA ()] = aka.Messages2.Na () + AppEnvironment.Current ().GetBuild ();
 			data [aka.Messages2.Dz ()] = ex;
 			if (!String.IsNullOrEmpty (flag)) {
 				data [flag] = aka.Messages2.DY ();
 			}
 			if (!anonymous) {
-				data [aka.Messages2.NB ()] = AppEnvironment.A ().c () + aka.Messages2.JV () + AppEnvironment.A ().D ();
+				data [aka.Messages2.NB ()] = AppEnvironment.Current ().GetMachineName () + aka.Messages2.JV () + AppEnvironment.Current ().GetUserName ();
 			}
 			string result = string.Empty;
 			try {

@@ -190,13 +190,13 @@ namespace IcmpSockets {
         }
 
         private void WatchTimeouts() {
-            Logger.A(Messages2.IL());
+            Logger.Log(Messages2.IL());
 
             var b = new ManualResetEventSlim();
 
             while (!_token.IsCancellationRequested) {
                 var remove = new List<ushort>();
-                var now = Clock2.A();
+                var now = Clock2.GetTimestamp();
                 long next = long.MaxValue;
 
                 foreach (var p in _pending) {
@@ -279,7 +279,7 @@ namespace IcmpSockets {
 
         private void ProcessReceived(byte[] data, int len, IPAddress address) {
             try {
-                var ts = Clock2.A();
+                var ts = Clock2.GetTimestamp();
                 short headerlen = 0;
                 if (address.AddressFamily == AddressFamily.InterNetwork) {
                     // The first byte contains the version and ihl etc
@@ -478,7 +478,7 @@ namespace IcmpSockets {
 
                 _timeoutSignal.Set(); // Notify the timeout thread that it needs to watch this packet
 
-                if (Platform.B()
+                if (Platform.IsUnix()
                  && packetRequest.IsTargetProbe) {
                     // Need to send a preliminary probe to set the route
                     socket.Ttl = 1;
@@ -517,7 +517,7 @@ namespace IcmpSockets {
                     Code = 0,
                     Identifier = _processId,
                     Sequence = icmpseq,
-                    Payload = PayloadBuilder.A(packetRequest.PacketSize - 48,
+                    Payload = PayloadBuilder.Build(packetRequest.PacketSize - 48,
                                                packetRequest.Cargo)
                 };
 

@@ -50,7 +50,7 @@ namespace AppShell
 			global::c.UserProfile.a(new AppInfo());
 			global::A.HtmlDocument.BF = global::c.UserProfile.A().A().ToString();
 			global::A.HtmlDocument.Bf = new Func<bool>(AppearanceMonitor.IsDarkMode);
-			global::A.U.a(new TrustAllHttpClientFactory());
+			FileWatch.HttpClientFactory.SetPlatformFactory(new TrustAllHttpClientFactory());
 			try
 			{
 				global::c.DebugLogging.A(AppDataDirectory, SystemInfoReport.GetHardwareUuid());

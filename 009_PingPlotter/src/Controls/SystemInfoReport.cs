@@ -131,7 +131,7 @@ namespace Controls
         public static string GetInstallDirectory() => Path.GetDirectoryName(AppHost.AppDataDirectory());
         public static string GetLocale() => NSLocale.CurrentLocale.LanguageCode + StringTable.ListSeparator() + NSLocale.CurrentLocale.CountryCode;
         public static string GetScreenSizes() => string.Join(StringTable.ListSeparator(), NSScreen.Screens.Select(v => v.Frame.Width.ToString() + StringTable.GetString567() + v.Frame.Height.ToString()));
-        public static string GetFixedDrives() => string.Join(StringTable.ItemSeparator(), DriveInfo.GetDrives().Where(v => v.DriveType == DriveType.Fixed).Select(v => string.Format(StringTable.GetString568(), v.Name, ByteSizeFormatter.ToFullByteWithSuffix(v.TotalSize, 2, StringTable.ValueSeparator()), ByteSizeFormatter.ToFullByteWithSuffix(v.TotalFreeSpace, 2, StringTable.ValueSeparator()))));
+        public static string GetFixedDrives() => string.Join(StringTable.ItemSeparator(), DriveInfo.GetDrives().Where(v => v.DriveType == DriveType.Fixed).Select(v => string.Format(StringTable.GetString568(), v.Name, FileWatch.FileSizeFormatter.ToFullByteWithSuffix(v.TotalSize, 2, StringTable.ValueSeparator()), FileWatch.FileSizeFormatter.ToFullByteWithSuffix(v.TotalFreeSpace, 2, StringTable.ValueSeparator()))));
         public static TimeSpan GetProcessUptime() => DateTime.Now - Process.GetCurrentProcess().StartTime;
         public static string GetComputerName()
         {
@@ -277,12 +277,12 @@ namespace Controls
 
         public static string GetManagedMemory()
         {
-            return ByteSizeFormatter.ToFullByteWithSuffix(GC.GetTotalMemory(false), 2, StringTable.ValueSeparator());
+            return FileWatch.FileSizeFormatter.ToFullByteWithSuffix(GC.GetTotalMemory(false), 2, StringTable.ValueSeparator());
         }
 
         public static string GetPrivateMemory()
         {
-            return ByteSizeFormatter.ToFullByteWithSuffix(Process.GetCurrentProcess().PrivateMemorySize64, 2, StringTable.ValueSeparator());
+            return FileWatch.FileSizeFormatter.ToFullByteWithSuffix(Process.GetCurrentProcess().PrivateMemorySize64, 2, StringTable.ValueSeparator());
         }
 
         public static long GetPhysicalMemoryBytes()
@@ -300,15 +300,15 @@ namespace Controls
 
         public static string GetPhysicalMemory()
         {
-            return ByteSizeFormatter.ToFullByteWithSuffix(GetPhysicalMemoryBytes(), 2, StringTable.ValueSeparator());
+            return FileWatch.FileSizeFormatter.ToFullByteWithSuffix(GetPhysicalMemoryBytes(), 2, StringTable.ValueSeparator());
         }
         public static string GetFreeMemory()
         {
-            return ByteSizeFormatter.ToFullByteWithSuffix(GetFreeMemoryBytes(), 2, StringTable.ValueSeparator());
+            return FileWatch.FileSizeFormatter.ToFullByteWithSuffix(GetFreeMemoryBytes(), 2, StringTable.ValueSeparator());
         }
         public static string GetTotalMemory()
         {
-            return ByteSizeFormatter.ToFullByteWithSuffix(GetTotalMemoryBytes(), 2, StringTable.ValueSeparator());
+            return FileWatch.FileSizeFormatter.ToFullByteWithSuffix(GetTotalMemoryBytes(), 2, StringTable.ValueSeparator());
         }
         public static string GetMemoryUsedPercent()
         {

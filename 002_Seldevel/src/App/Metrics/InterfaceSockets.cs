@@ -21,8 +21,8 @@ namespace App.Metrics
         public InterfaceSockets(NetworkInterface iface)
         {
             _iface = iface;
-            _ipv4Addr = PayloadBuilder.A(_iface, AddressFamily.InterNetwork);
-            _ipv6Addr = PayloadBuilder.A(_iface, AddressFamily.InterNetworkV6);
+            _ipv4Addr = PayloadBuilder.InterfaceAddress(_iface, AddressFamily.InterNetwork);
+            _ipv6Addr = PayloadBuilder.InterfaceAddress(_iface, AddressFamily.InterNetworkV6);
         }
 
         public bool MatchesInterfaceId(string id)

@@ -140,9 +140,9 @@ namespace App.Metrics
             };
 
             if (!entry.TryGetScore(host, out float value))
-                value = Caching.FloatComparer.KI;
-            else if (Caching.FloatComparer.C(value) && !Caching.FloatComparer.A(value))
-                value = Caching.FloatComparer.KI;
+                value = Caching.FloatComparer.Missing;
+            else if (Caching.FloatComparer.IsMissing(value) && !Caching.FloatComparer.IsLoss(value))
+                value = Caching.FloatComparer.Missing;
 
             sample.Value = value;
 
@@ -173,11 +173,11 @@ namespace App.Metrics
 
             sample.Duration = duration;
 
-            if (index > 0 && !Caching.FloatComparer.C(sample.Value))
+            if (index > 0 && !Caching.FloatComparer.IsMissing(sample.Value))
             {
                 Caching.TimedEntry previous = entries.c()[index - 1];
 
-                if (previous.TryGetScore(host, out float previousValue) && !Caching.FloatComparer.C(previousValue))
+                if (previous.TryGetScore(host, out float previousValue) && !Caching.FloatComparer.IsMissing(previousValue))
                 {
                     sample.HasPrevious = true;
                     sample.Deviation = System.Math.Abs(sample.Value - previousValue);
@@ -188,13 +188,13 @@ namespace App.Metrics
 
         private void AddToTotals(QualitySample sample)
         {
-            if (Caching.FloatComparer.A(sample.Value))
+            if (Caching.FloatComparer.IsLoss(sample.Value))
             {
                 invalidCount++;
                 return;
             }
 
-            if (float.IsNaN(sample.Value) || Caching.FloatComparer.C(sample.Value))
+            if (float.IsNaN(sample.Value) || Caching.FloatComparer.IsMissing(sample.Value))
                 return;
 
             valueSum += sample.Value;
@@ -209,7 +209,7 @@ namespace App.Metrics
 
         private void RemoveFromTotals(QualitySample sample)
         {
-            if (Caching.FloatComparer.A(sample.Value))
+            if (Caching.FloatComparer.IsLoss(sample.Value))
             {
                 if (invalidCount == 0)
                     throw new InvalidDataException(aka.Messages2.ce() + SourceName);
@@ -218,7 +218,7 @@ namespace App.Metrics
                 return;
             }
 
-            if (float.IsNaN(sample.Value) || Caching.FloatComparer.C(sample.Value))
+            if (float.IsNaN(sample.Value) || Caching.FloatComparer.IsMissing(sample.Value))
                 return;
 
             if (validCount == 0)

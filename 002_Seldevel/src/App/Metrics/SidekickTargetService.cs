@@ -247,7 +247,7 @@ namespace App.Metrics
 				defSummary = _server.CreateNewSummary( aka.Messages2.HS() );
 			}
 			var pingRs = TargetResolver.A( target, false );
-			if ( AddressComparer.A( pingRs.E() ) )
+			if ( AddressComparer.IsEmpty( pingRs.E() ) )
 			{
 				var ip = await AddressResolver.ResolveAsync( _dnsResolver, pingRs );
 				pingRs.A( ip );

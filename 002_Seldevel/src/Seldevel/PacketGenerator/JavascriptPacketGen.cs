@@ -101,7 +101,7 @@ namespace Seldevel.PacketGenerator
         {
             if (PlatformHttpClientFactory != null) return PlatformHttpClientFactory();
 
-            return HttpClientFactory.A(GetType().Name);
+            return HttpClientFactory.CreateHttpClient(GetType().Name);
         }
 
         public async void JsAwait(Task task, Func<JsValue, JsValue[], JsValue> callback)

@@ -22,7 +22,7 @@ namespace AlertLog.Views
 		/// <returns>A Json string filled with version check results.</returns>
 		public static async Task<string> FetchVersionInfoAsync(bool sendDiagnostics = false)
 		{
-			using (HttpClient client = global::A.U.A(StringTable.CachedString916()))
+			using (HttpClient client = FileWatch.HttpClientFactory.CreateHttpClient(StringTable.CachedString916()))
 			{
 				if (DebugLogging.a()?.Value<string>(StringTable.CachedString917()) != null)
 				{

@@ -111,7 +111,7 @@ namespace AlertLog.Views
         }
     }
 
-    public class TrustAllHttpClientFactory : A.IHttpClientFactory
+    public class TrustAllHttpClientFactory : FileWatch.IHttpClientFactory
     {
         public System.Net.Http.HttpClient CreateHttpClient(string name)
         {

@@ -38,7 +38,7 @@ namespace PingPlotter.Mac
             Foundation.NSTimer.CreateScheduledTimer(TimeSpan.FromMilliseconds(50), t => {
                 if (Window.FirstResponder is NSTextView ft && ViewExtensions.IsWithinAncestors(ft, this, 5) && Enabled)
                 {
-                    if (_timestampBecameFirstResponder != 0 && (TimeSpan.FromTicks(c.Clock.A() - _timestampBecameFirstResponder).TotalMilliseconds < 250))
+                    if (_timestampBecameFirstResponder != 0 && (TimeSpan.FromTicks(IcmpSockets.Clock2.GetTimestamp() - _timestampBecameFirstResponder).TotalMilliseconds < 250))
                         PopupRequest();
                 }
             });
@@ -72,7 +72,7 @@ namespace PingPlotter.Mac
 
         public override bool BecomeFirstResponder()
         {
-            _timestampBecameFirstResponder = c.Clock.A();
+            _timestampBecameFirstResponder = IcmpSockets.Clock2.GetTimestamp();
 
             return base.BecomeFirstResponder();
         }

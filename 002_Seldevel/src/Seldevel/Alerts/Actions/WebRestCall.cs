@@ -268,7 +268,7 @@ namespace Seldevel.Alerts.Actions
             if (restRequestItem.Data != null)
                 request.Content = restRequestItem.Data;
 
-            using (var client = HttpClientFactory.A(_t1517))
+            using (var client = HttpClientFactory.CreateHttpClient(_t1517))
             {
                 LastRequestDateTime = Clock.Now;
 

@@ -1,0 +1,9 @@
+namespace Utils
+{
+    /// <summary>
+    /// Imported by CloudConnectHost (<c>using static</c>); none of its callers needs a member yet.
+    /// </summary>
+    public static class TimerExtensions
+    {
+    }
+}
