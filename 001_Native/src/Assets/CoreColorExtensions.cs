@@ -5,9 +5,9 @@ namespace Assets
 {
     public static class CoreColorExtensions
     {
-        public static CGColor ToCGColor(this c.ColorValue color)
+        public static CGColor ToCGColor(this Caching.Color2 color)
         {
-            return new CGColor((nfloat) color.f(), (nfloat) color.G(), (nfloat) color.g(), (nfloat) color.H());
+            return new CGColor((nfloat) color.RedFraction(), (nfloat) color.GreenFraction(), (nfloat) color.BlueFraction(), (nfloat) color.AlphaFraction());
         }
     }
 }
