@@ -22,7 +22,7 @@ namespace Annotations
 
     public delegate void CloudConnectMessageHandler(ICloudConnectMessageArgs args);
 
-    public delegate void TraceDataHandler(IRemotingFlag data);
+    public delegate void TraceDataHandler(ICloudConnectDeactivatedArgs data);
 
     public delegate void SidekickCommandHandler(ISidekickCommandCompletedArgs args);
 
@@ -56,9 +56,9 @@ namespace Annotations
 
     public delegate void CloudConnectConfigUpdateHandler(ICloudConnectConfigChangedArgs args);
 
-    public delegate void DataInfoHandler(IAgentIdentity identity);
+    public delegate void DataInfoHandler(IVersionUpdateArgs identity);
 
-    public delegate void DataDetailHandler(IHostRecord record);
+    public delegate void DataDetailHandler(ISendSupportTicketArgs record);
 
     public delegate void CloudConnectAccountHandler(ICloudConnectAccountUpdatedDelegateArgs args);
 

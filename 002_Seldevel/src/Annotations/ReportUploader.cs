@@ -44,13 +44,13 @@ namespace Annotations {
       // Start with the old values
       Int32 hosts =
           val
-          .StatDefs.g()
-          .A(val, 0);
+          .StatDefs.Sent
+          .GetValue(val, 0);
 
       Int64 basesamples =
           stat
-          .StatDefs.g()
-          .A(stat, 0);
+          .StatDefs.Sent
+          .GetValue(stat, 0);
 
       if (basesamples > 10000) {
         // We want at least 10000 samples, so repeat the loop,
@@ -84,7 +84,7 @@ namespace Annotations {
 
           hosts = stat2
               .GetValue<int>(
-              stat2.StatDefs.g(), 0);
+              stat2.StatDefs.Sent, 0);
 
           // We might have to stop due to lack of data
           if (end == session.Timer.C() && start == session.Timer.c()) {

@@ -61,10 +61,10 @@ namespace Annotations
         {
             return new CommentMessageData
             {
-                CommentID = comment.GetCommentId(),
-                CommentValue = comment.GetText(),
-                DateTime = comment.GetDateTime().ToUnixTime(),
-                ObjectID = comment.GetObjectId()
+                CommentID = comment.CommentID,
+                CommentValue = comment.Text,
+                DateTime = comment.Date.ToUnixTime(),
+                ObjectID = comment.ObjectID
             };
         }
     }

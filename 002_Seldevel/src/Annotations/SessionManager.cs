@@ -107,10 +107,10 @@ namespace Annotations {
 		public Seldevel.Persistence.ISessionSnapshot GetSnapshot(string sessionId) {
 			return null;
 		}
-		public Seldevel.Persistence.ISessionSyncState[] GetSyncStates(string sessionId) {
-			return new Seldevel.Persistence.ISessionSyncState[0];
+		public MagHubShared.SessionSyncState.ISessionSyncState[] GetSyncStates(string sessionId) {
+			return new MagHubShared.SessionSyncState.ISessionSyncState[0];
 		}
-		public void ApplySyncState(Seldevel.Persistence.ISessionSyncState state) {}
+		public void ApplySyncState(MagHubShared.SessionSyncState.ISessionSyncState state) {}
 		public Seldevel.Persistence.ISessionSnapshot[] GetSnapshotsFor(string sessionId) {
 			return new Seldevel.Persistence.ISessionSnapshot[0];
 		}

@@ -875,7 +875,7 @@ namespace Events
                     currentDataCriteria = series.FindDetailRange(startTime - window, startTime, GetBucketTicks());
                 }
             }
-            if (requestedDataCriteria.b() || requestedDataCriteria.A() >= requestedDataCriteria.a() || !currentState.HasChanged(newCurrentPropertyValues) || currentDataCriteria != null)
+            if (requestedDataCriteria.IsEmpty() || requestedDataCriteria.GetStartTicks() >= requestedDataCriteria.GetEndTicks() || !currentState.HasChanged(newCurrentPropertyValues) || currentDataCriteria != null)
             {
                 if (currentDataCriteria != null)
                 {
@@ -925,8 +925,8 @@ namespace Events
         {
             BusyChanged?.Invoke(true);
 
-            var requestedKey = new DateTime(dataCriteria.A(), DateTimeKind.Utc);
-            var maxKey = new DateTime(dataCriteria.a(), DateTimeKind.Utc);
+            var requestedKey = new DateTime(dataCriteria.GetStartTicks(), DateTimeKind.Utc);
+            var maxKey = new DateTime(dataCriteria.GetEndTicks(), DateTimeKind.Utc);
             var msBorder = current.GetWindow().Ticks * 5;
             long firstExpectedPoint = current.GetWindowStartTicks() - msBorder;
             long lastExpectedPoint = current.GetWindowEndTicks() + msBorder;

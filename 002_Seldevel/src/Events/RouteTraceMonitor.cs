@@ -801,7 +801,7 @@ namespace Events
 
             if (hostReset)
             {
-                IRouteHostStats hostSampleInfo = collector.GetTraceStats(traceBeganTime, timeTraceEnded, HostSource.BsZ.j());
+                IRouteHostStats hostSampleInfo = collector.GetTraceStats(traceBeganTime, timeTraceEnded, HostSource.BsZ.GetDefinitionNames());
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return;
@@ -820,7 +820,7 @@ namespace Events
             else if (incrementalUpdateList.Count > 0)
             {
                 IRouteHostStats hostSampleInfo = collector.GetTraceStatsByHostIDs(incrementalUpdateList.ToArray(),
-                    traceBeganTime, timeTraceEnded, HostSource.BsZ.j());
+                    traceBeganTime, timeTraceEnded, HostSource.BsZ.GetDefinitionNames());
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return;

@@ -107,53 +107,53 @@ namespace Events
 			bool noData = this.FirstTick == -9223372036854775808L;
 			if (noData)
 			{
-				result.A(startTicks - margin);
-				result.a(endTicks + margin);
+				result.SetStartTicks(startTicks - margin);
+				result.SetEndTicks(endTicks + margin);
 			}
 			else
 			{
 				bool settingsChanged = period != this.Period || level != this.Level || aggregated != this.Aggregated;
 				if (settingsChanged)
 				{
-					result.A(startTicks - margin);
-					result.a(endTicks + margin);
+					result.SetStartTicks(startTicks - margin);
+					result.SetEndTicks(endTicks + margin);
 				}
 				else
 				{
 					bool bothSidesMissing = viewStart.Ticks < this.FirstTick && this.FirstTick > minTime.Ticks && viewEnd.Ticks > this.LastTick && this.LastTick < maxTime.Ticks;
 					if (bothSidesMissing)
 					{
-						result.A(startTicks - margin);
-						result.a(endTicks + margin);
+						result.SetStartTicks(startTicks - margin);
+						result.SetEndTicks(endTicks + margin);
 					}
 					else
 					{
 						bool startMissing = viewStart.Ticks - periodTicks < this.FirstTick && this.FirstTick > minTime.Ticks;
 						if (startMissing)
 						{
-							result.A(startTicks - margin);
-							result.a(this.FirstTick);
+							result.SetStartTicks(startTicks - margin);
+							result.SetEndTicks(this.FirstTick);
 						}
 						else
 						{
 							bool endMissing = viewEnd.Ticks > this.LastTick && this.LastTick < maxTime.Ticks;
 							if (endMissing)
 							{
-								result.A(this.LastTick + periodTicks);
-								result.a(endTicks + margin);
+								result.SetStartTicks(this.LastTick + periodTicks);
+								result.SetEndTicks(endTicks + margin);
 							}
 							else
 							{
-								return TimeRange.B();
+								return TimeRange.Empty();
 							}
 						}
 					}
 				}
 			}
-			bool emptyRange = result.a() == result.A();
+			bool emptyRange = result.GetEndTicks() == result.GetStartTicks();
 			if (emptyRange)
 			{
-				result = TimeRange.B();
+				result = TimeRange.Empty();
 			}
 			return result;
 		}
@@ -200,8 +200,8 @@ namespace Events
 						if (moreDetailAvailable2)
 						{
 							TimeRange value = new TimeRange();
-							value.A(dataPointBucket.Period);
-							value.a(dataPointBucket2.Period);
+							value.SetStartTicks(dataPointBucket.Period);
+							value.SetEndTicks(dataPointBucket2.Period);
 							timeRange = value;
 							break;
 						}
@@ -232,14 +232,14 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.c().A(this.RouteStat, this.label) ?? this.label;
+				return this.RouteStat?.StatDefs.Label.GetValue(this.RouteStat, this.label) ?? this.label;
 			}
 			set
 			{
 				this.label = value;
 				if (this.RouteStat != null)
 				{
-					this.RouteStat.StatDefs.c().A(this.RouteStat, null, value);
+					this.RouteStat.StatDefs.Label.SetValue(this.RouteStat, value);
 				}
 			}
 		}
@@ -248,14 +248,14 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.D().A(this.RouteStat, this.description) ?? this.description;
+				return this.RouteStat?.StatDefs.Description.GetValue(this.RouteStat, this.description) ?? this.description;
 			}
 			set
 			{
 				this.description = value;
 				if (this.RouteStat != null)
 				{
-					this.RouteStat.StatDefs.D().A(this.RouteStat, null, value);
+					this.RouteStat.StatDefs.Description.SetValue(this.RouteStat, value);
 				}
 			}
 		}
@@ -264,14 +264,14 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.d().A(this.RouteStat, CollectorStatus.Uninitialized) ?? this.collectorState;
+				return this.RouteStat?.StatDefs.CollectorState.GetValue(this.RouteStat, CollectorStatus.Uninitialized) ?? this.collectorState;
 			}
 			set
 			{
 				this.collectorState = value;
 				if (this.RouteStat != null)
 				{
-					this.RouteStat.StatDefs.d().A(this.RouteStat, CollectorStatus.Uninitialized, value);
+					this.RouteStat.StatDefs.CollectorState.SetValue(this.RouteStat, value);
 				}
 			}
 		}
@@ -280,14 +280,14 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.C().A(this.RouteStat, this.pinned) ?? this.pinned;
+				return this.RouteStat?.StatDefs.Pinned.GetValue(this.RouteStat, this.pinned) ?? this.pinned;
 			}
 			set
 			{
 				this.pinned = value;
 				if (this.RouteStat != null)
 				{
-					this.RouteStat.StatDefs.C().A(this.RouteStat, false, value);
+					this.RouteStat.StatDefs.Pinned.SetValue(this.RouteStat, value);
 				}
 			}
 		}
@@ -296,14 +296,14 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.b().A(this.RouteStat, this.locked) ?? this.locked;
+				return this.RouteStat?.StatDefs.Locked.GetValue(this.RouteStat, this.locked) ?? this.locked;
 			}
 			set
 			{
 				this.locked = value;
 				if (this.RouteStat != null)
 				{
-					this.RouteStat.StatDefs.b().A(this.RouteStat, false, value);
+					this.RouteStat.StatDefs.Locked.SetValue(this.RouteStat, value);
 				}
 			}
 		}
@@ -312,7 +312,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.E().A(this.RouteStat, 0f) ?? float.NaN;
+				return this.RouteStat?.StatDefs.MinLatency.GetValue(this.RouteStat, 0f) ?? float.NaN;
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.F().A(this.RouteStat, 0f) ?? float.NaN;
+				return this.RouteStat?.StatDefs.MaxLatency.GetValue(this.RouteStat, 0f) ?? float.NaN;
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.f().A(this.RouteStat, 0f) ?? float.NaN;
+				return this.RouteStat?.StatDefs.AverageLatency.GetValue(this.RouteStat, 0f) ?? float.NaN;
 			}
 		}
 
@@ -336,7 +336,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.G().A(this.RouteStat, 0f) ?? float.NaN;
+				return this.RouteStat?.StatDefs.PeakLatency.GetValue(this.RouteStat, 0f) ?? float.NaN;
 			}
 		}
 
@@ -344,7 +344,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.e().A(this.RouteStat, 0f) ?? float.NaN;
+				return this.RouteStat?.StatDefs.Jitter.GetValue(this.RouteStat, 0f) ?? float.NaN;
 			}
 		}
 
@@ -352,7 +352,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.g().A(this.RouteStat, 0) ?? 0;
+				return this.RouteStat?.StatDefs.Sent.GetValue(this.RouteStat, 0) ?? 0;
 			}
 		}
 
@@ -360,7 +360,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.H().A(this.RouteStat, 0) ?? 0;
+				return this.RouteStat?.StatDefs.Lost.GetValue(this.RouteStat, 0) ?? 0;
 			}
 		}
 
@@ -376,7 +376,7 @@ namespace Events
 		{
 			get
 			{
-				return this.RouteStat?.StatDefs.h().A(this.RouteStat, 0) ?? 0;
+				return this.RouteStat?.StatDefs.Retries.GetValue(this.RouteStat, 0) ?? 0;
 			}
 		}
 
@@ -549,23 +549,23 @@ namespace Events
 		{
 			bool changed = true;
 			if (this.RouteStat != null && this.Reachable
-				&& this.RouteStat.StatDefs.g().A(this.RouteStat, 0) - stat.StatDefs.g().A(stat, 0) == 0
-				&& this.CompareFloats(this.RouteStat.StatDefs.e().A(this.RouteStat, 0f), stat.StatDefs.e().A(stat, 0f)) == 0
-				&& this.CompareFloats(this.RouteStat.StatDefs.E().A(this.RouteStat, 0f), stat.StatDefs.E().A(stat, 0f)) == 0
-				&& this.CompareFloats(this.RouteStat.StatDefs.F().A(this.RouteStat, 0f), stat.StatDefs.F().A(stat, 0f)) == 0
-				&& this.CompareFloats(this.RouteStat.StatDefs.f().A(this.RouteStat, 0f), stat.StatDefs.f().A(stat, 0f)) == 0
-				&& this.CompareFloats(this.RouteStat.StatDefs.G().A(this.RouteStat, 0f), stat.StatDefs.G().A(stat, 0f)) == 0
-				&& string.Compare(this.RouteStat.StatDefs.c().A(this.RouteStat, null), stat.StatDefs.c().A(stat, null), StringComparison.InvariantCulture) == 0
-				&& this.RouteStat.StatDefs.d().A(this.RouteStat, CollectorStatus.Uninitialized).CompareTo(stat.StatDefs.d().A(stat, CollectorStatus.Uninitialized)) == 0)
+				&& this.RouteStat.StatDefs.Sent.GetValue(this.RouteStat, 0) - stat.StatDefs.Sent.GetValue(stat, 0) == 0
+				&& this.CompareFloats(this.RouteStat.StatDefs.Jitter.GetValue(this.RouteStat, 0f), stat.StatDefs.Jitter.GetValue(stat, 0f)) == 0
+				&& this.CompareFloats(this.RouteStat.StatDefs.MinLatency.GetValue(this.RouteStat, 0f), stat.StatDefs.MinLatency.GetValue(stat, 0f)) == 0
+				&& this.CompareFloats(this.RouteStat.StatDefs.MaxLatency.GetValue(this.RouteStat, 0f), stat.StatDefs.MaxLatency.GetValue(stat, 0f)) == 0
+				&& this.CompareFloats(this.RouteStat.StatDefs.AverageLatency.GetValue(this.RouteStat, 0f), stat.StatDefs.AverageLatency.GetValue(stat, 0f)) == 0
+				&& this.CompareFloats(this.RouteStat.StatDefs.PeakLatency.GetValue(this.RouteStat, 0f), stat.StatDefs.PeakLatency.GetValue(stat, 0f)) == 0
+				&& string.Compare(this.RouteStat.StatDefs.Label.GetValue(this.RouteStat, null), stat.StatDefs.Label.GetValue(stat, null), StringComparison.InvariantCulture) == 0
+				&& this.RouteStat.StatDefs.CollectorState.GetValue(this.RouteStat, CollectorStatus.Uninitialized).CompareTo(stat.StatDefs.CollectorState.GetValue(stat, CollectorStatus.Uninitialized)) == 0)
 			{
-				ColumnToken<int> retriesToken = this.RouteStat.StatDefs.h();
+				ColumnToken<int> retriesToken = this.RouteStat.StatDefs.Retries;
 				if (retriesToken != null)
 				{
-					int retries = retriesToken.A(this.RouteStat, 0);
-					changed = retries.CompareTo((object)stat.StatDefs.h()?.A(stat, 0)) != 0;
+					int retries = retriesToken.GetValue(this.RouteStat, 0);
+					changed = retries.CompareTo((object)stat.StatDefs.Retries?.GetValue(stat, 0)) != 0;
 				}
 			}
-			foreach (ColumnToken<string> token in stat.StatDefs.B())
+			foreach (ColumnToken<string> token in stat.StatDefs.CustomColumns)
 			{
 				if (changed)
 				{

@@ -216,7 +216,7 @@ namespace IcmpSockets
 					}
 				}
 			}
-			if (remoteLicense.p () == InvalidReason.Unknown && remoteLicense.k () == a && configuration.InvalidReason != InvalidReason.Unknown) {
+			if (remoteLicense.p () == InvalidReason.None && remoteLicense.k () == a && configuration.InvalidReason != InvalidReason.None) {
 				configuration = remoteLicense;
 			}
 			return configuration;

@@ -8,6 +8,7 @@ using AppKit;
 using Foundation;
 using App.Platform;
 using Seldevel.Licensing;
+using MagHubShared;
 
 
 namespace AppShell
@@ -24,7 +25,7 @@ namespace AppShell
 		private static Seldevel.Licensing.ILicenseService licenseService;
 		private static Seldevel.Alerts.IAlertSystem alertSystem;
 		private static ScreenService.IScreenService screenService;
-		private static C.CX hostStatCollection;
+		private static ErrorReporting.StatDefinitionList hostStatCollection;
 		private static C.ColumnDefRegistry summaryGrid;
 		private static C.ColumnDefRegistry traceGrid;
 		private static List<Ui.TraceWindowController2> openWindows = new List<Ui.TraceWindowController2>();
@@ -59,7 +60,7 @@ namespace AppShell
 		private Action connectionStateChanged;
 		private const float DefaultWindowWidth = 900f;
 		private const float DefaultWindowHeight = 700f;
-		private static Seldevel.Licensing.LicenseStatusMode lastLicenseMode = Seldevel.Licensing.LicenseStatusMode.None;
+		private static Seldevel.Licensing.LicenseStatusMode lastLicenseMode = Seldevel.Licensing.LicenseStatusMode.Unknown;
 
 		public static AppDelegate Instance() => instance;
 		private static void SetInstance(AppDelegate value) { instance = value; }
@@ -81,8 +82,8 @@ namespace AppShell
 
 		public static Seldevel.Licensing.ILicense CurrentLicense() => LicenseService().GetCurrent();
 
-		public static C.CX HostStatCollection() => hostStatCollection;
-		private static void SetHostStatCollection(C.CX value) { hostStatCollection = value; }
+		public static ErrorReporting.StatDefinitionList HostStatCollection() => hostStatCollection;
+		private static void SetHostStatCollection(ErrorReporting.StatDefinitionList value) { hostStatCollection = value; }
 
 		public static C.ColumnDefRegistry SummaryGrid() => summaryGrid;
 		private static void SetSummaryGrid(C.ColumnDefRegistry value) { summaryGrid = value; }
@@ -300,9 +301,9 @@ namespace AppShell
 					Seldevel.Model.ISentinelConnectionInfo sentinelConnectionInfo = await PingServer().GetSentinelConnectionInfo();
 					SetSentinelConnectionState(sentinelConnectionInfo.ConnectionState);
 				}
-				SetHostStatCollection(new C.CX(hostStatDefs));
-				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.PingGrid, CurrentLicense().D(), MagnetoEnabled(), HostStatCollection()));
-				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.TracerouteGrid, CurrentLicense().D(), MagnetoEnabled(), HostStatCollection()));
+				SetHostStatCollection(new ErrorReporting.StatDefinitionList(hostStatDefs));
+				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
+				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
 				if (Ui.UrlEventHandler.GetPendingUrl() != null)
 				{
 					Instance()?.OnUrlReceived(Ui.UrlEventHandler.GetPendingUrl());
@@ -422,7 +423,7 @@ namespace AppShell
 
 		private void ShowCountdownIfNeeded()
 		{
-			if (CurrentLicense().B() != Seldevel.Licensing.EntitlementSource.Registry)
+			if (CurrentLicense().Source != Seldevel.Licensing.EntitlementSource.KeyCode)
 			{
 				new Menus.CountdownDialog(false).Show();
 			}
@@ -591,9 +592,9 @@ namespace AppShell
 					Seldevel.Model.IMagnetoConnectionInfo magnetoConnectionInfo = await PingServer().GetMagnetoConnectionInfo();
 					SetMagnetoConnectionState(magnetoConnectionInfo.ConnectionState);
 				}
-				AlertLog.Views.PackageLoader.RegisterPackageFiles(CurrentLicense().D());
+				AlertLog.Views.PackageLoader.RegisterPackageFiles(CurrentLicense().EffectiveMode);
 				AlertLog.Views.PackageLoader.RegisterCustomColumns(SettingsStore());
-				SetHostStatCollection(new C.CX(hostStatDefs));
+				SetHostStatCollection(new ErrorReporting.StatDefinitionList(hostStatDefs));
 				foreach (Seldevel.Model.ColumnDef columnDef in C.CQ.@in)
 				{
 					if (columnDef is E.Ep customColumn)
@@ -605,9 +606,9 @@ namespace AppShell
 						HostStatCollection().A(new E.Et(columnDef.Name, StringTable.M()), false);
 					}
 				}
-				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.PingGrid, CurrentLicense().D(), MagnetoEnabled(), null));
+				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
 				SummaryGrid().A(HostStatCollection());
-				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.TracerouteGrid, CurrentLicense().D(), MagnetoEnabled(), null));
+				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
 				TraceGrid().A(HostStatCollection());
 				SetShouldCloseAdHocSessions(true);
 				global::A.HtmlDocument.BG = true;
@@ -860,35 +861,35 @@ namespace AppShell
 		{
 			if (!license.G())
 			{
-				license.Apply(license.D());
+				license.Apply(license.EffectiveMode);
 			}
 			PingPlotter.Mac.BetterModalController.CloseAll();
 			await Task.Delay(300);
-			if (license.a() || license.D() == LicenseStatusMode.Free)
+			if (license.a() || license.EffectiveMode == LicenseStatusMode.Free)
 			{
-				if (!license.C())
+				if (!license.IsValid())
 				{
 					Terminate();
 					return;
 				}
-				if ((lastLicenseMode != LicenseStatusMode.None && license.D() != lastLicenseMode) || (OpenWindows().Count == 0 && IsStartupComplete()))
+				if ((lastLicenseMode != LicenseStatusMode.Unknown && license.EffectiveMode != lastLicenseMode) || (OpenWindows().Count == 0 && IsStartupComplete()))
 				{
 					AppUi.AppRelauncher.Relaunch();
 					return;
 				}
-				lastLicenseMode = license.D();
+				lastLicenseMode = license.EffectiveMode;
 				if (c.UserProfile.B().A())
 				{
 					OpenWindows().ForEach(window => window.AllowSleep());
 					c.UserProfile.B().A(false);
 				}
-				if (license.D() != LicenseStatusMode.Free)
+				if (license.EffectiveMode != LicenseStatusMode.Free)
 				{
 					OpenWindows().ForEach(window => window.Window.ContentViewController.SetAlertPanelState(Ui.TraceWindowController.AlertPanelState.Hidden, 0, 0));
 				}
-				if (license.p() == InvalidReason.None && !string.IsNullOrEmpty(license.q()))
+				if (license.InvalidReason == InvalidReason.None && !string.IsNullOrEmpty(license.GetMessage()))
 				{
-					await Menus.MessageDialog.ShowAsync(BundleVersion(), license.q(), new[] { LocalizationResources.Strings.DialogOkayButton });
+					await Menus.MessageDialog.ShowAsync(BundleVersion(), license.GetMessage(), new[] { LocalizationResources.Strings.DialogOkayButton });
 				}
 				return;
 			}
@@ -899,38 +900,38 @@ namespace AppShell
 			OpenWindows().ForEach(window => window.PreventSleep());
 			c.UserProfile.B().A(PingServer()?.HasAnyCollectors() ?? false);
 			Ui.LicenseResult result;
-			switch (license.p())
+			switch (license.InvalidReason)
 			{
-				case InvalidReason.Demo:
+				case InvalidReason.TrialExpired:
 					result = await new Menus.LicenseKeyDialog().ShowAsync(false);
 					break;
-				case InvalidReason.OsVersionUpgradeRequired:
+				case InvalidReason.VersionMismatch:
 					result = await new Menus.InfoDialog().ShowAsync(false);
 					break;
-				case InvalidReason.Unregistered:
+				case InvalidReason.KeyNotOK:
 					result = await new Menus.NoticeDialog().ShowAsync(false);
 					break;
-				case InvalidReason.Revoked:
+				case InvalidReason.StopTimeExpired:
 					result = await ((Menus.LicenseDialogBase)new Menus.AutoCloseDialog(true, false)).ShowAsync(false);
 					break;
-				case InvalidReason.Expired:
-				case InvalidReason.UpdateRenewRequired:
+				case InvalidReason.SubscriptionExpired:
+				case InvalidReason.ServerCheckRequired:
 					await Menus.MessageDialog.ShowAsync(BundleVersion(), LocalizationResources.Strings.LicenseServerCheckRequired, new[] { LocalizationResources.Strings.DialogOkayButton });
 					result = await new Menus.LicenseEntryDialog(true).ShowAsync(false);
 					break;
 				default:
-					if (!string.IsNullOrEmpty(license.q()))
+					if (!string.IsNullOrEmpty(license.GetMessage()))
 					{
-						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.q(), new[] { LocalizationResources.Strings.DialogOkayButton });
+						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.GetMessage(), new[] { LocalizationResources.Strings.DialogOkayButton });
 					}
-					else if (license.f() != null && license.f().FullTypeName == typeof(b.bw).FullName)
+					else if (license.ExceptionBundle != null && license.ExceptionBundle.FullTypeName == typeof(b.bw).FullName)
 					{
-						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.f().ShortDisplayMessage, new[] { LocalizationResources.Strings.DialogOkayButton });
+						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.ExceptionBundle.ShortDisplayMessage, new[] { LocalizationResources.Strings.DialogOkayButton });
 					}
 					else
 					{
-						var msg = string.Format(StringTable.GetString557(), license.p(), Environment.NewLine, license.q());
-						if (license.p() == InvalidReason.DeviceActivationLimitExceeded || license.p() == InvalidReason.CommunityLimitExceeded)
+						var msg = string.Format(StringTable.GetString557(), license.InvalidReason, Environment.NewLine, license.GetMessage());
+						if (license.InvalidReason == InvalidReason.Overuse)
 						{
 							msg = string.Format(StringTable.GetString558(), b.AccountLinks.E(license), b.AccountLinks.D(license));
 						}
@@ -955,14 +956,14 @@ namespace AppShell
 			}
 			if (result.GetAction() == Ui.ResultKind.Failed)
 			{
-				if (license.p() == InvalidReason.OsVersionUpgradeRequired)
+				if (license.InvalidReason == InvalidReason.VersionMismatch)
 				{
 					await ValidateLicenseAsync(Ui.DialogConfig.pb.BhC);
 				}
 				Terminate();
 				return;
 			}
-			LicenseService().ApplyLicense(result.GetLicense().A(), result.GetStatus());
+			LicenseService().ApplyLicense(result.GetLicense().GetLicenseChecksum(), result.GetStatus());
 			SaveWindowLayout();
 			CloseAllWindows();
 			await ReopenWindowsAsync(true);
@@ -1060,8 +1061,8 @@ namespace AppShell
 			if (!CurrentLicense().IsProMode())
 			{
 				int allowed = 0;
-				var mode = CurrentLicense().D();
-				if (mode == LicenseStatusMode.Registered)
+				var mode = CurrentLicense().EffectiveMode;
+				if (mode == LicenseStatusMode.Standard)
 				{
 					allowed = 2;
 				}
@@ -1220,22 +1221,22 @@ namespace AppShell
 		{
 			Seldevel.Licensing.ILicense license = LicenseService().GetCurrent();
 			Seldevel.Licensing.ILicense validated = null;
-			if (license.p() == InvalidReason.OsVersionUpgradeRequired)
+			if (license.InvalidReason == InvalidReason.VersionMismatch)
 			{
 				if (mode == Ui.DialogConfig.pb.Bhc)
 				{
-					validated = await LicenseService().ValidateLicenseKey(license.k(), license.r(), null, license.o()).ConfigureAwait(false);
+					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, license.o()).ConfigureAwait(false);
 				}
 				else if (mode == Ui.DialogConfig.pb.BhC)
 				{
-					validated = await LicenseService().ValidateLicenseKey(license.k(), license.r(), null, StringTable.bJ());
+					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, StringTable.bJ());
 				}
 			}
 			if (mode == default(Ui.DialogConfig.pb))
 			{
-				validated = await LicenseService().ValidateLicenseKey(license.k(), license.r(), null, null).ConfigureAwait(false);
+				validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, null).ConfigureAwait(false);
 			}
-			return (validated, license.D() == validated.c());
+			return (validated, license.EffectiveMode == validated.c());
 		}
 		public static bool MoveToApplicationsFolder(ref Security.Authorization authorization)
 		{
@@ -1275,7 +1276,7 @@ namespace AppShell
 					var windowStates = AlertLog.Views.LayoutPersistence.ReadWindowStates(workspace);
 					foreach (var traceDetails in windowStates.TraceWindows.Where(details => details != null))
 					{
-						if (CurrentLicense().D() != LicenseStatusMode.Registered || OpenTraceWindows().Count < 2)
+						if (CurrentLicense().EffectiveMode != LicenseStatusMode.Standard || OpenTraceWindows().Count < 2)
 						{
 							if (runningOnly && PingServer().GetCollectorIDBySessionID(traceDetails.SessionID) == null)
 							{
@@ -1468,11 +1469,11 @@ namespace AppShell
 		{
 			try
 			{
-				if (!CurrentLicense().C())
+				if (!CurrentLicense().IsValid())
 				{
 					return null;
 				}
-				if (CurrentLicense().D() == LicenseStatusMode.Free && OpenTraceWindows().Count >= 1)
+				if (CurrentLicense().EffectiveMode == LicenseStatusMode.Free && OpenTraceWindows().Count >= 1)
 				{
 					GetMainWindowController().ShowFreeWareBanner(StringTable.r());
 					if (Controls.AlertDialog.ConfirmOkCancel(BundleVersion(), LocalizationResources.Strings.FreeLimitationSimultaneousTargets))
@@ -1494,7 +1495,7 @@ namespace AppShell
 						return null;
 					}
 				}
-				if (CurrentLicense().D() == LicenseStatusMode.Registered && OpenTraceWindows().Count >= 2)
+				if (CurrentLicense().EffectiveMode == LicenseStatusMode.Standard && OpenTraceWindows().Count >= 2)
 				{
 					Controls.AlertDialog.ShowMessageWithButton(BundleVersion(), LocalizationResources.Strings.StandardLimitationSimultaneousTargets, LocalizationResources.Strings.DialogOkayButton, NSAlertStyle.Critical);
 					return null;

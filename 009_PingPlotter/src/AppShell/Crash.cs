@@ -61,7 +61,7 @@ namespace AppShell
 			ExceptionReporter.EnsureInitialized();
 			ExceptionReporter.ConfigureRemoting();
 			NGraphics.Platforms.SetPlatform<NGraphics.ApplePlatform>();
-			PackageLoader.RegisterPackageFiles(Seldevel.Licensing.LicenseStatusMode.MustBeConnected);
+			PackageLoader.RegisterPackageFiles(Seldevel.Licensing.LicenseStatusMode.Unknown);
 			if (CommandLineOptions.Instance.ServiceMode || CommandLineOptions.Instance.LocalServiceMode) {
 				ServiceHost serviceHost = new ServiceHost();
 				if (CommandLineOptions.Instance.LocalServiceMode) {

@@ -66,7 +66,7 @@ namespace AppUi
                     SessionID = e.i().B()
                 }).ToList());
             }
-            else if (_GridType == GridType.Host)
+            else if (_GridType == GridType.SingleTarget)
             {
                 global::a.TraceRow session = sessions?.LastOrDefault();
 

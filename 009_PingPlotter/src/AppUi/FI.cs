@@ -49,7 +49,7 @@ namespace AppUi {
 
 			View.Menu = Menu.a();
 
-			this.ApplyMode(Seldevel.Persistence.SessionPersistenceMode.Temporary);
+			this.ApplyMode(Seldevel.Persistence.SessionPersistenceMode.AdHoc);
 		}
 
 		public void ReapplyMode() {
@@ -57,7 +57,7 @@ namespace AppUi {
 		}
 
 		public void ApplyMode(Seldevel.Persistence.SessionPersistenceMode newMode) {
-			if (newMode == Seldevel.Persistence.SessionPersistenceMode.Temporary) {
+			if (newMode == Seldevel.Persistence.SessionPersistenceMode.AdHoc) {
 				if (View.EffectiveAppearance.Name.Contains(StringTable.ar())) {
 					View.Image = AppDelegate.a(StringTable.DF());
 					View.AlphaValue = (nfloat)0.6f;

@@ -365,7 +365,7 @@ namespace AppUi
 
 				    foreach (var row in availableRows)
                     {
-				        row.GetRowData().GetCollector().AdjustRoute(!toFinalHop, new CommentRecord(DateTime.UtcNow, reason));
+				        row.GetRowData().GetCollector().AdjustRoute(!toFinalHop, new IcmpSockets.Comment(DateTime.UtcNow, reason));
                     }
                 }
             }

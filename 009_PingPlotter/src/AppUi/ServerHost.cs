@@ -253,7 +253,7 @@ namespace AppUi
                 ID = CoreFPackGenGuid,
                 Name = "ICMP",
                 GenericPacketType = GenericPacketType.ICMP,
-                RequiredLicenseMode = LicenseStatusMode.Readonly,
+                RequiredLicenseMode = LicenseStatusMode.Free,
                 CreateGenerator = info => new e.PacketSender(),
                 CreateSettings = info => new CoreFoundationPacketGenSettings(),
                 SettingMetaFactory = (info, settings) => metaFactory(info, settings)
@@ -282,7 +282,7 @@ namespace AppUi
                 });
             }
 
-            if (licMode != LicenseStatusMode.Readonly)
+            if (licMode != LicenseStatusMode.Free)
             {
                 m_packetGens.AddRange(AlertLog.Views.PackageLoader.EnumeratePacketInfos(licMode));
             }
@@ -302,7 +302,7 @@ namespace AppUi
 
             RegisterAlertAction<WebRestCall>(StringTable.GetString390());
 
-            if (licenseMode == LicenseStatusMode.Full)
+            if (licenseMode == LicenseStatusMode.Professional)
             {
                 RegisterAlertAction<ModifySummary>(StringTable.GetString391());
             }
@@ -343,7 +343,7 @@ namespace AppUi
                 };
             });
 
-            if (licenseMode == LicenseStatusMode.Full)
+            if (licenseMode == LicenseStatusMode.Professional)
             {
                 RegisterAlertAction<RouteAdjustment>(StringTable.GetString394());
             }
@@ -362,7 +362,7 @@ namespace AppUi
             RegisterAlertCondition<RouteHasIPCondition>(StringTable.GetString399());
             RegisterAlertCondition<RouteChangedCondition>(StringTable.GetString400());
             RegisterAlertCondition<TimerCondition>(StringTable.GetString401());
-            if (licenseMode == LicenseStatusMode.Full)
+            if (licenseMode == LicenseStatusMode.Professional)
                 RegisterAlertCondition<MOSCondition>(StringTable.GetString402());
         }
 
@@ -416,7 +416,7 @@ namespace AppUi
 
         private void configureLicenseService(ILicense license)
         {
-            if (!license.IsValid() && license.GetLicenseStatusMode() != LicenseStatusMode.Readonly && m_pingServer != null)
+            if (!license.IsValid() && license.EffectiveMode != LicenseStatusMode.Free && m_pingServer != null)
             {
                 m_pingServer.PauseAllRunningCollectors();
 
@@ -557,7 +557,7 @@ namespace AppUi
 
         private void updateLicense(ILicense lic)
         {
-            m_licenseService.ApplyLicense(lic.GetLicenseChecksum(), lic.GetLicenseStatusMode());
+            m_licenseService.ApplyLicense(lic.GetLicenseChecksum(), lic.EffectiveMode);
         }
 
         private void powerUp(c.PowerUpLink powerUpUrl)
@@ -567,7 +567,7 @@ namespace AppUi
 
         private LicenseStatusMode getLicenseStatus()
         {
-            return m_licenseService.GetCurrent().GetLicenseStatusMode();
+            return m_licenseService.GetCurrent().EffectiveMode;
         }
 
         private int getStorageTime()
@@ -582,7 +582,7 @@ namespace AppUi
 
         private LicenseStatusMode getLicenseStatusMode()
         {
-            return m_licenseService.GetCurrent().GetLicenseStatusMode();
+            return m_licenseService.GetCurrent().EffectiveMode;
         }
 
         private object getSettings()

@@ -189,9 +189,9 @@ namespace AppUi
 
         private void LicenseChanged(ILicense license)
         {
-            Logger().Info(string.Format(StringTable.GetString416(), license.k(), license.D()));
+            Logger().Info(string.Format(StringTable.GetString416(), license.LicenseKeyCode, license.EffectiveMode));
 
-            if (_LicenseMode != license.D() && license.D() != LicenseStatusMode.Unknown && _LicenseMode != LicenseStatusMode.Unknown)
+            if (_LicenseMode != license.EffectiveMode && license.EffectiveMode != LicenseStatusMode.Unknown && _LicenseMode != LicenseStatusMode.Unknown)
             {
                 Logger().Info(StringTable.GetString417());
 
@@ -200,7 +200,7 @@ namespace AppUi
                 AppRelauncher.Terminate();
             }
 
-            _LicenseMode = license.D();
+            _LicenseMode = license.EffectiveMode;
         }
 
         private void BeforeStart()

@@ -97,7 +97,7 @@ namespace AppUi {
             var savedSources = ((SessionTableDelegate)SessionTable.Delegate).Rows;
             ForEachSelected((res)=>
             {
-                AppDelegate.PingServer().DeleteSession(res.Session.A());
+                AppDelegate.PingServer().DeleteSession(res.Session.SessionID);
                 savedSources.Remove(res);
             });
             SessionTable.ReloadData();
@@ -105,7 +105,7 @@ namespace AppUi {
 
         public void OpenSelectedTraces() {
             ForEachSelected((smr) => {
-                AppDelegate.OpenTraceWindow(smr.Session.A(), null, true);
+                AppDelegate.OpenTraceWindow(smr.Session.SessionID, null, true);
                 TraceWindowController newWindow = AppDelegate.E(false);
                 newWindow?.SaveTraceFileAsync(false);
             });
@@ -127,8 +127,8 @@ namespace AppUi {
                     List<string> selectedIDs = new List<string>();
                     ForEachSelected((sm) =>
                     {
-                        AppDelegate.PingServer().LoadSession(sm.Session.A());
-                        selectedIDs.Add(sm.Session.A());
+                        AppDelegate.PingServer().LoadSession(sm.Session.SessionID);
+                        selectedIDs.Add(sm.Session.SessionID);
                     });
 
                     await Task.Run(async () => {
@@ -146,7 +146,7 @@ namespace AppUi {
                 }
                 else
                 {
-                    ForEachSelected((sm) => { AppDelegate.OpenTraceWindow(sm.Session.A(), null, true); });
+                    ForEachSelected((sm) => { AppDelegate.OpenTraceWindow(sm.Session.SessionID, null, true); });
                 }
 
                 if (selectedCount > 0)
@@ -213,7 +213,7 @@ namespace AppUi {
             cancellationSource = new CancellationTokenSource();
             var allResults = await Task.Run(() => AppDelegate.PingServer().GetAllStoredSessions());
             var savedSources = ((SessionTableDelegate)SessionTable.Delegate);
-            var sourcesStorage = allResults.Where(x => x.F() != CollectorMode.Standalone).OrderByDescending(x => x.B()).Select(srr => savedSources.AddSnapshot(srr)).ToList();
+            var sourcesStorage = allResults.Where(x => x.CollectorMode != CollectorMode.Standalone).OrderByDescending(x => x.EndTime).Select(srr => savedSources.AddSnapshot(srr)).ToList();
 
             sourcesStorage.ForEach(AttachCheckboxHandler);
 
@@ -231,7 +231,7 @@ namespace AppUi {
                 var sampleCount = -1L;
                 try
                 {
-                    sampleCount = await AppDelegate.PingServer().GetSampleCountForSession(lb.Session.A());
+                    sampleCount = await AppDelegate.PingServer().GetSampleCountForSession(lb.Session.SessionID);
                 }
                 catch (OperationCanceledException)
                 {
@@ -262,7 +262,7 @@ namespace AppUi {
         {
             NSButton thisItemCheckbox = thisSessionForClientCheckbox.GetCheckbox();
 
-            string collectorId = AppDelegate.PingServer().GetCollectorIDBySessionID(thisSessionForClientCheckbox.Session.A());
+            string collectorId = AppDelegate.PingServer().GetCollectorIDBySessionID(thisSessionForClientCheckbox.Session.SessionID);
             var collectorInSessions = AppDelegate.PingServer().GetCollectorByID(collectorId);
 
             collectorInSessions?.SetDynamicDnsMode(thisItemCheckbox.State == NSCellStateValue.On ? DynamicDnsMode.Enabled : DynamicDnsMode.Disabled);
@@ -311,20 +311,20 @@ namespace AppUi {
                 switch (key)
                 {
                     case var _ when key == StringTable.CachedString752():         // Target IP
-                        return global::A.g.B(session.b());
+                        return global::A.g.B(session.TargetIP);
                  
                     case var _ when key == StringTable.CachedString753():         // Target Name
-                        return session.h();
+                        return session.TargetName;
                     case var _ when key == StringTable.CachedString754():         // Session Start
-                        return session.a();
+                        return session.StartTime;
                     case var _ when key == StringTable.CachedString755():         // Session End
-                        return session.B();
+                        return session.EndTime;
                     case var _ when key == StringTable.CachedString756():         // Pings
-                        return session.i();
+                        return session.State;
                     case var _ when key == StringTable.CachedString757():
                         return a.HasCheckbox ? a.GetCheckbox().State.ToString() : a.DisplayName;
                     case var _ when key == StringTable.CachedString758():         // Samples
-                        return session.G();
+                        return session.SampleCount;
                     case var _ when key == StringTable.CachedString759():         // Client
                         return a.GetSentinelDisplayName();
                     default:
@@ -361,9 +361,9 @@ namespace AppUi {
 
             public void UpdateSampleCount(long sampleCount)
             {
-                this.Session.B(sampleCount);
+                this.Session.SampleCount = sampleCount;
 
-                string sampleCountStr = samplePrefix + $"{((int)Math.Round((this.Session.G() / 10.0))) * 10}";
+                string sampleCountStr = samplePrefix + $"{((int)Math.Round((this.Session.SampleCount / 10.0))) * 10}";
                 if (sampleCount == -2)
                 {
                     sampleCountStr = StringTable.CachedString762();
@@ -380,13 +380,13 @@ namespace AppUi {
             public string DisplayName { get; private set; }
 
             private bool IsMatchingSentinel(IClientSentinelInfo ci) {
-                return ci.UniqueID == this.Session.D();
+                return ci.UniqueID == this.Session.SentinelID;
             }
 
             public string GetSentinelDisplayName()
             {
                 string collectorName = StringTable.aQ();
-                if (!string.IsNullOrEmpty(this.Session.D()))
+                if (!string.IsNullOrEmpty(this.Session.SentinelID))
                 {
                     collectorName = AppDelegate.sentinelList.FirstOrDefault(IsMatchingSentinel)?.DisplayString ?? StringTable.CachedString763();
                 }
@@ -397,12 +397,12 @@ namespace AppUi {
 
             public void BuildCells() {
                 var textFields = new string[][]{
-                    new string[]{StringTable.CachedString753(), this.Session.h()},               // Target Name
-                    new string[]{StringTable.CachedString752(), this.Session.b()?.ToString() ?? StringTable.CachedString764()},// Target IP
-                    new string[]{StringTable.CachedString754(), this.Session.a().ToLocalTime().ToString(DateTimeFormat)},     // Session Start
-                    new string[]{StringTable.CachedString755(), this.Session.B().ToLocalTime().ToString(DateTimeFormat)},     // Session End
+                    new string[]{StringTable.CachedString753(), this.Session.TargetName},               // Target Name
+                    new string[]{StringTable.CachedString752(), this.Session.TargetIP?.ToString() ?? StringTable.CachedString764()},// Target IP
+                    new string[]{StringTable.CachedString754(), this.Session.StartTime.ToLocalTime().ToString(DateTimeFormat)},     // Session Start
+                    new string[]{StringTable.CachedString755(), this.Session.EndTime.ToLocalTime().ToString(DateTimeFormat)},     // Session End
                     new string[]{StringTable.CachedString758(), StringTable.M()},                                   // Sample Count
-                    new string[]{StringTable.CachedString756(), this.Session.i().ToString()},                    // Ping Count
+                    new string[]{StringTable.CachedString756(), this.Session.State.ToString()},                    // Ping Count
                     new string[]{StringTable.CachedString759(), GetSentinelDisplayName()}                        // Collector
                 };
 
@@ -412,7 +412,7 @@ namespace AppUi {
                     textField.StringValue = tf[1];
                     cells[key] = textField;
                 }
-                UpdateSampleCount(this.Session.G());                                   // Sample Count
+                UpdateSampleCount(this.Session.SampleCount);                                   // Sample Count
 
                 NSView thisItemView;
 
@@ -425,7 +425,7 @@ namespace AppUi {
                 {
                     NSButton checkbox = new NSButton();
                     checkbox.SetButtonType(NSButtonType.Switch);
-                    checkbox.State = this.Session.c() == DynamicDnsMode.Enabled ? NSCellStateValue.On : NSCellStateValue.Off;
+                    checkbox.State = this.Session.DynamicDnsMode == DynamicDnsMode.Enabled ? NSCellStateValue.On : NSCellStateValue.Off;
                     checkbox.Title = StringTable.CachedString765();
                     thisItemView = checkbox as NSView;
                 }

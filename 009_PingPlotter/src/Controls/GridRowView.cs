@@ -121,7 +121,7 @@ namespace Controls
             gridType = grid;
             columnDefs = columns;
             columnIndexMapper = columnResolver;
-            SetRowHeight((grid == GridType.Traceroute) ? 19 : 18);
+            SetRowHeight((grid == GridType.SingleTarget) ? 19 : 18);
         }
 
         public override bool Selected
@@ -253,7 +253,7 @@ namespace Controls
             CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
             context.SetFillColor(NSColor.ControlBackground.CGColor);
             context.FillRect(Bounds);
-            if (gridType == GridType.Traceroute) {
+            if (gridType == GridType.SingleTarget) {
                 // Draw a bottom border
                 context.MoveTo(0f,Bounds.Height);
                 context.AddLineToPoint(Bounds.Width,Bounds.Height);

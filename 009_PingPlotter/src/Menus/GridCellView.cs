@@ -111,7 +111,7 @@ namespace Menus
                 ViewExtensions.MarkNeedsDisplay(this);
 			}
 
-			if (_type == GridType.MTR)
+			if (_type == GridType.Summary)
 			{
 				var paused = row != null && row.GetStatus() == CollectorStatus.Paused;
 				if (paused != _mapPaused)
@@ -138,7 +138,7 @@ namespace Menus
             nfloat width;
             nfloat height = (Superview.Bounds.Height - 2);
             nfloat radius = height / 2;
-            if (_type == GridType.Time)
+            if (_type == GridType.SingleTarget)
             {
                 textToDraw = new NSMutableAttributedString(Value, _ctTextAttributes);
 
@@ -158,7 +158,7 @@ namespace Menus
             ctx.SetFillColor(GetColor());
             path.Fill();
 
-            if (_type == GridType.Time)
+            if (_type == GridType.SingleTarget)
             {
                 if (GetColor() == NSColor.Clear.CGColor)
                 {
@@ -172,7 +172,7 @@ namespace Menus
             }
 
             bool selectedMonitoring = MonitorHub.SelectedRow()?.IsMonitoring() ?? false;
-            bool pauseSetMap = _type == GridType.MTR
+            bool pauseSetMap = _type == GridType.Summary
                 ? MonitorHub.SelectedRow()?.GetStatus() == CollectorStatus.Paused
                 : false;
 

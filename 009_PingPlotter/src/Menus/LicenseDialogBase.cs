@@ -44,7 +44,7 @@ namespace Menus
 		protected override bool WindowShouldClose(NSObject sender)
 		{
 			bool flag = true;
-			if (!skipConfirmation && !AppDelegate.CurrentLicense().C())
+			if (!skipConfirmation && !AppDelegate.CurrentLicense().IsValid())
 			{
 				bool confirmed = LicenseManager.ShowCloseConfirmation();
 				if (confirmed) {

@@ -22,7 +22,7 @@ namespace Menus
 		public ISessionSnapshot Snapshot { get { return snapshot; } protected set { snapshot = value; } }
 
 		public SessionMenuEntry(NSMenu mainMenu, NSMenuItem menuItem, ISessionSnapshot snapshot)
-			: base(mainMenu, menuItem, snapshot.g(), snapshot.J())
+			: base(mainMenu, menuItem, snapshot.TargetDescription, snapshot.J())
 		{
 			Snapshot = snapshot;
 		}
@@ -281,7 +281,7 @@ namespace Menus
 
 		private async void RevalidateLicenseAsync()
 		{
-			var response = await AppDelegate.LicenseService().ValidateLicenseKey(AppDelegate.CurrentLicense().k(), AppDelegate.CurrentLicense().r(), AppDelegate.CurrentLicense().S(), null);
+			var response = await AppDelegate.LicenseService().ValidateLicenseKey(AppDelegate.CurrentLicense().LicenseKeyCode, AppDelegate.CurrentLicense().Username, AppDelegate.CurrentLicense().Email, null);
 			var result = new LicenseResult();
 			result.Action = ResultKind.Succeeded;
 			result.License = response;
@@ -330,12 +330,12 @@ namespace Menus
 			UsernameTextControl.BecomeFirstResponder();
 			UsernameTextControl.Activated += OkayClicked;
 			EmailTextControl.Activated += OkayClicked;
-			if (!AppDelegate.CurrentLicense().IsFreeMode() && AppDelegate.CurrentLicense().C() && !string.IsNullOrEmpty(AppDelegate.CurrentLicense().k()))
+			if (!AppDelegate.CurrentLicense().IsFreeMode() && AppDelegate.CurrentLicense().IsValid() && !string.IsNullOrEmpty(AppDelegate.CurrentLicense().LicenseKeyCode))
 			{
-				EmailTextControl.StringValue = AppDelegate.CurrentLicense().k();
-				if (!string.IsNullOrEmpty(AppDelegate.CurrentLicense().r()))
+				EmailTextControl.StringValue = AppDelegate.CurrentLicense().LicenseKeyCode;
+				if (!string.IsNullOrEmpty(AppDelegate.CurrentLicense().Username))
 				{
-					UsernameTextControl.StringValue = AppDelegate.CurrentLicense().r().Length <= 39 ? AppDelegate.CurrentLicense().r() : AppDelegate.CurrentLicense().r().Substring(0, 39);
+					UsernameTextControl.StringValue = AppDelegate.CurrentLicense().Username.Length <= 39 ? AppDelegate.CurrentLicense().Username : AppDelegate.CurrentLicense().Username.Substring(0, 39);
 				}
 			}
 		}
@@ -387,20 +387,20 @@ namespace Menus
 					AppDelegate.GeneralSettings().HideMaintReminderTill = default(DateTime);
 					AppDelegate.SettingsStore().SaveClientSettings(AppDelegate.SettingsStore().GetClientSettings());
 					var response = await AppDelegate.LicenseService().ValidateLicenseKey(key, username, null, null);
-					if (response.f() != null && licenseError.e())
+					if (response.ExceptionBundle != null && licenseError.RequiresServerCheck)
 					{
-						var errorMessage = response.f().ShortDisplayMessage;
+						var errorMessage = response.ExceptionBundle.ShortDisplayMessage;
 						var alert = NSAlert.WithMessage(errorMessage, LocalizationResources.Strings.DialogOkayButton, null, null, LocalizationResources.Strings.LicenseServerCheckRequired);
 						alert.BeginSheet(Window);
 						return;
 					}
 					var okay = true;
-					var statusMode = response.d();
-					if (AppDelegate.CurrentLicense().D() != response.d())
+					var statusMode = response.Mode;
+					if (AppDelegate.CurrentLicense().EffectiveMode != response.Mode)
 					{
-						if (LicenseManager.ShowModeSwitchConfirmation(response.d()))
+						if (LicenseManager.ShowModeSwitchConfirmation(response.Mode))
 						{
-							statusMode = response.d();
+							statusMode = response.Mode;
 						}
 						else
 						{

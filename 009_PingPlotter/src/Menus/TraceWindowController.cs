@@ -66,7 +66,7 @@ namespace Menus
 		{
 			InitializeViewModel();
 
-			SetGridType(GridType.Trace);
+			SetGridType(GridType.SingleTarget);
 			Window.ContentView.TimeSliderView.Slider()
 				.Target = this;
 			Window.ContentView.TimeSliderView.Slider()
@@ -403,7 +403,7 @@ namespace Menus
 				.g())
 			{
 				bool isProMode = AccountLinks.A(AppDelegate.CurrentLicense()
-					.D());
+					.EffectiveMode);
 				bool alreadyHidden = Window.ContentView.TimeSliderView.Hidden;
 
 				DateTime viewingStartTime = base.SessionOptions()
@@ -607,7 +607,7 @@ namespace Menus
 					|| status == CollectorStatus.Tracing)
 				{
 					SessionPersistenceMode? persistenceMode = ViewModel.J();
-					if (persistenceMode == SessionPersistenceMode.SaveOnClose)
+					if (persistenceMode == SessionPersistenceMode.PersistLocally)
 					{
 						if (!AppDelegate.ShouldCloseAdHocSessions()
 							|| !AppDelegate.CurrentLicense()
@@ -746,7 +746,7 @@ namespace Menus
 			resolver.Owner = this;
 			resolver.TargetText = url;
 			if (!AppDelegate.CurrentLicense()
-				.C())
+				.IsValid())
 			{
 				return;
 			}

@@ -13,7 +13,7 @@ namespace Menus
 		private void KeepHistoryOnlyMenuItem_Activated(object sender, EventArgs e)
 		{
 			ScanCommandRunner.A(
-				ViewModel.A(SessionPersistenceMode.SaveOnClose),
+				ViewModel.A(SessionPersistenceMode.PersistLocally),
 				ExceptionReporter.Current().ShowExceptionDialog
 			);
 		}
@@ -21,7 +21,7 @@ namespace Menus
 		private void ClearHistoryMenuItem_Activated(object sender, EventArgs e)
 		{
 			ScanCommandRunner.A(
-				ViewModel.A(SessionPersistenceMode.NotSaving),
+				ViewModel.A(SessionPersistenceMode.AdHoc),
 				ExceptionReporter.Current().ShowExceptionDialog
 			);
 		}
@@ -102,13 +102,13 @@ namespace Menus
 		private async void OnViewActivated()
 		{
 			SessionPersistenceMode? persistenceMode = await ViewModel.i();
-			if (persistenceMode == SessionPersistenceMode.SaveOnClose)
+			if (persistenceMode == SessionPersistenceMode.PersistLocally)
 			{
-				await ViewModel.A(SessionPersistenceMode.NotSaving);
+				await ViewModel.A(SessionPersistenceMode.AdHoc);
 			}
 			else
 			{
-				await ViewModel.A(SessionPersistenceMode.SaveOnClose);
+				await ViewModel.A(SessionPersistenceMode.PersistLocally);
 			}
 		}
 

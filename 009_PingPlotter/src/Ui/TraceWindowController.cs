@@ -131,7 +131,7 @@ namespace Ui
 			View.SplitView.AddSubview(View.TraceGrid);
 
 			// add status bar for unlicensed state
-			if (AppDelegate.CurrentLicense().Mode != LicenseStatusMode.Valid)
+			if (AppDelegate.CurrentLicense().EffectiveMode != LicenseStatusMode.Free)
 			{
 				SetAlertPanelState(AlertPanelState.Hidden);
 			}
@@ -191,7 +191,7 @@ namespace Ui
 
 		public void ShowUserAlerts()
 		{
-			if(AppDelegate.CurrentLicense() != null && AppDelegate.CurrentLicense().Mode == LicenseStatusMode.Valid )
+			if(AppDelegate.CurrentLicense() != null && AppDelegate.CurrentLicense().EffectiveMode == LicenseStatusMode.Free )
 			{
 				foreach (TraceWindowController2 x in AppDelegate.OpenWindows())
 				{
@@ -291,12 +291,12 @@ namespace Ui
 
 			if (AppDelegate.CurrentLicense().HasAssignedEntitlement())
 			{
-				if (AppDelegate.CurrentLicense().GetStatus() == SubscriptionStatus.GracePeriod)
+				if (AppDelegate.CurrentLicense().GetSubscriptionState() == SubscriptionStatus.Failed)
 				{
 					statusMessage = StringTable.m_MaintenanceStatusMessage();
 					statusMessageHelp = StringTable.m_MaintenanceStatusMessageHelp();
 				}
-				else if (AppDelegate.CurrentLicense().GetStatus() == SubscriptionStatus.Expired)
+				else if (AppDelegate.CurrentLicense().GetSubscriptionState() == SubscriptionStatus.Terminated)
 				{
 					statusMessageHelp = StringTable.m_MaintenanceStatusMessage_Expired();
 					statusMessage = StringTable.m_MaintenanceStatusMessageHelp_Expired();

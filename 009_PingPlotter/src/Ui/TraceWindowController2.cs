@@ -217,7 +217,7 @@ namespace Ui
             GridTableView().RowSelectionChanged += ResetTraceResults;
             GridTableView().RowDoubleClicked += OnHostChanged;
             Window.ContentView.PP2DragDropped += OnTargetInputChanged;
-            if (u == GridType.TimeGraph)
+            if (u == GridType.SingleTarget)
             {
                 Window.ContentView.TimeSliderView = new SliderContainerView(new CGRect(0, 0, 100, 30))
                 {

@@ -176,7 +176,7 @@ namespace Ui
 
         public static void ShowLicenseWindow(bool userRequested)
         {
-            if (AppDelegate.CurrentLicense().D() != LicenseStatusMode.UnlicensedMode && AppDelegate.CurrentLicense().B() == EntitlementSource.LicenseServer)
+            if (AppDelegate.CurrentLicense().EffectiveMode != LicenseStatusMode.Free && AppDelegate.CurrentLicense().Source == EntitlementSource.Bundle)
             {
                 new AutoCloseDialog(false, !userRequested).Show();
             }
@@ -203,7 +203,7 @@ namespace Ui
                 try
                 {
                     ILicense iLicense = await AppDelegate.LicenseService().HandlePowerUpUrl(url);
-                    AppDelegate.LicenseService().ApplyLicense(iLicense.A(), iLicense.D());
+                    AppDelegate.LicenseService().ApplyLicense(iLicense.GetLicenseChecksum(), iLicense.EffectiveMode);
                     pendingLicense.TrySetResult(iLicense);
                 }
                 catch (Exception ex)
@@ -217,14 +217,14 @@ namespace Ui
                 try
                 {
                     ILicense license = await AppDelegate.LicenseService().HandlePowerUpUrl(url);
-                    AppDelegate.LicenseService().ApplyLicense(license.A(), license.D());
+                    AppDelegate.LicenseService().ApplyLicense(license.GetLicenseChecksum(), license.EffectiveMode);
                     ((NSObject)AppDelegate.Instance()).InvokeOnMainThread((Action)async delegate
                     {
                         try
                         {
-                            if (AppDelegate.CurrentLicense().D() != license.d())
+                            if (AppDelegate.CurrentLicense().EffectiveMode != license.Mode)
                             {
-                                if (ShowModeSwitchConfirmation(license.d()))
+                                if (ShowModeSwitchConfirmation(license.Mode))
                                 {
                                     await AppDelegate.a(license);
                                 }
@@ -328,9 +328,9 @@ namespace Ui
             menu.GetVisitAccountItem().Activated += OnVisitAccount;
             menu.GetRecheckStatusItem().Activated += OnRecheckStatus;
             menu.GetWhatIsMaintenanceItem().Activated += OnWhatIsMaintenance;
-            menu.GetRemindInWeekItem().Hidden = AppDelegate.CurrentLicense().t();
-            menu.GetNeverRemindItem().Hidden = AppDelegate.CurrentLicense().t();
-            menu.GetWhatIsMaintenanceItem().Hidden = AppDelegate.CurrentLicense().t();
+            menu.GetRemindInWeekItem().Hidden = AppDelegate.CurrentLicense().IsMaintenanceActive();
+            menu.GetNeverRemindItem().Hidden = AppDelegate.CurrentLicense().IsMaintenanceActive();
+            menu.GetWhatIsMaintenanceItem().Hidden = AppDelegate.CurrentLicense().IsMaintenanceActive();
         }
 
         public string GetMessage()
@@ -394,8 +394,8 @@ namespace Ui
 
         private async void OnRecheckStatus(object sender, System.EventArgs e)
         {
-            ILicense iLicense = await AppDelegate.LicenseService().ValidateLicenseKey(AppDelegate.CurrentLicense().k(), AppDelegate.CurrentLicense().r(), AppDelegate.CurrentLicense().S(), null);
-            AppDelegate.LicenseService().ApplyLicense(iLicense.A(), iLicense.D());
+            ILicense iLicense = await AppDelegate.LicenseService().ValidateLicenseKey(AppDelegate.CurrentLicense().LicenseKeyCode, AppDelegate.CurrentLicense().Username, AppDelegate.CurrentLicense().Email, null);
+            AppDelegate.LicenseService().ApplyLicense(iLicense.GetLicenseChecksum(), iLicense.EffectiveMode);
             refreshRequested();
         }
 

@@ -191,7 +191,7 @@ namespace SelfHostedWebAPI
             var webHost = new WebHostBuilder()
                 .UseKestrel(options =>
                 {
-                    var isActivated = (serverConnection.License.GetStatus() == LicenseStatusMode.Activated);
+                    var isActivated = (serverConnection.License.EffectiveMode == LicenseStatusMode.Professional);
 
                     if (!isActivated)
                     {

@@ -73,7 +73,7 @@ namespace SharedWebAPI.Models
             }
         }
 
-        private GridType gridType = GridType.Medium;
+        private GridType gridType = GridType.SingleTarget | GridType.Summary;
         public GridType GridType
         {
             get

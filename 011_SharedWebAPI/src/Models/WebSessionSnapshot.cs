@@ -12,23 +12,23 @@ namespace SharedWebAPI.Models
 
         public WebSessionSnapshot(Seldevel.Persistence.ISessionSnapshot snapshot)
         {
-            SessionID = snapshot.A();
-            StartTime = snapshot.a().ToUnixTime();
-            EndTime = snapshot.B().ToUnixTime();
-            TargetDescription = snapshot.g();
-            TargetIP = snapshot.b().ToString();
-            TargetName = snapshot.h();
-            PersistenceMode = snapshot.C();
-            AdHocLoadCycles = snapshot.f();
-            SampleCount = snapshot.G();
-            OriginalTarget = snapshot.H();
-            State = snapshot.i();
-            DynamicDnsMode = snapshot.c();
-            SentinelID = snapshot.D();
-            HubSentinelID = snapshot.e();
-            HubSessionID = snapshot.E();
-            CollectorMode = snapshot.F();
-            MagnetoID = snapshot.d();
+            SessionID = snapshot.SessionID;
+            StartTime = snapshot.StartTime.ToUnixTime();
+            EndTime = snapshot.EndTime.ToUnixTime();
+            TargetDescription = snapshot.TargetDescription;
+            TargetIP = snapshot.TargetIP.ToString();
+            TargetName = snapshot.TargetName;
+            PersistenceMode = snapshot.PersistenceMode;
+            AdHocLoadCycles = snapshot.AdHocLoadCycles;
+            SampleCount = snapshot.SampleCount;
+            OriginalTarget = snapshot.OriginalTarget;
+            State = snapshot.State;
+            DynamicDnsMode = snapshot.DynamicDnsMode;
+            SentinelID = snapshot.SentinelID;
+            HubSentinelID = snapshot.HubSentinelID;
+            HubSessionID = snapshot.HubSessionID;
+            CollectorMode = snapshot.CollectorMode;
+            MagnetoID = snapshot.MagnetoID;
         }
 
         string sessionID;

@@ -5,6 +5,7 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Persistence;
 using IcmpSockets;
+using MagHubShared.SessionSyncState;
 
 namespace App.Metrics
 {

@@ -18,7 +18,7 @@ namespace App.Metrics
 
         public static string DescribeStatusDetail(this ISessionSnapshot snapshot, out bool hasTarget)
         {
-            if (snapshot.State == SessionState.Pause || snapshot.State == SessionState.Stopped)
+            if (snapshot.State == SessionState.Pause || snapshot.State == SessionState.Archived)
             {
                 bool resolved = !string.IsNullOrEmpty(Caching.TargetResolver.A(snapshot.OriginalTarget, false).b());
                 if (resolved)

@@ -9,7 +9,7 @@ namespace App.Metrics
     {
         public static bool IsPausedOrIdle(this SessionState state)
         {
-            return state == SessionState.Stopped || state == SessionState.Pause;
+            return state == SessionState.Archived || state == SessionState.Pause;
         }
     }
 }

@@ -65,20 +65,20 @@ namespace Seldevel.Controller
 	}
 
 	[ConstructClass(ConstructType.CodeVariable), ObfuscationAttribute(ApplyToMembers = true)]
-	public class VersionUpdateArgs : IAgentIdentity
+	public class VersionUpdateArgs : IVersionUpdateArgs
 	{
 		public String Version { get; set; }
 		public Byte[] FileBytes { get; set; }
 	}	
 
 	[ConstructClass(ConstructType.CodeVariable), ObfuscationAttribute(ApplyToMembers = true)]
-	public class CloudConnectDeactivatedArgs : IRemotingFlag
+	public class CloudConnectDeactivatedArgs : ICloudConnectDeactivatedArgs
 	{
 		public Boolean ShouldUninstall { get; set; }
 	}
 
 	[ConstructClass(ConstructType.CodeVariable), ObfuscationAttribute(ApplyToMembers = true)]
-	public class SendSupportTicketArgs : IHostRecord
+	public class SendSupportTicketArgs : ISendSupportTicketArgs
 	{
 		public String Name { get; set; }
 		public String Email { get; set; }

@@ -4,6 +4,7 @@ using Remoting;
 
 namespace Seldevel.Licensing
 {
+	// Callers' other names: Registry = KeyCode, LicenseServer = Bundle.
 	[ Contract( 1 ) ]
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 		public enum EntitlementSource
@@ -33,6 +34,28 @@ namespace Seldevel.Licensing
 		bool IsCloudConnectEnabled();
 
 		bool IsMaintenanceActive();
+
+		/// <summary>The mode in use; may be below <see cref="Mode"/> when the user chose so.</summary>
+		LicenseStatusMode EffectiveMode { get; }
+		/// <summary>The mode this licence entitles to.</summary>
+		LicenseStatusMode Mode { get; }
+		EntitlementSource Source { get; }
+		InvalidReason InvalidReason { get; }
+		ExceptionManagement.ExceptionBundle ExceptionBundle { get; }
+		string LicenseKeyCode { get; }
+		string Username { get; }
+		string Email { get; }
+		/// <summary>The id the licence service keeps this licence under.</summary>
+		string GetLicenseChecksum();
+		string GetMessage();
+		bool IsValid();
+		bool IsFraud();
+		bool ComponentMode();
+		bool HasAssignedEntitlement();
+		bool IsOutOfSubscription();
+		SubscriptionStatus GetSubscriptionState();
+		DateTime GetEOMTDate();
+		DateTime? GetGracePeriodEnd();
 	}
 
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
@@ -54,6 +77,7 @@ namespace Seldevel.Licensing
 		LicenseStatusMode GetStoredEffectiveMode();
 	}
 
+	// Callers' other names: Unknown = None, Demo = TrialExpired, OsVersionUpgradeRequired = VersionMismatch, Unregistered = KeyNotOK, Revoked = StopTimeExpired, Expired = SubscriptionExpired, UpdateRenewRequired = ServerCheckRequired, DeviceActivationLimitExceeded and CommunityLimitExceeded = Overuse.
 	[Contract(1)]
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 		public enum InvalidReason
@@ -80,6 +104,7 @@ namespace Seldevel.Licensing
 		ExceptionOccured = 19,
 	}
 
+	// Callers' other names: None, MustBeConnected, Expired, Invalid = Unknown; Registered, Trial = Standard; Full, Pro, Licensed, Genuine, Activated = Professional; Readonly, Trialware, UnlicensedMode = Free; Managed, TempEnterprise = Sidekick; Valid = Free (freeware banner) or Professional (web editing).
 	[Contract(1)]
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 		public enum LicenseStatusMode
@@ -91,6 +116,7 @@ namespace Seldevel.Licensing
 		Free = 100
 	}
 
+	// Callers' other names: GracePeriod = Failed, Expired = Terminated.
 	[Contract(1)]
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 		public enum SubscriptionStatus

@@ -331,6 +331,7 @@ namespace Seldevel.Model
 
 namespace Seldevel.Persistence
 {
+	// Callers' other names: Stopped = Archived.
 	/// <remarks>Remoted</remarks>
 	[Contract(1)]
 	public enum SessionState
@@ -398,6 +399,7 @@ namespace Seldevel.Model
 
 namespace Seldevel.Persistence
 {
+	// Callers' other names: SaveOnClose = PersistLocally; Temporary, NotSaving = AdHoc.
     /// <remarks>Remoted</remarks>
 	[Contract(1)]
 	public enum SessionPersistenceMode

@@ -11,6 +11,7 @@ namespace Seldevel.Model
 		Right  = 2,
 	}
 
+	// Callers' other names: Added/ADD = Create, Edited/EDIT = Update, Deleted/DELETE = Delete.
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 	[ Contract( 1 ) ]
 	public enum         CommentAction
@@ -21,6 +22,7 @@ namespace Seldevel.Model
 		Delete = 3,
 	}
 
+	// Callers' other names: PingGrid, Ping, MTR, Table, Combined = Summary; TracerouteGrid, Traceroute, Trace, Time, Graph, RoundTrip, TimeGraph, Host = SingleTarget; Medium = both.
 	[ Flags ]
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]
 	public enum         GridType

@@ -8,6 +8,13 @@ namespace Seldevel.Model
     [Contract(1)]
     public interface IRouteHostStat
     {
+        [Member(1)]
+        int HostID { get; set; }
+        [Member(2)]
+        System.DateTime RangeStart { get; set; }
+        [Member(3)]
+        System.DateTime RangeEnd { get; set; }
+        StatDefinitionList StatDefs { get; }
         T GetValue<T>(ColumnToken<T> columnType, T defaultValue = default(T));
         T GetValue<T>(IHostStatDef columnType, T defaultValue = default(T));
         void SetValue<T>(ColumnToken<T> columnType, T value);
@@ -19,6 +26,10 @@ namespace Seldevel.Model
     [Contract(1)]
     public interface IRouteHostStats
     {
+        [Member(1)]
+        IRouteHostStat[] Stats { get; set; }
+        [Member(2)]
+        int[] RouteHosts { get; set; }
         void SetStatDefs(StatDefinitionList statDefs);
     }
 }

@@ -17,6 +17,8 @@ public class SettingAttribute : Attribute
 
 	public bool CanCopy = true;
 
+	public bool IsRequired;
+
 	public SettingAttribute(object defaultValue, ProductOS platform = ProductOS.NotSpecified, bool canCopy = true)
 	{
 		DefaultValue = defaultValue;

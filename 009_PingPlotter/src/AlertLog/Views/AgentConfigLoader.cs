@@ -64,9 +64,9 @@ namespace AlertLog.Views
                     {
                         string hex = string.Concat((from fi in (from fi in directoryContent
                                                                 select new Pair<int, string>(int.Parse(fi.Substring(0, 2)), fi.Substring(3))).OrderBy(delegate (Pair<int, string> fi) {
-                                                                    return fi.First();
+                                                                    return fi.First;
                                                                 })
-                                                    select fi.Second()).Skip(1));
+                                                    select fi.Second).Skip(1));
                         hex = hex.Replace(StringTable.GetString525(), StringTable.M());
                         byte[] bytes2 = (from x in Enumerable.Range(0, hex.Length)
                                          where x % 2 == 0

@@ -42,7 +42,7 @@ namespace AlertLog.Views
                 var colDef = columnDefs[colIndex];
                 cell = new AutoSizeTextView(this, colDef);
 
-                if (colDef.Name == StringTable.GetString584() && gridType == GridType.Combined)
+                if (colDef.Name == StringTable.GetString584() && gridType == GridType.Summary)
                 {
                     hostAddressCell = (AutoSizeTextView)cell;
                     Controls.GridTextCell c = cell;
@@ -58,7 +58,7 @@ namespace AlertLog.Views
 
                 if (colDef.Name == StringTable.az())
                 {
-                    cell.Value = gridType == GridType.RoundTrip ? LocalizationResources.Strings.TraceGraphRoundTrip : StringTable.M();
+                    cell.Value = gridType == GridType.SingleTarget ? LocalizationResources.Strings.TraceGraphRoundTrip : StringTable.M();
                     cell.Alignment = NSTextAlignment.Right;
                     cell.Font = NSFont.BoldSystemFontOfSize(cell.Font.PointSize);
                 }

@@ -37,7 +37,7 @@ namespace AlertLog.Views
 			var context = NSGraphicsContext.CurrentContext.GraphicsPort;
 			var comments = GraphModel.GetComments (true);
 			foreach (IComment comment in comments) {
-				nfloat x = Owner.XAtTime (comment.GetTime ());
+				nfloat x = Owner.XAtTime (comment.Date);
 				context.MoveTo (x, 0);
 				context.AddLineToPoint (x - markerSize / 2f, markerSize);
 				context.AddLineToPoint (x + markerSize / 2f, markerSize);
@@ -76,9 +76,9 @@ namespace AlertLog.Views
 			var tolerance = TimeSpan.FromMilliseconds (GraphModel.GetTimeInterval ().TotalMilliseconds / (double)Owner.GetPlotArea ().Width * 10d);
 			var comment = GraphModel.FindComment (time, tolerance, true);
 			if (comment != null) {
-				nfloat x = Owner.XAtTime (comment.GetTime ());
+				nfloat x = Owner.XAtTime (comment.Date);
 				var commentPopover = popover.Value;
-				commentPopover.GetContentView ().SetText (new AttributedTextBuilder (comment.GetText ().Trim ()).Alignment (NSTextAlignment.Center).Color (NSColor.Text).LineHeight ((nfloat)1.1f).Build ());
+				commentPopover.GetContentView ().SetText (new AttributedTextBuilder (comment.Text.Trim ()).Alignment (NSTextAlignment.Center).Color (NSColor.Text).LineHeight ((nfloat)1.1f).Build ());
 				commentPopover.GetContentView ().SizeToFitText ();
 				commentPopover.ContentSize = commentPopover.GetContentView ().Bounds.Size;
 				commentPopover.Show (new CGRect (x, 0, 1, Bounds.Height), this, NSRectEdge.MinYEdge);

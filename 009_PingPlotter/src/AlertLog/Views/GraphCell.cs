@@ -66,7 +66,7 @@ namespace AlertLog.Views
             context.FillRect(rect);
             var managedRealHeightWTF = rect;
             managedRealHeightWTF.Height = (nfloat)18f;
-            GetColumn().A(gridType == GridType.Traceroute, context, managedRealHeightWTF, rowView.DisplayOptions, GetStrokePaint(), GetFillPaint());
+            GetColumn().A(gridType == GridType.SingleTarget, context, managedRealHeightWTF, rowView.DisplayOptions, GetStrokePaint(), GetFillPaint());
         }
 
         private void HandleIconImageChanged()

@@ -161,11 +161,11 @@ namespace AlertLog.Views
 					{
 						bool isCovered = true;
 
-						if (!AppDelegate.CurrentLicense().t())
+						if (!AppDelegate.CurrentLicense().IsMaintenanceActive())
 						{
-							DateTime coverageEnds = AppDelegate.CurrentLicense().L();
+							DateTime coverageEnds = AppDelegate.CurrentLicense().GetEOMTDate();
 
-							if (coverageEnds != default(DateTime) && AppDelegate.CurrentLicense().L() < newVersionExpires)
+							if (coverageEnds != default(DateTime) && AppDelegate.CurrentLicense().GetEOMTDate() < newVersionExpires)
 							{
 								isCovered = false;
 							}

@@ -34,7 +34,7 @@ namespace AlertLog.Views
 
         public static IEnumerable<Seldevel.PacketGenerator.PacketGenInfo> EnumeratePacketInfos(Seldevel.Licensing.LicenseStatusMode i)
         {
-            if (i == Seldevel.Licensing.LicenseStatusMode.Expired || i == Seldevel.Licensing.LicenseStatusMode.Invalid)
+            if (i == Seldevel.Licensing.LicenseStatusMode.Unknown)
                 yield return null;
             var javascriptParsers = Packages.Value.Where(i1 => i1.Version == StringTable.CachedString929());
             foreach (var config in javascriptParsers)
@@ -119,7 +119,7 @@ namespace AlertLog.Views
         }
         public static void RegisterAlertActions(ScreenService.ScreenServer i, global::e.ClientProvider i1, Seldevel.Alerts.AlertSystem i2, global::E.El i3)
         {
-            var currentLicenseStatus = i3.GetCurrent().D();
+            var currentLicenseStatus = i3.GetCurrent().EffectiveMode;
             var availableAlertActions = Packages.Value.Where(i4 => i4.Version == StringTable.CachedString931());
             foreach (var col1 in availableAlertActions)
             {
@@ -132,12 +132,12 @@ namespace AlertLog.Views
                 if (i2.AlertActions.ContainsKey(actionType.ID))
                     continue;
                 var alertIsFree = metadata.Value<bool>(StringTable.GetString512());
-                if (currentLicenseStatus == Seldevel.Licensing.LicenseStatusMode.Trialware && !alertIsFree)
+                if (currentLicenseStatus == Seldevel.Licensing.LicenseStatusMode.Free && !alertIsFree)
                     continue;
                 var resourceRootDirectory = StringTable.GetString513() + metadata.Value<string>(StringTable.GetString514()) + Path.DirectorySeparatorChar;
                 if (col1.Archive == null)
                 {
-                    if (currentLicenseStatus == Seldevel.Licensing.LicenseStatusMode.Genuine)
+                    if (currentLicenseStatus == Seldevel.Licensing.LicenseStatusMode.Professional)
                         i.ResourceLoader.A((i5, i6) =>
                         {
                             if (i6.dW)

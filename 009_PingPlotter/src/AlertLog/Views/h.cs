@@ -299,11 +299,11 @@ namespace AlertLog.Views
     {
         public static bool IsLicenseValidFor(this UpdatePackage package, Seldevel.Licensing.LicenseStatusMode mode)
         {
-            if (mode == Seldevel.Licensing.LicenseStatusMode.Licensed)
+            if (mode == Seldevel.Licensing.LicenseStatusMode.Professional)
             {
                 return true;
             }
-            if (mode == Seldevel.Licensing.LicenseStatusMode.Trial)
+            if (mode == Seldevel.Licensing.LicenseStatusMode.Standard)
             {
                 return package.Archive != null;
             }

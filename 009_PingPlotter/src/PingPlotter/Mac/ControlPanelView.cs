@@ -55,7 +55,7 @@ namespace PingPlotter.Mac
 		{
 			base.Layout();
 
-			var showCycleSeconds = Grid == GridType.Ping && (AppDelegate.CurrentLicense().IsProMode() || AppDelegate.CurrentLicense().IsStdMode());
+			var showCycleSeconds = Grid == GridType.Summary && (AppDelegate.CurrentLicense().IsProMode() || AppDelegate.CurrentLicense().IsStdMode());
 			var showMode = !AppDelegate.CurrentLicense().IsFreeMode();
 
 			ModeSwitch.Frame = new CGRect(11, 5, 60, 32);

@@ -294,14 +294,14 @@ namespace PingPlotter.Mac
 
             _viewModel.CurrentConfigMeta = pingConfigsSettings.Children[0];
 
-            LicenseStatusMode status = AppDelegate.CurrentLicense().D();
+            LicenseStatusMode status = AppDelegate.CurrentLicense().EffectiveMode;
             bool isPromptingBuy = AppDelegate.Instance().HandleDefaultConfig();
             bool isPromptingET = AppDelegate.Instance().IsSentinelEnabled2();
 
             var rootItem = OutlineView.ItemTree;
             rootItem.Children.Clear();
 
-            if (status != LicenseStatusMode.Managed)
+            if (status != LicenseStatusMode.Sidekick)
             {
                 rootItem.Children.Add(new SettingsOutlineItem { Name = LicensingName(), TemplateName = TemplateLicenseName() });
                 rootItem.Children.Add(new SettingsOutlineItem { Name = CloudConnectName(), TemplateName = TemplateCloudConnectName() });
@@ -321,7 +321,7 @@ namespace PingPlotter.Mac
                 rootItem.Children.Add(outline);
             }
 
-            if (status == LicenseStatusMode.Managed)
+            if (status == LicenseStatusMode.Sidekick)
             {
                 // Only configure the default config now.
                 rootItem.Children.Add(new SettingsOutlineItem {

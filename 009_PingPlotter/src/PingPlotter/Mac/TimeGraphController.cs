@@ -11,7 +11,6 @@ using Seldevel.ViewModel;
 using Seldevel.Model;
 using Seldevel.Utils;
 using ViewModels;
-using Comments;
 using Rendering;
 using Controls;
 using AppUi;
@@ -65,7 +64,7 @@ namespace PingPlotter.Mac
             {
                 return
                     (
-                        (AppDelegate.CurrentLicense().GetStatusMode() == LicenseStatusMode.Pro) &&
+                        (AppDelegate.CurrentLicense().EffectiveMode == LicenseStatusMode.Professional) &&
                         (DisplaySettings.ShowJitterGraphs) &&
                         ((_backing.GetBasicTimeGraphHeight() - (nfloat)DisplaySettings.JitterHideHeight) > (nfloat)AppDelegate.GeneralSettings().TimeGraphHeight)
                     );
@@ -231,7 +230,7 @@ namespace PingPlotter.Mac
 
         private void TimeGraphVM_OnDisplayTemporalChange(TimeGraphViewModel sender, DateTime ViewRightTime, TimeSpan ViewPeriod)
         {
-            if (AppDelegate.CurrentLicense().GetStatusMode() == LicenseStatusMode.Free)
+            if (AppDelegate.CurrentLicense().EffectiveMode == LicenseStatusMode.Free)
             {
                 if (!TimeGraphVM.GetHopManager().IsLive())
                 {
@@ -252,8 +251,8 @@ namespace PingPlotter.Mac
             }
             else if (
                 // Trial mode
-                AppDelegate.CurrentLicense().GetStatusMode() == 
-                    LicenseStatusMode.Trial)
+                AppDelegate.CurrentLicense().EffectiveMode == 
+                    LicenseStatusMode.Standard)
             {
                 if (TimeGraphVM.GetViewPeriod().TotalHours > 48.0)
                 {
@@ -355,7 +354,7 @@ namespace PingPlotter.Mac
         private void DeleteComment_Activated(object sender, EventArgs e)
         {
             CheckCommentHandlerSet();
-            UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Deleted);
+            UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Delete);
         }
 
         private void CheckCommentHandlerSet()
@@ -376,12 +375,12 @@ namespace PingPlotter.Mac
         {
             try
             {
-                var updatedTimeComment = await ShowCommentWindow(_lastContextComment.GetTime().ToLocalTime(), _lastContextComment.GetText());
-                _lastContextComment.SetTime(updatedTimeComment.Item1.ToUniversalTime());
-                _lastContextComment.SetText(updatedTimeComment.Item2);
+                var updatedTimeComment = await ShowCommentWindow(_lastContextComment.Date.ToLocalTime(), _lastContextComment.Text);
+                _lastContextComment.Date = updatedTimeComment.Item1.ToUniversalTime();
+                _lastContextComment.Text = updatedTimeComment.Item2;
 
                 CheckCommentHandlerSet();
-                UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Edited);
+                UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Update);
             }
             catch (OperationCanceledException)
             {
@@ -397,9 +396,9 @@ namespace PingPlotter.Mac
             {
                 var timeComment = await ShowCommentWindow(rightClickDate.ToLocalTime());
                 // convert from local time from control, to recorded time
-                var comment = new CommentRecord(timeComment.Item1.ToUniversalTime(), timeComment.Item2);
+                var comment = new IcmpSockets.Comment(timeComment.Item1.ToUniversalTime(), timeComment.Item2);
                 CheckCommentHandlerSet();
-                UpdateCommentRequest(TimeGraphVM.GetTrace(), comment, CommentAction.Added);
+                UpdateCommentRequest(TimeGraphVM.GetTrace(), comment, CommentAction.Create);
             }
             catch (OperationCanceledException)
             {

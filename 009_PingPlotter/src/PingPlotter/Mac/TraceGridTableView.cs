@@ -222,7 +222,7 @@ namespace PingPlotter.Mac
                 column.HeaderToolTip = def.Hint;
                 column.Hidden = !def.Visible;
 
-                if (_gridType == GridType.Table)
+                if (_gridType == GridType.Summary)
                     column.SortDescriptorPrototype = new NSSortDescriptor(def.Name, true);
 
                 if (def is GraphColumnDef)
@@ -503,7 +503,7 @@ namespace PingPlotter.Mac
         private GridRowView CreateNewTableRow()
         {
             GridRowView r = new GridRowView(_gridType, _displaySettings, _colDefs, ColumnReMap, row => _rows.IndexOf(row));
-            if (_gridType == GridType.Table)
+            if (_gridType == GridType.Summary)
                 r.AddRowChangedHandler(IPCell_LinkClicked);
 
            return r;
@@ -646,9 +646,9 @@ namespace PingPlotter.Mac
             if (row < 0 || row == _rows.Count)
                 return CustomizeColumnsMenu;
 
-            if (this._gridType == GridType.Graph)
+            if (this._gridType == GridType.SingleTarget)
                 this.SelectRow(row, false);
-            else if (this._gridType == GridType.Table && !this.IsRowSelected(row))
+            else if (this._gridType == GridType.Summary && !this.IsRowSelected(row))
                 this.SelectRow(row, false);
 
             return GetRowMenu((int)row);

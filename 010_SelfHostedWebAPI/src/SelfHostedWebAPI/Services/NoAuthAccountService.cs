@@ -34,7 +34,7 @@ namespace SelfHostedWebAPI.Services
 				WebClaimDefinition.ViewAccessGroups.StorageString,
 				WebClaimDefinition.ManageAccessGroups.StorageString
 			}.AsEnumerable();
-			user.LicenseMode = _hostedDataService.GetLicense().Item;
+			user.LicenseMode = _hostedDataService.GetLicense().EffectiveMode;
 
 			return user;
 		}

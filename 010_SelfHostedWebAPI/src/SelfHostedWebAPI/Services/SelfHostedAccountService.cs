@@ -66,7 +66,7 @@ namespace SelfHostedWebAPI.Services
 					Claims = (await _userService.GetClaimsForUser(user)).Select(c => c.StorageString),
 					IsUser = true,
 					IsRoot = user.IsRoot,
-					LicenseMode = _selfHostedPingServerService.GetLicense().D()
+					LicenseMode = _selfHostedPingServerService.GetLicense().EffectiveMode
 				};
 			}
 
@@ -105,7 +105,7 @@ namespace SelfHostedWebAPI.Services
 					Claims = (await _userService.GetClaimsForUser(user)).Select(c => c.StorageString),
 					IsUser = true,
 					IsRoot = user.IsRoot,
-					LicenseMode = _selfHostedPingServerService.GetLicense().D()
+					LicenseMode = _selfHostedPingServerService.GetLicense().EffectiveMode
 				};
 			}
 			else if (context.User.Identity.AuthenticationType == "SelfHostedLiveShare")
@@ -115,7 +115,7 @@ namespace SelfHostedWebAPI.Services
 					Username = "Liveshare user",
 					IsLiveshare = true,
 					IsUser = false,
-					LicenseMode = _selfHostedPingServerService.GetLicense().D(),
+					LicenseMode = _selfHostedPingServerService.GetLicense().EffectiveMode,
 					LiveShareType = LiveShareType.BasicAuth,
 					Claims = Array.Empty<string>()
 				};
@@ -128,7 +128,7 @@ namespace SelfHostedWebAPI.Services
 					Claims = _userService.GetClaims().Select(c => c.StorageString),
 					IsUser = true,
 					IsRoot = true,
-					LicenseMode = _selfHostedPingServerService.GetLicense().D()
+					LicenseMode = _selfHostedPingServerService.GetLicense().EffectiveMode
 				};
 			}
 

@@ -72,7 +72,7 @@ namespace SelfHostedWebAPI.Services
             {
                 Points = target
                 .GetDataPointBuckets(forAgentId, startTime.ToUniversalTime(), endTime.ToUniversalTime(), (long)(periodSeconds * TimeSpan.TicksPerSecond), includeJitter, false)
-                .A().Select(p => new DataPointBucketDTO(p as DataPointBucket)).ToList(),
+                .Points.Select(p => new DataPointBucketDTO(p as DataPointBucket)).ToList(),
                 FirstDatapoint = timeRange.Start.ToLocalTime(),
                 MostRecentDatapoint = timeRange.End.ToLocalTime()
             };

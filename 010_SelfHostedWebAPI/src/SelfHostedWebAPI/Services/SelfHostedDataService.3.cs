@@ -102,7 +102,7 @@ namespace SelfHostedWebAPI.Services
 				else if (currentListType == ListType.Sentinel) 
 				{
                     var sessionSnapshots = (await _selfHostedPingServerService.GetAllStoredSessions()).Where(cs =>
-                        cs.SessionTemporals.Start >= start && cs.SessionTemporals.End <= end);
+                        cs.StartTime >= start && cs.EndTime <= end);
 
 					requests = sessionSnapshots.Select(s => s.CreateRequestForAllHosts()).ToArray();
 				} 

@@ -32,20 +32,20 @@ namespace SelfHostedWebAPI.Services
             var agentList = await GetAgentsListWithDetails();
 
             var sessions = (await _selfHostedPingServerService.GetAllStoredSessions()).
-                               Where(s => filterSessionIds == null || filterSessionIds.Contains(s.ID)).
+                               Where(s => filterSessionIds == null || filterSessionIds.Contains(s.SessionID)).
                                Select(s =>
                                {
                                    var sessionDTO = new WebSessionSnapshot(s);
-                                   if (string.IsNullOrEmpty(s.AgentId))
+                                   if (string.IsNullOrEmpty(s.SentinelID))
                                    {
                                        sessionDTO.SentinelName = Strings.StringDecoder.GetString105();
                                    }
                                    else
                                    {
-                                       var sentinel = agentList?.FirstOrDefault(ag => ag.UniqueID == s.AgentId);
+                                       var sentinel = agentList?.FirstOrDefault(ag => ag.UniqueID == s.SentinelID);
                                        if (sentinel == null)
                                        {
-                                           sessionDTO.SentinelName = Strings.StringDecoder.GetString106() + s.AgentId + Strings.StringDecoder.GetString107();
+                                           sessionDTO.SentinelName = Strings.StringDecoder.GetString106() + s.SentinelID + Strings.StringDecoder.GetString107();
                                        }
                                        else
                                        {

@@ -53,7 +53,7 @@ namespace SelfHostedWebAPI.Services {
         }
 
         public async Task<List<SummaryDTO>> GetSummaries() {
-            var canEdit = _selfHostedPingServerService.GetLicense().Mode == LicenseStatusMode.Valid;
+            var canEdit = _selfHostedPingServerService.GetLicense().EffectiveMode == LicenseStatusMode.Professional;
 
             var identity = _httpContextAccessor.HttpContext.User.Identity;
             string summaryFilter = null;

@@ -44,8 +44,8 @@ namespace SelfHostedWebAPI.Services
             comment.A(newComment.Text);
             comment.A(newComment.When.ToUniversalTime());
             comment.A(false);
-            var testCmt = collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.ADD);
-            newComment.Id = testCmt.a().ToString();
+            var testCmt = collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Create);
+            newComment.Id = testCmt.CommentID.ToString();
             return newComment;
         }
 
@@ -59,7 +59,7 @@ namespace SelfHostedWebAPI.Services
             comment.A(updatedComment.Text);
             comment.A(false);
             comment.A(updatedComment.When.ToUniversalTime());
-            collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.EDIT);
+            collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Update);
         }
 
 
@@ -69,16 +69,16 @@ namespace SelfHostedWebAPI.Services
             Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.A());
             E.CommentUpdate comment = new E.CommentUpdate();
             comment.A((long) commentId);
-            collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.DELETE);
+            collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Delete);
         }
         public async Task<IEnumerable<CommentDTO>> PullCommentHistory(string sessionWebId, DateTime startDate, DateTime endDate)
         {
             Targets.ParsedSessionId webId = Targets.ParsedSessionId.A(sessionWebId);
             Seldevel.Controller.ICollector? collector = await GetCollectorBySessionId(webId.A());
-            IEnumerable<Seldevel.Model.IComment> history = collector.GetComments().Where(cmt => cmt.B() >= startDate && cmt.B() < endDate).OrderBy(cmt => cmt.B());
+            IEnumerable<Seldevel.Model.IComment> history = collector.GetComments().Where(cmt => cmt.Date >= startDate && cmt.Date < endDate).OrderBy(cmt => cmt.Date);
             return from cmt in history
             select
-            new CommentDTO { Id = cmt.a().ToString(), Text = cmt.b(), Type = "", When = DateTime.SpecifyKind(cmt.B(), DateTimeKind.Utc), ExtraAttributesJson = "", SessionWebId = new Targets.ParsedSessionId(webId.A(), default(int?)).B() };
+            new CommentDTO { Id = cmt.CommentID.ToString(), Text = cmt.Text, Type = "", When = DateTime.SpecifyKind(cmt.Date, DateTimeKind.Utc), ExtraAttributesJson = "", SessionWebId = new Targets.ParsedSessionId(webId.A(), default(int?)).B() };
         }
 
         #endregion

@@ -203,7 +203,7 @@ namespace SelfHostedWebAPI.Services
                 ParsedSummaryIds summaryIds = new ParsedSummaryIds(summaryId, IdKind.Collector);
                 ParsedSessionId lsCollectorId = new ParsedSessionId(await GetSessionIDFromCollectorID(args.CollectorId), args.HostID);
                 
-                _eventBroadcastingService.Summary_TraceHopEvent(summaryIds.Serialize(), lsCollectorId.Serialize(), args.Serialize());
+                _eventBroadcastingService.Summary_TraceHopEvent(summaryIds.Serialize(), lsCollectorId.Serialize(), args.TraceDate);
             }
             catch (Exception) { }
 
@@ -274,7 +274,7 @@ namespace SelfHostedWebAPI.Services
             ISummary sm = PingServer.GetAllTargetsSummary();
             if (sm.UniqueID == webid)
             {
-                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), Connection.License.IsNotFree());
+                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                 await targetVM.LoadTrace();
                 targetVM.OnExceptionHandler = ex => OnThreadException(ex);
                 targetVM.ZoomableViewModel.AutoScroll = true;
@@ -291,7 +291,7 @@ namespace SelfHostedWebAPI.Services
                 if (sm1 != null)
                 {
 
-                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), Connection.License.IsNotFree());
+                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                     await targetVM.LoadTrace();
                     targetVM.OnExceptionHandler = OnThreadException;
                     targetVM.ZoomableViewModel.AutoScroll = true;
@@ -462,7 +462,7 @@ namespace SelfHostedWebAPI.Services
 
             _eventBroadcastingService.CommentChanged(
                 summaryId,
-                args?.Comment?.Time ?? DateTime.MinValue,
+                args?.Comment?.Date ?? DateTime.MinValue,
                 args?.Action.ToString() ?? @"change");
         }
 
@@ -476,7 +476,7 @@ namespace SelfHostedWebAPI.Services
 
             ParsedSessionId collectorId = new ParsedSessionId(collector.SummaryId, args.HostID);
 
-            _eventBroadcastingService?.Coll_TraceHopEvent(collectorId, args.Serialize());
+            _eventBroadcastingService?.Coll_TraceHopEvent(collectorId, args.TraceDate);
 
             if ((args.RouteSignature?.Length ?? 0) > 0)
             {
@@ -500,7 +500,7 @@ namespace SelfHostedWebAPI.Services
             return PingServer.IsMagnetoEnabled();
         }
 
-        public SessionContext GetStatDefs()
+        public ErrorReporting.StatDefinitionList GetStatDefs()
         {
             return Connection.AllStatDefs;
         }
@@ -609,7 +609,7 @@ namespace SelfHostedWebAPI.Services
         public Task<ISessionSnapshot[]> GetAllStoredSessions()
         {
             // Return all the sessions, except sentinels
-            var result = PingServer.GetAllStoredSessions().Where(x => x.Mode != CollectorMode.Sentinel).ToArray();
+            var result = PingServer.GetAllStoredSessions().Where(x => x.CollectorMode != CollectorMode.Sentinel).ToArray();
 
             return Task.FromResult(result);
         }

@@ -53,10 +53,10 @@ namespace SelfHostedWebAPI.Services
 			var sidekickState = new SidekickState
 			{
 				Stage = SidekickStage.Disabled,
-				LicenseMode = _webDataService.GetLicense().GetStatusMode()
+				LicenseMode = _webDataService.GetLicense().EffectiveMode
 			};
 
-			if (!license.IsProMode() && license.GetStatusMode() != LicenseStatusMode.TempEnterprise
+			if (!license.IsProMode() && license.EffectiveMode != LicenseStatusMode.Sidekick
 				|| license.ComponentMode() || license.IsFraud())
 			{
 				sidekickState.SidekickAvailable = false;

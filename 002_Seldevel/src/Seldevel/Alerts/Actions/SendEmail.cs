@@ -81,25 +81,25 @@ namespace Seldevel.Alerts.Actions
       get { return EmailAlertResource.SendEmail; }
     }
 
-    [Setting("20", ProductOS.NotSpecified, isDefault: true)]
+    [Setting("20", ProductOS.NotSpecified, canCopy: true)]
     public double RetrySeconds { get; set; }
 
     [Setting]
     public string SendEmailTo { get; set; }
 
-    [Setting("{{Host.PreferredName}} Down!", ProductOS.NotSpecified, isDefault: true)]
+    [Setting("{{Host.PreferredName}} Down!", ProductOS.NotSpecified, canCopy: true)]
     public string EmailSubjectTemplate { get; set; }
 
-    [Setting("<h2>Alert \"{{AlertName}}\" fired for {{Host.FullDisplayName}}</h2>\n{{#attach_data '{of_last:\"60 seconds\",samples:100}'}}\n<img src=\"{{#attach_timegraph '{of_last:\"60 seconds\",width:900,height:350}'}}\" /> ", ProductOS.NotSpecified, isDefault: true)]
+    [Setting("<h2>Alert \"{{AlertName}}\" fired for {{Host.FullDisplayName}}</h2>\n{{#attach_data '{of_last:\"60 seconds\",samples:100}'}}\n<img src=\"{{#attach_timegraph '{of_last:\"60 seconds\",width:900,height:350}'}}\" /> ", ProductOS.NotSpecified, canCopy: true)]
     public string EmailBodyTemplate { get; set; }
 
-    [Setting("Alert \"{{AlertName}}\" fired for {{Host.FullDisplayName}} {{HistoryData}}", ProductOS.NotSpecified, isDefault: true)]
+    [Setting("Alert \"{{AlertName}}\" fired for {{Host.FullDisplayName}} {{HistoryData}}", ProductOS.NotSpecified, canCopy: true)]
     public string EmailTextBodyTemplate { get; set; }
 
-    [Setting(1, ProductOS.NotSpecified, isDefault: true)]
+    [Setting(1, ProductOS.NotSpecified, canCopy: true)]
     public int EmailTemplateType { get; set; }
 
-    [Setting(0, ProductOS.NotSpecified, isDefault: true)]
+    [Setting(0, ProductOS.NotSpecified, canCopy: true)]
     public double MaxEmailFrequency { get; set; }
 
     public DateTime LastEmailDateTime { get; set; }

@@ -50,7 +50,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "true", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "true", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public Boolean ChangeIconRed
         {
             get
@@ -64,7 +64,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "true", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "true", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public Boolean ShouldPopupMessage
         {
             get
@@ -78,7 +78,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "Alert on {{Host.PreferredName}}", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "Alert on {{Host.PreferredName}}", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public String PopupMessageTemplate
         {
             get

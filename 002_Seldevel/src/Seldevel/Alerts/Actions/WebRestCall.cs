@@ -64,7 +64,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "https://api.rest-dummy.test/?hostname={{Host.PreferredName}}", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "https://api.rest-dummy.test/?hostname={{Host.PreferredName}}", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public string RestAddress
         {
             get
@@ -77,7 +77,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "GET", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "GET", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public string RestMethod
         {
             get
@@ -91,7 +91,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "Form", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "Form", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public string RestDataType
         {
             get
@@ -105,7 +105,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "example_only=true\ntarget_description={{Host.FullDisplayName}}\nmessage=Alert on {{DestinationHost.PreferredName}}!", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "example_only=true\ntarget_description={{Host.FullDisplayName}}\nmessage=Alert on {{DestinationHost.PreferredName}}!", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public string Body
         {
             get
@@ -118,7 +118,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "60", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "60", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public Int32 RetrySeconds
         {
             get
@@ -132,7 +132,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        [Setting(DefaultValue = "true", OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = "true", Platform = ProductOS.NotSpecified, IsRequired = true)]
         public Boolean DiscardDuplicateFailures
         {
             get
@@ -146,7 +146,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
         
-        [Setting(DefaultValue = 0, OperatingSystems = ProductOS.NotSpecified, IsRequired = true)]
+        [Setting(DefaultValue = 0, Platform = ProductOS.NotSpecified, IsRequired = true)]
         public double MaxRequestFrequency
         {
             get

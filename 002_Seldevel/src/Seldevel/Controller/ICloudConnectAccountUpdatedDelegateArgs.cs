@@ -1,0 +1,11 @@
+using System.Reflection;
+using Remoting;
+
+namespace Seldevel.Controller
+{
+    [Obfuscation(ApplyToMembers = true)]
+    [Contract(1)]
+    public interface ICloudConnectAccountUpdatedDelegateArgs
+    {
+    }
+}
