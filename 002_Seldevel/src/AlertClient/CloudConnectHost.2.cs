@@ -19,7 +19,7 @@ namespace AlertClient
 {
     public partial class CloudConnectHost : RemotableService, IPingServer, IPingServerSettings, IDisposable
     {
-        public List<IPacketGenInfo> PacketGenerators() => HubConfiguration.PacketGenerators.Select(p => (IPacketGenInfo)p).ToList();
+        public List<IPacketGenInfo> PacketGenerators() => HubConfiguration.PacketGenInfoList.Select(p => (IPacketGenInfo)p).ToList();
 
         public List<INetworkInterfaceData> NetworkInterfaces()
         {

@@ -59,7 +59,7 @@ namespace AlertClient
 					MagnetoUniqueID = hubService.MagnetoClient.MagnetoUniqueID,
 					ConfigID = configID,
 					ConfigJson = config.Serialize(),
-					GenericPacketType = PacketGenInfoExtensions.GetGenericTypeNameById(HubConfiguration.PacketTypes, config.Engine.PingTypeID),
+					GenericPacketType = PacketGenInfoExtensions.GetGenericTypeNameById(HubConfiguration.PacketGenInfoList, config.Engine.PingTypeID),
 					TargetDescription = remoteHostname,
 					TraceInterval = (uint)Math.Ceiling(traceInterval.TotalMilliseconds),
 					TargetCloudConnectAccountId  = targetCloudConnectAccountId	//base 32

@@ -309,7 +309,7 @@ namespace Seldevel.Controller
                 PacketGenSettingsJSON = ((SettingsBase)_packetGenSettings).SerializeAsJObject();            
         }
 
-        private bool _firstCopy;
+        private bool _firstCopy = true;
         
         public override void CopyFrom(Seldevel.Settings.SettingsBase copyFrom)
         {

@@ -32,7 +32,7 @@ public class SettingAttribute : Attribute
 		}
 		else if (type == typeof(DateTime))
 		{
-			DefaultValue = DateTime.ParseExact(defaultValue, Messages2.DefaultDateFormat(), CultureInfo.InvariantCulture);
+			DefaultValue = DateTime.Parse(defaultValue, CultureInfo.InvariantCulture);
 		}
 		else if (type == typeof(List<string>))
 		{

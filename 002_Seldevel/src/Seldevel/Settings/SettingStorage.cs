@@ -84,7 +84,7 @@ namespace Seldevel.Settings
             }
             else
             {
-                defaultConfig = new ServerConfiguration { Name = "sensorconfig.com", ID = _serverSettings.DefaultConfigID };
+                defaultConfig = new ServerConfiguration { Name = "Default Settings", ID = _serverSettings.DefaultConfigID };
 
                 ServerConfigurationCreated?.Invoke(defaultConfig);
 
@@ -123,7 +123,7 @@ namespace Seldevel.Settings
         public ServerConfiguration CreateServerConfiguration()
         {
             var result = new ServerConfiguration {
-                Name = "sensorconfig.com",
+                Name = "Default Settings",
                 ID = Guid.NewGuid().ToString()
             };
 

@@ -55,15 +55,36 @@ namespace Seldevel.Settings
                     break;
                 }
             }
-            return defaultValue;
+            object updatedDefault;
+            if (UpdatedDefaults.TryGetValue(DefaultKey(property), out updatedDefault))
+                defaultValue = updatedDefault;
+            return ToPropertyType(defaultValue, property.PropertyType);
+        }
+
+        // Defaults changed by UpdatePropDefault (attribute instances are made anew on every read, so they cannot hold them)
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> UpdatedDefaults = new System.Collections.Concurrent.ConcurrentDictionary<string, object>();
+
+        private static string DefaultKey(PropertyInfo prop) => prop.DeclaringType.FullName + "." + prop.Name;
+
+        // A default given as a string, another number type or nothing, as a value of the property's type, so it compares equal to that value
+        private static object ToPropertyType(object value, System.Type type)
+        {
+            if (value == null)
+                return type.GetTypeInfo().IsValueType ? Activator.CreateInstance(type) : null;
+            if (type.IsInstanceOfType(value))
+                return value;
+            if (type.GetTypeInfo().IsEnum)
+                return value is string ? Enum.Parse(type, (string)value) : Enum.ToObject(type, value);
+            if (type == typeof(TimeSpan) && value is string)
+                return TimeSpan.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture);
+            return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         protected void UpdatePropDefault(string propName, object defaultValue)
         {
             var type = GetType();
             var prop = type.GetProperty(propName);
-            var attr = prop.GetCustomAttribute<SettingAttribute>();
-            attr.DefaultValue = defaultValue;
+            UpdatedDefaults[DefaultKey(prop)] = defaultValue;
         }
 
         public virtual void Initialize() { }

@@ -454,12 +454,12 @@ namespace Seldevel.ViewModel
                }
             }
 
-            _storage.SaveClientSettings(_clientSettings);
-
             MetaSettings temp = new MetaSettings();
             temp.Root = configurations;
             _pingServer.SaveMetaSettings(temp);
          }
+
+         _storage.SaveClientSettings(_clientSettings);
       }
 
       public void ReloadPage()
