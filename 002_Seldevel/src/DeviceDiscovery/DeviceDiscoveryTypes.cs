@@ -59,8 +59,6 @@ namespace DeviceDiscovery
 
     public delegate void LicenseUpdateHandler(ILicense license);
 
-    public delegate void ExceptionMessageHandler(Exception exception, string message);
-
     public delegate void PacketGeneratorMessageHandler(IPacketGenerator packetGenerator, string id);
 
     public delegate IMetaStuff PacketGeneratorFactory(PacketGenInfo genInfo, IPacketGeneratorSettings genSettings);

@@ -326,6 +326,7 @@ namespace IcmpSockets
                     var someAddressFamilyNumber = 0; this.SetTtlIPv4(1, ref someAddressFamilyNumber);
                     NativeSocket.SendTo(upRawICMP, probeHeaderIPv4, i.TargetAddress, AddressFamily.InterNetwork);
                     mrslDelayer.Wait(30);
+                    this.SetTtlIPv4(i.Hop, ref someAddressFamilyNumber);
                 }
 
                 int typeOfService = i.ToS;
@@ -362,6 +363,7 @@ namespace IcmpSockets
 
                     NativeSocket.SendTo(upRawICMPv6, probeHeaderIPv6, i.TargetAddress, AddressFamily.InterNetworkV6);
                     mrslDelayer.Wait(30);
+                    this.SetHopLimitIPv6(i.Hop, ref someAddressFamilyNumber);
                 }
 
                 i.SetSentNow();

@@ -101,6 +101,9 @@ namespace IcmpSockets {
 
         // Our ipv6 socket, for all IPv6 targets
         private Socket _socketV6;                            // ICMPv6
+
+        // The receiving threads' sockets, closed on Stop to end their blocking reads
+        private Socket _receiverV4, _receiverV6;
         private readonly AutoResetEvent _timeoutSignal = new AutoResetEvent(false);
         private AutoResetEvent _probeSignal = new AutoResetEvent(false);
 
@@ -149,6 +152,8 @@ namespace IcmpSockets {
             // Stop our threads
             _cancellation.Cancel();
             _timeoutSignal.Set();
+            _receiverV4?.Close();
+            _receiverV6?.Close();
         }
 
         // Gets a network interface object by its id
@@ -283,7 +288,7 @@ namespace IcmpSockets {
                 short headerlen = 0;
                 if (address.AddressFamily == AddressFamily.InterNetwork) {
                     // The first byte contains the version and ihl etc
-                    if (data.Length <= 20)
+                    if (len <= 20)
                         return;
 
                     var temptype = (IcmpPackets.IcmpType)data[20];
@@ -302,7 +307,7 @@ namespace IcmpSockets {
                 else if (address.AddressFamily ==
                          AddressFamily.InterNetworkV6) {
                     // ipv6 receive -- straight icmp
-                    if (data.Length < 1)
+                    if (len < 1)
                         return;
                     var temptype = (IcmpPackets.Icmpv6Type)data[0];
                     if ((temptype != IcmpPackets.Icmpv6Type.EchoReply) && (temptype != IcmpPackets.Icmpv6Type.TimeExceeded))
@@ -314,7 +319,7 @@ namespace IcmpSockets {
                     return;
 
                 // Have to have received at least the headerlen
-                if (data.Length < (headerlen + 8))
+                if (len < (headerlen + 8))
                     return;
 
                 // What ever type of packet we got, the ID and SEQ are in the same place, starting at
@@ -379,7 +384,7 @@ namespace IcmpSockets {
 
         private void ReceiveV4() {
             try {
-                var socket = CreateV4Socket();
+                var socket = _receiverV4 = CreateV4Socket();
 
                 socket.Bind(new IPEndPoint(IPAddress.Any, 0));
                 var remote = (EndPoint)new IPEndPoint(IPAddress.None, 0);
@@ -399,7 +404,7 @@ namespace IcmpSockets {
 
         private void ReceiveV6() {
             try {
-                var socket = CreateV6Socket();
+                var socket = _receiverV6 = CreateV6Socket();
 
                 // We must first bind the socket to a neutral/0 port
                 socket.Bind(new IPEndPoint(IPAddress.IPv6Any, 0));
@@ -476,8 +481,6 @@ namespace IcmpSockets {
                 if (!_pending.TryAdd(icmpseq, packetRequest))
                     throw new Exception(Messages2.IP());
 
-                _timeoutSignal.Set(); // Notify the timeout thread that it needs to watch this packet
-
                 if (Platform.IsUnix()
                  && packetRequest.IsTargetProbe) {
                     // Need to send a preliminary probe to set the route
@@ -488,6 +491,7 @@ namespace IcmpSockets {
 
                 socket.Ttl = (short)packetRequest.Hop;
                 packetRequest.SetSentNow();
+                _timeoutSignal.Set(); // Notify the timeout thread that it needs to watch this packet
                 socket.SendTo(icmpData, new IPEndPoint(packetRequest.TargetAddress, 0));
             }
             catch (SocketException se) {
@@ -526,10 +530,9 @@ namespace IcmpSockets {
                 if (!_pending.TryAdd(icmpseq, packetRequest))
                     throw new Exception(Messages2.IP());
 
-                _timeoutSignal.Set(); // Notify the timeout thread that it needs to watch this packet
-
                 socket.Ttl = (short)packetRequest.Hop;
                 packetRequest.SetSentNow();
+                _timeoutSignal.Set(); // Notify the timeout thread that it needs to watch this packet
                 socket.SendTo(icmpData, new IPEndPoint(packetRequest.TargetAddress, 0));
             }
             catch (Exception e) {

@@ -19,7 +19,7 @@ namespace IcmpSockets
         private bool _enableSending;
         private CancellationToken _taskCancelToken;
 
-        private event EventHandler<PacketInformation> PacketReceived;
+        public event EventHandler<PacketInformation> PacketCompleted;
 
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
 
@@ -64,12 +64,12 @@ namespace IcmpSockets
 
         public void AddPacketReceived(EventHandler<PacketInformation> handler)
         {
-            PacketReceived += handler;
+            PacketCompleted += handler;
         }
 
         public void RemovePacketReceived(EventHandler<PacketInformation> handler)
         {
-            PacketReceived -= handler;
+            PacketCompleted -= handler;
         }
 
         public void Stop()
@@ -156,7 +156,7 @@ namespace IcmpSockets
                     proc.Kill();
 
                     ProcessResult(pr, stdOut);
-                    PacketReceived?.Invoke(this, pr);
+                    PacketCompleted?.Invoke(this, pr);
                 }
                 catch (Exception exc)
                 {

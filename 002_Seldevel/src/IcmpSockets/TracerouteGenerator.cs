@@ -16,7 +16,7 @@ namespace IcmpSockets
 		public Action ThreadPrioritySetter { get; set; }
 
 		public event ExceptionMessageHandler ContextException;
-		public event EventHandler<PacketInformation> OnPacketResponse;
+		public event EventHandler<PacketInformation> PacketCompleted;
 
 		public bool IsOverScheduled { get { return false; } }
 
@@ -91,15 +91,15 @@ namespace IcmpSockets
 						var line = await process.StandardOutput.ReadLineAsync();
 						ParseReplyToPacket(req, line);
 
-						if (OnPacketResponse != null)
+						if (PacketCompleted != null)
 						{
-							OnPacketResponse(this, req);
+							PacketCompleted(this, req);
 						}
 					}
 				}
 				catch (Exception ex)
 				{
-					ContextException(ex, req.CollectorID);
+					ContextException?.Invoke(ex, req.CollectorID);
 				}
             }
 		}

@@ -54,8 +54,8 @@ namespace App.Metrics
             {
                 if (_v6Socket == null)
                     _v6Socket = RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
-                        ? new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.Icmp)
-                        : new Socket(AddressFamily.InterNetworkV6, SocketType.Raw, ProtocolType.Icmp);
+                        ? new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.IcmpV6)
+                        : new Socket(AddressFamily.InterNetworkV6, SocketType.Raw, ProtocolType.IcmpV6);
                 _v6Socket.Blocking = false;
                 return _v6Socket;
             }

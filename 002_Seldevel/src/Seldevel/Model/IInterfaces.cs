@@ -599,17 +599,3 @@ namespace Seldevel.Settings
 	#endregion
 }
 
-
-namespace Seldevel.PacketGenerator
-{
-	#region Interfaces
-
-	public interface IPacketGenerator
-	{
-		void SendPackets(params PacketInformation[] packetRequests);
-		void Start();
-		void EnsureStarted();
-		void Stop();
-	}
-	#endregion
-}

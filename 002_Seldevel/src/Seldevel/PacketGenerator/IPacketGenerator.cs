@@ -11,6 +11,17 @@ namespace Seldevel.PacketGenerator
         [Display(Name = "unsupported")]Unsupported,
     }
 
+	public interface IPacketGenerator
+	{
+		// A packet's result: its reply, or its timeout
+		event System.EventHandler<PacketInformation> PacketCompleted;
+
+		void SendPackets(params PacketInformation[] packetRequests);
+		void Start();
+		void EnsureStarted();
+		void Stop();
+	}
+
 	/// <remarks>Remoted</remarks>
 	[Contract(1)]
 	public interface INetworkInterfaceData

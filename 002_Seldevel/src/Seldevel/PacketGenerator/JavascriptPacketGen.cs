@@ -28,7 +28,7 @@ namespace Seldevel.PacketGenerator
         protected bool _started = false;
         public decimal PacketsSent { get; set; } = 0;
         public event ExceptionMessageHandler ContextException;
-        public event EventHandler<PacketInformation> OnPacketResponse;
+        public event EventHandler<PacketInformation> PacketCompleted;
         public Action ThreadPrioritySetter { get; set; }
         public event Action AboutToExecuteJSEngine;
         public bool IsOverScheduled { get { return false; } }
@@ -88,7 +88,7 @@ namespace Seldevel.PacketGenerator
             _engine.SetValue("output", this);
             _engine.SetValue("jsawait", new Action<Task, Func<JsValue, JsValue[], JsValue>>(JsAwait));
             _engine.SetValue("print", new Action<object>(Console.WriteLine));
-            _engine.SetValue("PacketResponse", new Action<PacketInformation>((p) => { OnPacketResponse(this, p); }));
+            _engine.SetValue("PacketResponse", new Action<PacketInformation>((p) => { PacketCompleted(this, p); }));
 
             _engine.SetValue("NewHttpClient", new Func<HttpClient>(CreateNewHttpClient));
             AboutToExecuteJSEngine?.Invoke();
@@ -156,14 +156,14 @@ namespace Seldevel.PacketGenerator
                     {
                         //Set the packet as failed to participate.
                         p.SetNotParticipating(null);
-                        OnPacketResponse(this, p);
+                        PacketCompleted(this, p);
                         ContextException(new Exception($"{ex_js.Message} ({ex_js.Location.Start.Line}:{ex_js.Location.Start.Column}-{ex_js.Location.End.Line}:{ex_js.Location.End.Column})", ex_js), p.CollectorID);
                     }
                     catch(Exception ex)
                     {
                         //Set the packet as failed to participate.
                         p.SetNotParticipating(null);
-                        OnPacketResponse(this, p);
+                        PacketCompleted(this, p);
                         if (ex.InnerException != null) ex = ex.InnerException;
                         ContextException(ex, p.CollectorID);
                     }

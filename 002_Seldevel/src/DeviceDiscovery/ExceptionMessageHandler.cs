@@ -1,0 +1,6 @@
+using System;
+
+namespace DeviceDiscovery
+{
+    public delegate void ExceptionMessageHandler(Exception exception, string message);
+}
