@@ -12,13 +12,13 @@ namespace PingPlotter.Tests
         public async Task ResolvedValuePassesThroughTheThenChain()
         {
             var gate = new ManualResetEventSlim();
-            object seenByLast = null;
+            var seenByLast = new TaskCompletionSource<object>();
             var promise = new Promise((resolve, reject) => { gate.Wait(); resolve(1); });
-            promise.then(v => (int)v + 1).then(v => { seenByLast = v; return null; });
+            promise.then(v => (int)v + 1).then(v => { seenByLast.SetResult(v); return null; });
             gate.Set();
 
             Assert.Equal(1, await promise.GetTask());
-            Assert.Equal(2, seenByLast);
+            Assert.Equal(2, await seenByLast.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
