@@ -40,25 +40,6 @@ namespace DeviceDiscovery
         string[] ResolveAddresses(IPAddress address, bool useCache);
     }
 
-    public interface IStateHolder
-    {
-        void SetState(LicenseToken state);
-        LicenseToken GetState();
-        void Reset();
-        IEnumerable<IPayload> GetItems();
-    }
-
-    public delegate void LicenseHandler(ILicense license);
-
-    public interface IPayload
-    {
-        byte[] GetPayload();
-        void SetPayload(byte[] payload);
-        string GetLabel();
-    }
-
-    public delegate void LicenseUpdateHandler(ILicense license);
-
     public delegate void PacketGeneratorMessageHandler(IPacketGenerator packetGenerator, string id);
 
     public delegate IMetaStuff PacketGeneratorFactory(PacketGenInfo genInfo, IPacketGeneratorSettings genSettings);
@@ -81,13 +62,4 @@ namespace DeviceDiscovery
     {
         Task<PingResult> ProbeAsync(IPAddress source, IPAddress destination, byte ttl, byte typeOfService, int timeout, byte[] payload, CancellationToken cancellationToken);
     }
-
-    public interface IRemoteClient
-    {
-        Task<string> PostFormAsync(Dictionary<string, string> formValues);
-        Task<string> FetchTextAsync(string address, bool useCache);
-        Task SubmitAsync(string content);
-    }
-
-    public delegate void LicenseNotifyHandler(ILicense license);
 }

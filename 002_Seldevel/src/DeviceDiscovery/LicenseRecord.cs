@@ -533,7 +533,7 @@ namespace DeviceDiscovery
 			{
 				SetProduct(value);
 				Version version = new Version(value);
-				SetAppVersion(new Version(version.Major, version.Minor, (version.Revision > 0) ? version.Revision : 0, (version.Build > 0) ? version.Build : 0));
+				SetAppVersion(new Version(version.Major, version.Minor, (version.Build > 0) ? version.Build : 0, (version.Revision > 0) ? version.Revision : 0));
 			}
 			if (attributes.TryGetValue(Messages2.Dt(), out value))
 			{
@@ -579,7 +579,7 @@ namespace DeviceDiscovery
 			if (attributes.TryGetValue(Messages2.Dx(), out value))
 			{
 				SetIsOffline(value.Equals(Messages2.DY()));
-				SetGraceDays(int.Parse(value));
+				SetGraceDays(int.TryParse(value, out int graceDays) ? graceDays : 0);
 				if (value.Equals(Messages2.aj()) && !GetIsTrial())
 				{
 					SetIsTrial(true);

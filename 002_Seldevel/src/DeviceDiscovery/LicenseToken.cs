@@ -111,7 +111,9 @@ namespace DeviceDiscovery
 				Payload = Payload,
 				ProductId = ProductId,
 				ProductName = ProductName,
-				Hash = Hash
+				Hash = Hash,
+				StatusMode = StatusMode,
+				Source = Source
 			};
 		}
 

@@ -20,9 +20,9 @@ namespace IcmpSockets
 		public event Action<Exception> ErrorOccurred;
 		int failedRequests;
 		DateTime lastRequestTime;
-		public event LicenseHandler LicenseChanged;
+		public event LicenseHandler LicenseApplied;
 		public event LicenseHandler LicenseValidated;
-		public event LicenseUpdateHandler LicenseUpdated;
+		public event LicenseHandler RemoteLicenseApplied;
 		IRemoteClient transport = new DefaultRequestTransport ();
 		EntitlementSet entitlements = new EntitlementSet ();
 		bool enabled = true;
@@ -39,13 +39,13 @@ namespace IcmpSockets
 			}
 			singleton = new LicenseRecord (this);
 			singleton.B (AppEnvironment.Current ().GetMachineId ());
-			LicenseChanged += OnService;
+			LicenseApplied += OnService;
 		}
 		public bool IsRetrying {
 			get { return failedRequests > 0; }
 		}
 		public LicenseStatusMode CurrentMode {
-			get { return singleton.D (); }
+			get { return singleton.EffectiveMode; }
 		}
 		public EntitlementSet ActiveEntitlements {
 			get {
@@ -106,13 +106,13 @@ namespace IcmpSockets
 		}
 		public void SetEffectiveMode (LicenseStatusMode mode)
 		{
-			storedLicense.StatusMode = mode;
-			storage.SetState (storedLicense);
+			Platform.StatusMode = mode;
+			storage.SetState (Platform);
 		}
 		public LicenseStatusMode GetStoredEffectiveMode ()
 		{
 			if (storedLicense == null) {
-				storedLicense = storage.GetState ();
+				storedLicense = storage.GetState () ?? new LicenseToken ();
 			}
 			return storedLicense.StatusMode;
 		}
@@ -143,9 +143,9 @@ namespace IcmpSockets
 			el.c (type);
 
 			singleton = el;
-			storage.SetState (storedLicense);
-			if (LicenseChanged != null) {
-				LicenseChanged (el);
+			storage.SetState (Platform);
+			if (LicenseApplied != null) {
+				LicenseApplied (el);
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace IcmpSockets
 			if (!instances.TryGetValue (KEY, out LicenseRecord el))
 				throw new Exception (aka.Messages2.Jh () + KEY);
 			el.D (type);
-			storage.SetState (storedLicense);
+			storage.SetState (Platform);
 		}
 		#endregion
 		#region online transaction
@@ -196,11 +196,11 @@ namespace IcmpSockets
 			if (Platform.HasPayload ()) {
 				remoteLicense.x ();
 			}
-			if (linkedLicense.p () == InvalidReason.InvalidKeyString || linkedLicense.p () == InvalidReason.WrongProduct) {
+			if (linkedLicense.InvalidReason == InvalidReason.InvalidKeyString || linkedLicense.InvalidReason == InvalidReason.WrongProduct) {
 				configuration = linkedLicense;
 			} else {
 				Task<ILicense> inside = ValidateKeyCoreAsync (a, ec, ex, loc);
-				if (linkedLicense.C ()) {
+				if (linkedLicense.IsValid ()) {
 					Task delay = Task.Delay (TimeSpan.FromSeconds (2));
 					if (await Task.WhenAny (inside, delay).ConfigureAwait (false) == delay) {
 						FlowThrough (inside);
@@ -216,7 +216,7 @@ namespace IcmpSockets
 					}
 				}
 			}
-			if (remoteLicense.p () == InvalidReason.None && remoteLicense.k () == a && configuration.InvalidReason != InvalidReason.None) {
+			if (remoteLicense.InvalidReason == InvalidReason.None && remoteLicense.LicenseKeyCode == a && configuration.InvalidReason != InvalidReason.None) {
 				configuration = remoteLicense;
 			}
 			return configuration;
@@ -240,13 +240,13 @@ namespace IcmpSockets
 		}
 		public void RaiseLicenseUpdated(ILicense lj)
 		{
-			if (LicenseUpdated != null) {
-				LicenseUpdated (lj);
+			if (RemoteLicenseApplied != null) {
+				RemoteLicenseApplied (lj);
 			}
 		}
 		public void RegisterLicense (LicenseRecord license)
 		{
-			instances.Add (license.A (), license);
+			instances.Add (license.GetLicenseChecksum (), license);
 		}
 		public DateTime GetNextRefreshTime (DateTime requested)
 		{

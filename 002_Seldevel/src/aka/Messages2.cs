@@ -98,6 +98,8 @@ namespace aka
         public static string NA() => "OS";
         public static string Na() => "macOS ";
         public static string NB() => "Machine";
+        // The licence server the request transport posts to: its stand-in (stubs/LicenseServer) listens on loopback
+        public static string LicenseServerUrl() => "http://127.0.0.1:48082/license";
 
         // Share upload (Annotations/ReportUploader.cs); the share service stand-in listens on loopback
         public static string mk() => "http://127.0.0.1:48081";
