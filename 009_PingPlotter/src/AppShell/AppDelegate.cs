@@ -214,7 +214,7 @@ namespace AppShell
 		{
 			SetInstance(this);
 			Ui.UrlEventHandler.EnsureInstance();
-			Ui.ExceptionReporter.Current().StartWorker();
+			Ui.ExceptionReporter.Current.StartWorker();
 		}
 
 		public override void DidFinishLaunching(NSNotification notification)
@@ -227,7 +227,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -236,11 +236,11 @@ namespace AppShell
 			SetStartupComplete(false);
 			try
 			{
-				SetLog(AppHost.LogFactory().GetLogger(StringTable.GetString468()));
+				SetLog(AppHost.LogFactory.GetLogger(StringTable.GetString468()));
 			}
 			catch (Exception ex)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(new Exception(StringTable.GetString528(), ex.InnerException));
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(new Exception(StringTable.GetString528(), ex.InnerException));
 			}
 			try
 			{
@@ -275,18 +275,18 @@ namespace AppShell
 				await ConnectWithLoadingSheetAsync();
 				RefreshConfigurationItems();
 				C.Cm.A(new Action<Action>(BeginInvokeOnMainThread), Ui.FrozenExceptionReporter.ReportFrozen);
-				LicenseService().A(new b.bV(OnLicenseChanged));
+				LicenseService().LicenseApplied += OnLicenseChanged;
 				await ApplyLicenseAsync(CurrentLicense());
 				LoadPlatformSettings();
-				PingServer().A(new D.DW(OnSummariesChanged));
-				PingServer().A(new D.Dq(OnServerEvent));
-				PingServer().A(new d.dB(RefreshAgentFlags));
-				PingServer().A(new D.Dz(OnServerEvent));
-				PingServer().A(new d.dC(OnServerEvent));
-				PingServer().A(new d.dc(OnServerEvent));
-				PingServer().A(new D.DZ(OnServerEvent));
-				PingServer().A(new d.dD(OnServerEvent));
-				PingServer().A(new d.dd(OnServerEvent));
+				PingServer().SummaryListUpdated += OnSummariesChanged;
+				PingServer().SentinelOfflineNotification += OnServerEvent;
+				PingServer().MagHubProtocolConfigured += RefreshAgentFlags;
+				PingServer().MagnetoClientConnectionChanged += OnServerEvent;
+				PingServer().SessionRefusedEvent += OnServerEvent;
+				PingServer().CloudConnectConfigChangedEvent += OnServerEvent;
+				PingServer().SquadStartedRunning += OnServerEvent;
+				PingServer().CloudConnectEnabled += OnServerEvent;
+				PingServer().AgentEnablementChanged += OnServerEvent;
 				Seldevel.Model.IHostStatDef[] hostStatDefs = PingServer().GetAllHostStatDefs();
 				SetMagnetoEnabled(PingServer().IsMagnetoEnabled());
 				if (MagnetoEnabled())
@@ -307,7 +307,7 @@ namespace AppShell
 				{
 					Instance()?.OnUrlReceived(Ui.UrlEventHandler.GetPendingUrl());
 				}
-				PingServer().A(new D.Dv(OnServerEvent));
+				PingServer().SettingsChangedEvent += OnServerEvent;
 				Controls.StatusBarController.Initialize();
 				Menus.Ia.B();
 				await (licenseTask ?? Task.FromResult(0));
@@ -326,13 +326,13 @@ namespace AppShell
 				}
 				catch (Exception ex)
 				{
-					Ui.ExceptionReporter.Current().ShowException(ex, true, null, null, null);
+					Ui.ExceptionReporter.Current.ShowException(ex, true, null, null, null);
 				}
 			}
 			catch (Exception ex)
 			{
 				var taskCompletionSource = new TaskCompletionSource<bool>();
-				Ui.ExceptionReporter.Current().ShowException(ex, false, null, taskCompletionSource, null);
+				Ui.ExceptionReporter.Current.ShowException(ex, false, null, taskCompletionSource, null);
 				await taskCompletionSource.Task;
 				Terminate();
 			}
@@ -394,7 +394,7 @@ namespace AppShell
 				}
 				catch (Exception e)
 				{
-					Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+					Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 				}
 			});
 		}
@@ -409,7 +409,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -448,7 +448,7 @@ namespace AppShell
 					}
 					catch (Exception e)
 					{
-						Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+						Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 					}
 				});
 			}
@@ -488,7 +488,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -545,7 +545,7 @@ namespace AppShell
 			catch (OperationCanceledException) { }
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -554,7 +554,7 @@ namespace AppShell
 			Remoting.BasicTcpClient client = await AppUi.ServiceHost.ConnectAsync(false);
 			Func<Task> setup = async () =>
 			{
-				client.ContextExceptionEvent += (sender, exception) => Ui.ExceptionReporter.Current().ShowExceptionDialog(exception);
+				client.ContextExceptionEvent += (sender, exception) => Ui.ExceptionReporter.Current.ShowExceptionDialog(exception);
 				if (c.DebugLogging.A() && c.DebugLogging.a(StringTable.CachedString838()))
 				{
 					client.TraceMessage += message => Log().Trace(new NLog.LogMessageGenerator(() => StringTable.GetString552() + message.GetTraceDescription()));
@@ -572,17 +572,17 @@ namespace AppShell
 					}
 				};
 				SetPingServer(new e.eI(client.GetSingletonServiceIDByName(StringTable.CachedString934()), client));
-				PingServer().A(new D.Dz(OnServerEvent));
-				PingServer().A(new d.dC(OnServerEvent));
-				PingServer().A(new d.dc(OnServerEvent));
-				PingServer().A(new d.dd(OnServerEvent));
-				PingServer().A(new d.df(OnServerEvent));
+				PingServer().MagnetoClientConnectionChanged += OnServerEvent;
+				PingServer().SessionRefusedEvent += OnServerEvent;
+				PingServer().CloudConnectConfigChangedEvent += OnServerEvent;
+				PingServer().AgentEnablementChanged += OnServerEvent;
+				PingServer().SendSupportTicketEvent += OnServerEvent;
 				var licensing = new E.Ei(client.GetSingletonServiceIDByName(StringTable.CachedString935()), client);
 				SetLicenseService(licensing);
 				await licensing.A();
 				SetAlertSystem(new e.eC(client.GetSingletonServiceIDByName(StringTable.CachedString936()), client));
 				SetScreenService(new ScreenService.RemoteScreenService(client.GetSingletonServiceIDByName(StringTable.CachedString937()), client));
-				SetSettingsStore(new Seldevel.Settings.SettingStorage(c.UserProfile.A().b(), new Seldevel.Settings.ReadResourceFileDelegate(Menus.ScreenResourceLoader.Instance.OpenRead)));
+				SetSettingsStore(new Seldevel.Settings.SettingStorage(c.UserProfile.A().b(), new Seldevel.Settings.ReadResourceFileDelegate(Menus.ScreenResourceLoader.Instance.GetString)));
 				SyncConfigurations();
 				Seldevel.Model.IHostStatDef[] hostStatDefs = PingServer().GetAllHostStatDefs();
 				SetMagnetoEnabled(await PingServer().IsMagnetoEnabledAsync());
@@ -633,7 +633,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -717,13 +717,13 @@ namespace AppShell
 						break;
 					}
 				}
-				Ui.ExceptionReporter.Current().ShowBundleDialog(exceptionBundle, false, (NSWindow)null, (TaskCompletionSource<bool>)null, value);
+				Ui.ExceptionReporter.Current.ShowBundleDialog(exceptionBundle, false, (NSWindow)null, (TaskCompletionSource<bool>)null, value);
 			}
 			catch (Exception ex)
 			{
 				var frozenException = new Seldevel.ExceptionManagement.UIFrozenException();
 				frozenException.Data.Add(StringTable.n(), ex);
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(frozenException);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(frozenException);
 			}
 			ShowAllWindows();
 			return true;
@@ -735,7 +735,7 @@ namespace AppShell
 			{
 				try
 				{
-					instanceLockFile = new FileStream(Path.Combine(AppHost.AppDataDirectory(), StringTable.O()), FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+					instanceLockFile = new FileStream(Path.Combine(AppHost.AppDataDirectory, StringTable.O()), FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
 					return Task.FromResult(false);
 				}
 				catch (Exception)
@@ -794,7 +794,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		});
 
@@ -805,7 +805,7 @@ namespace AppShell
 
 		private void OnServerEvent(Seldevel.Controller.ICloudConnectStatusChangedArgs args)
 		{
-			global::A.ScanCommandRunner.A(Task.Run(new Func<Task>(RefreshSentinelsAsync)), exception => Ui.ExceptionReporter.Current().ShowExceptionDialog(exception));
+			global::A.ScanCommandRunner.A(Task.Run(new Func<Task>(RefreshSentinelsAsync)), exception => Ui.ExceptionReporter.Current.ShowExceptionDialog(exception));
 		}
 
 		private void OnServerEvent(Seldevel.Controller.IAgentEnablementChangedArgs args)
@@ -978,7 +978,7 @@ namespace AppShell
 				}
 				catch (Exception e)
 				{
-					Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+					Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 				}
 			});
 		}
@@ -1033,7 +1033,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 
@@ -1139,7 +1139,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowException(e, true, null, null, null);
+				Ui.ExceptionReporter.Current.ShowException(e, true, null, null, null);
 			}
 			try
 			{
@@ -1147,7 +1147,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowException(e, true, null, null, null);
+				Ui.ExceptionReporter.Current.ShowException(e, true, null, null, null);
 			}
 			Terminate();
 		}
@@ -1160,7 +1160,7 @@ namespace AppShell
 			catch (OperationCanceledException) { }
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().RecordException(e);
+				Ui.ExceptionReporter.Current.RecordException(e);
 			}
 			CloseAllWindows();
 			LetsMove.Relaunch(AppUi.ServiceInstaller.GetVersionProvider().Invoke());
@@ -1191,7 +1191,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 			try
 			{
@@ -1199,7 +1199,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 			try
 			{
@@ -1208,7 +1208,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 		public static void Terminate()
@@ -1322,7 +1322,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 		public static void SaveWindowLayout()
@@ -1374,21 +1374,21 @@ namespace AppShell
 			var traceWindow = GetKeyTraceWindow(false);
 			if (traceWindow != null)
 			{
-				text = traceWindow.ControlPanel().E().A((int)traceWindow.ControlPanel().E().SelectedIndex);
+				text = ((Ui.TraceWindowController2)traceWindow).ControlPanel().SelectionPicker.GetItemName((int)((Ui.TraceWindowController2)traceWindow).ControlPanel().SelectionPicker.SelectedIndex);
 			}
 			if (string.IsNullOrEmpty(text))
 			{
 				var summaryWindow = GetKeySummaryWindow();
 				if (summaryWindow != null)
 				{
-					text = summaryWindow.ControlPanel().E().A((int)summaryWindow.ControlPanel().E().SelectedIndex);
+					text = summaryWindow.ControlPanel().SelectionPicker.GetItemName((int)summaryWindow.ControlPanel().SelectionPicker.SelectedIndex);
 				}
 				else
 				{
 					var mainWindow = GetMainWindowController();
 					if (mainWindow != null)
 					{
-						text = mainWindow.ControlPanel().E().A((int)mainWindow.ControlPanel().E().SelectedIndex);
+						text = mainWindow.ControlPanel().SelectionPicker.GetItemName((int)mainWindow.ControlPanel().SelectionPicker.SelectedIndex);
 					}
 				}
 			}
@@ -1484,7 +1484,7 @@ namespace AppShell
 						}
 						catch (Exception e)
 						{
-							Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+							Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 						}
 						traceroute.Close();
 						OpenWindows().Remove(traceroute);
@@ -1502,7 +1502,7 @@ namespace AppShell
 				var configuration = GetSelectedConfiguration();
 				var tracerouteViewController = new Menus.TraceWindowController();
 				tracerouteViewController.Window.Delegate.B(OnWindowClosed);
-				tracerouteViewController.ControlPanel().E().A(configuration);
+				((Ui.TraceWindowController2)tracerouteViewController).ControlPanel().SelectionPicker.SelectItemByName(configuration);
 				PositionNewWindow(tracerouteViewController.Window);
 				tracerouteViewController.Window.MakeKeyAndOrderFront(Instance());
 				tracerouteViewController.Released(RemoveWindow);
@@ -1511,7 +1511,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 				return null;
 			}
 		}
@@ -1567,7 +1567,7 @@ namespace AppShell
 				}
 				catch (Exception e)
 				{
-					Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+					Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 				}
 			}
 			if (details == null & restoreDefaults)
@@ -1606,7 +1606,7 @@ namespace AppShell
 					}
 					catch (Exception e)
 					{
-						Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+						Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 					}
 				}
 			}
@@ -1658,7 +1658,7 @@ namespace AppShell
 			var summaryWindow = new Menus.ISummary2(target);
 			summaryWindow.Window.Delegate.B(OnWindowClosed);
 			PositionNewWindow(summaryWindow.Window);
-			summaryWindow.ControlPanel().E().A(configuration);
+			summaryWindow.ControlPanel().SelectionPicker.SelectItemByName(configuration);
 			summaryWindow.Window.MakeKeyAndOrderFront(Instance());
 			summaryWindow.Released(RemoveWindow);
 			OpenWindows().Add(summaryWindow);
@@ -1673,7 +1673,7 @@ namespace AppShell
 		private void LoadPlatformSettings()
 		{
 			SetPlatformConfig(new PingPlotter.Mac.PlatformSettings());
-			settingsFile = new Seldevel.Common.SettingsFile(AppHost.AppDataDirectory(), Seldevel.Common.SettingsFile.DefaultFileName, new Seldevel.Common.SerializableSettings[]
+			settingsFile = new Seldevel.Common.SettingsFile(AppHost.AppDataDirectory, Seldevel.Common.SettingsFile.DefaultFileName, new Seldevel.Common.SerializableSettings[]
 			{
 				PlatformConfig()
 			});
@@ -1681,7 +1681,7 @@ namespace AppShell
 			{
 				foreach (var error in errors)
 				{
-					Ui.ExceptionReporter.Current().ShowException(error, true, null, null, null);
+					Ui.ExceptionReporter.Current.ShowException(error, true, null, null, null);
 				}
 			};
 			settingsFile.Load();
@@ -1694,7 +1694,7 @@ namespace AppShell
 			}
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
 		}
 		public override bool ApplicationShouldHandleReopen(NSApplication sender, bool hasVisibleWindows)
@@ -1716,7 +1716,7 @@ namespace AppShell
 							catch (Exception e)
 							{
 								result = false;
-								Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+								Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
 							}
 						});
 						return result;
@@ -1823,7 +1823,7 @@ namespace AppShell
 			}
 			catch (Exception ex)
 			{
-				Ui.ExceptionReporter.Current().RecordException(ex);
+				Ui.ExceptionReporter.Current.RecordException(ex);
 			}
 			if (OpenWindows().Any())
 			{
@@ -1879,7 +1879,7 @@ namespace AppShell
 			catch (OperationCanceledException) { }
 			catch (Exception e)
 			{
-				Ui.ExceptionReporter.Current().ShowException(e, false, controller.Window, null, null);
+				Ui.ExceptionReporter.Current.ShowException(e, false, controller.Window, null, null);
 			}
 		}
 
@@ -2005,7 +2005,7 @@ namespace AppShell
 		{
 			if (MagHubShared.MagHubConfigUrl.IsMagnetoConfigOrActivationUrl(url))
 			{
-				Ui.ExceptionReporter.Current().ShowExceptionDialog(new InvalidOperationException(LocalizationResources.Strings.CloudConnectControllerDeprecatedMessage));
+				Ui.ExceptionReporter.Current.ShowExceptionDialog(new InvalidOperationException(LocalizationResources.Strings.CloudConnectControllerDeprecatedMessage));
 				return;
 			}
 			if (PingServer().IsSentinelEnabled())
@@ -2026,7 +2026,7 @@ namespace AppShell
 			{
 				window.ReloadConfiguration();
 				window.RefreshAgentState();
-				window.ControlPanel().A().NeedsLayout = true;
+				window.ControlPanel().PanelView.NeedsLayout = true;
 			}
 			Menus.Ia.a().i();
 			Controls.StatusBarController.RefreshIcon();

@@ -32,7 +32,7 @@ namespace AppShell {
 				}
 			}
 			var width = (nfloat)controller.Window.ContentView.Frame.Width;
-			var timeGraph = controller.Window.ContentViewController.a ().B ().FirstOrDefault ();
+			var timeGraph = controller.Window.ContentViewController.StatusBarModel ().GetTimeGraphs ().FirstOrDefault ();
 			var height = 0d;
 			if(timeGraph != null) {
 				height = timeGraph.View.Frame.Height;

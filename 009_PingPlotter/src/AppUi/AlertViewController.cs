@@ -32,7 +32,7 @@ namespace AppUi
         {
             View = new ScreenView();
 
-            View.InitialPageName(StringTable.GetString422());
+            View.InitialPageName = StringTable.GetString422();
         }
 
         public void ClearAlerts()
@@ -42,9 +42,9 @@ namespace AppUi
 
         public void UpdateAlerts(IEnumerable<global::a.TraceRow> sessions, IEnumerable<global::a.TraceRow> selectedSessions)
         {
-            if (null == View.AlertTargets())
+            if (null == View.AlertTargets)
             {
-                View.AlertTargets(new List<AlertTarget>());
+                View.AlertTargets = new List<AlertTarget>();
             }
 
             if (!View.IsInitialPage())
@@ -52,7 +52,7 @@ namespace AppUi
                 return;
             }
 
-            List<AlertTarget> oldTargets = View.AlertTargets().Select(e => new AlertTarget()
+            List<AlertTarget> oldTargets = View.AlertTargets.Select(e => new AlertTarget()
             {
                 HostID = e.HostID,
                 SessionID = e.SessionID
@@ -60,11 +60,11 @@ namespace AppUi
 
             if (null != selectedSessions && selectedSessions.Any())
             {
-                View.AlertTargets(selectedSessions.Select(e => new AlertTarget()
+                View.AlertTargets = selectedSessions.Select(e => new AlertTarget()
                 {
                     HostID = e.A().HostID,
                     SessionID = e.i().B()
-                }).ToList());
+                }).ToList();
             }
             else if (_GridType == GridType.Host)
             {
@@ -72,26 +72,26 @@ namespace AppUi
 
                 if (null != session)
                 {
-                    View.AlertTargets(new List<AlertTarget>()
+                    View.AlertTargets = new List<AlertTarget>()
                     {
                         new AlertTarget()
                         {
                             HostID = session.A().HostID,
                             SessionID = session.i().B()
                         }
-                    });
+                    };
                 }
                 else
                 {
-                    View.AlertTargets(new List<AlertTarget>());
+                    View.AlertTargets = new List<AlertTarget>();
                 }
             }
             else
             {
-                View.AlertTargets(new List<AlertTarget>());
+                View.AlertTargets = new List<AlertTarget>();
             }
 
-            if (null != View.PageName())
+            if (null != View.PageName)
             {
                 if (HasChanged(oldTargets))
                 {
@@ -102,7 +102,7 @@ namespace AppUi
 
         private bool HasChanged(List<AlertTarget> oldTargets)
         {
-            IEnumerable<AlertTarget> currentTargets = View.AlertTargets();
+            IEnumerable<AlertTarget> currentTargets = View.AlertTargets;
 
             if (currentTargets.Count() != oldTargets.Count)
             {

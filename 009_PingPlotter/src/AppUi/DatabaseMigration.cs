@@ -9,8 +9,8 @@ using Controls;
 namespace AppUi {
 	public class DatabaseMigration {
 		public const string HelpUrl = "http://help.example/kb/125";
-		static string DatabasePath() => Path.Combine(AppShell.AppHost.AppDataDirectory(), "ping-plotter.db");
-		static string OldDatabasePath () => Path.Combine(AppShell.AppHost.AppDataDirectory(), "ping-plotter.old.db");
+		static string DatabasePath() => Path.Combine(AppShell.AppHost.AppDataDirectory, "ping-plotter.db");
+		static string OldDatabasePath () => Path.Combine(AppShell.AppHost.AppDataDirectory, "ping-plotter.old.db");
     enum PromptChoice {
       Migrate,
       Ignore,

@@ -59,11 +59,11 @@ namespace AppUi {
 		public void ApplyMode(Seldevel.Persistence.SessionPersistenceMode newMode) {
 			if (newMode == Seldevel.Persistence.SessionPersistenceMode.Temporary) {
 				if (View.EffectiveAppearance.Name.Contains(StringTable.ar())) {
-					View.Image = AppDelegate.a(StringTable.DF());
+					View.Image = AppDelegate.LoadImage(StringTable.DF());
 					View.AlphaValue = (nfloat)0.6f;
 				}
 				else {
-					View.Image = AppDelegate.a(StringTable.Df());
+					View.Image = AppDelegate.LoadImage(StringTable.Df());
 					View.AlphaValue = (nfloat)0.2f;
 				}
 				View.ToolTip = StringTable.DG();
@@ -72,11 +72,11 @@ namespace AppUi {
 			}
 			else {
 				if (View.EffectiveAppearance.Name.Contains(StringTable.ar())) {
-					View.Image = AppDelegate.a(StringTable.Dg());
+					View.Image = AppDelegate.LoadImage(StringTable.Dg());
 					View.AlphaValue = (nfloat)0.6f;
 				}
 				else {
-					View.Image = AppDelegate.a(StringTable.DH());
+					View.Image = AppDelegate.LoadImage(StringTable.DH());
 					View.AlphaValue = (nfloat)0.2f;
 				}
 				View.ToolTip = StringTable.Dh();

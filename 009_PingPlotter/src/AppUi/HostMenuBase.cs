@@ -347,7 +347,7 @@ namespace AppUi
             }
             catch (Exception ex)
             {
-		        ExceptionReporter.Current().ShowExceptionDialog(ex);
+		        ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 
@@ -371,7 +371,7 @@ namespace AppUi
             }
             catch (Exception ex)
             {
-		        ExceptionReporter.Current().ShowExceptionDialog(ex);
+		        ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 	}

@@ -31,7 +31,7 @@ namespace AppUi
 			scrollView.HasHorizontalScroller = false;
 			scrollView.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
 
-			scrollView.DocumentView = controller.SessionTable();
+			scrollView.DocumentView = controller.SessionTable;
 
 			// User interface wrapper
 			ModalWindow window = new ModalWindow(scrollView, StringTable.SessionManagerTitle());
@@ -61,12 +61,12 @@ namespace AppUi
 			};
 			window.SetMenuItems(actions);
 
-			controller.SetWindow(window);
+			controller.WindowController = window;
 
 			controller.LoadSessionsAsync().ContinueWith((Task prevTask) =>
 			{
 				TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-				Ui.ExceptionReporter.Current().ShowException(prevTask.Exception, false, null, tcs, null);
+				Ui.ExceptionReporter.Current.ShowException(prevTask.Exception, false, null, tcs, null);
 				tcs.Task.Wait();
 				// Loading failed and was reported, reload the UI
 				controller.BeginInvokeOnMainThread(() =>
@@ -77,10 +77,10 @@ namespace AppUi
 			}, TaskContinuationOptions.OnlyOnFaulted);
 
 			// Stop loading when the window is closed
-			window.AddClosed((object sender, EventArgs e) =>
+			window.Closed += (object sender, EventArgs e) =>
 			{
 				controller.CancelLoading();
-			});
+			};
 
 			// Present
 			window.ShowModal();

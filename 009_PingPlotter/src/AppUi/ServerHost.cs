@@ -293,7 +293,7 @@ namespace AppUi
             RegisterAlertAction<LogToFile>(StringTable.GetString388(), obj =>
             {
                 if (String.IsNullOrEmpty(obj.LogFile))
-                    obj.LogFile = Path.Combine(AppShell.AppHost.LogDirectory(),
+                    obj.LogFile = Path.Combine(AppShell.AppHost.LogDirectory,
                         StringTable.CachedString822() + obj.DefaultLogFileName + StringTable.CachedString823());
             });
 
@@ -318,7 +318,7 @@ namespace AppUi
 
                 obj.PP2ExportPlatformInfo = (out string machineId, out C.ProductPlatform platform, out string description, out string eMailAddress) =>
                 {
-                    machineId = Widgets.SystemInfoReport.GetHardwareUuid();
+                    machineId = Controls.SystemInfoReport.GetHardwareUuid();
                     platform = C.ProductPlatform.Mac;
                     description = "CoreFoundation Native";
                     eMailAddress = string.Empty;
@@ -336,7 +336,7 @@ namespace AppUi
 
                 obj.PP2ExportPlatformInfo = (out string machineId, out C.ProductPlatform platform, out string description, out string eMailAddress) =>
                 {
-                    machineId = Widgets.SystemInfoReport.GetHardwareUuid();
+                    machineId = Controls.SystemInfoReport.GetHardwareUuid();
                     platform = C.ProductPlatform.Mac;
                     description = "CoreFoundation Native";
                     eMailAddress = string.Empty;
@@ -353,7 +353,7 @@ namespace AppUi
             RegisterAlertAction<SavePP2Action>(StringTable.GetString396(), obj =>
             {
                 if (String.IsNullOrEmpty(obj.PP2Path))
-                    obj.PP2Path = AppShell.AppHost.LogDirectory();
+                    obj.PP2Path = AppShell.AppHost.LogDirectory;
             });
 
             m_alertSystem.AlertConditions.Clear();
@@ -479,7 +479,7 @@ namespace AppUi
         {
             try
             {
-                var dbPath = AppShell.AppHost.AppDataDirectory();
+                var dbPath = AppShell.AppHost.AppDataDirectory;
 
                 var folder = m_settingStorage.GetServerSettings().DatabaseFolder;
 
@@ -517,7 +517,7 @@ namespace AppUi
             }
             catch (Exception e)
             {
-                Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+                Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
             }
 
             Task.Run(() =>
@@ -642,14 +642,14 @@ namespace AppUi
                         m_settingStorage,
                         canvasDelegate,
                         NSBundle.MainBundle.ResourcePath,
-                        AppShell.AppHost.AppDataDirectory(),
-                        ex => Ui.ExceptionReporter.Current().ShowException(ex, true, null, null, null),
+                        AppShell.AppHost.AppDataDirectory,
+                        ex => Ui.ExceptionReporter.Current.ShowException(ex, true, null, null, null),
                         PrivilegeHelper.IsRunningAsRoot() || AppShell.AppDelegate.ShouldCloseAdHocSessions()));
                 }
             }
             catch (Exception ex)
             {
-                Ui.ExceptionReporter.Current().ShowExceptionDialog(ex);
+                Ui.ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
     }

@@ -118,7 +118,7 @@ namespace AppUi
                     }
                     catch (Exception x)
                     {
-                        ExceptionReporter.Current().ShowExceptionDialog(x);
+                        ExceptionReporter.Current.ShowExceptionDialog(x);
                     }
                 }
             }
@@ -138,8 +138,8 @@ namespace AppUi
 
         private async Task StartServerAsync()
         {
-            Logger().Info(StringTable.CachedString836() + AppHost.LogDirectory());
-            Logger().Info(StringTable.CachedString837() + AppHost.AppDataDirectory());
+            Logger().Info(StringTable.CachedString836() + AppHost.LogDirectory);
+            Logger().Info(StringTable.CachedString837() + AppHost.AppDataDirectory);
 
             RemoteHelper.Init(ConstructType.Xamarin);
 
@@ -207,7 +207,7 @@ namespace AppUi
         {
             try
             {
-                Logger(AppHost.LogFactory().GetLogger(StringTable.DQ()));
+                Logger(AppHost.LogFactory.GetLogger(StringTable.DQ()));
             }
             catch (Exception x)
             {
@@ -217,7 +217,7 @@ namespace AppUi
 
                 System.Console.WriteLine(consoleMessage);
 
-                ExceptionReporter.Current().ShowExceptionDialog(new Exception(message, x));
+                ExceptionReporter.Current.ShowExceptionDialog(new Exception(message, x));
             }
         }
 
@@ -263,7 +263,7 @@ namespace AppUi
             }
             catch (Exception x)
             {
-                ExceptionReporter.Current().RecordException(x);
+                ExceptionReporter.Current.RecordException(x);
 
                 _AppTermination.SetResult(null);
 

@@ -15,6 +15,7 @@ using AppShell;
 using Ui;
 using Menus;
 using Controls;
+using ViewExtensions = Controls.ViewExtensions;
 
 namespace AppUi {
 	public class SessionManagerController : NSViewController
@@ -106,7 +107,7 @@ namespace AppUi {
         public void OpenSelectedTraces() {
             ForEachSelected((smr) => {
                 AppDelegate.OpenTraceWindow(smr.Session.A(), null, true);
-                TraceWindowController newWindow = AppDelegate.E(false);
+                Menus.TraceWindowController newWindow = AppDelegate.GetKeyTraceWindow(false);
                 newWindow?.SaveTraceFileAsync(false);
             });
         }
@@ -119,7 +120,7 @@ namespace AppUi {
 
                 if (selectedCount != 1 && AppDelegate.CurrentLicense().IsProMode())
                 {
-                    await AppDelegate.aK();
+                    await AppDelegate.OpenAllTargetsSummaryAsync();
                     ISummary2 traceWindow = AppDelegate.OpenSummaryWindows().FirstOrDefault(trw => trw.ViewModel.f());
 
                     ViewExtensions.ClearSelection(((TraceWindowController2)traceWindow).GridTableView());
@@ -156,7 +157,7 @@ namespace AppUi {
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(ex);
+                ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 

@@ -46,7 +46,7 @@ namespace AppUi
             }
             catch (Exception x)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(x);
+                ExceptionReporter.Current.ShowExceptionDialog(x);
             }
         }
 
@@ -84,7 +84,7 @@ namespace AppUi
             }
             catch (Exception x)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(x);
+                ExceptionReporter.Current.ShowExceptionDialog(x);
             }
         }
 
@@ -100,7 +100,7 @@ namespace AppUi
             }
             catch (Exception x)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(x);
+                ExceptionReporter.Current.ShowExceptionDialog(x);
             }
         }
 	}

@@ -98,8 +98,8 @@ namespace Controls
 
 			repeatedStringContext.AddPresenting(PopoverWillAppear);
 			repeatedStringContext.AddDismissed(PopoverWiilDisappear);
-			repeatedStringContext.AddItemHighlighted(TextAccessibilityChanged);
-			repeatedStringContext.AddItemChosen(TextControllerOnTextChanged);
+			repeatedStringContext.AddOptionSelected(TextAccessibilityChanged);
+			repeatedStringContext.AddOptionActivated(TextControllerOnTextChanged);
 		}
 
 		public void SetPopupVisible(bool value)

@@ -108,7 +108,7 @@ namespace Controls
 		{
 			CursorActive = isPressable;
 			
-			var nsImage = AppDelegate.ImageNamed(StringTable.CursorImageName());
+			var nsImage = AppDelegate.LoadImage(StringTable.CursorImageName());
 			nsImage.Size = new CoreGraphics.CGSize(24, 24);
 			
 			_hoverCursor = new NSCursor(nsImage, new CoreGraphics.CGPoint(10, 5));

@@ -81,7 +81,7 @@ namespace Controls
 			SheetWindow = new KeyViewLoopWindow(size, IsModal ? NSWindowStyle.Titled : NSWindowStyle.DocModal);		
 		
 			if (IsModal) {
-				SheetWindow.Title = AppDelegate.BundleVersion;
+				SheetWindow.Title = AppDelegate.BundleVersion();
 			}
 			
 			SheetWindow.ContentView = _contentViewWrapper;
@@ -103,7 +103,7 @@ namespace Controls
 		public void Close()
 		{
 			if (!NSThread.IsMain) {
-				AppDelegate.Instance.BeginInvokeOnMainThread(Close);
+				AppDelegate.Instance().BeginInvokeOnMainThread(Close);
 				return;
 			}
 			IsRunning = false;

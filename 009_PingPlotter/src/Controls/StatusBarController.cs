@@ -140,26 +140,26 @@ namespace Controls
 
         private void OnQuitActivated(object i, EventArgs j)
         {
-            AppShell.AppDelegate.aC();
+            AppShell.AppDelegate.QuitApplication();
         }
 
         private void UpdateHideWindowsTitle()
         {
-            GetInstance().GetHideWindowsItem().Title = AppShell.AppDelegate.ab() ? LocalizationResources.Strings.StatusBarMenuShow : LocalizationResources.Strings.StatusBarMenuHideWindows;
+            GetInstance().GetHideWindowsItem().Title = AppShell.AppDelegate.IsBackgroundOnly() ? LocalizationResources.Strings.StatusBarMenuShow : LocalizationResources.Strings.StatusBarMenuHideWindows;
         }
 
         private void OnHideWindowsActivated(object i, EventArgs j)
         {
-            if (!AppShell.AppDelegate.ab())
+            if (!AppShell.AppDelegate.IsBackgroundOnly())
             {
                 foreach (var o in AppShell.AppDelegate.OpenWindows())
                     o.Window.OrderOut(AppShell.AppDelegate.Instance());
 
-                AppShell.AppDelegate.D(true);
+                AppShell.AppDelegate.SetBackgroundOnly(true);
             }
             else
             {
-                AppShell.AppDelegate.z();
+                AppShell.AppDelegate.ShowAllWindows();
             }
         }
     }

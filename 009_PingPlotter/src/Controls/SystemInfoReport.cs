@@ -128,7 +128,7 @@ namespace Controls
         public static string GetOsVersion() => NSProcessInfo.ProcessInfo.OperatingSystemVersionString;
         public static string GetAppDirectory() => Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
         public static string GetBaseDirectory() => Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
-        public static string GetInstallDirectory() => Path.GetDirectoryName(AppHost.AppDataDirectory());
+        public static string GetInstallDirectory() => Path.GetDirectoryName(AppHost.AppDataDirectory);
         public static string GetLocale() => NSLocale.CurrentLocale.LanguageCode + StringTable.ListSeparator() + NSLocale.CurrentLocale.CountryCode;
         public static string GetScreenSizes() => string.Join(StringTable.ListSeparator(), NSScreen.Screens.Select(v => v.Frame.Width.ToString() + StringTable.GetString567() + v.Frame.Height.ToString()));
         public static string GetFixedDrives() => string.Join(StringTable.ItemSeparator(), DriveInfo.GetDrives().Where(v => v.DriveType == DriveType.Fixed).Select(v => string.Format(StringTable.GetString568(), v.Name, FileWatch.FileSizeFormatter.ToFullByteWithSuffix(v.TotalSize, 2, StringTable.ValueSeparator()), FileWatch.FileSizeFormatter.ToFullByteWithSuffix(v.TotalFreeSpace, 2, StringTable.ValueSeparator()))));

@@ -136,22 +136,22 @@ namespace Controls
 			return middleButtonDown;
 		}
 
-		public void AddDateDoubleClicked (Action handler)
+		public void AddZoomed (Action handler)
 		{
 			zoomChanged += handler;
 		}
 
-		public void RemoveDateDoubleClicked (Action handler)
+		public void RemoveZoomed (Action handler)
 		{
 			zoomChanged -= handler;
 		}
 
-		public void AddDateRightClicked (Action handler)
+		public void AddDragged (Action handler)
 		{
 			scrollMoved += handler;
 		}
 
-		public void RemoveDateRightClicked (Action handler)
+		public void RemoveDragged (Action handler)
 		{
 			scrollMoved -= handler;
 		}
@@ -223,14 +223,14 @@ namespace Controls
 
 			var hasStackedGraphs = GetDataSource ().HasStackedGraphs ();
 			
-			if (GetGridModel ().ShowGuide () != hasStackedGraphs) {
-				GetGridModel ().ShowGuide (hasStackedGraphs);
+			if (GetGridModel ().ShowGuide != hasStackedGraphs) {
+				GetGridModel ().ShowGuide = hasStackedGraphs;
 				if (hasStackedGraphs) {
 					GetDataSource ().RefreshScale ();
 				}
 			}
 			
-			GetGridModel ().Frame = new CGRect (graphFrame.X, Bounds.Y + padding.Top, graphFrame.Width, GetGridModel ().ShowGuide () ? graphBacking.ColorScheme.JitterGraphHeight : 0);
+			GetGridModel ().Frame = new CGRect (graphFrame.X, Bounds.Y + padding.Top, graphFrame.Width, GetGridModel ().ShowGuide ? graphBacking.ColorScheme.JitterGraphHeight : 0);
 			GetDataSource ().SetScale ((int)Math.Round (graphFrame.Width * graphBacking.GetResolutionRatio ().Invoke ()));
 
 			FocusView.Frame = graphFrame;

@@ -43,7 +43,7 @@ namespace Controls
 			View.AutoresizesSubviews = true;
 
 			View.NoticeBarView = new ClickableTextView ();
-			View.NoticeBarView.Clicked (HideNoticeBar);
+			View.NoticeBarView.Clicked += HideNoticeBar;
 			View.AddSubview (View.NoticeBarView);
 
 			View.TargetSearchView = new SearchBarView (new CoreGraphics.CGRect (0, 0, 0, 0));

@@ -27,7 +27,7 @@ namespace Menus
 		/// </summary>
 		float _latency;
 
-        static readonly Lazy<NSImage> _lockImage = new Lazy<NSImage>(() => AppDelegate.NamedImage(StringTable.LockImageName()));
+        static readonly Lazy<NSImage> _lockImage = new Lazy<NSImage>(() => AppDelegate.LoadImage(StringTable.LockImageName()));
 
         static readonly CGColor _orangeColor = NSColor.FromRgb(255, 165, 0).CGColor;
 

@@ -2,6 +2,7 @@ namespace Menus
 {
 	public interface ITypedControlHost : Ui.IControlHost
 	{
-		new event Ui.ContextHandler<ITypedControlHost> Activated;
+		void AddActivatedHandler(Ui.ContextHandler<ITypedControlHost> handler);
+		void RemoveActivatedHandler(Ui.ContextHandler<ITypedControlHost> handler);
 	}
 }

@@ -5,8 +5,8 @@ public partial class DeletableMenuView : PingPlotter.Mac.CustomMenuView
 {
 	public event System.Action<DeletableMenuView> Activated;
 
-	public override float MeasureWidth() {
-		return (float)((System.nfloat)23f+_titleSize.Width+_detailSize.Width+(System.nfloat)60f);
+	public override float MinWidth {
+		get { return (float)((System.nfloat)23f+_titleSize.Width+_detailSize.Width+(System.nfloat)60f); }
 	}
 	public DeletableMenuView(AppKit.NSMenu menu, AppKit.NSMenuItem menuItem, string title, string detail):base(menu, menuItem) {
 		_titleText=new AppUi.AttributedTextBuilder(title).A(Font).A(AppKit.NSLineBreakMode.Clipping).b();
@@ -47,11 +47,9 @@ public class ModalHost : LicenseDialogBase
 {
 	private PingPlotter.Mac.BetterModalController _controller;
 
-	protected override PingPlotter.Mac.BetterModalController GetController() {
-		return _controller;
-	}
-	protected override void SetController(PingPlotter.Mac.BetterModalController controller) {
-		_controller=controller;
+	protected override PingPlotter.Mac.BetterModalController CurrentInstance {
+		get { return _controller; }
+		set { _controller=value; }
 	}
 	public ModalHost():base(global::App.Platform.StringTable.CachedString981(), true, global::App.Platform.StringTable.BV()) {
 	}
@@ -62,11 +60,9 @@ public class ScrollableWindowController : PingPlotter.Mac.BetterModalController
 	private global::Ui.HtmlScrollView _htmlView;
 	private global::a.ContentLoader _contentLoader;
 
-	protected override PingPlotter.Mac.BetterModalController GetController() {
-		return _controller;
-	}
-	protected override void SetController(PingPlotter.Mac.BetterModalController controller) {
-		_controller=controller;
+	protected override PingPlotter.Mac.BetterModalController CurrentInstance {
+		get { return _controller; }
+		set { _controller=value; }
 	}
 	public static ScrollableWindowController Create() {
 		CoreGraphics.CGRect frame=new CoreGraphics.CGRect(0f, 0f, 580f, 650f);
@@ -83,7 +79,7 @@ public class ScrollableWindowController : PingPlotter.Mac.BetterModalController
 		try {
 			_contentLoader.A(new global::a.ContentLoader.ContentCallback(this.ResolveContent));
 		} catch (System.Exception ex) {
-			global::Ui.ExceptionReporter.Current().ShowExceptionDialog(ex);
+			global::Ui.ExceptionReporter.Current.ShowExceptionDialog(ex);
 		}
 		window.ContentView=(AppKit.NSView)scrollView;
 	}

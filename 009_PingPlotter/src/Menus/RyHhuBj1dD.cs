@@ -33,7 +33,7 @@ namespace Menus
 		private readonly Queue<DateTime> recentClicks;
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public static DebugInfoTrigger Create()
 		{
@@ -81,7 +81,7 @@ namespace Menus
 	{
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public static SimpleDialog Create()
 		{
@@ -108,13 +108,13 @@ namespace Menus
 		private NSTimer countDownTimer;
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		private LiteHtmlNSButton LicenseButton
 		{
 			get
 			{
-				return (LiteHtmlNSButton)Window.LiteHtmlView.ViewElements.FirstOrDefault(x => x is LiteHtmlNSButton && ((LiteHtmlNSButton)x).ID == StringTable.CachedString998());
+				return (LiteHtmlNSButton)GetWindow().LiteHtmlView.ViewElements.FirstOrDefault(x => x is LiteHtmlNSButton && ((LiteHtmlNSButton)x).ID == StringTable.CachedString998());
 			}
 		}
 
@@ -138,9 +138,9 @@ namespace Menus
 			: base(AppDelegate.Instance().IsSentinelEnabled2() ? StringTable.CachedString954() : StringTable.CachedString953(), false, StringTable.GetDialogStyles())
 		{
 			this.isReminder = isReminder;
-			Window.DidResignKey += (sender, e) => { if (countDownTimer != null) ForceClose(); };
-			Window.LiteHtmlView.CustomTagViewHasSetup += v => { LicenseButtonCustomizeText(); };
-			Window.CloseRequested += StopCountDownTimer;
+			GetWindow().DidResignKey += (sender, e) => { if (countDownTimer != null) ForceClose(); };
+			GetWindow().LiteHtmlView.CustomTagViewHasSetup += v => { LicenseButtonCustomizeText(); };
+			GetWindow().CloseRequested += StopCountDownTimer;
 			if (isReminder && TrialDaysToGo > 0)
 				countDownTimer = NSTimer.CreateRepeatingScheduledTimer(TimeSpan.FromMilliseconds(100), t => CountDownTimerTick(t));
 		}
@@ -195,13 +195,13 @@ namespace Menus
 		private NSTimer countDownTimer;
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		private LiteHtmlNSButton LicenseButton
 		{
 			get
 			{
-				return (LiteHtmlNSButton)Window.LiteHtmlView.ViewElements.FirstOrDefault(x => x is LiteHtmlNSButton && ((LiteHtmlNSButton)x).ID == StringTable.CachedString998());
+				return (LiteHtmlNSButton)GetWindow().LiteHtmlView.ViewElements.FirstOrDefault(x => x is LiteHtmlNSButton && ((LiteHtmlNSButton)x).ID == StringTable.CachedString998());
 			}
 		}
 		
@@ -217,10 +217,10 @@ namespace Menus
 			: base(StringTable.CachedString955(), requiresLicenceCode, StringTable.GetDialogStyles())
 		{
 			this.isServerDownError = isServerDownError;
-			Window.LiteHtmlView.CustomTagViewHasSetup += v => { LicenseButtonCustomizeText(); };
+			GetWindow().LiteHtmlView.CustomTagViewHasSetup += v => { LicenseButtonCustomizeText(); };
 			if (isServerDownError)
 			{
-				Window.StyleMask = NSWindowStyle.Titled;
+				GetWindow().StyleMask = NSWindowStyle.Titled;
 				countDownTimer = NSTimer.CreateRepeatingScheduledTimer(TimeSpan.FromMilliseconds(100), t => CountDownTimerTick(t));
 			}
 		}
@@ -241,7 +241,7 @@ namespace Menus
 				LicenseButtonCustomizeText();
 			if (RemainingDays <= 0)
 			{
-				Window.StyleMask = NSWindowStyle.Titled | NSWindowStyle.Closable;
+				GetWindow().StyleMask = NSWindowStyle.Titled | NSWindowStyle.Closable;
 				countDownTimer.Invalidate();
 			}
 		}
@@ -261,12 +261,12 @@ namespace Menus
 	{
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public LicenseKeyDialog()
 			: base(StringTable.CachedString956(), true, StringTable.GetDialogStyles())
 		{
-			Window.CommandClicked += WindowHTMLReady;
+			GetWindow().CommandClicked += WindowHTMLReady;
 		}
 
 		private bool WindowHTMLReady(string context)
@@ -283,8 +283,8 @@ namespace Menus
 		{
 			var response = await AppDelegate.LicenseService().ValidateLicenseKey(AppDelegate.CurrentLicense().k(), AppDelegate.CurrentLicense().r(), AppDelegate.CurrentLicense().S(), null);
 			var result = new LicenseResult();
-			result.Action = ResultKind.Succeeded;
-			result.License = response;
+			result.SetAction(ResultKind.Succeeded);
+			result.SetLicense(response);
 			resultSource.TrySetResult(result);
 			ForceClose();
 		}
@@ -294,7 +294,7 @@ namespace Menus
 	{
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public InfoDialog() : base(StringTable.CachedString957(), true, StringTable.GetDialogStyles())
 		{
@@ -305,13 +305,13 @@ namespace Menus
 	{
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		private AppKit.NSTextField UsernameTextControl
 		{
 			get
 			{
-				return (AppKit.NSTextField)Window.LiteHtmlView.ViewElements.First(c => c is LiteHtmlNSInput);
+				return (AppKit.NSTextField)GetWindow().LiteHtmlView.ViewElements.First(c => c is LiteHtmlNSInput);
 			}
 		}
 
@@ -319,14 +319,14 @@ namespace Menus
 		{
 			get
 			{
-				return (AppKit.NSTextField)Window.LiteHtmlView.ViewElements.Last(c => c is LiteHtmlNSInput);
+				return (AppKit.NSTextField)GetWindow().LiteHtmlView.ViewElements.Last(c => c is LiteHtmlNSInput);
 			}
 		}
 
 		public LicenseEntryDialog(bool completeOnStatus)
 			: base(StringTable.CachedString958(), completeOnStatus, StringTable.GetDialogStyles())
 		{
-			Window.CommandClicked += WindowHTMLReady;
+			GetWindow().CommandClicked += WindowHTMLReady;
 			UsernameTextControl.BecomeFirstResponder();
 			UsernameTextControl.Activated += OkayClicked;
 			EmailTextControl.Activated += OkayClicked;
@@ -365,21 +365,21 @@ namespace Menus
 				{
 					UsernameTextControl.BecomeFirstResponder();
 					var viewRect = UsernameTextControl.ConvertRectToView(UsernameTextControl.Bounds, null);
-					var windowRect = Window.ConvertRectToScreen(viewRect);
+					var windowRect = GetWindow().ConvertRectToScreen(viewRect);
 					ContextHelp.ShowHelp(LocalizationResources.Strings.LicenseEntryUsernameRequired, new CoreGraphics.CGPoint(windowRect.GetMidX(), windowRect.Bottom));
 				}
 				else if (string.IsNullOrWhiteSpace(key))
 				{
 					EmailTextControl.BecomeFirstResponder();
 					var viewRect = EmailTextControl.ConvertRectToView(EmailTextControl.Bounds, null);
-					var windowRect = Window.ConvertRectToScreen(viewRect);
+					var windowRect = GetWindow().ConvertRectToScreen(viewRect);
 					ContextHelp.ShowHelp(LocalizationResources.Strings.LicenseEntryKeycodeRequired, new CoreGraphics.CGPoint(windowRect.GetMidX(), windowRect.Bottom));
 				}
 				else if (!AppDelegate.LicenseService().CanApplyLicenseKey(key, out var licenseError, out var inError))
 				{
 					EmailTextControl.BecomeFirstResponder();
 					var viewRect = EmailTextControl.ConvertRectToView(EmailTextControl.Bounds, null);
-					var windowRect = Window.ConvertRectToScreen(viewRect);
+					var windowRect = GetWindow().ConvertRectToScreen(viewRect);
 					ContextHelp.ShowHelp(inError, new CoreGraphics.CGPoint(windowRect.GetMidX(), windowRect.Bottom - windowRect.Height / 2));
 				}
 				else
@@ -391,7 +391,7 @@ namespace Menus
 					{
 						var errorMessage = response.f().ShortDisplayMessage;
 						var alert = NSAlert.WithMessage(errorMessage, LocalizationResources.Strings.DialogOkayButton, null, null, LocalizationResources.Strings.LicenseServerCheckRequired);
-						alert.BeginSheet(Window);
+						alert.BeginSheet(GetWindow());
 						return;
 					}
 					var okay = true;
@@ -412,9 +412,9 @@ namespace Menus
 						if (completeOnStatus)
 						{
 							var result = new LicenseResult();
-							result.Action = ResultKind.Succeeded;
-							result.License = response;
-							result.Status = statusMode;
+							result.SetAction(ResultKind.Succeeded);
+							result.SetLicense(response);
+							result.SetStatus(statusMode);
 							resultSource.TrySetResult(result);
 						}
 						else
@@ -427,7 +427,7 @@ namespace Menus
 			}
 			catch (Exception error)
 			{
-				ExceptionReporter.Current().ShowException(error, false, Window, null, null);
+				ExceptionReporter.Current.ShowException(error, false, GetWindow(), null, null);
 			}
 		}
 	}
@@ -439,7 +439,7 @@ namespace Menus
 		private NSTextView textView;
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public static MessageDialog Create(string title, string message, params string[] buttons)
 		{
@@ -513,7 +513,7 @@ namespace Menus
 	{
 		private BetterModalController modalController;
 
-		protected override BetterModalController ModalController { get { return modalController; } set { modalController = value; } }
+		protected override BetterModalController CurrentInstance { get { return modalController; } set { modalController = value; } }
 
 		public NoticeDialog() : base(StringTable.CachedString962(), true, StringTable.GetDialogStyles())
 		{

@@ -117,7 +117,7 @@ namespace Menus
             };
 
             AddSubview(m_WebViewController);
-            m_ScreenService = AppDelegate.ScreenService;
+            m_ScreenService = AppDelegate.ScreenService();
             m_HtmlController = new HtmlScrollView(m_WebViewController, this, Resources);
         }
 
@@ -393,7 +393,7 @@ namespace Menus
                 m_HtmlController.GetDocument().Add(StringTable.CachedString864(), (Func<string, bool>)RevealInFinder);
                 m_HtmlController.GetDocument().Add(
                     StringTable.CachedString831(),
-                    (Func<bool>)(() => PrivilegeHelper.IsRunningAsRoot() || AppDelegate.ShouldCloseAdHocSessions));
+                    (Func<bool>)(() => PrivilegeHelper.IsRunningAsRoot() || AppDelegate.ShouldCloseAdHocSessions()));
                 m_HtmlController.GetDocument().Add(StringTable.CachedString865(), (Func<bool>)StartupLaunchSettings.IsLaunchEnabled);
                 m_HtmlController.GetDocument().Add(StringTable.CachedString866(), (Action<bool>)StartupLaunchSettings.SetLaunchEnabled);
                 m_HtmlController.GetDocument().Add(StringTable.CachedString867(), (Func<string, bool>)EnsureDirectory);

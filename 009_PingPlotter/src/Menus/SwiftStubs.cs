@@ -353,7 +353,7 @@ namespace Ui
         public static void ReportFrozen(UIFrozenException exception)
         {
             exception.Data.Add(StringTable.N(), NSProcessInfo.ProcessInfo.ProcessIdentifier);
-            ExceptionReporter.Current().ReportException(exception);
+            ExceptionReporter.Current.ReportException(exception);
         }
     }
 }

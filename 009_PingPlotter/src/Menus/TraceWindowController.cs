@@ -66,10 +66,10 @@ namespace Menus
 		{
 			InitializeViewModel();
 
-			SetGridType(GridType.Trace);
-			Window.ContentView.TimeSliderView.Slider()
+			Initialize(GridType.Trace);
+			Window.ContentView.TimeSliderView.Slider
 				.Target = this;
-			Window.ContentView.TimeSliderView.Slider()
+			Window.ContentView.TimeSliderView.Slider
 				.Action = new ObjCRuntime.Selector("valueChanged:");
 
 			GridTableView()
@@ -87,29 +87,29 @@ namespace Menus
 				.SetRowContextMenu(_DrawerManager);
 
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.C()
+				.KeepItem()
 				.Activated += KeepHistoryOnlyMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.c()
+				.DiscardOnCloseItem()
 				.Activated += ClearHistoryMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.a()
+				.CloseItem()
 				.Activated += CloseTabMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.B()
+				.HideTargetItem()
 				.Activated += DiscardAndCloseMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.View
-				.A(OnViewActivated);
+				.AddDoubleClickHandler(OnViewActivated);
 
 			UpdateWindowTitle();
 
@@ -119,10 +119,10 @@ namespace Menus
 			base.TargetService()
 				.A(HandleViewRequest);
 			ViewModel2()
-				.A(HandleViewRequest);
+				.AddGraphSelected(HandleViewRequest);
 
 			AppDelegate.PingServer()
-				.A(SidekickOnlineStatusChanged);
+				.MagnetoSentinelOnlineStatusChanged += SidekickOnlineStatusChanged;
 		}
 
 		[Action("valueChanged:")]
@@ -342,7 +342,7 @@ namespace Menus
 				}
 				catch (Exception ex)
 				{
-					ExceptionReporter.Current()
+					ExceptionReporter.Current
 						.ShowExceptionDialog(ex);
 				}
 
@@ -440,7 +440,7 @@ namespace Menus
 
 				if (alreadyHidden != Window.ContentView.TimeSliderView.Hidden)
 				{
-					Window.ContentViewController.a()
+					Window.ContentViewController.StatusBarModel()
 						.C();
 				}
 			}
@@ -503,7 +503,7 @@ namespace Menus
 				TraceWindowDetails details = new TraceWindowDetails();
 				details.SplitterBarLocation = Window.ContentView.TimeGraphSplitterSize;
 				details.WindowPosition = RectExtensions.ToSeldevelRect(Window.Frame);
-				AppDelegate.A(
+				AppDelegate.EnsureMinimumSize(
 					details.WindowPosition
 				);
 				details.SessionID = ViewModel.K();
@@ -547,7 +547,7 @@ namespace Menus
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowExceptionDialog(ex);
 				return null;
 			}
@@ -556,37 +556,37 @@ namespace Menus
 		protected override void OnClosed()
 		{
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.C()
+				.KeepItem()
 				.Activated -= KeepHistoryOnlyMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.c()
+				.DiscardOnCloseItem()
 				.Activated -= ClearHistoryMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.a()
+				.CloseItem()
 				.Activated -= CloseTabMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.Menu
-				.B()
+				.HideTargetItem()
 				.Activated -= DiscardAndCloseMenuItem_Activated;
 			base.ControlPanel()
-				.B()
+				.PersistenceSelector
 				.View
-				.a(OnViewActivated);
+				.RemoveDoubleClickHandler(OnViewActivated);
 
 			ViewModel.a(ShowTimestampedNotice);
 
 			ViewModel.a(HandleViewRequest);
 			ViewModel2()
-				.a(HandleViewRequest);
+				.RemoveGraphSelected(HandleViewRequest);
 			AppDelegate.PingServer()
-				.a(SidekickOnlineStatusChanged);
+				.MagnetoSentinelOnlineStatusChanged -= SidekickOnlineStatusChanged;
 
 			((TraceViewModel)ViewModel).bA.e(TimeGraphViewChanged);
 			((TraceViewModel)ViewModel).bA.d(FocusPeriodViewChanged);
@@ -620,11 +620,11 @@ namespace Menus
 			}
 			catch (Exception e)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowExceptionDialog(e);
 			}
 
-			Window.ContentView.TimeSliderView.Slider()
+			Window.ContentView.TimeSliderView.Slider
 				.Target = null;
 			base.OnClosed();
 		}
@@ -685,13 +685,13 @@ namespace Menus
 			}
 
 			string url = base.ControlPanel()
-				.b()
+				.IntervalInput
 				.A()
 				.Trim();
 
 			ScanCommandRunner.A(
 				OpenTraceTargetAsync(url, true),
-				ExceptionReporter.Current().ShowExceptionDialog
+				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
 
@@ -704,7 +704,7 @@ namespace Menus
 
 			ScanCommandRunner.A(
 				OpenTraceTargetAsync(url, true),
-				ExceptionReporter.Current().ShowExceptionDialog
+				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
 
@@ -718,7 +718,7 @@ namespace Menus
 			{
 				if (traceId.HasValue)
 				{
-					ExceptionReporter.Current()
+					ExceptionReporter.Current
 						.ShowExceptionDialog(new Exception(StringTable.GetString725()));
 					Close();
 				}
@@ -728,7 +728,7 @@ namespace Menus
 
 			ScanCommandRunner.A(
 				OpenTraceTargetAsync(ip.ToString(), true),
-				ExceptionReporter.Current().ShowExceptionDialog
+				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
 
@@ -893,7 +893,7 @@ namespace Menus
 
 		public void RestoreWindowDetails(TraceWindowDetails details)
 		{
-			CGRect frame = RectExtensions.ToCGRect(AppDelegate.A(details.WindowPosition));
+			CGRect frame = RectExtensions.ToCGRect(AppDelegate.EnsureMinimumSize(details.WindowPosition));
 			Window.SetFrame(frame, true);
 			Window.ContentView.HiddenTimeGraphSplitterSize = details.SplitterBarLocation;
 			GridTableView()
@@ -984,27 +984,27 @@ namespace Menus
 					: ViewModel.D()
 						.ToString();
 				base.ControlPanel()
-					.A(
+					.SetCaption(
 						ViewModel.d()
 						?? string.Empty,
 						traceDescriptionAlias
 					);
 
 				base.ControlPanel()
-					.A(
+					.ApplyIconTheme(
 						args.NewStatus == CollectorStatus.Tracing
 					);
 				base.ControlPanel()
-					.a()
-					.Menu.b()
+					.StateWatcher
+					.Menu.GetNewTargetItem()
 					.Enabled = true;
 				base.ControlPanel()
-					.a()
-					.Menu.a()
+					.StateWatcher
+					.Menu.GetResetItem()
 					.Enabled = true;
 				base.ControlPanel()
-					.a()
-					.Menu.c()
+					.StateWatcher
+					.Menu.GetCloseItem()
 					.Enabled = true;
 				base.ControlPanel()
 					.a(((TraceViewModel)ViewModel).a());
@@ -1028,7 +1028,7 @@ namespace Menus
 			BeginInvokeOnMainThread(() =>
 			{
 				base.ControlPanel()
-					.A(sessionMode);
+					.PersistenceMode = sessionMode;
 			});
 		}
 
@@ -1047,7 +1047,7 @@ namespace Menus
 			BeginInvokeOnMainThread(() =>
 			{
 				base.ControlPanel()
-					.a(e.Interval);
+					.ApplyInterval(e.Interval);
 			});
 		}
 
@@ -1083,18 +1083,18 @@ namespace Menus
 				IDateTimeRange rangeForPresentingTrace =
 					ViewModel.O();
 
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 					.MaxValue = rangeForPresentingTrace.End.ToUnixTime();
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					false;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
 					rangeForPresentingTrace.End.ToUnixTime();
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					true;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 					.MinValue = rangeForPresentingTrace.Start.AddMilliseconds(
 						base.SessionOptions()
 							.E()
@@ -1104,19 +1104,19 @@ namespace Menus
 			}
 			else
 			{
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 					.MaxValue = DateTime.UtcNow.ToUnixTime();
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					false;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
-					Window.ContentView.TimeSliderView.Slider()
+					Window.ContentView.TimeSliderView.Slider
 						.MaxValue;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					true;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 					.MinValue = 0;
 			}
 		}
@@ -1135,7 +1135,7 @@ namespace Menus
 					.C()
 				: DateTime.UtcNow;
 
-			Window.ContentView.TimeSliderView.Slider()
+			Window.ContentView.TimeSliderView.Slider
 				.MaxValue = viewEnd.ToUnixTime();
 
 			long divisorVal;
@@ -1145,7 +1145,7 @@ namespace Menus
 				* .2f);
 			try
 			{
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.MinValue =
 					viewStart.AddTicks(-divisorVal)
 						.AddMilliseconds(
@@ -1157,30 +1157,30 @@ namespace Menus
 			}
 			catch (ArgumentOutOfRangeException)
 			{
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.MinValue =
 					viewStart.ToUnixTime();
 			}
 
-			if (Window.ContentView.TimeSliderView.Slider()
+			if (Window.ContentView.TimeSliderView.Slider
 					.ResetPending
 				== false)
 			{
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					false;
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
 					base.SessionOptions()
 						.d()
 						.ToUnixTime();
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
 					true;
 			}
 
 			UpdateTimeSliderVisibility();
-			Window.ContentView.TimeSliderView.Slider()
+			Window.ContentView.TimeSliderView.Slider
 					.ResetPending =
 				false;
 		}
@@ -1193,7 +1193,7 @@ namespace Menus
 					.ToString();
 
 			base.ControlPanel()
-				.A(
+				.SetCaption(
 					ViewModel.d()
 					?? string.Empty,
 					traceDescriptionAlias
@@ -1213,11 +1213,11 @@ namespace Menus
 
 			ColumnGridView roundTripRow = GridTableView()
 				.GetRoundTripRow();
-			if (roundTripRow?.i() != null)
+			if (roundTripRow?.GetRowData() != null)
 			{
-				roundTripRow.i()
+				roundTripRow.GetRowData()
 					.A(ViewModel.D());
-				roundTripRow.UpdateRow(roundTripRow.i());
+				roundTripRow.UpdateRow(roundTripRow.GetRowData());
 			}
 		}
 
@@ -1239,9 +1239,9 @@ namespace Menus
 			if (base.SessionOptions()
 				.a() == TimeGraphMode.Fixed)
 			{
-				Window.ContentView.TimeSliderView.Slider()
+				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
-					Window.ContentView.TimeSliderView.Slider()
+					Window.ContentView.TimeSliderView.Slider
 						.MaxValue;
 			}
 		}

@@ -14,7 +14,7 @@ namespace Menus
 		{
 			ScanCommandRunner.A(
 				ViewModel.A(SessionPersistenceMode.SaveOnClose),
-				ExceptionReporter.Current().ShowExceptionDialog
+				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
 
@@ -22,7 +22,7 @@ namespace Menus
 		{
 			ScanCommandRunner.A(
 				ViewModel.A(SessionPersistenceMode.NotSaving),
-				ExceptionReporter.Current().ShowExceptionDialog
+				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
 
@@ -34,7 +34,7 @@ namespace Menus
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowExceptionDialog(ex);
 			}
 
@@ -56,7 +56,7 @@ namespace Menus
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowExceptionDialog(ex);
 			}
 
@@ -88,7 +88,7 @@ namespace Menus
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowException(
 						ex,
 						false,

@@ -115,7 +115,7 @@ namespace Menus
 				}
 				catch (Exception err)
 				{
-					ExceptionReporter.Current()
+					ExceptionReporter.Current
 						.RecordException(err);
 					throw new Exception(
 						string.Concat(
@@ -130,7 +130,7 @@ namespace Menus
 			}
 			catch (AggregateException e)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowExceptionDialog(e);
 			}
 		}
@@ -157,7 +157,7 @@ namespace Menus
 			}
 			catch (Exception err)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowException(err, false, Window, null, null);
 			}
 		}
@@ -276,7 +276,7 @@ namespace Menus
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current()
+				ExceptionReporter.Current
 					.ShowException(
 						ex,
 						false,

@@ -22,7 +22,7 @@ namespace Ui
 		/// Gets the data folder.
 		/// </summary>
 		/// <value>The data folder.</value>
-		public String DataFolder => global::AppShell.AppHost.AppDataDirectory();
+		public String DataFolder => global::AppShell.AppHost.AppDataDirectory;
 
 		/// <summary>
 		/// Gets the operating system of the product.
@@ -111,7 +111,7 @@ namespace Ui
 		/// </summary>
 		public static string GetLicensePath()
 		{
-			return Path.Combine(global::AppShell.AppHost.AppDataDirectory(), StringTable.bo());
+			return Path.Combine(global::AppShell.AppHost.AppDataDirectory, StringTable.bo());
 		}
 
 		/// <summary>
@@ -119,7 +119,7 @@ namespace Ui
 		/// </summary>
 		public static string GetSecondaryPath()
 		{
-			return Path.Combine(global::AppShell.AppHost.AppDataDirectory(), StringTable.bP());
+			return Path.Combine(global::AppShell.AppHost.AppDataDirectory, StringTable.bP());
 		}
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace Ui
 		/// </summary>
 		public static string GetBackupPath()
 		{
-			return Path.Combine(global::AppShell.AppHost.AppDataDirectory(), StringTable.bp());
+			return Path.Combine(global::AppShell.AppHost.AppDataDirectory, StringTable.bp());
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace Ui
 
         private String GetPreferencesString()
         {
-            var localSettingsFilepath = Path.Combine(global::AppShell.AppHost.AppDataDirectory(), StringTable.bS());
+            var localSettingsFilepath = Path.Combine(global::AppShell.AppHost.AppDataDirectory, StringTable.bS());
 
             if (File.Exists(localSettingsFilepath))
             {

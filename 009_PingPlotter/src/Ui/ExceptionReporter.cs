@@ -333,8 +333,8 @@ namespace Ui
 				SubmitRequestAsync(request)
 					.Wait();
 
-				if( request.Completion != null)
-					request.Completion
+				if( request.Completion() != null)
+					request.Completion()
 						.SetResult( true);
 			}
 		}
@@ -461,7 +461,7 @@ namespace Ui
 				return;
 
 			if( AppDelegate.Instance != null)
-				AppDelegate.Instance.BeginInvokeOnMainThread(
+				AppDelegate.Instance().BeginInvokeOnMainThread(
 					() => ShowDialog( bundle, window, completion, errorCode));
 		}
 
@@ -480,12 +480,12 @@ namespace Ui
 				bool
 					hasOwnerWindow = window != null;
 				if( window == null
-				    && AppDelegate.OpenWindows.Count > 0)
+				    && AppDelegate.OpenWindows().Count > 0)
 				{
 					TraceWindowController2
-						controller = AppDelegate.OpenWindows
+						controller = AppDelegate.OpenWindows()
 							.FirstOrDefault( w => w.Window.IsKeyWindow)
-						?? AppDelegate.OpenWindows
+						?? AppDelegate.OpenWindows()
 							.LastOrDefault();
 					if( controller != null)
 						window = controller.Window;
@@ -593,7 +593,7 @@ namespace Ui
 		{
 			var
 				completion = new TaskCompletionSource<bool>();
-			AppDelegate.Instance.BeginInvokeOnMainThread(
+			AppDelegate.Instance().BeginInvokeOnMainThread(
 				() => RunPrompt( request, completion));
 			await
 				completion.Task;
@@ -607,36 +607,36 @@ namespace Ui
 		{
 			try
 			{
-				if( AppDelegate.ab())
-					AppDelegate.aB();
+				if( AppDelegate.IsBackgroundOnly())
+					AppDelegate.ToggleBackgroundOnly();
 
 				NSWindow
-					parent = request.IsDismissed ? request.Window : null;
+					parent = request.IsDismissed() ? request.Window() : null;
 
 				bool
 					send = await ExceptionAlert.ShowExceptionAlert(
-						request.ExceptionBundle.ShortDisplayMessage,
+						request.ExceptionBundle().ShortDisplayMessage,
 						parent);
 
 				if( !send)
 				{
-					if( request.Response.HasValue)
+					if( request.Response().HasValue)
 					{
 						var
 							application = NSRunningApplication
 								.GetRunningApplication(
-									request.Response.Value);
+									request.Response().Value);
 						if( application != null)
 							application.ForceTerminate();
 					}
 
-					AppDelegate.aC();
+					AppDelegate.QuitApplication();
 					completion.SetResult( true);
 					return;
 				}
 
 				await SupportTicketSender.SendBundleAsync(
-					request.ExceptionBundle,
+					request.ExceptionBundle(),
 					StringTable.M());
 				completion.SetResult( true);
 			}

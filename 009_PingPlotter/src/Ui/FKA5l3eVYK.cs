@@ -22,10 +22,12 @@ namespace Ui
 
 	public interface IControlHost
 	{
-		event ContextHandler<IControlHost> Activated;
+		void AddActivatedHandler(ContextHandler<IControlHost> handler);
+		void RemoveActivatedHandler(ContextHandler<IControlHost> handler);
 
-		event ContextHandler<IControlHost> Closed;
+		void AddClosedHandler(ContextHandler<IControlHost> handler);
+		void RemoveClosedHandler(ContextHandler<IControlHost> handler);
 
-		AppKit.NSControl Control { get; }
+		AppKit.NSControl GetControl();
 	}
 }

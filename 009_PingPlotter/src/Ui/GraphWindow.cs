@@ -60,7 +60,7 @@ namespace Ui
 
         private void Redraw()
         {
-            ViewExtensions.MarkNeedsDisplay(graphView);
+            Controls.ViewExtensions.MarkNeedsDisplay(graphView);
         }
 
         ICanvas UnitsToCanvas(double widthMeasureUnit, double heightMeasureUnit)

@@ -88,7 +88,7 @@ namespace Ui
                 );
             engine.SetEngineCallback(new EngineCallback(OnLoadLinkContent));
             engine.SetControlGeneratedHandler(new Action<Seldevel.ScriptedDOMPage.ControlHtmlElement>(OnControlGenerated));
-            engine.SetResetHandler(new System.Action(() => AppDelegate.OnUrlReceived(null)));
+            engine.SetResetHandler(new System.Action(() => AppDelegate.Instance().OnUrlReceived(null)));
             engine.SetTestConfigurationHandler(new Action<string>(OnMagnetoConfigRequested));
             engine.SetTestConfigurationHandler(new System.Action(OnSentinelConfigRequested));
             engine.HelpRequested += OnHelpRequested;
@@ -118,7 +118,7 @@ namespace Ui
             }
             catch (Exception exception)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(exception);
+                ExceptionReporter.Current.ShowExceptionDialog(exception);
             }
         }
 
@@ -133,7 +133,7 @@ namespace Ui
             }
             catch (Exception exception)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(exception);
+                ExceptionReporter.Current.ShowExceptionDialog(exception);
             }
         }
 

@@ -29,7 +29,7 @@ namespace Ui
             base(CGRect.Empty, NSWindowStyle.Titled | NSWindowStyle.Closable, HtmlWindowHost.DefaultStyleSheet)
         {
             this.Controller = new HtmlWindowHost(this, this.LiteHtmlView, html, StringTable.BV(), null);
-            this.Controller.AddHostRequested(new System.Action<String>(this.OnLinkRequested));
+            this.Controller.HostRequested += new System.Action<String>(this.OnLinkRequested);
         }
 
         private void OnLinkRequested(string str)

@@ -25,7 +25,7 @@ namespace Ui
                     return;
                 }
 
-                ViewExtensions.MarkNeedsDisplay(c);
+                Controls.ViewExtensions.MarkNeedsDisplay(c);
             }
 
         }

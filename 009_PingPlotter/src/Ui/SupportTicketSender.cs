@@ -29,7 +29,7 @@ namespace Ui
 			}
 			catch (Exception ex)
 			{
-				ExceptionReporter.Current().RecordException(ex);
+				ExceptionReporter.Current.RecordException(ex);
 			}
 		}
 		
@@ -58,7 +58,7 @@ namespace Ui
 			
 			if( !string.IsNullOrEmpty( DefaultDescription ) )
 			{
-				supportView.SupportRequestForm().B().StringValue = DefaultDescription;
+				supportView.SupportRequestForm.BodyInput.StringValue = DefaultDescription;
 			}
 			
 			var loadingSheet = new SheetDialog<Action>(null, supportView, StringTable.M());
@@ -75,39 +75,39 @@ namespace Ui
 				
 				supportView.SelectFirstTab();
 				
-				name = supportView.SupportRequestForm().A().StringValue;
+				name = supportView.SupportRequestForm.NameInput.StringValue;
 				if( string.IsNullOrWhiteSpace( name ) )
 				{
-					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogNameRequired, supportView.SupportRequestForm().A() ) ;
+					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogNameRequired, supportView.SupportRequestForm.NameInput ) ;
 					continue;
 				}
 				
-				email = supportView.SupportRequestForm().a().StringValue;
+				email = supportView.SupportRequestForm.EmailInput.StringValue;
 				if( string.IsNullOrWhiteSpace( email ) )
 				{
-					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogEmailRequired, supportView.SupportRequestForm().a() ) ;
+					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogEmailRequired, supportView.SupportRequestForm.EmailInput ) ;
 					continue;
 				}
 				
 				if( ! new EmailAddressAttribute().IsValid( email ) )
 				{
-					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogEmailInvalid, supportView.SupportRequestForm().a() ) ;
+					ContextHelp.ShowHelpForView ( Strings.SupportTicketDialogEmailInvalid, supportView.SupportRequestForm.EmailInput ) ;
 					continue;
 				}
 				break;
 			}
 			
-			rawname = supportView.SupportRequestForm().B().StringValue;
+			rawname = supportView.SupportRequestForm.BodyInput.StringValue;
 			if ( exceptionBundle.Screenshot != null )
 			{
-				var shouldSend = supportView.Screenshot().A().State == NSCellStateValue.On;
+				var shouldSend = supportView.Screenshot.ScreenshotButton.State == NSCellStateValue.On;
 				AppDelegate.GeneralSettings().SupportTicketSendImage = shouldSend;
 			}
 			if( AppDelegate.GeneralSettings() != null )
 			{
 				AppDelegate.GeneralSettings().SupportTicketEmail = email;
 				AppDelegate.GeneralSettings().SupportTicketName = name;
-				AppDelegate.al() ;
+				AppDelegate.SaveSettingsFile() ;
 			}
 			
 			var sending = LoadingSheet.Show( true, Strings.SupportTicketDialogSending, null ) ;
@@ -243,7 +243,7 @@ namespace Ui
 
 			var resPayload = await Task.Run( () =>
 			{
-				return ExceptionReporter.Current().GetReportSender().A ( paths.Concat ( common_path_roaming ) ) ;
+				return ExceptionReporter.Current.GetReportSender().A ( paths.Concat ( common_path_roaming ) ) ;
 			});
 
 			if ( resPayload != null ) attachments.Add( new global::c.cu.A ( resPayload.A(), StringTable.GetString614(), StringTable.GetString614() ) );

@@ -540,7 +540,7 @@ namespace Ui
 			var action = notification.ShowAsync(StringTable.m_Cancel(), true, Array.Empty<NamedValue<bool>>());
 			
 			// Register cancel handler so clicking the cancel button cancels the operation we started
-			var cancelationToken = notification.CancelSource().Token;
+			var cancelationToken = notification.CancelSource.Token;
 			cancelationToken.Register(onCancelPressed);
 			
 			ThreadingTask completed = await ThreadingTask.WhenAny(persistTask, action);
@@ -551,7 +551,7 @@ namespace Ui
 				throw new OperationCanceledException();
 			}
 
-			notification.CancelSource().Cancel();
+			notification.CancelSource.Cancel();
 			await persistTask;
 		}
 

@@ -200,19 +200,19 @@ namespace Ui
             ControlPanel().AddLatencyThresholdsChanged(new Action(OnDisplayRefresh));
             ControlPanel().AddIntervalApplied(new Action(SaveInterval));
             ControlPanel().AddClientSelected(new Action<PromptLabels>(OnIntervalChanged));
-            ControlPanel().StateWatcher.Menu.b().Activated += OnMenuItemActivated;
-            ControlPanel().StateWatcher.Menu.a().Activated += HandleMenuCommand;
-            ControlPanel().StateWatcher.Menu.c().Activated += HandleMenuAction;
+            ControlPanel().StateWatcher.Menu.GetNewTargetItem().Activated += OnMenuItemActivated;
+            ControlPanel().StateWatcher.Menu.GetResetItem().Activated += HandleMenuCommand;
+            ControlPanel().StateWatcher.Menu.GetCloseItem().Activated += HandleMenuAction;
             ((MenuBase)ControlPanel().StateWatcher.Menu).a().A(new Action(UpdateMenuState));
             ControlPanel().AddClientSelected(new Action<long>(Session().a));
-            Session().A(new DK(ExceptionReporter.Current().ShowExceptionDialog));
+            Session().A(new DK(ExceptionReporter.Current.ShowExceptionDialog));
             ControlPanel().IntervalInput.A(new Action(UpdateTargetHistory));
             ControlPanel().IntervalInput.B(new Action<string>(RemoveTargetFromHistory));
             ApplyClientConfiguration();
             TargetService().A(new Func<int>(GetSelectedGraphIndex));
             Window.ContentViewController = new TraceWindowController(u, DisplayOptions, PrimaryHistory(), SecondaryHistory(), TargetService());
             Window.AddTitlebarAccessoryViewController(TitlebarAccessory());
-            ControlPanel().FooterPanel.A(new Action<bool>(OnUserAlertsToggled));
+            ControlPanel().FooterPanel.AddCheckedChanged(new Action<bool>(OnUserAlertsToggled));
             Window.ContentViewController.SelectionChanged += UpdateWindowLayout;
             GridTableView().RowSelectionChanged += ResetTraceResults;
             GridTableView().RowDoubleClicked += OnHostChanged;
@@ -227,10 +227,10 @@ namespace Ui
                 Window.ContentView.AddSubview(Window.ContentView.TimeSliderView);
             }
 
-            GridView().TargetSearchView.Bbm.Target = this;
-            GridView().TargetSearchView.Bbm.Action = new Selector(StringTable.co());
-            GridView().TargetSearchView.Bbm.SendsWholeSearchString = true;
-            GridView().TargetSearchView.Bbm.DismissRequested += OnSearchDismissed;
+            GridView().TargetSearchView.searchField.Target = this;
+            GridView().TargetSearchView.searchField.Action = new Selector(StringTable.co());
+            GridView().TargetSearchView.searchField.SendsWholeSearchString = true;
+            GridView().TargetSearchView.searchField.DismissRequested += OnSearchDismissed;
             Window.ContentView.Layout();
             ControlPanel().FocusIntervalField();
             ControlPanel().ApplyInterval(Session().a());
@@ -303,21 +303,21 @@ namespace Ui
             ControlPanel().RemoveLatencyThresholdsChanged(new Action(OnDisplayRefresh));
             ControlPanel().RemoveIntervalApplied(new Action(SaveInterval));
             ControlPanel().RemoveClientSelected(new Action<PromptLabels>(OnIntervalChanged));
-            ControlPanel().StateWatcher.Menu.b().Activated -= OnMenuItemActivated;
-            ControlPanel().StateWatcher.Menu.a().Activated -= HandleMenuCommand;
-            ControlPanel().StateWatcher.Menu.c().Activated -= HandleMenuAction;
+            ControlPanel().StateWatcher.Menu.GetNewTargetItem().Activated -= OnMenuItemActivated;
+            ControlPanel().StateWatcher.Menu.GetResetItem().Activated -= HandleMenuCommand;
+            ControlPanel().StateWatcher.Menu.GetCloseItem().Activated -= HandleMenuAction;
             ((MenuBase)ControlPanel().StateWatcher.Menu).a().a(new Action(UpdateMenuState));
             ControlPanel().RemoveClientSelected(new Action<long>(Session().a));
-            Session().a(new DK(ExceptionReporter.Current().ShowExceptionDialog));
+            Session().a(new DK(ExceptionReporter.Current.ShowExceptionDialog));
             ControlPanel().IntervalInput.a(new Action(UpdateTargetHistory));
             ControlPanel().IntervalInput.b(new Action<string>(RemoveTargetFromHistory));
             TargetService().A(new Func<int>(() => 0));
-            ControlPanel().FooterPanel.a(new Action<bool>(OnUserAlertsToggled));
+            ControlPanel().FooterPanel.RemoveCheckedChanged(new Action<bool>(OnUserAlertsToggled));
             Window.ContentViewController.SelectionChanged = null;
             GridTableView().RowSelectionChanged -= ResetTraceResults;
             GridTableView().RowDoubleClicked -= OnHostChanged;
             Window.ContentView.PP2DragDropped -= OnTargetInputChanged;
-            GridView().TargetSearchView.Bbm.DismissRequested = null;
+            GridView().TargetSearchView.searchField.DismissRequested = null;
             Window.Delegate.RemoveClosedHandler(new Action(HandleWindowClosed));
             Session().Dispose();
 
@@ -344,7 +344,7 @@ namespace Ui
 
         public void ApplyClientConfiguration()
         {
-            ControlPanel().SelectionPicker.A(Session().A());
+            ControlPanel().SelectionPicker.SelectItemByName(Session().A());
         }
 
         public void SetTraceInterval(long u)
@@ -373,7 +373,7 @@ namespace Ui
                 b.RemoveAt(a);
                 ControlPanel().IntervalInput.A(b);
                 AppDelegate.PlatformConfig().TargetHistoryList = b;
-                AppDelegate.al();
+                AppDelegate.SaveSettingsFile();
             }
         }
 
@@ -388,7 +388,7 @@ namespace Ui
 
             c.Insert(0, u.B());
             AppDelegate.PlatformConfig().TargetHistoryList = c;
-            AppDelegate.al();
+            AppDelegate.SaveSettingsFile();
         }
 
         protected void ShowFreeTimegraphLimitation()
@@ -447,7 +447,7 @@ namespace Ui
 
         protected void OnMenuItemActivated(object u, EventArgs v)
         {
-            AppDelegate.aJ();
+            AppDelegate.CreateTraceWindow();
         }
 
         protected virtual void OnTargetChanged(string u)
@@ -471,8 +471,8 @@ namespace Ui
 
         private void UpdateMenuState()
         {
-            ControlPanel().StateWatcher.Menu.a().Enabled = CanEnableMenu();
-            ControlPanel().StateWatcher.Menu.c().Enabled = CanEnableMenu();
+            ControlPanel().StateWatcher.Menu.GetResetItem().Enabled = CanEnableMenu();
+            ControlPanel().StateWatcher.Menu.GetCloseItem().Enabled = CanEnableMenu();
         }
 
         protected virtual bool CanEnableMenu()
@@ -574,7 +574,7 @@ namespace Ui
 
         public void RefreshAll()
         {
-            ControlPanel().LatencyPanel.A();
+            ControlPanel().LatencyPanel.RefreshLabels();
             GridTableView().RedrawLatencyCellBackgrounds();
             ContentView().a();
         }
@@ -656,7 +656,7 @@ namespace Ui
                 ICollector y = null;
                 if (this is ISummary2)
                 {
-                    ViewExtensions.ClearSelection(GridTableView());
+                    Controls.ViewExtensions.ClearSelection(GridTableView());
                 }
 
                 EscapeAwareSearchField x = u as EscapeAwareSearchField;
@@ -701,7 +701,7 @@ namespace Ui
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(ex);
+                ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 

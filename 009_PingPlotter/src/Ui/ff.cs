@@ -209,7 +209,7 @@ namespace Ui
                 catch (Exception ex)
                 {
                     pendingLicense.TrySetResult(null);
-                    ExceptionReporter.Current().ShowExceptionDialog(ex);
+                    ExceptionReporter.Current.ShowExceptionDialog(ex);
                 }
             }
             else
@@ -226,12 +226,12 @@ namespace Ui
                             {
                                 if (ShowModeSwitchConfirmation(license.d()))
                                 {
-                                    await AppDelegate.a(license);
+                                    await AppDelegate.ApplyLicenseAsync(license);
                                 }
                             }
                             else
                             {
-                                await AppDelegate.a(license);
+                                await AppDelegate.ApplyLicenseAsync(license);
                             }
                         }
                         catch (OperationCanceledException)
@@ -242,7 +242,7 @@ namespace Ui
                 catch (Exception ex2)
                 {
                     pendingLicense?.TrySetResult(null);
-                    ExceptionReporter.Current().ShowExceptionDialog(ex2);
+                    ExceptionReporter.Current.ShowExceptionDialog(ex2);
                 }
             }
         }
@@ -318,7 +318,7 @@ namespace Ui
             segmentedControl.SegmentCount = 2;
             segmentedControl.AddSelectionHandler(OnSegmentSelected);
             segmentedControl.SegmentStyle = AppKit.NSSegmentStyle.SmallSquare;
-            segmentedControl.SetImage(AppDelegate.a(StringTable.av()), 1);
+            segmentedControl.SetImage(AppDelegate.LoadImage(StringTable.av()), 1);
             segmentedControl.SetMenu((NSMenu)((MenuBase)menu).a(), 1);
             SetRenewLabel(Strings.MaintenanceMenuRenewNow);
             AddSubview((NSView)segmentedControl);

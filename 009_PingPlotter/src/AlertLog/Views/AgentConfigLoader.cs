@@ -34,7 +34,7 @@ namespace AlertLog.Views
 
         private string ReadConfigLinkId()
         {
-            string text = Path.Combine(AppHost.AppDataDirectory(), StringTable.GetString524());
+            string text = Path.Combine(AppHost.AppDataDirectory, StringTable.GetString524());
             string result;
             if (File.Exists(text))
             {

@@ -101,7 +101,7 @@ namespace AlertLog.Views
 		{
 			LoadingSheet loadingSheet = null;
 			try {
-				var squad = AppDelegate.PingServer.GetRunningSquad ();
+				var squad = AppDelegate.PingServer().GetRunningSquad ();
 				if (squad == null) {
 					AlertDialog.ShowMessage (StringTable.CachedString886);
 					return;
@@ -123,9 +123,9 @@ namespace AlertLog.Views
 					exportDiagnosticsFileName = exportDiagnosticsFileName.TrimEnd ('.') + StringTable.GetString561 ();
 				}
 
-				var layout = AppDelegate.GetCurrentLayout ().ToJObject ();
+				var layout = AppDelegate.GetWindowStatesLayout ().ToJObject ();
 				loadingSheet = LoadingSheet.Show (true, StringTable.CachedString890 + exportDiagnosticsFileName, null);
-				await ReportExporter.ExportAsync (AppDelegate.PingServer, squad, layout, exportDiagnosticsFileName, AppDelegate.CurrentLicense, loadingSheet.CancelToken.Token);
+				await ReportExporter.ExportAsync (AppDelegate.PingServer (), squad, layout, exportDiagnosticsFileName, AppDelegate.CurrentLicense (), loadingSheet.CancelToken.Token);
 			} catch (OperationCanceledException) {
 			} catch (Exception e) {
 				loadingSheet?.CancelToken.Cancel ();
@@ -164,7 +164,7 @@ namespace AlertLog.Views
 				loadingSheet = LoadingSheet.Show (false, StringTable.CachedString896 + filename, null);
 				WorkspaceSession openTask = null;
 				try {
-					openTask = await WorkspaceLoader.LoadAsync (AppDelegate.PingServer, filename, extType.Value, e => ExceptionReporter.Current.ShowExceptionDialog (e));
+					openTask = await WorkspaceLoader.LoadAsync (AppDelegate.PingServer (), filename, extType.Value, e => ExceptionReporter.Current.ShowExceptionDialog (e));
 				} catch (WorkspaceCancelledException) {
 					loadingSheet.CancelToken.Cancel ();
 					var alert = new NSAlert ();
@@ -190,7 +190,7 @@ namespace AlertLog.Views
 
 				var loadState = await openTask.Loading.Value;
 				SaveWorkspace (loadState.State);
-				await AppDelegate.CloseAllWindowsAsync (true);
+				AppDelegate.CloseAllWindows ();
 
 				if (loadState.Layout != null) {
 					foreach (var window in loadState.Layout.TraceWindows) {
@@ -204,7 +204,7 @@ namespace AlertLog.Views
 						}
 					}
 
-					if (AppDelegate.CurrentLicense.IsProMode ()) {
+					if (AppDelegate.CurrentLicense().IsProMode ()) {
 						foreach (var window in loadState.Layout.SummaryWindows) {
 							if (window.Details.IsVisible) {
 								var summaryWindow = await AppDelegate.OpenSummaryWindowAsync (window.Source.Name, null);

@@ -41,7 +41,7 @@ namespace AlertLog.Views
             }
             catch (OperationCanceledException e)
             {
-                Ui.ExceptionReporter.Current().ShowExceptionDialog(e);
+                Ui.ExceptionReporter.Current.ShowExceptionDialog(e);
             }
         }
     }

@@ -70,26 +70,26 @@ namespace AlertLog.Views
 			nfloat jitterHeight = 0;
 			string jitterTar = StringTable.M ();
 			nfloat jitterTopOffset = 0;
-			if(Owner.GetGridModel ().A ()) {
+			if(Owner.GetGridModel ().ShowGuide) {
 				jitterHeight = Owner.GetGridModel ().Bounds.Height + 6f;
 
 				var jitterGraphBounds = Owner.GetGridModel ().Bounds;
 
-				if(GraphRenderer.aln.ScaleJitterMS > 0 || GraphRenderer.aln.JitterGraphTargetLine > Owner.GetGridModel ().a())
+				if(GraphRenderer.aln.ScaleJitterMS > 0 || GraphRenderer.aln.JitterGraphTargetLine > Owner.GetGridModel ().JitterScale)
 				{
 					jitterTar = GraphRenderer.aln.JitterGraphTargetLine.ToString();
-					jitterTopOffset = (nfloat)(Math.Round(GraphRenderer.aln.JitterGraphTargetLine / Owner.GetGridModel ().a () * jitterGraphBounds.Height));
+					jitterTopOffset = (nfloat)(Math.Round(GraphRenderer.aln.JitterGraphTargetLine / Owner.GetGridModel ().JitterScale * jitterGraphBounds.Height));
 					jitterTopOffset = jitterGraphBounds.Height - jitterTopOffset;
 					jitterTopOffset -= Measurer.A (StringTable.GetString582 ()).Height / 2f;
 					if(jitterTopOffset < 0)
 					{
-						jitterTar = NumberFormatter.A ((double)(GraphRenderer.aln.ScaleJitterMS > 0 ? GraphRenderer.aln.ScaleJitterMS : Owner.GetGridModel ().a()), 2).ToString ();
+						jitterTar = NumberFormatter.A ((double)(GraphRenderer.aln.ScaleJitterMS > 0 ? GraphRenderer.aln.ScaleJitterMS : Owner.GetGridModel ().JitterScale), 2).ToString ();
 						jitterTopOffset = 0;
 					}
 				}
 				else
 				{
-					jitterTar = NumberFormatter.A ((double)Owner.GetGridModel ().a (), 2).ToString ();
+					jitterTar = NumberFormatter.A ((double)Owner.GetGridModel ().JitterScale, 2).ToString ();
 				}
 
 				ctx.SetStrokeColor (ColorConverter.A (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
@@ -124,11 +124,11 @@ namespace AlertLog.Views
 			Measurer.A (ctx, closeText, Bounds.Width - (nfloat)19 - closeSideLength - 3, 0, closeSize.Height, NSColor.ControlText.CGColor);
 
 			m_closeBoxFrame = new CGRect (Bounds.Width - (nfloat)19 - closeSideLength, (nfloat)3, closeSideLength, closeSideLength);
-			var closeImage = AppDelegate.a (StringTable.GetString583 ()).AsCGImage (ref m_closeBoxFrame, null, (NSDictionary)null);
+			var closeImage = AppDelegate.LoadImage (StringTable.GetString583 ()).AsCGImage (ref m_closeBoxFrame, null, (NSDictionary)null);
 			ctx.InterpolationQuality = CGInterpolationQuality.High;
 			ctx.DrawImage (m_closeBoxFrame, closeImage);
 
-			if(Owner.GetGridModel ().A ()) {
+			if(Owner.GetGridModel ().ShowGuide) {
 				var jitterTarSize = Measurer.A (jitterTar);
 				Measurer.A (ctx, jitterTar, (nfloat)Owner.padding.bN - 1, (nfloat)Owner.padding.bO + jitterTopOffset, jitterTarSize.Height - 2, ColorConverter.A (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
 			}

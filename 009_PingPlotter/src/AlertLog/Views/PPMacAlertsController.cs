@@ -32,7 +32,7 @@ namespace AlertLog.Views
             panel.SetMenuItems ( new List<MenuActionEntry> { new MenuActionEntry { Label = StringTable.GetRefreshMenuLabel () , Callback = vc.Refresh } } );
             vc.Toolbar = panel;
 
-            panel.AddClosed ( ( x,y ) => vc.Dismiss () );
+            panel.Closed += ( x,y ) => vc.Dismiss ();
 
             panel.ShowModal ();
         }

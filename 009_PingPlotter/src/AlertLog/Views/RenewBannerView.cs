@@ -58,7 +58,7 @@ namespace AlertLog.Views
 			renewButton.AddSelectionHandler(() => OpenRenewPage());
 			renewButton.SegmentStyle = NSSegmentStyle.SmallSquare;
 
-			renewButton.SetImage(AppDelegate.a(StringTable.av()), 1);
+			renewButton.SetImage(AppDelegate.LoadImage(StringTable.av()), 1);
 
 			renewButton.SetMenu(hideMenu.a(), 1);
 

@@ -101,18 +101,18 @@ namespace AlertLog.Views
 				if (GetPopover().Shown)
 					return;
 
-				if (isSentinelList && AppDelegate.Instance.IsMagnetoConnected)
+				if (isSentinelList && AppDelegate.Instance().IsMagnetoConnected())
 				{
 					try
 					{
-						await AppDelegate.Instance.RefreshSentinelsAsync();
+						await AppDelegate.Instance().RefreshSentinelsAsync();
 					}
 					catch (InvalidOperationException)
 					{
 						return;
 					}
 
-					List<Seldevel.Controller.IClientSentinelInfo> sentinels = AppDelegate.Instance.GetSentinelList();
+					List<Seldevel.Controller.IClientSentinelInfo> sentinels = AppDelegate.Instance().GetSentinelList();
 					SetItems(sentinels.Select(sentinel => { NamedOption option = new NamedOption(); option.Enabled = sentinel.ID > 0; option.Label = sentinel.DisplayString; return option; }).ToList());
 				}
 

@@ -99,7 +99,7 @@ namespace AlertLog.Views
 		/// <param name="message">Contents to log.</param>
 		public static void LogInfo(string message)
 		{
-			Logger logger = AppHost.LogFactory().GetLogger(StringTable.GetString468());
+			Logger logger = AppHost.LogFactory.GetLogger(StringTable.GetString468());
 			logger.Info(StringTable.GetString469() + message);
 		}
 	}

@@ -96,7 +96,7 @@ namespace AlertLog.Views
 						}
 
 						settings.LastVersioncheckResults = versionCheckJson;
-						AppDelegate.al();
+						AppDelegate.SaveSettingsFile();
 					}
 					catch (Exception)
 					{

@@ -250,7 +250,7 @@ namespace AlertLog.Views
             }
             catch (Exception err)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(err);
+                ExceptionReporter.Current.ShowExceptionDialog(err);
             }
             return false;
         }
@@ -277,7 +277,7 @@ namespace AlertLog.Views
             catch (OperationCanceledException) { }
             catch (Exception ex)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(ex);
+                ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 
@@ -338,7 +338,7 @@ namespace AlertLog.Views
         {
             try
             {
-                var window = AppDelegate.ai()?.Window;
+                var window = AppDelegate.GetMainWindowController()?.Window;
                 if (window != null)
                 {
                     bundle.Screenshot = window != null ? WindowCapture.CaptureWindowImage(window) : null;

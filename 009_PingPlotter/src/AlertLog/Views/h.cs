@@ -44,7 +44,7 @@ namespace AlertLog.Views
         {
             this.clientProvider = clientProvider;
             this.getUpdateDirectory = getUpdateDirectory;
-            logger = AppShell.AppHost.LogFactory().GetLogger(App.Platform.StringTable.GetString468());
+            logger = AppShell.AppHost.LogFactory.GetLogger(App.Platform.StringTable.GetString468());
         }
 
         private void ReportProgress(string message)

@@ -126,8 +126,8 @@ namespace PingPlotter.Mac
 			_traceIntervalDisplayValues = LocalizationResources.Strings.TraceIntervalPresetValues.Split('|');
 			_timeSpans = _traceIntervalDisplayValues.Select(TimeSpanParser.TimeSpanFromString).ToArray();
 			IntervalDropdown = new LabeledFieldController(LocalizationResources.Strings.TraceIntervalLabel, LocalizationResources.Strings.TraceIntervalPlaceholder, TimeSpanParser.TimeSpanToDisplay(CurrentInterval), _traceIntervalDisplayValues.Select(item => new NamedOption { Label = item, Enabled = false }).ToList(), false);
-			IntervalDropdown.AddFocusGained(new Action<int>(StepInputValueChanged));
-			IntervalDropdown.AddFocusGained(new Action<string>(StepperEditingEnded));
+			IntervalDropdown.AddTabStopped(new Action<int>(StepInputValueChanged));
+			IntervalDropdown.AddTextChanged(new Action<string>(StepperEditingEnded));
 			appContext.AddTimeGraphModeChanged(AutoCalculatedFocusDurationClientUpdate);
 			appContext.AddDurationChanged(AutoCalculatedFocusDurationClientUpdate);
 			_timeSpanDerivedDisplayValues = LocalizationResources.Strings.FocusTimePresetValues.Split('|').ToList();
@@ -137,16 +137,16 @@ namespace PingPlotter.Mac
 			_smartTimeSpans.Add(TimeSpan.MaxValue);
 			_smartTimeSpans.Add(TimeSpan.MinValue);
 			FocusDropdown = new LabeledFieldController(LocalizationResources.Strings.FocusTimeLabel, LocalizationResources.Strings.FocusTimePlaceholder, FocusTime, _timeSpanDerivedDisplayValues.Select(item => new NamedOption { Label = item, Enabled = false }).ToList(), false);
-			FocusDropdown.AddFocusGained(new Action<int>(FocusTimeInputValueChanged));
-			FocusDropdown.AddFocusGained(new Action<string>(OnFocusTimeInputEditingEnded));
+			FocusDropdown.AddTabStopped(new Action<int>(FocusTimeInputValueChanged));
+			FocusDropdown.AddTextChanged(new Action<string>(OnFocusTimeInputEditingEnded));
 			SelectionPicker = new ServerComboBox(AppDelegate.configurationItems);
-			SelectionPicker.AddDataChanged(OnPresetSelected);
+			SelectionPicker.SelectionChanged += OnPresetSelected;
 			LatencyPanel = new LatencyLegendController(settings);
 			LatencyPanel.View.LatencyGoodItem.AddValueStepped(AddLatencyGood);
 			LatencyPanel.View.LatencyWarningItem.AddValueStepped(AdjustLatencyWarning);
 			LatencyPanel.View.LatencyCriticalItem.AddValueStepped(AdjustLatencyCritical);
 			FooterPanel = new CheckboxViewController();
-			if (AppDelegate.Instance.HandleDefaultConfig())
+			if (AppDelegate.Instance().HandleDefaultConfig())
 			{
 				BuildClientDropdown();
 			}
@@ -200,7 +200,7 @@ namespace PingPlotter.Mac
 		/// </summary>
 		public void BuildClientDropdown()
 		{
-			if (!AppDelegate.Instance.HandleDefaultConfig() || AppDelegate.CurrentLicense.IsFreeMode())
+			if (!AppDelegate.Instance().HandleDefaultConfig() || AppDelegate.CurrentLicense().IsFreeMode())
 			{
 				return;
 			}
@@ -208,9 +208,9 @@ namespace PingPlotter.Mac
 			try
 			{
 				List<IClientSentinelInfo> selections;
-				if (AppDelegate.Instance.IsMagnetoConnected)
+				if (AppDelegate.Instance().IsMagnetoConnected())
 				{
-					selections = AppDelegate.Instance.GetSentinelList();
+					selections = AppDelegate.Instance().GetSentinelList();
 				}
 				else
 				{
@@ -218,8 +218,8 @@ namespace PingPlotter.Mac
 				}
 
 				ClientDropdown = new LabeledFieldController(StringTable.GetClientLabel(), StringTable.GetClientPlaceholder(), StringTable.GetClientDefaultText(), AsViewModel(selections), true);
-				ClientDropdown.AddFocusGained(new Action<string>(AddressSelectionChanged));
-				ClientDropdown.AddFocusGained(new Action<int>(AddressSelectionStringValueChanged));
+				ClientDropdown.AddSelectionChanged(new Action<string>(AddressSelectionChanged));
+				ClientDropdown.AddTabStopped(new Action<int>(AddressSelectionStringValueChanged));
 				ClientDropdown.AddFocusLost(new Action<string>(ClientSubscriptionsAddressValueChanged));
 
 				if (PanelView.ThirdValueBox == null)
@@ -308,7 +308,7 @@ namespace PingPlotter.Mac
 			{
 				newButtonTitle = newValue ? StringTable.GetStartImageNameDark() : StringTable.GetStopImageNameDark();
 			}
-			PanelView.ModeSwitch.SetImage(AppDelegate.GetImage(newButtonTitle), 0);
+			PanelView.ModeSwitch.SetImage(AppDelegate.LoadImage(newButtonTitle), 0);
 
 			IntervalInput.SetEnabled(!newValue);
 		}
@@ -525,12 +525,12 @@ namespace PingPlotter.Mac
 			{
 				if (selection.Equals(AppDelegate.createNewSentinel.Name))
 				{
-					AppDelegate.Instance.OpenHelpPage();
+					AppDelegate.Instance().OpenHelpPage();
 					ClientDropdown.SetText(AppDelegate.localMachineSentinel.Name);
 					return;
 				}
 
-				IClientSentinelInfo updatedSubscription = AppDelegate.Instance.FindSentinelByName(GetClientName(selection));
+				IClientSentinelInfo updatedSubscription = AppDelegate.Instance().FindSentinelByName(GetClientName(selection));
 
 				if (updatedSubscription != null)
 				{
@@ -555,7 +555,7 @@ namespace PingPlotter.Mac
 		{
 			try
 			{
-				List<IClientSentinelInfo> selections = AppDelegate.Instance.GetSentinelList();
+				List<IClientSentinelInfo> selections = AppDelegate.Instance().GetSentinelList();
 				string clientName = GetClientName(ClientDropdown.LastText);
 				var current = selections.IndexOf(selections.FirstOrDefault(client => client.Name.Equals(clientName)));
 				value = -value;
@@ -588,7 +588,7 @@ namespace PingPlotter.Mac
 			try
 			{
 				string clientName = GetClientName(request);
-				await AppDelegate.Instance.DeleteSentinelByName(clientName);
+				await AppDelegate.Instance().DeleteSentinelByName(clientName);
 			}
 			catch (Exception e)
 			{
@@ -604,13 +604,13 @@ namespace PingPlotter.Mac
 		{
 			try
 			{
-				if (!AppDelegate.Instance.IsMagnetoConnected)
+				if (!AppDelegate.Instance().IsMagnetoConnected())
 				{
 					return;
 				}
 
-				await AppDelegate.Instance.RefreshSentinelsAsync();
-				List<IClientSentinelInfo> currentCache = AppDelegate.Instance.GetSentinelList();
+				await AppDelegate.Instance().RefreshSentinelsAsync();
+				List<IClientSentinelInfo> currentCache = AppDelegate.Instance().GetSentinelList();
 
 				IClientSentinelInfo client = currentCache.FirstOrDefault(connection => connection.ID.Equals(sessionId));
 

@@ -15,6 +15,7 @@ namespace PingPlotter.Mac
 	using AppKit;
 	using AppShell;
 	using Controls;
+	using ViewExtensions = Controls.ViewExtensions;
 	using CoreGraphics;
 	using Foundation;
 	using Menus;
@@ -46,10 +47,10 @@ namespace PingPlotter.Mac
             ViewModel.AddAlertOrExceptionHandler((ex) =>
             {
                 if (NSThread.IsMain)
-                    ExceptionReporter.Current().ShowException(ex, false, Window, null, null);
+                    ExceptionReporter.Current.ShowException(ex, false, Window, null, null);
                 else
                 {
-                    BeginInvokeOnMainThread(() => ExceptionReporter.Current().ShowException(ex, false, Window, null, null));
+                    BeginInvokeOnMainThread(() => ExceptionReporter.Current.ShowException(ex, false, Window, null, null));
                 }
             });
             ViewModel.AddProtocolEnabledToggledHandler(ViewModel_ProtocolEnabledToggled);
@@ -314,7 +315,7 @@ namespace PingPlotter.Mac
             }
             catch (Exception ex)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(ex);
+                ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 
@@ -474,7 +475,7 @@ namespace PingPlotter.Mac
                     existing.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
                 else
                 {
-                    var window = AppDelegate.NewTraceWindow();
+                    var window = AppDelegate.CreateTraceWindow();
                     if (window != null)
                     {
                         if (AppDelegate.Instance().HandleDefaultConfig() && _agentComboBox.SelectedIndex > 0)
@@ -532,7 +533,7 @@ namespace PingPlotter.Mac
             catch (Exception ex)
             {
                 if (!(ex is OperationCanceledException))
-                    ExceptionReporter.Current().ShowExceptionDialog(ex);
+                    ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 
@@ -557,7 +558,7 @@ namespace PingPlotter.Mac
                     if (AppDelegate.Instance().HandleDefaultConfig() && _agentComboBox.SelectedIndex > 0)
                     {
                         ScanCommandRunner.FireAndForget(ViewModel.StartMethodsAsync(AppDelegate.PingServer(), _agentComboBox.SelectedId),
-                            ExceptionReporter.Current().ShowExceptionDialog);
+                            ExceptionReporter.Current.ShowExceptionDialog);
                     }
                     else
                         ViewModel.StartDeviceDiscovery();

@@ -22,7 +22,7 @@ namespace PingPlotter.Mac
         {
             get
             {
-                return modal.CancelSource();
+                return modal.CancelSource;
             }
         }
 
@@ -43,10 +43,10 @@ namespace PingPlotter.Mac
         {
             set
             {
-                modal.SheetWindow().BeginInvokeOnMainThread(() =>
+                modal.SheetWindow.BeginInvokeOnMainThread(() =>
                 {
-                    modal.Title(value);
-                    modal.ContentView().NeedsDisplay = true;
+                    modal.Title = value;
+                    modal.ContentView.NeedsDisplay = true;
                 });
             }
         }

@@ -84,7 +84,7 @@ namespace PingPlotter.Mac
 
             htmlView = new NewVersionHtmlView(htmlMessage);
 
-            htmlView.BundleHelper.AddHostRequested(HtmlView_BundleHelper_CommandClick);
+            htmlView.BundleHelper.HostRequested += HtmlView_BundleHelper_CommandClick;
 
             htmlView.LiteHtmlContainer.Size = new LiteHtmlSize(window.ContentView.Bounds.Width, 1);
             htmlView.LiteHtmlContainer.Document.Render((int)window.ContentView.Bounds.Width);
@@ -387,15 +387,15 @@ namespace PingPlotter.Mac
             string extractedBundle = Directory.GetDirectories(tempExtractionDir, StringTable.GetString703(), SearchOption.TopDirectoryOnly)[0];
 
             //execute the new app immediately
-            AppDelegate.RunOnMainThread(() =>
+            AppDelegate.Instance().InvokeOnMainThread(() =>
             {
                 LaunchBundleForInstall(extractedBundle);
             });
 
-            AppDelegate.SetQuitStatus();
+            AppDelegate.Terminate();
 
             //Save our data
-            AppDelegate.SaveSettings();
+            AppDelegate.SaveSettingsFile();
 
             NSApplication.SharedApplication.Terminate(AppDelegate.Instance());
         }
@@ -424,12 +424,12 @@ namespace PingPlotter.Mac
                 //they clicked cancel, but here's another opporunity to close the app down if they don't want to update
                 if (VersionChecker.IsTrialExpired())
                 {
-                    AppDelegate.SetQuitStatus();
+                    AppDelegate.Terminate();
                 }
             }
             catch(Exception ex)
             {
-                ExceptionReporter.Current().ShowExceptionDialog(ex);
+                ExceptionReporter.Current.ShowExceptionDialog(ex);
             }
         }
 
@@ -466,7 +466,7 @@ namespace PingPlotter.Mac
                 Settings.NotifyVersionMethod = NotifyVersionMethod.Normal;
             }
 
-            AppDelegate.UpdateVersionNotificationDelay();
+            AppDelegate.SaveSettingsFile();
 
             window.Close();
 

@@ -95,10 +95,10 @@ namespace PingPlotter.Mac
             ContentView.ButtonSave.Activated += ButtonSave_Activated;
             ContentView.ButtonCancel.Activated += ButtonCancel_Activated;
 
-            AppDelegate.PingServer().A(args =>
+            AppDelegate.PingServer().SettingsChangedEvent += args =>
             {
                 BeginInvokeOnMainThread(() => Close());
-            });
+            };
 
             OutlineView.SelectRow(GetHeadersIndex(headerToSelect), false);
         }
@@ -163,7 +163,7 @@ namespace PingPlotter.Mac
             if (AlertDialog.ConfirmOkCancel(LocalizationResources.Strings.DataDirectoryChangedTitle, LocalizationResources.Strings.DataDirectoryChangedMessage))
             {
                 _viewModel.Save();
-                A.ScanCommandRunner.RelaunchWithDelay(AppDelegate.LaunchPath(), ExceptionReporter.Current().ShowExceptionDialog);
+                A.ScanCommandRunner.RelaunchWithDelay(NSBundle.MainBundle.BundlePath, ExceptionReporter.Current.ShowExceptionDialog);
             }
         }
 

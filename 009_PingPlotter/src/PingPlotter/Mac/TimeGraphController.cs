@@ -14,12 +14,15 @@ using ViewModels;
 using Comments;
 using Rendering;
 using Controls;
+using ViewExtensions = Controls.ViewExtensions;
 using AppUi;
 using Menus;
 using AppShell;
 using Ui;
 using AlertLog.Views;
 using App.Platform;
+using a;
+using AppContext = a.AppContext;
 
 namespace PingPlotter.Mac
 {
@@ -110,13 +113,13 @@ namespace PingPlotter.Mac
 
             View.SetScrollbar(new QuickLiveScrollButton(View, TimeGraphVM, _backing));
             View.AddSubview(View.GetScrollbar());
-            View.GetScrollbar().AddClicked(View_QuickLiveScrollView_Clicked);
+            View.GetScrollbar().Clicked += View_QuickLiveScrollView_Clicked;
 
             View.FocusView = new TimeGraphFocusView(View, TimeGraphVM, _backing);
             View.AddSubview(View.FocusView);
 
             View.SetOverlay(new LatencyGraphView(View, TimeGraphVM, _backing));
-            View.GetOverlay().AddClickHandler(View.ShowContextMenu);
+            View.GetOverlay().ClickHandler += View.ShowContextMenu;
             View.AddSubview(View.GetOverlay());
 
             View.SetCommentMarkers(new CommentMarkerView(View, TimeGraphVM, _backing));
@@ -447,10 +450,10 @@ namespace PingPlotter.Mac
                         timeField.Frame.Height);
 
                 var commentSheet = new SheetDialog<bool>(View.Window, view, StringTable.GetString576());
-                commentSheet.Dismissed(() =>
+                commentSheet.Dismissed += () =>
                 {
                     commentField.BecomeFirstResponder();
-                });
+                };
 
                 result = null;
                 commentText = null;
@@ -458,10 +461,10 @@ namespace PingPlotter.Mac
                 var eventHandler = new SelectorCommandDelegate();
                 commentField.Delegate = eventHandler;
                 timeField.Delegate = eventHandler;
-                eventHandler.NewlineRequested(() => commentSheet.Proceed());
-                eventHandler.CancelRequested(() => commentSheet.Cancel());
+                eventHandler.NewlineRequested += () => commentSheet.Proceed();
+                eventHandler.CancelRequested += () => commentSheet.Cancel();
 
-                while (commentSheet.CancelSource() == null || !commentSheet.CancelSource().IsCancellationRequested)
+                while (commentSheet.CancelSource == null || !commentSheet.CancelSource.IsCancellationRequested)
                 {
                     var cancelledTask = await commentSheet.ShowAsync(StringTable.GetOkText(), false, new NamedValue<bool>[] { NamedValue<bool>.Create(StringTable.GetCancelText(), true) });
                     cancel = !cancelledTask;
@@ -526,9 +529,9 @@ namespace PingPlotter.Mac
                 if (contentView?.TimeSliderView != null)
                 {
                     var timeSliderView = contentView.TimeSliderView;
-                    timeSliderView.GetSlider().UpdateView = true;
-                    timeSliderView.GetSlider().DoubleValue = DateTime.UtcNow.ToUnixTime();
-                    timeSliderView.GetSlider().ResetPending = true;
+                    timeSliderView.Slider.UpdateView = true;
+                    timeSliderView.Slider.DoubleValue = DateTime.UtcNow.ToUnixTime();
+                    timeSliderView.Slider.ResetPending = true;
                 }
             });
             TimeGraphVM.StartLiveMode();

@@ -7,6 +7,7 @@ using a;
 using F;
 using Controls;
 using App.Platform;
+using AppContext = a.AppContext;
 
 namespace PingPlotter.Mac
 {

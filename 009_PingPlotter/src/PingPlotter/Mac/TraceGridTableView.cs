@@ -8,6 +8,7 @@ namespace PingPlotter.Mac
     using AppKit;
     using CoreGraphics;
     using Controls;
+    using ViewExtensions = Controls.ViewExtensions;
     using Ui;
     using AppUi;
     using AppShell;
@@ -350,7 +351,7 @@ namespace PingPlotter.Mac
 
         public void RedrawLatencyCellBackgrounds()
         {
-            LatencyCellHeader.Render((_displaySettings.ScaleSampleTimesMS > 0 ? _displaySettings.ScaleSampleTimesMS : Math.Round(_lastMaxRouteLatency)).ToString());
+            LatencyCellHeader.SetCaption((_displaySettings.ScaleSampleTimesMS > 0 ? _displaySettings.ScaleSampleTimesMS : Math.Round(_lastMaxRouteLatency)).ToString());
 
             foreach (GridRowView r in _rows)
             {
@@ -600,7 +601,7 @@ namespace PingPlotter.Mac
         public void UpdateMaxLatency(float maxRouteLatency)
         {
             _lastMaxRouteLatency = maxRouteLatency;
-            LatencyCellHeader.Render((_displaySettings.ScaleSampleTimesMS > 0 ? _displaySettings.ScaleSampleTimesMS : Math.Round(maxRouteLatency)).ToString());
+            LatencyCellHeader.SetCaption((_displaySettings.ScaleSampleTimesMS > 0 ? _displaySettings.ScaleSampleTimesMS : Math.Round(maxRouteLatency)).ToString());
         }
 
         public GridRowView AddRow(TraceRow row, float maxRouteLatency)
