@@ -25,13 +25,13 @@ namespace PingPlotter.Tests
         public async Task RejectionReachesCatchAndFaultsTheTask()
         {
             var gate = new ManualResetEventSlim();
-            Exception caught = null;
+            var caught = new TaskCompletionSource<Exception>();
             var promise = new Promise((resolve, reject) => { gate.Wait(); reject(new InvalidOperationException("refused")); });
-            promise.@catch(e => caught = e);
+            promise.@catch(e => caught.SetResult(e));
             gate.Set();
 
             await Assert.ThrowsAsync<InvalidOperationException>(() => promise.GetTask());
-            Assert.Equal("refused", caught.Message);
+            Assert.Equal("refused", (await caught.Task.WaitAsync(TimeSpan.FromSeconds(5))).Message);
         }
 
         [Fact]
