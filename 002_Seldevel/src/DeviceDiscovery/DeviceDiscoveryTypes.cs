@@ -79,7 +79,7 @@ namespace DeviceDiscovery
 
     public interface IPingClient : IDisposable
     {
-        Task<PingResult> ProbeAsync(IPAddress source, IPAddress destination, byte ttl, byte typeOfService, int timeout, byte[] payload, CancellationToken cancellationToken);
+        Task<PingResult> ProbeAsync(IPAddress destination, IPAddress source, byte ttl, byte typeOfService, int timeout, byte[] payload, CancellationToken cancellationToken);
     }
 
     public interface IRemoteClient

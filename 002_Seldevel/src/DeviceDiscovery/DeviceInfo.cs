@@ -315,6 +315,6 @@ namespace DeviceDiscovery
             return row;
         }
 
-        public override string ToString() => string.Format(string.Format(Messages2.cW(), IPAddressText, Protocols, MacAddressText, Vendor, Hostname, PingLatency, Descriptions));
+        public override string ToString() => string.Format(Messages2.cW(), IPAddressText, Protocols, MacAddressText, Vendor, Hostname, PingLatency, Descriptions);
     }
 }

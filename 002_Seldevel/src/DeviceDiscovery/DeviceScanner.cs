@@ -83,7 +83,7 @@ namespace DeviceDiscovery
             this.OnError?.Invoke(ex);
         }
 
-        public async Task ScanArpAsync(DiscoveryRun iProgress, CancellationToken token)
+        public async Task ScanArpAsync(DeviceRegistry iProgress, CancellationToken token)
         {
             var taskCancelledSource = new TaskCompletionSource<object>();
             using (token.Register(() => taskCancelledSource.TrySetCanceled()))
@@ -152,7 +152,7 @@ namespace DeviceDiscovery
 
         #region ResolveHostnames
 
-        public async Task ScanHostnamesAsync(DiscoveryRun iProgress, CancellationToken token)
+        public async Task ScanHostnamesAsync(DeviceRegistry iProgress, CancellationToken token)
         {
             var taskCancelledSource = new TaskCompletionSource<object>();
             using (token.Register(() => taskCancelledSource.TrySetCanceled()))
@@ -212,7 +212,7 @@ namespace DeviceDiscovery
         private static readonly IPAddress _gatewayIp = IPAddress.Parse(aka.Messages2.ct());
         private static readonly IPAddress _gatewayIp2 = IPAddress.Parse(aka.Messages2.cU());
 
-        public async Task ScanSsdpAsync(DiscoveryRun iProgress, CancellationToken token)
+        public async Task ScanSsdpAsync(DeviceRegistry iProgress, CancellationToken token)
         {
             var taskCancelledSource = new TaskCompletionSource<object>();
             using (token.Register(() => taskCancelledSource.TrySetCanceled()))
@@ -270,7 +270,7 @@ namespace DeviceDiscovery
 
         #region DiscoverMdns
 
-        public async Task ScanZeroconfAsync(DiscoveryRun iProgress, CancellationToken token)
+        public async Task ScanZeroconfAsync(DeviceRegistry iProgress, CancellationToken token)
         {
             var taskCancelledSource = new TaskCompletionSource<object>();
             using (token.Register(() => taskCancelledSource.TrySetCanceled()))
@@ -378,7 +378,7 @@ namespace DeviceDiscovery
 
         #region SubnetScan
 
-        public async Task ScanSubnetAsync(DiscoveryRun iProgress, CancellationToken token)
+        public async Task ScanSubnetAsync(DeviceRegistry iProgress, CancellationToken token)
         {
             var taskCancelledSource = new TaskCompletionSource<object>();
             using (token.Register(() => taskCancelledSource.TrySetCanceled()))

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using aka;
 using Caching;
 using DeviceDiscovery;
 using Seldevel.PacketGenerator;

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Threading.Tasks.Dataflow;
+using DeviceDiscovery;
+using SsdpRadar;
+using Xunit;
+
+namespace PingPlotter.Tests
+{
+    // Local device discovery on loopback only: no probe, search or answer leaves 127.0.0.0/8.
+    public class DeviceDiscoveryTests
+    {
+        private class OneNeighbour : IProbeResults
+        {
+            public IList<HostAddressPair> GetEntries() =>
+                new[] { new HostAddressPair(IPAddress.Parse("127.0.0.2"), PhysicalAddress.Parse("00-1B-63-01-02-03")) };
+        }
+
+        // Runs one scan until the registry has a device for the address, and returns that device.
+        private static async Task<DeviceInfo> FindAsync(Func<DeviceRegistry, CancellationToken, Task> scan, IPAddress address)
+        {
+            var registry = new DeviceRegistry();
+            var found = new TaskCompletionSource<DeviceInfo>(TaskCreationOptions.RunContinuationsAsynchronously);
+            registry.A(args => { if (args.Device.IPAddress.Equals(address)) found.TrySetResult(args.Device); });
+            using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var scanning = scan(registry, stop.Token);
+            await Task.WhenAny(found.Task, scanning, Task.Delay(Timeout.Infinite, stop.Token));
+            stop.Cancel();
+            Assert.True(found.Task.IsCompleted, "no device found at " + address);
+            return found.Task.Result;
+        }
+
+        [Fact]
+        public async Task SweepOfALoopbackRangeFindsTheHostsThatAnswer()
+        {
+            var targets = Enumerable.Range(1, 6).Select(host => IPAddress.Parse("127.0.0." + host)).ToList();
+            var errors = new List<Exception>();
+
+            var sweep = ScanSources.A(() => new PingClient(), targets, errors.Add, CancellationToken.None);
+            var results = new List<PingResult>();
+            while (await sweep.OutputAvailableAsync())
+                results.Add(await sweep.ReceiveAsync());
+
+            Assert.Empty(errors);
+            Assert.Equal(targets.OrderBy(t => t.ToString()), results.Select(r => r.Address).OrderBy(t => t.ToString()));
+            Assert.All(results, r => Assert.False(r.IsTimedOut, r.ToString()));
+            Assert.All(results, r => Assert.Equal(r.Address, r.ResponseAddress));
+        }
+
+        [Fact]
+        public async Task ArpEntryGetsTheVendorOfItsMacPrefix()
+        {
+            var scanner = new DeviceScanner(() => new PingClient(), () => new OneNeighbour(), () => new ReverseDnsResolver());
+            scanner.LoadVendorDatabase();
+            scanner.Matcher = await scanner.MatcherTask;
+
+            var device = await FindAsync(scanner.ScanArpAsync, IPAddress.Parse("127.0.0.2"));
+
+            Assert.Equal("Apple, Inc.", device.Vendor);
+            Assert.Equal("00:1B:63:01:02:03", device.MacAddressText);
+            Assert.Equal(new[] { "ARP" }, device.ProtocolList);
+        }
+
+        [Fact]
+        public async Task SsdpAnswerFromALoopbackResponderNamesTheDevice()
+        {
+            using var responder = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            using var stop = new CancellationTokenSource();
+            _ = Task.Run(async () =>
+            {
+                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nCACHE-CONTROL: max-age=1800\r\nST: upnp:rootdevice\r\n" +
+                    "USN: uuid:test::upnp:rootdevice\r\nSERVER: Linux/6.1 UPnP/1.0 TestBox/2.0\r\n\r\n");
+                while (!stop.IsCancellationRequested)
+                {
+                    var search = await responder.ReceiveAsync(stop.Token);
+                    if (Encoding.ASCII.GetString(search.Buffer).StartsWith("M-SEARCH * HTTP/1.1"))
+                        await responder.SendAsync(answer, search.RemoteEndPoint, stop.Token);
+                }
+            });
+            FinderService.SearchEndPoint = (IPEndPoint)responder.Client.LocalEndPoint;
+            var scanner = new DeviceScanner(() => new PingClient(), () => new OneNeighbour(), () => new ReverseDnsResolver());
+
+            var device = await FindAsync(scanner.ScanSsdpAsync, IPAddress.Loopback);
+            stop.Cancel();
+
+            Assert.Equal(new[] { "SSDP" }, device.ProtocolList);
+            Assert.Equal(new[] { "Linux/6.1 UPnP/1.0 TestBox/2.0" }, device.DescriptionList);
+        }
+    }
+}
