@@ -308,7 +308,7 @@ namespace Annotations
             {
                 return;
             }
-            int index = (int)Math.Round((double)(Limit.Value % curvePoints.Length));
+            int index = (int)Math.Round((double)Limit.Value) % curvePoints.Length;
             LatencyCurvePoint point = curvePoints[index];
             Offset = point.Offset;
             Scale = point.Scale;
@@ -388,7 +388,7 @@ namespace Annotations
             {
                 return;
             }
-            int index = (int)Math.Round((double)(Limit.Value % curvePoints.Length));
+            int index = (int)Math.Round((double)Limit.Value) % curvePoints.Length;
             JitterCurvePoint point = curvePoints[index];
             Offset = point.Offset;
             Scale = point.Scale;
@@ -460,7 +460,7 @@ namespace Annotations
             {
                 return;
             }
-            int index = (int)Math.Round((double)(Limit.Value % curvePoints.Length));
+            int index = (int)Math.Round((double)Limit.Value) % curvePoints.Length;
             PacketLossCurvePoint point = curvePoints[index];
             Offset = point.Offset;
             Scale = point.Scale;
@@ -553,7 +553,7 @@ namespace App.Metrics
                 Dictionary<long, ushort> valueCache = new Dictionary<long, ushort>();
                 Func<int, (float Value, DateTime Time, TimeSpan Duration)> readSample = index =>
                 {
-                    TimedEntry sample = samples == null ? source.Timeline.SampleList[index] : samples[index];
+                    TimedEntry sample = samples == null ? source.Timeline.Values[index] : samples[index];
                     ushort slot = 0;
                     if (!valueCache.TryGetValue(sample.Entry.Id, out slot))
                     {

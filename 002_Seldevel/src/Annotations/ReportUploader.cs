@@ -26,18 +26,18 @@ namespace Annotations {
         serviceUrl = Caching.RuntimeInfo.Settings()
             .Value<string>(aka.Messages2.mL());
 
-      DateTime start = session.Timer.g();
-      DateTime end = session.Timer.F();
+      DateTime start = session.Timer.ResolvedStart;
+      DateTime end = session.Timer.ResolvedEnd;
 
       Seldevel.Model.IRouteHostStat stat = session.GetTraceStats(new int[] {
                     session.GetGeneralSettings().HostID
-                }, session.Timer.c(), session.Timer.C())
+                }, session.Timer.Reference, session.Timer.AnchorTime)
           .Stats[0]
           as Seldevel.Model.IRouteHostStat;
 
       Seldevel.Model.IRouteHostStat val = session.GetTraceStats(new int[] {
                     session.GetGeneralSettings().HostID
-                }, session.Timer.g(), session.Timer.F())
+                }, session.Timer.ResolvedStart, session.Timer.ResolvedEnd)
           .Stats[0]
           as Seldevel.Model.IRouteHostStat;
 
@@ -59,17 +59,17 @@ namespace Annotations {
         while (hosts < 10000 || hosts > 50000) {
           if (hosts < 10000) {
             // increase the window by the amount we're missing
-            if (start > session.Timer.c()) {
+            if (start > session.Timer.Reference) {
               start -= new TimeSpan(end.Ticks - start.Ticks);
             }
             else
-              start = session.Timer.c();
+              start = session.Timer.Reference;
 
-            if (end < session.Timer.C()) {
+            if (end < session.Timer.AnchorTime) {
               end += new TimeSpan(end.Ticks - start.Ticks);
             }
             else
-              end = session.Timer.C();
+              end = session.Timer.AnchorTime;
           }
           else if (hosts > 50000) {
             // Too much data, move the start forward by a quarter of the window
@@ -87,15 +87,15 @@ namespace Annotations {
               stat2.StatDefs.Sent, 0);
 
           // We might have to stop due to lack of data
-          if (end == session.Timer.C() && start == session.Timer.c()) {
+          if (end == session.Timer.AnchorTime && start == session.Timer.Reference) {
             break;
           }
         }
       }
       else {
         hosts = 10000;
-        start = session.Timer.c();
-        end = session.Timer.C();
+        start = session.Timer.Reference;
+        end = session.Timer.AnchorTime;
       }
 
       System.IO.MemoryStream traceStream = new System.IO.MemoryStream();

@@ -35,25 +35,25 @@ namespace Annotations
         {
             return new RouteMessageData
             {
-                ObjectID = entry.GetObjectId(),
-                HostIDs = entry.GetRoute().GetHostIDs()
+                ObjectID = entry.Id,
+                HostIDs = entry.Hops.GetHostIDs()
             };
         }
 
         public static SampleSetMessageData ToSampleSetMessageData(this Caching.TimedEntry sampleSet)
         {
-            float[] doubles = sampleSet.Hosts().Values.ToArray();
+            float[] doubles = sampleSet.Hosts.Values.ToArray();
             byte[] bytes = new byte[doubles.Length * sizeof(float)];
             Buffer.BlockCopy(doubles, 0, bytes, 0, bytes.Length);
 
             return new SampleSetMessageData
             {
-                ObjectID = sampleSet.Version(),
-                SampleSetDateTime = sampleSet.Timestamp().ToUnixTime(),
-                IsStartTrace = sampleSet.IsDirty(),
+                ObjectID = sampleSet.Version,
+                SampleSetDateTime = sampleSet.Timestamp.ToUnixTime(),
+                IsStartTrace = sampleSet.IsDirty,
                 Latencies = bytes,
-                RouteID = sampleSet.Entry().GetObjectId(),
-                TraceInterval = (uint)Math.Ceiling(sampleSet.Duration().TotalMilliseconds)
+                RouteID = sampleSet.Entry.Id,
+                TraceInterval = (uint)Math.Ceiling(sampleSet.Duration.TotalMilliseconds)
             };
         }
 

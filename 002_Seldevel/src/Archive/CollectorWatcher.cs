@@ -87,28 +87,28 @@ namespace Archive
                 }
 
                 System.Threading.Monitor.Exit(session.l());
-                session.l().a(aka.Messages2.Gu());
+                session.l().AcquireLock(aka.Messages2.Gu());
                 try
                 {
                     DateTime dateTime = Clock.UtcNow - TimeSpan.FromSeconds(LookbackSeconds);
                     if (licenseModeProvider() == LicenseStatusMode.Free)
                     {
-                        using (session.l().A(aka.Messages2.GV()))
+                        using (session.l().BeginOperation(aka.Messages2.GV()))
                         {
-                            if (session.l().C().Count() > 1000)
+                            if (session.l().Timeline.Count > 1000)
                             {
-                                TimedEntry boundary = session.l().C().c()[session.l().C().Count() - 1000];
-                                if (!boundary.IsDirty())
+                                TimedEntry boundary = session.l().Timeline.Values[session.l().Timeline.Count - 1000];
+                                if (!boundary.IsDirty)
                                 {
-                                    boundary.IsDirty(true);
+                                    boundary.IsDirty = true;
                                 }
 
-                                dateTime = session.l().C().B()[session.l().C().Count() - 1000];
+                                dateTime = session.l().Timeline.Keys[session.l().Timeline.Count - 1000];
                                 session.h().a(session.l(), session.M(), DateTimeExtensions.FromUnixTime(0L), dateTime - TimeSpan.FromSeconds(1.0));
                             }
-                            else if (session.l().C().Count > 0)
+                            else if (session.l().Timeline.Count > 0)
                             {
-                                dateTime = session.l().C().c()[0].Timestamp();
+                                dateTime = session.l().Timeline.Values[0].Timestamp;
                             }
                         }
 
@@ -135,11 +135,11 @@ namespace Archive
                         }
                     }
 
-                    int num = session.l().C().A(dateTime);
+                    int num = session.l().Timeline.IndexOf(dateTime);
                     if (num < 0)
                     {
                         num = ~num - 1;
-                        if (num == session.l().C().Count)
+                        if (num == session.l().Timeline.Count)
                         {
                             return;
                         }
@@ -149,8 +149,8 @@ namespace Archive
                     {
                         while (num > 0)
                         {
-                            entry = session.l().C().c()[num];
-                            if (entry.Version() != 0L && entry.IsPinned())
+                            entry = session.l().Timeline.Values[num];
+                            if (entry.Version != 0L && entry.IsPinned)
                             {
                                 break;
                             }
@@ -160,25 +160,25 @@ namespace Archive
 
                         if (num > 0)
                         {
-                            ((BucketList<DateTime, TimedEntry>)session.l().C()).A(0, num);
-                            if (((BucketList<DateTime, TimedEntry>)session.l().C()).A() - session.l().C().Count > 1000)
+                            ((BucketList<DateTime, TimedEntry>)session.l().Timeline).RemoveRange(0, num);
+                            if (((BucketList<DateTime, TimedEntry>)session.l().Timeline).Capacity - session.l().Timeline.Count > 1000)
                             {
-                                ((BucketList<DateTime, TimedEntry>)session.l().C()).A(session.l().C().Count + 1000);
+                                ((BucketList<DateTime, TimedEntry>)session.l().Timeline).Capacity = session.l().Timeline.Count + 1000;
                             }
                         }
 
-                        System.Collections.Generic.List<CachedEntry> list = (from timed in session.l().C().c()
-                            select timed.Entry()).Distinct().ToList();
+                        System.Collections.Generic.List<CachedEntry> list = (from timed in session.l().Timeline.Values
+                            select timed.Entry).Distinct().ToList();
                         Pruned?.Invoke(session, dateTime, list);
                         lock (session.Zp)
                         {
                             list.AddRange(session.Zp);
                             var hashSet = list.ToImmutableHashSet();
-                            foreach (CachedEntry item in session.l().b().B().ToList())
+                            foreach (CachedEntry item in session.l().SampleStore.Entries.ToList())
                             {
-                                if (item.A() != 0L && !hashSet.Contains(item))
+                                if (item.Hash != 0L && !hashSet.Contains(item))
                                 {
-                                    session.l().b().A(item);
+                                    session.l().SampleStore.Remove(item);
                                 }
                             }
                         }
@@ -186,7 +186,7 @@ namespace Archive
                 }
                 finally
                 {
-                    session.l().A();
+                    session.l().ReleaseLock();
                 }
             }
             catch (Exception obj)

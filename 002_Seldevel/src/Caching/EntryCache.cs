@@ -71,30 +71,30 @@ namespace Caching
 		{
 			lock (entries)
 			{
-				item.A(new RangeHandler(OnKeysChanged));
+				item.KeysChanged -= new RangeHandler(OnKeysChanged);
 
 				entries.Remove(item);
-				byId.Remove(item.a());
-				byHash.Remove(item.A());
+				byId.Remove(item.Id);
+				byHash.Remove(item.Hash);
 			}
 		}
 
 		private void OnKeysChanged(CachedEntry item, long oldId, long oldHash)
 		{
-			if (item.a() != oldId)
+			if (item.Id != oldId)
 			{
 				lock (entries)
 				{
 					byId.Remove(oldId);
-					byId.Add(item.a(), item);
+					byId.Add(item.Id, item);
 				}
 			}
-			if (item.A() != oldHash)
+			if (item.Hash != oldHash)
 			{
 				lock (entries)
 				{
 					byHash.Remove(oldHash);
-					byHash.Add(item.A(), item);
+					byHash.Add(item.Hash, item);
 				}
 			}
 		}
@@ -105,7 +105,7 @@ namespace Caching
 			{
 				foreach (CachedEntry item in entries)
 				{
-					item.a(new RangeHandler(OnKeysChanged));
+					item.KeysChanged -= new RangeHandler(OnKeysChanged);
 				}
 				byId.Clear();
 				entries.Clear();
@@ -123,14 +123,14 @@ namespace Caching
 				throw new Exception(aka.Messages2.eS());
 			lock (entries)
 			{
-				item.a(NextId());
+				item.Id = NextId();
 
 				entries.Add(item);
-				byId.Add(item.a(), item);
-				if (item.A() > 0)
-					byHash.Add(item.A(), item);
+				byId.Add(item.Id, item);
+				if (item.Hash > 0)
+					byHash.Add(item.Hash, item);
 
-				item.A(new RangeHandler(OnKeysChanged));
+				item.KeysChanged += new RangeHandler(OnKeysChanged);
 			}
 		}
 
@@ -145,8 +145,8 @@ namespace Caching
 		{
 			lock (entries)
 			{
-				CachedEntry existing = FindById(item.a());
-				if (existing != null && existing.A() == item.A() && existing.a() == item.a())
+				CachedEntry existing = FindById(item.Id);
+				if (existing != null && existing.Hash == item.Hash && existing.Id == item.Id)
 				{
 					if (ReferenceEquals(item, existing))
 						return false;
@@ -158,16 +158,16 @@ namespace Caching
 					return false;
 
 				// element does not exist.................
-				if (currentId != -1 && item.a() > currentId)
+				if (currentId != -1 && item.Id > currentId)
 				{
-					currentId = item.a();
+					currentId = item.Id;
 				}
 
 				entries.Add(item);
-				item.A(new RangeHandler(OnKeysChanged));
-				byId.Add(item.a(), item);
-				if (item.A() > 0)
-					byHash.Add(item.A(), item);
+				item.KeysChanged += new RangeHandler(OnKeysChanged);
+				byId.Add(item.Id, item);
+				if (item.Hash > 0)
+					byHash.Add(item.Hash, item);
 				return true;
 			}
 		}
@@ -209,10 +209,10 @@ namespace Caching
 			lock (entries)
 			{
 				found = false;
-				item.a(true);
+				item.IsStable = true;
 
 				// already exists?
-				CachedEntry rh = entries.Where(b => b.C().HasSameHosts(item.C())).FirstOrDefault();
+				CachedEntry rh = entries.Where(b => b.Hops.HasSameHosts(item.Hops)).FirstOrDefault();
 
 				if (rh != null)
 				{

@@ -36,12 +36,12 @@ namespace Caching
 					return;
 				if (entry != null)
 				{
-					entry.A(entry.b() - 1);
+					entry.UseCount--;
 				}
 				entry = value;
 				if (entry != null)
 				{
-					entry.A(entry.b() + 1);
+					entry.UseCount++;
 				}
 			}
 		}
@@ -109,7 +109,7 @@ namespace Caching
 		/// <param name="reading">Out: the score</param>
 		public bool TryGetScore(NetworkHost host, out float reading)
 		{
-			if (Entry.A(host.HostID, out ushort value))
+			if (Entry.TryGetSlot(host.HostID, out ushort value))
 			{
 				if (IsPinned)
 					return TryGetScoreAt(value, out reading);
@@ -124,7 +124,7 @@ namespace Caching
 		}
 		private bool TryGetScoreAt(ushort index, out float reading)
 		{
-			if (entry.c() && index > 0 && index <= Hosts.Count)
+			if (entry.IsStable && index > 0 && index <= Hosts.Count)
 			{
 				reading = Hosts.Values[index - 1];  // Index starts at 1 <-> -1
 				return true;
@@ -142,11 +142,11 @@ namespace Caching
 			// look for host score
 			if (TryGetScore(host, out float result))
 				return result;
-			return ScoreFormat.Ki;
+			return FloatComparer.Missing;
 		}
 		public string FormatScore(ushort id)
 		{
-			return ScoreFormat.A(Hosts[id], 2, aka.Messages2.aJ(), null);
+			return ScoreFormat.Format(Hosts[id], 2, aka.Messages2.aJ(), null);
 		}
 		#endregion
 
@@ -191,7 +191,7 @@ namespace Caching
 			Duration = timespan;
 			Entry = cachedEntry;
 
-			Hosts = HostScores.A(cachedEntry.C());
+			Hosts = HostScores.ForRoute(cachedEntry.Hops);
 
 		}
 		public TimedEntry(CachedEntry cachedEntry)
@@ -204,10 +204,10 @@ namespace Caching
 			
 			entry = cachedEntry;
 
-			Hosts = HostScores.A(cachedEntry.C());
+			Hosts = HostScores.ForRoute(cachedEntry.Hops);
 		}
 	}
-	public class TimedEntryIndex : SortedListBase<DateTime, TimedEntry>
+	public class TimedEntryIndex : BucketList<DateTime, TimedEntry>
 	{
 		#region Cache
 		private CachedEntry cache;
@@ -222,7 +222,7 @@ namespace Caching
 		public bool TryInsert(TimedEntry reading)
 		{
 			bool inserted = true;
-			A(reading.Timestamp, reading, (ts, r2) =>
+			Add(reading.Timestamp, reading, (ts, r2) =>
 			{
 				reading.Timestamp = reading.Timestamp.AddTicks(1);
 				TryInsert(reading);
@@ -248,15 +248,15 @@ namespace Caching
 			// OK now do the insert at the given index
 			int ins_index = ~index;
 
-			DateTime[] tickss = new DateTime[jp + readings.Count];
-			TimedEntry[] readingss = new TimedEntry[jp + readings.Count];
+			DateTime[] tickss = new DateTime[size + readings.Count];
+			TimedEntry[] readingss = new TimedEntry[size + readings.Count];
 
-			if (jp > 0)
+			if (size > 0)
 			{
-				Array.Copy(jo, 0, tickss, 0, ins_index);
-				Array.Copy(jP, 0, readingss, 0, ins_index);
-				Array.Copy(jo, ins_index, tickss, ins_index + readings.Count, jp - ins_index);
-				Array.Copy(jP, ins_index, readingss, ins_index + readings.Count, jp - ins_index);
+				Array.Copy(keys, 0, tickss, 0, ins_index);
+				Array.Copy(values, 0, readingss, 0, ins_index);
+				Array.Copy(keys, ins_index, tickss, ins_index + readings.Count, size - ins_index);
+				Array.Copy(values, ins_index, readingss, ins_index + readings.Count, size - ins_index);
 			}
 
 			for (int i = 0; i < readings.Count; i++)
@@ -273,7 +273,7 @@ namespace Caching
 					var e = new ArgumentException(aka.Messages2.eW());
 
 					e.Data.Add(aka.Messages2.ew(), ins_index);
-					e.Data.Add(aka.Messages2.eX(), jp);
+					e.Data.Add(aka.Messages2.eX(), size);
 					e.Data.Add(aka.Messages2.ex(), readings.Count);
 					e.Data.Add(aka.Messages2.eY(), string.Format(aka.Messages2.ey(), i, tickss[i], i - 1, tickss[i - 1]));
 
@@ -282,24 +282,24 @@ namespace Caching
 			}
 
 			// ok, it's safe, we can add the readings now
-			jo = tickss;
-			jP = readingss;
-			jp += readings.Count;
-			jQ++;
+			keys = tickss;
+			values = readingss;
+			size += readings.Count;
+			version++;
 
-			base.A(NotifyCollectionChangedAction.Reset);
+			OnCollectionChanged(NotifyCollectionChangedAction.Reset);
 		}
 		public void Rebuild(List<TimedEntry> readings)
 		{
 			// combine them...
-			List<TimedEntry> items = readings.ToList();
+			List<TimedEntry> items = Values.ToList();
 			items.AddRange(readings);
 			TimedEntry[] a = items.OrderBy(c => c.Timestamp).ToArray();
-			jo = a.Select(c => c.Timestamp).ToArray();
-			jP = a;
-			jp = a.Length;
-			jQ++;
-			base.A(NotifyCollectionChangedAction.Reset);
+			keys = a.Select(c => c.Timestamp).ToArray();
+			values = a;
+			size = a.Length;
+			version++;
+			OnCollectionChanged(NotifyCollectionChangedAction.Reset);
 		}
 		#endregion
 
@@ -313,9 +313,9 @@ namespace Caching
 			{
 				int i = min + (max - min) / 2;
 
-				if (timestamp < B()[i])
+				if (timestamp < Keys[i])
 					max = i - 1;
-				else if ((timestamp) > B()[i])
+				else if ((timestamp) > Keys[i])
 					min = i + 1;
 				else return i;
 			}
@@ -346,7 +346,7 @@ namespace Caching
 		public void FindRange(DateTime start, DateTime end, out int first_index, out int last_index)
 		{
 			// [optimization] - is our start later than the last?
-			if (Count == 0 || (start - B()[Count - 1]) > TimeSpan.Zero)
+			if (Count == 0 || (start - Keys[Count - 1]) > TimeSpan.Zero)
 			{
 				first_index = Count;
 				last_index = Count - 1;
@@ -368,7 +368,7 @@ namespace Caching
 			if (last_index == Count)
 				last_index = Count - 1;
 
-			TimedEntry rh = c()[last_index];
+			TimedEntry rh = Values[last_index];
 			if (rh.IsDirty)
 			{
 				// [optimization section] - is our end too early?
@@ -403,7 +403,7 @@ namespace Caching
 			int count_this = 0;
 			for (int i = i_start; i < Count; ++i)
 			{
-				DateTime val = B()[i];
+				DateTime val = Keys[i];
 				if (val >= end)
 					break;
 				if (val >= start && val < end)
@@ -414,8 +414,8 @@ namespace Caching
 				}
 			}
 			if (found_first_match < 0)
-				return this.a(0, 0);
-			return this.a(found_first_match, count_this);
+				return this.GetRange(0, 0);
+			return this.GetRange(found_first_match, count_this);
 		}
 		#endregion
 	}

@@ -47,16 +47,16 @@ namespace ErrorReporting {
                     deltas = new float[endIndex - deltaOffset + 1];
                     float previous = -1;
                     for (int index = deltaOffset; index <= endIndex; index ++) {
-                        TimedEntry entry = (samples == null ? sampleSet.Timeline.c()[index] : samples[index]);
+                        TimedEntry entry = (samples == null ? sampleSet.Timeline.Values[index] : samples[index]);
                         ushort slot = 0;
-                        if (!hostSlots.TryGetValue (entry.Entry.a (), out slot)) {
-                            if (!entry.Entry.A(hostId, out slot)) {
+                        if (!hostSlots.TryGetValue (entry.Entry.Id, out slot)) {
+                            if (!entry.Entry.TryGetSlot(hostId, out slot)) {
                                 slot = 0;
-                                if (entry.Entry.c()) {
-                                    hostSlots.Add (entry.Entry.a(), slot);
+                                if (entry.Entry.IsStable) {
+                                    hostSlots.Add (entry.Entry.Id, slot);
                                 }
-                            } else if (entry.Entry.c()) {
-                                hostSlots.Add (entry.Entry.a(), slot);
+                            } else if (entry.Entry.IsStable) {
+                                hostSlots.Add (entry.Entry.Id, slot);
                             }
                         }
 
@@ -76,16 +76,16 @@ namespace ErrorReporting {
                 }
 
                 for (int index = endIndex; index >= startIndex; index --) {
-                    TimedEntry entry = (samples == null ? sampleSet.Timeline.c()[index] : samples[index]);
+                    TimedEntry entry = (samples == null ? sampleSet.Timeline.Values[index] : samples[index]);
                     ushort slot;
-                    if (!hostSlots.TryGetValue (entry.Entry.a (), out slot)) {
-                        if (!entry.Entry.A(hostId, out slot)) {
+                    if (!hostSlots.TryGetValue (entry.Entry.Id, out slot)) {
+                        if (!entry.Entry.TryGetSlot(hostId, out slot)) {
                             slot = 0;
-                            if (entry.Entry.c()) {
-                                hostSlots.Add (entry.Entry.a(), slot);
+                            if (entry.Entry.IsStable) {
+                                hostSlots.Add (entry.Entry.Id, slot);
                             }
-                        } else if (entry.Entry.c()) {
-                            hostSlots.Add (entry.Entry.a(), slot);
+                        } else if (entry.Entry.IsStable) {
+                            hostSlots.Add (entry.Entry.Id, slot);
                         }
                     }
 
@@ -165,13 +165,13 @@ namespace ErrorReporting {
                 }
 
                 if (start > sampleSet.FirstSampleTime) {
-                    while (endIndex + 1 < sampleSet.Timeline.Count && sampleSet.Timeline.B()[endIndex + 1].Ticks < end.Ticks) {
+                    while (endIndex + 1 < sampleSet.Timeline.Count && sampleSet.Timeline.Keys[endIndex + 1].Ticks < end.Ticks) {
                         endIndex ++;
                     }
 
                     long firstPeriod = -1;
                     for (int index = startIndex - 1; index >= 0; index --) {
-                        long ticks = sampleSet.Timeline.B()[index].FloorToWholePeriod (period).Ticks;
+                        long ticks = sampleSet.Timeline.Keys[index].FloorToWholePeriod (period).Ticks;
                         if (firstPeriod == -1) {
                             firstPeriod = ticks;
                         }
@@ -185,7 +185,7 @@ namespace ErrorReporting {
                     
                     long lastPeriod = -1;
                     for (int index = endIndex + 1; index < sampleSet.Timeline.Count; index ++) {
-                        long ticks = sampleSet.Timeline.B()[index].FloorToWholePeriod (period).Ticks;
+                        long ticks = sampleSet.Timeline.Keys[index].FloorToWholePeriod (period).Ticks;
                         if (lastPeriod == -1) {
                             lastPeriod = ticks;
                         }
@@ -212,7 +212,7 @@ namespace ErrorReporting {
                         }
                     }
 
-                    combined.AddRange (sampleSet.Timeline.c().Take (endIndex + 1));
+                    combined.AddRange (sampleSet.Timeline.Values.Take (endIndex + 1));
                 }
 
                 end = (sampleSet.FirstSampleTime < end ? sampleSet.FirstSampleTime : end);
@@ -229,7 +229,7 @@ namespace ErrorReporting {
             if (fetched.Any()) {
                 DateTime lastFetched = fetched.Last().Timestamp;
                 int overlap = 0;
-                for (; combined.Count - 1 - overlap >= 0 && combined[combined.Count - 1 - overlap].Timestamp <= lastFetched; overlap ++) {}
+                for (; overlap < combined.Count && combined[overlap].Timestamp <= lastFetched; overlap ++) {}
                 if (overlap > 0) {
                     combined.RemoveRange (0, overlap);
                 }
@@ -244,19 +244,19 @@ namespace ErrorReporting {
         
         public static int LookbackHours = 24;
 
-        internal static long HostDifferenceMask(HostSnapshot first, HostSnapshot second) {
-            int count = Math.Max (first != null ? first.C ().Count () : 0, second != null ? second.C ().Count () : 0);
+        internal static long HostDifferenceMask(CachedEntry first, CachedEntry second) {
+            int count = Math.Max (first != null ? first.Hops.Count () : 0, second != null ? second.Hops.Count () : 0);
             BitArray differences = new BitArray (count);
             if (first == null || second == null) {
                 for (int index = 0; index < count; index ++) {
                     differences [index] = true;
                 }
-            } else if (first.a () != second.a ()) {
+            } else if (first.Id != second.Id) {
                 for (ushort slot = 1; slot < count + 1; slot ++) {
-                    if (slot > first.C ().Count () || slot > second.C ().Count ()) {
+                    if (slot > first.Hops.Count () || slot > second.Hops.Count ()) {
                         differences [slot - 1] = true;
                     } else {
-                        differences [slot - 1] = first.C ()[slot]?.HostID != second.C ()[slot]?.HostID;
+                        differences [slot - 1] = first.Hops[slot]?.HostID != second.Hops[slot]?.HostID;
                     }
                 }
             }

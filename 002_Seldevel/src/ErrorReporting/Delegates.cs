@@ -10,7 +10,7 @@ namespace ErrorReporting
 
     public delegate void TextHandler(string text);
 
-    public delegate string ValueFormatter(DisplayColumn column, RouteHostEntry entry);
+    public delegate string ValueFormatter(Seldevel.ViewModel.ColumnDisplayState column, RouteHostEntry entry);
 
     public delegate void HopValueHandler(NetworkHost host, float value);
 

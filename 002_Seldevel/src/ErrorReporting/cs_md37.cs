@@ -7,7 +7,7 @@ using System.Linq;
 
 
 namespace ErrorReporting {
-    [FileWatch.X] internal struct LockReleaser : IDisposable {
+    internal readonly struct LockReleaser : IDisposable {
         private readonly MonitoredSampleSet owner;
 
         public LockReleaser(MonitoredSampleSet owner) {
@@ -36,7 +36,7 @@ namespace ErrorReporting {
         private readonly AlertClient.CallSession session;
         private Caching.EntryCache sampleStore;
         private Caching.TimedEntryIndex timeline = new Caching.TimedEntryIndex();
-        private SampleHistory sampleList = new SampleHistory();
+        private App.Metrics.SampleList sampleList = new App.Metrics.SampleList();
 
         public static void AddSlowOperationListener(LogFormatHandler handler) {
             LogFormatHandler current;
@@ -118,15 +118,14 @@ namespace ErrorReporting {
 
         public Caching.TimedEntryIndex Timeline { get { return timeline; } private set { timeline = value; } }
 
-        public SampleHistory SampleList { get { return sampleList; } private set { sampleList = value; } }
+        public App.Metrics.SampleList SampleList { get { return sampleList; } private set { sampleList = value; } }
         
         public MonitoredSampleSet(AlertClient.CallSession session) {
             this.session = session;
             this.SampleStore = new Caching.EntryCache();
             this.releaser = new LockReleaser(this);
-            Monitor.Enter(releaser);
             
-            this.Timeline.A(new EventHandler<System.Collections.Specialized.NotifyCollectionChangedAction>(this.OnTimelineChanged)); // Collection Change
+            this.Timeline.CollectionChanged += new EventHandler<System.Collections.Specialized.NotifyCollectionChangedAction>(this.OnTimelineChanged); // Collection Change
         }
         
         private void OnTimelineChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedAction action) {
@@ -136,8 +135,8 @@ namespace ErrorReporting {
                 return;
             }
 
-            firstSampleTime = this.Timeline.B().FirstOrDefault();
-            lastSampleTime = this.Timeline.B().LastOrDefault();
+            firstSampleTime = this.Timeline.Keys.FirstOrDefault();
+            lastSampleTime = this.Timeline.Keys.LastOrDefault();
         }
 
         public void Reset() {

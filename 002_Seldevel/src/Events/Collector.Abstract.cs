@@ -32,10 +32,10 @@ namespace Events {
         public abstract void SetName(string name);
         public abstract TimeSpan GetInterval();
         public abstract void SetInterval(TimeSpan interval);
-        public abstract SessionState2 GetSessionState();
+        public abstract HostRegistry GetSessionState();
 
 
-        protected abstract void SetSessionState(SessionState2 state);
+        protected abstract void SetSessionState(HostRegistry state);
 
         public SessionBase(IPingServer pingServer, DisplaySettings displaySettings, GeneralSettings generalSettings) {
             this.pingServer = pingServer;

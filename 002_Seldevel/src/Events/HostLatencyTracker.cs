@@ -564,8 +564,8 @@ namespace Events
             var start = this.GetState().StartTime.ToLocalTime();
             var end = this.GetState().EndTime.ToLocalTime();
             bool shortRange = end - start < TimeSpan.FromHours(1);
-            var startLabel = aP.A(start, global::Utils.Clock.Now - start > TimeSpan.FromDays(1), shortRange);
-            var endLabel = aP.A(end, global::Utils.Clock.Now - end > TimeSpan.FromDays(1), shortRange);
+            var startLabel = TimeAndDate.GetTimeSpanText(start, global::Utils.Clock.Now - start > TimeSpan.FromDays(1), shortRange);
+            var endLabel = TimeAndDate.GetTimeSpanText(end, global::Utils.Clock.Now - end > TimeSpan.FromDays(1), shortRange);
             return TimeSpanParser.TimeSpanToDisplay(GetWindow()) + Messages2.BI() + startLabel + Messages2.ah() + endLabel + Messages2.Bi();
         }
 
@@ -907,7 +907,7 @@ namespace Events
                     this.PollBuckets(false, false);
                 }
             }
-            catch (Caching.cz)
+            catch (Remoting.NotConnectedException)
             {
                 return;
             }
@@ -917,7 +917,7 @@ namespace Events
             }
             catch (Exception ex)
             {
-                Faulted?.Invoke(ex);
+                Faulted?.Invoke(ex.Message, ex);
             }
         }
 
@@ -960,12 +960,12 @@ namespace Events
                 {
                     var removedStart = 0;
                     var removedEnd = 0;
-                    var first = Caching.cO.a(series.Buckets.Where(p => p.Key <= firstExpectedPoint), p => p.Key);
-                    while (series.Buckets.Count > 0 && series.Buckets.B()[0] < firstExpectedPoint)
+                    var first = series.Buckets.Where(p => p.Key <= firstExpectedPoint).DefaultIfEmpty().MaxBy(p => p.Key);
+                    while (series.Buckets.Count > 0 && series.Buckets.Keys[0] < firstExpectedPoint)
                     {
-                        if (series.Buckets.B()[0] != first.Key)
+                        if (series.Buckets.Keys[0] != first.Key)
                         {
-                            series.Buckets.C(0);
+                            series.Buckets.RemoveAt(0);
                             removedStart++;
                         }
                         else
@@ -973,9 +973,9 @@ namespace Events
                             break;
                         }
                     }
-                    while (series.Buckets.Count > 0 && series.Buckets.B()[series.Buckets.Count - 1] > lastExpectedPoint)
+                    while (series.Buckets.Count > 0 && series.Buckets.Keys[series.Buckets.Count - 1] > lastExpectedPoint)
                     {
-                        series.Buckets.C(series.Buckets.Count - 1);
+                        series.Buckets.RemoveAt(series.Buckets.Count - 1);
                         removedEnd++;
                     }
 
@@ -1001,7 +1001,7 @@ namespace Events
                         {
                             removeSize = series.Buckets.Count - startIndex;
                         }
-                        series.Buckets.A(startIndex, removeSize);
+                        series.Buckets.RemoveRange(startIndex, removeSize);
                     }
                 }
                 if (data != null)
@@ -1014,8 +1014,8 @@ namespace Events
                         series.Buckets[time.Ticks] = point;
                     }
                 }
-                current.SetSampleCount(series.Buckets.Count == 0 ? long.MinValue : series.Buckets.B()[0]);
-                current.SetPeakCount(series.Buckets.Count == 0 ? long.MinValue : series.Buckets.B()[series.Buckets.Count - 1]);
+                current.SetSampleCount(series.Buckets.Count == 0 ? long.MinValue : series.Buckets.Keys[0]);
+                current.SetPeakCount(series.Buckets.Count == 0 ? long.MinValue : series.Buckets.Keys[series.Buckets.Count - 1]);
                 series.Partial = current.GetIsPaused();
                 series.Aggregated = current.GetIsStale();
                 series.Level = current.GetResolution();
@@ -1060,25 +1060,25 @@ namespace Events
 
                 var bucketTicks = GetBucketTicks();
 
-                if (series.Buckets.B().Count == 0)
+                if (series.Buckets.Keys.Count == 0)
                 {
                     return rows;
                 }
 
                 var max = BucketStartTicks(width - 1, bucketTicks);
 
-                int index = Caching.cM.A(series.Buckets.B(), max);
+                int index = series.Buckets.IndexOf(max);
                 if (index < 0)
                 {
                     index = ~index;
-                    if (index == series.Buckets.B().Count)
+                    if (index == series.Buckets.Keys.Count)
                     {
                         // Key fell off the end
                         index--;
                     }
                 }
-                max = series.Buckets.B()[index];
-                var maxNext = series.Buckets.c()[index];
+                max = series.Buckets.Keys[index];
+                var maxNext = series.Buckets.Values[index];
                 var prev = -1;
 
                 for (int i = width - 1; i >= 0; i--)
@@ -1087,15 +1087,15 @@ namespace Events
                     var sliceStart = BucketStartTicks(i, bucketTicks);
                     var sliceEnd = sliceStart + bucketTicks;
                     var buckets = new List<IDataPointBucket>();
-                    while (index > 0 && series.Buckets.B()[index - 1] >= sliceStart)
+                    while (index > 0 && series.Buckets.Keys[index - 1] >= sliceStart)
                     {
                         if (max < sliceEnd)
                         {
                             buckets.Add(maxNext);
                         }
                         index--;
-                        maxNext = series.Buckets.c()[index];
-                        max = series.Buckets.B()[index];
+                        maxNext = series.Buckets.Values[index];
+                        max = series.Buckets.Keys[index];
                     }
                     if (buckets.Count > 0)
                     {
@@ -1379,9 +1379,9 @@ namespace Events
 
             lock (series.Buckets)
             {
-                while (series.Buckets.Count > 0 && series.Buckets.B()[series.Buckets.Count - 1] >= targetTimeWindow.Ticks)
+                while (series.Buckets.Count > 0 && series.Buckets.Keys[series.Buckets.Count - 1] >= targetTimeWindow.Ticks)
                 {
-                    series.Buckets.C(series.Buckets.Count - 1);
+                    series.Buckets.RemoveAt(series.Buckets.Count - 1);
                     removed = true;
                 }
             }

@@ -801,7 +801,7 @@ namespace Events
 
             if (hostReset)
             {
-                IRouteHostStats hostSampleInfo = collector.GetTraceStats(traceBeganTime, timeTraceEnded, HostSource.BsZ.GetDefinitionNames());
+                IRouteHostStats hostSampleInfo = collector.GetTraceStats(traceBeganTime, timeTraceEnded, HostSource.StatDefs.GetDefinitionNames());
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return;
@@ -809,7 +809,7 @@ namespace Events
 
                 if (hostSampleInfo != null)
                 {
-                    hostSampleInfo.SetStatDefs(HostSource.BsZ);
+                    hostSampleInfo.SetStatDefs(HostSource.StatDefs);
                     if (hostSampleInfo.RouteHosts == null)
                     {
                         hostSampleInfo.RouteHosts = hostResetList;
@@ -820,7 +820,7 @@ namespace Events
             else if (incrementalUpdateList.Count > 0)
             {
                 IRouteHostStats hostSampleInfo = collector.GetTraceStatsByHostIDs(incrementalUpdateList.ToArray(),
-                    traceBeganTime, timeTraceEnded, HostSource.BsZ.GetDefinitionNames());
+                    traceBeganTime, timeTraceEnded, HostSource.StatDefs.GetDefinitionNames());
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return;
@@ -828,7 +828,7 @@ namespace Events
 
                 if (hostSampleInfo != null)
                 {
-                    hostSampleInfo.SetStatDefs(HostSource.BsZ);
+                    hostSampleInfo.SetStatDefs(HostSource.StatDefs);
                     if (hostSampleInfo.RouteHosts == null)
                     {
                         hostSampleInfo.RouteHosts = hostResetList;

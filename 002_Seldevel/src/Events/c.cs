@@ -19,14 +19,14 @@ namespace Events
 			while (low <= high)
 			{
 				int mid = low + (high - low) / 2;
-				bool below = tick < this.Buckets.B()[mid];
+				bool below = tick < this.Buckets.Keys[mid];
 				if (below)
 				{
 					high = mid - 1;
 				}
 				else
 				{
-					bool above = tick > this.Buckets.B()[mid];
+					bool above = tick > this.Buckets.Keys[mid];
 					if (above)
 					{
 						low = mid + 1;
@@ -60,7 +60,7 @@ namespace Events
 				}
 				else
 				{
-					result = this.Buckets.B()[0];
+					result = this.Buckets.Keys[0];
 				}
 				return result;
 			}
@@ -78,7 +78,7 @@ namespace Events
 				}
 				else
 				{
-					result = this.Buckets.B()[this.Buckets.Count - 1];
+					result = this.Buckets.Keys[this.Buckets.Count - 1];
 				}
 				return result;
 			}
@@ -188,14 +188,14 @@ namespace Events
 			int i = first;
 			while (i <= last)
 			{
-				IDataPointBucket dataPointBucket = this.Buckets[i];
+				IDataPointBucket dataPointBucket = this.Buckets.Values[i];
 				bool moreDetailAvailable = dataPointBucket.MoreDetailAvailable;
 				if (moreDetailAvailable)
 				{
 					int j = last;
 					while (j >= i)
 					{
-						IDataPointBucket dataPointBucket2 = this.Buckets[j];
+						IDataPointBucket dataPointBucket2 = this.Buckets.Values[j];
 						bool moreDetailAvailable2 = dataPointBucket2.MoreDetailAvailable;
 						if (moreDetailAvailable2)
 						{
@@ -580,13 +580,13 @@ namespace Events
 			}
 			this.Reachable = true;
 			this.SetRange(stat.RangeStart, stat.RangeEnd);
-			this.RouteStat = (IRouteHostStat)((StatsHolder)(object)stat).e();
+			this.RouteStat = (IRouteHostStat)((StatsHolder)(object)stat).Clone();
 			return changed;
 		}
 
 		public bool SetMeasures(HopSample latest, HopSample prior)
 		{
-			bool result = !HopSample.A(this.LatestMeasure, latest, RouteTraceMonitor.Epsilon) || !HopSample.A(this.PriorMeasure, prior, RouteTraceMonitor.Epsilon);
+			bool result = !HopSample.AreEqual(this.LatestMeasure, latest, RouteTraceMonitor.Epsilon) || !HopSample.AreEqual(this.PriorMeasure, prior, RouteTraceMonitor.Epsilon);
 			this.LatestMeasure = latest;
 			this.PriorMeasure = prior;
 			return result;

@@ -132,7 +132,7 @@ namespace App.Metrics
         private QualitySample CreateSample(int index, Caching.TimedEntryIndex entries, AlertClient.NetworkHost host)
         {
             double halfSampleSize = sampleSize.TotalSeconds / 2d;
-            Caching.TimedEntry entry = entries.c()[index];
+            Caching.TimedEntry entry = entries.Values[index];
 
             QualitySample sample = new QualitySample()
             {
@@ -152,7 +152,7 @@ namespace App.Metrics
                 double previousGap = halfSampleSize;
                 if (index > 0 && !entry.IsDirty)
                 {
-                    duration = entry.Timestamp - entries.c()[index - 1].Timestamp;
+                    duration = entry.Timestamp - entries.Values[index - 1].Timestamp;
                     previousGap = duration.TotalSeconds;
                 }
 
@@ -161,7 +161,7 @@ namespace App.Metrics
                 {
                     double nextGap = halfSampleSize;
                     if (index + 1 < entries.Count)
-                        nextGap = (entries.c()[index + 1].Timestamp - entry.Timestamp).TotalSeconds;
+                        nextGap = (entries.Values[index + 1].Timestamp - entry.Timestamp).TotalSeconds;
 
                     double gap = System.Math.Abs(previousGap - 2.5) < System.Math.Abs(nextGap - 2.5) ? previousGap : nextGap;
                     if (gap >= halfSampleSize)
@@ -175,7 +175,7 @@ namespace App.Metrics
 
             if (index > 0 && !Caching.FloatComparer.IsMissing(sample.Value))
             {
-                Caching.TimedEntry previous = entries.c()[index - 1];
+                Caching.TimedEntry previous = entries.Values[index - 1];
 
                 if (previous.TryGetScore(host, out float previousValue) && !Caching.FloatComparer.IsMissing(previousValue))
                 {
@@ -319,7 +319,7 @@ namespace App.Metrics
             int count = entries.Count;
             for (int index = start; index < count; index++)
             {
-                DateTime time = entries.c()[index].Timestamp;
+                DateTime time = entries.Values[index].Timestamp;
                 if (time > until)
                     break;
 
@@ -355,7 +355,7 @@ namespace App.Metrics
                         {
                             QualitySample next = samples.Values[position + 1];
 
-                            int entryIndex = ((Caching.BucketList<System.DateTime, Caching.TimedEntry>)entries).A(next.Time);
+                            int entryIndex = ((Caching.BucketList<System.DateTime, Caching.TimedEntry>)entries).IndexOf(next.Time);
                             if (entryIndex >= 0)
                             {
                                 QualitySample recalculated = CreateSample(entryIndex, entries, host);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace App.Metrics
 {
-    internal class SampleList : SortedList<DateTime, QualitySample>
+    public class SampleList : SortedList<DateTime, QualitySample>
     {
     }
 }

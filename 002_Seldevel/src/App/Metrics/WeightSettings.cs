@@ -8,6 +8,7 @@ namespace App.Metrics
     /// <summary>
     /// Calculates the heuristics of the connection quality of a session.
     /// </summary>
+    [JsonObject(MemberSerialization.Fields)]
     public class WeightSettings
     {
         private float goodMinimum = 70f;

@@ -63,7 +63,7 @@ namespace Seldevel.Alerts
         {
             if (AlertConditionType != Messages2.AlertConditionTypeRouteChanged())
                 return null;
-            int[] hostIDs = PreviousRoute != null ? PreviousRoute.GetDestinationCategory().GetHostIDs() : Array.Empty<int>();
+            int[] hostIDs = PreviousRoute != null ? PreviousRoute.Hops.GetHostIDs() : Array.Empty<int>();
             return hostIDs;
         }
 

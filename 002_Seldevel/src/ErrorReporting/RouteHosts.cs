@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Linq;
+using AlertClient;
+
+namespace ErrorReporting
+{
+	/// <summary>
+	/// The hosts of a route by hop number (slot), the first hop being 1.
+	/// </summary>
+	public class RouteHosts : SortedList<ushort, NetworkHost>
+	{
+		public bool HasSameHosts(RouteHosts other)
+		{
+			return other != null && Count == other.Count && this.All(hop => other.TryGetValue(hop.Key, out NetworkHost host) && host?.HostID == hop.Value?.HostID);
+		}
+
+		public int[] GetHostIDs()
+		{
+			return Values.Select(host => host?.HostID ?? -1).ToArray();
+		}
+	}
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using ErrorReporting;
+using Remoting;
+
+namespace Seldevel.Model
+{
+	/// <summary>
+	/// The statistics of one host over a time range, by statistic definition.
+	/// </summary>
+	[System.Reflection.Obfuscation(ApplyToMembers = true)]
+	[ConstructClass(ConstructType.PoolObject)]
+	public class StatsHolder : IRouteHostStat
+	{
+		private Dictionary<int, object> values = new Dictionary<int, object>();
+
+		public int HostID { get; set; }
+		public DateTime RangeStart { get; set; }
+		public DateTime RangeEnd { get; set; }
+		public StatDefinitionList StatDefs { get; set; }
+
+		public T GetValue<T>(ColumnToken<T> columnType, T defaultValue = default(T))
+		{
+			return columnType == null ? defaultValue : GetValue(columnType.Definition, defaultValue);
+		}
+
+		public T GetValue<T>(IHostStatDef columnType, T defaultValue = default(T))
+		{
+			if (columnType != null && values.TryGetValue(columnType.StatDefID, out object value) && value is T)
+				return (T)value;
+			return defaultValue;
+		}
+
+		public void SetValue<T>(ColumnToken<T> columnType, T value)
+		{
+			if (columnType != null)
+				SetValue(columnType.Definition, value);
+		}
+
+		public void SetValue(IHostStatDef columnType, object value)
+		{
+			values[columnType.StatDefID] = value;
+		}
+
+		public void ClearStats()
+		{
+			values.Clear();
+		}
+
+		public StatsHolder Clone()
+		{
+			StatsHolder clone = (StatsHolder)MemberwiseClone();
+			clone.values = new Dictionary<int, object>(values);
+			return clone;
+		}
+	}
+}
