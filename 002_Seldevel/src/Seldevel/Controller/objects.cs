@@ -1,7 +1,5 @@
 using Archive;
-using Interfaces;
 using MagHubShared;
-using MagHubShared.Helpers;
 using MagHubShared.Messaging;
 using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
