@@ -34,7 +34,7 @@ namespace PingPlotter.Tests
             Directory.Delete(_dataDirectory, true);
         }
 
-        private SettingStorage Open()
+        internal SettingStorage Open()
         {
             return new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null);
         }

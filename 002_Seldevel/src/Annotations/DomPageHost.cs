@@ -1,8 +1,10 @@
 using AngleSharp;
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
-using AngleSharp.Extensions;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Dom;
+using AngleSharp.Browser;
+using AngleSharp.Common;
+using AngleSharp.Html.Parser;
+using aka;
 using App.Metrics;
 using FileWatch;
 using LiteHtmlSharp;
@@ -69,7 +71,7 @@ namespace Annotations
             HtmlContainer.ShouldCreateElementCallback = ShouldCreateElement;
             HtmlContainer.CreateElementCallback = CreateElement;
             HtmlContainer.AnchorClicked += LiteHtmlAnchorClicked;
-            htmlParser = new HtmlParser(AngleSharp.Configuration.Default.With<IEventLoop>(context => new SynchronousEventLoop()));
+            htmlParser = new HtmlParser(new HtmlParserOptions(), BrowsingContext.New(AngleSharp.Configuration.Default.With<IEventLoop>(context => new SynchronousEventLoop())));
         }
 
         private void LiteHtmlAnchorClicked(string href)

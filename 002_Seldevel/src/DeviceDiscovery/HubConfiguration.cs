@@ -9,5 +9,8 @@ namespace DeviceDiscovery
 	public class HubConfiguration
 	{
 		public static List<PacketGenInfo> PacketGenInfoList = new List<PacketGenInfo>();
+
+		// How the screen pages show a script's exception (the pages get it as exceptionDisplayMode); none set, they show its message.
+		public static string ExceptionDisplayMode;
 	}
 }

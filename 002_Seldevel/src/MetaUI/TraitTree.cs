@@ -1,25 +1,71 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace MetaUI
 {
-    // The layout of a settings page, read from a _MetaUI/<name>.json resource, with the page's scripts.
-    // Only what SettingStorage uses so far: the rest of the layout is kept as read and written back whole.
+    // The layout of a settings page, read from a _MetaUI/<name>.json resource: traits that show settings (by their paths
+    // in the page's settings tree), with the page's scripts.
     [Obfuscation(ApplyToMembers = true)]
     public class TraitTree
     {
         public string Name;
 
+        public Trait Root = new Trait();
+
         public List<string> Javascripts = new List<string>();
 
-        [JsonExtensionData]
-        private IDictionary<string, JToken> _layout;
+        // The settings the traits show.
+        [JsonIgnore]
+        public MetaSettings Settings;
+
+        // The other tree's traits go under the given trait (or the root), its scripts after these.
+        public void MergeTraits(TraitTree tree, Trait mergeTrait)
+        {
+            foreach (Trait trait in tree.Root.Children)
+            {
+                (mergeTrait ?? Root).AddChild(trait);
+            }
+            Javascripts.AddRange(tree.Javascripts);
+        }
 
         public string Serialize()
         {
             return JsonConvert.SerializeObject(this, Formatting.None);
+        }
+    }
+
+    // One item of a page layout: a group (its children) or the control (Type) that edits the setting at SettingPath.
+    [Obfuscation(ApplyToMembers = true)]
+    public class Trait
+    {
+        public string Name;
+
+        public string DisplayName;
+
+        public string Type;
+
+        public string SettingPath;
+
+        public List<Trait> Children = new List<Trait>();
+
+        public Trait this[string path]
+        {
+            get
+            {
+                Trait trait = this;
+                foreach (string name in path.Split('.'))
+                {
+                    trait = trait?.Children.FirstOrDefault(c => c.Name == name);
+                }
+                return trait;
+            }
+        }
+
+        public void AddChild(Trait trait)
+        {
+            Children.Add(trait);
         }
     }
 
@@ -34,23 +80,6 @@ namespace MetaUI
         // Layouts that refer to other layouts get them merged in here; the layouts shipped refer to none.
         public static void MergeReferences(TraitTree tree)
         {
-        }
-    }
-
-    // The values of a settings object as the editor pages get them.
-    [Obfuscation(ApplyToMembers = true)]
-    public class MetaSettings
-    {
-        private JObject _values = new JObject();
-
-        public void Load(object settings)
-        {
-            _values = JObject.FromObject(settings);
-        }
-
-        public string Serialize(bool indented)
-        {
-            return _values.ToString(indented ? Formatting.Indented : Formatting.None);
         }
     }
 }

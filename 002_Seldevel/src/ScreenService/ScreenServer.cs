@@ -43,7 +43,7 @@ namespace ScreenService {
                 } else {
                     Result.EditableSettings = new MetaSettings(data);
                 }
-                this.template.Engine.SetVariable(Global.EDITABLE_SETTINGS, Result.EditableSettings);
+                this.template.Engine.SetValue(Global.EDITABLE_SETTINGS, Result.EditableSettings);
                 MetaDataSet = true;
             }
 
@@ -66,7 +66,7 @@ namespace ScreenService {
                     mergeTree.Settings = Result.EditableSettings;
                     this.Traits.MergeTraits(mergeTree, mergeTrait);
                 }
-                this.template.Engine.SetVariable(Global.TRAITS, Traits.Root);
+                this.template.Engine.SetValue(Global.TRAITS, Traits.Root);
             }
 		}
 
@@ -148,7 +148,7 @@ namespace ScreenService {
 
             if (!request.ForAlerts) {
                 List<INetworkInterfaceData> interfaces = new List<INetworkInterfaceData>() { new NetworkInterfaceData() };
-                interfaces.AddRange(NetworkHub.GetMyInterfaces(ex => { }));
+                interfaces.AddRange(NetworkHub.FindLocalInterfaces(ex => { }));
                 args.Add(Global.ALERT_INTERFACES, interfaces);
 
 			}
@@ -161,7 +161,7 @@ namespace ScreenService {
             this._onScriptAboutToLoad?.Invoke(helper.template.Engine.GetNativeEngine(), this._loader, helper.template.GetOutput());
 			helper.Result.HTML = helper.template.RunTemplate(request.Page, html, args, this._loader);
             helper.Result.WorkingStateData = request.WorkingStateData;
-            if(string.IsNullOrEmpty(helper.Result.HTML) || helper.Result.HTML.Length <= 1) {
+            if((string.IsNullOrEmpty(helper.Result.HTML) || helper.Result.HTML.Length <= 1) && request.Page != "Dashboard/index.html") {
                 request.Page = "Dashboard/index.html";
                 return GetPage(request);
             }

@@ -67,7 +67,7 @@ namespace Seldevel.PacketGenerator
             SynchronizationContext.SetSynchronizationContext(new SingleThreadSynchronizationContext());
             Task.Factory.StartNew(() =>
             {
-                ThreadPrioritySetter();
+                ThreadPrioritySetter?.Invoke();
                 PacketSendServicer();
             }, _cancelToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.FromCurrentSynchronizationContext());
 
@@ -88,7 +88,7 @@ namespace Seldevel.PacketGenerator
             _engine.SetValue("output", this);
             _engine.SetValue("jsawait", new Action<Task, Func<JsValue, JsValue[], JsValue>>(JsAwait));
             _engine.SetValue("print", new Action<object>(Console.WriteLine));
-            _engine.SetValue("PacketResponse", new Action<PacketInformation>((p) => { PacketCompleted(this, p); }));
+            _engine.SetValue("PacketResponse", new Action<PacketInformation>((p) => { PacketCompleted?.Invoke(this, p); }));
 
             _engine.SetValue("NewHttpClient", new Func<HttpClient>(CreateNewHttpClient));
             AboutToExecuteJSEngine?.Invoke();
@@ -132,9 +132,9 @@ namespace Seldevel.PacketGenerator
             if (_started)
             {
                 _started = false;
+                _packetRequests.Complete();
+                _cancelToken.Cancel();
             }
-            _packetRequests.Complete();
-            _cancelToken.Cancel();
         }
         public void SendPackets(params PacketInformation[] packetRequests)
         {
@@ -156,14 +156,14 @@ namespace Seldevel.PacketGenerator
                     {
                         //Set the packet as failed to participate.
                         p.SetNotParticipating(null);
-                        PacketCompleted(this, p);
+                        PacketCompleted?.Invoke(this, p);
                         ContextException(new Exception($"{ex_js.Message} ({ex_js.Location.Start.Line}:{ex_js.Location.Start.Column}-{ex_js.Location.End.Line}:{ex_js.Location.End.Column})", ex_js), p.CollectorID);
                     }
                     catch(Exception ex)
                     {
                         //Set the packet as failed to participate.
                         p.SetNotParticipating(null);
-                        PacketCompleted(this, p);
+                        PacketCompleted?.Invoke(this, p);
                         if (ex.InnerException != null) ex = ex.InnerException;
                         ContextException(ex, p.CollectorID);
                     }

@@ -1,5 +1,5 @@
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Metrics;
 using System;
 using System.Reflection;
@@ -36,7 +36,7 @@ namespace Seldevel.ScriptedDOMPage
 
         public override string Type => "button";
 
-        public ButtonControlHtmlElement(AngleSharp.Dom.Html.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
+        public ButtonControlHtmlElement(AngleSharp.Html.Dom.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
             : base(htmlElement, invokeOnUIThread)
         {
             if (!(htmlElement is IHtmlInputElement) && !(htmlElement is IHtmlButtonElement) ||
@@ -54,7 +54,7 @@ namespace Seldevel.ScriptedDOMPage
         {
             base.ProcessMutation(record);
 
-            if (record.Type == "attributes" && record.AttributeName == "Value")
+            if (record.Type == "attributes" && record.AttributeName == "value")
             {
                 ValueChanged?.Invoke(this, Value);
             }

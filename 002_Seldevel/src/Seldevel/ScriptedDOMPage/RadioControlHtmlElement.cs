@@ -1,4 +1,4 @@
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Metrics;
 using System;
 using System.Reflection;

@@ -1,5 +1,5 @@
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Metrics;
 using System;
 using System.Globalization;
@@ -66,7 +66,7 @@ namespace Seldevel.ScriptedDOMPage
 
         public override string Type => "range";
 
-        public RangeControlHtmlElement(AngleSharp.Dom.Html.IHtmlInputElement htmlElement, ActionInvoker invokeOnUIThread) : base(htmlElement, invokeOnUIThread)
+        public RangeControlHtmlElement(AngleSharp.Html.Dom.IHtmlInputElement htmlElement, ActionInvoker invokeOnUIThread) : base(htmlElement, invokeOnUIThread)
         {
         }
 
@@ -87,7 +87,7 @@ namespace Seldevel.ScriptedDOMPage
                     case "step":
                         StepChanged?.Invoke(this, Step);
                         break;
-                    case "Value":
+                    case "value":
                         ValueChanged?.Invoke(this, Value);
                         break;
                 }

@@ -1,5 +1,5 @@
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Metrics;
 using System;
 using System.Collections.Generic;
@@ -55,7 +55,7 @@ namespace Seldevel.ScriptedDOMPage
             SelectedIndexChanged += c => callback(c);
         }
 
-        public SelectControlHtmlElement(AngleSharp.Dom.Html.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
+        public SelectControlHtmlElement(AngleSharp.Html.Dom.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
             : base(htmlElement, invokeOnUIThread)
         {
             if (!(htmlElement is IHtmlSelectElement))
@@ -95,9 +95,6 @@ namespace Seldevel.ScriptedDOMPage
         protected override void ProcessMutation(IMutationRecord record)
         {
             base.ProcessMutation(record);
-            if (record.AttributeName?.ToLower() == "selected")
-                return;
-
             if (record.Type == "childList" || record.AttributeName == "selected" || record.AttributeName == "sel-option")
             {
                 CheckOptionsChanged();

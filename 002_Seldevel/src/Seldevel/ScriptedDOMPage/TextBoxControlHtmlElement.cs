@@ -1,5 +1,5 @@
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using App.Metrics;
 using System;
 using System.Linq;
@@ -33,7 +33,7 @@ namespace Seldevel.ScriptedDOMPage
 
         public string InputType => (HtmlElement as IHtmlInputElement)?.Type;
 
-        public TextBoxControlHtmlElement(AngleSharp.Dom.Html.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
+        public TextBoxControlHtmlElement(AngleSharp.Html.Dom.IHtmlElement htmlElement, ActionInvoker invokeOnUIThread) 
             : base(htmlElement, invokeOnUIThread)
         {
             if (!(HtmlElement is IHtmlInputElement) && !(HtmlElement is IHtmlTextAreaElement) ||
@@ -46,12 +46,12 @@ namespace Seldevel.ScriptedDOMPage
         {
             base.ProcessMutation(record);
 
-            if (record.AttributeName == "Value" || record.Type == "childList")
+            if (record.AttributeName == "value" || record.Type == "childList")
             {
                 TextChanged?.Invoke(this, Text);
                 RaiseChanged();
             }
-            else if (record.AttributeName == "Placeholder")
+            else if (record.AttributeName == "placeholder")
             {
                 PlaceHolderChanged?.Invoke(this, Placeholder);
             }
