@@ -47,12 +47,12 @@ namespace AlertClient
 
         private LicenseStatusMode GetLicenseStatus() => LicenseStatus.Invoke();
 
-        private ActiveSession[] GetAllCollectors()
+        private CallSession[] GetAllCollectors()
         {
             return collectorsByCollectorId.Values.Concat(pendingCollectors.Values).ToArray();
         }
 
-        private void RemoveCollector(ActiveSession collector, bool closeDatabasePersistence)
+        private void RemoveCollector(CallSession collector, bool closeDatabasePersistence)
         {
             if (!closeDatabasePersistence)
             {
@@ -65,7 +65,7 @@ namespace AlertClient
             collectorsBySessionId.TryRemove(collector.SessionID, out _);
         }
 
-        private ICloudConnectSessionInfo GetSessionInfo(ActiveSession collector)
+        private ICloudConnectSessionInfo GetSessionInfo(CallSession collector)
         {
             persistenceStore.GetSessionTimeRange(out _, out var end, collector.SessionID);
             return collector.GetCloudConnectSessionInfo(end);
@@ -129,7 +129,7 @@ namespace AlertClient
             UseMagHubConfigUrl(url, false);
         }
 
-        private ActiveSession FindCollectorBySentinelId(long sentinelID)
+        private CallSession FindCollectorBySentinelId(long sentinelID)
         {
             return collectorsByCollectorId.FirstOrDefault(c => c.Value.SentinelID == sentinelID).Value;
         }
@@ -147,7 +147,7 @@ namespace AlertClient
                 {
                     // Pop from the queue, looping until empty.
 
-                    (ActiveSession collector, DateTime? fromTime, DateTime? toTime) data = (null, null, null);
+                    (CallSession collector, DateTime? fromTime, DateTime? toTime) data = (null, null, null);
 
                     lock (pendingCollections)
                     {

@@ -32,11 +32,13 @@ namespace Annotations {
 			return _startOffset;
 		}
 		public void SetRecordCount(long value) {
-			_startOffset = value;
+			MonitoringSessionId = value;
 		}
 		private CollectorMode _collectorMode;
+		private SessionPersistenceMode _persistenceMode = SessionPersistenceMode.PersistLocally;
+		private DynamicDnsMode _dynamicDnsMode;
 		public Seldevel.Persistence.SessionPersistenceMode GetPersistenceMode() {
-			return SessionPersistenceMode.PersistLocally;
+			return _persistenceMode;
 		}
 		public CollectorMode GetCollectorMode() {
 			return _collectorMode;
@@ -121,7 +123,7 @@ namespace Annotations {
 			} while ((object)current != (object)original);
 		}
 		public Seldevel.Controller.DynamicDnsMode GetDynamicDnsMode() {
-			return DynamicDnsMode.Off;
+			return _dynamicDnsMode;
 		}
 		public int GetHopLimit() {
 			return 0;
@@ -129,7 +131,9 @@ namespace Annotations {
 		public bool GetIsRunning() {
 			return false;
 		}
-		public void SetDynamicDnsMode(DynamicDnsMode mode) {}
+		public void SetDynamicDnsMode(DynamicDnsMode mode) {
+			_dynamicDnsMode = mode;
+		}
 		public void ApplyAutoRefresh(bool enabled) {}
 		public bool GetIsPaused() {
 			return false;
@@ -139,6 +143,7 @@ namespace Annotations {
 		public void RecordEvent(NetworkHost host, MonitoredSampleSet sampleSet, Hosts hosts) {}
 		public void AddSample(TimedEntry entry, MonitoredSampleSet sampleSet, Hosts hosts) {}
 		public void RecordSample(TimedEntry entry, MonitoredSampleSet sampleSet, Hosts hosts, long sequence) {}
+		public void SkipTo(long position) {}
 		public CachedEntry GetHop(MonitoredSampleSet sampleSet, Hosts hosts, long sequence) {
 			return null;
 		}
@@ -158,7 +163,7 @@ namespace Annotations {
 		}
 		private string _filterLabel;
 		public string GetHostFilter() {
-			return _filterLabel;
+			return _hostFilter;
 		}
 		public void SetFilterLabel(string label) {
 			_filterLabel = label;
@@ -172,7 +177,7 @@ namespace Annotations {
 		}
 		private string _hostFilter;
 		public string GetFilterLabel() {
-			return _hostFilter;
+			return _filterLabel;
 		}
 		public void SetHostFilter(string filter) {
 			_hostFilter = filter;
@@ -209,7 +214,9 @@ namespace Annotations {
 		public void ApplyFilter(Comment comment) {}
 		public void SetTimeout(int timeout) {}
 		public void Attach(NetworkHost host) {}
-		public void SetPersistenceMode(Seldevel.Persistence.SessionPersistenceMode mode) {}
+		public void SetPersistenceMode(Seldevel.Persistence.SessionPersistenceMode mode) {
+			_persistenceMode = mode;
+		}
 		public void CopyHops(MonitoredSampleSet sampleSet, Hosts hosts, System.DateTime start, System.DateTime end) {}
 		public void AddRetry(MonitoredSampleSet sampleSet, System.DateTime time, int count) {}
 		public void Start() {}

@@ -4,6 +4,7 @@ using Seldevel.Common;
 using System.Threading.Tasks;
 using App.Metrics;
 using System;
+using System.Linq;
 using IcmpSockets;
 using Seldevel.Settings;
 
@@ -85,17 +86,20 @@ namespace Annotations {
 				current = System.Threading.Interlocked.CompareExchange(ref _listHandlers, updated, original);
 			} while ((object)current != (object)original);
 		}
+		// The sessions made or opened, by name; nothing is stored.
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<string, Session> _sessions = new System.Collections.Concurrent.ConcurrentDictionary<string, Session>();
 		public ICollectorSession CreateSessionWithOptions(string sessionName, string hostName, string hostFilter = "", string filterLabel = "", long startOffset = 0L, long recordCount = 0L, CollectorMode mode = CollectorMode.Local, bool autoStart = false, bool persist = false, long timeout = 0L) {
-			Session session = new Session();
+			Session session = _sessions[sessionName] = new Session();
 			session.SetSessionName(sessionName);
 			session.SetHostName(hostName);
 			session.SetHostFilter(hostFilter);
 			session.SetFilterLabel(filterLabel);
 			session.SetRecordCount(recordCount);
+			session.SetCollectorMode(mode);
 			return session;
 		}
 		public string ResolveSessionId(string sessionName) {
-			return null;
+			return _sessions.ContainsKey(sessionName) ? sessionName : null;
 		}
 		public void Dispose() {}
 		public bool HasPendingChanges() {
@@ -119,10 +123,23 @@ namespace Annotations {
 		}
 		public void RemoveSession(int index) {}
 		public string[] GetSessionIds() {
-			return new string[0];
+			return _sessions.Keys.ToArray();
 		}
 		public ICollectorSession OpenSession(string sessionId, bool readOnly) {
-			return new Session();
+			return _sessions.GetOrAdd(sessionId, id => {
+				Session session = new Session();
+				session.SetSessionName(id);
+				return session;
+			});
+		}
+		public void DeleteSession(string sessionId) {
+			_sessions.TryRemove(sessionId, out _);
+		}
+		public byte[] ExportSessions() {
+			return new byte[0];
+		}
+		public Task SendSessionsAsync(System.Collections.Generic.IEnumerable<string> sessionIds, string destination) {
+			return Task.CompletedTask;
 		}
 		public System.Threading.Tasks.Task<long> GetSessionSizeAsync(string sessionId) {
 			return System.Threading.Tasks.Task.FromResult(0L);
@@ -148,12 +165,12 @@ namespace Annotations {
 			range = new DateTimeRange(default(DateTime), default(DateTime));
 		}
 		private readonly IAlertConfigManager _alertConfigManager;
-		public IAlertConfigManager AlertConfigManager() {
-			return this._alertConfigManager;
+		public IAlertConfigManager AlertConfigManager {
+			get { return this._alertConfigManager; }
 		}
 		private readonly ISquadManager _squadManager;
-		public ISquadManager SquadManager() {
-			return this._squadManager;
+		public ISquadManager SquadManager {
+			get { return this._squadManager; }
 		}
 	}
 }

@@ -76,70 +76,70 @@ namespace Archive
             try
             {
                 TimedEntry entry = null;
-                if (session.k() == CollectorStatus.Closed)
+                if (session.GetStatus() == CollectorStatus.Closed)
                 {
                     return;
                 }
 
-                if (!System.Threading.Monitor.TryEnter(session.l(), TimeSpan.FromSeconds(2.0)))
+                if (!System.Threading.Monitor.TryEnter(session.SampleSet, TimeSpan.FromSeconds(2.0)))
                 {
                     return;
                 }
 
-                System.Threading.Monitor.Exit(session.l());
-                session.l().AcquireLock(aka.Messages2.Gu());
+                System.Threading.Monitor.Exit(session.SampleSet);
+                session.SampleSet.AcquireLock(aka.Messages2.Gu());
                 try
                 {
                     DateTime dateTime = Clock.UtcNow - TimeSpan.FromSeconds(LookbackSeconds);
                     if (licenseModeProvider() == LicenseStatusMode.Free)
                     {
-                        using (session.l().BeginOperation(aka.Messages2.GV()))
+                        using (session.SampleSet.BeginOperation(aka.Messages2.GV()))
                         {
-                            if (session.l().Timeline.Count > 1000)
+                            if (session.SampleSet.Timeline.Count > 1000)
                             {
-                                TimedEntry boundary = session.l().Timeline.Values[session.l().Timeline.Count - 1000];
+                                TimedEntry boundary = session.SampleSet.Timeline.Values[session.SampleSet.Timeline.Count - 1000];
                                 if (!boundary.IsDirty)
                                 {
                                     boundary.IsDirty = true;
                                 }
 
-                                dateTime = session.l().Timeline.Keys[session.l().Timeline.Count - 1000];
-                                session.h().a(session.l(), session.M(), DateTimeExtensions.FromUnixTime(0L), dateTime - TimeSpan.FromSeconds(1.0));
+                                dateTime = session.SampleSet.Timeline.Keys[session.SampleSet.Timeline.Count - 1000];
+                                session.PersistenceInterface.CopyHops(session.SampleSet, session.Hosts, DateTimeExtensions.FromUnixTime(0L), dateTime - TimeSpan.FromSeconds(1.0));
                             }
-                            else if (session.l().Timeline.Count > 0)
+                            else if (session.SampleSet.Timeline.Count > 0)
                             {
-                                dateTime = session.l().Timeline.Values[0].Timestamp;
+                                dateTime = session.SampleSet.Timeline.Values[0].Timestamp;
                             }
                         }
 
-                        lock (session.zD)
+                        lock (session.RecentFetches)
                         {
-                            session.zD.Clear();
+                            session.RecentFetches.Clear();
                         }
                     }
                     else
                     {
-                        lock (session.zD)
+                        lock (session.RecentFetches)
                         {
-                            session.zD.RemoveAll(times => Clock.UtcNow - times.GetModified() > TimeSpan.FromSeconds(PendingExpirySeconds));
-                            if (session.zD.Count > 0)
+                            session.RecentFetches.RemoveAll(times => Clock.UtcNow - times.GetModified() > TimeSpan.FromSeconds(PendingExpirySeconds));
+                            if (session.RecentFetches.Count > 0)
                             {
                                 dateTime = new DateTime[1]
                                 {
                                     dateTime
                                 }.Concat(new DateTime[1]
                                 {
-                                    session.zD.Min(times => times.GetCreated())
+                                    session.RecentFetches.Min(times => times.GetCreated())
                                 }).Min();
                             }
                         }
                     }
 
-                    int num = session.l().Timeline.IndexOf(dateTime);
+                    int num = session.SampleSet.Timeline.IndexOf(dateTime);
                     if (num < 0)
                     {
                         num = ~num - 1;
-                        if (num == session.l().Timeline.Count)
+                        if (num == session.SampleSet.Timeline.Count)
                         {
                             return;
                         }
@@ -149,7 +149,7 @@ namespace Archive
                     {
                         while (num > 0)
                         {
-                            entry = session.l().Timeline.Values[num];
+                            entry = session.SampleSet.Timeline.Values[num];
                             if (entry.Version != 0L && entry.IsPinned)
                             {
                                 break;
@@ -160,25 +160,25 @@ namespace Archive
 
                         if (num > 0)
                         {
-                            ((BucketList<DateTime, TimedEntry>)session.l().Timeline).RemoveRange(0, num);
-                            if (((BucketList<DateTime, TimedEntry>)session.l().Timeline).Capacity - session.l().Timeline.Count > 1000)
+                            ((BucketList<DateTime, TimedEntry>)session.SampleSet.Timeline).RemoveRange(0, num);
+                            if (((BucketList<DateTime, TimedEntry>)session.SampleSet.Timeline).Capacity - session.SampleSet.Timeline.Count > 1000)
                             {
-                                ((BucketList<DateTime, TimedEntry>)session.l().Timeline).Capacity = session.l().Timeline.Count + 1000;
+                                ((BucketList<DateTime, TimedEntry>)session.SampleSet.Timeline).Capacity = session.SampleSet.Timeline.Count + 1000;
                             }
                         }
 
-                        System.Collections.Generic.List<CachedEntry> list = (from timed in session.l().Timeline.Values
+                        System.Collections.Generic.List<CachedEntry> list = (from timed in session.SampleSet.Timeline.Values
                             select timed.Entry).Distinct().ToList();
                         Pruned?.Invoke(session, dateTime, list);
-                        lock (session.Zp)
+                        lock (session.PinnedRoutes)
                         {
-                            list.AddRange(session.Zp);
+                            list.AddRange(session.PinnedRoutes);
                             var hashSet = list.ToImmutableHashSet();
-                            foreach (CachedEntry item in session.l().SampleStore.Entries.ToList())
+                            foreach (CachedEntry item in session.SampleSet.SampleStore.Entries.ToList())
                             {
                                 if (item.Hash != 0L && !hashSet.Contains(item))
                                 {
-                                    session.l().SampleStore.Remove(item);
+                                    session.SampleSet.SampleStore.Remove(item);
                                 }
                             }
                         }
@@ -186,7 +186,7 @@ namespace Archive
                 }
                 finally
                 {
-                    session.l().ReleaseLock();
+                    session.SampleSet.ReleaseLock();
                 }
             }
             catch (Exception obj)

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using ErrorReporting;
+using IcmpSockets;
 using Seldevel.Common;
 
 namespace Caching

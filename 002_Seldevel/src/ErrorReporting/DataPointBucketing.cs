@@ -146,7 +146,7 @@ namespace ErrorReporting {
 
         public static List<TimedEntry> LoadSampleSets(CallSession session, MonitoredSampleSet sampleSet, int hostId, DateTime start, DateTime end, int lookback, long period, out int startIndex, out int endIndex) {
             Hosts targetHosts = new Hosts (null);
-            targetHosts.SetTargetHostForShortDataLoad (session.M ().GetHostByHostID (hostId));
+            targetHosts.SetTargetHostForShortDataLoad (session.Hosts.GetHostByHostID (hostId));
             targetHosts.IsTemporaryForShortDataLoad = true;
 
             List<TimedEntry> combined = null;
@@ -203,12 +203,12 @@ namespace ErrorReporting {
                 if (endIndex > 0) {
                     combined = new List<TimedEntry> (endIndex - startIndex);
                     if (!rangeLoaded) {
-                        lock (session.zD) {
-                            session.zD.RemoveAll (times => times.GetCreated () > start);
+                        lock (session.RecentFetches) {
+                            session.RecentFetches.RemoveAll (times => times.GetCreated () > start);
                             FileTimes fetchTimes = new FileTimes ();
                             fetchTimes.SetModified (Utils.Clock.UtcNow);
                             fetchTimes.SetCreated (start);
-                            session.zD.Add (fetchTimes);
+                            session.RecentFetches.Add (fetchTimes);
                         }
                     }
 
@@ -218,7 +218,7 @@ namespace ErrorReporting {
                 end = (sampleSet.FirstSampleTime < end ? sampleSet.FirstSampleTime : end);
             }
 
-            List<TimedEntry> fetched = session.h().A (sampleSet, targetHosts, start, end);
+            List<TimedEntry> fetched = session.PersistenceInterface.GetSamplesInRange (sampleSet, targetHosts, start, end);
 
             if (combined == null) {
                 startIndex = 0;

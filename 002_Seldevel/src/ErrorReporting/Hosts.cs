@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using AlertClient;
+using FileWatch;
 
 namespace ErrorReporting
 {
@@ -12,6 +15,7 @@ namespace ErrorReporting
 
 		public Hosts(IEnumerable<NetworkHost> hosts)
 		{
+			byId[EmptyHost.HostID] = EmptyHost;
 			if (hosts != null)
 				foreach (NetworkHost host in hosts)
 					byId[host.HostID] = host;
@@ -20,20 +24,65 @@ namespace ErrorReporting
 		public NetworkHost TargetHost { get; private set; }
 
 		/// <summary>
+		/// The host of a hop that gave no reply (id 0, no address).
+		/// </summary>
+		public NetworkHost EmptyHost { get; } = new NetworkHost(0, string.Empty, IPAddress.Any);
+
+		/// <summary>
 		/// True for a set made to load the samples of its target alone.
 		/// </summary>
 		public bool IsTemporaryForShortDataLoad { get; set; }
 
 		public void SetTargetHostForShortDataLoad(NetworkHost host)
 		{
+			SetTargetHost(host);
+		}
+
+		public void SetTargetHost(NetworkHost host)
+		{
 			TargetHost = host;
 			if (host != null)
+				AddHostWithKnownID(host);
+		}
+
+		public void AddHostWithKnownID(NetworkHost host)
+		{
+			lock (byId)
 				byId[host.HostID] = host;
+		}
+
+		/// <summary>
+		/// A new host for the address, with the next free id.
+		/// </summary>
+		public NetworkHost AddHost(IPAddress address)
+		{
+			lock (byId)
+			{
+				NetworkHost host = new NetworkHost(byId.Keys.Max() + 1, string.Empty, address);
+				byId[host.HostID] = host;
+				return host;
+			}
 		}
 
 		public NetworkHost GetHostByHostID(int hostId)
 		{
-			return byId.TryGetValue(hostId, out NetworkHost host) ? host : null;
+			lock (byId)
+				return byId.TryGetValue(hostId, out NetworkHost host) ? host : null;
+		}
+
+		/// <summary>
+		/// The host of the address, the empty host left out; null when there is none.
+		/// </summary>
+		public NetworkHost FindByAddress(IPAddress address)
+		{
+			lock (byId)
+				return byId.Values.FirstOrDefault(host => host != EmptyHost && AddressComparer.AreSame(host.IPAddress, address));
+		}
+
+		public NetworkHost[] GetHosts()
+		{
+			lock (byId)
+				return byId.Values.Where(host => host != EmptyHost).ToArray();
 		}
 	}
 }

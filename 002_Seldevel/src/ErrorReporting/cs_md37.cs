@@ -78,7 +78,7 @@ namespace ErrorReporting {
                 waitWatch.Stop ();
                 if (waitWatch.Elapsed.TotalMilliseconds > slowWaitThreshold.TotalMilliseconds) {
                     object[] logArgs = ImmutableList.ToImmutableList (args).AddRange(new object[] {
-                        session?.B() ?? aka.Messages2.eD(),
+                        session?.SessionID ?? aka.Messages2.eD(),
                         waitWatch.Elapsed.TotalMilliseconds
                     }).ToArray();
                     slowOperationHandler?.Invoke (operation + aka.Messages2.ed(), logArgs);
@@ -96,7 +96,7 @@ namespace ErrorReporting {
                 holdWatch.Stop();
                 if (holdWatch.Elapsed > slowHoldThreshold) {
                     object[] logArgs = ImmutableList.ToImmutableList (operationArgs).AddRange (new object[] {
-                        session?.B() ?? aka.Messages2.eD(),
+                        session?.SessionID ?? aka.Messages2.eD(),
                         holdWatch.Elapsed.TotalMilliseconds
                     }).ToArray ();
                     slowOperationHandler?.Invoke (operationName + aka.Messages2.eE (), logArgs);

@@ -383,5 +383,16 @@ namespace aka
         public static string ll() => "offline";
         public static string GetWrongCrcMessage() => "The file's checksum does not match its contents; the file may be damaged.";
         public static string GetNoCrcMessage() => "The file has no checksum, so it cannot be checked.";
+
+        // The collector (AlertClient/CallSession*.cs)
+        public static string TargetWithAlias() => "{0} ({1})";
+        public static string TargetNotResolved() => "The target {0} could not be resolved: {1}";
+        public static string TargetAddressChanged() => "The address of {0} changed from {1} to {2}.";
+        public static string AddSampleSet() => "Add sample set";
+        public static string ReadSampleSets() => "Read sample sets";
+        public static string CsvDateTime() => "Date/Time";
+        public static string CsvNarrowHeader() => "Date/Time,Hop,IP,Host Name,Latency";
+        public static string LostProbe() => "*";
+        public static string PreviousRoute() => "Previous route:";
     }
 }

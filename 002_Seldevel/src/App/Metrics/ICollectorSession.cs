@@ -11,6 +11,13 @@ using Seldevel.Persistence;
 
 namespace App.Metrics
 {
+    /// <summary>
+    /// The session storage of one collector (AlertClient.CallSession): what it is handed of the trace, and what it loads
+    /// back. Annotations.Session keeps nothing; 008's SessionStore keeps it on disk (008 names this ISessionStore and the
+    /// MonitoredSampleSet its Collector). What the collector calls, with 008's names: RecordEvent = SaveHost, Attach =
+    /// UpdateHost, AssignHosts = SaveTargetHost, RecordHop = SaveRoute, AddSample = SaveSample, ApplyFilter = save a comment,
+    /// ExportHops = EnsureSamplesLoaded, GetSamplesInRange = LoadSamples, CopyHops = DeleteSamples, UpdateProgress = SaveAll.
+    /// </summary>
     public interface ICollectorSession
     {
         void SubscribeCompletion(CompletionHandler handler);

@@ -4,7 +4,6 @@ using Remoting;
 using System;
 using Seldevel.Controller;
 using Seldevel.Persistence;
-using Seldevel.Session;
 
 namespace Seldevel.Controller
 {

@@ -33,3 +33,23 @@ namespace Seldevel.Model
         void SetStatDefs(StatDefinitionList statDefs);
     }
 }
+
+namespace Seldevel.Model
+{
+	/// <summary>
+	/// The statistics of the hosts of a route over a time range, as a collector gives them.
+	/// </summary>
+	[System.Reflection.Obfuscation(ApplyToMembers = true)]
+	[ConstructClass(ConstructType.PoolObject)]
+	public class RouteHostStats : IRouteHostStats
+	{
+		public IRouteHostStat[] Stats { get; set; }
+		public int[] RouteHosts { get; set; }
+
+		public void SetStatDefs(StatDefinitionList statDefs)
+		{
+			foreach (StatsHolder stat in Stats)
+				stat.StatDefs = statDefs;
+		}
+	}
+}

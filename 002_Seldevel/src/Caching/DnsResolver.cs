@@ -1,0 +1,22 @@
+using System.Net;
+using System.Net.Sockets;
+using DeviceDiscovery;
+
+namespace Caching
+{
+	/// <summary>
+	/// Host names and addresses from the system's resolver (System.Net.Dns).
+	/// </summary>
+	public class DnsResolver : IDnsResolver
+	{
+		public IPAddress[] ResolveHost(string hostName, AddressFamily addressFamily)
+		{
+			return Dns.GetHostAddresses(hostName, addressFamily);
+		}
+
+		public string[] ReverseLookup(IPAddress address, bool useCache)
+		{
+			return new ReverseDnsResolver().ResolveAddresses(address, useCache);
+		}
+	}
+}
