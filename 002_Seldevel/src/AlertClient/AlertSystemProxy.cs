@@ -15,37 +15,35 @@ namespace AlertClient
         {
         }
 
+        public event ClientAlertActionHandler2 ClientAlertActionFired { add => AddAlertActionFiredHandler(value); remove => RemoveAlertActionFiredHandler(value); }
+
+        public event ClientAlertActionHandler ClientAlertActionTested { add => AddAlertConditionHandler(value); remove => RemoveAlertConditionHandler(value); }
+
         public void AddAlertActionFiredHandler(ClientAlertActionHandler2 handler)
         {
-            SubscribeEvent(handler, "AlertsChanged");
+            SubscribeEvent(handler, nameof(ClientAlertActionFired));
         }
 
         public void RemoveAlertActionFiredHandler(ClientAlertActionHandler2 handler)
         {
-            UnsubscribeEvent(handler, "AlertsChanged");
+            UnsubscribeEvent(handler, nameof(ClientAlertActionFired));
         }
 
         public void AddAlertConditionHandler(ClientAlertActionHandler handler)
         {
-            SubscribeEvent(handler, "LogEntriesChanged");
+            SubscribeEvent(handler, nameof(ClientAlertActionTested));
         }
 
         public void RemoveAlertConditionHandler(ClientAlertActionHandler handler)
         {
-            UnsubscribeEvent(handler, "LogEntriesChanged");
+            UnsubscribeEvent(handler, nameof(ClientAlertActionTested));
         }
 
-        public EmailSettings EmailSettings2()
-        {
-            throw new InvalidOperationException();
-        }
+        public EmailSettings EmailSettings => DoRemoteFunction<EmailSettings>("get_" + nameof(EmailSettings));
 
-        public ConditionStateTrigger[] ConditionStateTriggers2()
-        {
-            throw new InvalidOperationException();
-        }
+        public ConditionStateTrigger[] ConditionStateTriggers => DoRemoteFunction<ConditionStateTrigger[]>("get_" + nameof(ConditionStateTriggers));
 
-        public string GetAlertActionName(string type) { return "fence"; }
+        public string GetAlertActionName(string type) => DoRemoteFunction<string>(GetMemberName(nameof(GetAlertActionName)), type);
 
         public IEnumerable<AlertLogEntry> GetAlertLogEntries() => DoRemoteFunction<IEnumerable<AlertLogEntry>>(GetMemberName(nameof(GetAlertLogEntries)), Array.Empty<object>());
 

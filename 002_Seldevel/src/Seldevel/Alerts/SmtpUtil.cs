@@ -28,6 +28,14 @@ namespace Seldevel.Alerts
             return sslPolicyErrors == SslPolicyErrors.None;
         }
 
+        /// <summary>
+        /// The Content-ID an inline attachment of this file name gets (letters, digits, dots and dashes).
+        /// </summary>
+        public static string FileNameToContentId(string fileName)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(fileName, @"[^A-Za-z0-9.\-]", "_");
+        }
+
         public static async Task SendEmail(EmailSettings emailSettings, string to, string subject, string body, string htmlBody, System.Collections.Generic.IEnumerable<SmtpAttachment> attachments = null)
         {
             if (string.IsNullOrEmpty(emailSettings.ReturnAddress))
@@ -87,7 +95,7 @@ namespace Seldevel.Alerts
     
                     if (emailSettings.UseSmtpAuth)
                     {
-                        if (string.IsNullOrEmpty(emailSettings.SmtpServerUsername) && string.IsNullOrEmpty(emailSettings.SmtpServerPassword))
+                        if (string.IsNullOrEmpty(emailSettings.SmtpServerUsername) || string.IsNullOrEmpty(emailSettings.SmtpServerPassword))
                             throw new MailConfigurationException("You need to specify a username and password when using SMTP authentication.");
     
                         await smtp.AuthenticateAsync(emailSettings.SmtpServerUsername, emailSettings.SmtpServerPassword, cancellationToken);

@@ -28,7 +28,7 @@ namespace Seldevel.Alerts.Actions
     public partial class WebRestCall : AlertAction
     {
         private readonly AsyncManualResetEvent _waitEvent = new AsyncManualResetEvent(false);
-        private readonly CancellationTokenSource _cancelToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancelToken = new CancellationTokenSource();
         private String _RestAddress;
         private String _RestMethod;
         private String _RestDataType;
@@ -220,7 +220,7 @@ namespace Seldevel.Alerts.Actions
                 {
                     var value = Uri.UnescapeDataString(part.Substring(index + 1));
 
-                    if (MaxRequestFrequency > 0)
+                    if (MaxRequestFrequency <= 0)
                     {
                         value = Uri.EscapeDataString(RenderTemplate(value, null, null));
                     }
@@ -477,6 +477,7 @@ namespace Seldevel.Alerts.Actions
         protected override void PerformStart()
         {
             _restRequestQueue = new ConcurrentQueue<RestRequestIem>();
+            _cancelToken = new CancellationTokenSource();
             Task.Factory.StartNew(RestCallServicer, TaskCreationOptions.LongRunning);
         }
 
