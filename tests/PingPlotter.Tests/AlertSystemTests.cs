@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 using Archive;
 using IcmpSockets;
@@ -15,7 +14,6 @@ using Seldevel.Alerts.Actions;
 using Seldevel.Alerts.Conditions;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Settings.Server;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -44,7 +42,7 @@ namespace PingPlotter.Tests
     /// An alert "Slow" (latency over 100 ms in the last 10 seconds) on host 5 of a running collector whose
     /// traces the test makes up, with one action; the alert system keeps its data in a folder of its own.
     /// </summary>
-    public class AlertSystemTests : IDisposable
+    public partial class AlertSystemTests : IDisposable
     {
         private readonly string _dataDirectory = Path.Combine(Path.GetTempPath(), "pp-alerts-" + Guid.NewGuid().ToString("N"));
         private readonly IPingServer _pingServer;
@@ -82,15 +80,12 @@ namespace PingPlotter.Tests
             Directory.Delete(_dataDirectory, true);
         }
 
-        private AlertSystem StartAlert(string actionType, ConditionStateTrigger trigger, JObject actionSettings)
+        private AlertSystem StartAlert(Func<AlertAction> action, ConditionStateTrigger trigger, JObject actionSettings)
         {
             var system = new AlertSystem(null, _pingServer, _dataDirectory);
             system.AlertConditions.Add("LatencyOverTime", new AlertConditionType { ID = "LatencyOverTime", Constructor = () => new LatencyOverTimeCondition() });
-            foreach (var type in new Func<AlertAction>[] { () => new LogToFile(), () => new SendEmail(), () => new WebRestCall() })
-            {
-                var id = type().TypeID;
-                system.AlertActions.Add(id, new AlertActionType { ID = id, Constructor = () => { var a = type(); a.ActionType = id; a.PingServer = _pingServer; a.AlertSystem = system; return a; } });
-            }
+            var actionType = action().TypeID;
+            system.AlertActions.Add(actionType, new AlertActionType { ID = actionType, Constructor = () => { var a = action(); a.ActionType = actionType; a.PingServer = _pingServer; a.AlertSystem = system; return a; } });
             system.SaveAlertConfigs(new[]
             {
                 new AlertComponentConfigBundle
@@ -118,7 +113,7 @@ namespace PingPlotter.Tests
         public void LatencyConditionFiresOnceAndClears_LogToFileAppendsItsLines()
         {
             var logFile = Path.Combine(_dataDirectory, "alert-events.log");
-            var system = StartAlert("LogToFile", ConditionStateTrigger.NotifyOnFailAndPass, new JObject { ["LogFile"] = logFile });
+            var system = StartAlert(() => new LogToFile(), ConditionStateTrigger.NotifyOnFailAndPass, new JObject { ["LogFile"] = logFile });
 
             Trace(20, 300, 350, 300, 40, 30);
 
@@ -133,28 +128,20 @@ namespace PingPlotter.Tests
         }
 
         [Fact]
-        public async Task SendEmailDeliversTheRenderedTemplateToTheSmtpServer()
+        public void ScriptedActionRunsItsScript()
         {
-            var smtp = new TcpListener(IPAddress.Loopback, 0);
-            smtp.Start();
-            var received = ReceiveMailAsync(smtp);
-            var system = StartAlert("SendEmail", ConditionStateTrigger.NotifyOnFail, new JObject
+            var reports = new List<string>();
+            var system = StartAlert(() =>
             {
-                ["SendEmailTo"] = "ops@example.test",
-                ["EmailBodyTemplate"] = "<p>{{AlertName}} on {{Host.FullDisplayName}}</p>",
-                ["EmailTextBodyTemplate"] = "{{AlertName}} on {{Host.FullDisplayName}}"
-            });
-            system.EmailSettings = new EmailSettings { ReturnAddress = "pingplotter@example.test", SmtpServer = "127.0.0.1", ServerPort = ((IPEndPoint)smtp.LocalEndpoint).Port, UseStartTls = false };
+                var action = new ScriptedAlertAction();
+                action.Engine.SetValue("report", new Action<string>(reports.Add));
+                action.Engine.Run("function onPerformAction(state, didChange) { report(renderTemplate('{{AlertName}} on {{Host.PreferredName}}') + ', changed: ' + didChange); }");
+                return action;
+            }, ConditionStateTrigger.NotifyOnFail, new JObject());
 
             Trace(300);
 
-            var mail = await received.WaitAsync(TimeSpan.FromSeconds(20));
-            smtp.Stop();
-            Assert.Contains("To: ops@example.test", mail);
-            Assert.Contains("Subject: target.test Down!", mail);
-            Assert.Contains("Slow on target.test (127.0.0.1)", mail);
-            Assert.Contains("<p>Slow on target.test (127.0.0.1)</p>", mail);
-            Assert.Equal("Sent email, to ops@example.test", system.GetAlertLogEntries().Single().ActionDesc);
+            Assert.Equal(new[] { "Slow on target.test, changed: true" }, reports);
         }
 
         [Fact]
@@ -167,7 +154,7 @@ namespace PingPlotter.Tests
             using var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            var system = StartAlert("WebRestCall", ConditionStateTrigger.NotifyOnFail, new JObject
+            var system = StartAlert(() => new WebRestCall(), ConditionStateTrigger.NotifyOnFail, new JObject
             {
                 ["RestAddress"] = "http://127.0.0.1:" + port + "/alert?host={{Host.PreferredName}}",
                 ["RestMethod"] = "POST",
@@ -183,29 +170,6 @@ namespace PingPlotter.Tests
             Assert.Equal("target.test", context.Request.QueryString["host"]);
             Assert.Equal("alert=Slow", body);
             Assert.Equal("Web request queued", system.GetAlertLogEntries().Single().ActionDesc);
-        }
-
-        // A loopback SMTP server for one message: the message's DATA as it came.
-        private static async Task<string> ReceiveMailAsync(TcpListener listener)
-        {
-            using var client = await listener.AcceptTcpClientAsync();
-            var stream = client.GetStream();
-            var reader = new StreamReader(stream, Encoding.ASCII);
-            var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
-            var data = new StringBuilder();
-            await writer.WriteLineAsync("220 localhost");
-            for (var line = await reader.ReadLineAsync(); line != null && !line.StartsWith("QUIT"); line = await reader.ReadLineAsync())
-            {
-                if (line.StartsWith("DATA"))
-                {
-                    await writer.WriteLineAsync("354 go on");
-                    for (line = await reader.ReadLineAsync(); line != "."; line = await reader.ReadLineAsync())
-                        data.AppendLine(line);
-                }
-                await writer.WriteLineAsync("250 ok");
-            }
-            await writer.WriteLineAsync("221 bye");
-            return data.ToString();
         }
     }
 }
