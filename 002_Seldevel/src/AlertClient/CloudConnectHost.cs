@@ -34,8 +34,8 @@ namespace AlertClient
         private PingEvent lastEvent;
         private ISquad currentSquad;
         private ISquad squadCache;
-        public ChannelEndpoint PrimaryChannel;
-        public ChannelEndpoint SecondaryChannel;
+        public SessionLock PrimaryChannel;
+        public SessionLock SecondaryChannel;
         public readonly IProbeInfo Clock;
         private Func<ILicense> licenseSource;
         private DataInfoHandler statusChangedHandlers;

@@ -76,7 +76,7 @@ namespace AlertClient
 							if (num != 0)
 							{
 								owner.CloseDownSquad();
-								squad = owner.persistenceStore.Squads().FindByGuid(squadGuid);
+								squad = owner.persistenceStore.SquadManager.GetSquadByGuid(squadGuid);
 								if (squad != null)
 								{
 									owner.currentSquad = squad;
@@ -85,16 +85,16 @@ namespace AlertClient
 									ServerSettings serverSettings = CloudConnectHost.SettingsStore().GetServerSettings();
 									serverSettings.LastSquadGuid = owner.currentSquad.Guid.ToString();
 									CloudConnectHost.SettingsStore().SaveServerSettings(serverSettings);
-									if (!ChannelEndpoint.TryOpenExisting(Messages2.SquadChannelPrefix() + squadGuid, out owner.PrimaryChannel))
+									if (!SessionLock.TryOpenExisting(Messages2.SquadChannelPrefix() + squadGuid, out owner.PrimaryChannel))
 									{
-										owner.PrimaryChannel = new ChannelEndpoint(1, 1, Messages2.SquadChannelPrefix() + squadGuid);
+										owner.PrimaryChannel = new SessionLock(1, 1, Messages2.SquadChannelPrefix() + squadGuid);
 									}
-									if (!owner.PrimaryChannel.TryAcquire(200))
+									if (!owner.PrimaryChannel.Wait(200))
 									{
 										owner.PrimaryChannel = null;
 										throw new SessionAlreadyInUseException(Messages2.SessionInUseMessageStart() + squad.Description + Messages2.SessionInUseMessageEnd());
 									}
-									ISquadSession[] array = owner.persistenceStore.Squads().GetSessions(squad.DbID);
+									ISquadSession[] array = owner.persistenceStore.SquadManager.GetSquadSessions(squad.DbID);
 									if (array.Any())
 									{
 										awaiter = owner.RestoreSessionsAsync(array).GetAwaiter();
@@ -131,7 +131,7 @@ namespace AlertClient
 								{
 									awaiter.GetResult();
 								}
-								ISquadSummary[] array2 = owner.persistenceStore.Squads().GetSummaries(squad.DbID);
+								ISquadSummary[] array2 = owner.persistenceStore.SquadManager.GetSquadSummaries(squad.DbID);
 								foreach (ISquadSummary squadSummary in array2)
 								{
 									PingEvent ev = new PingEvent(owner, squadSummary.IsAllTargets, owner.Transport, squadSummary.Description, squadSummary.Guid.ToString());

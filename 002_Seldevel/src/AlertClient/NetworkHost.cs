@@ -35,6 +35,19 @@ namespace AlertClient
             this.lastUpdated = value;
         }
 
+        /// <summary>
+        /// The host's id in the session's database; 0 until it is saved.
+        /// </summary>
+        public long GetDbId()
+        {
+            return this.dbId;
+        }
+
+        public void SetDbId(long value)
+        {
+            this.dbId = value;
+        }
+
         public bool HasHostId()
         {
             bool result = this.HostID > -1;
@@ -209,6 +222,8 @@ namespace AlertClient
         private long lastSeen;
 
         private long lastUpdated;
+
+        private long dbId;
 
         private HostNameResolvedHandler changedHandlers;
 

@@ -17,6 +17,11 @@ namespace Caching
         /// </summary>
         public const float Missing = -2f;
 
+        /// <summary>
+        /// The trace stopped before this sample set: it marks a gap, not a measurement.
+        /// </summary>
+        public const float Gap = -3f;
+
         public static bool IsLoss(float value)
         {
             return value == Loss;

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace ErrorReporting
 {
 	/// <summary>
@@ -39,6 +41,24 @@ namespace ErrorReporting
 		public int UseCount { get; set; }
 
 		public RouteHosts Hops { get; set; } = new RouteHosts();
+
+		/// <summary>
+		/// When the route was first seen (unix ms); -1 while not known.
+		/// </summary>
+		public long FirstSeen { get; set; } = -1;
+
+		/// <summary>
+		/// True while a change of the route has not been saved.
+		/// </summary>
+		public bool IsDirty { get; set; }
+
+		/// <summary>
+		/// The addresses of the hops, for messages.
+		/// </summary>
+		public string Description
+		{
+			get { return string.Join(" ", Hops.Select(hop => hop.Key + ":" + hop.Value?.IPAddress)); }
+		}
 
 		private void SetKeys(long newId, long newHash)
 		{

@@ -14,6 +14,14 @@ namespace ErrorReporting
 			return other != null && Count == other.Count && this.All(hop => other.TryGetValue(hop.Key, out NetworkHost host) && host?.HostID == hop.Value?.HostID);
 		}
 
+		/// <summary>
+		/// The highest hop number; 0 for a route without hops.
+		/// </summary>
+		public ushort LastHopNumber
+		{
+			get { return Count == 0 ? (ushort)0 : Keys[Count - 1]; }
+		}
+
 		public int[] GetHostIDs()
 		{
 			return Values.Select(host => host?.HostID ?? -1).ToArray();

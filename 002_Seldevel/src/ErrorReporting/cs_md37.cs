@@ -119,6 +119,8 @@ namespace ErrorReporting {
         public Caching.TimedEntryIndex Timeline { get { return timeline; } private set { timeline = value; } }
 
         public App.Metrics.SampleList SampleList { get { return sampleList; } private set { sampleList = value; } }
+
+        public CommentList Comments { get; } = new CommentList();
         
         public MonitoredSampleSet(AlertClient.CallSession session) {
             this.session = session;

@@ -19,6 +19,11 @@ namespace IcmpSockets {
         /// <summary>Id of this comment's last change, as sent to the cloud.</summary>
         public long ObjectID { get { return objectId; } set { objectId = value; } }
 
+        /// <summary>Id of this comment's row in the session's database.</summary>
+        public int DbID { get; set; }
+
+        public bool Acknowledged { get; set; }
+
         public Comment(DateTime date, string text) {
             this.Date = date;
             this.Text = text;

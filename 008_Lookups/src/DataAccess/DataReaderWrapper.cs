@@ -23,7 +23,7 @@ namespace DataAccess
 
 		public bool IsExhausted
 		{
-			get { return _dataReader.HasRows; }
+			get { return !_dataReader.HasRows; }
 		}
 
 		public bool GetBoolean(int i)

@@ -156,8 +156,7 @@ namespace DataAccess
 			}
 
 			DateTimeRange range;
-			using (var session = database.OpenSession())
-				range = session.GetActiveRange();
+			range = database.GetActiveRange();
 
 			using (var lease = bucket.Open())
 			{
@@ -277,11 +276,11 @@ namespace DataAccess
 		private void Load(CachedDatabase index, CachedDatabase template)
 		{
 			lock (this)
-				using (var session = index.BeginSession())
+				using (var session = index.OpenSession())
 				{
 					var any = new Dictionary<long, long>();
 
-					session.Run(connection =>
+					index.ExecuteRead(connection =>
 					{
 						using (var command = connection.CreateCommand())
 						{
@@ -289,15 +288,15 @@ namespace DataAccess
 								using (var reader = command.ExecuteReader())
 									while (reader.Read())
 									{
-										var value = DbValueConverter.ToValue<long?>(reader.GetValue(1), default(long?));
+										var value = ScalarConverter.ToValue<long?>(reader.GetValue(1), default(long?));
 										if (value.HasValue)
 											any.Add(reader.GetInt64(0), value.Value);
 									}
 						}
 					});
 
-					using (var command = session.GetHelper<StatusCodeCommand>(false))
-					using (var reader = command.OpenReader())
+					using (var command = index.GetOrCreateHelper<StatusCodeCommand>(false))
+					using (var reader = command.Execute())
 						while (reader.Read())
 						{
 							var name = reader.GetString(1);

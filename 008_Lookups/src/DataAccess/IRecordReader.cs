@@ -9,7 +9,6 @@ namespace DataAccess
 
     public interface IRecordReader : IDataReader, System.Collections.IEnumerable
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        bool IsExhausted();
+        bool IsExhausted { get; }
     }
 }

@@ -15,9 +15,9 @@ namespace DataAccess
 
 	    protected override string CommandText { get { return StringTable.LookupText592(); } }
 
-	    protected override string TableName { get { return StringTable.LookupText593(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText593(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        KeyParameter = AddParameter(StringTable.LookupText594(), DbType.Int64);
 	        ValueParameter = AddParameter(StringTable.LookupText409(), DbType.Int64);
@@ -44,11 +44,11 @@ namespace DataAccess
 	    public SqliteParameter DescriptionParameter { get { return _description; } set { _description = value; } }
 	    public SqliteParameter SortOrderParameter { get { return _sortOrder; } set { _sortOrder = value; } }
 
-	    protected override string TableName { get { return StringTable.LookupText595(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText595(); }
 
 	    protected override string CommandText { get { return StringTable.LookupText596(); } }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        IdParameter = AddParameter(StringTable.LookupText594(), DbType.Int64);
 	        NameParameter = AddParameter(StringTable.LookupText597(), DbType.Int64);
@@ -63,9 +63,9 @@ namespace DataAccess
 
 	    public SqliteParameter IdParameter { get { return _id; } set { _id = value; } }
 
-	    protected override string TableName { get { return StringTable.LookupText600(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText600(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        IdParameter = AddParameter(StringTable.LookupText421(), DbType.Int64);
 	    }
@@ -73,9 +73,9 @@ namespace DataAccess
 
 	internal class ClearCommand: CommandBase
 	{
-	    protected override string TableName { get { return StringTable.LookupText601(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText601(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {}
 	}
 
@@ -84,13 +84,13 @@ namespace DataAccess
 	    SqliteParameter _key;
 
 	    public SqliteParameter KeyParameter { get { return _key; } set { _key = value; } }
-	    public SqliteConnection Connection { get { return _dbCo; } set { _dbCo = value; } }
+	    public SqliteConnection Connection { get { return Db; } set { Db = value; } }
 
 	    protected override string CommandText { get { return StringTable.LookupText602(); } }
 
-	    protected override string TableName { get { return StringTable.LookupText603(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText603(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        KeyParameter = AddParameter(StringTable.DecodedString19(), DbType.Int64);
 	    }
@@ -101,13 +101,13 @@ namespace DataAccess
 	    SqliteParameter _key;
 
 	    public SqliteParameter KeyParameter { get { return _key; } set { _key = value; } }
-	    public SqliteConnection Connection { get { return _dbCo; } set { _dbCo = value; } }
+	    public SqliteConnection Connection { get { return Db; } set { Db = value; } }
 
 	    protected override string CommandText { get { return StringTable.LookupText604(); } }
 
-	    protected override string TableName { get { return StringTable.LookupText605(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText605(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        KeyParameter = AddParameter(StringTable.DecodedString19(), DbType.Int64);
 	    }
@@ -133,13 +133,13 @@ namespace DataAccess
 	    public SqliteParameter SizeParameter { get { return _size; } set { _size = value; } }
 	    public SqliteParameter CountParameter { get { return _count; } set { _count = value; } }
 	    public SqliteParameter KeyParameter { get { return _key; } set { _key = value; } }
-	    public SqliteConnection Connection { get { return _dbCo; } set { _dbCo = value; } }
+	    public SqliteConnection Connection { get { return Db; } set { Db = value; } }
 
 	    protected override string CommandText { get { throw new Exception(StringTable.LookupText606()); } }
 
-	    protected override string TableName { get { return StringTable.LookupText607(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText607(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        KeyParameter = AddParameter(StringTable.LookupText421(), DbType.Int64);
 	        NameParameter = AddParameter(StringTable.LookupText608(), DbType.Int64);
@@ -170,13 +170,13 @@ namespace DataAccess
 	    public SqliteParameter TypeParameter { get { return _type; } set { _type = value; } }
 	    public SqliteParameter SizeParameter { get { return _size; } set { _size = value; } }
 	    public SqliteParameter CountParameter { get { return _count; } set { _count = value; } }
-	    public SqliteConnection Connection { get { return _dbCo; } set { _dbCo = value; } }
+	    public SqliteConnection Connection { get { return Db; } set { Db = value; } }
 
 	    protected override string CommandText { get { return StringTable.LookupText613(); } }
 
-	    protected override string TableName { get { return StringTable.LookupText614(); } }
+	    protected override string GetCommandText() { return StringTable.LookupText614(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        KeyParameter = AddParameter(StringTable.LookupText594(), DbType.Int64);
 	        NameParameter = AddParameter(StringTable.LookupText608(), DbType.Int64);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using B;
-using C;
-using E;
+using Caching;
 using c;
 using System.Linq;
 
@@ -27,49 +25,49 @@ namespace DataAccess
 		{
 			this.deviceId = sourceId;
 			this.cache = new TimedCache<long, ReadingCache.CachedRange>(TimeSpan.FromMinutes((double)6));
-			CacheRegistry.A().A((ICacheItem)this.cache);
+			CacheRegistry.Instance.Register((ICacheItem)this.cache);
 			this.loader = loader;
 		}
 
 		public void Invalidate()
 		{
-			this.cache.a();
+			this.cache.Clear();
 		}
 
-		public List<Reading> GetReadings(long key, DateTime from, DateTime to)
+		public List<TimedEntry> GetReadings(long key, DateTime from, DateTime to)
 		{
-			var cached = this.cache.A(key, (long id) => new ReadingCache.CachedRange
+			var cached = this.cache.AddOrUpdate(key, (long id) => new ReadingCache.CachedRange
 			{
-				Readings = this.loader.A(this.deviceId, key, from, to),
+				Readings = this.loader(this.deviceId, key, from, to),
 				Start = from,
 				End = to
 			}, (long id, ReadingCache.CachedRange range) => (!(range.Start > from) && !(range.End < to)) ? range : new ReadingCache.CachedRange
 			{
-				Readings = this.loader.A(this.deviceId, key, from, to),
+				Readings = this.loader(this.deviceId, key, from, to),
 				Start = from,
 				End = to
 			});
 
-			List<Reading> list = new List<Reading>(cached.Readings.Count);
-			foreach (Reading current in cached.Readings)
+			List<TimedEntry> list = new List<TimedEntry>(cached.Readings.Count);
+			foreach (TimedEntry current in cached.Readings)
 			{
-				if (current.f() >= from && current.f() <= to)
+				if (current.Timestamp >= from && current.Timestamp <= to)
 				{
 					list.Add(current);
 				}
 			}
 
-			List<Reading> result = (from reading in list
-							   group reading by reading.f() into readingGroup
-							   select readingGroup.First<Reading>() into reading
-							   orderby reading.f()
-							   select reading).ToList<Reading>();
+			List<TimedEntry> result = (from reading in list
+							   group reading by reading.Timestamp into readingGroup
+							   select readingGroup.First<TimedEntry>() into reading
+							   orderby reading.Timestamp
+							   select reading).ToList<TimedEntry>();
 			return result;
 		}
 
 		private class CachedRange
 		{
-			public List<Reading> Readings { get; set; }
+			public List<TimedEntry> Readings { get; set; }
 
 			public DateTime Start { get; set; }
 

@@ -12,7 +12,7 @@ namespace DataAccess
 	        if (r < 1)
 	            throw new System.Exception(string.Format(StringTable.LookupText591(), GetType().Name, r));
 
-	        return SqliteConnectionExtensions.GetLastInsertId(_dbCo);
+	        return SqliteConnectionExtensions.GetLastInsertId(Db);
 	    }
 
 	    public long ScalarLong()
@@ -22,7 +22,7 @@ namespace DataAccess
 	        if (r < 1)
 	            throw new System.Exception(string.Format(StringTable.LookupText591(), GetType().Name, r));
 
-	        return SqliteConnectionExtensions.GetLastInsertIdLong(_dbCo);
+	        return SqliteConnectionExtensions.GetLastInsertIdLong(Db);
 	    }
 	}
 }

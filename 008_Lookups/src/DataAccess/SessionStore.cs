@@ -7,11 +7,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Strings;
-using B;
-using C;
+using AlertClient;
+using App.Metrics;
+using Caching;
 using c;
-using e;
-using E;
+using ErrorReporting;
+using IcmpSockets;
 using Lookups;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
@@ -59,11 +60,11 @@ namespace DataAccess
         private string sessionGuid;
         private bool isInitialized;
         private bool hasChanges;
-        private Sample lastSample;
+        private TimedEntry lastSample;
 
-        public event CompletionCallback Completed;
+        public event CompletionHandler Completed;
 
-        public event Action<Sample> SampleSaved;
+        public event Action<TimedEntry> SampleSaved;
 
         public event Action ProgressChanged;
 
@@ -255,7 +256,7 @@ namespace DataAccess
                 exception.Data.Add(StringTable.DecodedString274(), this.GetDisplayName());
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    exception.Data.Add(StringTable.DecodedString275(), lease.Oldest()?.GetFilePath());
+                    exception.Data.Add(StringTable.DecodedString275(), lease.Oldest?.GetFilePath());
                 }
 
                 exception.Data.Add(StringTable.DecodedString144(), this.GetCollectorMode());
@@ -301,24 +302,24 @@ namespace DataAccess
             this.OnDisposing(true);
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                if (lease.Oldest() != null)
-                    using (CachedDatabase.StoreSession session = lease.Oldest().OpenSession())
+                if (lease.Oldest != null)
+                    using (CachedDatabase.StoreSession session = lease.Oldest.OpenSession())
                     {
                         session.CloseSession(false);
                     }
             }
         }
 
-        private void UpdateSessionRow(CachedDatabase database)
+        internal void UpdateSessionRow(CachedDatabase database)
         {
-            database.RemoveError(this.WriteSessionRow);
+            database.ExecuteWrite(this.WriteSessionRow);
         }
 
         public void Refresh()
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                CachedDatabase database = lease.Oldest();
+                CachedDatabase database = lease.Oldest;
                 this.UpdateSessionRow(database);
 
                 if (!string.IsNullOrEmpty(this.GetRemoteKey()))
@@ -332,7 +333,7 @@ namespace DataAccess
             }
         }
 
-        public bool EnsureInitialized(Collector collector, Hosts hosts, bool check = true)
+        public bool EnsureInitialized(MonitoredSampleSet collector, Hosts hosts, bool check = true)
         {
             if (check && !this.EnsureOpen())
                 return false;
@@ -351,7 +352,7 @@ namespace DataAccess
             if (acquireLock)
             {
                 Interlocked.Exchange(ref this.activeLock, null)?.Release();
-                if (!SessionLock.TryOpenExisting(StringTable.DecodedString276() + lockName, ref this.activeLock))
+                if (!SessionLock.TryOpenExisting(StringTable.DecodedString276() + lockName, out this.activeLock))
                     this.activeLock = new SessionLock(1, 1, StringTable.DecodedString276() + lockName);
                 if (!this.activeLock.Wait(50))
                 {
@@ -363,7 +364,7 @@ namespace DataAccess
             string primaryQuery = string.Format(StringTable.DecodedString278(), this.GetSessionId());
             string fallbackQuery = StringTable.DecodedString279();
             bool found = false;
-            this.hostStore.GetMaster().AddError(connection =>
+            this.hostStore.GetMaster().ExecuteRead(connection =>
             {
                 using (SqliteCommand command = connection.CreateCommand())
                 {
@@ -383,8 +384,8 @@ namespace DataAccess
 
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                CachedDatabase database = lease.Oldest();
-                database?.AddError(connection =>
+                CachedDatabase database = lease.Oldest;
+                database?.ExecuteRead(connection =>
                 {
                     using (SqliteCommand command = connection.CreateCommand())
                     {
@@ -412,7 +413,7 @@ namespace DataAccess
         public static void DeleteSession(CachedDatabase database)
         {
             int version = -1;
-            database.AddError(connection =>
+            database.ExecuteRead(connection =>
             {
                 using (SqliteCommand command = connection.CreateCommand())
                 {
@@ -426,7 +427,7 @@ namespace DataAccess
             {
                 try
                 {
-                    database.RemoveError(connection =>
+                    database.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         using (SqliteCommand command = connection.CreateCommand())
@@ -451,9 +452,9 @@ namespace DataAccess
 
             if (version < SchemaLevelMigrated)
             {
-                database.RemoveError(connection =>
+                database.ExecuteWrite(connection =>
                 {
-                    SqliteExtensions.PurgeRows(connection, (CompletionCallback)null);
+                    SqliteExtensions.PurgeRows(connection, (CompletionHandler)null);
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
                         SqliteExtensions.SetSchemaVersion(connection, SchemaLevelMigrated);
@@ -465,7 +466,7 @@ namespace DataAccess
 
             if (version < SchemaLevelIndexed)
             {
-                database.RemoveError(connection =>
+                database.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     using (SqliteCommand command = connection.CreateCommand())
@@ -473,7 +474,7 @@ namespace DataAccess
                         command.CommandText = StringTable.LookupText674();
                         command.ExecuteNonQuery();
                         command.CommandText = StringTable.LookupText675();
-                        long highest = DbValueConverter.ToValue<long>(command.ExecuteScalar(), 0L);
+                        long highest = ScalarConverter.ToValue<long>(command.ExecuteScalar(), 0L);
                         command.CommandText = StringTable.LookupText676() + highest.ToString();
                         command.ExecuteNonQuery();
                         SqliteExtensions.SetSchemaVersion(connection, SchemaLevelInitial);
@@ -487,7 +488,7 @@ namespace DataAccess
 
             if (version < SchemaLevelFinal)
             {
-                database.RemoveError(connection =>
+                database.ExecuteWrite(connection =>
                 {
                     if (originalVersion >= SchemaLevelIndexed)
                     {
@@ -539,9 +540,9 @@ namespace DataAccess
             this.isDisposed = true;
         }
 
-        private bool HasData(Collector collector)
+        private bool HasData(MonitoredSampleSet collector)
         {
-            return collector.GetStart() != DateTime.MaxValue || collector.GetEnd() != DateTime.MinValue;
+            return collector.FirstSampleTime != DateTime.MaxValue || collector.LastSampleTime != DateTime.MinValue;
         }
 
         private void ReadSessionRow(SqliteDataReader reader)
@@ -559,18 +560,18 @@ namespace DataAccess
         }
 
         [Obsolete("Can take a while to complete, use LoadPartial instead")]
-        public void LoadAll(Collector collector, Hosts hosts, out DateTime start, out DateTime end)
+        public void LoadAll(MonitoredSampleSet collector, Hosts hosts, out DateTime start, out DateTime end)
         {
             DateTime first = DateTime.MinValue;
             DateTime last = DateTime.MaxValue;
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(connection =>
+                lease.Oldest.ExecuteRead(connection =>
                 {
                     this.GetTimeRange(out first, out last);
                     this.ReadHosts(collector, hosts, connection);
                     this.ReadAllRoutes(collector, hosts, connection);
-                    List<Sample> samples = this.QuerySamples(collector, hosts, first, last, 0, 0, -1, false);
+                    List<TimedEntry> samples = this.QuerySamples(collector, hosts, first, last, 0, 0, -1, false);
                     this.MergeSamples(collector, samples);
                     this.EnsureTargetHost(hosts);
                 });
@@ -580,13 +581,13 @@ namespace DataAccess
             end = last;
         }
 
-        public void Load(Collector collector, Hosts hosts, out DateTime start, out DateTime end)
+        public void Load(MonitoredSampleSet collector, Hosts hosts, out DateTime start, out DateTime end)
         {
             this.GetTimeRange(out start, out end);
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
-            using (collector.Measure(StringTable.DecodedString280()))
+            using (collector.BeginOperation(StringTable.DecodedString280()))
             {
-                lease.Oldest().AddError(connection =>
+                lease.Oldest.ExecuteRead(connection =>
                 {
                     this.ReadHosts(collector, hosts, connection);
                     if (this.GetCollectorMode() == CollectorMode.Local)
@@ -619,14 +620,14 @@ namespace DataAccess
             CachedDatabase source;
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                source = lease.Oldest();
+                source = lease.Oldest;
                 if (source == null || ReferenceEquals(source, target))
                     return;
             }
 
-            source.AddError(sourceConnection =>
+            source.ExecuteRead(sourceConnection =>
             {
-                target.RemoveError(connection =>
+                target.ExecuteWrite(connection =>
                 {
                     if (!target.IsBehind(source) && !force)
                         return;
@@ -660,15 +661,15 @@ namespace DataAccess
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(sourceConnection =>
+                lease.Oldest.ExecuteRead(sourceConnection =>
                 {
-                    target.RemoveError(connection =>
+                    target.ExecuteWrite(connection =>
                     {
                         if (sourceConnection.DataSource == connection.DataSource)
                             throw new Exception(StringTable.LookupText683());
                         using (SqliteCommand command = connection.CreateCommand())
                         {
-                            command.CommandText = StringTable.DecodedString134() + lease.Oldest().GetFilePath().Replace(StringTable.DecodedString78(), StringTable.DecodedString135()) + StringTable.DecodedString136();
+                            command.CommandText = StringTable.DecodedString134() + lease.Oldest.GetFilePath().Replace(StringTable.DecodedString78(), StringTable.DecodedString135()) + StringTable.DecodedString136();
                             command.ExecuteNonQuery();
                         }
 
@@ -676,7 +677,7 @@ namespace DataAccess
                         {
                             using (SqliteCommand command = connection.CreateCommand())
                             {
-                                command.CommandText = StringTable.LookupText684() + lease.Oldest().GetVersion().ToString();
+                                command.CommandText = StringTable.LookupText684() + lease.Oldest.GetVersion().ToString();
                                 command.ExecuteNonQuery();
                             }
 
@@ -717,7 +718,7 @@ namespace DataAccess
 
         public long NextSequence(CachedDatabase database, string name)
         {
-            return database.QueryGuarded(connection =>
+            return database.QueryRead(connection =>
             {
                 using (SqliteCommand command = connection.CreateCommand())
                 {
@@ -736,7 +737,7 @@ namespace DataAccess
             long exceptionSequence = -1L;
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(connection =>
+                lease.Oldest.ExecuteRead(connection =>
                 {
                     using (SqliteCommand command = connection.CreateCommand())
                     {
@@ -750,7 +751,7 @@ namespace DataAccess
                         exceptionSequence = Math.Max(ScalarConverter.ToValue<long>(command.ExecuteScalar(), 0L), this.ReadSequence(command, StringTable.DecodedString311()));
                     }
                 });
-                target.RemoveError(connection =>
+                target.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
@@ -791,14 +792,14 @@ namespace DataAccess
             }
         }
 
-        public void LoadHosts(Collector collector, Hosts hosts)
+        public void LoadHosts(MonitoredSampleSet collector, Hosts hosts)
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
-            using (collector.Measure(StringTable.DecodedString286()))
+            using (collector.BeginOperation(StringTable.DecodedString286()))
             {
-                using (CachedDatabase.StoreSession session = lease.Oldest().BeginSession())
+                using (CachedDatabase.StoreSession session = lease.Oldest.OpenSession())
                 {
-                    session.Run(connection =>
+                    lease.Oldest.ExecuteRead(connection =>
                     {
                         this.ReadHosts(collector, hosts, connection);
                         if (this.GetCollectorMode() == CollectorMode.Local)
@@ -810,13 +811,13 @@ namespace DataAccess
             }
         }
 
-        public void MergeSamples(Collector collector, List<Sample> samples)
+        public void MergeSamples(MonitoredSampleSet collector, List<TimedEntry> samples)
         {
-            using (collector.Measure(StringTable.DecodedString287()))
+            using (collector.BeginOperation(StringTable.DecodedString287()))
             {
                 if (samples.Count > 0)
                 {
-                    while (collector.GetSamples().Count > 0 && samples[samples.Count - 1].GetTime() >= collector.GetSamples().GetKeys()[0])
+                    while (collector.Timeline.Count > 0 && samples[samples.Count - 1].Timestamp >= collector.Timeline.Keys[0])
                     {
                         samples.RemoveAt(samples.Count - 1);
                         if (samples.Count == 0)
@@ -825,13 +826,13 @@ namespace DataAccess
 
                     for (int index = samples.Count - 1; index >= 1; --index)
                     {
-                        if (samples[index].GetTime() == samples[index - 1].GetTime())
+                        if (samples[index].Timestamp == samples[index - 1].Timestamp)
                             samples.RemoveAt(index);
                     }
 
                     try
                     {
-                        collector.GetSamples().AddRange(samples);
+                        collector.Timeline.AddRange(samples);
                     }
                     catch (ArgumentException ex) when (this.errorHandler != null)
                     {
@@ -854,20 +855,20 @@ namespace DataAccess
             }
         }
 
-        public Sample[] LoadSampleRange(Collector collector, Hosts hosts, long firstId, long lastId, int depth)
+        public TimedEntry[] LoadSampleRange(MonitoredSampleSet collector, Hosts hosts, long firstId, long lastId, int depth)
         {
-            List<Sample> loaded = new List<Sample>();
+            List<TimedEntry> loaded = new List<TimedEntry>();
             List<(long, long)> missing = new List<(long, long)>();
-            if (!collector.GetSamples().Any())
+            if (!collector.Timeline.Any())
             {
                 missing.Add((firstId, lastId));
             }
             else
             {
-                long lowest = collector.GetSamples().GetValues().Where(sample => sample.GetId() > 0L).Max(sample => sample.GetId());
+                long lowest = collector.Timeline.Values.Where(sample => sample.Version > 0L).Max(sample => sample.Version);
                 if (lowest > firstId)
                     missing.Add((firstId, lowest - 1L));
-                long highest = collector.GetSamples().GetValues().Max(sample => sample.GetId());
+                long highest = collector.Timeline.Values.Max(sample => sample.Version);
                 if (lastId > highest)
                     missing.Add((highest + 1L, lastId));
             }
@@ -877,15 +878,15 @@ namespace DataAccess
                 List<CachedDatabase> databases = this.hostStore.GetDatabases(this.GetSessionGuid(), DateTime.MinValue, DateTime.MaxValue);
                 foreach (CachedDatabase database in databases)
                 {
-                    database.AddError(connection =>
+                    database.ExecuteRead(connection =>
                     {
                         foreach ((long, long) range in missing)
                         {
                             InsertCommand command = database.GetOrCreateHelper<InsertCommand>(true);
-                            command.IdParameter().Value = this.GetSessionId();
-                            command.NameParameter().Value = range.Item1;
-                            command.DescriptionParameter().Value = range.Item2;
-                            command.SortOrderParameter().Value = depth;
+                            command.IdParameter.Value = this.GetSessionId();
+                            command.NameParameter.Value = range.Item1;
+                            command.DescriptionParameter.Value = range.Item2;
+                            command.SortOrderParameter.Value = depth;
                             using (IRecordReader reader = command.Execute())
                             {
                                 loaded.AddRange(this.ReadRouteSamples(connection, (IDataReader)reader, collector, hosts, -1).ToArray());
@@ -895,15 +896,15 @@ namespace DataAccess
                 }
             }
             else
-                loaded.AddRange(collector.GetSamples().GetValues()
-                                         .Where(sample => sample.IsStored() && sample.GetId() > 0L && sample.GetId() >= firstId && !(sample.GetId() > lastId))
+                loaded.AddRange(collector.Timeline.Values
+                                         .Where(sample => sample.IsPinned && sample.Version > 0L && sample.Version >= firstId && !(sample.Version > lastId))
                                          .ToArray());
 
-            List<Sample> ordered = loaded.OrderBy(sample => sample.GetId()).ToList();
+            List<TimedEntry> ordered = loaded.OrderBy(sample => sample.Version).ToList();
             int duplicates = 0;
             for (int index = ordered.Count - 1; index > 0; --index)
             {
-                if (ordered[index].GetId() == ordered[index - 1].GetId())
+                if (ordered[index].Version == ordered[index - 1].Version)
                 {
                     ordered[index] = null;
                     ++duplicates;
@@ -915,13 +916,13 @@ namespace DataAccess
             return ordered.ToArray();
         }
 
-        public List<Sample> LoadSamples(Collector collector, Hosts hosts, DateTime start, DateTime end)
+        public List<TimedEntry> LoadSamples(MonitoredSampleSet collector, Hosts hosts, DateTime start, DateTime end)
         {
-            List<Sample> samples = this.QuerySamples(collector, hosts, start, end, 2, 0, -1, false);
+            List<TimedEntry> samples = this.QuerySamples(collector, hosts, start, end, 2, 0, -1, false);
             int firstIndex = -1;
             for (int index = 0; index < samples.Count; ++index)
             {
-                if (samples[index].GetTime() >= start)
+                if (samples[index].Timestamp >= start)
                 {
                     firstIndex = index;
                     break;
@@ -931,14 +932,14 @@ namespace DataAccess
             int lastIndex = -1;
             for (int index = samples.Count - 1; index >= 0; --index)
             {
-                if (samples[index].GetTime() < end)
+                if (samples[index].Timestamp < end)
                 {
                     lastIndex = index;
                     break;
                 }
             }
 
-            return firstIndex == -1 || lastIndex == -1 ? new List<Sample>() : samples;
+            return firstIndex == -1 || lastIndex == -1 ? new List<TimedEntry>() : samples;
         }
 
         public void GetTimeRange(out DateTime start, out DateTime end)
@@ -951,7 +952,7 @@ namespace DataAccess
             string query = database.IsTemporaryMode()
                 ? string.Format(StringTable.DecodedString289(), (long)interval.TotalMilliseconds)
                 : string.Format(StringTable.DecodedString290(), (long)interval.TotalMilliseconds);
-            return database.QueryGuarded(connection =>
+            return database.QueryRead(connection =>
             {
                 List<DateTime> timestamps = new List<DateTime>();
                 using (SqliteCommand command = connection.CreateCommand())
@@ -972,16 +973,16 @@ namespace DataAccess
             });
         }
 
-        public List<Route> LoadRoutes(Collector collector, Hosts hosts, int limit)
+        public List<CachedEntry> LoadRoutes(MonitoredSampleSet collector, Hosts hosts, int limit)
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                return lease.Oldest().QueryGuarded(connection =>
+                return lease.Oldest.QueryRead(connection =>
                 {
-                    List<Route> routes = new List<Route>();
+                    List<CachedEntry> routes = new List<CachedEntry>();
                     using (SqliteCommand command = connection.CreateCommand())
                     {
-                        if (lease.Oldest().IsTemporaryMode())
+                        if (lease.Oldest.IsTemporaryMode())
                             command.CommandText = string.Format(StringTable.LookupText692(), this.GetSessionId(), limit);
                         else
                             command.CommandText = string.Format(StringTable.LookupText693(), limit);
@@ -990,22 +991,22 @@ namespace DataAccess
                             while (reader.Read())
                             {
                                 long routeId = reader.GetInt64(0);
-                                Route route = collector.GetRoutes().Find(routeId);
+                                CachedEntry route = collector.SampleStore.FindById(routeId);
                                 if (route == null)
                                 {
                                     int hash = reader.GetInt32(1);
-                                    route = new Route();
-                                    route.SetHopsLoaded(false);
-                                    route.SetId(routeId);
-                                    route.SetHash(hash);
+                                    route = new CachedEntry();
+                                    route.IsStable = false;
+                                    route.Id = routeId;
+                                    route.Hash = hash;
                                     if (!reader.IsDBNull(2))
                                     {
-                                        route.SetFirstSeen(reader.GetInt64(2));
-                                        collector.GetRoutes().Add(route);
+                                        route.FirstSeen = reader.GetInt64(2);
+                                        collector.SampleStore.TryAdd(route);
                                     }
                                     else
                                     {
-                                        collector.GetRoutes().AddPending(route);
+                                        collector.SampleStore.TryAdd(route);
                                         this.WriteRouteFirstSeen(connection, route);
                                     }
                                 }
@@ -1014,16 +1015,16 @@ namespace DataAccess
                             }
                         }
 
-                        foreach (Route route in routes)
+                        foreach (CachedEntry route in routes)
                         {
-                            command.CommandText = string.Format(StringTable.DecodedString301(), route.GetId());
+                            command.CommandText = string.Format(StringTable.DecodedString301(), route.Id);
                             using (SqliteDataReader reader = command.ExecuteReader())
                             {
                                 while (reader.Read())
                                     this.ReadRouteHop(reader, hosts, route);
                             }
 
-                            route.SetHopsLoaded(true);
+                            route.IsStable = true;
                         }
                     }
 
@@ -1032,48 +1033,48 @@ namespace DataAccess
             }
         }
 
-        public Route LoadRoute(Collector collector, Hosts hosts, long routeId)
+        public CachedEntry LoadRoute(MonitoredSampleSet collector, Hosts hosts, long routeId)
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                return lease.Oldest().QueryGuarded(connection =>
+                return lease.Oldest.QueryRead(connection =>
                 {
                     using (SqliteCommand command = connection.CreateCommand())
                     {
-                        Route route = new Route();
-                        route.SetFirstSeen(routeId);
+                        CachedEntry route = new CachedEntry();
+                        route.FirstSeen = routeId;
                         command.CommandText = string.Format(StringTable.LookupText694(), routeId);
                         using (SqliteDataReader reader = command.ExecuteReader())
                         {
                             if (!reader.Read())
                                 return null;
-                            route.SetHash(reader.GetInt32(0));
-                            route.SetId(reader.GetInt64(1));
+                            route.Hash = reader.GetInt32(0);
+                            route.Id = reader.GetInt64(1);
                         }
 
-                        command.CommandText = string.Format(StringTable.DecodedString301(), route.GetId());
+                        command.CommandText = string.Format(StringTable.DecodedString301(), route.Id);
                         using (SqliteDataReader reader = command.ExecuteReader())
                         {
                             while (reader.Read())
                                 this.ReadRouteHop(reader, hosts, route);
                         }
 
-                        route.SetHopsLoaded(true);
-                        collector.GetRoutes().Add(route);
+                        route.IsStable = true;
+                        collector.SampleStore.TryAdd(route);
                         return route;
                     }
                 });
             }
         }
 
-        public List<Sample> ReadTargetSamples(SqliteConnection connection, IDataReader reader, Collector collector, Hosts hosts, int capacity = -1)
+        public List<TimedEntry> ReadTargetSamples(SqliteConnection connection, IDataReader reader, MonitoredSampleSet collector, Hosts hosts, int capacity = -1)
         {
-            List<Sample> samples = new List<Sample>(capacity > -1 ? capacity : 0);
+            List<TimedEntry> samples = new List<TimedEntry>(capacity > -1 ? capacity : 0);
             int valueSize = 4;
             bool afterGap = false;
-            Route route = new Route();
-            route.SetHopsLoaded(true);
-            route.GetHops()[(ushort)1] = hosts.TargetHost;
+            CachedEntry route = new CachedEntry();
+            route.IsStable = true;
+            route.Hops[(ushort)1] = hosts.TargetHost;
             DateTime previous = DateTime.MinValue;
 
             while (reader.Read())
@@ -1083,20 +1084,20 @@ namespace DataAccess
                 long id = reader.GetInt64(0);
                 DateTime time = DateTimeExtensions.FromUnixTime(reader.GetInt64(1));
                 byte[] buffer = (byte[])reader.GetValue(2);
-                byte hopCount = ReaderValues.Get<byte>(reader, 3, (byte)0);
-                Sample sample = new Sample(route);
-                sample.SetTime(time);
-                sample.SetId(id);
-                sample.SetAfterGap(afterGap);
-                sample.SetInterval(time - previous);
-                sample.SetStored(true);
+                byte hopCount = ScalarConverter.ToValue<byte>(reader.GetValue(3), (byte)0);
+                TimedEntry sample = new TimedEntry(route);
+                sample.Timestamp = time;
+                sample.Version = id;
+                sample.IsDirty = afterGap;
+                sample.Duration = time - previous;
+                sample.IsPinned = true;
                 bool isFirst = previous == DateTime.MinValue;
                 previous = time;
                 float first = BitConverter.ToSingle(buffer, 0);
                 float last = hopCount < 1 || hopCount * valueSize - 1 > buffer.Length
-                    ? SampleValues.Missing
+                    ? FloatComparer.Missing
                     : BitConverter.ToSingle(buffer, (hopCount - 1) * valueSize);
-                if (first == SampleValues.Gap)
+                if (first == FloatComparer.Gap)
                 {
                     afterGap = true;
                 }
@@ -1109,7 +1110,7 @@ namespace DataAccess
                     afterGap = false;
                     try
                     {
-                        sample.GetValues()[(ushort)1] = last;
+                        sample.Hosts[(ushort)1] = last;
                         samples.Add(sample);
                     }
                     catch (ArgumentException)
@@ -1121,9 +1122,9 @@ namespace DataAccess
             return samples;
         }
 
-        public List<Sample> ReadRouteSamples(SqliteConnection connection, IDataReader reader, Collector collector, Hosts hosts, int capacity = -1)
+        public List<TimedEntry> ReadRouteSamples(SqliteConnection connection, IDataReader reader, MonitoredSampleSet collector, Hosts hosts, int capacity = -1)
         {
-            List<Sample> samples = new List<Sample>(capacity > -1 ? capacity : 0);
+            List<TimedEntry> samples = new List<TimedEntry>(capacity > -1 ? capacity : 0);
             HashSet<long> brokenRoutes = new HashSet<long>();
             bool afterGap = false;
             DateTime previous = DateTime.MinValue;
@@ -1133,10 +1134,10 @@ namespace DataAccess
                     return samples;
                 long id = reader.GetInt64(0);
                 int routeId = reader.GetInt32(1);
-                Route route;
-                using (collector.Measure(StringTable.DecodedString291()))
+                CachedEntry route;
+                using (collector.BeginOperation(StringTable.DecodedString291()))
                 {
-                    route = collector.GetRoutes().Find((long)routeId);
+                    route = collector.SampleStore.FindById((long)routeId);
                     if (route == null)
                     {
                         route = this.ReadRoute(collector, hosts, (long)routeId, connection);
@@ -1146,20 +1147,20 @@ namespace DataAccess
                 }
 
                 DateTime time = DateTimeExtensions.FromUnixTime(reader.GetInt64(2));
-                Sample sample = new Sample(route);
-                sample.SetTime(time);
-                sample.SetId(id);
-                sample.SetAfterGap(afterGap);
-                sample.SetInterval(time - previous);
-                sample.SetStored(true);
+                TimedEntry sample = new TimedEntry(route);
+                sample.Timestamp = time;
+                sample.Version = id;
+                sample.IsDirty = afterGap;
+                sample.Duration = time - previous;
+                sample.IsPinned = true;
                 bool isFirst = previous == DateTime.MinValue;
                 previous = time;
-                float[] values = new float[(int)route.GetHops().LastHopNumber];
+                float[] values = new float[(int)route.Hops.LastHopNumber];
                 byte[] buffer = (byte[])reader.GetValue(3);
-                if (route.GetHops().LastHopNumber != buffer.Length / 4)
+                if (route.Hops.LastHopNumber != buffer.Length / 4)
                     brokenRoutes.Add((long)routeId);
                 Buffer.BlockCopy(buffer, 0, values, 0, buffer.Length);
-                if (values.FirstOrDefault() == SampleValues.Gap)
+                if (values.FirstOrDefault() == FloatComparer.Gap)
                     afterGap = true;
                 else if (isFirst)
                 {
@@ -1172,10 +1173,10 @@ namespace DataAccess
                     {
                         samples.Add(sample);
                         int index = 0;
-                        sample.GetValues().Capacity = (int)sample.GetRoute().GetHops().LastHopNumber;
-                        foreach (KeyValuePair<ushort, Host> hop in sample.GetRoute().GetHops())
+                        sample.Hosts.Capacity = (int)sample.Entry.Hops.LastHopNumber;
+                        foreach (KeyValuePair<ushort, NetworkHost> hop in sample.Entry.Hops)
                         {
-                            sample.GetValues()[hop.Key] = values[index];
+                            sample.Hosts[hop.Key] = values[index];
                             ++index;
                         }
                     }
@@ -1190,9 +1191,9 @@ namespace DataAccess
             return samples;
         }
 
-        internal List<Sample> QuerySamples(Collector collector, Hosts hosts, DateTime start, DateTime end, int limit, int direction, int filter, bool retry = false)
+        internal List<TimedEntry> QuerySamples(MonitoredSampleSet collector, Hosts hosts, DateTime start, DateTime end, int limit, int direction, int filter, bool retry = false)
         {
-            List<Sample> result = new List<Sample>();
+            List<TimedEntry> result = new List<TimedEntry>();
             List<CachedDatabase> databases = this.hostStore.GetDatabases(this.GetSessionGuid(), start, end);
             if (databases == null)
                 return result;
@@ -1201,7 +1202,7 @@ namespace DataAccess
             {
                 if (this.isCancelled)
                     break;
-                using (CachedDatabase.StoreSession session = database.BeginSession())
+                using (CachedDatabase.StoreSession session = database.OpenSession())
                 {
                     int databaseLimit = ReferenceEquals(database, databases.Last()) ? limit : 0;
                     bool startsBefore = start < session.GetCreatedAt();
@@ -1209,7 +1210,7 @@ namespace DataAccess
                     try
                     {
                         if (startsBefore & endsAfter && !database.IsTemporaryMode())
-                            session.Run(connection =>
+                            database.ExecuteRead(connection =>
                             {
                                 using (connection.BeginTransaction())
                                 {
@@ -1222,58 +1223,58 @@ namespace DataAccess
 
                                     if (hosts.IsTemporaryForShortDataLoad)
                                     {
-                                        DeleteCommand query = session.GetHelper<DeleteCommand>(!retry);
-                                        query.IdParameter().Value = hosts.TargetHost.GetDbId();
+                                        DeleteCommand query = database.GetOrCreateHelper<DeleteCommand>(!retry);
+                                        query.IdParameter.Value = hosts.TargetHost.GetDbId();
                                         using (IRecordReader reader = query.Execute())
                                         {
-                                            List<Sample> loaded = this.ReadTargetSamples(connection, (IDataReader)reader, collector, hosts, count);
-                                            if (loaded.Any(sample => range.Contains(sample.GetTime())))
+                                            List<TimedEntry> loaded = this.ReadTargetSamples(connection, (IDataReader)reader, collector, hosts, count);
+                                            if (loaded.Any(sample => range.Contains(sample.Timestamp)))
                                                 result.AddRange(loaded);
                                             return;
                                         }
                                     }
 
-                                    ClearCommand all = session.GetHelper<ClearCommand>(!retry);
+                                    ClearCommand all = database.GetOrCreateHelper<ClearCommand>(!retry);
                                     using (IRecordReader reader = all.Execute())
                                     {
-                                        List<Sample> loaded = this.ReadRouteSamples(connection, (IDataReader)reader, collector, hosts, count);
-                                        if (loaded.Any(sample => range.Contains(sample.GetTime())))
+                                        List<TimedEntry> loaded = this.ReadRouteSamples(connection, (IDataReader)reader, collector, hosts, count);
+                                        if (loaded.Any(sample => range.Contains(sample.Timestamp)))
                                             result.AddRange(loaded);
                                     }
                                 }
                             });
                         else
-                            database.AddError(connection =>
+                            database.ExecuteRead(connection =>
                             {
                                 if (hosts.IsTemporaryForShortDataLoad)
                                 {
-                                    UpdateCommand query = session.GetHelper<UpdateCommand>(!retry);
-                                    query.NameParameter().Value = DateTimeExtensions.ToUnixTime(start);
-                                    query.DescriptionParameter().Value = DateTimeExtensions.ToUnixTime(end);
-                                    query.TypeParameter().Value = databaseLimit;
-                                    query.SizeParameter().Value = direction;
-                                    query.CountParameter().Value = filter;
-                                    query.KeyParameter().Value = hosts.TargetHost.GetDbId();
+                                    UpdateCommand query = database.GetOrCreateHelper<UpdateCommand>(!retry);
+                                    query.NameParameter.Value = DateTimeExtensions.ToUnixTime(start);
+                                    query.DescriptionParameter.Value = DateTimeExtensions.ToUnixTime(end);
+                                    query.TypeParameter.Value = databaseLimit;
+                                    query.SizeParameter.Value = direction;
+                                    query.CountParameter.Value = filter;
+                                    query.KeyParameter.Value = hosts.TargetHost.GetDbId();
                                     using (IRecordReader reader = query.Execute())
                                     {
-                                        List<Sample> loaded = this.ReadTargetSamples(connection, (IDataReader)reader, collector, hosts, -1);
-                                        if (loaded.Any(sample => range.Contains(sample.GetTime())))
+                                        List<TimedEntry> loaded = this.ReadTargetSamples(connection, (IDataReader)reader, collector, hosts, -1);
+                                        if (loaded.Any(sample => range.Contains(sample.Timestamp)))
                                             result.AddRange(loaded);
                                     }
                                 }
                                 else
                                 {
-                                    ReplaceCommand query = session.GetHelper<ReplaceCommand>(!retry);
-                                    query.KeyParameter().Value = this.GetSessionId();
-                                    query.NameParameter().Value = DateTimeExtensions.ToUnixTime(start);
-                                    query.DescriptionParameter().Value = DateTimeExtensions.ToUnixTime(end);
-                                    query.TypeParameter().Value = databaseLimit;
-                                    query.SizeParameter().Value = direction;
-                                    query.CountParameter().Value = filter;
+                                    ReplaceCommand query = database.GetOrCreateHelper<ReplaceCommand>(!retry);
+                                    query.KeyParameter.Value = this.GetSessionId();
+                                    query.NameParameter.Value = DateTimeExtensions.ToUnixTime(start);
+                                    query.DescriptionParameter.Value = DateTimeExtensions.ToUnixTime(end);
+                                    query.TypeParameter.Value = databaseLimit;
+                                    query.SizeParameter.Value = direction;
+                                    query.CountParameter.Value = filter;
                                     using (IRecordReader reader = query.Execute())
                                     {
-                                        List<Sample> loaded = this.ReadRouteSamples(connection, (IDataReader)reader, collector, hosts, -1);
-                                        if (loaded.Any(sample => range.Contains(sample.GetTime())))
+                                        List<TimedEntry> loaded = this.ReadRouteSamples(connection, (IDataReader)reader, collector, hosts, -1);
+                                        if (loaded.Any(sample => range.Contains(sample.Timestamp)))
                                             result.AddRange(loaded);
                                     }
                                 }
@@ -1286,32 +1287,32 @@ namespace DataAccess
                 }
             }
 
-            result.Sort((left, right) => left.GetTime().CompareTo(right.GetTime()));
+            result.Sort((left, right) => left.Timestamp.CompareTo(right.Timestamp));
             HashSet<long> duplicates = null;
             for (int index = result.Count - 1; index >= 1; --index)
             {
-                if (result[index].GetTime() == result[index - 1].GetTime())
+                if (result[index].Timestamp == result[index - 1].Timestamp)
                 {
                     if (duplicates == null)
                         duplicates = new HashSet<long>();
-                    duplicates.Add(result[index].GetId());
+                    duplicates.Add(result[index].Version);
                 }
             }
 
             if (duplicates != null && duplicates.Any())
-                result = result.Where(sample => !duplicates.Contains(sample.GetId())).ToList();
+                result = result.Where(sample => !duplicates.Contains(sample.Version)).ToList();
             return result;
         }
 
-        private bool LoadExceptions(CachedDatabase database, Collector collector)
+        private bool LoadExceptions(CachedDatabase database, MonitoredSampleSet collector)
         {
             bool found = false;
-            if (database.Shared)
+            if (database.CommentsLoaded)
                 return found;
             HashSet<long> seenGroups = new HashSet<long>();
-            List<ExceptionEvent> events = new List<ExceptionEvent>();
-            database.Shared = true;
-            database.AddError(connection =>
+            List<Comment> events = new List<Comment>();
+            database.CommentsLoaded = true;
+            database.ExecuteRead(connection =>
             {
                 TopicKeyCommand query = database.GetOrCreateHelper<TopicKeyCommand>(true);
                 query.GetUrl().Value = DateTimeExtensions.ToUnixTime(database.GetActiveRange().End);
@@ -1322,29 +1323,29 @@ namespace DataAccess
                     IDataReader records = (IDataReader)reader;
                     while (records.Read())
                     {
-                        ExceptionEvent item = new ExceptionEvent();
-                        item.SetId(records.GetInt32(0));
-                        item.SetTime(DateTimeExtensions.FromUnixTime(records.GetInt64(1)));
-                        item.SetMessage(records.GetString(2));
-                        item.SetAcknowledged((records.GetValue(5) as int?).GetValueOrDefault() == 1);
+                        Comment item = new Comment();
+                        item.DbID = records.GetInt32(0);
+                        item.Date = DateTimeExtensions.FromUnixTime(records.GetInt64(1));
+                        item.Text = records.GetString(2);
+                        item.Acknowledged = (records.GetValue(5) as int?).GetValueOrDefault() == 1;
                         long? group = records.GetValue(3) as long?;
-                        item.SetGroupId(group.HasValue ? group.Value : collector.GetExceptions().NextGroupId());
-                        item.SetSequence((records.GetValue(4) as long?).GetValueOrDefault());
+                        item.CommentID = group.HasValue ? group.Value : collector.Comments.NextGroupId();
+                        item.ObjectID = (records.GetValue(4) as long?).GetValueOrDefault();
                         events.Add(item);
                     }
 
-                    events = events.OrderBy(item => item.GetGroupId()).ToList();
+                    events = events.OrderBy(item => item.CommentID).ToList();
                     if (events.Any())
                         found = true;
-                    IEnumerable<ExceptionEvent> ungrouped = events.Where(item => item.GetGroupId() == 0L);
+                    IEnumerable<Comment> ungrouped = events.Where(item => item.CommentID == 0L);
                     if (ungrouped.Any())
                         this.AssignExceptionGroups(database, ungrouped, collector);
-                    foreach (ExceptionEvent item in events)
+                    foreach (Comment item in events)
                     {
-                        if (!seenGroups.Contains(item.GetGroupId()))
+                        if (!seenGroups.Contains(item.CommentID))
                         {
-                            collector.GetExceptions().Add(item);
-                            seenGroups.Add(item.GetGroupId());
+                            collector.Comments.Add(item);
+                            seenGroups.Add(item.CommentID);
                         }
                     }
                 }
@@ -1352,7 +1353,7 @@ namespace DataAccess
             return found;
         }
 
-        public virtual bool LoadExceptions(Collector collector, DateTime start, DateTime end)
+        public virtual bool LoadExceptions(MonitoredSampleSet collector, DateTime start, DateTime end)
         {
             bool found = false;
             if (string.IsNullOrEmpty(this.GetSessionGuid()))
@@ -1360,18 +1361,18 @@ namespace DataAccess
             List<CachedDatabase> databases = this.hostStore?.GetDatabases(this.GetSessionGuid(), start, end);
             if (databases == null)
                 return found;
-            foreach (CachedDatabase database in databases.Where(database => !database.Shared))
+            foreach (CachedDatabase database in databases.Where(database => !database.CommentsLoaded))
                 found = found || this.LoadExceptions(database, collector);
             return found;
         }
 
-        public bool LoadExceptionsAfter(Collector collector, long sequence)
+        public bool LoadExceptionsAfter(MonitoredSampleSet collector, long sequence)
         {
             bool found = false;
             FileBucket bucket = this.hostStore?.GetBucket(this.GetSessionGuid());
             using (FileBucket.BucketLease lease = bucket.Open())
             {
-                foreach (CachedDatabase database in lease.Items().OrderByDescending(database => database.GetActiveRange().End))
+                foreach (CachedDatabase database in lease.Items.OrderByDescending(database => database.GetActiveRange().End))
                 {
                     if (!database.HasValidRange())
                         database.Refresh();
@@ -1388,10 +1389,10 @@ namespace DataAccess
             FileBucket bucket = this.hostStore?.FindBucket(this.GetSessionGuid());
             using (FileBucket.BucketLease lease = bucket.Open())
             {
-                long sequence = lease.Oldest()?.GetRowCount() ?? 0L;
-                if (sequence == 0L && this.GetCollectorMode() == CollectorMode.Remote)
+                long sequence = lease.Oldest?.GetLowerMark() ?? 0L;
+                if (sequence == 0L && this.GetCollectorMode() == CollectorMode.Sentinel)
                 {
-                    foreach (CachedDatabase database in lease.Items().OrderByDescending(database => database.GetActiveRange().End))
+                    foreach (CachedDatabase database in lease.Items.OrderByDescending(database => database.GetActiveRange().End))
                     {
                         if (!database.HasValidRange())
                             database.Refresh();
@@ -1404,30 +1405,30 @@ namespace DataAccess
 
                     if (sequence == 0L)
                         sequence = 1L;
-                    lease.Oldest()?.ExtendLower(sequence);
+                    lease.Oldest?.ExtendLower(sequence);
                 }
 
                 return sequence;
             }
         }
 
-        private void AssignExceptionGroups(CachedDatabase database, IEnumerable<ExceptionEvent> events, Collector collector)
+        private void AssignExceptionGroups(CachedDatabase database, IEnumerable<Comment> events, MonitoredSampleSet collector)
         {
-            database.RemoveError(connection =>
+            database.ExecuteWrite(connection =>
             {
                 using (SqliteTransaction transaction = connection.BeginTransaction())
                 {
                     try
                     {
                         TopicSaveCommand command = database.GetOrCreateHelper<TopicSaveCommand>(true);
-                        foreach (ExceptionEvent item in events)
+                        foreach (Comment item in events)
                         {
-                            ExceptionEvent known = collector.GetExceptions().FindOrAdd(item.GetTime(), item.GetMessage());
-                            command.GetKey().Value = item.GetId();
-                            item.SetGroupId(known.GetGroupId());
-                            command.GetTitle().Value = known.GetGroupId();
-                            item.SetSequence(known.GetSequence());
-                            command.GetBody().Value = known.GetSequence();
+                            Comment known = collector.Comments.FindOrAdd(item.Date, item.Text);
+                            command.GetKey().Value = item.DbID;
+                            item.CommentID = known.CommentID;
+                            command.GetTitle().Value = known.CommentID;
+                            item.ObjectID = known.ObjectID;
+                            command.GetBody().Value = known.ObjectID;
                             ((CommandBase)command).ExecuteNonQuery();
                         }
 
@@ -1442,7 +1443,7 @@ namespace DataAccess
             });
         }
 
-        private void ReadHosts(Collector collector, Hosts hosts, SqliteConnection connection)
+        private void ReadHosts(MonitoredSampleSet collector, Hosts hosts, SqliteConnection connection)
         {
             int targetId = 0;
             using (SqliteCommand command = connection.CreateCommand())
@@ -1464,7 +1465,7 @@ namespace DataAccess
                 {
                     while (reader.Read())
                     {
-                        Host host = this.ReadHost(reader);
+                        NetworkHost host = this.ReadHost(reader);
                         if (host.HostID > 0)
                             hosts.AddHostWithKnownID(host);
                         else if (hosts.EmptyHost.GetDbId() == 0L)
@@ -1487,14 +1488,14 @@ namespace DataAccess
                         }
 
                         if (host.GetDbId() == targetId)
-                            hosts.SetTargetHost(host);
+                            hosts.TargetHost = host;
                     }
                 }
             }
         }
 
         [Obsolete("Sometimes with oscillating routes, loading all can exhaust memory. Lazy load routes as needed with LoadRoute(..)")]
-        private void ReadAllRoutes(Collector collector, Hosts hosts, SqliteConnection connection)
+        private void ReadAllRoutes(MonitoredSampleSet collector, Hosts hosts, SqliteConnection connection)
         {
             using (SqliteCommand command = connection.CreateCommand())
             {
@@ -1503,37 +1504,37 @@ namespace DataAccess
                 {
                     while (reader.Read())
                     {
-                        Route route = new Route();
-                        route.SetId(reader.GetInt64(0));
-                        route.SetHash(reader.GetInt32(1));
+                        CachedEntry route = new CachedEntry();
+                        route.Id = reader.GetInt64(0);
+                        route.Hash = reader.GetInt32(1);
                         if (!reader.IsDBNull(2))
                         {
-                            route.SetFirstSeen(reader.GetInt64(2));
-                            collector.GetRoutes().Add(route);
+                            route.FirstSeen = reader.GetInt64(2);
+                            collector.SampleStore.TryAdd(route);
                         }
                         else
                         {
-                            collector.GetRoutes().AddPending(route);
+                            collector.SampleStore.TryAdd(route);
                             this.WriteRouteFirstSeen(connection, route);
                         }
                     }
                 }
 
-                foreach (Route route in collector.GetRoutes().GetAll())
+                foreach (CachedEntry route in collector.SampleStore.Entries)
                 {
-                    command.CommandText = string.Format(StringTable.DecodedString301(), route.GetId());
+                    command.CommandText = string.Format(StringTable.DecodedString301(), route.Id);
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())
                             this.ReadRouteHop(reader, hosts, route);
                     }
 
-                    route.SetHopsLoaded(true);
+                    route.IsStable = true;
                 }
             }
         }
 
-        private void ReadMaxRouteId(Collector collector, Hosts hosts, SqliteConnection connection)
+        private void ReadMaxRouteId(MonitoredSampleSet collector, Hosts hosts, SqliteConnection connection)
         {
             using (SqliteCommand command = connection.CreateCommand())
             {
@@ -1542,25 +1543,25 @@ namespace DataAccess
                 if (value == null || value is DBNull)
                     return;
                 long highest = Convert.ToInt64(value);
-                collector.GetRoutes().SetMaxId(highest);
+                collector.SampleStore.AdvanceId(highest);
             }
         }
 
-        private Route ReadRoute(Collector collector, Hosts hosts, long routeId, SqliteConnection connection)
+        private CachedEntry ReadRoute(MonitoredSampleSet collector, Hosts hosts, long routeId, SqliteConnection connection)
         {
-            Route route = null;
+            CachedEntry route = null;
             using (SqliteCommand command = connection.CreateCommand())
             {
-                route = new Route();
-                route.SetId(routeId);
+                route = new CachedEntry();
+                route.Id = routeId;
                 command.CommandText = string.Format(StringTable.DecodedString303(), routeId);
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
                     if (reader.Read())
                     {
-                        route.SetHash(reader.GetInt32(0));
+                        route.Hash = reader.GetInt32(0);
                         if (!reader.IsDBNull(1))
-                            route.SetFirstSeen(reader.GetInt64(1));
+                            route.FirstSeen = reader.GetInt64(1);
                     }
                 }
 
@@ -1571,58 +1572,58 @@ namespace DataAccess
                         this.ReadRouteHop(reader, hosts, route);
                 }
 
-                route.SetHopsLoaded(true);
-                if (route.GetFirstSeen() == -1L)
+                route.IsStable = true;
+                if (route.FirstSeen == -1L)
                 {
-                    collector.GetRoutes().AddPending(route);
+                    collector.SampleStore.TryAdd(route);
                     this.WriteRouteFirstSeen(connection, route);
                 }
                 else
-                    collector.GetRoutes().Add(route);
+                    collector.SampleStore.TryAdd(route);
             }
 
             return route;
         }
 
-        private void ReadRouteHop(IDataReader reader, Hosts hosts, Route route)
+        private void ReadRouteHop(IDataReader reader, Hosts hosts, CachedEntry route)
         {
             int hostId = reader.GetInt32(0);
             int index = reader.GetInt32(1);
             ushort hop = (ushort)index;
             if (hop < 1)
                 throw new Exception(string.Format(StringTable.DecodedString304(), index));
-            Host host = hosts.GetByDbID((long)hostId);
+            NetworkHost host = hosts.GetByDbID((long)hostId);
             if (host == null)
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    throw new Exception(string.Format(StringTable.DecodedString305(), hop, hostId, route.GetFirstSeen(), lease.Oldest().GetFileName()));
+                    throw new Exception(string.Format(StringTable.DecodedString305(), hop, hostId, route.FirstSeen, lease.Oldest.GetFileName()));
                 }
             }
 
-            route.GetHops().Set(hop, host, true);
+            route.Hops[hop] = host;
         }
 
-        public void EnsureSamplesLoaded(Collector collector, Hosts hosts, DateTime start, DateTime end, int limit, int filter)
+        public void EnsureSamplesLoaded(MonitoredSampleSet collector, Hosts hosts, DateTime start, DateTime end, int limit, int filter)
         {
             this.EnsureOpen();
             DateTime from = start;
             DateTime to = end;
-            using (collector.Measure(StringTable.DecodedString306(), start, end))
+            using (collector.BeginOperation(StringTable.DecodedString306(), start, end))
             {
                 if (this.HasData(collector))
                 {
-                    to = collector.GetStart();
-                    if (from > collector.GetEnd())
-                        from = collector.GetEnd();
-                    if (from > collector.GetStart())
+                    to = collector.FirstSampleTime;
+                    if (from > collector.LastSampleTime)
+                        from = collector.LastSampleTime;
+                    if (from > collector.FirstSampleTime)
                         return;
                 }
 
-                bool needsLoad = !this.HasData(collector) || from < collector.GetStart() || to > collector.GetEnd();
+                bool needsLoad = !this.HasData(collector) || from < collector.FirstSampleTime || to > collector.LastSampleTime;
                 if (!needsLoad)
                 {
-                    int index = collector.GetSamples().BinarySearch(end);
+                    int index = collector.Timeline.IndexOf(end);
                     if (index < 0)
                         index = ~index - 1;
                     if (index + 1 < limit)
@@ -1631,33 +1632,33 @@ namespace DataAccess
 
                 if (!needsLoad)
                     return;
-                int direction = collector.GetStart() > to ? 2 : 0;
-                List<Sample> samples = this.QuerySamples(collector, hosts, from, to, limit, direction, filter, false);
+                int direction = collector.FirstSampleTime > to ? 2 : 0;
+                List<TimedEntry> samples = this.QuerySamples(collector, hosts, from, to, limit, direction, filter, false);
                 this.MergeSamples(collector, samples);
             }
         }
 
-        private Host ReadHost(IDataReader reader)
+        private NetworkHost ReadHost(IDataReader reader)
         {
             int id = reader.GetInt32(0);
             string name = reader.GetString(1);
             string address = reader.GetString(2);
             string details = reader.GetString(3);
             int hostId = reader.GetInt32(4);
-            Host host = null;
+            NetworkHost host = null;
             if (details.Trim().StartsWith(StringTable.DecodedString307()))
             {
                 try
                 {
-                    host = new Host(address, name, JsonConvert.DeserializeObject<Dictionary<string, string>>(details));
+                    host = new NetworkHost(name, address, JsonConvert.DeserializeObject<Dictionary<string, string>>(details));
                 }
                 catch (Exception)
                 {
-                    host = new Host(address, name, details);
+                    host = new NetworkHost(name, address, details);
                 }
             }
             else
-                host = new Host(address, name, details);
+                host = new NetworkHost(name, address, details);
 
             if (!reader.IsDBNull(5))
                 host.SetLastSeen(reader.GetInt64(5));
@@ -1666,52 +1667,52 @@ namespace DataAccess
             return host;
         }
 
-        private void InsertHost(HostInsert command, Host host, Hosts hosts)
+        private void InsertHost(HostInsert command, NetworkHost host, Hosts hosts)
         {
-            command.ScalarLong().Value = host.IPAddress.ToString();
-            command.HostNameParameter().Value = host.HostName;
-            command.DetailsParameter().Value = host.GetDescription();
-            command.HostIdParameter().Value = host.HostID;
-            command.LastSeenParameter().Value = host.GetLastSeen();
+            command.GetKey().Value = host.IPAddress.ToString();
+            command.GetTitle().Value = host.HostName;
+            command.GetBody().Value = host.ToInfoString();
+            command.GetAuthor().Value = host.HostID;
+            command.GetDate().Value = host.GetLastSeen();
             int id = command.ScalarInt();
-            hosts.SetDbID(host, id);
+            host.SetDbId(id);
         }
 
-        private void InsertRoute(RouteInsert command, TripleParameterCommand hops, Route route)
+        private void InsertRoute(RouteInsert command, TripleParameterCommand hops, CachedEntry route)
         {
-            command.ScalarLong().Value = route.GetHash();
-            command.FirstSeenParameter().Value = route.GetFirstSeen();
-            route.SetId((long)command.ScalarInt());
-            foreach (KeyValuePair<ushort, Host> hop in route.GetHops())
+            command.GetKey().Value = route.Hash;
+            command.GetTitle().Value = route.FirstSeen;
+            route.Id = (long)command.ScalarInt();
+            foreach (KeyValuePair<ushort, NetworkHost> hop in route.Hops)
             {
-                hops.FirstParameter().Value = route.GetId();
-                hops.SecondParameter().Value = hop.Value.GetDbId();
-                hops.ThirdParameter().Value = (int)hop.Key;
+                hops.FirstParameter.Value = route.Id;
+                hops.SecondParameter.Value = hop.Value.GetDbId();
+                hops.ThirdParameter.Value = (int)hop.Key;
                 ((CommandBase)hops).ExecuteNonQuery();
             }
         }
 
-        private void CheckRouteSaved(Route route, string context)
+        private void CheckRouteSaved(CachedEntry route, string context)
         {
-            if (route.GetId() == 0L)
-                throw new Exception(string.Format(StringTable.DecodedString308(), context, route.GetDescription(), route.GetFirstSeen()));
+            if (route.Id == 0L)
+                throw new Exception(string.Format(StringTable.DecodedString308(), context, route.Description, route.FirstSeen));
         }
 
-        private void UpdateRoute(PairParameterCommand command, Route route)
+        private void UpdateRoute(PairParameterCommand command, CachedEntry route)
         {
-            command.FirstParameter().Value = route.GetId();
-            command.SecondParameter().Value = route.GetHash();
+            command.FirstParameter.Value = route.Id;
+            command.SecondParameter.Value = route.Hash;
             ((CommandBase)command).ExecuteNonQuery();
-            route.SetDirty(false);
+            route.IsDirty = false;
         }
 
-        private void WriteRouteFirstSeen(SqliteConnection connection, Route route)
+        private void WriteRouteFirstSeen(SqliteConnection connection, CachedEntry route)
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                SessionLookupCommand command = lease.Oldest().GetOrCreateHelper<SessionLookupCommand>(true);
-                command.GetKey().Value = route.GetId();
-                command.GetTitle().Value = route.GetFirstSeen();
+                SessionLookupCommand command = lease.Oldest.GetOrCreateHelper<SessionLookupCommand>(true);
+                command.GetKey().Value = route.Id;
+                command.GetTitle().Value = route.FirstSeen;
                 ((CommandBase)command).ExecuteNonQuery();
             }
         }
@@ -1731,7 +1732,7 @@ namespace DataAccess
                 throw new SessionHasNotBeenPersistedException(StringTable.DecodedString309());
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(connection =>
+                lease.Oldest.ExecuteRead(connection =>
                 {
                     using (SqliteCommand command = connection.CreateCommand())
                     {
@@ -1744,14 +1745,14 @@ namespace DataAccess
             }
         }
 
-        public void DeleteSamples(Collector collector, Hosts hosts, DateTime start, DateTime end)
+        public void DeleteSamples(MonitoredSampleSet collector, Hosts hosts, DateTime start, DateTime end)
         {
             this.EnsureOpen();
             if (!this.HasStarted())
                 throw new SessionHasNotBeenPersistedException(StringTable.DecodedString310());
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(connection =>
+                lease.Oldest.ExecuteRead(connection =>
                 {
                     int deleted = 0;
                     using (SqliteCommand command = connection.CreateCommand())
@@ -1766,7 +1767,7 @@ namespace DataAccess
 
                     if (deleted > 0)
                     {
-                        Route route = null;
+                        CachedEntry route = null;
                         DateTime time;
                         using (SqliteCommand command = connection.CreateCommand())
                         {
@@ -1779,7 +1780,7 @@ namespace DataAccess
                                     return;
                                 time = DateTimeExtensions.FromUnixTime(reader.GetInt64(1));
                                 long routeId = reader.GetInt64(3);
-                                Route known = collector.GetRoutes().Find(routeId);
+                                CachedEntry known = collector.SampleStore.FindById(routeId);
                                 if (known != null)
                                 {
                                     route = known;
@@ -1787,47 +1788,47 @@ namespace DataAccess
                                 }
                                 else
                                 {
-                                    Route loaded = this.ReadRoute(collector, hosts, routeId, connection);
+                                    CachedEntry loaded = this.ReadRoute(collector, hosts, routeId, connection);
                                     if (loaded == null)
                                         throw new Exception(string.Format(StringTable.LookupText702(), routeId));
                                     this.CheckRouteSaved(loaded, StringTable.LookupText703());
                                     route = loaded;
                                 }
 
-                                if (route.GetHops().LastHopNumber == 0)
+                                if (route.Hops.LastHopNumber == 0)
                                     throw new Exception(StringTable.LookupText704());
                                 this.CheckRouteSaved(route, StringTable.LookupText705());
-                                float[] values = new float[(int)route.GetHops().LastHopNumber];
+                                float[] values = new float[(int)route.Hops.LastHopNumber];
                                 byte[] buffer = (byte[])reader.GetValue(2);
                                 Buffer.BlockCopy(buffer, 0, values, 0, buffer.Length);
-                                if (values[0] == SampleValues.Gap)
+                                if (values[0] == FloatComparer.Gap)
                                     return;
                             }
                         }
 
                         DateTime gapTime = time - TimeSpan.FromSeconds(2.5);
-                        Sample gap = new Sample(route);
-                        gap.SetTime(gapTime);
-                        foreach (KeyValuePair<ushort, Host> hop in gap.GetRoute().GetHops())
-                            gap.GetValues()[hop.Key] = SampleValues.Gap;
+                        TimedEntry gap = new TimedEntry(route);
+                        gap.Timestamp = gapTime;
+                        foreach (KeyValuePair<ushort, NetworkHost> hop in gap.Entry.Hops)
+                            gap.Hosts[hop.Key] = FloatComparer.Gap;
                         using (connection.BeginTransaction())
                         {
-                            SampleSetInsert insert = lease.Oldest().GetOrCreateHelper<SampleSetInsert>(true);
+                            SampleSetInsert insert = lease.Oldest.GetOrCreateHelper<SampleSetInsert>(true);
                             this.CheckRouteSaved(route, StringTable.LookupText706());
-                            insert.ScalarLong().Value = route.GetId();
-                            insert.TimestampParameter().Value = DateTimeExtensions.ToUnixTime(gapTime);
-                            int count = gap.GetValues().Count;
+                            insert.VersionParameter.Value = route.Id;
+                            insert.TimestampParameter.Value = DateTimeExtensions.ToUnixTime(gapTime);
+                            int count = gap.Hosts.Count;
                             byte[] payload = new byte[count * 4];
-                            Buffer.BlockCopy(gap.GetValues().Values.ToArray(), 0, payload, 0, count * 4);
-                            insert.PayloadParameter().Value = payload;
-                            gap.SetId(((ScalarCommandBase)insert).ScalarLong());
+                            Buffer.BlockCopy(gap.Hosts.Values.ToArray(), 0, payload, 0, count * 4);
+                            insert.PayloadParameter.Value = payload;
+                            gap.Version = ((ScalarCommandBase)insert).ScalarLong();
                         }
                     }
                 });
             }
         }
 
-        public Route FindRouteAt(Collector collector, Hosts hosts, DateTime time)
+        public CachedEntry FindRouteAt(MonitoredSampleSet collector, Hosts hosts, DateTime time)
         {
             this.EnsureOpen();
             List<CachedDatabase> databases = this.hostStore.GetDatabases(this.GetSessionGuid(), time, DateTime.MaxValue);
@@ -1835,18 +1836,18 @@ namespace DataAccess
                 return null;
             bool hasArchived = databases.Any(database => database.GetFileName().Contains(StringTable.DecodedString293()));
 
-            Route FindIn(CachedDatabase database)
+            CachedEntry FindIn(CachedDatabase database)
             {
                 FindCommand query = database.GetOrCreateHelper<FindCommand>(true);
-                query.KeyParameter().Value = this.GetSessionId();
-                query.ValueParameter().Value = DateTimeExtensions.ToUnixTime(time);
+                query.KeyParameter.Value = this.GetSessionId();
+                query.ValueParameter.Value = DateTimeExtensions.ToUnixTime(time);
                 object value = query.QueryScalar();
                 if (value == null)
                     return null;
                 int routeId = Convert.ToInt32(value);
-                Route route = collector.GetRoutes().Find((long)routeId);
+                CachedEntry route = collector.SampleStore.FindById((long)routeId);
                 if (route == null)
-                    database.AddError(connection => { route = this.ReadRoute(collector, hosts, (long)routeId, connection); });
+                    database.ExecuteRead(connection => { route = this.ReadRoute(collector, hosts, (long)routeId, connection); });
                 return route;
             }
 
@@ -1854,7 +1855,7 @@ namespace DataAccess
             {
                 if (!database.GetFilePath().Contains(StringTable.DecodedString293()))
                 {
-                    Route route = FindIn(database);
+                    CachedEntry route = FindIn(database);
                     if (route != null)
                         return route;
                 }
@@ -1863,10 +1864,10 @@ namespace DataAccess
             if (hasArchived && this.sessionStore.GetArchive() != null)
             {
                 int archivedRouteId;
-                Route archived = this.sessionStore.GetArchive().FindRoute(collector, this.GetSessionId(), time, out archivedRouteId);
+                CachedEntry archived = this.sessionStore.GetArchive().FindRoute(collector, this.GetSessionId(), time, out archivedRouteId);
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    return archived ?? lease.Oldest().QueryGuarded(connection => this.ReadRoute(collector, hosts, (long)archivedRouteId, connection));
+                    return archived ?? lease.Oldest.QueryRead(connection => this.ReadRoute(collector, hosts, (long)archivedRouteId, connection));
                 }
             }
 
@@ -1884,7 +1885,7 @@ namespace DataAccess
                 {
                     if (database != null && !database.IsTemporaryMode() && !database.IsMemoryKind())
                     {
-                        database.AddError(connection =>
+                        database.ExecuteRead(connection =>
                         {
                             using (SqliteCommand command = connection.CreateCommand())
                             {
@@ -1900,107 +1901,107 @@ namespace DataAccess
             }
         }
 
-        public virtual void SaveException(ExceptionEvent item)
+        public virtual void SaveException(Comment item)
         {
             this.EnsureOpen();
             if (!this.HasStarted())
                 return;
-            CachedDatabase target = this.sessionStore.GetDatabaseFor(this.GetSessionGuid(), DateTimeExtensions.ToUnixTime(item.GetTime()));
+            CachedDatabase target = this.sessionStore.GetDatabaseFor(this.GetSessionGuid(), DateTimeExtensions.ToUnixTime(item.Date));
             FileBucket bucket = this.hostStore.ReloadBucket(this.GetSessionGuid());
-            bool isNew = item.GetId() <= 0;
+            bool isNew = item.DbID <= 0;
             if (isNew)
             {
                 using (FileBucket.BucketLease lease = bucket.Open())
                 {
-                    item.SetId((int)this.NextSequence(lease.Oldest(), StringTable.DecodedString311()));
+                    item.DbID = (int)this.NextSequence(lease.Oldest, StringTable.DecodedString311());
                 }
             }
 
-            if (this.GetCollectorMode() == CollectorMode.Remote)
+            if (this.GetCollectorMode() == CollectorMode.Sentinel)
             {
                 long sequence = this.GetLastSequence();
-                item.SetSequence(sequence + 1L);
+                item.ObjectID = sequence + 1L;
                 using (FileBucket.BucketLease lease = bucket.Open())
                 {
-                    lease.Oldest().ExtendLower(item.GetSequence());
+                    lease.Oldest.ExtendLower(item.ObjectID);
                 }
             }
 
-            target.RemoveError(connection =>
+            target.ExecuteWrite(connection =>
             {
                 using (SqliteTransaction transaction = connection.BeginTransaction())
                 {
                     if (!isNew)
                     {
                         ArticleSaveCommand command = target.GetOrCreateHelper<ArticleSaveCommand>(true);
-                        command.GetKey().Value = item.GetId();
-                        command.GetStatus().Value = DateTimeExtensions.ToUnixTime(item.GetTime());
-                        command.GetBody().Value = item.GetMessage();
-                        command.GetTitle().Value = item.GetGroupId();
-                        command.GetAuthor().Value = item.GetSequence();
-                        command.GetDate().Value = item.IsAcknowledged() ? 1 : 0;
+                        command.GetKey().Value = item.DbID;
+                        command.GetStatus().Value = DateTimeExtensions.ToUnixTime(item.Date);
+                        command.GetBody().Value = item.Text;
+                        command.GetTitle().Value = item.CommentID;
+                        command.GetAuthor().Value = item.ObjectID;
+                        command.GetDate().Value = item.Acknowledged ? 1 : 0;
                         ((CommandBase)command).ExecuteNonQuery();
                     }
                     else
                     {
                         ArticleKeyCommand marker = target.GetOrCreateHelper<ArticleKeyCommand>(true);
-                        marker.GetKey().Value = DateTimeExtensions.ToUnixTime(item.GetTime());
+                        marker.GetKey().Value = DateTimeExtensions.ToUnixTime(item.Date);
                         marker.ExecuteNonQuery();
                         CommentInsert comment = target.GetOrCreateHelper<CommentInsert>(true);
-                        comment.IdParameter().Value = item.GetId();
-                        comment.TimeParameter().Value = DateTimeExtensions.ToUnixTime(item.GetTime());
-                        comment.SessionParameter().Value = this.GetSessionId();
-                        comment.MessageParameter().Value = item.GetMessage();
-                        comment.GroupParameter().Value = item.GetGroupId();
-                        comment.SequenceParameter().Value = item.GetSequence();
+                        comment.GetKey().Value = item.DbID;
+                        comment.GetDate().Value = DateTimeExtensions.ToUnixTime(item.Date);
+                        comment.GetBody().Value = this.GetSessionId();
+                        comment.GetAuthor().Value = item.Text;
+                        comment.GetTitle().Value = item.CommentID;
+                        comment.GetStatus().Value = item.ObjectID;
                         ((CommandBase)comment).ExecuteNonQuery();
                     }
 
-                    if (item.GetSequence() > 0L)
-                        target.ExtendLower(item.GetSequence());
+                    if (item.ObjectID > 0L)
+                        target.ExtendLower(item.ObjectID);
                     transaction.Commit();
                 }
             });
-            if (item.GetSequence() > 0L && this.GetCollectorMode() == CollectorMode.Download)
+            if (item.ObjectID > 0L && this.GetCollectorMode() == CollectorMode.Magneto)
             {
                 using (FileBucket.BucketLease lease = bucket.Open())
                 {
-                    lease.Oldest().ExtendLower(item.GetSequence());
+                    lease.Oldest.ExtendLower(item.ObjectID);
                 }
             }
         }
 
-        public void SaveRoute(Route route, Collector collector, Hosts hosts)
+        public void SaveRoute(CachedEntry route, MonitoredSampleSet collector, Hosts hosts)
         {
             this.EnsureOpen();
             this.EnsureInitialized(collector, hosts, !this.IsInitialized());
-            this.SaveRouteHosts(route.GetHops(), hosts);
-            if (route.GetId() == 0L)
+            this.SaveRouteHosts(route.Hops, hosts);
+            if (route.Id == 0L)
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    lease.Oldest().RemoveError(connection =>
+                    lease.Oldest.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         {
-                            RouteInsert insert = lease.Oldest().GetOrCreateHelper<RouteInsert>(true);
-                            TripleParameterCommand hops = lease.Oldest().GetOrCreateHelper<TripleParameterCommand>(true);
+                            RouteInsert insert = lease.Oldest.GetOrCreateHelper<RouteInsert>(true);
+                            TripleParameterCommand hops = lease.Oldest.GetOrCreateHelper<TripleParameterCommand>(true);
                             this.InsertRoute(insert, hops, route);
                             transaction.Commit();
-                            lease.Oldest().SetEndId(-1L);
+                            lease.Oldest.SetEndId(-1L);
                         }
                     });
                 }
             }
-            else if (route.IsDirty())
+            else if (route.IsDirty)
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    lease.Oldest().RemoveError(connection =>
+                    lease.Oldest.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         {
-                            PairParameterCommand update = lease.Oldest().GetOrCreateHelper<PairParameterCommand>(true);
+                            PairParameterCommand update = lease.Oldest.GetOrCreateHelper<PairParameterCommand>(true);
                             this.UpdateRoute(update, route);
                             transaction.Commit();
                         }
@@ -2009,18 +2010,18 @@ namespace DataAccess
             }
         }
 
-        public void SaveHost(Host host, Collector collector, Hosts hosts)
+        public void SaveHost(NetworkHost host, MonitoredSampleSet collector, Hosts hosts)
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().RemoveError(connection =>
+                lease.Oldest.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
-                        HostInsert insert = lease.Oldest().GetOrCreateHelper<HostInsert>(true);
+                        HostInsert insert = lease.Oldest.GetOrCreateHelper<HostInsert>(true);
                         this.InsertHost(insert, host, hosts);
                         transaction.Commit();
-                        lease.Oldest().SetStartId(-1L);
+                        lease.Oldest.SetStartId(-1L);
                     }
                 });
             }
@@ -2028,16 +2029,16 @@ namespace DataAccess
 
         private void SaveRouteHosts(RouteHosts hops, Hosts hosts)
         {
-            List<Host> missing = null;
-            foreach (KeyValuePair<ushort, Host> hop in hops)
+            List<NetworkHost> missing = null;
+            foreach (KeyValuePair<ushort, NetworkHost> hop in hops)
             {
                 if (hop.Value.GetDbId() == 0L)
                 {
-                    Host known = hosts.GetHostByHostID(hop.Value.HostID);
+                    NetworkHost known = hosts.GetHostByHostID(hop.Value.HostID);
                     if (known.GetDbId() == 0L)
                     {
                         if (missing == null)
-                            missing = new List<Host>();
+                            missing = new List<NetworkHost>();
                         missing.Add(hop.Value);
                     }
                     else
@@ -2049,12 +2050,12 @@ namespace DataAccess
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    lease.Oldest().RemoveError(connection =>
+                    lease.Oldest.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         {
-                            HostInsert insert = lease.Oldest().GetOrCreateHelper<HostInsert>(true);
-                            foreach (Host host in missing)
+                            HostInsert insert = lease.Oldest.GetOrCreateHelper<HostInsert>(true);
+                            foreach (NetworkHost host in missing)
                                 this.InsertHost(insert, host, hosts);
                             transaction.Commit();
                         }
@@ -2063,38 +2064,38 @@ namespace DataAccess
             }
         }
 
-        private void PrepareSample(Sample sample, Collector collector, Hosts hosts)
+        private void PrepareSample(TimedEntry sample, MonitoredSampleSet collector, Hosts hosts)
         {
-            this.SaveRouteHosts(sample.GetRoute().GetHops(), hosts);
-            this.SaveRoute(sample.GetRoute(), collector, hosts);
+            this.SaveRouteHosts(sample.Entry.Hops, hosts);
+            this.SaveRoute(sample.Entry, collector, hosts);
         }
 
-        private long InsertSample(SampleSetInsert command, Sample sample)
+        private long InsertSample(SampleSetInsert command, TimedEntry sample)
         {
-            this.CheckRouteSaved(sample.GetRoute(), StringTable.DecodedString312());
-            command.ScalarLong().Value = sample.GetRoute().GetId();
-            command.TimestampParameter().Value = DateTimeExtensions.ToUnixTime(sample.GetTime());
-            int count = sample.GetValues().Count;
+            this.CheckRouteSaved(sample.Entry, StringTable.DecodedString312());
+            command.VersionParameter.Value = sample.Entry.Id;
+            command.TimestampParameter.Value = DateTimeExtensions.ToUnixTime(sample.Timestamp);
+            int count = sample.Hosts.Count;
             byte[] payload = new byte[count * 4];
-            Buffer.BlockCopy(sample.GetValues().Values.ToArray(), 0, payload, 0, count * 4);
-            command.PayloadParameter().Value = payload;
-            sample.SetId(((ScalarCommandBase)command).ScalarLong());
-            return sample.GetId();
+            Buffer.BlockCopy(sample.Hosts.Values.ToArray(), 0, payload, 0, count * 4);
+            command.PayloadParameter.Value = payload;
+            sample.Version = ((ScalarCommandBase)command).ScalarLong();
+            return sample.Version;
         }
 
-        private void InsertSampleWithId(SampleSetWithIdInsert command, Sample sample)
+        private void InsertSampleWithId(SampleSetWithIdInsert command, TimedEntry sample)
         {
-            this.CheckRouteSaved(sample.GetRoute(), StringTable.DecodedString313());
-            command.VersionParameter().Value = sample.GetRoute().GetId();
-            command.TimestampParameter().Value = DateTimeExtensions.ToUnixTime(sample.GetTime());
-            int count = sample.GetValues().Count;
+            this.CheckRouteSaved(sample.Entry, StringTable.DecodedString313());
+            command.VersionParameter.Value = sample.Entry.Id;
+            command.TimestampParameter.Value = DateTimeExtensions.ToUnixTime(sample.Timestamp);
+            int count = sample.Hosts.Count;
             byte[] payload = new byte[count * 4];
-            Buffer.BlockCopy(sample.GetValues().Values.ToArray(), 0, payload, 0, count * 4);
-            command.PayloadParameter().Value = payload;
-            sample.SetId(((ScalarCommandBase)command).ScalarLong());
+            Buffer.BlockCopy(sample.Hosts.Values.ToArray(), 0, payload, 0, count * 4);
+            command.PayloadParameter.Value = payload;
+            sample.Version = ((ScalarCommandBase)command).ScalarLong();
         }
 
-        public void SaveSample(Sample sample, Collector collector, Hosts hosts)
+        public void SaveSample(TimedEntry sample, MonitoredSampleSet collector, Hosts hosts)
         {
             this.EnsureOpen();
             this.EnsureInitialized(collector, hosts, !this.IsInitialized());
@@ -2103,11 +2104,11 @@ namespace DataAccess
             AppPaths.PendingSample pending = new AppPaths.PendingSample();
             pending.SetSample(sample);
             pending.SetSessionGuid(this.GetSessionGuid());
-            pending.SetTimestamp(DateTimeExtensions.ToUnixTime(sample.GetTime()));
+            pending.SetTimestamp(DateTimeExtensions.ToUnixTime(sample.Timestamp));
             paths.Enqueue(pending);
         }
 
-        public void SaveSample(Sample sample, Collector collector, Hosts hosts, long sequence)
+        public void SaveSample(TimedEntry sample, MonitoredSampleSet collector, Hosts hosts, long sequence)
         {
             this.EnsureOpen();
             this.EnsureInitialized(collector, hosts, !this.IsInitialized());
@@ -2116,7 +2117,7 @@ namespace DataAccess
             AppPaths.PendingSample pending = new AppPaths.PendingSample();
             pending.SetSample(sample);
             pending.SetSessionGuid(this.GetSessionGuid());
-            pending.SetTimestamp(DateTimeExtensions.ToUnixTime(sample.GetTime()));
+            pending.SetTimestamp(DateTimeExtensions.ToUnixTime(sample.Timestamp));
             pending.SetSequence(sequence);
             paths.Enqueue(pending);
         }
@@ -2152,7 +2153,7 @@ namespace DataAccess
                         session.SetLastUsed(source.GetActiveRange().End);
                     }
 
-                    source.RemoveError(connection =>
+                    source.ExecuteWrite(connection =>
                     {
                         sqlite3_backup backup = raw.sqlite3_backup_init(target.Handle, StringTable.LookupText381(), connection.Handle, StringTable.LookupText381());
                         int result = raw.sqlite3_backup_step(backup, -1);
@@ -2172,16 +2173,16 @@ namespace DataAccess
             }
         }
 
-        public void SaveAll(Collector collector, Hosts hosts, ProgressInfo progress)
+        public void SaveAll(MonitoredSampleSet collector, Hosts hosts, ProgressInfo progress)
         {
             CancellationToken token = progress != null ? progress.CancelTokenSource.Token : CancellationToken.None;
             int processed = 0;
-            int total = collector.GetSamples().GetValues().Count + collector.GetExceptions().GetCount();
+            int total = collector.Timeline.Values.Count + collector.Comments.Count;
             float reported = 0f;
-            using (collector.Measure(StringTable.DecodedString314()))
+            using (collector.BeginOperation(StringTable.DecodedString314()))
             {
-                IEnumerable<Sample> unsaved = collector.GetSamples().GetValues().Where(sample => sample.GetId() <= 0L);
-                foreach (Sample sample in unsaved)
+                IEnumerable<TimedEntry> unsaved = collector.Timeline.Values.Where(sample => sample.Version <= 0L);
+                foreach (TimedEntry sample in unsaved)
                 {
                     this.SaveSample(sample, collector, hosts);
                     processed++;
@@ -2195,7 +2196,7 @@ namespace DataAccess
                         break;
                 }
 
-                foreach (ExceptionEvent item in collector.GetExceptions().GetAll())
+                foreach (Comment item in collector.Comments)
                 {
                     this.SaveException(item);
                     if (token.IsCancellationRequested)
@@ -2222,7 +2223,7 @@ namespace DataAccess
             {
                 if (lease.Count == 0)
                     return;
-                lease.Oldest().AddError(this.WriteDynamicDnsMode);
+                lease.Oldest.ExecuteRead(this.WriteDynamicDnsMode);
             }
 
             this.hostStore.SetDynamicDnsMode(this.GetSessionGuid(), mode);
@@ -2236,28 +2237,28 @@ namespace DataAccess
                 return;
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().AddError(this.WriteLoaded);
+                lease.Oldest.ExecuteRead(this.WriteLoaded);
             }
 
             this.hostStore.SetLoaded(this.GetSessionGuid(), value);
         }
 
-        public void UpdateHost(Host host)
+        public void UpdateHost(NetworkHost host)
         {
             this.EnsureOpen();
             if (!this.HasStarted())
                 throw new SessionHasNotBeenPersistedException(StringTable.DecodedString315());
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().RemoveError(connection =>
+                lease.Oldest.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
-                        PostSaveCommand command = lease.Oldest().GetOrCreateHelper<PostSaveCommand>(true);
+                        PostSaveCommand command = lease.Oldest.GetOrCreateHelper<PostSaveCommand>(true);
                         command.GetKey().Value = host.GetDbId();
                         command.GetTitle().Value = host.IPAddress.ToString();
                         command.GetBody().Value = host.HostName;
-                        command.GetAuthor().Value = host.GetDescription();
+                        command.GetAuthor().Value = host.ToInfoString();
                         command.GetDate().Value = host.HostID;
                         command.GetStatus().Value = host.GetLastSeen();
                         ((CommandBase)command).ExecuteNonQuery();
@@ -2274,13 +2275,13 @@ namespace DataAccess
                 return;
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().RemoveError(connection =>
+                lease.Oldest.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
                         if (hosts.TargetHost == null || hosts.TargetHost.GetDbId() == 0L)
                         {
-                            HostInsert insert = lease.Oldest().GetOrCreateHelper<HostInsert>(true);
+                            HostInsert insert = lease.Oldest.GetOrCreateHelper<HostInsert>(true);
                             this.InsertHost(insert, hosts.TargetHost, hosts);
                         }
 
@@ -2307,7 +2308,7 @@ namespace DataAccess
             {
                 if (lease.Count == 0)
                     return;
-                lease.Oldest().RemoveError(this.WritePersistenceMode);
+                lease.Oldest.ExecuteWrite(this.WritePersistenceMode);
                 this.hostStore.SetPersistenceMode(this.GetSessionGuid(), mode);
             }
         }
@@ -2317,7 +2318,7 @@ namespace DataAccess
             CachedDatabase target = this.sessionStore.GetDatabaseFor(this.GetSessionGuid(), DateTimeExtensions.ToUnixTime(bundle.DateTimeOccured));
             try
             {
-                target.RemoveError(connection =>
+                target.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
@@ -2364,7 +2365,7 @@ namespace DataAccess
                 {
                     try
                     {
-                        database.AddError(connection =>
+                        database.ExecuteRead(connection =>
                         {
                             TextQueryFirst query = database.GetOrCreateHelper<TextQueryFirst>(true);
                             using (IRecordReader reader = query.Execute())
@@ -2408,13 +2409,13 @@ namespace DataAccess
             {
                 foreach (CachedDatabase database in lease)
                 {
-                    database.RemoveError(connection =>
+                    database.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         {
                             TextQuerySecond command = database.GetOrCreateHelper<TextQuerySecond>(true);
                             command.ExecuteNonQuery();
-                            if (!ReferenceEquals(database, lease.Oldest()))
+                            if (!ReferenceEquals(database, lease.Oldest))
                                 SqliteExtensions.UpsertPair(database, StringTable.DecodedString316(), StringTable.DecodedString317());
                             transaction.Commit();
                         }
@@ -2434,7 +2435,7 @@ namespace DataAccess
                 {
                     try
                     {
-                        object value = database.QueryGuarded<object>(connection =>
+                        object value = database.QueryRead<object>(connection =>
                         {
                             using (SqliteCommand command = connection.CreateCommand())
                             {
@@ -2448,12 +2449,12 @@ namespace DataAccess
                             continue;
                         if (Convert.ToInt32(value) > limit)
                             continue;
-                        database.RemoveError(connection =>
+                        database.ExecuteWrite(connection =>
                         {
                             using (SqliteTransaction transaction = connection.BeginTransaction())
                             {
                                 SingleStringBindCommand command = database.GetOrCreateHelper<SingleStringBindCommand>(true);
-                                command.FirstParameter().Value = limit;
+                                command.FirstParameter.Value = limit;
                                 command.ExecuteNonQuery();
                                 transaction.Commit();
                             }
@@ -2469,7 +2470,7 @@ namespace DataAccess
 
         public void StartDownload(string remoteKey, long remoteId, long startedAt)
         {
-            this.SetCollectorMode(CollectorMode.Download);
+            this.SetCollectorMode(CollectorMode.Magneto);
             this.SetRemoteId(remoteId);
             this.SetRemoteKey(remoteKey);
             this.SetDownloadStarted(startedAt);
@@ -2477,7 +2478,7 @@ namespace DataAccess
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    lease.Oldest().RemoveError(connection =>
+                    lease.Oldest.ExecuteWrite(connection =>
                     {
                         using (SqliteTransaction transaction = connection.BeginTransaction())
                         using (SqliteCommand command = connection.CreateCommand())
@@ -2511,7 +2512,7 @@ namespace DataAccess
             {
                 using (FileBucket.BucketLease lease = this.GetStorage().Open())
                 {
-                    lease.Oldest().RemoveError(this.WriteStopDownload);
+                    lease.Oldest.ExecuteWrite(this.WriteStopDownload);
                 }
             }
             catch (Exception ex)
@@ -2535,7 +2536,7 @@ namespace DataAccess
         {
             using (FileBucket.BucketLease lease = this.GetStorage().Open())
             {
-                lease.Oldest().RemoveError(connection =>
+                lease.Oldest.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     using (SqliteCommand command = connection.CreateCommand())
@@ -2552,22 +2553,22 @@ namespace DataAccess
 
         internal void WriteSamples(CachedDatabase target, IEnumerable<AppPaths.PendingSample> pending)
         {
-            target.RemoveError(connection =>
+            target.ExecuteWrite(connection =>
             {
                 using (SqliteTransaction transaction = connection.BeginTransaction())
                 {
                     SampleSetInsert insert = target.GetOrCreateHelper<SampleSetInsert>(true);
                     foreach (AppPaths.PendingSample item in pending)
                     {
-                        if (item.GetSample().GetId() > 0L)
+                        if (item.GetSample().Version > 0L)
                         {
-                            this.warningHandler?.Invoke(new Exception(string.Format(StringTable.LookupText714(), item.GetSample().GetId(), StringTable.LookupText715())));
+                            this.warningHandler?.Invoke(new Exception(string.Format(StringTable.LookupText714(), item.GetSample().Version, StringTable.LookupText715())));
                         }
                         else
                         {
-                            if (item.GetSample().IsAfterGap())
+                            if (item.GetSample().IsDirty)
                             {
-                                Sample gap = this.CreateGapSample(item.GetSample());
+                                TimedEntry gap = this.CreateGapSample(item.GetSample());
                                 this.InsertSample(insert, gap);
                             }
 
@@ -2583,29 +2584,29 @@ namespace DataAccess
 
         internal void WriteSamples(CachedDatabase target, CachedDatabase sequenceSource, IEnumerable<AppPaths.PendingSample> pending)
         {
-            sequenceSource.RemoveError(sequenceConnection =>
+            sequenceSource.ExecuteWrite(sequenceConnection =>
             {
-                target.RemoveError(connection =>
+                target.ExecuteWrite(connection =>
                 {
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
                         SampleSetWithIdInsert insert = target.GetOrCreateHelper<SampleSetWithIdInsert>(true);
                         foreach (AppPaths.PendingSample item in pending)
                         {
-                            if (item.GetSample().GetId() > 0L)
+                            if (item.GetSample().Version > 0L)
                             {
                                 this.warningHandler?.Invoke(new Exception(StringTable.LookupText716()));
                             }
                             else
                             {
-                                if (item.GetSample().IsAfterGap())
+                                if (item.GetSample().IsDirty)
                                 {
-                                    Sample gap = this.CreateGapSample(item.GetSample());
-                                    insert.ScalarLong().Value = this.NextSequence(sequenceSource, StringTable.DecodedString2());
+                                    TimedEntry gap = this.CreateGapSample(item.GetSample());
+                                    insert.IdParameter.Value = this.NextSequence(sequenceSource, StringTable.DecodedString2());
                                     this.InsertSampleWithId(insert, gap);
                                 }
 
-                                insert.ScalarLong().Value = this.NextSequence(sequenceSource, StringTable.DecodedString2());
+                                insert.IdParameter.Value = this.NextSequence(sequenceSource, StringTable.DecodedString2());
                                 this.InsertSampleWithId(insert, item.GetSample());
                                 this.OnSampleSaved(item.GetSample());
                             }
@@ -2617,22 +2618,22 @@ namespace DataAccess
             });
         }
 
-        private void OnSampleSaved(Sample sample)
+        private void OnSampleSaved(TimedEntry sample)
         {
             this.lastSample = sample;
             this.SampleSaved?.Invoke(sample);
         }
 
-        private Sample CreateGapSample(Sample sample)
+        private TimedEntry CreateGapSample(TimedEntry sample)
         {
-            Sample gap = new Sample(sample.GetRoute());
-            gap.SetTime(sample.GetTime().Subtract(sample.GetInterval()));
-            gap.SetInterval(sample.GetInterval());
-            gap.SetStored(true);
-            if (this.lastSample != null && gap.GetTime() <= this.lastSample.GetTime() && this.lastSample.GetTime() < sample.GetTime())
-                gap.SetTime(this.lastSample.GetTime().AddMilliseconds(1.0));
-            foreach (KeyValuePair<ushort, Host> hop in gap.GetRoute().GetHops())
-                gap.GetValues()[hop.Key] = SampleValues.Gap;
+            TimedEntry gap = new TimedEntry(sample.Entry);
+            gap.Timestamp = sample.Timestamp.Subtract(sample.Duration);
+            gap.Duration = sample.Duration;
+            gap.IsPinned = true;
+            if (this.lastSample != null && gap.Timestamp <= this.lastSample.Timestamp && this.lastSample.Timestamp < sample.Timestamp)
+                gap.Timestamp = this.lastSample.Timestamp.AddMilliseconds(1.0);
+            foreach (KeyValuePair<ushort, NetworkHost> hop in gap.Entry.Hops)
+                gap.Hosts[hop.Key] = FloatComparer.Gap;
             return gap;
         }
 
@@ -2641,44 +2642,44 @@ namespace DataAccess
             List<SquadMetadata> migrations = new List<SquadMetadata>();
 
             SquadMetadata first = new SquadMetadata();
-            first.Label(StringTable.DecodedString319());
-            first.Tags().Add(StringTable.DecodedString320());
+            first.Label = StringTable.DecodedString319();
+            first.Tags.Add(StringTable.DecodedString320());
             migrations.Add(first);
 
             SquadMetadata second = new SquadMetadata();
-            second.Label(StringTable.DecodedString321());
-            second.Tags().Add(StringTable.DecodedString322());
+            second.Label = StringTable.DecodedString321();
+            second.Tags.Add(StringTable.DecodedString322());
             migrations.Add(second);
 
             SquadMetadata third = new SquadMetadata();
-            third.Label(StringTable.DecodedString2());
-            third.Tags().Add(StringTable.DecodedString323());
+            third.Label = StringTable.DecodedString2();
+            third.Tags.Add(StringTable.DecodedString323());
             migrations.Add(third);
 
             SquadMetadata fourth = new SquadMetadata();
-            fourth.Label(StringTable.DecodedString324());
-            fourth.Tags().Add(StringTable.DecodedString325());
+            fourth.Label = StringTable.DecodedString324();
+            fourth.Tags.Add(StringTable.DecodedString325());
             migrations.Add(fourth);
 
             SquadMetadata fifth = new SquadMetadata();
-            fifth.Label(StringTable.DecodedString108());
-            fifth.Tags().Add(StringTable.DecodedString141());
-            fifth.Tags().Add(StringTable.DecodedString326());
-            fifth.IsLocked(true);
+            fifth.Label = StringTable.DecodedString108();
+            fifth.Tags.Add(StringTable.DecodedString141());
+            fifth.Tags.Add(StringTable.DecodedString326());
+            fifth.IsLocked = true;
             migrations.Add(fifth);
 
             SquadMetadata sixth = new SquadMetadata();
-            sixth.Label(StringTable.DecodedString112());
-            sixth.Tags().Add(StringTable.DecodedString327());
-            sixth.Tags().Add(StringTable.DecodedString328());
-            sixth.IsLocked(true);
+            sixth.Label = StringTable.DecodedString112();
+            sixth.Tags.Add(StringTable.DecodedString327());
+            sixth.Tags.Add(StringTable.DecodedString328());
+            sixth.IsLocked = true;
             migrations.Add(sixth);
 
             SquadMetadata seventh = new SquadMetadata();
-            seventh.Label(StringTable.DecodedString115());
-            seventh.Tags().Add(StringTable.DecodedString329());
-            seventh.Tags().Add(StringTable.DecodedString330());
-            seventh.IsLocked(true);
+            seventh.Label = StringTable.DecodedString115();
+            seventh.Tags.Add(StringTable.DecodedString329());
+            seventh.Tags.Add(StringTable.DecodedString330());
+            seventh.IsLocked = true;
             migrations.Add(seventh);
 
             Migrations = migrations;

@@ -1,11 +1,11 @@
 using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using B;
 using System.Linq;
 using c;
 using App.Strings;
 using Lookups;
+using App.Metrics;
 
 namespace DataAccess
 {
@@ -19,7 +19,7 @@ namespace DataAccess
         /// <remarks>注意只能添加顶层属性，不能添加子属性</remarks>
         public static void UpsertKeyValue(CachedDatabase database, long rowId, string key, object payload)
         {
-            database.RemoveError(connection =>
+            database.ExecuteWrite(connection =>
             {
                 using var transaction = connection.BeginTransaction();
                 using var command = connection.CreateCommand();
@@ -39,11 +39,11 @@ namespace DataAccess
                 return string.Empty;
             }
             var lookup = database.GetOrCreateHelper<SingleStringLookupCommand>(true);
-            lookup.FirstParameter().Value = name;
+            lookup.FirstParameter.Value = name;
 
-            return database.QueryGuarded(_ =>
+            return database.QueryRead(_ =>
             {
-                return DbValueConverter.A<string>(lookup.d(), string.Empty);
+                return ScalarConverter.ToValue<string>(lookup.QueryScalar(), string.Empty);
             });
         }
 
@@ -56,7 +56,7 @@ namespace DataAccess
             {
                 return true;
             }
-            database.RemoveError(connection =>
+            database.ExecuteWrite(connection =>
             {
                 using var transaction = connection.BeginTransaction();
                 using var command = connection.CreateCommand();
@@ -77,10 +77,10 @@ namespace DataAccess
             using var command = connection.CreateCommand();
             foreach (var sqlColumnDef in definitions)
             {
-                string joinedTags = string.Join(StringTable.DecodedString49(), (IEnumerable<string>)sqlColumnDef.Tags());
-                string indexName = sqlColumnDef.Label() + StringTable.DecodedString49() + joinedTags;
-                string columnList = string.Join(StringTable.DecodedString50(), (IEnumerable<string>)sqlColumnDef.Tags());
-                command.CommandText = (StringTable.DecodedString51() + (!sqlColumnDef.IsLocked() ? StringTable.DecodedString52() : StringTable.DecodedString53()) + StringTable.DecodedString54() + indexName + StringTable.DecodedString55() + sqlColumnDef.Label() + StringTable.DecodedString56() + columnList + StringTable.DecodedString57());
+                string joinedTags = string.Join(StringTable.DecodedString49(), (IEnumerable<string>)sqlColumnDef.Tags);
+                string indexName = sqlColumnDef.Label + StringTable.DecodedString49() + joinedTags;
+                string columnList = string.Join(StringTable.DecodedString50(), (IEnumerable<string>)sqlColumnDef.Tags);
+                command.CommandText = (StringTable.DecodedString51() + (!sqlColumnDef.IsLocked ? StringTable.DecodedString52() : StringTable.DecodedString53()) + StringTable.DecodedString54() + indexName + StringTable.DecodedString55() + sqlColumnDef.Label + StringTable.DecodedString56() + columnList + StringTable.DecodedString57());
                 _ = command.ExecuteNonQuery();
             }
         }
@@ -131,7 +131,7 @@ namespace DataAccess
         /// <summary>
         /// 删除管理器中 表为空，或未引用的表，并返回删除数
         /// </summary>
-        public static long PurgeRows(SqliteConnection connection, CompletionCallback callback)
+        public static long PurgeRows(SqliteConnection connection, CompletionHandler callback)
         {
             long affRows = 0;
 
@@ -174,7 +174,7 @@ namespace DataAccess
         /// <summary>
         /// 删除一组表
         /// </summary>
-        public static void PurgeRowsBatch(SqliteConnection connection, IEnumerable<long> tableIds, CompletionCallback callback)
+        public static void PurgeRowsBatch(SqliteConnection connection, IEnumerable<long> tableIds, CompletionHandler callback)
         {
             var ex = new List<Exception>();
             int affRows = 0;
@@ -189,12 +189,12 @@ namespace DataAccess
 
                         command.CommandText = StringTable.DecodedString67();
                         command.Parameters.AddWithValue(StringTable.DecodedString68(), clearId);
-                        var rootpage = DbValueConverter.A<int>(command.ExecuteScalar(), 0);
+                        var rootpage = ScalarConverter.ToValue<int>(command.ExecuteScalar(), 0);
                         command.Parameters.Clear();
 
                         command.CommandText = StringTable.DecodedString69();
                         command.Parameters.AddWithValue(StringTable.DecodedString68(), clearId);
-                        var schema_version = DbValueConverter.A<int>(command.ExecuteScalar(), 0);
+                        var schema_version = ScalarConverter.ToValue<int>(command.ExecuteScalar(), 0);
                         command.Parameters.Clear();
 
                         command.CommandText = StringTable.DecodedString70();

@@ -4,12 +4,13 @@ using System.Data.Common;
 using System.Linq;
 using App.Strings;
 using Microsoft.Data.Sqlite;
+using App.Metrics;
 using Seldevel.Persistence;
 using Seldevel.Utils;
 
 namespace DataAccess
 {
-	class SquadRepository : IHistoryProvider
+	class SquadRepository : ISquadManager
 	{
 		private readonly CachedDatabase _sqliteStorage;
 		private readonly Action<Exception> _exceptionHandler;
@@ -23,14 +24,14 @@ namespace DataAccess
 		public ISquad[] GetAllSquads()
 		{
 			List<ISquad> squads = new List<ISquad>();
-			squads = _sqliteStorage.QueryGuarded(con => GetAllNonParameterizedSquads(con));
+			squads = _sqliteStorage.QueryRead(con => GetAllNonParameterizedSquads(con));
 			squads.Sort((x, y) => { return (int)(y.CreatedTimestamp - x.CreatedTimestamp).TotalSeconds; });
 			return squads.ToArray();
 		}
 
 		public void DeleteSquad(int squadId)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
@@ -90,7 +91,7 @@ namespace DataAccess
 				return outList;
 			});
 
-			List<ISquadSession> sessions = sqliteStorage.QueryGuarded(actionWithResult);
+			List<ISquadSession> sessions = sqliteStorage.QueryRead(actionWithResult);
 			return sessions.ToArray();
 		}
 
@@ -123,7 +124,7 @@ namespace DataAccess
 
 				}
 			});
-			sqliteStorage.RemoveError(action);
+			sqliteStorage.ExecuteWrite(action);
 		}
 
 		public ISquad GetSquadByGuid(string guid)
@@ -152,12 +153,12 @@ namespace DataAccess
 					}
 				}
 			});
-			return sqliteStorage.QueryGuarded(actionWithResult);
+			return sqliteStorage.QueryRead(actionWithResult);
 		}
 
-		public void DeleteSquadSessions(int squadId)
+		public void RemoveSquadSession(int squadId)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
@@ -171,7 +172,7 @@ namespace DataAccess
 
 		}
 
-		public void RemoveSquadLink(string guid, int squadId)
+		public void AssignSquadMember(string guid, int squadId)
 		{
 			var action = new Action<SqliteConnection>(sqliteConnection =>
 			{
@@ -191,7 +192,7 @@ namespace DataAccess
 				}
 
 			});
-			_sqliteStorage.RemoveError(action);
+			_sqliteStorage.ExecuteWrite(action);
 		}
 
 		public void DeleteSquadByGuid(string guid)
@@ -211,12 +212,12 @@ namespace DataAccess
 					command.Parameters.Clear();
 				}
 			});
-			_sqliteStorage.RemoveError(act);
+			_sqliteStorage.ExecuteWrite(act);
 		}
 
-		public void SaveSession(ISquadSession session)
+		public void SaveSquadSession(ISquadSession session)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (SqliteCommand command = sqliteConnection.CreateCommand())
 				{
@@ -237,9 +238,9 @@ namespace DataAccess
 			});
 		}
 
-		public void SaveSummaryEntry(ISquadSummaryEntry entry)
+		public void SaveSquadSummaryEntry(ISquadSummaryEntry entry)
 		{
-			_sqliteStorage.RemoveError((Action<SqliteConnection>)(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite((Action<SqliteConnection>)(sqliteConnection =>
 			{
 				if (entry.SummaryDbID == 0)
 				{
@@ -274,9 +275,9 @@ namespace DataAccess
 			}));
 		}
 
-		public void SaveSummary(ISquadSummary summary)
+		public void SaveSquadSummary(ISquadSummary summary)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
@@ -304,9 +305,9 @@ namespace DataAccess
 			});
 		}
 
-		public ISquadSummary[] GetSummaries(int squadId)
+		public ISquadSummary[] GetSquadSummaries(int squadId)
 		{
-			var summaries = _sqliteStorage.QueryGuarded(sqliteConnection =>
+			var summaries = _sqliteStorage.QueryRead(sqliteConnection =>
 			{
 				var outList = new List<ISquadSummary>();
 				using (var command = sqliteConnection.CreateCommand())
@@ -378,7 +379,7 @@ namespace DataAccess
 
 		public void DeleteSummary(int summaryId)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
@@ -397,7 +398,7 @@ namespace DataAccess
 
 		public void DeleteSummaryEntries(int summaryId)
 		{
-			_sqliteStorage.RemoveError((Action<SqliteConnection>)(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite((Action<SqliteConnection>)(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
@@ -411,7 +412,7 @@ namespace DataAccess
 
 		public void InsertSummaryEntry(int summaryId, string sessionId, int squadId)
 		{
-			_sqliteStorage.RemoveError(sqliteConnection =>
+			_sqliteStorage.ExecuteWrite(sqliteConnection =>
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{

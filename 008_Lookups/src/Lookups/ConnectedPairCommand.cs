@@ -11,10 +11,10 @@ namespace Lookups
 
 		private SqliteParameter secondParameter;
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.LookupText608(), DbType.Int64);
-			SecondParameter = A(StringTable.LookupText609(), DbType.Int64);
+			FirstParameter = AddParameter(StringTable.LookupText608(), DbType.Int64);
+			SecondParameter = AddParameter(StringTable.LookupText609(), DbType.Int64);
 		}
 
 		public SqliteParameter FirstParameter
@@ -31,11 +31,11 @@ namespace Lookups
 
 		public SqliteConnection Connection
 		{
-			get { return aNA; }
-			set { aNA = value; }
+			get { return Db; }
+			set { Db = value; }
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText642();
 		}

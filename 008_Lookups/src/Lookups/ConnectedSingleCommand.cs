@@ -17,16 +17,16 @@ namespace Lookups
 
 		public SqliteConnection Connection
 		{
-			get { return aNA; }
-			set { aNA = value; }
+			get { return Db; }
+			set { Db = value; }
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.DecodedString19(), DbType.String);
+			FirstParameter = AddParameter(StringTable.DecodedString19(), DbType.String);
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText645();
 		}

@@ -11,12 +11,12 @@ namespace Lookups
 
 		public override string ToString()
 		{
-			return A();
+			return GetCommandText();
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.DecodedString19(), DbType.String);
+			FirstParameter = AddParameter(StringTable.DecodedString19(), DbType.String);
 		}
 
 		public SqliteParameter FirstParameter
@@ -27,11 +27,11 @@ namespace Lookups
 
 		public SqliteConnection Connection
 		{
-			get { return aNA; }
-			set { aNA = value; }
+			get { return Db; }
+			set { Db = value; }
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText643();
 		}

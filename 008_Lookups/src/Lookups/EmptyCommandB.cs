@@ -5,11 +5,11 @@ namespace Lookups
 {
 	public class EmptyCommandB : CommandBase
 	{
-		protected override void B()
+		protected override void BindParameters()
 		{
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText655();
 		}

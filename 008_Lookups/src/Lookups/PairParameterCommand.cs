@@ -23,15 +23,15 @@ namespace Lookups
 			set { secondParameter = value; }
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText635();
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.DecodedString23(), DbType.Int32);
-			SecondParameter = A(StringTable.LookupText636(), DbType.Int32);
+			FirstParameter = AddParameter(StringTable.DecodedString23(), DbType.Int32);
+			SecondParameter = AddParameter(StringTable.LookupText636(), DbType.Int32);
 		}
 	}
 }

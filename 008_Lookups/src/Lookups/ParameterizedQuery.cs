@@ -29,9 +29,9 @@ namespace Lookups
 
         protected override void BindParameters()
         {
-            PrimaryParameter = CreateParameter(StringTable.LookupText669(), DbType.Int64);
+            PrimaryParameter = AddParameter(StringTable.LookupText669(), DbType.Int64);
 
-            SecondaryParameter = CreateParameter(StringTable.LookupText670(), DbType.String);
+            SecondaryParameter = AddParameter(StringTable.LookupText670(), DbType.String);
         }
     }
 }

@@ -41,21 +41,21 @@ namespace Lookups
 
 		public SqliteConnection Connection
 		{
-			get { return aNA; }
-			set { aNA = value; }
+			get { return Db; }
+			set { Db = value; }
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText641();
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.LookupText576(), DbType.Int64);
-			SecondParameter = A(StringTable.LookupText577(), DbType.Int64);
-			ThirdParameter = A(StringTable.LookupText421(), DbType.Int32);
-			FourthParameter = A(StringTable.DecodedString16(), DbType.Int64);
+			FirstParameter = AddParameter(StringTable.LookupText576(), DbType.Int64);
+			SecondParameter = AddParameter(StringTable.LookupText577(), DbType.Int64);
+			ThirdParameter = AddParameter(StringTable.LookupText421(), DbType.Int32);
+			FourthParameter = AddParameter(StringTable.DecodedString16(), DbType.Int64);
 		}
 	}
 }

@@ -15,12 +15,12 @@ namespace Lookups
 			set { firstParameter = value; }
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.DecodedString16(), DbType.Int64);
+			FirstParameter = AddParameter(StringTable.DecodedString16(), DbType.Int64);
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText653();
 		}

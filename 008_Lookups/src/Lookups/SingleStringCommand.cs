@@ -15,12 +15,12 @@ namespace Lookups
 			set { firstParameter = value; }
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.DecodedString19(), DbType.String);
+			FirstParameter = AddParameter(StringTable.DecodedString19(), DbType.String);
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText649();
 		}

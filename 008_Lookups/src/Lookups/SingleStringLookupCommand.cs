@@ -15,12 +15,12 @@ namespace Lookups
 			set { firstParameter = value; }
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.LookupText657(), DbType.String);
+			FirstParameter = AddParameter(StringTable.LookupText657(), DbType.String);
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText658();
 		}

@@ -19,11 +19,11 @@ namespace Lookups
 
 		public const int Code6 = 6;
 
-		protected override void B()
+		protected override void BindParameters()
 		{
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText644();
 		}

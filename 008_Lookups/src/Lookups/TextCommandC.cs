@@ -8,14 +8,14 @@ namespace Lookups
 	{
 		public void SetCommandText(string text)
 		{
-			((DbCommand)amZ).CommandText = A() + StringTable.DecodedString56() + text + StringTable.DecodedString84();
+			DbCommand.CommandText = GetCommandText() + StringTable.DecodedString56() + text + StringTable.DecodedString84();
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText662();
 		}

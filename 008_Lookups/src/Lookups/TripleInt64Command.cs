@@ -31,14 +31,14 @@ namespace Lookups
 			set { thirdParameter = value; }
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.LookupText608(), DbType.Int64);
-			SecondParameter = A(StringTable.LookupText609(), DbType.Int64);
-			ThirdParameter = A(StringTable.DecodedString19(), DbType.String);
+			FirstParameter = AddParameter(StringTable.LookupText608(), DbType.Int64);
+			SecondParameter = AddParameter(StringTable.LookupText609(), DbType.Int64);
+			ThirdParameter = AddParameter(StringTable.DecodedString19(), DbType.String);
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText646();
 		}

@@ -31,16 +31,16 @@ namespace Lookups
 			set { thirdParameter = value; }
 		}
 
-		protected override string A()
+		protected override string GetCommandText()
 		{
 			return StringTable.LookupText637();
 		}
 
-		protected override void B()
+		protected override void BindParameters()
 		{
-			FirstParameter = A(StringTable.LookupText638(), DbType.Int32);
-			SecondParameter = A(StringTable.LookupText639(), DbType.Int32);
-			ThirdParameter = A(StringTable.LookupText640(), DbType.Int32);
+			FirstParameter = AddParameter(StringTable.LookupText638(), DbType.Int32);
+			SecondParameter = AddParameter(StringTable.LookupText639(), DbType.Int32);
+			ThirdParameter = AddParameter(StringTable.LookupText640(), DbType.Int32);
 		}
 	}
 }

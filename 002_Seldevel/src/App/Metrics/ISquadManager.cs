@@ -4,13 +4,13 @@ namespace App.Metrics
 {
     public interface ISquadManager
     {
-        ISquad[] GetSquads();
+        ISquad[] GetAllSquads();
 
         void DeleteSquad(int squadId);
 
         void SaveSquad(ISquad squad);
 
-        ISquad FindSquad(string name);
+        ISquad GetSquadByGuid(string guid);
 
         ISquadSession[] GetSquadSessions(int squadId);
 
@@ -18,20 +18,20 @@ namespace App.Metrics
 
         void RemoveSquadSession(int sessionId);
 
-        void AssignSquadMember(string sessionName, int squadId);
+        void AssignSquadMember(string sessionGuid, int squadId);
 
         void SaveSquadSummary(ISquadSummary summary);
 
         void SaveSquadSummaryEntry(ISquadSummaryEntry entry);
 
-        void ClearSquadSummary(int squadId);
+        void DeleteSummary(int summaryId);
 
-        void ResetSquad(int squadId);
+        void DeleteSummaryEntries(int summaryId);
 
-        void UpdateSquad(int squadId, string name, int order);
+        void InsertSummaryEntry(int summaryId, string sessionId, int squadId);
 
         ISquadSummary[] GetSquadSummaries(int squadId);
 
-        void RenameSquad(string name);
+        void DeleteSquadByGuid(string guid);
     }
 }

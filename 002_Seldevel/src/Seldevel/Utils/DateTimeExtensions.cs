@@ -24,9 +24,17 @@ namespace Seldevel.Utils
         /// <summary>
         /// The UTC time the given milliseconds after 1970-01-01.
         /// </summary>
-        public static DateTime FromUnixTime(long milliseconds)
+        public static DateTime FromUnixTime(this long milliseconds)
         {
             return DateTime.UnixEpoch.AddMilliseconds(milliseconds);
+        }
+
+        /// <summary>
+        /// The milliseconds from 1970-01-01 to the (UTC) time.
+        /// </summary>
+        public static long ToUnixTime(this DateTime time)
+        {
+            return (long)(time - DateTime.UnixEpoch).TotalMilliseconds;
         }
     }
 }

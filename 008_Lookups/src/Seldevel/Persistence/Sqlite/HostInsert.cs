@@ -13,7 +13,7 @@ namespace Seldevel.Persistence.Sqlite {
     private SqliteParameter author;
     private SqliteParameter date;
 
-    public new SqliteParameter ScalarLong() => key;
+    public SqliteParameter GetKey() => key;
     public void SetKey(SqliteParameter value) => key = value;
 
     public SqliteParameter GetTitle() => title;
@@ -40,7 +40,7 @@ namespace Seldevel.Persistence.Sqlite {
     }
 
     public override int ScalarInt() {
-      var affected = Execute();
+      var affected = ExecuteNonQuery();
       if (affected < 1) {
         var command = Db.CreateCommand();
         command.CommandText = StringTable.GetCachedText767();

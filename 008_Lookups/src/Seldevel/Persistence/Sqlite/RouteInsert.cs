@@ -11,7 +11,7 @@ namespace Seldevel.Persistence.Sqlite {
     private SqliteParameter key;
     private SqliteParameter title;
 
-    public new SqliteParameter ScalarLong() => key;
+    public SqliteParameter GetKey() => key;
     public void SetKey(SqliteParameter value) => key = value;
 
     public SqliteParameter GetTitle() => title;

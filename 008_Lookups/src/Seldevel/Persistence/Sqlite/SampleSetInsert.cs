@@ -17,9 +17,9 @@ namespace Seldevel.Persistence.Sqlite
 	    public SqliteParameter PayloadParameter { get { return _payload; } set { _payload = value; } }
 
 
-	    protected override string TableName { get { return StringTable.GetCachedText762(); } }
+	    protected override string GetCommandText() { return StringTable.GetCachedText762(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        VersionParameter = AddParameter(StringTable.LookupText638(), System.Data.DbType.Int32);
 	        TimestampParameter = AddParameter(StringTable.GetCachedText763(), System.Data.DbType.Int64);

@@ -19,9 +19,9 @@ namespace Seldevel.Persistence.Sqlite
 	    public SqliteParameter PayloadParameter { get { return _payload; } set { _payload = value; } }
 
 
-	    protected override string TableName { get { return StringTable.GetCachedText765(); } }
+	    protected override string GetCommandText() { return StringTable.GetCachedText765(); }
 
-	    protected override void DefineParameters()
+	    protected override void BindParameters()
 	    {
 	        IdParameter = AddParameter(StringTable.DecodedString354(), System.Data.DbType.Int64);
 	        VersionParameter = AddParameter(StringTable.LookupText638(), System.Data.DbType.Int32);
@@ -35,7 +35,7 @@ namespace Seldevel.Persistence.Sqlite
 	        if (i < 1)
 	            throw new Exception(string.Format(StringTable.LookupText591(), GetType().Name, i));
 
-	        return DataAccess.SqliteConnectionExtensions.GetLastInsertId(_dbCo);
+	        return DataAccess.SqliteConnectionExtensions.GetLastInsertId(Db);
 	    }
 
 	}

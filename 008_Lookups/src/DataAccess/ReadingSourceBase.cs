@@ -1,0 +1,9 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// A source of readings for one device.
+	/// </summary>
+	public abstract class ReadingSourceBase
+	{
+	}
+}
