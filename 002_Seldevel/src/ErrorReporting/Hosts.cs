@@ -21,12 +21,12 @@ namespace ErrorReporting
 					byId[host.HostID] = host;
 		}
 
-		public NetworkHost TargetHost { get; private set; }
+		public NetworkHost TargetHost { get; set; }
 
 		/// <summary>
 		/// The host of a hop that gave no reply (id 0, no address).
 		/// </summary>
-		public NetworkHost EmptyHost { get; } = new NetworkHost(0, string.Empty, IPAddress.Any);
+		public NetworkHost EmptyHost { get; private set; } = new NetworkHost(0, string.Empty, IPAddress.Any);
 
 		/// <summary>
 		/// True for a set made to load the samples of its target alone.
@@ -62,6 +62,25 @@ namespace ErrorReporting
 				byId[host.HostID] = host;
 				return host;
 			}
+		}
+
+		public void ReplaceEmptyHost(NetworkHost host)
+		{
+			lock (byId)
+			{
+				byId.Remove(EmptyHost.HostID);
+				EmptyHost = host;
+				byId[host.HostID] = host;
+			}
+		}
+
+		/// <summary>
+		/// The host stored under the id, or null.
+		/// </summary>
+		public NetworkHost GetByDbID(long dbId)
+		{
+			lock (byId)
+				return EmptyHost.GetDbId() == dbId ? EmptyHost : byId.Values.FirstOrDefault(host => host.GetDbId() == dbId);
 		}
 
 		public NetworkHost GetHostByHostID(int hostId)
