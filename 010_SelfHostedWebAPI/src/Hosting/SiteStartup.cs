@@ -49,7 +49,7 @@ namespace Hosting
             services
                 .AddMvcCore()
                 .AddFormatterMappings()
-                .AddJsonFormatters(jsonSerializerSettings => jsonSerializerSettings.ContractResolver = new DefaultContractResolver())
+                .AddNewtonsoftJson(jsonOptions => jsonOptions.SerializerSettings.ContractResolver = new DefaultContractResolver())
                 .SetCompatibilityVersion(Microsoft.AspNetCore.Mvc.CompatibilityVersion.Version_2_2);
             return services.BuildServiceProvider();
         }
@@ -64,11 +64,8 @@ namespace Hosting
                 })
                 .AddMessagePackProtocol((options) =>
                 {
-                    var dynamicEnumResolver = options.FormatterResolvers.FirstOrDefault(formatterResolver => formatterResolver is DynamicEnumAsStringResolver);
-                    if (dynamicEnumResolver != null)
-                    {
-                        options.FormatterResolvers.Remove(dynamicEnumResolver);
-                    }
+                    // the protocol's resolvers (DynamicEnumAsStringResolver, ContractlessStandardResolver) less the enums-as-strings one
+                    options.SerializerOptions = options.SerializerOptions.WithResolver(ContractlessStandardResolver.Instance);
                 });
         }
 
@@ -95,7 +92,9 @@ namespace Hosting
                 ServeUnknownFileTypes = true
             });
 
-            app.UseMvc();
+            app.UseRouting();
+            app.UseAuthorization();
+            app.UseEndpoints(endpoints => endpoints.MapControllers());
 
             //Runs after the rest of the pipeline so that unmatched requests get the index page
             app.Use(async (httpContext, next) =>

@@ -364,11 +364,11 @@ namespace SelfHostedWebAPI
 
             ConfigureAuth(services, _webServerSettings);
 
-            var staticResourceAssembly = Assembly.Load("DayZeRMapviewerStatics");
+            var staticResourceAssembly = Assembly.Load(StringDecoder.GetString009());
 
             var fileProviders = new List<IFileProvider>
             {
-                new EmbeddedFileProvider(staticResourceAssembly, "SelfHostedWebAPI.wwwroot"),
+                new EmbeddedFileProvider(staticResourceAssembly, StringDecoder.GetString010()),
                 new EmbeddedFileProvider(Assembly.GetAssembly(typeof(ScreenResources.Resources)), "ScreenResources")
             };
 
@@ -459,12 +459,12 @@ namespace SelfHostedWebAPI
                     options.LoginPath = StringDecoder.GetString005();
                     options.LogoutPath = StringDecoder.GetString005();
                     options.Cookie.HttpOnly = true;
-                    options.Cookie.Name = ".AspNet.MagHub";
+                    options.Cookie.Name = StringDecoder.GetString067();
                     options.ExpireTimeSpan = TimeSpan.FromDays(7);
 
                     if (TrialIsExpired == true)
                     {
-                        options.LoginPath = new PathString("/license");
+                        options.LoginPath = new PathString(StringDecoder.GetString068());
                     }
 
                     options.Events = new CookieAuthenticationEvents()
@@ -506,9 +506,10 @@ namespace SelfHostedWebAPI
             app.UseAuthentication();
             app.Use(UseCustomAuthMiddleware);
 
-            app.UseSignalR(routes =>
+            app.UseRouting();
+            app.UseEndpoints(routes =>
             {
-                routes.MapHub<SharedSignalRHub>(new PathString("/ws"));
+                routes.MapHub<SharedSignalRHub>(StringDecoder.GetString070());
             });
 
             if (_webServerSettings!.EnableHTTPS)

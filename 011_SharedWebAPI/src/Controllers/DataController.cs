@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
-using MiroNor.WebLib.Security;
 
 namespace SharedWebAPI.Controllers
 {

@@ -31,7 +31,7 @@ namespace SharedWebAPI.Controllers
             await _dataService.PerformSessionListCommand(
                 new SessionListCommand
                 {
-                    Type = SessionListCommandType.OPEN,
+                    Type = SessionListCommandType.Load,
                     IDs = sessionIDs
                 }
             );
@@ -45,7 +45,7 @@ namespace SharedWebAPI.Controllers
             await _dataService.PerformSessionListCommand(
                 new SessionListCommand
                 {
-                    Type = SessionListCommandType.DELETE,
+                    Type = SessionListCommandType.Delete,
                     IDs = sessionIDs
                 }
             );

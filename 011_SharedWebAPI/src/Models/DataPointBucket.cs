@@ -1,7 +1,6 @@
 using MessagePack;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 
 namespace SharedWebAPI.Models
 {

@@ -1,8 +1,6 @@
-using Ex.ConsoleApp;
 
 using Microsoft.AspNetCore.Authorization;
 
-using MagHub.Services;
 
 using SharedWebAPI.Models;
 
@@ -14,8 +12,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Identity;
 using Seldevel.ExceptionManagement;
 using SharedWebAPI.Services;
-using MagHub.Security;
-using MagHub;
 using SelfHostedWebAPI.Services;
 
 namespace SelfHostedWebAPI.Identity

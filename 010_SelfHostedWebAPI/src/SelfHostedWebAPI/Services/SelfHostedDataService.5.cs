@@ -9,8 +9,6 @@ using SharedWebAPI.Services;
 
 using SelfHostedWebMigrations;
 
-using MagHub.Services;
-using MagHub.Shared;
 
 using Seldevel.Controller;
 using Seldevel.Persistence;

@@ -14,10 +14,8 @@ namespace SelfHostedWebAPI.Services
     using Seldevel.Controller;
     using Seldevel.Model;
 
-    using DreamSpace;
 
     using RemoteDevTools.Model;
-    using UnityEventModelDataTypes;
 
     using Utils.Hasher;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR;
 using SharedWebAPI.Services;
 using SharedWebAPI.Hubs;
-using RemoteDevTools.Model;
 using Seldevel.Controller;
 using Seldevel.Model;
 namespace SelfHostedWebAPI.Services
@@ -64,7 +63,7 @@ namespace SelfHostedWebAPI.Services
 
             // Send a message to clients with the event information. We need to spawn this off in its own working task
             // so the message service doesn't automatically block awaiting our response (the default case)
-            AddressChecks.FireAndForget.A(this._hubContext.Clients.Group(id.A())
+            FireAndForget.Run(this._hubContext.Clients.Group(id.A())
                 .SendAsync(SignalRRegistrationConstants.COLL_TRACE_EVENT, id.A(), traceDateTime.ToLocalTime()), ex => { return; });
         }
 
@@ -82,7 +81,7 @@ namespace SelfHostedWebAPI.Services
             if (sendTask == null)
                 return;
 
-            AddressChecks.FireAndForget.A(sendTask, ex => { return; });
+            FireAndForget.Run(sendTask, ex => { return; });
         }
 
         public void SignalRouteChanged(Targets.ParsedSessionId id)

@@ -3,7 +3,6 @@ using C;
 using Hosting;
 using Resolution;
 using Strings;
-using Support;
 using Targets;
 using System;
 using System.Collections.Generic;
