@@ -56,10 +56,10 @@ namespace AlertClient
         {
             if (!closeDatabasePersistence)
             {
-                logMessage?.Invoke(string.Format(Messages2.CollectorRemovedByManagementUi(), collector.SessionID, collector.PersistenceInterface.SessionName, Environment.StackTrace));
+                logMessage?.Invoke(string.Format(Messages2.CollectorRemovedByManagementUi(), collector.SessionID, collector.PersistenceInterface.GetSessionName(), Environment.StackTrace));
             }
 
-            collector.PersistenceInterface?.Terminate();
+            collector.PersistenceInterface?.Pause();
 
             collectorsByCollectorId.TryRemove(collector.CollectorID, out _);
             collectorsBySessionId.TryRemove(collector.SessionID, out _);
@@ -160,8 +160,8 @@ namespace AlertClient
                         // Get and remove first element
                         var item = pendingCollections[0];
                         data.collector = item.Item1;
-                        data.toTime = item.Item2;
-                        data.fromTime = item.Item3;
+                        data.fromTime = item.Item2;
+                        data.toTime = item.Item3;
 
                         pendingCollections.RemoveAt(0);
                     }
@@ -205,7 +205,7 @@ namespace AlertClient
                         hasQueued = batchCompleteQueue.Count > 0;
                     }
 
-                    if (hasQueued)
+                    if (!hasQueued)
                     {
                         await batchCompleteSignal.WaitAsync();
                     }
@@ -258,7 +258,7 @@ namespace AlertClient
             }
         }
 
-        public async Task<ICollector> GetCollectorAsync(string collectorID)
+        public async Task<ICollector> GetCollectorByIDAsync(string collectorID)
         {
             var collector = FindCollector(collectorID);
             if (collector == null)

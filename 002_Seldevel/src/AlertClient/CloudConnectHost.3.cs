@@ -121,7 +121,7 @@ namespace AlertClient
 			}
 		}
 
-        public async Task<byte[]> ExportSessionData(string sessionKey, int maxLength, LicenseStatusMode licenseMode, DateTime startTime, DateTime endTime)
+        public async Task<byte[]> SavePP2(string sessionKey, DateTime startTime, DateTime endTime, int maxLength, LicenseStatusMode licenseMode)
         {
             var exportKey = Clock.GetExportKey();
             if (!LicenseModeHelper.AllowsExport(licenseMode)) {

@@ -36,7 +36,7 @@ namespace AlertClient
         private ISquad squadCache;
         public ChannelEndpoint PrimaryChannel;
         public ChannelEndpoint SecondaryChannel;
-        public readonly IProbeInfo Clock;
+        public readonly AppEnvironment Clock;
         private Func<ILicense> licenseSource;
         private DataInfoHandler statusChangedHandlers;
         private TraceDataHandler sessionOpenedHandlers;

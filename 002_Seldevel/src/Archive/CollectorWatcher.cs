@@ -71,6 +71,14 @@ namespace Archive
             }
         }
 
+        /// <summary>
+        /// The collector's samples loaded for a while (an export) may go as the watcher's rules say, now.
+        /// </summary>
+        public void Release(CallSession session)
+        {
+            ProcessCollector(session);
+        }
+
         public void ProcessCollector(CallSession session)
         {
             try

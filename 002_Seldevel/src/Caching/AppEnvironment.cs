@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Seldevel.Common;
+using Utils;
 
 namespace Caching
 {
@@ -53,6 +54,47 @@ namespace Caching
         public string GetBuild()
         {
             return version.Revision.ToString();
+        }
+
+        /// <summary>
+        /// The key a session file saved here is marked with: this machine's id.
+        /// </summary>
+        public string GetExportKey()
+        {
+            return GetMachineId();
+        }
+
+        public DateTime GetNow()
+        {
+            return Clock.Now;
+        }
+
+        public Zone GetZone()
+        {
+            return new Zone(TimeZoneInfo.Local);
+        }
+
+        /// <summary>
+        /// The local time zone: its name and its offset from UTC now.
+        /// </summary>
+        public class Zone
+        {
+            readonly TimeZoneInfo zone;
+
+            public Zone(TimeZoneInfo zone)
+            {
+                this.zone = zone;
+            }
+
+            public string GetName()
+            {
+                return zone.StandardName;
+            }
+
+            public TimeSpan GetOffset()
+            {
+                return zone.GetUtcOffset(DateTime.UtcNow);
+            }
         }
     }
 }

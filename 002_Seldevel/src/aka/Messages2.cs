@@ -394,5 +394,26 @@ namespace aka
         public static string CsvNarrowHeader() => "Date/Time,Hop,IP,Host Name,Latency";
         public static string LostProbe() => "*";
         public static string PreviousRoute() => "Previous route:";
+
+        // The engine (AlertClient/CloudConnectHost*.cs, PingEvent, SessionExporter)
+        public static string AllTargetsSummaryName() => "All Targets";
+        public static string NumberedSummaryName() => "Summary {0}";
+        public static string SummaryNotFound() => "There is no summary {0}.";
+        public static string SessionNotFound() => "There is no stored session {0}.";
+        public static string NoSessionStorage() => "There is no session storage.";
+        public static string IntegrityOk() => "ok";
+        public static string TestExceptionText() => "This is a test exception from the server.";
+        public static string SupportTicketBundle() => "Support ticket";
+        public static string WebSupportSource() => "Web interface";
+        public static string ExportSampleSets() => "Export sample sets";
+        public static string LoadingSampleSets() => "Loading sample sets";
+        public static string NotASessionFile() => "The file holds no PingPlotter session.";
+
+        // Sidekick's default targets (Seldevel/Sidekick)
+        public static string SidekickNearestLabel() => "Nearest device";
+        public static string SidekickDns1Label() => "DNS server 1";
+        public static string SidekickDns2Label() => "DNS server 2";
+        public static string SidekickInternetLabel() => "Internet";
+        public static string SidekickInternetTarget() => "www.google.com";
     }
 }

@@ -33,17 +33,17 @@ namespace AppUi
 
     public class ServerHost
     {
-        public e.ClientProvider GetPingServer()
+        public AlertClient.CloudConnectHost GetPingServer()
         {
             return m_pingServer;
         }
 
-        private void SetPingServer(e.ClientProvider value)
+        private void SetPingServer(AlertClient.CloudConnectHost value)
         {
             m_pingServer = value;
         }
 
-        private e.ClientProvider m_pingServer;
+        private AlertClient.CloudConnectHost m_pingServer;
 
         public SettingStorage GetSettingStorage()
         {

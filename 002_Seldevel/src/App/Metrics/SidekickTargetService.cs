@@ -276,6 +276,7 @@ namespace App.Metrics
 				_pendingResults.Add( uniqueToken, oldResult );
 			}
 
+			TaskHelper.OnFault( _server.SendSidekickCommand( uniqueToken ), ex => oldResult.TrySetException( ex ) );
 			return oldResult.Task;
 		}
 

@@ -592,6 +592,7 @@ namespace     Seldevel.Controller
 	    System.Threading.Tasks.Task<ICollector> GetCollectorBySessionId(string sessionId);
 	    void StopRemoteGenerators();
         System.Threading.Tasks.Task LoadSessionsForAdoption(IEnumerable<string> sessionIDs);
+        System.Threading.Tasks.Task SendSidekickCommand(string command);
 	}
 
 	[ System.Reflection.ObfuscationAttribute( ApplyToMembers = true ) ]

@@ -36,11 +36,11 @@ namespace AlertLog.Views
 
     public class AppUpdateInstaller
     {
-        private readonly e.ClientProvider clientProvider;
+        private readonly AlertClient.CloudConnectHost clientProvider;
         private readonly System.Func<string> getUpdateDirectory;
         private readonly NLog.Logger logger;
 
-        public AppUpdateInstaller(e.ClientProvider clientProvider, System.Func<string> getUpdateDirectory)
+        public AppUpdateInstaller(AlertClient.CloudConnectHost clientProvider, System.Func<string> getUpdateDirectory)
         {
             this.clientProvider = clientProvider;
             this.getUpdateDirectory = getUpdateDirectory;
@@ -50,7 +50,7 @@ namespace AlertLog.Views
         private void ReportProgress(string message)
         {
             logger.Info(App.Platform.StringTable.GetString469() + message);
-            clientProvider.GetClient()?.SentinelClient?.SendAutoUpdateProgress(message);
+            clientProvider.Hub?.SentinelClient?.SendAutoUpdateProgress(message);
         }
 
         public void InstallUpdate(D.UpdateArchive archive)
