@@ -54,7 +54,7 @@ namespace MagHubClient
 
 		public string LastConnectionErrorMessage { get; private set; }
 
-		private readonly long _lastMsgReceivedID;
+		private long _lastMsgReceivedID;
 		private readonly string _machineID;
 		private readonly string _versionString;
 		private readonly int _platform;
@@ -78,7 +78,7 @@ namespace MagHubClient
 			TimeSpan? heartbeatInterval = null
 			) : base(magHubConfigUrl, httpClient)
 		{
-			_clientDetailsGetter = clientDetailsGetter;
+			_clientDetailsGetter = clientDetailsGetter ?? (() => new SentinelInfo { UniqueID = magHubConfigUrl.UniqueID, MachineID = machineID, MachineName = Environment.MachineName, Version = version, Platform = platform });
 			_heartbeatInterval = heartbeatInterval;
 
 			_lastMsgReceivedID = lastMessageReceived;
@@ -222,6 +222,7 @@ namespace MagHubClient
 
 					ConnectionEstablished?.Invoke();
 					await connectionClosedTcs.Task;
+					_lastMsgReceivedID = _sentinelConnection.LastMessageReceivedID;
 				}
 				catch (Exception ex)
 				{
@@ -401,7 +402,7 @@ namespace MagHubClient
 
 		public CancellationToken GetConnectionCancellationTokenSource()
 		{
-			return _connectionCancellationToken.Token;
+			return _connectionCancellationToken.IsCancellationRequested ? new CancellationToken(true) : _connectionCancellationToken.Token;
 		}
 
 		public void SendAutoUpdateProgress(string content)

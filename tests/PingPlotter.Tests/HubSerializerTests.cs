@@ -4,6 +4,7 @@ using System.Reflection;
 using MagHubShared.Messaging;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MagHubShared.Serialization;
+using MagHubShared.SessionSyncState;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -32,6 +33,22 @@ namespace PingPlotter.Tests
             Assert.Equal("127.0.0.1", received.TargetIPAddress);
             Assert.Equal(5, received.SessionLimit);
             Assert.Equal(SessionRefusedReason.ConfigurationError, received.RefusedReason);
+        }
+
+        [Fact]
+        public void SessionSyncStateRoundTrips()
+        {
+            var sent = new SentinelSessionSyncState {
+                SentinelID = 4, SessionID = 12, SessionUniqueID = "s-12", OriginalTarget = "127.0.0.1", TraceInterval = 2500,
+                TraceStatus = TraceStatusEnum.Running, LastHostUpdateID = 3, LastRouteID = 5, LastSampleSetID = 99,
+                LastCommentUpdateID = 1, LastExceptionBundleID = 2, CloudConnectAccountId = 77
+            };
+            var received = Serializer.Instance.Unpack<SentinelSessionSyncState>(Serializer.Instance.Pack(sent));
+
+            Assert.True(received.IsSyncedWith(sent));
+            Assert.Equal("s-12", received.SessionUniqueID);
+            Assert.Equal(TraceStatusEnum.Running, received.TraceStatus);
+            Assert.Equal(77, received.CloudConnectAccountId);
         }
     }
 }
