@@ -31,6 +31,11 @@ namespace MagHubClient
 		/// </summary>
 		public long LastMessageReceivedID { get; private set; }
 
+		/// <summary>
+		/// The hub's websocket path for this kind of client.
+		/// </summary>
+		protected virtual string SocketPath => "sentinel";
+
 		public bool IsConnected => Volatile.Read(ref _closed) == 0 && _socket?.State == WebSocketState.Open;
 
 		public SentinelConnection(string uniqueID, string securityKey, string machineID, string version, int platform, long lastMessageReceivedID, CancellationToken shutdownToken)
@@ -54,7 +59,7 @@ namespace MagHubClient
 			_socket = socket;
 			try
 			{
-				var socketUri = new UriBuilder(hubEndPoint) { Scheme = hubEndPoint.Scheme == Uri.UriSchemeHttps ? "wss" : "ws", Path = "sentinel" }.Uri;
+				var socketUri = new UriBuilder(hubEndPoint) { Scheme = hubEndPoint.Scheme == Uri.UriSchemeHttps ? "wss" : "ws", Path = SocketPath }.Uri;
 				await socket.ConnectAsync(socketUri, _shutdownToken);
 				MessageReaderWriter = new MessageReaderWriter(socket, Serializer.Instance);
 				await MessageReaderWriter.WriteAsync(_connectMessage, 0, _shutdownToken);

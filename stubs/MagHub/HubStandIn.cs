@@ -1,11 +1,14 @@
 // Stand-in for the PingPlotter Cloud hub (MagHub), the outside server the cloud clients connect to. It listens on
 // loopback at http://127.0.0.1:48083/, so a config URL such as http://127.0.0.1:48083/client?id=<agent id>&key=<key>
-// points an agent (sentinel) at it. On an agent's websocket (/sentinel) it accepts the connect handshake, giving each
-// agent id a SentinelID of its own, sends heartbeats at the interval the agent sets, and sends the agent what it is
-// given to send (SendAsync), numbered as the hub numbers its messages. No accounts, sessions or stored messages.
+// points an agent (sentinel) at it, and http://127.0.0.1:48083/magneto?id=<console id>&key=<key> a console (Magneto).
+// On their websockets (/sentinel, /magneto) it accepts the connect handshake, giving each agent id a SentinelID of its
+// own, sends heartbeats at the interval a client sets, passes a console's message to the agent its SentinelID names and
+// an agent's message to the console its MagnetoUniqueID names, and sends an agent what it is given to send (SendAsync);
+// what it sends an agent is numbered as the hub numbers its messages. No accounts, sessions, stored messages or web API.
 // Run it alone (dotnet run) or start it from a test.
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MagHubShared.ClientConnection;
@@ -22,7 +25,7 @@ namespace MagHub
     {
         public const string Prefix = "http://127.0.0.1:48083/";
 
-        class Agent
+        class Client
         {
             public long SentinelID;
             public long LastMessageID;
@@ -31,7 +34,8 @@ namespace MagHub
         }
 
         readonly WebApplication app;
-        readonly ConcurrentDictionary<string, Agent> agents = new ConcurrentDictionary<string, Agent>();
+        // by "sentinel:<agent id>" and "magneto:<console id>"
+        readonly ConcurrentDictionary<string, Client> clients = new ConcurrentDictionary<string, Client>();
         long lastSentinelID;
 
         public HubStandIn()
@@ -41,14 +45,15 @@ namespace MagHub
             builder.Logging.ClearProviders();
             app = builder.Build();
             app.UseWebSockets();
-            app.Map("/sentinel", ServeAgentAsync);
+            app.Map("/sentinel", context => ServeClientAsync(context, "sentinel"));
+            app.Map("/magneto", context => ServeClientAsync(context, "magneto"));
             app.StartAsync().GetAwaiter().GetResult();
         }
 
         /// <summary>Raised with each accepted connect handshake.</summary>
         public event Action<ConnectMessage> Connected;
 
-        async Task ServeAgentAsync(HttpContext context)
+        async Task ServeClientAsync(HttpContext context, string kind)
         {
             if (!context.WebSockets.IsWebSocketRequest)
             {
@@ -58,24 +63,24 @@ namespace MagHub
 
             var readerWriter = new MessageReaderWriter(await context.WebSockets.AcceptWebSocketAsync(), Serializer.Instance);
             Timer heartbeat = null;
-            Agent agent = null;
+            Client client = null;
             try
             {
                 var connect = (await readerWriter.ReadAsync()).Message as ConnectMessage;
                 if (string.IsNullOrEmpty(connect?.UniqueID) || string.IsNullOrEmpty(connect.SecurityKey))
                 {
-                    await readerWriter.WriteAsync(new ConnectResponseMessage { Result = StreamConnectionResult.InvalidCredentials, ErrorMessage = "An agent id and key are needed" });
+                    await readerWriter.WriteAsync(new ConnectResponseMessage { Result = StreamConnectionResult.InvalidCredentials, ErrorMessage = "An id and key are needed" });
                     return;
                 }
 
-                agent = agents.GetOrAdd(connect.UniqueID, _ => new Agent { SentinelID = Interlocked.Increment(ref lastSentinelID) });
-                lock (agent)
+                client = clients.GetOrAdd(kind + ":" + connect.UniqueID, _ => new Client { SentinelID = kind == "sentinel" ? Interlocked.Increment(ref lastSentinelID) : 0 });
+                lock (client)
                 {
-                    agent.Connection?.Abort();
-                    agent.Connection = context;
-                    agent.ReaderWriter = readerWriter;
+                    client.Connection?.Abort();
+                    client.Connection = context;
+                    client.ReaderWriter = readerWriter;
                 }
-                await readerWriter.WriteAsync(new ConnectResponseMessage { Result = StreamConnectionResult.Accepted, SentinelID = agent.SentinelID });
+                await readerWriter.WriteAsync(new ConnectResponseMessage { Result = StreamConnectionResult.Accepted, SentinelID = client.SentinelID });
                 Connected?.Invoke(connect);
 
                 object message;
@@ -86,45 +91,62 @@ namespace MagHub
                         heartbeat?.Dispose();
                         heartbeat = new Timer(_ => readerWriter.WriteAsync(new HeartbeatMessage()).ContinueWith(t => t.Exception), null, interval.Interval, interval.Interval);
                     }
+                    else if (Addressee(kind, message) is Client addressee)
+                    {
+                        await SendAsync(addressee, message);
+                    }
                 }
             }
             catch (Exception)
             {
-                // the connection dropped, or the agent sent what the hub cannot read: either way it ends
+                // the connection dropped, or the client sent what the hub cannot read: either way it ends
             }
             finally
             {
                 heartbeat?.Dispose();
-                if (agent != null)
+                if (client != null)
                 {
-                    lock (agent)
+                    lock (client)
                     {
-                        if (agent.Connection == context)
-                            agent.Connection = null;
+                        if (client.Connection == context)
+                            client.Connection = null;
                     }
                 }
                 context.Abort();
             }
         }
 
-        /// <summary>Sends a connected agent a message, numbered after the last one the hub sent it.</summary>
-        public Task SendAsync(string agentID, object message)
+        // A console's message goes to the agent its SentinelID names, an agent's to the console its MagnetoUniqueID names.
+        Client Addressee(string kind, object message)
         {
-            Agent agent = agents[agentID];
-            lock (agent)
+            object to = message.GetType().GetProperty(kind == "magneto" ? "SentinelID" : "MagnetoUniqueID")?.GetValue(message);
+            if (kind == "magneto")
+                return clients.Values.FirstOrDefault(c => c.SentinelID != 0 && Equals(c.SentinelID, to));
+            return to is string console && clients.TryGetValue("magneto:" + console, out Client client) ? client : null;
+        }
+
+        static Task SendAsync(Client client, object message)
+        {
+            lock (client)
             {
-                return agent.ReaderWriter.WriteAsync(message, ++agent.LastMessageID);
+                return client.Connection == null ? Task.CompletedTask : client.ReaderWriter.WriteAsync(message, ++client.LastMessageID);
             }
         }
 
-        /// <summary>Drops every agent's connection without a close handshake, as a broken network would.</summary>
+        /// <summary>Sends a connected agent a message, numbered after the last one the hub sent it.</summary>
+        public Task SendAsync(string agentID, object message)
+        {
+            return SendAsync(clients["sentinel:" + agentID], message);
+        }
+
+        /// <summary>Drops every client's connection without a close handshake, as a broken network would.</summary>
         public void DropConnections()
         {
-            foreach (Agent agent in agents.Values)
+            foreach (Client client in clients.Values)
             {
-                lock (agent)
+                lock (client)
                 {
-                    agent.Connection?.Abort();
+                    client.Connection?.Abort();
                 }
             }
         }
@@ -140,7 +162,7 @@ namespace MagHub
         {
             using (var hub = new HubStandIn())
             {
-                hub.Connected += connect => Console.WriteLine($"Agent {connect.UniqueID} connected (last message received: {connect.LastMessageReceivedID})");
+                hub.Connected += connect => Console.WriteLine($"{connect.UniqueID} connected (last message received: {connect.LastMessageReceivedID})");
                 Console.WriteLine($"PingPlotter Cloud hub stand-in at {Prefix}; point an agent at it with {Prefix}client?id=<agent id>&key=<key>");
                 Thread.Sleep(Timeout.Infinite);
             }

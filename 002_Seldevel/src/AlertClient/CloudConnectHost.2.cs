@@ -131,7 +131,7 @@ namespace AlertClient
 
         private ActiveSession FindCollectorBySentinelId(long sentinelID)
         {
-            return collectorsByCollectorId.FirstOrDefault(c => c.Value.SentinelID == sentinelID).Value;
+            return collectorsByCollectorId.FirstOrDefault(c => c.Value.HubSentinelID == sentinelID).Value;
         }
 
         private void RunCollectionLoop()

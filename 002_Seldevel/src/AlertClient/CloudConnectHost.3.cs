@@ -32,7 +32,7 @@ namespace AlertClient
 	{
         #region IPingServer Members
 
-        async Task<string> IPingServer.EnableMagHubSentinel (long sessionID, string sessionUniqueId, string remoteHostname, string hostLabel, TimeSpan traceInterval, string configID, string targetCloudConnectAccountId, long sentinelId)
+        private async Task<string> EnableMagHubSentinel (long sessionID, string sessionUniqueId, string remoteHostname, string hostLabel, TimeSpan traceInterval, string configID, string targetCloudConnectAccountId, long sentinelId)
         {
 			var asyncLock = _lockBySessionUniqueId.GetOrAdd(sessionUniqueId, sUI => new AsyncLock());
 			using(await asyncLock.LockAsync()) {
@@ -49,7 +49,7 @@ namespace AlertClient
 				if (traceInterval < TimeSpan.FromSeconds(1))
 					throw new CloudConnectException(Messages2.SubSecTraceIntervalsNotSupportedErrorText());
 
-				var config = Client.GetServerConfiguration(configID);
+				var config = ApplicationSettings().GetServerConfiguration(configID);
 
 				var createNewSessionMsg = new MSG.CreateNewSessionMessage {
 					SessionUniqueId = sessionUniqueId,
@@ -65,13 +65,13 @@ namespace AlertClient
 					TargetCloudConnectAccountId  = targetCloudConnectAccountId	//base 32
 				};
 
-				var mainServicesSessionManager = persistenceStore.CreateSession(createNewSessionMsg.SessionUniqueId, createNewSessionMsg.TargetDescription, createNewSessionMsg.MagnetoUniqueID, hostLabel, sentinelId, sessionID, CollectorMode.Magneto, false, false, sessionID);
+				var mainServicesSessionManager = persistenceStore.CreateSessionWithOptions(createNewSessionMsg.SessionUniqueId, createNewSessionMsg.TargetDescription, createNewSessionMsg.MagnetoUniqueID, hostLabel, sentinelId, sessionID, CollectorMode.Magneto, false, false, sessionID);
 
 				SMSG.CreateNewSessionResultMessage createNewSessionResultMsg;
 
 				try {
 					var cancelToken = new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token;
-					createNewSessionResultMsg = await hubService.MagnetoClient.SendMessageWithExpectedResponse<SMSG.CreateNewSessionResultMessage>(cancelToken, createNewSessionMsg, (msg) => msg.SessionUniqueId == sessionUniqueId, onlyClusterRoutable: true);
+					createNewSessionResultMsg = await hubService.MagnetoClient.SendMessageWithExpectedResponse<SMSG.CreateNewSessionResultMessage>(cancelToken, createNewSessionMsg, (msg) => msg.SessionUniqueID == sessionUniqueId, onlyClusterRoutable: true);
 				} catch (OperationCanceledException ) {
 					throw new TimeoutException(Messages2.SessionRequestcreateFailedErrorText());
 				}
@@ -92,14 +92,14 @@ namespace AlertClient
 
 					newPingSession.SetConfiguration(configID);
 
-					var dynamicDnsMode = (DynamicDnsMode)Client.GetServerSettings().DynamicDnsSettings.UpdateMode;
+					var dynamicDnsMode = (DynamicDnsMode)ApplicationSettings().GetServerSettings().DynamicDnsSettings.UpdateMode;
 					mainServicesSessionManager.SetDynamicDnsMode(dynamicDnsMode);
 
 					newPingSession.Start();
 
 					AddPingSession(newPingSession);
 
-					return newPingSession.GetSessionId();
+					return newPingSession.SessionID;
 				}
 				else {
 					var args = new SessionRefusedArgs() {
@@ -170,18 +170,18 @@ namespace AlertClient
                 return null;
             var agents = await magnetoClient?.GetClusterSentinels();
 
-            var agentCIs = agents?.Select(a => new ClientSentinelInfo {IP = a.RemoteIPAddress, Id = a.SentinelID, Label = a.Label, Location = a.Location, CompanyName = a.CompanyName})?.ToList();
+            var agentCIs = agents?.Select(ClientSentinelInfo.FromSentinelInfo)?.ToList();
 
             if (agentCIs != null) {
-                agentCIs = agentCIs.OrderBy(_ci => _ci.DisplayName).ToList();
+                agentCIs = agentCIs.OrderBy(_ci => _ci.DisplayString).ToList();
 
-                TaskHelper.OnFault(Task.Run(() => {
-                    var cInfo = Client.GetMagHubClientSettings();
+                FileWatch.TaskHelper.OnFault(Task.Run(() => {
+                    var cInfo = ApplicationSettings().GetMagHubClientSettings();
 
                     lock (cInfo) {
                         cInfo.SentinelInfos.Clear();
                         cInfo.SentinelInfos.AddRange(agentCIs);
-                        Client.SaveMagHubClientSettings(cInfo);
+                        ApplicationSettings().SaveMagHubClientSettings(cInfo);
                     }
                 }), ex => connectionError?.Invoke(ex));
 
@@ -202,7 +202,7 @@ namespace AlertClient
 
         public async Task EnableCloudConnectAgent (CloudConnectAgentConfig newTestConfiguration)
         {
-            if (newTestConfiguration.ConfigLinkID != Client.GetServerSettings().CloudServerSettings.AgentLinkID) //don't do unnecessary reinit
+            if (newTestConfiguration.ConfigLinkID != ApplicationSettings().GetServerSettings().CloudServerSettings.AgentLinkID) //don't do unnecessary reinit
             {
                 try {
                     var configID = await hubService.GetAutoSentinelLinkFromConfig(newTestConfiguration);
@@ -214,13 +214,13 @@ namespace AlertClient
                     HandleConnectionException(ex);
                 }
 
-                var settings = Client.GetServerSettings();
+                var settings = ApplicationSettings().GetServerSettings();
                 var cloudSettings = settings.CloudServerSettings;
 
                 cloudSettings.AgentName = newTestConfiguration.AgentName;
                 cloudSettings.AgentLinkID = newTestConfiguration.ConfigLinkID;
 
-                Client.SaveServerSettings(settings);
+                ApplicationSettings().SaveServerSettings(settings);
 
                 pendingItem?.Invoke(new AgentEnablementChangedArgs() { Enabled = true });
             }

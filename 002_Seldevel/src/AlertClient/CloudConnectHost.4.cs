@@ -8,25 +8,17 @@ using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using MagHubClient;
 using MagHubClient.MagHubUpdate;
-using MagHubClient.MagHubUpdate.Data_Transfer_Objects;
-using MagHubClient.MagHubUpdate.Messaging;
-using MagHubClient.MagHubUpdate.Messaging.Messages.SentinelMessages;
 using MagHubShared;
 using MagHubShared.Data_Transfer_Objects;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using Newtonsoft.Json;
 using Remoting;
-using Remoting.MessagingShared;
 using Seldevel.Controller;
-using Seldevel.Shared;
 using static MagHubClient.MagHubUpdate.ClientSettings;
-using static MagHubClient.MagHubShared.Utility;
-using static MagHubClient.Utility;
 using static MagHubShared.EnumExtensions;
 using static Utils.SerializationHelpers;
 using static Utils.TimerExtensions;
-using static Seldevel.Controller.Common;
 
 namespace AlertClient;
 
@@ -71,22 +63,22 @@ public partial class CloudConnectHost : RemotableService, IPingServer, IPingServ
         var magnetoClient = hubService?.MagnetoClient;
         var newSentinelInfo = ClientSentinelInfo.FromSentinelInfo(await magnetoClient?.CreateSentinel(sentinelName)!);
 
-        var settings = GetSettingsProvider().GetMagHubClientSettings();
+        var settings = ApplicationSettings().GetMagHubClientSettings();
         lock (settings)
         {
             settings.SentinelInfos.Add(newSentinelInfo);
-            GetSettingsProvider().SaveMagHubClientSettings(settings);
+            ApplicationSettings().SaveMagHubClientSettings(settings);
         }
 
         return newSentinelInfo;
     }
 
-    public async Task DeleteSentinel(string sentinelId)
+    public async Task DeleteSentinel(string sentinelId, bool shouldUninstall = false)
     {
         if (hubService == null) throw new Exception("RemoteMagHubClients is null.");
         if (hubService.MagnetoClient == null) throw new Exception("MagnetoClient is null.");
 
-        await hubService.MagnetoClient.DeleteSentinel(sentinelId, false);
+        await hubService.MagnetoClient.DeleteSentinel(sentinelId, shouldUninstall);
     }
 
     public async Task UpdateSentinelName(string sentinelId, string newSentinelName)

@@ -1,0 +1,323 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Threading.Tasks.Dataflow;
+using aka;
+using Annotations;
+using MagHubClient;
+using MagHubShared;
+using MagHubShared.Messaging.Messages.MagnetoMessages;
+using MagHubShared.Messaging.Messages.SentinelMessages;
+using Nito.AsyncEx;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Model;
+using Seldevel.NetworkDiscovery;
+using Seldevel.Persistence;
+using Seldevel.Settings;
+using Seldevel.Settings.Server;
+
+namespace AlertClient
+{
+    /// <summary>
+    /// The engine's PingPlotter Cloud side: this engine as an agent (sentinel) the hub commands, or as a console (Magneto)
+    /// that commands its agents through the hub; their config URLs and links, and their connection state.
+    /// </summary>
+    public partial class CloudConnectHost
+    {
+        private readonly ConcurrentDictionary<string, AsyncLock> _lockBySessionUniqueId = new ConcurrentDictionary<string, AsyncLock>();
+
+        /// <summary>
+        /// Sets up the cloud clients the settings ask for and connects them.
+        /// </summary>
+        public void InitSentinelCollectors()
+        {
+            EnsureHubService().UpdateMagHubClients(true);
+        }
+
+        private MagHubService EnsureHubService()
+        {
+            if (hubService == null)
+            {
+                var service = new MagHubService(ApplicationSettings(), Clock.GetMachineId(), GetServerVersion());
+                service.SentinelClientCreated += OnSentinelClientCreated;
+                hubService = service;
+            }
+            return hubService;
+        }
+
+        // The agent answers what the hub asks of it, and reports its connection.
+        private void OnSentinelClientCreated(SentinelClient client)
+        {
+            client.ContextException += (ex, connecting) => OnConnectionError(ex);
+            client.ConnectionStateChanged += state =>
+            {
+                licenseHandlers?.Invoke(new SentinelClientConnectionChangedArgs { State = (int)state });
+                disconnectHandlers?.Invoke(new SentinelConnectionChangedArgs { Connected = state.IsConnected() });
+            };
+            client.ConnectionEstablished += client.SendClientDetails;
+            client.MessageInboxObservable.Subscribe(message => FileWatch.TaskHelper.OnFault(OnSentinelMessageAsync(client, message), OnConnectionError));
+        }
+
+        private async Task OnSentinelMessageAsync(SentinelClient client, object message)
+        {
+            switch (message)
+            {
+                case SentinelSupportTicketMessage ticket:
+                    OnSupportTicketReceived(ticket);
+                    break;
+                case SidekickTargetLookupMessage lookup:
+                    client.SendSidekickTargetLookupResult(await LookupSidekickTargetAsync(lookup));
+                    break;
+                case LndRequestMessage request:
+                    await client.SendOutboundMessage(new LndRequestAcceptedMessage { SentinelID = client.SentinelID, RequestGuid = request.RequestGuid, MagnetoUniqueID = request.MagnetoUniqueID });
+                    var devices = await clientFactory().DiscoverAsync(Messages2.LocalNetworkName());
+                    await client.SendOutboundMessage(new LndDataMessage { SentinelID = client.SentinelID, RequestGuid = request.RequestGuid, MagnetoUniqueID = request.MagnetoUniqueID, LndDevices = ToLndDevices(devices.ToArray()) });
+                    break;
+            }
+        }
+
+        private LndDeviceData[] ToLndDevices(DiscoveredDeviceInfoDTO[] devices)
+        {
+            return devices.Select(device => new LndDeviceData
+            {
+                IP = device.IPString,
+                MacVendorInfo = device.MacVendorInfo,
+                MacAddress = device.MacAddressString,
+                ResponseLatency = device.ResponseLatency,
+                DiscoveryProtocols = device.DiscoveryProtocols,
+                Descriptions = device.Descriptions,
+                Hostname = device.Hostname
+            }).ToArray();
+        }
+
+        // The console reports its connection, and the devices its agents' discoveries find.
+        private void OnMagnetoClientCreated(MagnetoClient client)
+        {
+            client.ConnectionStateChanged += state =>
+            {
+                OnClientConnectionChanged(new MagnetoClientConnectionChangedArgs { State = (int)state });
+                if (state.IsConnected())
+                    OnMagnetoConnected();
+                else
+                    connectHandlers?.Invoke(new MagnetoConnectionChangedArgs { Connected = false });
+            };
+            client.MessageReceived += message =>
+            {
+                if (message is LndDataMessage data)
+                {
+                    foreach (LndDeviceData device in data.LndDevices ?? new LndDeviceData[0])
+                        cachedSession?.Invoke(new SentinelLndDeviceDataArgs { SentinelID = data.SentinelID, IP = device.IP, MacVendorInfo = device.MacVendorInfo, MacAddress = device.MacAddress, ResponseLatency = device.ResponseLatency, DiscoveryProtocols = device.DiscoveryProtocols, Descriptions = device.Descriptions, Hostname = device.Hostname });
+                }
+            };
+            OnSessionReset();
+        }
+
+        /// <summary>
+        /// Sets the engine up by a config URL from the cloud's config page: an agent URL goes into the settings and
+        /// connects the agent, a console URL connects the console, an activation URL activates this engine as a console.
+        /// With <paramref name="overrideMessaging"/> the caller tells the clients of the change itself.
+        /// </summary>
+        public void UseMagHubConfigUrl(string url, bool overrideMessaging = false)
+        {
+            MagHubService service = EnsureHubService();
+            MagHubConfigUrl configUrl;
+            if (MagHubConfigUrl.TryParse(url, out configUrl) && configUrl.Mode == MagHubConfigMode.MagnetoConfig)
+            {
+                UseMagnetoConfigUrl(configUrl);
+            }
+            else if (configUrl?.Mode == MagHubConfigMode.Activation)
+            {
+                service.ActivationHub = configUrl.MagHubServers[0];
+                FileWatch.TaskHelper.OnFault(ActivateMagnetoAsync(new Uri(url).Query), OnConnectionError);
+            }
+            else
+            {
+                ApplicationSettings().UseMagHubConfigUrl(url);
+                service.UpdateMagHubClients(true);
+            }
+
+            var args = new CloudConnectConfigChangedArgs { MagnetoEnabled = IsMagnetoEnabled(), SentinelEnabled = IsSentinelEnabled() };
+            nodeDescriptor?.Invoke(args);
+            if (!overrideMessaging)
+                metrics?.Invoke(args);
+        }
+
+        private void UseMagnetoConfigUrl(MagHubConfigUrl configUrl)
+        {
+            MagHubService service = EnsureHubService();
+            service.UseMagnetoConfigUrl(configUrl);
+            OnMagnetoClientCreated(service.MagnetoClient);
+        }
+
+        public void ClearCloudConnectConfig()
+        {
+            ApplicationSettings().ClearMaghubClientSettings();
+            hubService?.UpdateMagHubClients(false);
+            metrics?.Invoke(new CloudConnectConfigChangedArgs { MagnetoEnabled = IsMagnetoEnabled(), SentinelEnabled = IsSentinelEnabled() });
+        }
+
+        private void HandleConnectionException(ConnectionException ex)
+        {
+            OnConnectionError(ex);
+            throw new CloudConnectException(ex.Message);
+        }
+
+        public bool IsSentinelEnabled()
+        {
+            return ApplicationSettings().GetServerSettings().CloudServerSettings.IsSentinelClient;
+        }
+
+        public Task<bool> IsSentinelEnabledAsync() => Task.FromResult(IsSentinelEnabled());
+
+        public bool IsMagnetoEnabled()
+        {
+            return hubService?.MagnetoClient != null;
+        }
+
+        public Task<bool> IsMagnetoEnabledAsync() => Task.FromResult(IsMagnetoEnabled());
+
+        public bool GetDisplayCloudConnectPage()
+        {
+            return LicenseProvider?.Invoke()?.IsCloudConnectEnabled() ?? false;
+        }
+
+        public Task<ISentinelConnectionInfo> GetSentinelConnectionInfo()
+        {
+            SentinelClient client = hubService?.SentinelClient;
+            return Task.FromResult<ISentinelConnectionInfo>(new SentinelConnectionInfo
+            {
+                ConnectionState = client?.ConnectionState ?? MagHubClientConnectionState.Disconnected,
+                OpenSentinelSessions = GetAllCollectors().Count(c => c.Mode == CollectorMode.Sentinel),
+                LastConnectionErrorMessage = client?.LastConnectionErrorMessage
+            });
+        }
+
+        public Task<IMagnetoConnectionInfo> GetMagnetoConnectionInfo()
+        {
+            MagnetoClient client = hubService?.MagnetoClient;
+            return Task.FromResult<IMagnetoConnectionInfo>(new MagnetoConnectionInfo
+            {
+                ConnectionState = client?.ConnectionState ?? MagHubClientConnectionState.Disconnected,
+                OpenMagnetoSessions = GetAllCollectors().Count(c => c.Mode == CollectorMode.Magneto),
+                LastConnectionErrorMessage = client?.LastConnectionErrorMessage,
+                MagnetoUniqueId = client?.MagnetoUniqueID
+            });
+        }
+
+        public CloudConnectAgentConfig GetAgentConfigSettings()
+        {
+            CloudServerSettings cloudSettings = ApplicationSettings().GetServerSettings().CloudServerSettings;
+            return new CloudConnectAgentConfig { MachineID = Clock.GetMachineId(), AgentName = cloudSettings.AgentName, ConfigLinkID = cloudSettings.AgentLinkID };
+        }
+
+        public Task UpdateAgentFromConfig(CloudConnectAgentConfig config) => EnableCloudConnectAgent(config);
+
+        public async Task<string> EnableMagnetoFromLicense(string magnetoName)
+        {
+            ILicense license = LicenseProvider?.Invoke();
+            if (license == null || !license.IsCloudConnectEnabled())
+                throw new Exception(Messages2.CloudConnectEnabledErrorText());
+
+            var response = await EnsureHubService().EnableMagnetoFromLicense(license.LicenseKeyCode, magnetoName);
+            if (!response.Success)
+                return response.ErrorMessage;
+            OnMagnetoClientCreated(hubService.MagnetoClient);
+            return response.MagnetoConfigUrl;
+        }
+
+        public async Task<string> TestMagnetoConfiguration(string configUrl)
+        {
+            if (!MagHubConfigUrl.TryParse(configUrl, out MagHubConfigUrl url) || url.Mode != MagHubConfigMode.MagnetoConfig)
+                throw new CloudConnectConfigException("Not a console config URL: " + configUrl);
+            UseMagnetoConfigUrl(url);
+            return await WaitForMagnetoConnection();
+        }
+
+        public Task<string> TestSentinelConfiguration() => WaitForSentinelConnection();
+
+        public Task<bool> StartLndOnSentinel(long sentinelID, string requestGuid, bool useArp, bool useSsdp, bool useSubnetping, bool useZeroconf)
+            => SendLndRequest(sentinelID, requestGuid, useArp, useSsdp, useSubnetping, useZeroconf);
+
+        public Task<bool> StopLndOnSentinel(long sentinelID, string requestGuid) => SendLndStop(sentinelID, requestGuid);
+
+        public Task<int> GetSentinelCount() => CountSentinelsAsync();
+
+        public Task<string> GetNewAgentConfigLink() => GetAutoSentinelConfigLink();
+
+        public Task<string> GetSentinelConfigLink(string sentinelUniqueId) => GetMagnetoSentinelConfigLinkFromSentinelInfo(sentinelUniqueId);
+
+        /// <summary>
+        /// The id an agent's config link ends with.
+        /// </summary>
+        public async Task<string> GetSentinelConfigLinkID(string sentinelUniqueID)
+        {
+            string link = await GetSentinelConfigLink(sentinelUniqueID);
+            return link.Substring(link.LastIndexOf('/') + 1);
+        }
+
+        // Where the hub serves an agent's config file, up to the config link's id.
+        private string GetConfigFileLinkFromGuid()
+        {
+            return new Uri(hubService.MagnetoClient.HubEndPoint, "config/").ToString();
+        }
+
+        public async Task<string> SendSentinelMagicLink(string sentinelUniqueID, string destinationEmail)
+        {
+            return await GetMagnetoMagicLink(destinationEmail, await GetSentinelConfigLink(sentinelUniqueID));
+        }
+
+        public async Task<string> SendSentinelAutoConfigLink(string destinationEmail)
+        {
+            return await GetMagnetoMagicLink(destinationEmail, await GetAutoSentinelConfigLink());
+        }
+
+        public bool SendSentinelSupportTicketMessage(long sentinelID)
+        {
+            MagnetoClient magnetoClient = hubService?.MagnetoClient;
+            return magnetoClient != null && magnetoClient.MagnetoMessageOutboxQueue.Post(new SentinelSupportTicketMessage { SentinelID = sentinelID, MagnetoUniqueID = magnetoClient.MagnetoUniqueID });
+        }
+
+        /// <summary>
+        /// A trace on an agent, run for this console; returns the session's id.
+        /// </summary>
+        public Task<string> CreateNewTraceOnSentinel(string uniqueId, string targetDescription, string configID, TimeSpan traceInterval, long sentinelID, string sentinelUniqueId, bool waitForFirstTrace, string targetCloudConnectAccountId = "", long DbID = 0)
+        {
+            return EnableMagHubSentinel(DbID, uniqueId, targetDescription, targetDescription, traceInterval, configID, targetCloudConnectAccountId, sentinelID);
+        }
+
+        // A collector of a cloud session, not started yet.
+        private CallSession StartNewPingSession(CollectorMode mode, string sessionUniqueId, long sessionID, string magnetoUniqueID, string sentinelUniqueID, long sentinelID, Action onMagnetoDisconnect)
+        {
+            return new CallSession(Transport, settingsStore, sessionUniqueId, mode) { NameResolver = timer, SentinelID = sentinelUniqueID, HubSentinelID = sentinelID };
+        }
+
+        /// <summary>
+        /// The stored console sessions that are not loaded.
+        /// </summary>
+        public Task<ISessionSnapshot[]> GetUnloadedMagnetoSessions()
+        {
+            return Task.FromResult(GetAllStoredSessions().Where(s => s.CollectorMode == CollectorMode.Magneto && FindSessionById(s.SessionID) == null).ToArray());
+        }
+
+        public Task LoadSessionsForAdoption(IEnumerable<string> sessionIDs)
+        {
+            return Task.Run(() =>
+            {
+                foreach (string sessionID in sessionIDs)
+                    LoadSession(sessionID);
+            });
+        }
+
+        /// <summary>
+        /// Pauses the traces this console runs on agents.
+        /// </summary>
+        public void StopRemoteGenerators()
+        {
+            foreach (CallSession collector in GetAllCollectors().Where(c => c.Mode == CollectorMode.Magneto))
+                collector.Pause();
+        }
+    }
+}
