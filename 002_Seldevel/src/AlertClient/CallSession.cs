@@ -72,6 +72,7 @@ namespace AlertClient
 			SessionID = sessionId ?? CollectorID;
 			SampleSet = new MonitoredSampleSet(this);
 			PersistenceInterface = new Session();
+			ReportingModule = new ReportingModule(this);
 			SetConfiguration(null);
 			traceInterval = ApplicationSettings.TraceInterval;
 		}
@@ -100,6 +101,11 @@ namespace AlertClient
 		public ICollectorSession PersistenceInterface { get; private set; }
 
 		/// <summary>
+		/// Aggregates the sample sets into buckets for the session storage.
+		/// </summary>
+		public ReportingModule ReportingModule { get; }
+
+		/// <summary>
 		/// The engine settings of the collector's configuration.
 		/// </summary>
 		public CollectorSettings ApplicationSettings => configuration.Engine;
@@ -109,6 +115,14 @@ namespace AlertClient
 		public void SetSessionPersistenceStore(ICollectorSession store)
 		{
 			PersistenceInterface = store;
+		}
+
+		/// <summary>
+		/// The session storage's trace controller, which keeps the aggregated buckets.
+		/// </summary>
+		public void SetController(ITraceController controller)
+		{
+			ReportingModule.Controller = controller;
 		}
 
 		/// <summary>
@@ -348,10 +362,11 @@ namespace AlertClient
 		}
 
 		/// <summary>
-		/// The collector keeps no aggregates of its own: they are made from the sample sets when asked for.
+		/// Aggregates the sample sets collected so far (see <see cref="ReportingModule"/>).
 		/// </summary>
 		public void ProcessSampleSetAggregation(ProgressInfo progressInfo = null)
 		{
+			ReportingModule.ReportData(SessionID, GetDataTemporals().End, ApplicationSettings.AggregationBucketSize, GetPersistenceMode(), Mode, null);
 		}
 
 		/// <summary>

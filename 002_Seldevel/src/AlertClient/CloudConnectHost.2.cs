@@ -179,7 +179,7 @@ namespace AlertClient
                             toTime = data.toTime.Value;
                         }
 
-                        data.collector?.ReportingModule.ReportData(data.collector.SessionID, toTime, data.collector.ApplicationSettings.AggregationBucketSize, data.collector.LocalPersistenceMode, data.collector.CloudConnectMode, CreateCollectorSnapshotFunc(data.collector));
+                        data.collector?.ReportingModule.ReportData(data.collector.SessionID, toTime, data.collector.ApplicationSettings.AggregationBucketSize, data.collector.GetPersistenceMode(), data.collector.Mode, CreateCollectorSnapshotFunc(data.collector));
                     }
                     catch (Exception ex)
                     {
@@ -251,7 +251,7 @@ namespace AlertClient
                 userName = LicenseProvider.Invoke()?.Username ?? Clock.GetUserName();
             }
 
-            var activated = await hubService.ActivateMagneto(query[Messages2.ActivationKeyParameter()], userName, Clock.GetMachineId());
+            var activated = await EnsureHubService().ActivateMagneto(query[Messages2.ActivationKeyParameter()], userName, Clock.GetMachineId());
             if (activated)
             {
                 channelSetup?.Invoke(new CloudConnectStatusChangedArgs { Enabled = true });

@@ -39,7 +39,7 @@ namespace AlertClient
 				if (!LicenseProvider().IsCloudConnectEnabled())
 					throw new Exception(Messages2.CloudConnectEnabledErrorText());
 
-				if (hubService.MagnetoClient == null)
+				if (hubService?.MagnetoClient == null)
 					throw new Exception(Messages2.ClusterHasNotBeenSelectedPleaseSelectOneErrorText());
 
 				var requestUniqueId = GuidExtensions.NewBase32Guid();
@@ -205,7 +205,7 @@ namespace AlertClient
             if (newTestConfiguration.ConfigLinkID != ApplicationSettings().GetServerSettings().CloudServerSettings.AgentLinkID) //don't do unnecessary reinit
             {
                 try {
-                    var configID = await hubService.GetAutoSentinelLinkFromConfig(newTestConfiguration);
+                    var configID = await EnsureHubService().GetAutoSentinelLinkFromConfig(newTestConfiguration);
                     if (String.IsNullOrEmpty(configID)) {
                         throw new Exception(Messages2.ConfigToSetWasNotFoundErrorText());
                     }

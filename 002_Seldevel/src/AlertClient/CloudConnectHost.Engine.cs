@@ -165,12 +165,21 @@ namespace AlertClient
                 lock (batchCompleteQueue)
                     batchCompleteQueue.Add(new BatchTraceCompleteArgs { CollectorID = args.CollectorId, TraceDate = args.TraceDate });
                 batchCompleteSignal.Set();
+                lock (pendingCollections)
+                    pendingCollections.Add(Tuple.Create(collector, (DateTime?)null, (DateTime?)null));
+                collectionSignal.Set();
             };
             if (collector.TargetHost != null)
                 lastEvent.AddTarget(collector, collector.TargetHost, 0);
             else
                 collector.TargetHostChanged += args => lastEvent.AddTarget(collector, collector.TargetHost, 0);
             eventHandlers?.Invoke(collector);
+        }
+
+        // The stored session of the collector, when it is asked for.
+        private Func<ISessionSnapshot> CreateCollectorSnapshotFunc(CallSession collector)
+        {
+            return () => persistenceStore?.GetSnapshot(collector.SessionID);
         }
 
         public override void Dispose()

@@ -130,7 +130,7 @@ namespace AlertClient
 
         public ISquad[] GetAllStoredSquads()
         {
-            return persistenceStore?.SquadManager.GetSquads() ?? new ISquad[0];
+            return persistenceStore?.SquadManager.GetAllSquads() ?? new ISquad[0];
         }
 
         public Task<ISquad[]> GetAllStoredSquadsAsync()
@@ -177,7 +177,7 @@ namespace AlertClient
 
         public void RenameOtherSquad(string squadGuid, string description)
         {
-            ISquad squad = persistenceStore?.SquadManager.FindSquad(squadGuid);
+            ISquad squad = persistenceStore?.SquadManager.GetSquadByGuid(squadGuid);
             if (squad == null)
                 return;
             if (IsCurrentSquad(squad))
@@ -189,7 +189,7 @@ namespace AlertClient
 
         public void DeleteSquad(string squadGuid)
         {
-            ISquad squad = persistenceStore?.SquadManager.FindSquad(squadGuid);
+            ISquad squad = persistenceStore?.SquadManager.GetSquadByGuid(squadGuid);
             if (squad == null)
                 return;
             if (IsCurrentSquad(squad))

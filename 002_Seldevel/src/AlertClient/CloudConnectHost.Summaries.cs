@@ -94,7 +94,7 @@ namespace AlertClient
             lock (pendingEvents)
                 pendingEvents.Remove(summary);
             if (summary.DbID != 0)
-                persistenceStore?.SquadManager.ClearSquadSummary(summary.DbID);
+                persistenceStore?.SquadManager.DeleteSummary(summary.DbID);
             summary.Dispose();
             pingHandlers?.Invoke();
         }

@@ -40,7 +40,7 @@ namespace AlertClient
 			try
 			{
 				CloseDownSquad();
-				ISquad squad = persistenceStore?.SquadManager.FindSquad(squadGuid);
+				ISquad squad = persistenceStore?.SquadManager.GetSquadByGuid(squadGuid);
 				if (squad == null)
 				{
 					return new OpenSquadResult

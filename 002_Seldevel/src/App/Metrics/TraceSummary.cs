@@ -3,10 +3,14 @@ namespace App.Metrics
 	// What a session's trace controller (ITraceController) hands out; nothing reads their members yet.
 
 	/// <summary>
-	/// The summary of a trace's samples over a span.
+	/// The summary of a trace's samples over a span: a host's bucket of its session.
 	/// </summary>
 	public class TraceSummary
 	{
+		public string SessionID { get; set; }
+		public int HostID { get; set; }
+		public System.DateTime Start { get; set; }
+		public Seldevel.Model.IDataPointBucket Bucket { get; set; }
 	}
 
 	/// <summary>
