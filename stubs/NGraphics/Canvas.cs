@@ -1,5 +1,6 @@
-// Stand-in for NGraphics (a renderer, not served): platforms make image canvases of a size; nothing is drawn on
-// them, so their image is a blank (transparent) PNG of the canvas's pixel size.
+// Stand-in for NGraphics (a renderer, not served): platforms make image canvases of a size, drawn on through their
+// CoreGraphics context (the Apple stand-in's: nothing is drawn), so their image is a blank (transparent) PNG of the
+// canvas's pixel size.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -64,8 +65,11 @@ namespace NGraphics
 
     public class CGContextCanvas : ICanvas
     {
+        public CGContext Context { get; }
+
         public CGContextCanvas(CGContext context)
         {
+            Context = context;
         }
     }
 
@@ -76,12 +80,12 @@ namespace NGraphics
         }
     }
 
-    class ImageCanvas : IImageCanvas, IImage
+    class ImageCanvas : CGContextCanvas, IImageCanvas, IImage
     {
         readonly int _width;
         readonly int _height;
 
-        public ImageCanvas(Size size, double scale)
+        public ImageCanvas(Size size, double scale) : base(new CGContext())
         {
             _width = Math.Max(1, (int)Math.Ceiling(size.Width * scale));
             _height = Math.Max(1, (int)Math.Ceiling(size.Height * scale));

@@ -3,7 +3,7 @@ using CoreGraphics;
 using CoreText;
 using Seldevel.Settings;
 using Seldevel.Utils;
-using static c.Palette;
+using static c.ThemeColors;
 
 namespace Assets
 {
@@ -14,7 +14,7 @@ namespace Assets
         public delegate float StepProvider();
 
         public readonly DisplaySettings settings;
-        private a.LatencySeries series;
+        private Events.HostLatencyTracker series;
         private Native.TextMeasurer font;
         private SpanProvider spanProvider;
         private StepProvider stepProvider;
@@ -60,7 +60,7 @@ namespace Assets
             this.scaleFactor = value;
         }
 
-        public LatencyGraph(DisplaySettings settings, a.LatencySeries series, StepProvider stepProvider, SpanProvider spanProvider)
+        public LatencyGraph(DisplaySettings settings, Events.HostLatencyTracker series, StepProvider stepProvider, SpanProvider spanProvider)
         {
             this.SetFont(new Native.TextMeasurer(new CTFont(Resources.StringTable.GetText8(), 10.5f)));
             this.settings = settings;
@@ -69,10 +69,10 @@ namespace Assets
             this.SetSpanProvider(spanProvider);
         }
 
-        public void DrawBands(CGContext context, CGRect rect, PaletteOverride colors = null)
+        public void DrawBands(CGContext context, CGRect rect, StrokePaint colors = null)
         {
             context.SaveState();
-            float scale = this.settings.ScaleSampleTimesMS > 0 ? this.settings.ScaleSampleTimesMS : this.series.N();
+            float scale = this.settings.ScaleSampleTimesMS > 0 ? this.settings.ScaleSampleTimesMS : this.series.GetLatency();
             context.ScaleCTM(-1f, -1f);
             context.TranslateCTM(-rect.Width, -rect.Height);
             context.SetFillColor(colors?.yk?.ToCGColor() ?? kv.ToCGColor());
@@ -86,10 +86,10 @@ namespace Assets
 
         public void DrawMinMaxMarkers(CGContext context, CGRect rect, CGColor color = null)
         {
-            var duration = this.series.l() - this.series.L();
+            var duration = this.series.GetLatestTime() - this.series.GetEarliestTime();
             if (duration == TimeSpan.Zero) return;
-            var firstFraction = (nfloat) ((this.series.k() - this.series.L()).TotalMilliseconds / duration.TotalMilliseconds);
-            var secondFraction = (nfloat) ((this.series.I() - this.series.L()).TotalMilliseconds / duration.TotalMilliseconds);
+            var firstFraction = (nfloat) ((this.series.GetWindowStart() - this.series.GetEarliestTime()).TotalMilliseconds / duration.TotalMilliseconds);
+            var secondFraction = (nfloat) ((this.series.GetStartTime() - this.series.GetEarliestTime()).TotalMilliseconds / duration.TotalMilliseconds);
             var firstX = rect.Width * firstFraction;
             var secondX = rect.Width * secondFraction;
             var y = rect.Height / 2;
@@ -119,8 +119,8 @@ namespace Assets
             float span = this.GetSpanProvider()();
             float step = this.GetStepProvider()();
             float lineWidth = 1.0f / span;
-            var offset = this.series.I().FloorToWholePeriod(this.series.m()) - this.series.I();
-            var shift = (float) (offset.Ticks / (double) this.series.m()) / span;
+            var offset = this.series.GetStartTime().FloorToWholePeriod(this.series.GetBucketTicks()) - this.series.GetStartTime();
+            var shift = (float) (offset.Ticks / (double) this.series.GetBucketTicks()) / span;
             shift *= step;
             shift = (float) Math.Floor((double) shift);
             shift /= step;
@@ -128,16 +128,16 @@ namespace Assets
             context.SetAllowsAntialiasing(false);
             context.SaveState();
             var gridPath = new CGPath();
-            var window = this.series.A(this.settings, (double) (float) rect.Height);
-            for (int index = 0; index < window.A().Count; index++)
+            var window = this.series.BuildAxis(this.settings, (double) (float) rect.Height);
+            for (int index = 0; index < window.GetGridLines().Count; index++)
             {
-                float level = window.A()[index];
+                float level = window.GetGridLines()[index];
                 gridPath.MoveToPoint(new CGPoint(0f, level));
                 gridPath.AddLineToPoint(new CGPoint(rect.Width, (nfloat) level));
             }
 
-            var ticksPerPixel = (long) ((nfloat) this.series.h().Ticks / rect.Width);
-            var phase = (-1f * shift) + NMath.Floor((nfloat) ((this.series.I().FloorToWholePeriod(ticksPerPixel) - this.series.L()).Ticks / ticksPerPixel)) % 7;
+            var ticksPerPixel = (long) ((nfloat) this.series.GetWindow().Ticks / rect.Width);
+            var phase = (-1f * shift) + NMath.Floor((nfloat) ((this.series.GetStartTime().FloorToWholePeriod(ticksPerPixel) - this.series.GetEarliestTime()).Ticks / ticksPerPixel)) % 7;
             context.SetLineDash(phase, new nfloat[]
             {
                 7,
@@ -148,38 +148,38 @@ namespace Assets
             context.AddPath(gridPath);
             context.DrawPath(CGPathDrawingMode.Stroke);
             context.RestoreState();
-            var samples = this.series.T();
-            float scaleSampleTime = this.settings.ScaleSampleTimesMS > 0 ? this.settings.ScaleSampleTimesMS : this.series.N();
+            var samples = this.series.BuildRows();
+            float scaleSampleTime = this.settings.ScaleSampleTimesMS > 0 ? this.settings.ScaleSampleTimesMS : this.series.GetLatency();
             var fullHeightPath = new CGPath();
             var latencyPath = new CGPath();
             var lossPath = new CGPath();
-            foreach (a.LatencySample sample in samples)
+            foreach (Events.ScanStatistics sample in samples)
             {
-                if (sample != null && sample.CA && sample.a() != c.ColorKind.KJ)
+                if (sample != null && sample.IsActive && sample.MinLatency != Caching.FloatComparer.Missing)
                 {
-                    float x = sample.A() / span;
-                    if (sample.g())
+                    float x = sample.TotalCount / span;
+                    if (sample.IsPaused)
                     {
                         fullHeightPath.MoveToPoint((nfloat) x, 0);
                         fullHeightPath.AddLineToPoint((nfloat) x, rect.Height);
                     }
 
-                    if (sample.a() >= 0.0f)
+                    if (sample.MinLatency >= 0.0f)
                     {
-                        float top = (float) Math.Round((double) ((nfloat) (sample.a() / scaleSampleTime) * (rect.Height - 2.0f)));
+                        float top = (float) Math.Round((double) ((nfloat) (sample.MinLatency / scaleSampleTime) * (rect.Height - 2.0f)));
                         float bottom = top + 2.0f;
-                        if (!float.IsNaN(sample.B()))
+                        if (!float.IsNaN(sample.MaxLatency))
                         {
-                            top = (float) Math.Round((double) ((nfloat) (sample.B() / scaleSampleTime) * (rect.Height - 2.0f)));
+                            top = (float) Math.Round((double) ((nfloat) (sample.MaxLatency / scaleSampleTime) * (rect.Height - 2.0f)));
                         }
 
                         latencyPath.MoveToPoint((nfloat) x, (nfloat) top);
                         latencyPath.AddLineToPoint((nfloat) x, (nfloat) bottom);
                     }
 
-                    if (sample.h())
+                    if (sample.FailedCount > 0)
                     {
-                        nfloat lossHeight = (this.settings.GraphPacketLoss && this.settings.LostPacketPc > 0) ? (nfloat) (sample.i() / this.settings.LostPacketPc) * rect.Height : 0;
+                        nfloat lossHeight = (this.settings.GraphPacketLoss && this.settings.LostPacketPc > 0) ? (nfloat) (sample.FailureRate / this.settings.LostPacketPc) * rect.Height : 0;
                         lossPath.MoveToPoint((nfloat) x, 0);
                         lossPath.AddLineToPoint((nfloat) x, lossHeight);
                     }
@@ -208,13 +208,13 @@ namespace Assets
 
         public void DrawLabels(CGContext context, CGRect rect, CGColor color = null)
         {
-            var labels = this.series.A().A(this.GetFont().MeasureWidthValue, (int) rect.Width);
-            var y = (rect.Height - this.GetFont().CapHeightMetric()) / 2;
-            foreach (a.TimeLabel label in labels)
+            var labels = this.series.GetPresenter().GetLabels(this.GetFont().MeasureWidthValue, (int) rect.Width);
+            var y = (rect.Height - this.GetFont().CapHeightMetric) / 2;
+            foreach (Events.TimeLabel label in labels)
             {
                 context.SetFillColor(kE.ToCGColor());
-                context.FillRect(new CGRect(label.a() + label.B() - 0.5, 0.0, 1.0, 4.0));
-                this.GetFont().DrawText(context, label.A(), (nfloat) label.a(), y, this.GetFont().CapHeightMetric(), color ?? kF.ToCGColor());
+                context.FillRect(new CGRect(label.X + label.TickOffset - 0.5, 0.0, 1.0, 4.0));
+                this.GetFont().DrawText(context, label.Text, (nfloat) label.X, y, this.GetFont().CapHeightMetric, color ?? kF.ToCGColor());
             }
         }
     }

@@ -2,7 +2,7 @@ using System;
 using CoreGraphics;
 using CoreText;
 using Seldevel.Settings;
-using static c.Palette;
+using static c.ThemeColors;
 
 namespace Assets
 {
@@ -10,8 +10,8 @@ namespace Assets
     {
         private readonly CGColor highlightColor = kJ.ToCGColor();
         private float currentLatency;
-        private a.LatencyMarker firstMarker;
-        private a.LatencyMarker secondMarker;
+        private Events.HopSample firstMarker;
+        private Events.HopSample secondMarker;
         private bool isActive;
         private bool alwaysShowLoss;
         private long timestamp;
@@ -62,17 +62,17 @@ namespace Assets
             this.Update(ref this.currentLatency, value);
         }
 
-        public void SetFirstMarker(a.LatencyMarker value)
+        public void SetFirstMarker(Events.HopSample value)
         {
-            if (a.LatencyMarker.A(this.firstMarker, value, a.MarkerComparer.Dv))
+            if (Events.HopSample.AreEqual(this.firstMarker, value, Events.RouteTraceMonitor.Epsilon))
                 return;
             this.firstMarker = value;
             this.onChanged();
         }
 
-        public void SetSecondMarker(a.LatencyMarker value)
+        public void SetSecondMarker(Events.HopSample value)
         {
-            if (a.LatencyMarker.A(this.secondMarker, value, a.MarkerComparer.Dv))
+            if (Events.HopSample.AreEqual(this.secondMarker, value, Events.RouteTraceMonitor.Epsilon))
                 return;
             this.secondMarker = value;
             this.onChanged();
@@ -147,8 +147,8 @@ namespace Assets
             CGContext context,
             CGRect rect,
             DisplaySettings settings,
-            PaletteOverride overrides = null,
-            PaletteExtras extras = null)
+            StrokePaint overrides = null,
+            FillPaint extras = null)
         {
             var scale = this.zoomFactor;
             if (scale == 0.0f || float.IsNaN(scale))
@@ -263,8 +263,8 @@ namespace Assets
                 var hasPoint = false;
                 if (this.firstMarker != null)
                 {
-                    var markerX = trackWidth * (nfloat) (this.firstMarker.a() / scale) + halfMarker;
-                    var markerY = -1f * rect.Height * (nfloat) this.firstMarker.A() + centerY;
+                    var markerX = trackWidth * (nfloat) (this.firstMarker.Milliseconds / scale) + halfMarker;
+                    var markerY = -1f * rect.Height * (nfloat) this.firstMarker.Hops + centerY;
                     context.MoveTo(markerX, markerY);
                     hasPoint = true;
                 }
@@ -284,8 +284,8 @@ namespace Assets
 
                 if (this.secondMarker != null)
                 {
-                    var markerX = trackWidth * (nfloat) (this.secondMarker.a() / scale) + halfMarker;
-                    var markerY = rect.Height * (nfloat) this.secondMarker.A() + centerY;
+                    var markerX = trackWidth * (nfloat) (this.secondMarker.Milliseconds / scale) + halfMarker;
+                    var markerY = rect.Height * (nfloat) this.secondMarker.Hops + centerY;
                     if (hasPoint)
                         context.AddLineToPoint(markerX, markerY);
                     else

@@ -237,7 +237,7 @@ namespace Annotations {
 			return this.collector.HasBeenPersisted();
 		}
 
-		public CollectorSession(Seldevel.Controller.IPingServer PingServer, Seldevel.Licensing.ILicenseService LicenseService, Seldevel.Settings.DisplaySettings DisplaySettings, Seldevel.Settings.GeneralSettings GeneralSettings, ErrorReporting.CollectorSettings2 Persistence, Events.DelayedActionHandler Logger) : base(PingServer, DisplaySettings, GeneralSettings) {
+		public CollectorSession(Seldevel.Controller.IPingServer PingServer, Seldevel.Licensing.ILicenseService LicenseService, Seldevel.Settings.DisplaySettings DisplaySettings, Seldevel.Settings.GeneralSettings GeneralSettings, ErrorReporting.ColumnDefList Persistence, Events.DelayedActionHandler Logger) : base(PingServer, DisplaySettings, GeneralSettings) {
 			isApplied = true;
 			this.SetDelayedActions(Logger);
 			pingServer = PingServer;

@@ -28,7 +28,7 @@ namespace ErrorReporting
 		public const string LostName = "Lost";
 		public const string RetriesName = "Retries";
 
-		private static readonly string[] KnownNames = { LabelName, DescriptionName, StatusName, PinnedName, LockedName, MinName, MaxName, AvgName, PeakName, JitterName, SentName, LostName, RetriesName };
+		private static readonly string[] KnownNames = { LabelName, DescriptionName, StatusName, PinnedName, LockedName, MinName, MaxName, AvgName, PeakName, JitterName, SentName, LostName, RetriesName, HostStatDef.CurrentName };
 
 		private readonly IHostStatDef[] definitions;
 
@@ -52,6 +52,7 @@ namespace ErrorReporting
 		public ColumnToken<float> AverageLatency => Find<float>(AvgName);
 		public ColumnToken<float> PeakLatency => Find<float>(PeakName);
 		public ColumnToken<float> Jitter => Find<float>(JitterName);
+		public ColumnToken<float> CurrentLatency => Find<float>(HostStatDef.CurrentName);
 		public ColumnToken<int> Sent => Find<int>(SentName);
 		public ColumnToken<int> Lost => Find<int>(LostName);
 		public ColumnToken<int> Retries => Find<int>(RetriesName);

@@ -14,9 +14,9 @@ namespace Events {
 
         long _elapsed = -1;
 
-        private CollectorSettings2 _primarySample;
+        private ColumnDefList _primarySample;
 
-        private CollectorSettings2 _secondarySample;
+        private ColumnDefList _secondarySample;
 
         private GeneralSettings _generalSettings;
 
@@ -45,19 +45,19 @@ namespace Events {
             this.SetGeneralSettings(generalSettings);
         }
 
-        public CollectorSettings2 GetPrimarySample() {
+        public ColumnDefList GetPrimarySample() {
             return _primarySample;
         }
 
-        protected void SetPrimarySample(CollectorSettings2 sample) {
+        protected void SetPrimarySample(ColumnDefList sample) {
             _primarySample = sample;
         }
 
-        public CollectorSettings2 GetSecondarySample() {
+        public ColumnDefList GetSecondarySample() {
             return _secondarySample;
         }
 
-        protected void SetSecondarySample(CollectorSettings2 sample) {
+        protected void SetSecondarySample(ColumnDefList sample) {
             _secondarySample = sample;
         }
 

@@ -54,7 +54,7 @@ namespace Events
         public static float Epsilon = 1f / 200f;
         private AutoResetEvent refreshSignal = new AutoResetEvent(true);
         private CancellationTokenSource monitorCancellation;
-        private CollectorSettings2 hostSource;
+        private ColumnDefList hostSource;
         private SessionBase session;
         private ICollector collector;
         private bool isIdle;
@@ -94,7 +94,7 @@ namespace Events
         /// Gets the settings used to request trace statistics.
         /// </summary>
         /// <value>The settings.</value>
-        public CollectorSettings2 HostSource
+        public ColumnDefList HostSource
         {
             get
             {
@@ -285,7 +285,7 @@ namespace Events
         /// <param name="hostSource">The settings used to request statistics.</param>
         /// <param name="items">The initial hops.</param>
         /// <param name="scaleSampleTimeInMS">The scale sample time in ms.</param>
-        public RouteTraceMonitor(SessionBase session, CollectorSettings2 hostSource, IEnumerable<RouteHostEntry> items = null, float scaleSampleTimeInMS = 1)
+        public RouteTraceMonitor(SessionBase session, ColumnDefList hostSource, IEnumerable<RouteHostEntry> items = null, float scaleSampleTimeInMS = 1)
         {
             latencyScale = scaleSampleTimeInMS;
             this.session = session;

@@ -348,6 +348,32 @@ namespace Events
 			}
 		}
 
+		public float CurrentLatency
+		{
+			get
+			{
+				return this.RouteStat?.StatDefs.CurrentLatency.GetValue(this.RouteStat, float.NaN) ?? float.NaN;
+			}
+		}
+
+		/// <summary>
+		/// The call quality (mean opinion score, 1 to 4.4) the hop's latency, jitter and loss give; none without a latency.
+		/// </summary>
+		public float Mos
+		{
+			get
+			{
+				return float.IsNaN(this.AverageLatency) ? float.NaN : (float)CallQuality(this.AverageLatency, float.IsNaN(this.Jitter) ? 0f : this.Jitter, this.LossPercent);
+			}
+		}
+
+		public static double CallQuality(double latency, double jitter, double lossPercent)
+		{
+			double effectiveLatency = latency + jitter * 2 + 10;
+			double r = (effectiveLatency < 160 ? 93.2 - effectiveLatency / 40 : 93.2 - (effectiveLatency - 120) / 10) - lossPercent * 2.5;
+			return r <= 0 ? 1 : 1 + 0.035 * r + 0.000007 * r * (r - 60) * (100 - r);
+		}
+
 		public int Sent
 		{
 			get

@@ -362,7 +362,7 @@ namespace Seldevel.Alerts.Actions
 
       var hostPair = new StatDefinitionList(allHostStats);
       var gridVM = GridVMFromGridType.Create(GridType.SingleTarget, licenseService.GetCurrent().EffectiveMode, magEnabled, null);
-      gridVM.TargetStats = hostPair;
+      gridVM.StatDefs = hostPair;
 
       var displaySettings = DisplaySettings.GetDefaults();
       var generalSettings = new GeneralSettings();
@@ -381,12 +381,12 @@ namespace Seldevel.Alerts.Actions
       //make sure we have the correct temporals for test alert
       var pastValues = traceVM.GetDataRange();
 
-      traceVM.Timer.SetEnd(ofLast);
-      traceVM.Timer.SetDurationLinkValueIgnoreChange(ofLast);
-      traceVM.Timer.SetStartLinkValueIgnoreChange(ofLast);
-      traceVM.Timer.SetEnd(pastValues.End);
-      traceVM.Timer.SetStartLinkValueIgnoreChange(pastValues.End);
-      traceVM.Timer.SetStart(pastValues.Start);
+      traceVM.Timer.Span = ofLast;
+      traceVM.Timer.Tolerance = ofLast;
+      traceVM.Timer.ResolvedSpan = ofLast;
+      traceVM.Timer.EndTime = pastValues.End;
+      traceVM.Timer.ResolvedEnd = pastValues.End;
+      traceVM.Timer.Reference = pastValues.Start;
 
       HostLatencyTracker timegraphVM = null;
       RouteTraceMonitor tab = null;

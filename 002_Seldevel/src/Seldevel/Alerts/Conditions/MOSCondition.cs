@@ -30,9 +30,7 @@ namespace Seldevel.Alerts.Conditions
             var samples = GetSamples(collector, hostID, traceEvent.TraceDate, span, span);
             if (samples.Count == 0)
                 return false;
-            var effectiveLatency = AverageLatency(samples) + samples.Average(p => p.Jitter) * 2 + 10;
-            var r = (effectiveLatency < 160 ? 93.2 - effectiveLatency / 40 : 93.2 - (effectiveLatency - 120) / 10) - LossPercent(samples) * 2.5;
-            var mos = r <= 0 ? 1 : 1 + 0.035 * r + 0.000007 * r * (r - 60) * (100 - r);
+            var mos = Events.RouteHostEntry.CallQuality(AverageLatency(samples), samples.Average(p => p.Jitter), LossPercent(samples));
             return mos < MOSThreshold;
         }
     }
