@@ -19,6 +19,7 @@ namespace Assets
         private SpanProvider spanProvider;
         private StepProvider stepProvider;
         private nfloat scaleFactor;
+        private nfloat height;
 
         public Native.TextMeasurer GetFont()
         {
@@ -58,6 +59,19 @@ namespace Assets
         public void SetScaleFactor(nfloat value)
         {
             this.scaleFactor = value;
+        }
+
+        /// <summary>
+        /// The height of the whole time graph view, as it was last laid out.
+        /// </summary>
+        public nfloat GetBasicTimeGraphHeight()
+        {
+            return this.height;
+        }
+
+        public void UpdateHeight(nfloat value)
+        {
+            this.height = value;
         }
 
         public LatencyGraph(DisplaySettings settings, Events.HostLatencyTracker series, StepProvider stepProvider, SpanProvider spanProvider)

@@ -253,6 +253,7 @@ namespace Events
         private event HostPositionChangedHandler HostPositionChanged;
         private event Action<HostLatencyTracker> Ready;
         private event Action<HostLatencyTracker> ActiveChanged;
+        private event Action<HostLatencyTracker> HideRequested;
 
         public aP GetPresenter()
         {
@@ -717,6 +718,19 @@ namespace Events
         public void RemoveActiveChanged(Action<HostLatencyTracker> handler)
         {
             ActiveChanged -= handler;
+        }
+
+        public void AddHideRequested(Action<HostLatencyTracker> handler)
+        {
+            HideRequested += handler;
+        }
+
+        /// <summary>
+        /// Asks the session to take the graph out of its shown graphs.
+        /// </summary>
+        public void Hide()
+        {
+            HideRequested?.Invoke(this);
         }
 
         public static string BuildKey(string localKey, int collectorID)

@@ -30,11 +30,26 @@ namespace Events
 		public event Archive.ErrorHandler OnHostResolved;
 
 		/// <summary>
-		/// Raised when a host graph is added.
+		/// Raised when a host graph is added or taken out.
 		/// </summary>
 		public event Action<RegistryEventArgs> OnTrace;
 
 		public HostRegistryHandler RelayCall;
+
+		/// <summary>
+		/// Runs the graphs' work that must be done on the window's thread; given to each graph made.
+		/// </summary>
+		public DelayedActionHandler Scheduler;
+
+		/// <summary>
+		/// Gives the position of the graph the window shows as selected.
+		/// </summary>
+		public Func<int> SelectedGraphIndex;
+
+		/// <summary>
+		/// True for the graphs of a summary (its rows are targets).
+		/// </summary>
+		public bool IsSummary => session is Annotations.LocalContext;
 
 		/// <param name="isTemporary">True for a session that loads its graphs by hand (one picture), so their workers do not start.</param>
 		public HostRegistry(IPingServer pingServer, SessionBase session, bool isTemporary, LicenseStatusMode licenseStatus)
@@ -45,7 +60,7 @@ namespace Events
 			this.licenseStatus = licenseStatus;
 		}
 
-		private HostLatencyTracker[] GetTrackers()
+		public HostLatencyTracker[] GetAll()
 		{
 			lock (trackers)
 			{
@@ -67,6 +82,8 @@ namespace Events
 				tracker = new HostLatencyTracker();
 				tracker.Initialize(pingServer.GetCollectorByID(collectorId), host, presenterSource, session.Timer, licenseStatus);
 				tracker.AddFaulted((message, exception) => OnHostResolved?.Invoke(exception));
+				tracker.AddHideRequested(Hide);
+				tracker.SetScheduler(Scheduler);
 				trackers.Add(key, tracker);
 			}
 			tracker.SetPosition(RelayCall?.Invoke(host, collectorId) ?? 0);
@@ -78,11 +95,46 @@ namespace Events
 		}
 
 		/// <summary>
+		/// The shown graph of the host; null when it has none.
+		/// </summary>
+		public HostLatencyTracker Find(IHost host)
+		{
+			return GetAll().FirstOrDefault(tracker => tracker.GetHost2()?.HostID == host?.HostID);
+		}
+
+		/// <summary>
+		/// Takes the graph out of the shown ones.
+		/// </summary>
+		public void Hide(HostLatencyTracker tracker)
+		{
+			lock (trackers)
+			{
+				if (!trackers.Remove(tracker.GetDisplayLabel()))
+					return;
+			}
+			tracker.RaiseStopped();
+			tracker.Dispose();
+			OnTrace?.Invoke(new RegistryEventArgs(tracker, false));
+		}
+
+		/// <summary>
+		/// Shows the same period, ending at the same time, in every graph but the one given.
+		/// </summary>
+		public void AlignGraphs(HostLatencyTracker source, DateTime end, TimeSpan window)
+		{
+			foreach (HostLatencyTracker tracker in GetAll().Where(tracker => tracker != source))
+			{
+				tracker.SetWindow(window);
+				tracker.SetStartTime(end);
+			}
+		}
+
+		/// <summary>
 		/// Asks every graph to load its buckets again; false when there is none.
 		/// </summary>
 		public bool TryRefresh()
 		{
-			HostLatencyTracker[] all = GetTrackers();
+			HostLatencyTracker[] all = GetAll();
 			foreach (HostLatencyTracker tracker in all)
 				tracker.SignalWorker();
 			return all.Length > 0;
@@ -93,7 +145,7 @@ namespace Events
 		/// </summary>
 		public void OnTracert(ITraceEventArgs e, bool isActive)
 		{
-			foreach (HostLatencyTracker tracker in GetTrackers())
+			foreach (HostLatencyTracker tracker in GetAll())
 			{
 				if (tracker.GetCollector()?.CollectorID != e.CollectorId)
 					continue;
@@ -110,7 +162,7 @@ namespace Events
 		/// </summary>
 		public void Repurpose()
 		{
-			foreach (HostLatencyTracker tracker in GetTrackers())
+			foreach (HostLatencyTracker tracker in GetAll())
 			{
 				if (RelayCall != null)
 					tracker.SetPosition(RelayCall(tracker.GetHost2(), tracker.GetCollector()?.CollectorID));
@@ -124,7 +176,7 @@ namespace Events
 		/// </summary>
 		public void ClearTraceData()
 		{
-			foreach (HostLatencyTracker tracker in GetTrackers())
+			foreach (HostLatencyTracker tracker in GetAll())
 			{
 				tracker.TrimSamplesFrom(DateTime.MinValue);
 				tracker.RaiseFlushed();
@@ -148,7 +200,7 @@ namespace Events
 
 		public List<IHost> GetHosts()
 		{
-			return GetTrackers().Select(tracker => tracker.GetHost2()).ToList();
+			return GetAll().Select(tracker => tracker.GetHost2()).ToList();
 		}
 
 		/// <summary>
@@ -167,7 +219,7 @@ namespace Events
 		/// </summary>
 		public bool IsRelevant(IHost host)
 		{
-			return host != null && GetTrackers().Any(tracker => tracker.GetHost2()?.HostID == host.HostID);
+			return host != null && GetAll().Any(tracker => tracker.GetHost2()?.HostID == host.HostID);
 		}
 	}
 }

@@ -374,6 +374,17 @@ namespace Events
 			return r <= 0 ? 1 : 1 + 0.035 * r + 0.000007 * r * (r - 60) * (100 - r);
 		}
 
+		/// <summary>
+		/// Whether an alert watches the hop's host.
+		/// </summary>
+		public bool HasAlert
+		{
+			get
+			{
+				return this.Collector != null && this.Host != null && this.Collector.HostHasAlert(this.Host.HostID);
+			}
+		}
+
 		public int Sent
 		{
 			get

@@ -26,8 +26,8 @@ namespace AppShell
 		private static Seldevel.Alerts.IAlertSystem alertSystem;
 		private static ScreenService.IScreenService screenService;
 		private static ErrorReporting.StatDefinitionList hostStatCollection;
-		private static C.ColumnDefRegistry summaryGrid;
-		private static C.ColumnDefRegistry traceGrid;
+		private static ErrorReporting.ColumnDefList summaryGrid;
+		private static ErrorReporting.ColumnDefList traceGrid;
 		private static List<Ui.TraceWindowController2> openWindows = new List<Ui.TraceWindowController2>();
 		public static readonly List<AppUi.PromptLabels> configurationItems = new List<AppUi.PromptLabels>();
 		public static readonly List<Seldevel.Controller.IClientSentinelInfo> sentinelList = new List<Seldevel.Controller.IClientSentinelInfo>();
@@ -85,11 +85,11 @@ namespace AppShell
 		public static ErrorReporting.StatDefinitionList HostStatCollection() => hostStatCollection;
 		private static void SetHostStatCollection(ErrorReporting.StatDefinitionList value) { hostStatCollection = value; }
 
-		public static C.ColumnDefRegistry SummaryGrid() => summaryGrid;
-		private static void SetSummaryGrid(C.ColumnDefRegistry value) { summaryGrid = value; }
+		public static ErrorReporting.ColumnDefList SummaryGrid() => summaryGrid;
+		private static void SetSummaryGrid(ErrorReporting.ColumnDefList value) { summaryGrid = value; }
 
-		public static C.ColumnDefRegistry TraceGrid() => traceGrid;
-		private static void SetTraceGrid(C.ColumnDefRegistry value) { traceGrid = value; }
+		public static ErrorReporting.ColumnDefList TraceGrid() => traceGrid;
+		private static void SetTraceGrid(ErrorReporting.ColumnDefList value) { traceGrid = value; }
 
 		public static List<Ui.TraceWindowController2> OpenWindows() => openWindows;
 		private static void SetOpenWindows(List<Ui.TraceWindowController2> value) { openWindows = value; }
@@ -302,8 +302,8 @@ namespace AppShell
 					SetSentinelConnectionState(sentinelConnectionInfo.ConnectionState);
 				}
 				SetHostStatCollection(new ErrorReporting.StatDefinitionList(hostStatDefs));
-				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
-				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
+				SetSummaryGrid(Seldevel.Model.GridVMFromGridType.Create(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
+				SetTraceGrid(Seldevel.Model.GridVMFromGridType.Create(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), HostStatCollection()));
 				if (Ui.UrlEventHandler.GetPendingUrl() != null)
 				{
 					Instance()?.OnUrlReceived(Ui.UrlEventHandler.GetPendingUrl());
@@ -595,7 +595,7 @@ namespace AppShell
 				AlertLog.Views.PackageLoader.RegisterPackageFiles(CurrentLicense().EffectiveMode);
 				AlertLog.Views.PackageLoader.RegisterCustomColumns(SettingsStore());
 				SetHostStatCollection(new ErrorReporting.StatDefinitionList(hostStatDefs));
-				foreach (Seldevel.Model.ColumnDef columnDef in C.CQ.@in)
+				foreach (Seldevel.Model.ColumnDef columnDef in Seldevel.Model.GridVMFromGridType.All)
 				{
 					if (columnDef is E.Ep customColumn)
 					{
@@ -606,10 +606,10 @@ namespace AppShell
 						HostStatCollection().A(new E.Et(columnDef.Name, StringTable.M()), false);
 					}
 				}
-				SetSummaryGrid(C.CQ.A(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
-				SummaryGrid().A(HostStatCollection());
-				SetTraceGrid(C.CQ.A(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
-				TraceGrid().A(HostStatCollection());
+				SetSummaryGrid(Seldevel.Model.GridVMFromGridType.Create(Seldevel.Model.GridType.Summary, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
+				SummaryGrid().StatDefs = HostStatCollection();
+				SetTraceGrid(Seldevel.Model.GridVMFromGridType.Create(Seldevel.Model.GridType.SingleTarget, CurrentLicense().EffectiveMode, MagnetoEnabled(), null));
+				TraceGrid().StatDefs = HostStatCollection();
 				SetShouldCloseAdHocSessions(true);
 				global::A.HtmlDocument.BG = true;
 			};
@@ -1400,7 +1400,7 @@ namespace AppShell
 		public static Menus.TraceWindowController GetKeyTraceWindow(bool requireActive = false)
 		{
 			var traceWindow = OpenTraceWindows().FirstOrDefault(window => window.Window.IsKeyWindow);
-			if (traceWindow != null && (!requireActive || traceWindow.ViewModel.f()))
+			if (traceWindow != null && (!requireActive || traceWindow.ViewModel.HasCollector))
 			{
 				return traceWindow;
 			}
@@ -1413,7 +1413,7 @@ namespace AppShell
 			Seldevel.Controller.ICollector collector = null;
 			foreach (var traceWindow in OpenTraceWindows())
 			{
-				if (((a.TraceViewModel)traceWindow.ViewModel).A(collectorId, ref collector))
+				if (((Events.SessionBase)traceWindow.ViewModel).TryGetCollector(collectorId, out collector))
 				{
 					windows.Add(traceWindow);
 				}
@@ -1429,7 +1429,7 @@ namespace AppShell
 				{
 					foreach (var otherWindow in OpenSummaryWindows())
 					{
-						if (((a.TraceViewModel)otherWindow.ViewModel).A(collectorId, ref collector))
+						if (((Events.SessionBase)otherWindow.ViewModel).TryGetCollector(collectorId, out collector))
 						{
 							windows.Add(otherWindow);
 						}
@@ -1442,7 +1442,7 @@ namespace AppShell
 				if (summaryWindowController != null)
 				{
 					await summaryWindowController.A(10, 3000);
-					if (((a.TraceViewModel)summaryWindowController.ViewModel).A(collectorId, ref collector))
+					if (((Events.SessionBase)summaryWindowController.ViewModel).TryGetCollector(collectorId, out collector))
 					{
 						windows.Add(summaryWindowController);
 					}
@@ -1456,7 +1456,7 @@ namespace AppShell
 		public static void ShowAlertLog(object sender) => AlertLog.Views.AlertLogPresenter.Show(null);
 		public static Menus.TraceWindowController GetOrCreateTraceWindow()
 		{
-			var traceWindow = OpenTraceWindows().FirstOrDefault(window => !window.ViewModel.f());
+			var traceWindow = OpenTraceWindows().FirstOrDefault(window => !window.ViewModel.HasCollector);
 			if (traceWindow != null)
 			{
 				traceWindow.Window.MakeKeyAndOrderFront(Instance());
@@ -1481,7 +1481,7 @@ namespace AppShell
 						var traceroute = OpenTraceWindows().First();
 						try
 						{
-							traceroute.ViewModel.a(true);
+							traceroute.ViewModel.DetachCollector(true);
 						}
 						catch (Exception e)
 						{
@@ -1529,7 +1529,7 @@ namespace AppShell
 		}
 		public static Menus.TraceWindowController OpenTraceWindow(string sessionId, Seldevel.ViewModel.TraceWindowDetails details = null, bool restoreDefaults = true)
 		{
-			var traceroute = OpenTraceWindows().FirstOrDefault(window => window.ViewModel.K() == sessionId);
+			var traceroute = OpenTraceWindows().FirstOrDefault(window => window.ViewModel.GetSessionId() == sessionId);
 			if (traceroute != null)
 			{
 				traceroute.Window.MakeKeyAndOrderFront(Instance());
@@ -1549,7 +1549,7 @@ namespace AppShell
 			traceroute.OnCollectorStarted(collector);
 			if (collector.D() >= 0)
 			{
-				((a.TraceViewModel)traceroute.ViewModel).a(collector.D());
+				((Events.SessionBase)traceroute.ViewModel).Advance(collector.HubSentinelID);
 			}
 			if (details == null)
 			{
@@ -1573,7 +1573,7 @@ namespace AppShell
 			}
 			if (details == null & restoreDefaults)
 			{
-				traceroute.ViewModel.l();
+				traceroute.ViewModel.RefreshHostRecord();
 			}
 			return traceroute;
 		}

@@ -8,8 +8,8 @@ namespace AppShell
 {
 	public static class ColorExtensions
 	{
-		public static NSColor ToNSColor (this c.ColorFactory color) {
-			return NSColor.FromCGColor (F.ColorConverter.A (color));
+		public static NSColor ToNSColor (this Caching.Color2 color) {
+			return NSColor.FromCGColor (Assets.CoreColorExtensions.ToCGColor (color));
 		}
 	}
 }

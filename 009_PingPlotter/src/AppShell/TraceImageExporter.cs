@@ -15,20 +15,20 @@ namespace AppShell {
 	public static class TraceImageExporter {
 		public static void ExportPng (Ui.TraceWindowController2 controller, Stream output) {
 			IImageCanvas imageCanvas = null;
-			global::a.ContentRenderer renderer = null;
-			C.ColumnDefRegistry columns = null;
+			Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM renderer = null;
+			ErrorReporting.ColumnDefList columns = null;
 			var traceController = controller as Menus.TraceWindowController;
 			if(traceController != null) {
-				renderer = new global::a.ContentRenderer (traceController.ViewModel, traceController.ViewModel.j ());
-				columns = traceController.ViewModel.b ();
+				renderer = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM (traceController.ViewModel, traceController.ViewModel.GetViewModel ());
+				columns = ((Events.SessionBase)traceController.ViewModel).GetPrimarySample ();
 			} else {
 				var summary = controller as Menus.ISummary2;
 				if(summary != null) {
 					var rows = from row in ((Ui.TraceWindowController2)summary).GridTableView ().Rows
 						select row.GetRowData ();
-					var rowCollection = new global::a.RowCollection (summary.ViewModel, summary.ViewModel.b (), rows, summary.ViewModel.N ());
-					renderer = new global::a.ContentRenderer (summary.ViewModel, rowCollection);
-					columns = summary.ViewModel.b ();
+					var rowCollection = new Events.RouteTraceMonitor (summary.ViewModel, summary.ViewModel.GetPrimarySample (), rows, summary.ViewModel.N ());
+					renderer = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM (summary.ViewModel, rowCollection);
+					columns = summary.ViewModel.GetPrimarySample ();
 				}
 			}
 			var width = (nfloat)controller.Window.ContentView.Frame.Width;
@@ -38,13 +38,13 @@ namespace AppShell {
 				height = timeGraph.View.Frame.Height;
 			}
 			var displayStates = controller.GridTableView ().GetColumnDisplayStates ();
-			var canvasFactory = new global::a.ContentRenderer.A ((canvasWidth, canvasHeight) => {
+			var canvasFactory = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM.CanvasFactory ((canvasWidth, canvasHeight) => {
 				int scale = 2;
 				imageCanvas = NGraphics.Platforms.Current.CreateImageCanvas (new Size (canvasWidth * scale, canvasHeight * scale), 1, true);
 				CanvasEx.Scale (imageCanvas, scale);
 				return imageCanvas;
 			});
-			renderer.A ((double)width, height, columns, displayStates, canvasFactory, null);
+			renderer.RenderImage ((double)width, height, columns, displayStates, canvasFactory, null);
 			imageCanvas.GetImage ().SaveAsPng (output);
 		}
 
@@ -52,19 +52,19 @@ namespace AppShell {
 			var window = controller.Window;
 			var bounds = window.ContentView.Bounds;
 			var font = new CTFont (App.Platform.StringTable.GetString565 (), 11);
-			var layout = new e.LabelLayout (font);
+			var layout = new Native.TextMeasurer (font);
 			var format = LocalizationResources.Strings.ImageExportWatermark;
 			var profileText = global::c.UserProfile.A ().a ().ToString ();
 			var watermark = string.Format (format, profileText);
-			var size = layout.A (watermark);
+			var size = layout.Measure (watermark);
 			if(size.Width > window.ContentView.Bounds.Width) {
 				watermark = string.Format (format, profileText + Environment.NewLine);
-				size = layout.A (watermark);
+				size = layout.Measure (watermark);
 			}
 			size.Height += 6;
 			bounds.Inflate (0, size.Height);
 			NSGraphicsContext.GlobalSaveGraphicsState ();
-			e.LabelLayout.A (true);
+			Native.TextMeasurer.SmoothText = true;
 			var bitmap = new NSBitmapImageRep (IntPtr.Zero, (nint)bounds.Width, (nint)bounds.Height, 8, 4, true, false, NSColorSpace.DeviceRGB, NSBitmapFormat.AlphaFirst, 0, 0);
 			var bitmapGraphicsContext = NSGraphicsContext.FromBitmap (bitmap);
 			NSGraphicsContext.CurrentContext = bitmapGraphicsContext;
@@ -79,13 +79,13 @@ namespace AppShell {
 			window.ContentView.TimeGraphHolder.WantsLayer = true;
 			window.ContentView.TimeGraphHolder.Layer.RenderInContext (port);
 			port.RestoreState ();
-			layout.a (port, watermark, bounds.Width / 2 - size.Width / 2, bounds.Height - size.Height * 2, size.Height / 2 + 3, F.ColorConverter.A (global::c.ColorFactory.a ()));
-			e.LabelLayout.A (false);
+			layout.DrawText (port, watermark, bounds.Width / 2 - size.Width / 2, bounds.Height - size.Height * 2, size.Height / 2 + 3, Assets.CoreColorExtensions.ToCGColor (Caching.Color2.PresetOne ()));
+			Native.TextMeasurer.SmoothText = false;
 			NSGraphicsContext.GlobalRestoreGraphicsState ();
 			var pngData = bitmap.RepresentationUsingTypeProperties (NSBitmapImageFileType.Png, null);
 
 			try {
-				var dialog = new Controls.SaveFileDialog (LocalizationResources.Strings.ImageExportDialogTitle, controller.ViewModel.c ().PreferredName, new string[] { App.Platform.StringTable.GetString562 () });
+				var dialog = new Controls.SaveFileDialog (LocalizationResources.Strings.ImageExportDialogTitle, controller.ViewModel.GetGeneralSettings ().PreferredName, new string[] { App.Platform.StringTable.GetString562 () });
 				var path = await dialog.PickPathAsync ();
 				pngData.Save (path, true);
 			} catch(OperationCanceledException) { }

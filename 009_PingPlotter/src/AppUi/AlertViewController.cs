@@ -40,7 +40,7 @@ namespace AppUi
             View.LoadPage(null, null);
         }
 
-        public void UpdateAlerts(IEnumerable<global::a.TraceRow> sessions, IEnumerable<global::a.TraceRow> selectedSessions)
+        public void UpdateAlerts(IEnumerable<Events.RouteHostEntry> sessions, IEnumerable<Events.RouteHostEntry> selectedSessions)
         {
             if (null == View.AlertTargets)
             {
@@ -62,13 +62,13 @@ namespace AppUi
             {
                 View.AlertTargets = selectedSessions.Select(e => new AlertTarget()
                 {
-                    HostID = e.A().HostID,
-                    SessionID = e.i().B()
+                    HostID = e.Host.HostID,
+                    SessionID = e.Collector.SessionID
                 }).ToList();
             }
             else if (_GridType == GridType.SingleTarget)
             {
-                global::a.TraceRow session = sessions?.LastOrDefault();
+                Events.RouteHostEntry session = sessions?.LastOrDefault();
 
                 if (null != session)
                 {
@@ -76,8 +76,8 @@ namespace AppUi
                     {
                         new AlertTarget()
                         {
-                            HostID = session.A().HostID,
-                            SessionID = session.i().B()
+                            HostID = session.Host.HostID,
+                            SessionID = session.Collector.SessionID
                         }
                     };
                 }

@@ -24,7 +24,7 @@ namespace AppUi
 			Selectable = false;
 			BackgroundColor = NSColor.FromRgb(43, 130, 217);
 			TextContainerInset = new CGSize(0, 6);
-			textBuilder = new AttributedTextBuilder().A(NSColor.White).A(NSTextAlignment.Center).A(NSLineBreakMode.TruncatingTail);
+			textBuilder = new AttributedTextBuilder().Color(NSColor.White).Alignment(NSTextAlignment.Center).WithLineBreakMode(NSLineBreakMode.TruncatingTail);
 			Value = StringTable.aj();
 			SetFrameSize(new CGSize(0, 0));
 		}
@@ -34,8 +34,8 @@ namespace AppUi
 			get => base.Value;
 			set
 			{
-				textBuilder.A(value);
-				TextStorage.SetString(textBuilder.b());
+				textBuilder.Text(value);
+				TextStorage.SetString(textBuilder.Build());
 			}
 		}
 

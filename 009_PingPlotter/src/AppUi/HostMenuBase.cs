@@ -31,7 +31,7 @@ namespace AppUi
 
         protected readonly ItemListProvider hostSelector;
 
-        protected readonly ControllerContext hostCommands;
+        protected readonly Events.HostRegistry hostCommands;
 
         public ActionMenuItem GetMenuBar() { return menuBar; }
         protected void SetMenuBar(ActionMenuItem value) { menuBar = value; }
@@ -80,7 +80,7 @@ namespace AppUi
             return hostSelector.Invoke().FirstOrDefault();
         }
 
-        public HostMenuBase(ItemListProvider getRows, ControllerContext commands)
+        public HostMenuBase(ItemListProvider getRows, Events.HostRegistry commands)
         {
             hostSelector = getRows;
             hostCommands = commands;
@@ -185,6 +185,9 @@ namespace AppUi
 
                 SetFullRouteItem(new NSMenuItem(Strings.TraceGraphRowMenuTraceFullRoute));
                 GetFullRouteItem().Activated += HandleTracerouteMenuItemActivated;
+
+                GetMenuBar().AddItem(GetFinalHopItem());
+                GetMenuBar().AddItem(GetFullRouteItem());
             }
 
             //	Done configuring menu.
@@ -200,7 +203,7 @@ namespace AppUi
 
 			if (row != null)
 			{
-				GetRootItem().Title = row.GetRowData().GetHost().PreferredName;
+				GetRootItem().Title = row.GetRowData().Host.PreferredName;
 
                 //	Configure properties based on status.
                 GetToggleTraceItem().Enabled = true;
@@ -216,7 +219,7 @@ namespace AppUi
 
         public virtual void RefreshToggleItem()
         {
-			var availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.GetCollector() != null && !r.GetRowData().GetHost().IsEmpty()).ToList();
+			var availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.Collector != null && !r.GetRowData().Host.IsEmpty()).ToList();
 			
             if (availableRows.Count == 0)
 			{
@@ -226,7 +229,7 @@ namespace AppUi
 
             GetToggleTraceItem().Enabled = true;
 
-			var lastlyTracing = availableRows.FirstOrDefault()?.GetRowData()?.IsTracing() ?? false;
+			var lastlyTracing = availableRows.FirstOrDefault()?.GetRowData()?.Visible ?? false;
 
 			if (lastlyTracing == true)
 			{
@@ -256,13 +259,13 @@ namespace AppUi
 
         void ToggleTraceMenuItem_Activated(object sender, EventArgs e)
 		{
-            var availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.GetCollector() != null);
+            var availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.Collector != null);
 
             if (availableRows.Any())
             {
                 var startTracing = true;
 
-                if (availableRows.FirstOrDefault()?.GetRowData()?.IsTracing() == true)
+                if (availableRows.FirstOrDefault()?.GetRowData()?.Visible == true)
                 {
                     startTracing = false;
                 }
@@ -271,11 +274,11 @@ namespace AppUi
                 {
                     if (startTracing)
                     {
-                        hostCommands.ToggleTrace(row.GetRowData().GetHost(), row.GetRowData().GetCollector().GetTraceTarget());
+                        hostCommands.GetTracker(row.GetRowData().Host, row.GetRowData().Collector.CollectorID);
                     }
                     else
                     {
-                        hostCommands.ToggleTrace(row.GetRowData().GetHost().HostID, row.GetRowData().GetCollector().GetTraceTarget());
+                        hostCommands.Find(row.GetRowData().Host)?.Hide();
                     }
                 }
             }
@@ -287,7 +290,7 @@ namespace AppUi
 
             if (row != null)
             {   
-                PasteboardHelper.CopyToClipboard(row.GetRowData().GetAddress());
+                PasteboardHelper.CopyToClipboard(row.GetRowData().HostName);
             }
 		}
 
@@ -297,7 +300,7 @@ namespace AppUi
 
 			if (row != null)
 			{
-				PasteboardHelper.CopyToClipboard(row.GetRowData().GetHost().PreferredName);
+				PasteboardHelper.CopyToClipboard(row.GetRowData().Host.PreferredName);
 			}
         }
 
@@ -305,9 +308,9 @@ namespace AppUi
         {
             var row = hostSelector.Invoke().FirstOrDefault();
 
-            if (row?.GetRowData()?.GetCollector() != null)
+            if (row?.GetRowData()?.Collector != null)
             {
-                row.GetRowData().GetCollector().ReResolveDnsName(row.GetRowData().GetHost().HostID);
+                row.GetRowData().Collector.ReResolveDnsName(row.GetRowData().Host.HostID);
             }
 		}
 
@@ -315,13 +318,13 @@ namespace AppUi
         {
             var row = hostSelector.Invoke().FirstOrDefault();
 
-            if (row?.GetRowData()?.GetCollector() != null)
+            if (row?.GetRowData()?.Collector != null)
             {
-                var fields = await PromptView.ShowPromptAsync(StringTable.GetString727(), StringTable.GetString712(), StringTable.CancelButtonTitle(), null, row?.GetRowData()?.GetHost().PreferredName);
+                var fields = await PromptView.ShowPromptAsync(StringTable.GetString727(), StringTable.GetString712(), StringTable.CancelButtonTitle(), null, row?.GetRowData()?.Host.PreferredName);
 
                 if (fields.GetConfirmed())
                 {
-                    row.GetRowData().GetCollector().RenameHost(row.GetRowData().GetHost().HostID, fields.GetText());
+                    row.GetRowData().Collector.RenameHost(row.GetRowData().Host.HostID, fields.GetText());
                 }
             }
         }
@@ -333,15 +336,15 @@ namespace AppUi
             {
 			    var row = hostSelector.Invoke().FirstOrDefault();
 
-			    if (row?.GetRowData()?.GetCollector() != null && row?.GetRowData()?.GetHost() != null)
+			    if (row?.GetRowData()?.Collector != null && row?.GetRowData()?.Host != null)
                 {
-                    var hostId = row.GetRowData().GetHost().HostID;
+                    var hostId = row.GetRowData().Host.HostID;
 
-                    var fields = await PromptView.ShowPromptAsync(StringTable.CustomValueMenuPrefix() + customColumnName, StringTable.GetString712(), StringTable.CancelButtonTitle(), null, row.GetRowData().GetCollector().GetCustomValue(hostId, customColumnName));
+                    var fields = await PromptView.ShowPromptAsync(StringTable.CustomValueMenuPrefix() + customColumnName, StringTable.GetString712(), StringTable.CancelButtonTitle(), null, row.GetRowData().Collector.GetCustomValue(hostId, customColumnName));
 
                     if (fields.GetConfirmed())
                     {
-                        row.GetRowData().GetCollector().SetCustomValue(hostId, customColumnName, fields.GetText());
+                        row.GetRowData().Collector.SetCustomValue(hostId, customColumnName, fields.GetText());
                     }
 			    }
             }
@@ -359,13 +362,13 @@ namespace AppUi
                 {
 					var toFinalHop = item.Title.ToLowerInvariant().Contains(StringTable.FinalHopKeyword());
                     
-					IEnumerable<GridRowView> availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.GetCollector() != null);
+					IEnumerable<GridRowView> availableRows = hostSelector.Invoke().Where(r => r?.GetRowData()?.Collector != null);
 
                     var reason = toFinalHop ? Strings.ManualTraceFinalHopComment : Strings.ManualTraceFullRouteComment;
 
 				    foreach (var row in availableRows)
                     {
-				        row.GetRowData().GetCollector().AdjustRoute(!toFinalHop, new IcmpSockets.Comment(DateTime.UtcNow, reason));
+				        row.GetRowData().Collector.AdjustRoute(!toFinalHop, new IcmpSockets.Comment(DateTime.UtcNow, reason));
                     }
                 }
             }

@@ -137,7 +137,7 @@ namespace AppUi {
                         BeginInvokeOnMainThread(()=> {
                         foreach (var gridRow in ((TraceWindowController2)traceWindow).GridTableView().Rows)
                         {
-                            if (selectedIDs.Any((x) => x == gridRow.GetRowData().i().B())) {
+                            if (selectedIDs.Any((x) => x == gridRow.GetRowData().Collector.SessionID)) {
                                 var index = ((TraceWindowController2)traceWindow).GridTableView().Rows.IndexOf(gridRow);
                                 ((TraceWindowController2)traceWindow).GridTableView().SelectRow(index, true);
                             }

@@ -71,13 +71,13 @@ namespace AppUi
             }
         }
 
-        private async Task AddToSummaryAsync(string summaryUniqueID, IEnumerable<a.TraceRow> connections)
+        private async Task AddToSummaryAsync(string summaryUniqueID, IEnumerable<Events.RouteHostEntry> connections)
         {
             try
             {
                 foreach (var connection in connections)
 	            {
-		            AppDelegate.PingServer().AddHostToSummary(summaryUniqueID, connection.GetCollector().GetTarget(), connection.GetHostInfo().HostID);
+		            AppDelegate.PingServer().AddHostToSummary(summaryUniqueID, connection.Collector.OriginalTarget, connection.Host.HostID);
 	            }
 
                 await AppDelegate.OpenSummaryWindowAsync(summaryUniqueID, null);

@@ -4,13 +4,13 @@ namespace Controls
 {
     public class GraphViewBase : NSView
     {
-        protected a.TimeGraphViewModel GraphModel;
-        protected F.GraphBacking GraphRenderer;
+        protected Events.HostLatencyTracker GraphModel;
+        protected Assets.LatencyGraph GraphRenderer;
         protected TimeGraphContainerView Owner;
 
         public override bool IsFlipped => true;
 
-        public GraphViewBase(TimeGraphContainerView owner, a.TimeGraphViewModel model, F.GraphBacking renderer)
+        public GraphViewBase(TimeGraphContainerView owner, Events.HostLatencyTracker model, Assets.LatencyGraph renderer)
         {
             Owner = owner;
             GraphModel = model;

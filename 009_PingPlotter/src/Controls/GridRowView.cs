@@ -8,10 +8,6 @@ using App.Platform;
 using AppShell;
 using a;
 using c;
-using C;
-using e;
-using E;
-using F;
 using Menus;
 using Seldevel.Settings;
 using Seldevel.Model;
@@ -39,8 +35,8 @@ namespace Controls
         private GridTextCell tenthCell;
         private GridTextCell eleventhCell;
         private GraphCell graphCell;
-        private TraceRow rowData;
-        protected ColumnDefRegistry columnDefs;
+        private Events.RouteHostEntry rowData;
+        protected ErrorReporting.ColumnDefList columnDefs;
         private ColumnIndexMapper columnIndexMapper;
         protected GridType gridType;
         private ItemComparer comparer;
@@ -104,13 +100,13 @@ namespace Controls
         protected void SetEleventhCell(GridTextCell j) => eleventhCell = j;
         public GraphCell GetGraphCell() => graphCell;
         protected void SetGraphCell(GraphCell j) => graphCell = j;
-        public TraceRow GetRowData() => rowData;
-        protected void SetRowData(TraceRow j) => rowData = j;
+        public Events.RouteHostEntry GetRowData() => rowData;
+        protected void SetRowData(Events.RouteHostEntry j) => rowData = j;
 
         public GridRowView(
             GridType grid
             ,DisplaySettings settings
-            ,ColumnDefRegistry columns
+            ,ErrorReporting.ColumnDefList columns
             ,ColumnIndexMapper columnResolver
             ,ItemComparer host
         )
@@ -167,7 +163,7 @@ namespace Controls
                 var ikCell = new IkColumnCell(gridType, this, coldef);
                 SetIkColumn(ikCell);
                 cell = ikCell;
-                GetIkColumn().A(OnRowChanged);
+                GetIkColumn().AddRowChangedHandler(OnRowChanged);
             }
             else
             {
@@ -236,7 +232,7 @@ namespace Controls
         /// <summary>
         /// Whenever a new session is available we should fix the columns right away.
         /// </summary>
-        public virtual void UpdateRow(TraceRow session)
+        public virtual void UpdateRow(Events.RouteHostEntry session)
         {
             SetRowData(session);
             foreach(var entry in GetCells()) {
@@ -257,7 +253,7 @@ namespace Controls
                 // Draw a bottom border
                 context.MoveTo(0f,Bounds.Height);
                 context.AddLineToPoint(Bounds.Width,Bounds.Height);
-                context.SetStrokeColor(ColorConverter.A(ColorFactory.a(0,0,0.72f, 1)));
+                context.SetStrokeColor(Assets.CoreColorExtensions.ToCGColor(Caching.Color2.FromFloatRgba(0,0,0.72f, 1)));
                 context.SetLineWidth((nfloat)2f);
                 context.StrokePath();
             }

@@ -1,3 +1,4 @@
+using System;
 using AppKit;
 using CoreGraphics;
 using Foundation;
@@ -5,8 +6,6 @@ using Foundation;
 using Seldevel.Model;
 
 using a;
-using C;
-using e;
 using AppUi;
 using Ui;
 
@@ -15,7 +14,7 @@ namespace Controls
     public class GridTextCell : NSTextView, ITextMeasurer
     {
         private ColumnDef column;
-        private TraceRow rowData;
+        private Events.RouteHostEntry rowData;
         internal static NSColor SelectedHighlightColor = NSColor.AlternateSelectedControlText.ColorWithAlphaComponent(0.95f);
         internal static NSColor DimmedTextColor = NSColor.ControlText.ColorWithAlphaComponent(0.8f);
         private string displayedText;
@@ -101,7 +100,7 @@ namespace Controls
             return base.HitTest(aPoint);
         }
 
-        public virtual void UpdateRow(TraceRow subject) {
+        public virtual void UpdateRow(Events.RouteHostEntry subject) {
             rowData = subject;
             if (rowData is null) {
                 return;

@@ -3,7 +3,6 @@ using System.Reflection;
 using AppKit;
 using CoreGraphics;
 using a;
-using F;
 using AlertLog.Views;
 using AppShell;
 using Menus;
@@ -15,7 +14,7 @@ namespace Controls
 	{
 		public const float JitterGap = 6f;
 
-		TimeGraphViewModel dataSource;
+		Events.HostLatencyTracker dataSource;
 		GraphLabelView hoverLayer;
 		JitterGraphView gridModel;
 		TimeGraphHoverView ruler;
@@ -23,7 +22,7 @@ namespace Controls
 		LatencyGraphView overlay;
 		CommentMarkerView commentMarkers;
 		TimeGraphPlotView timeScale;
-		readonly GraphBacking graphBacking;
+		readonly Assets.LatencyGraph graphBacking;
 		bool zoomEnabled;
 		bool dragActive;
 		bool middleButtonDown;
@@ -38,12 +37,12 @@ namespace Controls
 
 		public override bool IsFlipped => true;
 
-		public TimeGraphViewModel GetDataSource ()
+		public Events.HostLatencyTracker GetDataSource ()
 		{
 			return dataSource;
 		}
 
-		public void SetDataSource (TimeGraphViewModel value)
+		public void SetDataSource (Events.HostLatencyTracker value)
 		{
 			dataSource = value;
 		}
@@ -201,7 +200,7 @@ namespace Controls
 			Right = 20
 		};
 
-		public TimeGraphContainerView (TimeGraphViewModel dataSource, GraphBacking graphBacking)
+		public TimeGraphContainerView (Events.HostLatencyTracker dataSource, Assets.LatencyGraph graphBacking)
 		{
 			SetDataSource (dataSource);
 			this.graphBacking = graphBacking;
@@ -221,17 +220,17 @@ namespace Controls
 			
 			var graphFrame = GetPlotArea ();
 
-			var hasStackedGraphs = GetDataSource ().HasStackedGraphs ();
+			var hasStackedGraphs = GetDataSource ().EvaluateDisplayPredicate ();
 			
 			if (GetGridModel ().ShowGuide != hasStackedGraphs) {
 				GetGridModel ().ShowGuide = hasStackedGraphs;
 				if (hasStackedGraphs) {
-					GetDataSource ().RefreshScale ();
+					GetDataSource ().SignalWorker ();
 				}
 			}
 			
-			GetGridModel ().Frame = new CGRect (graphFrame.X, Bounds.Y + padding.Top, graphFrame.Width, GetGridModel ().ShowGuide ? graphBacking.ColorScheme.JitterGraphHeight : 0);
-			GetDataSource ().SetScale ((int)Math.Round (graphFrame.Width * graphBacking.GetResolutionRatio ().Invoke ()));
+			GetGridModel ().Frame = new CGRect (graphFrame.X, Bounds.Y + padding.Top, graphFrame.Width, GetGridModel ().ShowGuide ? graphBacking.settings.JitterGraphHeight : 0);
+			GetDataSource ().SetResolution ((int)Math.Round (graphFrame.Width * graphBacking.GetSpanProvider ().Invoke ()));
 
 			FocusView.Frame = graphFrame;
 			
@@ -256,8 +255,8 @@ namespace Controls
 		public CGRect GetPlotArea ()
 		{
 			nfloat stackedHostsHeight = 0;
-			if (GetDataSource ().HasStackedGraphs ()) {
-				stackedHostsHeight = (nfloat)(graphBacking.ColorScheme.JitterGraphHeight + JitterGap);
+			if (GetDataSource ().EvaluateDisplayPredicate ()) {
+				stackedHostsHeight = (nfloat)(graphBacking.settings.JitterGraphHeight + JitterGap);
 			}
 			return new CGRect (
 				Bounds.X + padding.Left,
@@ -307,15 +306,15 @@ namespace Controls
 		
 		public override void MagnifyWithEvent (NSEvent e)
 		{
-			var nextInterval = ClampZoomInterval (TimeSpan.FromMilliseconds (GetDataSource ().GetTimeInterval ().TotalMilliseconds * (double)(1 - e.Magnification)));
+			var nextInterval = ClampZoomInterval (TimeSpan.FromMilliseconds (GetDataSource ().GetWindow ().TotalMilliseconds * (double)(1 - e.Magnification)));
 			var locationX = GetHoverLayer ().ConvertPointFromView (e.LocationInWindow, null).X;
 			var scrollOffset = 1 - locationX / GetPlotArea ().Width;
 			
-			var t1 = GetDataSource ().GetEndDate () - TimeSpan.FromMilliseconds (scrollOffset * GetDataSource ().GetTimeInterval ().TotalMilliseconds);
+			var t1 = GetDataSource ().GetStartTime () - TimeSpan.FromMilliseconds (scrollOffset * GetDataSource ().GetWindow ().TotalMilliseconds);
 			var t2 = t1 + TimeSpan.FromMilliseconds (nextInterval.TotalMilliseconds * scrollOffset);
 			t2 = ClampToWindow (t2);
-			GetDataSource ().SetTimeInterval (nextInterval);
-			GetDataSource ().SetEndDate (t2);
+			GetDataSource ().SetWindow (nextInterval);
+			GetDataSource ().SetStartTime (t2);
 			zoomChanged ();
 		}
 
@@ -331,21 +330,21 @@ namespace Controls
 				TimeSpan skipInterval;
 				if (theEvent.HasPreciseScrollingDeltas) {
 					skipInterval = TimeSpan.FromMilliseconds (
-						GetDataSource ().GetTimeInterval ().TotalMilliseconds * 5d / (double)GetCommentMarkers ().Frame.Width * theEvent.ScrollingDeltaY
+						GetDataSource ().GetWindow ().TotalMilliseconds * 5d / (double)GetCommentMarkers ().Frame.Width * theEvent.ScrollingDeltaY
 					);
 				} else {
-					skipInterval = TimeSpan.FromMilliseconds (GetDataSource ().GetTimeInterval ().TotalMilliseconds * (theEvent.DeltaY / 30));
+					skipInterval = TimeSpan.FromMilliseconds (GetDataSource ().GetWindow ().TotalMilliseconds * (theEvent.DeltaY / 30));
 				}
 				
-				var nextInterval = ClampZoomInterval (GetDataSource ().GetTimeInterval () - skipInterval);
+				var nextInterval = ClampZoomInterval (GetDataSource ().GetWindow () - skipInterval);
 				var locationX = GetHoverLayer ().ConvertPointFromView (theEvent.LocationInWindow, null).X;
 				var scrollOffset = 1 - locationX / GetPlotArea ().Width;
 				
-				var t1 = GetDataSource ().GetEndDate () - TimeSpan.FromMilliseconds (scrollOffset * GetDataSource ().GetTimeInterval ().TotalMilliseconds);
+				var t1 = GetDataSource ().GetStartTime () - TimeSpan.FromMilliseconds (scrollOffset * GetDataSource ().GetWindow ().TotalMilliseconds);
 				var t2 = t1 + TimeSpan.FromMilliseconds (nextInterval.TotalMilliseconds * scrollOffset);
 				t2 = ClampToWindow (t2);
-				GetDataSource ().SetTimeInterval (nextInterval);
-				GetDataSource ().SetEndDate (t2);
+				GetDataSource ().SetWindow (nextInterval);
+				GetDataSource ().SetStartTime (t2);
 				zoomChanged ();
 				return;
 			}
@@ -361,12 +360,12 @@ namespace Controls
 			}
 			double deltaTime;
 			if (theEvent.HasPreciseScrollingDeltas) {
-				deltaTime = GetDataSource ().GetTimeInterval ().TotalMilliseconds / GetCommentMarkers ().Frame.Width * (-theEvent.ScrollingDeltaX);
+				deltaTime = GetDataSource ().GetWindow ().TotalMilliseconds / GetCommentMarkers ().Frame.Width * (-theEvent.ScrollingDeltaX);
 			} else {
-				deltaTime = GetDataSource ().GetTimeInterval ().TotalMilliseconds * (theEvent.DeltaY / 30);
+				deltaTime = GetDataSource ().GetWindow ().TotalMilliseconds * (theEvent.DeltaY / 30);
 			}
-			var nextEndDate = GetDataSource ().GetEndDate ().AddMilliseconds (deltaTime);
-			GetDataSource ().SetEndDate (ClampToWindow (nextEndDate));
+			var nextEndDate = GetDataSource ().GetStartTime ().AddMilliseconds (deltaTime);
+			GetDataSource ().SetStartTime (ClampToWindow (nextEndDate));
 			scrollMoved ();
 		}
 		
@@ -431,15 +430,15 @@ namespace Controls
 		{
 			var x = GetHoverLayer ().ConvertPointFromView (p, null).X;
 			normalizedOffset = x / GetPlotArea ().Width;
-			var time = GetDataSource ().GetStartDate ();
-			return time.AddMilliseconds (GetDataSource ().GetTimeInterval ().TotalMilliseconds * normalizedOffset);
+			var time = GetDataSource ().GetWindowStart ();
+			return time.AddMilliseconds (GetDataSource ().GetWindow ().TotalMilliseconds * normalizedOffset);
 		}
 		
 		public nfloat XAtTime (DateTime d)
 		{
-			var delta = d - GetDataSource ().GetStartDate ();
+			var delta = d - GetDataSource ().GetWindowStart ();
 			
-			var offset = (float)(delta.TotalMinutes / GetDataSource ().GetTimeRange ().GetDuration ().TotalMinutes);
+			var offset = (float)(delta.TotalMinutes / GetDataSource ().GetWindow ().TotalMinutes);
 			if (offset > 1) {
 				offset = 1;
 			}
@@ -457,23 +456,23 @@ namespace Controls
 			
 			var normalizedDelta = delta / GetPlotArea ().Width;
 			
-			var nextEndDate = GetDataSource ().GetEndDate ().AddMilliseconds (GetDataSource ().GetTimeInterval ().TotalMilliseconds * normalizedDelta);
-			GetDataSource ().SetEndDate (ClampToWindow (nextEndDate));
+			var nextEndDate = GetDataSource ().GetStartTime ().AddMilliseconds (GetDataSource ().GetWindow ().TotalMilliseconds * normalizedDelta);
+			GetDataSource ().SetStartTime (ClampToWindow (nextEndDate));
 
 			scrollMoved ();
 		}
 		
 		public DateTime ClampToWindow (DateTime date)
 		{
-			var begin = date - GetDataSource ().GetTimeInterval ();
+			var begin = date - GetDataSource ().GetWindow ();
 			// make sure that the beginning 20% border is visible
-			var delta = (long)(GetDataSource ().GetTimeInterval ().Ticks * 0.2f);
-			var minDate = GetDataSource ().GetFirstTimestamp ().AddTicks (-delta);
+			var delta = (long)(GetDataSource ().GetWindow ().Ticks * 0.2f);
+			var minDate = GetDataSource ().GetEarliestTime ().AddTicks (-delta);
 			if (begin < minDate) {
-				date = minDate + GetDataSource ().GetTimeInterval ();
+				date = minDate + GetDataSource ().GetWindow ();
 			}
-			if (date > GetDataSource ().GetLastTimestamp () && GetDataSource ().GetLastTimestamp () != DateTime.MinValue) {
-				date = GetDataSource ().GetLastTimestamp ();
+			if (date > GetDataSource ().GetLatestTime () && GetDataSource ().GetLatestTime () != DateTime.MinValue) {
+				date = GetDataSource ().GetLatestTime ();
 			}
 			return date;
 		}

@@ -1,7 +1,6 @@
 using System.Reflection;
 using AppKit;
 using a;
-using C;
 using AlertLog.Views;
 using AppUi;
 using PingPlotter.Mac;
@@ -18,13 +17,13 @@ namespace Controls
 			set { base.View = value; }
 		}
 
-		ColumnDefRegistry columnRegistry, extraColumnRegistry;
-		ControllerContext context;
+		ErrorReporting.ColumnDefList columnRegistry, extraColumnRegistry;
+		Events.HostRegistry context;
 		bool hasLayout;
 		GridType type;
 		readonly DisplaySettings displaySettings;
 
-		public TraceGridViewController (GridType type, DisplaySettings displaySettings, ColumnDefRegistry columnRegistry, ColumnDefRegistry extraColumnRegistry, ControllerContext context)
+		public TraceGridViewController (GridType type, DisplaySettings displaySettings, ErrorReporting.ColumnDefList columnRegistry, ErrorReporting.ColumnDefList extraColumnRegistry, Events.HostRegistry context)
 		{
 			this.displaySettings = displaySettings;
 			this.type = type;

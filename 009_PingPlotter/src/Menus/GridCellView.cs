@@ -7,7 +7,6 @@ using CoreText;
 using CoreGraphics;
 using a;
 using c;
-using F;
 using Controls;
 using AppUi;
 using AppShell;
@@ -52,12 +51,12 @@ namespace Menus
             if (float.IsNaN(_latency))
                 return NSColor.Clear.CGColor;
 
-            if (_latency < MonitorHub.LatencyThresholds.LatencyLevelWarn)
-                return ColorConverter.ToCGColor(ThemeColors.TransparentToYellow(AppearanceMonitor.GetAppearanceState()));
-            else if (_latency < MonitorHub.LatencyThresholds.LatencyLevelCritical)
-                return ColorConverter.ToCGColor(ThemeColors.TransparentToOrange(AppearanceMonitor.GetAppearanceState()));
+            if (_latency < rowView.DisplayOptions.LatencyLevelWarn)
+                return Assets.CoreColorExtensions.ToCGColor(ThemeColors.TransparentToYellow(AppearanceMonitor.GetAppearanceState()));
+            else if (_latency < rowView.DisplayOptions.LatencyLevelCritical)
+                return Assets.CoreColorExtensions.ToCGColor(ThemeColors.TransparentToOrange(AppearanceMonitor.GetAppearanceState()));
             else
-                return ColorConverter.ToCGColor(ThemeColors.TransparentToRed(AppearanceMonitor.GetAppearanceState()));
+                return Assets.CoreColorExtensions.ToCGColor(ThemeColors.TransparentToRed(AppearanceMonitor.GetAppearanceState()));
         }
 		#region Latency
 		/// <summary>
@@ -100,30 +99,30 @@ namespace Menus
         /// Update the row
         /// </summary>
         /// <param name="row">Row.</param>
-        public override void UpdateRow(TraceRow row)
+        public override void UpdateRow(Events.RouteHostEntry row)
 		{
 			base.UpdateRow(row);
-			SetLatency(row.GetLatency());
+			SetLatency(row.CurrentLatency);
 
-			if (row.IsMonitoring() != _monitoring)
+			if (row.HasAlert != _monitoring)
 			{
-				_monitoring = row.IsMonitoring();
+				_monitoring = row.HasAlert;
                 ViewExtensions.MarkNeedsDisplay(this);
 			}
 
 			if (_type == GridType.Summary)
 			{
-				var paused = row != null && row.GetStatus() == CollectorStatus.Paused;
+				var paused = row != null && row.CollectorState == CollectorStatus.Paused;
 				if (paused != _mapPaused)
 				{
-					_mapPaused = row != null && row.GetStatus() == CollectorStatus.Paused;
+					_mapPaused = row != null && row.CollectorState == CollectorStatus.Paused;
                     ViewExtensions.MarkNeedsDisplay(this);
                 }
 			}
 
-			if (_paused != (row?.IsPaused() == true))
+			if (_paused != (row?.Locked == true))
 			{
-				_paused = row?.IsPaused() ?? false;
+				_paused = row?.Locked ?? false;
                 ViewExtensions.MarkNeedsDisplay(this);
 			}
 		}
@@ -171,12 +170,12 @@ namespace Menus
                 textToDraw.DrawInRect(dirtyRect);
             }
 
-            bool selectedMonitoring = MonitorHub.SelectedRow()?.IsMonitoring() ?? false;
+            bool selectedMonitoring = _monitoring;
             bool pauseSetMap = _type == GridType.Summary
-                ? MonitorHub.SelectedRow()?.GetStatus() == CollectorStatus.Paused
+                ? _mapPaused
                 : false;
 
-            bool pausedTerroute = MonitorHub.SelectedRow()?.IsPaused() ?? false;
+            bool pausedTerroute = _paused;
 
             if (selectedMonitoring && pauseSetMap)
             {
@@ -209,8 +208,8 @@ namespace Menus
 
                 var lockRect = new CGRect(0d,
                     6.5d,
-                    LockImage.Size.Height * 1.15,
-                    LockImage.Size.Width * 1.15);
+                    LockImage.Size.Width * 1.15,
+                    LockImage.Size.Height * 1.15);
 
                 var lockBits = LockImage.AsCGImage(ref lockRect, null, null);
 
@@ -251,8 +250,8 @@ namespace Menus
 
                 var lockRect = new CGRect(0d,
                     3d,
-                    LockImage.Size.Height * 1.2,
-                    LockImage.Size.Width * 1.2);
+                    LockImage.Size.Width * 1.2,
+                    LockImage.Size.Height * 1.2);
 
                 var lockBits = LockImage.AsCGImage(ref lockRect, null, null);
 

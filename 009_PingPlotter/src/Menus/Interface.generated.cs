@@ -9,10 +9,10 @@ public partial class DeletableMenuView : PingPlotter.Mac.CustomMenuView
 		get { return (float)((System.nfloat)23f+_titleSize.Width+_detailSize.Width+(System.nfloat)60f); }
 	}
 	public DeletableMenuView(AppKit.NSMenu menu, AppKit.NSMenuItem menuItem, string title, string detail):base(menu, menuItem) {
-		_titleText=new AppUi.AttributedTextBuilder(title).A(Font).A(AppKit.NSLineBreakMode.Clipping).b();
-		_titleSize=AppUi.AttributedStringHelper.A((Foundation.NSAttributedString)_titleText);
-		_detailText=new AppUi.AttributedTextBuilder(detail).A(Font).A(AppKit.NSLineBreakMode.Clipping).b();
-		_detailSize=AppUi.AttributedStringHelper.A((Foundation.NSAttributedString)_detailText);
+		_titleText=new AppUi.AttributedTextBuilder(title).Font(Font).WithLineBreakMode(AppKit.NSLineBreakMode.Clipping).Build();
+		_titleSize=AppUi.AttributedStringHelper.GetSize((Foundation.NSAttributedString)_titleText);
+		_detailText=new AppUi.AttributedTextBuilder(detail).Font(Font).WithLineBreakMode(AppKit.NSLineBreakMode.Clipping).Build();
+		_detailSize=AppUi.AttributedStringHelper.GetSize((Foundation.NSAttributedString)_detailText);
 		_deleteButton=new global::PingPlotter.Mac.DeleteHoverButton {
 			Hidden = true,
 			Frame = new CoreGraphics.CGRect(0f, 0f, _deleteButtonWidth, 20f)
@@ -30,13 +30,13 @@ public partial class DeletableMenuView : PingPlotter.Mac.CustomMenuView
 	public override void DrawRect(CoreGraphics.CGRect dirtyRect) {
 		base.DrawRect(dirtyRect);
 		if (_menuItem.Highlighted) {
-			AppUi.AttributedStringHelper.A(_titleText, TextColorHighlighted);
-			AppUi.AttributedStringHelper.A(_detailText, TextColorHighlighted);
+			AppUi.AttributedStringHelper.SetForegroundColor(_titleText, TextColorHighlighted);
+			AppUi.AttributedStringHelper.SetForegroundColor(_detailText, TextColorHighlighted);
 			((AppKit.NSView)_deleteButton).Hidden=false;
 		}
 		else {
-			AppUi.AttributedStringHelper.A(_titleText, TextColor);
-			AppUi.AttributedStringHelper.A(_detailText, TextColor);
+			AppUi.AttributedStringHelper.SetForegroundColor(_titleText, TextColor);
+			AppUi.AttributedStringHelper.SetForegroundColor(_detailText, TextColor);
 			((AppKit.NSView)_deleteButton).Hidden=true;
 		}
 		AppKit.NSStringDrawing_NSAttributedString.DrawInRect((Foundation.NSAttributedString)_titleText, new CoreGraphics.CGRect((System.nfloat)23f, (System.nfloat)0, Bounds.Width, (System.nfloat)20f));

@@ -2,8 +2,6 @@ namespace Menus
 {
 	using System;
 	using c;
-	using e;
-	using F;
 	using a;
 	using AppKit;
 	using Foundation;
@@ -39,7 +37,7 @@ namespace Menus
 			}
 		}
 
-		public JitterGraphView(TimeGraphContainerView container, TimeGraphViewModel viewModel, GraphBacking backing) : base(container, viewModel, backing)
+		public JitterGraphView(TimeGraphContainerView container, Events.HostLatencyTracker viewModel, Assets.LatencyGraph backing) : base(container, viewModel, backing)
 		{
 		}
 
@@ -50,33 +48,33 @@ namespace Menus
 
 			var colors = ThemeColors.H(AppearanceMonitor.GetAppearanceState());
 			var context = NSGraphicsContext.CurrentContext.GraphicsPort;
-			context.SetFillColor(ColorConverter.A(colors.A()));
+			context.SetFillColor(Assets.CoreColorExtensions.ToCGColor(colors.A()));
 			context.FillRect(Bounds);
 
-			var samples = GraphModel.T();
+			var samples = GraphModel.BuildRows();
 			float scale = 0;
-			if (GraphRenderer.aln.ScaleJitterMS > 0)
+			if (GraphRenderer.settings.ScaleJitterMS > 0)
 			{
-				scale = GraphRenderer.aln.ScaleJitterMS;
+				scale = GraphRenderer.settings.ScaleJitterMS;
 			}
 			else
 			{
 				foreach (var sample in samples)
 				{
-					if (sample.D() > scale)
-						scale = sample.D();
+					if (sample.Threshold > scale)
+						scale = sample.Threshold;
 				}
 			}
 			JitterScale = scale;
 
 			int ToY(float value) => (int)((double)Bounds.Height - Math.Round((double)(value / scale * Bounds.Height)));
 
-			var targetY = ToY(GraphRenderer.aln.JitterGraphTargetLine);
+			var targetY = ToY(GraphRenderer.settings.JitterGraphTargetLine);
 			context.SaveState();
 			context.MoveTo(0, targetY);
 			context.AddLineToPoint(Bounds.Width, targetY);
 			context.SetLineDash(0, new nfloat[] { 7, 7 });
-			context.SetStrokeColor(ColorConverter.A(colors.B()));
+			context.SetStrokeColor(Assets.CoreColorExtensions.ToCGColor(colors.B()));
 			context.SetLineWidth(1);
 			context.DrawPath(CGPathDrawingMode.Stroke);
 			context.RestoreState();
@@ -84,12 +82,12 @@ namespace Menus
 			var path = new CGPath();
 			foreach (var sample in samples)
 			{
-				if (!sample.I() && !sample.h())
+				if (!sample.IsActive && !sample.HasProgress)
 					continue;
 
-				int top = sample.D() != 0 ? ToY(sample.D()) : (int)Bounds.Height;
-				int bottom = float.IsNaN(sample.d()) ? top + 1 : ToY(sample.d()) + 1;
-				int x = sample.A();
+				int top = sample.Threshold != 0 ? ToY(sample.Threshold) : (int)Bounds.Height;
+				int bottom = float.IsNaN(sample.Deviation2) ? top + 1 : ToY(sample.Deviation2) + 1;
+				int x = sample.TotalCount;
 				path.MoveToPoint(x, top);
 				path.AddLineToPoint(x, bottom);
 			}
@@ -97,15 +95,15 @@ namespace Menus
 			context.SetShouldAntialias(false);
 			context.SetAllowsAntialiasing(false);
 			context.AddPath(path);
-			context.SetStrokeColor(ColorConverter.A(colors.a()));
+			context.SetStrokeColor(Assets.CoreColorExtensions.ToCGColor(colors.a()));
 			context.SetLineWidth(1);
 			context.StrokePath();
 
-			labelLayout.a(context, labelText, Bounds.Width / 2 - labelWidth, 5, ColorConverter.A(colors.a()));
+			labelLayout.DrawText(context, labelText, Bounds.Width / 2 - labelWidth, 5, Assets.CoreColorExtensions.ToCGColor(colors.a()));
 		}
 
-		private static LabelLayout labelLayout = new LabelLayout(new CTFont(StringTable.GetString565(), 10.5f));
+		private static Native.TextMeasurer labelLayout = new Native.TextMeasurer(new CTFont(StringTable.GetString565(), 10.5f));
 		private static string labelText = StringTable.CachedString878();
-		private static nfloat labelWidth = labelLayout.a(labelText);
+		private static nfloat labelWidth = labelLayout.MeasureWidth(labelText);
 	}
 }

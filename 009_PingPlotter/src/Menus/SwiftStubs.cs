@@ -396,7 +396,7 @@ namespace Ui
             set => base.View = value;
         }
 
-        public TitlebarAccessoryController(GridType gridType, DisplaySettings displaySettings, global::a.AppContext appContext)
+        public TitlebarAccessoryController(GridType gridType, DisplaySettings displaySettings, Events.TimeWindow appContext)
         {
             SetControlPanel(new ControlPanelController(gridType, displaySettings, appContext));
         }

@@ -9,7 +9,7 @@ namespace Menus
 {
     public class TraceMenu : HostMenuBase
     {
-        public TraceMenu(ItemListProvider getRows, ControllerContext commands) : base(getRows, commands)
+        public TraceMenu(ItemListProvider getRows, Events.HostRegistry commands) : base(getRows, commands)
         {
             BuildMenu();
 
@@ -31,7 +31,7 @@ namespace Menus
 
             var hostLookupShow = GetMenuBar();
 
-            bool? hideFinalHop = !hostLookupShow.Item2?.GetRowData()?.GetCollector()?.IsTracingToFullRoute();
+            bool? hideFinalHop = !hostLookupShow.Item2?.GetRowData()?.Collector?.IsTracingToFullRoute();
 
             GetFinalHopItem().Hidden = hideFinalHop ?? !hostLookupShow.Item1;
             GetFullRouteItem().Hidden = !GetFinalHopItem().Hidden || !hostLookupShow.Item1;
@@ -60,7 +60,7 @@ namespace Menus
             }
 
             //  Only the host that is the trace target itself gets these menu items.
-            if (!graphRow.GetRowData().GetHost().HostID.Equals(graphRow.GetRowData().GetCollector().GetTargetHost().HostID))
+            if (!graphRow.GetRowData().Host.HostID.Equals(graphRow.GetRowData().Collector.GetTargetHost().HostID))
             {
                 return (false, null);
             }

@@ -109,7 +109,7 @@ namespace Menus
 			this.hideTargetItem = hide;
 		}
 
-        public TraceMenuController(ItemListProvider collectorsDelegate, a.ControllerContext context) : base(collectorsDelegate, context)
+        public TraceMenuController(ItemListProvider collectorsDelegate, Events.HostRegistry context) : base(collectorsDelegate, context)
         {
             this.BuildMenu();
             this.SetRootItem(new AppKit.NSMenuItem(StringTable.GetString728()));
@@ -150,16 +150,16 @@ namespace Menus
 
             base.RefreshRootItem();
 
-            var selectedItems = this.hostSelector.Invoke().Where(x => x.GetRowData()?.GetCollector() != null).ToList();
-            var selectedCollectors = this.hostSelector.Invoke().Select(x => x.GetRowData()?.GetCollector()).Where(x => x != null).Distinct().ToList();
+            var selectedItems = this.hostSelector.Invoke().Where(x => x.GetRowData()?.Collector != null).ToList();
+            var selectedCollectors = this.hostSelector.Invoke().Select(x => x.GetRowData()?.Collector).Where(x => x != null).Distinct().ToList();
 
-            var stoppedItems = selectedItems.Where(x => x.GetRowData().GetStatus() == CollectorStatus.Stopped).ToList();
-            var runningItems = selectedItems.Where(x => x.GetRowData().GetStatus() == CollectorStatus.Running).ToList();
+            var stoppedItems = selectedItems.Where(x => x.GetRowData().CollectorState == CollectorStatus.Stopped).ToList();
+            var runningItems = selectedItems.Where(x => x.GetRowData().CollectorState == CollectorStatus.Running).ToList();
 
 			var collectorTotal = stoppedItems.Count + runningItems.Count;
 
-            var shortTrailCount = selectedItems.Count(x => !x.GetRowData().GetCollector().IsTracingToFullRoute());
-            var fullTrailCount = selectedItems.Count(x => x.GetRowData().GetCollector().IsTracingToFullRoute());
+            var shortTrailCount = selectedItems.Count(x => !x.GetRowData().Collector.IsTracingToFullRoute());
+            var fullTrailCount = selectedItems.Count(x => x.GetRowData().Collector.IsTracingToFullRoute());
 
 			if (collectorTotal == 0)
 			{
@@ -178,19 +178,19 @@ namespace Menus
             else if (collectorTotal == 1)
 			{
                 var item = selectedItems.FirstOrDefault();
-				var isFullRoute = item.GetRowData().GetCollector().IsTracingToFullRoute();
+				var isFullRoute = item.GetRowData().Collector.IsTracingToFullRoute();
 
 				this.GetHostActionsMenu().Enabled = true;
 				this.GetHostActionsMenu().Title = StringTable.GetString573();
 
                 this.GetRootItem().Enabled = true;
-                this.GetRootItem().Title = StringTable.GetString733() + item.GetRowData().GetTargetName();
+                this.GetRootItem().Title = StringTable.GetString733() + item.GetRowData().AliasName;
 
 				this.GetToggleTraceItem().Enabled = true;
 				this.GetToggleTraceItem().Title = StringTable.GetString298();
 
 				this.GetMenuBar().Enabled = true;
-                this.GetMenuBar().Title = StringTable.GetString734() + item.GetRowData().GetTargetName() + StringTable.GetString735();
+                this.GetMenuBar().Title = StringTable.GetString734() + item.GetRowData().AliasName + StringTable.GetString735();
 
 				if (isProMode == true)
 				{
@@ -200,7 +200,7 @@ namespace Menus
 					this.GetFinalHopItem().Title = setToShortLocalizedString;
 					this.GetFullRouteItem().Title = setToFullLocalizedString;
 
-					if (string.IsNullOrEmpty(item.GetRowData().GetCollector().IPv6Address()) == true)
+					if (string.IsNullOrEmpty(item.GetRowData().Collector.IPv6Address()) == true)
 					{
 						this.GetFinalHopItem().Hidden = !isFullRoute;
 						this.GetFullRouteItem().Hidden = !this.GetFinalHopItem().Hidden;
@@ -247,7 +247,7 @@ namespace Menus
 				{
 					var item = selectedItems.FirstOrDefault();
 
-					if (string.IsNullOrEmpty(item.GetRowData().GetCollector().IPv6Address()) == true)
+					if (string.IsNullOrEmpty(item.GetRowData().Collector.IPv6Address()) == true)
 					{
 						this.GetFinalHopItem().Hidden = !collector.IsTracingToFullRoute();
 						this.GetFullRouteItem().Hidden = !this.GetFinalHopItem().Hidden;
@@ -315,7 +315,7 @@ namespace Menus
 			else if (runningItems.Count == 1)
 			{
                 this.GetCopyNameItem().Enabled = true;
-                this.GetCopyNameItem().Title = StringTable.CachedString749() + runningItems[0].GetRowData().GetTargetName();
+                this.GetCopyNameItem().Title = StringTable.CachedString749() + runningItems[0].GetRowData().AliasName;
 			}
 			else
 			{

@@ -27,7 +27,7 @@ using Seldevel.Settings;
 using Seldevel.Utils;
 using Seldevel.ViewModel;
 using ScanCommandRunner = A.ScanCommandRunner;
-using TimeGraphMode = a.AppContext.TimeGraphMode;
+using TimeGraphMode = Events.TimeWindow.TimeWindowMode;
 
 namespace Menus
 {
@@ -47,12 +47,12 @@ namespace Menus
 		#region Public Members
 
 		/// <summary>
-		/// The window's view model, <see cref="SupportTicketModel" />
+		/// The window's view model, <see cref="Annotations.CollectorSession" />
 		/// </summary>
 		[Obfuscation(Exclude = true)]
-		public SupportTicketModel ViewModel
+		public Annotations.CollectorSession ViewModel
 		{
-			get => (SupportTicketModel)base.Session();
+			get => (Annotations.CollectorSession)base.Session();
 			set => SetSession(value);
 		}
         #endregion
@@ -73,7 +73,7 @@ namespace Menus
 				.Action = new ObjCRuntime.Selector("valueChanged:");
 
 			GridTableView()
-				.IsTargetHost = ViewModel.a;
+				.IsTargetHost = ViewModel.IsSameHost;
 			GridTableView()
 				.GetTargetHost = GetTargetHost;
 
@@ -113,11 +113,11 @@ namespace Menus
 
 			UpdateWindowTitle();
 
-			ViewModel.A(ShowTimestampedNotice);
+			ViewModel.UINotice += ShowTimestampedNotice;
 
-			ViewModel.A(HandleViewRequest);
+			ViewModel.GetViewModel().StatsChanged += HandleViewRequest;
 			base.TargetService()
-				.A(HandleViewRequest);
+				.Scheduler = HandleViewRequest;
 			ViewModel2()
 				.AddGraphSelected(HandleViewRequest);
 
@@ -143,18 +143,18 @@ namespace Menus
 			if (slider.UpdateView)
 			{
 				base.TargetService()
-					.A((TimeGraphViewModel)null, position, base.SessionOptions()
-						.E());
+					.AlignGraphs((Events.HostLatencyTracker)null, position, base.SessionOptions()
+						.Tolerance);
 				base.SessionOptions()
-					.A(Math.Abs(slider.MaxValue - slider.DoubleValue)
-						< ((TraceViewModel)ViewModel).a()
+					.IsActive = (Math.Abs(slider.MaxValue - slider.DoubleValue)
+						< ((Events.SessionBase)ViewModel).GetInterval()
 							.TotalMilliseconds * 2d);
 			}
 		}
 
 		private void SidekickOnlineStatusChanged(IMagnetoSentinelOnlineStatusChangedArgs args)
 		{
-			if (args.SentinelUniqueID != ViewModel?.I()?.c())
+			if (args.SentinelUniqueID != ViewModel?.GetCollector()?.SentinelID)
 			{
 				return;
 			}
@@ -187,7 +187,7 @@ namespace Menus
 				return;
 			}
 
-			SupportTicketModel viewModel = ViewModel;
+			Annotations.CollectorSession viewModel = ViewModel;
 			bool isTracing;
 			if (viewModel == null)
 			{
@@ -195,7 +195,7 @@ namespace Menus
 			}
 			else
 			{
-				CollectorStatus? status = viewModel.I()?.GetStatus();
+				CollectorStatus? status = viewModel.GetCollector()?.GetStatus();
 				isTracing = status == CollectorStatus.Tracing;
 			}
 
@@ -254,16 +254,16 @@ namespace Menus
 
 		private void HandleViewRequest(string caption, int hostId)
 		{
-			Dictionary<TraceRow, GridRowView> rowToViewMap = GridTableView()
+			Dictionary<Events.RouteHostEntry, GridRowView> rowToViewMap = GridTableView()
 				.Rows
 				.ToDictionary(
 					r => r.GetRowData(),
 					r => r
 				);
 
-			TraceRow targetTrace = GridTableView()
+			Events.RouteHostEntry targetTrace = GridTableView()
 				.GetTraceGraphRows()
-				.FirstOrDefault(vm => vm.A().HostID == hostId);
+				.FirstOrDefault(vm => vm.Host.HostID == hostId);
 
 			if (targetTrace != null)
 			{
@@ -277,10 +277,10 @@ namespace Menus
 
 		private void HandleViewRequest(long milliseconds)
 		{
-			((TraceViewModel)ViewModel).a(milliseconds);
+			((Events.SessionBase)ViewModel).Advance(milliseconds);
 		}
 
-		private void HandleViewRequest(int traceId, Dictionary<int, TraceRow> rows, float minimumY, bool clearTalkerState)
+		private void HandleViewRequest(int traceId, Dictionary<int, Events.RouteHostEntry> rows, float minimumY, bool clearTalkerState)
 		{
 			BeginInvokeOnMainThread(() =>
 			{
@@ -290,19 +290,19 @@ namespace Menus
 						rows,
 						minimumY
 					);
-				foreach (KeyValuePair<int, TraceRow> pair in rows)
+				foreach (KeyValuePair<int, Events.RouteHostEntry> pair in rows)
 				{
-					TimeGraphViewModel currentItem =
-						((TraceViewModel)ViewModel).B()
-							.A(
-								pair.Value.A()
+					Events.HostLatencyTracker currentItem =
+						((Events.SessionBase)ViewModel).GetSessionState()
+							.Find(
+								pair.Value.Host
 							);
 					if (currentItem != null
-						&& currentItem.e()
-						!= pair.Value.a())
+						&& currentItem.GetPosition()
+						!= pair.Value.Index)
 					{
-						currentItem.A(
-							pair.Value.a()
+						currentItem.SetPosition(
+							pair.Value.Index
 						);
 					}
 				}
@@ -316,7 +316,7 @@ namespace Menus
 
 		public override void ReloadSettings()
 		{
-			string id = ((TraceViewModel)ViewModel).A();
+			string id = ((Events.SessionBase)ViewModel).GetName();
 			if (string.IsNullOrEmpty(id))
 			{
 				id = AppDelegate.PingServer()
@@ -331,7 +331,7 @@ namespace Menus
 					.GetDefaultConfigID();
 				settings = AppDelegate.SettingsStore()
 					.GetClientConfiguration(id);
-				((TraceViewModel)ViewModel).A(id);
+				((Events.SessionBase)ViewModel).SetName(id);
 			}
 
 			if (settings == null)
@@ -358,7 +358,7 @@ namespace Menus
 
 		private void InitializeViewModel()
 		{
-			this.ViewModel = new SupportTicketModel(
+			this.ViewModel = new Annotations.CollectorSession(
 				AppDelegate.PingServer(),
 				AppDelegate.LicenseService(),
 				DisplayOptions,
@@ -366,60 +366,58 @@ namespace Menus
 				AppDelegate.SummaryGrid(),
 				HandleViewRequest);
 
-			ViewModel.j()
-				.A(TimeSpan.FromMilliseconds(50));
+			ViewModel.GetViewModel().Interval = TimeSpan.FromMilliseconds(50);
 
-			((TraceViewModel)ViewModel).bA.a(TimeGraphMode.Resizing);
-			((TraceViewModel)ViewModel).bA.a(DisplayOptions.FocusPeriod);
-			((TraceViewModel)ViewModel).bA.A(DisplayOptions.GraphPeriod);
-			((TraceViewModel)ViewModel).bA.E(TimeGraphViewChanged);
-			((TraceViewModel)ViewModel).bA.D(FocusPeriodViewChanged);
+			((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Offset;
+			((Events.SessionBase)ViewModel).Timer.Span = DisplayOptions.FocusPeriod;
+			((Events.SessionBase)ViewModel).Timer.Tolerance = DisplayOptions.GraphPeriod;
+			((Events.SessionBase)ViewModel).Timer.ResolvedChanged += TimeGraphViewChanged;
+			((Events.SessionBase)ViewModel).Timer.AnchorChanged += FocusPeriodViewChanged;
 
-			ViewModel.A(OnCollectorStatusChanged);
-			ViewModel.j()
-				.A(OnTraceIntervalChanged);
-			ViewModel.a(OnPersistenceModeChanged);
-			ViewModel.A(OnPersistenceModeChanged);
-			ViewModel.A(LocalConfigurationChangedHandler);
-			ViewModel.A(OnTargetHostChanged);
+			ViewModel.StatusChanged += OnCollectorStatusChanged;
+			ViewModel.TraceIntervalChanged += OnTraceIntervalChanged;
+			ViewModel.SessionPersistenceModeChanged -= OnPersistenceModeChanged;
+			ViewModel.SessionPersistenceModeChanged += OnPersistenceModeChanged;
+			ViewModel.ConfigurationChanged += LocalConfigurationChangedHandler;
+			ViewModel.TargetHostChanged += OnTargetHostChanged;
 
-			((TraceViewModel)ViewModel).bA.A(TimeGraphChangedHandler);
-			((TraceViewModel)ViewModel).B()
-				.A(OnTimeGraphCollectionChanged);
+			((Events.SessionBase)ViewModel).Timer.ModeChanged += TimeGraphChangedHandler;
+			((Events.SessionBase)ViewModel).GetSessionState()
+				.OnTrace += OnTimeGraphCollectionChanged;
 
-			((TraceViewModel)ViewModel).A(AppDelegate.PlatformConfig().DefaultTraceInterval);
+			((Events.SessionBase)ViewModel).SetInterval(AppDelegate.PlatformConfig().DefaultTraceInterval);
 
 			BeginInvokeOnMainThread(ViewModelInitialUpdatingUI);
 		}
 
-		private void OnTimeGraphCollectionChanged(CollectionChangeArgs args)
+		private void OnTimeGraphCollectionChanged(Events.RegistryEventArgs args)
 		{
 			UpdateTimeSliderVisibility();
 		}
 
 		private void UpdateTimeSliderVisibility()
 		{
-			if (((TraceViewModel)ViewModel).B()
-				.g())
+			if (((Events.SessionBase)ViewModel).GetSessionState()
+				.GetAll().Any())
 			{
 				bool isProMode = AccountLinks.A(AppDelegate.CurrentLicense()
 					.EffectiveMode);
 				bool alreadyHidden = Window.ContentView.TimeSliderView.Hidden;
 
 				DateTime viewingStartTime = base.SessionOptions()
-					.c() != DateTime.MinValue
+					.Reference != DateTime.MinValue
 					? base.SessionOptions()
-						.c()
+					.Reference
 					: DateTime.UtcNow;
 
 				long divisorVal = (long) (base.SessionOptions()
-					.E()
+					.Tolerance
 					.Ticks * .21f);
 
 				if (base.SessionOptions()
-					.d() == DateTime.MinValue
+					.ResolvedEnd == DateTime.MinValue
 					|| base.SessionOptions()
-						.c() == DateTime.MinValue)
+					.Reference == DateTime.MinValue)
 				{
 					Window.ContentView.TimeSliderView.Hidden = true;
 				}
@@ -428,8 +426,8 @@ namespace Menus
 					try
 					{
 						Window.ContentView.TimeSliderView.Hidden = (base.SessionOptions()
-							.d() - viewingStartTime.AddTicks(-divisorVal)) < base.SessionOptions()
-							.E()
+					.ResolvedEnd - viewingStartTime.AddTicks(-divisorVal)) < base.SessionOptions()
+					.Tolerance
 							|| isProMode;
 					}
 					catch (ArgumentOutOfRangeException)
@@ -462,19 +460,19 @@ namespace Menus
 
 		private void UpdateWindowTitle()
 		{
-			if (ViewModel.f())
+			if (ViewModel.HasCollector)
 			{
-				if (((TraceViewModel)ViewModel).c()
+				if (((Events.SessionBase)ViewModel).GetGeneralSettings()
 						.IncludeSettingsNameInTargetDesc
 					&& AppDelegate.CurrentLicense()
 						.IsProMode())
 				{
 					Window.Title =
-						$"{ViewModel.c().PreferredName} ({ViewModel.e()})";
+						$"{ViewModel.GetGeneralSettings().PreferredName} ({ViewModel.ReadConfigurationName()})";
 				}
 				else
 				{
-					Window.Title = ViewModel.c()
+					Window.Title = ViewModel.GetGeneralSettings()
 						.PreferredName;
 				}
 			}
@@ -490,12 +488,12 @@ namespace Menus
 			{
 				Window.ContentViewController.d();
 
-				if (!ViewModel.f())
+				if (!ViewModel.HasCollector)
 				{
 					return null;
 				}
 
-				if (!ViewModel.k())
+				if (!ViewModel.IsPersisted())
 				{
 					return null;
 				}
@@ -506,36 +504,36 @@ namespace Menus
 				AppDelegate.EnsureMinimumSize(
 					details.WindowPosition
 				);
-				details.SessionID = ViewModel.K();
+				details.SessionID = ViewModel.GetSessionId();
 
 				details.ColumnDisplayStates = GridTableView()
 					.GetColumnDisplayStates();
 
 				details.TimeGraphHostIDs = base.TargetService()
-					.G()
+					.GetAll()
 					.Select(
-						r => r.C()
+						r => r.GetHost2()
 							.HostID
 					)
 					.ToList();
 
 				details.TimeGraphViewPeriod = base.SessionOptions()
-					.E();
+					.Tolerance;
 
 				if (base.SessionOptions()
-						.a() == TimeGraphMode.Resizing)
+					.Mode == TimeGraphMode.Offset)
 				{
 					details.FocusPeriod = -1;
 				}
 				else if (base.SessionOptions()
-					.a() == TimeGraphMode.Panning)
+					.Mode == TimeGraphMode.Relative)
 				{
 					details.FocusPeriod = -2;
 				}
 				else
 				{
 					details.FocusPeriod = base.SessionOptions()
-						.G()
+						.Span
 						.TotalMilliseconds;
 				}
 
@@ -580,33 +578,32 @@ namespace Menus
 				.View
 				.RemoveDoubleClickHandler(OnViewActivated);
 
-			ViewModel.a(ShowTimestampedNotice);
+			ViewModel.UINotice -= ShowTimestampedNotice;
 
-			ViewModel.a(HandleViewRequest);
+			ViewModel.GetViewModel().StatsChanged -= HandleViewRequest;
 			ViewModel2()
 				.RemoveGraphSelected(HandleViewRequest);
 			AppDelegate.PingServer()
 				.MagnetoSentinelOnlineStatusChanged -= SidekickOnlineStatusChanged;
 
-			((TraceViewModel)ViewModel).bA.e(TimeGraphViewChanged);
-			((TraceViewModel)ViewModel).bA.d(FocusPeriodViewChanged);
-			ViewModel.a(OnCollectorStatusChanged);
-			ViewModel.j()
-				.a(OnTraceIntervalChanged);
-			ViewModel.a(OnPersistenceModeChanged);
-			ViewModel.a(LocalConfigurationChangedHandler);
-			ViewModel.a(OnTargetHostChanged);
-			((TraceViewModel)ViewModel).bA.a(TimeGraphChangedHandler);
-			((TraceViewModel)ViewModel).B()
-				.a(OnTimeGraphCollectionChanged);
+			((Events.SessionBase)ViewModel).Timer.ResolvedChanged -= TimeGraphViewChanged;
+			((Events.SessionBase)ViewModel).Timer.AnchorChanged -= FocusPeriodViewChanged;
+			ViewModel.StatusChanged -= OnCollectorStatusChanged;
+			ViewModel.TraceIntervalChanged -= OnTraceIntervalChanged;
+			ViewModel.SessionPersistenceModeChanged -= OnPersistenceModeChanged;
+			ViewModel.ConfigurationChanged -= LocalConfigurationChangedHandler;
+			ViewModel.TargetHostChanged -= OnTargetHostChanged;
+			((Events.SessionBase)ViewModel).Timer.ModeChanged -= TimeGraphChangedHandler;
+			((Events.SessionBase)ViewModel).GetSessionState()
+				.OnTrace -= OnTimeGraphCollectionChanged;
 
 			try
 			{
-				CollectorStatus status = ViewModel.E();
+				CollectorStatus status = ViewModel.GetElapsed();
 				if (status == CollectorStatus.Paused
 					|| status == CollectorStatus.Tracing)
 				{
-					SessionPersistenceMode? persistenceMode = ViewModel.J();
+					SessionPersistenceMode? persistenceMode = ViewModel.GetPersistedMode();
 					if (persistenceMode == SessionPersistenceMode.PersistLocally)
 					{
 						if (!AppDelegate.ShouldCloseAdHocSessions()
@@ -637,7 +634,7 @@ namespace Menus
 				.FirstOrDefault(config => config.ID == labels.GetSecondaryText());
 			if (configuration != null)
 			{
-				((TraceViewModel)ViewModel).A(configuration.ID);
+				((Events.SessionBase)ViewModel).SetName(configuration.ID);
 			}
 		}
 
@@ -650,7 +647,7 @@ namespace Menus
 
 			if (AppDelegate.CurrentLicense()
 					.IsFreeMode()
-				&& !ViewModel.a(host))
+				&& !ViewModel.IsSameHost(host))
 			{
 				return false;
 			}
@@ -660,10 +657,10 @@ namespace Menus
 
 		public void TitlebarAccessory()
 		{
-			if (ViewModel.G())
+			if (ViewModel.IsRunning2)
 			{
 				restoreTalkerViewOnActiveAgain = true;
-				ViewModel.N();
+				ViewModel.PauseCollector();
 			}
 		}
 
@@ -672,21 +669,21 @@ namespace Menus
 			if (restoreTalkerViewOnActiveAgain)
 			{
 				restoreTalkerViewOnActiveAgain = false;
-				ViewModel.m();
+				ViewModel.StartCollector();
 			}
 		}
 
 		protected override void OnRefresh()
 		{
-			if (ViewModel.G())
+			if (ViewModel.IsRunning2)
 			{
-				ViewModel.N();
+				ViewModel.PauseCollector();
 				return;
 			}
 
 			string url = base.ControlPanel()
 				.IntervalInput
-				.A()
+				.GetText()
 				.Trim();
 
 			ScanCommandRunner.A(
@@ -751,15 +748,15 @@ namespace Menus
 				return;
 			}
 
-			resolver.SentinelId = ((TraceViewModel)ViewModel).E();
+			resolver.SentinelId = ((Events.SessionBase)ViewModel).GetElapsed();
 
 			try
 			{
-				resolver.Target = global::c.cW.A(resolver.TargetText, false);
+				resolver.Target = Caching.TargetResolver.A(resolver.TargetText, false);
 				if (createNew
-					&& ViewModel.f()
-					&& ViewModel.d() == resolver.Target.B()
-					&& !ViewModel.I()
+					&& ViewModel.HasCollector
+					&& ViewModel.GetOriginalTarget() == resolver.Target.F()
+					&& !ViewModel.GetCollector()
 						.a())
 				{
 					await resolver.ResolveSentinelAsync()
@@ -768,7 +765,7 @@ namespace Menus
 					return;
 				}
 			}
-			catch (global::c.cV e)
+			catch (Events.AddressResolutionException e)
 			{
 				await AlertDialog.ShowSheetWithInfoAsync(
 					Window,
@@ -779,7 +776,7 @@ namespace Menus
 				return;
 			}
 
-			long sentinelId = ((TraceViewModel)ViewModel).E();
+			long sentinelId = ((Events.SessionBase)ViewModel).GetElapsed();
 			IPAddress rTTarget = null;
 			try
 			{
@@ -805,16 +802,16 @@ namespace Menus
 								resolver.TargetText,
 								rTTarget,
 								resolver.Target.b(),
-								((TraceViewModel)ViewModel).A(),
-								((TraceViewModel)ViewModel).a(),
+								((Events.SessionBase)ViewModel).GetName(),
+								((Events.SessionBase)ViewModel).GetInterval(),
 								null,
 								true
 							);
 				}
 				else
 				{
-					if (ViewModel.I() != null
-						&& ViewModel.I()
+					if (ViewModel.GetCollector() != null
+						&& ViewModel.GetCollector()
 							.a()
 						&& !AppDelegate.Instance()
 							.ConfirmAgentStop())
@@ -828,8 +825,8 @@ namespace Menus
 								resolver.TargetText,
 								rTTarget,
 								resolver.Target.b(),
-								((TraceViewModel)ViewModel).A(),
-								((TraceViewModel)ViewModel).a(),
+								((Events.SessionBase)ViewModel).GetName(),
+								((Events.SessionBase)ViewModel).GetInterval(),
 								null,
 								true
 							);
@@ -841,15 +838,15 @@ namespace Menus
 							newCollectorID
 						);
 
-				if (ViewModel.f())
+				if (ViewModel.HasCollector)
 				{
-					ViewModel.a(true);
+					ViewModel.DetachCollector(true);
 				}
 
 				ApplyCollector(newCollector);
-				ViewModel.l();
+				ViewModel.RefreshHostRecord();
 			}
-			catch (global::a.af e)
+			catch (Events.AddressResolutionException e)
 			{
 				await AlertDialog.ShowSheetWithInfoAsync(
 					Window,
@@ -862,13 +859,13 @@ namespace Menus
 
 		public void Session()
 		{
-			ViewModel.a(true);
-			((TraceViewModel)ViewModel).bA.H();
+			ViewModel.DetachCollector(true);
+			((Events.SessionBase)ViewModel).Timer.ClearTimes();
 		}
 
 		private void ApplyCollector(ICollector collector)
 		{
-			ViewModel.A(collector);
+			ViewModel.AttachAndStart(collector);
 			ReloadSettings();
 			if (AppDelegate.Instance()
 				.HandleDefaultConfig())
@@ -876,15 +873,14 @@ namespace Menus
 				SetTraceInterval(collector.D());
 			}
 
-			if (ViewModel.I() != null)
+			if (ViewModel.GetCollector() != null)
 			{
-				CollectorStatus status = ViewModel.I()
+				CollectorStatus status = ViewModel.GetCollector()
 					.GetStatus();
 				OnCollectorStatusChanged(new CollectorStatusEventArgs
 				{
 					NewStatus = status,
-					CollectorID = ViewModel.I()
-						.C()
+					CollectorID = ViewModel.GetCollector().CollectorID
 				});
 			}
 
@@ -903,19 +899,19 @@ namespace Menus
 			{
 				TimeSpan focusPeriod = TimeSpan.FromMilliseconds(details.FocusPeriod);
 				base.SessionOptions()
-					.a(TimeGraphMode.Fixed);
+					.Mode = TimeGraphMode.Absolute;
 				base.SessionOptions()
-					.B(focusPeriod);
+					.Span = focusPeriod;
 			}
 			else if (details.FocusPeriod == -1d)
 			{
 				base.SessionOptions()
-					.a(TimeGraphMode.Resizing);
+					.Mode = TimeGraphMode.Offset;
 			}
 			else if (details.FocusPeriod == -2d)
 			{
 				base.SessionOptions()
-					.a(TimeGraphMode.Panning);
+					.Mode = TimeGraphMode.Relative;
 			}
 
 			if (details.TimeGraphViewPeriod != default(TimeSpan)
@@ -923,16 +919,16 @@ namespace Menus
 					.IsFreeMode())
 			{
 				base.SessionOptions()
-					.A(details.TimeGraphViewPeriod);
+					.Tolerance = details.TimeGraphViewPeriod;
 			}
 
 			foreach (int hostId in details.TimeGraphHostIDs)
 			{
-				IHost host = ViewModel.A(hostId);
+				IHost host = ViewModel.GetHostById(hostId);
 				if (host != null)
 				{
 					base.TargetService()
-						.B(host, ViewModel.h());
+						.GetTracker(host, ViewModel.GetCollectorId());
 				}
 			}
 		}
@@ -945,8 +941,7 @@ namespace Menus
 
 		public override void ActivateContent()
 		{
-			string content = ViewModel.j()
-				.A((List<List<string>>)null);
+			string content = ViewModel.GetViewModel().BuildReport((List<List<string>>)null);
 			PasteboardHelper.SetPasteboardString(
 				NSPasteboard.GeneralPasteboard,
 				content
@@ -979,14 +974,13 @@ namespace Menus
 
 				UpdateWindowTitle();
 
-				string traceDescriptionAlias = ViewModel.D() == null
+				string traceDescriptionAlias = ViewModel.IsRunning == null
 					? string.Empty
-					: ViewModel.D()
+					: ViewModel.IsRunning
 						.ToString();
 				base.ControlPanel()
 					.SetCaption(
-						ViewModel.d()
-						?? string.Empty,
+						ViewModel.GetOriginalTarget() ?? string.Empty,
 						traceDescriptionAlias
 					);
 
@@ -1007,15 +1001,15 @@ namespace Menus
 					.Menu.GetCloseItem()
 					.Enabled = true;
 				base.ControlPanel()
-					.a(((TraceViewModel)ViewModel).a());
+					.a(((Events.SessionBase)ViewModel).GetInterval());
 				base.ApplyClientConfiguration();
 
 				//Track recent targets once the trace is established.
 				if (args.NewStatus == CollectorStatus.Tracing)
 				{
 					base.AddTargetToHistory(
-						global::c.cW.A(
-							ViewModel.d(),
+						Caching.TargetResolver.A(
+							ViewModel.GetOriginalTarget(),
 							false
 						)
 					);
@@ -1058,13 +1052,13 @@ namespace Menus
 
 		public override string GetWindowTitle()
 		{
-			return ViewModel.c()
+			return ViewModel.GetGeneralSettings()
 				.PreferredName;
 		}
 
 		private IHost GetTargetHost()
 		{
-			return ViewModel.c();
+			return ViewModel.GetGeneralSettings();
 		}
 
 		#endregion
@@ -1078,10 +1072,10 @@ namespace Menus
 				return;
 			}
 
-			if (ViewModel.G())
+			if (ViewModel.IsRunning2)
 			{
 				IDateTimeRange rangeForPresentingTrace =
-					ViewModel.O();
+					ViewModel.GetDataRange();
 
 				Window.ContentView.TimeSliderView.Slider
 					.MaxValue = rangeForPresentingTrace.End.ToUnixTime();
@@ -1097,7 +1091,7 @@ namespace Menus
 				Window.ContentView.TimeSliderView.Slider
 					.MinValue = rangeForPresentingTrace.Start.AddMilliseconds(
 						base.SessionOptions()
-							.E()
+					.Tolerance
 							.TotalMilliseconds
 					)
 						.ToUnixTime();
@@ -1124,15 +1118,15 @@ namespace Menus
 		private void FocusPeriodChanged()
 		{
 			DateTime viewStart = base.SessionOptions()
-				.c() != DateTime.MinValue
+					.Reference != DateTime.MinValue
 				? base.SessionOptions()
-					.c()
+					.Reference
 				: DateTime.UtcNow;
 
 			DateTime viewEnd = base.SessionOptions()
-				.C() != DateTime.MinValue
+					.AnchorTime != DateTime.MinValue
 				? base.SessionOptions()
-					.C()
+					.AnchorTime
 				: DateTime.UtcNow;
 
 			Window.ContentView.TimeSliderView.Slider
@@ -1140,7 +1134,7 @@ namespace Menus
 
 			long divisorVal;
 			divisorVal = (long) (base.SessionOptions()
-				.E()
+					.Tolerance
 				.Ticks
 				* .2f);
 			try
@@ -1150,7 +1144,7 @@ namespace Menus
 					viewStart.AddTicks(-divisorVal)
 						.AddMilliseconds(
 							base.SessionOptions()
-								.E()
+					.Tolerance
 								.TotalMilliseconds
 						)
 						.ToUnixTime();
@@ -1172,7 +1166,7 @@ namespace Menus
 				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
 					base.SessionOptions()
-						.d()
+					.ResolvedEnd
 						.ToUnixTime();
 				Window.ContentView.TimeSliderView.Slider
 						.UpdateView =
@@ -1187,15 +1181,14 @@ namespace Menus
 
 		private void UpdateTargetHostValue()
 		{
-			string traceDescriptionAlias = ViewModel.D() == null
+			string traceDescriptionAlias = ViewModel.IsRunning == null
 				? string.Empty
-				: ViewModel.D()
+				: ViewModel.IsRunning
 					.ToString();
 
 			base.ControlPanel()
 				.SetCaption(
-					ViewModel.d()
-					?? string.Empty,
+					ViewModel.GetOriginalTarget() ?? string.Empty,
 					traceDescriptionAlias
 				);
 
@@ -1204,9 +1197,9 @@ namespace Menus
 			if (targetHostRow?.GetRowData() != null)
 			{
 				targetHostRow.GetRowData()
-					.A(ViewModel.D());
+					.Address = ViewModel.IsRunning;
 				targetHostRow.GetIkColumn()
-					?.A(
+					?.UpdateRow(
 						targetHostRow.GetRowData()
 					);
 			}
@@ -1216,14 +1209,14 @@ namespace Menus
 			if (roundTripRow?.GetRowData() != null)
 			{
 				roundTripRow.GetRowData()
-					.A(ViewModel.D());
+					.Address = ViewModel.IsRunning;
 				roundTripRow.UpdateRow(roundTripRow.GetRowData());
 			}
 		}
 
 		private void ApplyTimeGraphChange()
 		{
-			if (!CanDisplayTimeGraph(ViewModel.c(), ViewModel.h()))
+			if (!CanDisplayTimeGraph(ViewModel.GetGeneralSettings(), ViewModel.GetCollectorId()))
 			{
 				return;
 			}
@@ -1232,12 +1225,12 @@ namespace Menus
 				.GetCurrent()
 				.IsFreeMode())
 			{
-				((TraceViewModel)ViewModel).bA.a(TimeGraphMode.Resizing);
+				((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Offset;
 				ShowHistoryAnalysisNag();
 			}
 
 			if (base.SessionOptions()
-				.a() == TimeGraphMode.Fixed)
+					.Mode == TimeGraphMode.Absolute)
 			{
 				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =
@@ -1257,14 +1250,14 @@ namespace Menus
 			GridTableView()
 				.GetRoundTripRow()
 				.SetCenteredText(base.SessionOptions()
-					.C(ViewModel.o()));
+					.FormatRange(ViewModel.GetFirstStartedAt()));
 		}
 
 		#endregion
 
         private sealed partial class TraceTargetResolver
         {
-            public global::c.cW Target;
+            public Caching.TargetResolver Target;
 
             public TraceWindowController Owner;
 

@@ -13,7 +13,7 @@ namespace Menus
 		private void KeepHistoryOnlyMenuItem_Activated(object sender, EventArgs e)
 		{
 			ScanCommandRunner.A(
-				ViewModel.A(SessionPersistenceMode.PersistLocally),
+				ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally),
 				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
@@ -21,7 +21,7 @@ namespace Menus
 		private void ClearHistoryMenuItem_Activated(object sender, EventArgs e)
 		{
 			ScanCommandRunner.A(
-				ViewModel.A(SessionPersistenceMode.AdHoc),
+				ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc),
 				ExceptionReporter.Current.ShowExceptionDialog
 			);
 		}
@@ -43,8 +43,8 @@ namespace Menus
 
 		private void DiscardAndCloseMenuItem_Activated(object sender, EventArgs e)
 		{
-			ViewModel.a(false);
-			((TraceViewModel)ViewModel).Dispose();
+			ViewModel.DetachCollector(false);
+			((Events.SessionBase)ViewModel).Dispose();
 			Close();
 		}
 
@@ -69,21 +69,21 @@ namespace Menus
 			{
 				GridTableView()
 					.Reset();
-				SessionPersistenceMode? persistenceMode = await ViewModel.i();
-				if (ViewModel.d() == null)
+				SessionPersistenceMode? persistenceMode = await ViewModel.GetPersistenceModeAsync();
+				if (ViewModel.GetOriginalTarget() == null)
 				{
 					return;
 				}
 
 				await OpenTraceTargetAsync(
-					ViewModel.I()
+					ViewModel.GetCollector()
 						.GetOriginalTargetWithAlias(),
 					false
 				);
 
-				if (persistenceMode.HasValue && ViewModel.f())
+				if (persistenceMode.HasValue && ViewModel.HasCollector)
 				{
-					await ViewModel.A(persistenceMode.Value);
+					await ViewModel.SetPersistenceModeAsync(persistenceMode.Value);
 				}
 			}
 			catch (Exception ex)
@@ -101,14 +101,14 @@ namespace Menus
 
 		private async void OnViewActivated()
 		{
-			SessionPersistenceMode? persistenceMode = await ViewModel.i();
+			SessionPersistenceMode? persistenceMode = await ViewModel.GetPersistenceModeAsync();
 			if (persistenceMode == SessionPersistenceMode.PersistLocally)
 			{
-				await ViewModel.A(SessionPersistenceMode.AdHoc);
+				await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc);
 			}
 			else
 			{
-				await ViewModel.A(SessionPersistenceMode.PersistLocally);
+				await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally);
 			}
 		}
 

@@ -22,8 +22,8 @@ namespace Menus
 	{
 		protected override async void OnTargetInputChanged(string file)
 		{
-			if (ViewModel.f()
-				&& ViewModel.G())
+			if (ViewModel.HasCollector
+				&& ViewModel.IsRunning2)
 			{
 				CancellationTokenSource tokenSource =
 					new CancellationTokenSource();
@@ -70,20 +70,19 @@ namespace Menus
 
 		private async Task LoadCollectorAsync(ICollector collector)
 		{
-			ViewModel.A(collector);
+			ViewModel.AttachAndStart(collector);
 			ReloadSettings();
-			if (ViewModel.I() == null)
+			if (ViewModel.GetCollector() == null)
 			{
 				return;
 			}
 
-			CollectorStatus status = await ViewModel.I()
+			CollectorStatus status = await ViewModel.GetCollector()
 				.GetStatusAsync();
 			OnCollectorStatusChanged(new CollectorStatusEventArgs
 			{
 				NewStatus = status,
-				CollectorID = ViewModel.I()
-					.C()
+				CollectorID = ViewModel.GetCollector().CollectorID
 			});
 		}
 
@@ -102,7 +101,7 @@ namespace Menus
 						await Controls.CollectorLoader.LoadCollectorAsync(Window, file);
 					await LoadCollectorAsync(sessionReplayCollector)
 						.ConfigureAwait(false);
-					ViewModel.l();
+					ViewModel.RefreshHostRecord();
 				}
 				catch (CrcValidationFailedException)
 				{
@@ -144,7 +143,7 @@ namespace Menus
 					await AlertLog.Views.CollectorLoader.LoadCollector(Window, url);
 				await LoadCollectorAsync(sessionReplayCollector)
 					.ConfigureAwait(false);
-				ViewModel.l();
+				ViewModel.RefreshHostRecord();
 			}
 			catch (CrcValidationFailedException)
 			{
@@ -179,7 +178,7 @@ namespace Menus
 					FileMode.Create
 				);
 
-				await ViewModel.A(
+				await ViewModel.SaveTraceDataAsync(
 					fileStream,
 					-1,
 					new DateTime(),
@@ -202,7 +201,7 @@ namespace Menus
 				string source =
 					String.Format(
 						StringTable.CachedString972(),
-						EscapeAppleScriptText(ViewModel.d()),
+						EscapeAppleScriptText(ViewModel.GetOriginalTarget()),
 						EscapeAppleScriptText(dataFilePath),
 						EscapeAppleScriptText(imageFilePath)
 					);
@@ -232,7 +231,7 @@ namespace Menus
 			{
 				SaveFileDialog fileDialog = new SaveFileDialog(
 					Strings.PP2FileDialogSaveTitle,
-					ViewModel.c()
+					ViewModel.GetGeneralSettings()
 						.PreferredName,
 					new[] {StringTable.CachedString948()}
 				);
@@ -251,16 +250,16 @@ namespace Menus
 				{
 					if (savingFreshCollector)
 					{
-						await ViewModel.A(
-							fileStream,
-							-1,
+						await ViewModel.SaveTraceDataAsync(
+					fileStream,
+					-1,
 							new DateTime(),
 							new DateTime()
 						);
 					}
 					else
 					{
-						await ViewModel.A(
+						await ViewModel.ExportTraceDataAsync(
 							fileStream);
 					}
 				}
@@ -292,9 +291,9 @@ namespace Menus
 			try
 			{
 				SampleRange range = new SampleRange();
-				range.A(((TraceViewModel)ViewModel).bA.g()
+				range.Start = (((Events.SessionBase)ViewModel).Timer.ResolvedStart
 					.Ticks);
-				range.a(((TraceViewModel)ViewModel).bA.F()
+				range.End = (((Events.SessionBase)ViewModel).Timer.ResolvedEnd
 					.Ticks);
 
 				ExportOptionsDialog.ExportOptions exportOptions =
@@ -302,7 +301,7 @@ namespace Menus
 
 				SaveFileDialog fileDialog = new SaveFileDialog(
 					Strings.TextFileExportSaveDialogTitle,
-					ViewModel.c()
+					ViewModel.GetGeneralSettings()
 						.PreferredName,
 					new[] {StringTable.CachedString974()}
 				);
@@ -317,17 +316,17 @@ namespace Menus
 
 				if (!exportOptions.GetUseFocusRange())
 				{
-					IDateTimeRange timeRange = ViewModel.O();
-					range.A(timeRange.Start.Ticks);
-					range.a(timeRange.End.Ticks);
+					IDateTimeRange timeRange = ViewModel.GetDataRange();
+					range.Start = timeRange.Start.Ticks;
+					range.End = timeRange.End.Ticks;
 				}
 
-				ViewModel.A(
+				ViewModel.WriteCsv(
 					fileStream,
 					exportOptions.GetUseWideFormat(),
 					exportOptions.GetDateFormat(),
-					range.A(),
-					range.a()
+					range.Start,
+					range.End
 				);
 			}
 			catch (OperationCanceledException)

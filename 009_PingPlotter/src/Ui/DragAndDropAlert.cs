@@ -198,7 +198,7 @@ namespace PingPlotter.Mac
 					ContentView = SamplesToExportMatrix,
 					Frame = new CGRect(10, 40, Bounds.Width - 20, 70)
 				};
-				SamplesToExportMatrix.Frame = RectangleFExtensions.Inset(SamplesToExportMatrix.Frame, 5, 5);
+				SamplesToExportMatrix.Frame = SamplesToExportMatrix.Frame.Inset(5, 5);
 				AddSubview(Box1);
 
 
@@ -213,7 +213,7 @@ namespace PingPlotter.Mac
 					ContentView = ExportFormatMatrix,
 					Frame = new CGRect(10, Box1.Frame.Bottom + 10, Bounds.Width - 20, 70)
 				};
-				ExportFormatMatrix.Frame = RectangleFExtensions.Inset(ExportFormatMatrix.Frame, 5, 5);
+				ExportFormatMatrix.Frame = ExportFormatMatrix.Frame.Inset(5, 5);
 				AddSubview(Box2);
             }
         }

@@ -12,9 +12,9 @@ namespace Ui
     public class SupportTicketWindow : NSWindow
     {
         ActionHostView graphView;
-        ContentRenderer graphController;
+        Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM graphController;
         ICanvas canvas;
-        SupportTicketModel pingPlotter;
+        Annotations.CollectorSession pingPlotter;
 
         [System.Reflection.Obfuscation(Exclude = true)]
         public new DialogContentView ContentView
@@ -23,7 +23,7 @@ namespace Ui
             set { base.ContentView = value; }
         }
 
-        public Func<ColumnDisplayState2> ContentProvider { get; set; }
+        public Func<Events.ColumnDisplayStateView> ContentProvider { get; set; }
 
         public Func<double> WidthProvider { get; set; }
 
@@ -31,15 +31,15 @@ namespace Ui
 
         static readonly CGRect sDefaultFrame = new CGRect(0, 0, 900, 800);
       
-        public SupportTicketWindow(SupportTicketModel plotter) : base(sDefaultFrame, NSWindowStyle.Closable | NSWindowStyle.Titled | NSWindowStyle.Resizable, NSBackingStore.Buffered, false)
+        public SupportTicketWindow(Annotations.CollectorSession plotter) : base(sDefaultFrame, NSWindowStyle.Closable | NSWindowStyle.Titled | NSWindowStyle.Resizable, NSBackingStore.Buffered, false)
         {
             pingPlotter = plotter;
             SetFrame(sDefaultFrame, true);
 
-            graphController = new ContentRenderer(pingPlotter, pingPlotter.j());
+            graphController = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM(pingPlotter, pingPlotter.GetViewModel());
             graphView = new ActionHostView(DrawGraphView);
             ContentView = new DialogContentView(graphView);
-            pingPlotter.j().A(new ar(OnStatsUpdated));
+            pingPlotter.GetViewModel().StatsChanged += new Events.SampleBatchHandler(OnStatsUpdated);
         }
 
         void DrawGraphView(NSView view)
@@ -47,10 +47,10 @@ namespace Ui
             CGContext context = NSGraphicsContext.CurrentContext.GraphicsPort;
             canvas = new CGContextCanvas(context);
 
-            graphController.A(this.HeightProvider.Invoke(), this.WidthProvider.Invoke(), ((TraceViewModel)pingPlotter).b(), this.ContentProvider.Invoke(), new ContentRenderer.A(this.UnitsToCanvas), null);
+            graphController.RenderImage(this.WidthProvider.Invoke(), this.HeightProvider.Invoke(), ((Events.SessionBase)pingPlotter).GetPrimarySample(), this.ContentProvider.Invoke(), new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM.CanvasFactory(this.UnitsToCanvas), null);
         }
 
-        private void OnStatsUpdated(int finalPixel, Dictionary<int, TraceRow> pingSamples, float maxLatency, bool isInfinite)
+        private void OnStatsUpdated(int finalPixel, Dictionary<int, Events.RouteHostEntry> pingSamples, float maxLatency, bool isInfinite)
         {
             BeginInvokeOnMainThread(() =>
             {

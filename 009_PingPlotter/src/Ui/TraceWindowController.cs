@@ -26,7 +26,7 @@ namespace Ui
 {
 	public class TraceWindowController : NSViewController
 	{
-		private ControllerContext _appSingletons;
+		private Events.HostRegistry _appSingletons;
 		private TraceGridViewController _traceGridController;
 		private TimeGraphListController _timeRangeViewController;
 
@@ -59,7 +59,7 @@ namespace Ui
 			return _userAlertViewController;
 		}
 
-        public TraceWindowController(GridType pType, DisplaySettings pDisplaySettings, ColumnDefRegistry pDisplayOptions, ColumnDefRegistry pColors, ControllerContext pAppSingletons)
+        public TraceWindowController(GridType pType, DisplaySettings pDisplaySettings, ErrorReporting.ColumnDefList pDisplayOptions, ErrorReporting.ColumnDefList pColors, Events.HostRegistry pAppSingletons)
 		{
 			displaySettings = pDisplaySettings;
 			_gridType = pType;
@@ -74,9 +74,9 @@ namespace Ui
 
 		private void OnAlertCountChanged(AlertCountChangedArgs pArgs)
 		{
-			if (_appSingletons.GetTimeGraphCount() > 0 != IsTimeGraphShown())
+			if (_appSingletons.GetAll().Length > 0 != IsTimeGraphShown())
 			{
-				SetTimeGraphShown(_appSingletons.GetTimeGraphCount() > 0);
+				SetTimeGraphShown(_appSingletons.GetAll().Length > 0);
 				SelectionChanged?.Invoke();
 			}
 		}
@@ -90,9 +90,9 @@ namespace Ui
 		{
 			List<AlertTarget> targets = new List<AlertTarget>();
 
-			foreach (TraceRow trace in Grid().View.TableView.GetSelectedRows())
+			foreach (Events.RouteHostEntry trace in Grid().View.TableView.GetSelectedRows())
 			{
-				AlertTarget target = new AlertTarget() { HostID = trace.CurrentTrace.HostID, SessionID = trace.GetCurrentSession().GetID() };
+				AlertTarget target = new AlertTarget() { HostID = trace.Host.HostID, SessionID = trace.Collector.SessionID };
 				targets.Add(target);
 			}
 
@@ -146,30 +146,30 @@ namespace Ui
 			StatusBarModel().View.NeedsLayout = true;
 		}
 
-		private void RowSelectionChanged(IEnumerable<TraceRow> pTraceGridModels)
+		private void RowSelectionChanged(IEnumerable<Events.RouteHostEntry> pTraceGridModels)
 		{
-			ICollection<TimeGraphViewModel> models = _appSingletons.GetTimeGraphModels();
-			foreach (TimeGraphViewModel model in models)
+			ICollection<Events.HostLatencyTracker> models = _appSingletons.GetAll();
+			foreach (Events.HostLatencyTracker model in models)
 			{
 				if (pTraceGridModels.Any())
 				{
-					if (pTraceGridModels.Any(x => x.CurrentTrace == model.Host))
+					if (pTraceGridModels.Any(x => x.Host == model.GetHost2()))
 					{
 						if (pTraceGridModels.Count() == 1)
 						{
-							StatusBarModel().ScrollToHost(model.Host, model.Collector);
+							StatusBarModel().ScrollToHost(model.GetHost2(), model.GetCollector());
 						}
 
-						model.HostIsSelected = true;
+						model.SetIsActive(true);
 					}
 					else
 					{
-						model.HostIsSelected = false;
+						model.SetIsActive(false);
 					}
 				}
 				else
 				{
-					model.HostIsSelected = false;
+					model.SetIsActive(false);
 				}
 			}
 			if (!pTraceGridModels.Any())

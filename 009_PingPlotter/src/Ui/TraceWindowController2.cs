@@ -136,34 +136,34 @@ namespace Ui
             controlPanel = u;
         }
 
-        protected TraceViewModel Session()
+        protected Events.SessionBase Session()
         {
             return session;
         }
 
-        protected void SetSession(TraceViewModel u)
+        protected void SetSession(Events.SessionBase u)
         {
             session = u;
         }
 
-        protected ControllerContext TargetService()
+        protected Events.HostRegistry TargetService()
         {
-            return Session().B();
+            return Session().GetSessionState();
         }
 
-        protected global::a.AppContext SessionOptions()
+        protected Events.TimeWindow SessionOptions()
         {
-            return Session().bA;
+            return Session().Timer;
         }
 
-        protected ColumnDefRegistry PrimaryHistory()
+        protected ErrorReporting.ColumnDefList PrimaryHistory()
         {
-            return Session().b();
+            return Session().GetPrimarySample();
         }
 
-        protected ColumnDefRegistry SecondaryHistory()
+        protected ErrorReporting.ColumnDefList SecondaryHistory()
         {
-            return Session().C();
+            return Session().GetSecondarySample();
         }
 
         protected bool IsSuppressed()
@@ -204,12 +204,12 @@ namespace Ui
             ControlPanel().StateWatcher.Menu.GetResetItem().Activated += HandleMenuCommand;
             ControlPanel().StateWatcher.Menu.GetCloseItem().Activated += HandleMenuAction;
             ((MenuBase)ControlPanel().StateWatcher.Menu).a().A(new Action(UpdateMenuState));
-            ControlPanel().AddClientSelected(new Action<long>(Session().a));
-            Session().A(new DK(ExceptionReporter.Current.ShowExceptionDialog));
-            ControlPanel().IntervalInput.A(new Action(UpdateTargetHistory));
-            ControlPanel().IntervalInput.B(new Action<string>(RemoveTargetFromHistory));
+            ControlPanel().AddClientSelected(new Action<long>(Session().Advance));
+            Session().AddErrorHandler(new Archive.ErrorHandler(ExceptionReporter.Current.ShowExceptionDialog));
+            ControlPanel().IntervalInput.AddHistoryRequestedHandler(new Action(UpdateTargetHistory));
+            ControlPanel().IntervalInput.AddRemoveRequestedHandler(new Action<string>(RemoveTargetFromHistory));
             ApplyClientConfiguration();
-            TargetService().A(new Func<int>(GetSelectedGraphIndex));
+            TargetService().SelectedGraphIndex = new Func<int>(GetSelectedGraphIndex);
             Window.ContentViewController = new TraceWindowController(u, DisplayOptions, PrimaryHistory(), SecondaryHistory(), TargetService());
             Window.AddTitlebarAccessoryViewController(TitlebarAccessory());
             ControlPanel().FooterPanel.AddCheckedChanged(new Action<bool>(OnUserAlertsToggled));
@@ -233,11 +233,11 @@ namespace Ui
             GridView().TargetSearchView.searchField.DismissRequested += OnSearchDismissed;
             Window.ContentView.Layout();
             ControlPanel().FocusIntervalField();
-            ControlPanel().ApplyInterval(Session().a());
+            ControlPanel().ApplyInterval(Session().GetInterval());
             if (AppDelegate.Instance().HandleDefaultConfig())
             {
                 DeactivateContent();
-                ControlPanel().RefreshClientLabelAsync(Session().E());
+                ControlPanel().RefreshClientLabelAsync(Session().GetElapsed());
                 return;
             }
         }
@@ -307,11 +307,11 @@ namespace Ui
             ControlPanel().StateWatcher.Menu.GetResetItem().Activated -= HandleMenuCommand;
             ControlPanel().StateWatcher.Menu.GetCloseItem().Activated -= HandleMenuAction;
             ((MenuBase)ControlPanel().StateWatcher.Menu).a().a(new Action(UpdateMenuState));
-            ControlPanel().RemoveClientSelected(new Action<long>(Session().a));
-            Session().a(new DK(ExceptionReporter.Current.ShowExceptionDialog));
-            ControlPanel().IntervalInput.a(new Action(UpdateTargetHistory));
-            ControlPanel().IntervalInput.b(new Action<string>(RemoveTargetFromHistory));
-            TargetService().A(new Func<int>(() => 0));
+            ControlPanel().RemoveClientSelected(new Action<long>(Session().Advance));
+            Session().RemoveErrorHandler(new Archive.ErrorHandler(ExceptionReporter.Current.ShowExceptionDialog));
+            ControlPanel().IntervalInput.RemoveHistoryRequestedHandler(new Action(UpdateTargetHistory));
+            ControlPanel().IntervalInput.RemoveRemoveRequestedHandler(new Action<string>(RemoveTargetFromHistory));
+            TargetService().SelectedGraphIndex = new Func<int>(() => 0);
             ControlPanel().FooterPanel.RemoveCheckedChanged(new Action<bool>(OnUserAlertsToggled));
             Window.ContentViewController.SelectionChanged = null;
             GridTableView().RowSelectionChanged -= ResetTraceResults;
@@ -329,12 +329,12 @@ namespace Ui
 
         public virtual void ReloadConfiguration()
         {
-            if (Session().A() != null)
+            if (Session().GetName() != null)
             {
-                ClientConfiguration u = AppDelegate.SettingsStore().GetClientConfiguration(Session().A());
+                ClientConfiguration u = AppDelegate.SettingsStore().GetClientConfiguration(Session().GetName());
                 if (u == null)
                 {
-                    Session().A(AppDelegate.PingServer().GetDefaultConfigID());
+                    Session().SetName(AppDelegate.PingServer().GetDefaultConfigID());
                 }
 
                 ApplyClientConfiguration();
@@ -344,7 +344,7 @@ namespace Ui
 
         public void ApplyClientConfiguration()
         {
-            ControlPanel().SelectionPicker.SelectItemByName(Session().A());
+            ControlPanel().SelectionPicker.SelectItemByName(Session().GetName());
         }
 
         public void SetTraceInterval(long u)
@@ -355,13 +355,13 @@ namespace Ui
         protected void OnDisplayRefresh()
         {
             GridTableView().RedrawLatencyCellBackgrounds();
-            ContentView().B();
+            ContentView().RedrawGraphs();
         }
 
         protected void UpdateTargetHistory()
         {
             List<string> u = AppDelegate.PlatformConfig().TargetHistoryList;
-            ControlPanel().IntervalInput.A(u);
+            ControlPanel().IntervalInput.SetHistory(u);
         }
 
         protected void RemoveTargetFromHistory(string u)
@@ -371,22 +371,22 @@ namespace Ui
             if (a > -1)
             {
                 b.RemoveAt(a);
-                ControlPanel().IntervalInput.A(b);
+                ControlPanel().IntervalInput.SetHistory(b);
                 AppDelegate.PlatformConfig().TargetHistoryList = b;
                 AppDelegate.SaveSettingsFile();
             }
         }
 
-        protected void AddTargetToHistory(cW u)
+        protected void AddTargetToHistory(Caching.TargetResolver u)
         {
             List<string> c = AppDelegate.PlatformConfig().TargetHistoryList;
-            int a = c.FindIndex(v => v.Equals(u.B(), StringComparison.InvariantCultureIgnoreCase));
+            int a = c.FindIndex(v => v.Equals(u.F(), StringComparison.InvariantCultureIgnoreCase));
             if (a > -1)
             {
                 c.RemoveAt(a);
             }
 
-            c.Insert(0, u.B());
+            c.Insert(0, u.F());
             AppDelegate.PlatformConfig().TargetHistoryList = c;
             AppDelegate.SaveSettingsFile();
         }
@@ -404,17 +404,17 @@ namespace Ui
             ContextHelp.ShowHelpForView(Strings.FreeTimegraphLimitation, ContentView());
         }
 
-        protected void OnHostChanged(TraceRow u)
+        protected void OnHostChanged(Events.RouteHostEntry u)
         {
-            if (u.A().HostID != 0)
+            if (u.Host.HostID != 0)
             {
-                RunTrace(u.A(), u.i().C());
+                RunTrace(u.Host, u.Collector.CollectorID);
             }
         }
 
         protected virtual void RunTrace(IHost u, string v)
         {
-            TargetService().a(u, v);
+            TargetService().GetTracker(u, v);
         }
 
         protected virtual bool CanRunTrace(IHost u)
@@ -427,17 +427,17 @@ namespace Ui
             return true;
         }
 
-        protected void ResetTraceResults(IEnumerable<TraceRow> u)
+        protected void ResetTraceResults(IEnumerable<Events.RouteHostEntry> u)
         {
             if (IsSuppressed() == false)
             {
-                foreach (TraceRow w in u)
+                foreach (Events.RouteHostEntry w in u)
                 {
-                    TimeGraphViewModel y = TargetService().A(w.A());
+                    Events.HostLatencyTracker y = TargetService().Find(w.Host);
                     if (y != null)
                     {
-                        y.A(false);
-                        y.A(true);
+                        y.SetIsActive(false);
+                        y.SetIsActive(true);
                     }
                 }
             }
@@ -460,13 +460,13 @@ namespace Ui
 
         protected virtual void SaveInterval()
         {
-            Session().A(ControlPanel().CurrentInterval);
+            Session().SetInterval(ControlPanel().CurrentInterval);
             AppDelegate.PlatformConfig().DefaultTraceInterval = ControlPanel().CurrentInterval;
         }
 
         protected virtual void OnIntervalChanged(PromptLabels u)
         {
-            Session().A(u.GetSecondaryText());
+            Session().SetName(u.GetSecondaryText());
         }
 
         private void UpdateMenuState()
@@ -576,7 +576,7 @@ namespace Ui
         {
             ControlPanel().LatencyPanel.RefreshLabels();
             GridTableView().RedrawLatencyCellBackgrounds();
-            ContentView().a();
+            ContentView().RefreshGraphs();
         }
 
         public void ShowFreeWareBanner(string u)
@@ -632,11 +632,11 @@ namespace Ui
             return w;
         }
 
-        public async Task<IPAddress> ResolveAddressAsync(cW u)
+        public async Task<IPAddress> ResolveAddressAsync(Caching.TargetResolver u)
         {
             CancellationTokenSource v = new CancellationTokenSource();
-            Task<IPAddress> w = aG.B(ey.alI, u);
-            Task<bool> x = ShowDnsLookupSheetAsync(v, u.B());
+            Task<IPAddress> w = Events.AddressResolver.ResolveAsync(new Caching.DnsResolver(), u);
+            Task<bool> x = ShowDnsLookupSheetAsync(v, u.F());
             IPAddress y = null;
             Task z = await Task.WhenAny(w, x);
             if (z == w)
@@ -660,14 +660,14 @@ namespace Ui
                 }
 
                 EscapeAwareSearchField x = u as EscapeAwareSearchField;
-                Session().A(x.StringValue, ref y);
+                Session().TryGetCollector(x.StringValue, out y);
 
                 if (y != null)
                 {
                     if (this is ISummary2 z)
                     {
                         ReadOnlyCollection<SummaryEntry> aa = z.ViewModel.C();
-                        GridRowView ab = GridTableView().Rows.FirstOrDefault(ac => ac.GetRowData().i().C() == y.C());
+                        GridRowView ab = GridTableView().Rows.FirstOrDefault(ac => ac.GetRowData().Collector.CollectorID == y.CollectorID);
                         int ad = GridTableView().Rows.IndexOf(ab);
                         GridTableView().SelectRow(ad, false);
                         GridTableView().ScrollRowToVisible(ad);
@@ -686,7 +686,7 @@ namespace Ui
                     if (ai is ISummary2 al)
                     {
                         ReadOnlyCollection<SummaryEntry> am = al.ViewModel.C();
-                        GridRowView an = ai.GridTableView().Rows.FirstOrDefault(ao => ao.GetRowData().i().C() == ae.C());
+                        GridRowView an = ai.GridTableView().Rows.FirstOrDefault(ao => ao.GetRowData().Collector.CollectorID == ae.CollectorID);
                         int ap = ai.GridTableView().Rows.IndexOf(an);
                         ai.GridTableView().SelectRow(ap, false);
                         ai.GridTableView().ScrollRowToVisible(ap);
@@ -707,7 +707,7 @@ namespace Ui
 
         private int GetSelectedGraphIndex()
         {
-            return (int)ShellWindow().Controller().StatusBarModel().GetView().A();
+            return (int)ShellWindow().Controller().StatusBarModel().GetView().GetSelectedGraphIndex();
         }
 
 
@@ -719,7 +719,7 @@ namespace Ui
 
         private ControlPanelController controlPanel;
 
-        private TraceViewModel session;
+        private Events.SessionBase session;
 
         protected bool IsClosing;
 

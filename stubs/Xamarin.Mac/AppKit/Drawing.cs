@@ -208,6 +208,8 @@ namespace AppKit
 
         public nfloat MaximumLineHeight { get; set; }
 
+        public nfloat LineHeightMultiple { get; set; }
+
         public float TighteningFactorForTruncation { get; set; }
     }
 
@@ -237,6 +239,8 @@ namespace AppKit
         public static void DrawString(this NSAttributedString This, CGRect rect)
         {
         }
+
+        public static CGSize GetSize(this NSAttributedString This) => This.Size;
     }
 
     public static class NSMutableAttributedStringAppKitAddons

@@ -45,6 +45,8 @@ namespace AppKit
         {
         }
 
+        public bool PopUpMenu(NSMenuItem positioningItem, CGPoint location, NSView view) => false;
+
         public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view)
         {
         }

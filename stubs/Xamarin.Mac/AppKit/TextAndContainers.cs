@@ -189,6 +189,8 @@ namespace AppKit
 
         public NSParagraphStyle DefaultParagraphStyle { get; set; }
 
+        public NSAttributedString AttributedString => TextStorage;
+
         public void SetTextColor(NSColor color, NSRange range)
         {
         }

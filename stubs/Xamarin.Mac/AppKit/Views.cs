@@ -248,6 +248,16 @@ namespace AppKit
         {
         }
 
+        public void RemoveTrackingArea(NSTrackingArea trackingArea)
+        {
+        }
+
+        public CGRect VisibleRect() => Bounds;
+
+        public void ScrollPoint(CGPoint point)
+        {
+        }
+
         public virtual void ResetCursorRects()
         {
         }

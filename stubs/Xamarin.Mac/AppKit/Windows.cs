@@ -60,6 +60,8 @@ namespace AppKit
 
         public bool IsVisible { get; private set; }
 
+        public nfloat AlphaValue { get; set; } = 1;
+
         public nint WindowNumber { get; } = ++lastWindowNumber;
 
         public NSView ContentView

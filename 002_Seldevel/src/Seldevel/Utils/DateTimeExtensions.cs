@@ -22,6 +22,14 @@ namespace Seldevel.Utils
         }
 
         /// <summary>
+        /// The milliseconds from 1970-01-01 (UTC) to the time.
+        /// </summary>
+        public static long ToUnixTime(this DateTime time)
+        {
+            return (long)(time.ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
+        }
+
+        /// <summary>
         /// The UTC time the given milliseconds after 1970-01-01.
         /// </summary>
         public static DateTime FromUnixTime(long milliseconds)

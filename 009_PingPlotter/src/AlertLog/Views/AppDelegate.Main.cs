@@ -198,7 +198,7 @@ namespace AlertLog.Views
 							var traceWindow = AppDelegate.OpenTraceWindow (window.Source.Name, null, true);
 							if (traceWindow != null) {
 								foreach (var host in window.HostIds) {
-									traceWindow.ViewModel.AddHostTraceAggregateDataController (host);
+									traceWindow.ViewModel.GetSessionState ().GetTracker (traceWindow.ViewModel.GetHostById (host), traceWindow.ViewModel.GetCollectorId ());
 								}
 							}
 						}

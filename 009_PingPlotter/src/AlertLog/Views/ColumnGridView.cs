@@ -30,7 +30,7 @@ namespace AlertLog.Views
             }
         }
 
-        public ColumnGridView(GridType gridType, Seldevel.Settings.DisplaySettings displaySettings, C.ColumnDefRegistry columnDefRegistry, Controls.GridRowView.ColumnIndexMapper columnIndexMapper, Controls.ItemComparer itemComparer) : base(gridType, displaySettings, columnDefRegistry, columnIndexMapper, itemComparer)
+        public ColumnGridView(GridType gridType, Seldevel.Settings.DisplaySettings displaySettings, ErrorReporting.ColumnDefList columnDefRegistry, Controls.GridRowView.ColumnIndexMapper columnIndexMapper, Controls.ItemComparer itemComparer) : base(gridType, displaySettings, columnDefRegistry, columnIndexMapper, itemComparer)
         {
         }
 
@@ -82,7 +82,7 @@ namespace AlertLog.Views
             return cell;
         }
 
-        public override void UpdateRow(a.TraceRow row)
+        public override void UpdateRow(Events.RouteHostEntry row)
         {
             SetRowData(row);
 
@@ -130,7 +130,7 @@ namespace AlertLog.Views
             {
                 g.MoveTo(0, 0);
                 g.AddLineToPoint(Bounds.Width, 0);
-                g.SetStrokeColor(F.ColorConverter.A(c.ColorFactory.a(0f, 0f, 0.72f, 1f)));
+                g.SetStrokeColor(Assets.CoreColorExtensions.ToCGColor(Caching.Color2.FromFloatRgba(0f, 0f, 0.72f, 1f)));
                 g.SetLineWidth(2f);
                 g.StrokePath();
             }

@@ -5,8 +5,6 @@ using CoreText;
 using Foundation;
 using a;
 using c;
-using e;
-using F;
 using App.Platform;
 using AppUi;
 using Controls;
@@ -23,19 +21,19 @@ namespace AlertLog.Views
 		float markerSize = 12f;
 
 		static CGColor LineColor {
-			get { return ColorConverter.ToCGColor (ThemeColors.GetGridColor (AppearanceMonitor.GetAppearanceState ())); }
+			get { return Assets.CoreColorExtensions.ToCGColor (ThemeColors.GetGridColor (AppearanceMonitor.GetAppearanceState ())); }
 		}
 
-		public CommentMarkerView (TimeGraphContainerView owner, TimeGraphViewModel model, GraphBacking backing) : base (owner, model, backing)
+		public CommentMarkerView (TimeGraphContainerView owner, Events.HostLatencyTracker model, Assets.LatencyGraph backing) : base (owner, model, backing)
 		{
 			popover = new Lazy<CommentPopover> (() => new CommentPopover ());
-			backing.SetLabelLayout (new LabelLayout (new CTFont (StringTable.GetString565 (), (nfloat)10.5f)));
+			backing.SetFont (new Native.TextMeasurer (new CTFont (StringTable.GetString565 (), (nfloat)10.5f)));
 		}
 
 		public override void DrawRect (CGRect dirtyRect)
 		{
 			var context = NSGraphicsContext.CurrentContext.GraphicsPort;
-			var comments = GraphModel.GetComments (true);
+			var comments = GraphModel.GetComments2 (true);
 			foreach (IComment comment in comments) {
 				nfloat x = Owner.XAtTime (comment.Date);
 				context.MoveTo (x, 0);
@@ -44,7 +42,7 @@ namespace AlertLog.Views
 				context.SetFillColor (NSColor.Red.ColorWithAlphaComponent (0.7f).CGColor);
 				context.FillPath ();
 			}
-			GraphRenderer.DrawBorder (context, Bounds, LineColor);
+			GraphRenderer.DrawMinMaxMarkers (context, Bounds, LineColor);
 		}
 
 		public override void UpdateTrackingAreas ()
@@ -73,8 +71,8 @@ namespace AlertLog.Views
 				return;
 			}
 			var time = Owner.TimeAtPoint (pointerLocation);
-			var tolerance = TimeSpan.FromMilliseconds (GraphModel.GetTimeInterval ().TotalMilliseconds / (double)Owner.GetPlotArea ().Width * 10d);
-			var comment = GraphModel.FindComment (time, tolerance, true);
+			var tolerance = TimeSpan.FromMilliseconds (GraphModel.GetWindow ().TotalMilliseconds / (double)Owner.GetPlotArea ().Width * 10d);
+			var comment = GraphModel.FindCommentWithin (time, tolerance, true);
 			if (comment != null) {
 				nfloat x = Owner.XAtTime (comment.Date);
 				var commentPopover = popover.Value;

@@ -8,19 +8,18 @@ using Seldevel.Model;
 using Controls;
 using a;
 using c;
-using F;
 
 namespace AlertLog.Views
 {
     public class GraphCell : GridTextCell
     {
-        private GraphRenderer renderer;
+        private Assets.LatencyGraphRenderer renderer;
         public override bool IsFlipped => true;
 
         private GridType gridType;
 
-        public new GraphRenderer GetColumn() => renderer;
-        private void SetRenderer(GraphRenderer value) => renderer = value;
+        public new Assets.LatencyGraphRenderer GetColumn() => renderer;
+        private void SetRenderer(Assets.LatencyGraphRenderer value) => renderer = value;
 
         private ThemeColors.StrokePaint GetStrokePaint() => ThemeColors.h(AppearanceMonitor.GetAppearanceState());
 
@@ -34,29 +33,29 @@ namespace AlertLog.Views
         {
             gridType = grid;
 
-            SetRenderer(new GraphRenderer(HandleIconImageChanged));
+            SetRenderer(new Assets.LatencyGraphRenderer(HandleIconImageChanged));
 
             CGSize size = new CGSize(0, (nfloat)18f);
             MinSize = size;
             MaxSize = size;
         }
 
-        public override void UpdateRow(TraceRow subject)
+        public override void UpdateRow(Events.RouteHostEntry subject)
         {
             base.UpdateRow(subject);
-            GetColumn().a(subject.N());
-            GetColumn().A(subject.m());
-            GetColumn().C(subject.L());
-            GetColumn().B(subject.l());
-            GetColumn().b(subject.f());
-            GetColumn().B(subject.F());
-            GetColumn().a(subject.E());
-            GetColumn().A(subject.e());
-            GetColumn().A(subject.DO);
-            GetColumn().a(subject.Do);
-            GetColumn().c(subject.o());
-            GetColumn().A((long)subject.g());
-            GetColumn().A(subject.I());
+            GetColumn().SetCurrentLatency(subject.AverageLatency);
+            GetColumn().SetPeakLatency(subject.CurrentLatency);
+            GetColumn().SetMinLatency(subject.MinLatency);
+            GetColumn().SetMaxLatency(subject.MaxLatency);
+            GetColumn().SetZoomFactor(subject.Score);
+            GetColumn().SetIsActive(subject.Reachable);
+            GetColumn().SetAlwaysShowLoss(subject.Responding);
+            GetColumn().SetIsHighlighted(subject.Visible);
+            GetColumn().SetFirstMarker(subject.LatestMeasure);
+            GetColumn().SetSecondMarker(subject.PriorMeasure);
+            GetColumn().SetPacketLoss(subject.LossPercent);
+            GetColumn().SetTimestamp(subject.RangeEnd.Ticks);
+            GetColumn().SetSelectedIndex(subject.Index);
         }
 
         public override void DrawRect(CGRect rect)
@@ -66,7 +65,7 @@ namespace AlertLog.Views
             context.FillRect(rect);
             var managedRealHeightWTF = rect;
             managedRealHeightWTF.Height = (nfloat)18f;
-            GetColumn().A(gridType == GridType.SingleTarget, context, managedRealHeightWTF, rowView.DisplayOptions, GetStrokePaint(), GetFillPaint());
+            GetColumn().Draw(gridType == GridType.SingleTarget, context, managedRealHeightWTF, rowView.DisplayOptions, GetStrokePaint(), GetFillPaint());
         }
 
         private void HandleIconImageChanged()

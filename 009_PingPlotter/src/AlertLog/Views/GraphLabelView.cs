@@ -6,7 +6,7 @@ namespace AlertLog.Views
 {
     public class GraphLabelView : Controls.GraphViewBase
     {
-        public GraphLabelView(Controls.TimeGraphContainerView owner, a.TimeGraphViewModel model, F.GraphBacking renderer) : base(owner, model, renderer)
+        public GraphLabelView(Controls.TimeGraphContainerView owner, Events.HostLatencyTracker model, Assets.LatencyGraph renderer) : base(owner, model, renderer)
         {
         }
 
@@ -16,26 +16,26 @@ namespace AlertLog.Views
             {
                 var d = AppKit.NSGraphicsContext.CurrentContext.GraphicsPort;
 
-                GraphRenderer.A(d, Bounds, c.ThemeColors.h(AppearanceMonitor.GetAppearanceState()));
+                GraphRenderer.DrawBands(d, Bounds, c.ThemeColors.h(AppearanceMonitor.GetAppearanceState()));
 
                 var f = float.NaN;
 
-                a.TimeGraphViewModel n = GraphModel;
-                Seldevel.Settings.DisplaySettings o = GraphRenderer.aln;
+                Events.HostLatencyTracker n = GraphModel;
+                Seldevel.Settings.DisplaySettings o = GraphRenderer.settings;
 
                 CoreGraphics.CGRect i = Bounds;
 
-                var k = n.A(o, (float)i.Height);
+                var k = n.BuildAxis(o, (float)i.Height);
                 {
-                    for (var j = 0; j < k.A().Count; j++)
+                    for (var j = 0; j < k.GetGridLines().Count; j++)
                     {
-                        var s = string.Format(k.B(), (j + 1) * k.a()) + App.Platform.StringTable.aU();
+                        var s = string.Format(k.GetUnit(), (j + 1) * k.GetGridStep()) + App.Platform.StringTable.aU();
 
-                        var t = GraphRenderer.A().A(s);
+                        var t = GraphRenderer.GetFont().Measure(s);
 
-                        f = k.A()[j] + 2;
+                        f = k.GetGridLines()[j] + 2;
 
-                        GraphRenderer.A().A(d, s, t.Width + 5, f, GraphRenderer.A().B(), F.ColorConverter.A(c.ThemeColors.f(AppearanceMonitor.GetAppearanceState())));
+                        GraphRenderer.GetFont().DrawRightAligned(d, s, t.Width + 5, f, GraphRenderer.GetFont().CapHeightMetric, Assets.CoreColorExtensions.ToCGColor(c.ThemeColors.f(AppearanceMonitor.GetAppearanceState())));
                     }
                 }
             }

@@ -41,7 +41,8 @@ namespace AlertLog.Views
         {
             this.A(new MenuEntries[] {
                 new MenuEntries(this.GetPrimaryAction(), this.GetPrimaryItem(), new NSMenuItem[] { this.GetPrimaryCopyItem() }),
-                new MenuEntries(this.GetSecondaryAction(), this.GetSecondaryItem(), new NSMenuItem[] { this.GetSecondaryCopyItem() })
+                new MenuEntries(this.GetSecondaryAction(), this.GetSecondaryItem(), new NSMenuItem[] { this.GetSecondaryCopyItem() }),
+                new MenuEntries(null, this.GetShowGraphItem(), new NSMenuItem[0])
             });
         }
 
@@ -53,8 +54,8 @@ namespace AlertLog.Views
         {
             GetShowGraphItem().Title = graphVisible ? Strings.TraceGraphRowMenuHideTimeGraph : Strings.TraceGraphRowMenuShowTimeGraph;
             SetRowView(row);
-            GetPrimaryItem().Title = row.GetRowData().A().PreferredName;
-            GetSecondaryItem().Title = row.GetRowData().K();
+            GetPrimaryItem().Title = row.GetRowData().Host.PreferredName;
+            GetSecondaryItem().Title = row.GetRowData().HostName;
             GetShowGraphItem().Hidden = !canShowGraph;
         }
     }

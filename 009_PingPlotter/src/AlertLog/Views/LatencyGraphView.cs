@@ -5,10 +5,7 @@ using CoreText;
 using Foundation;
 using System.Linq;
 using c;
-using A;
 using a;
-using e;
-using F;
 using App.Platform;
 using AppShell;
 using Controls;
@@ -19,35 +16,35 @@ namespace AlertLog.Views
 	public class LatencyGraphView : GraphViewBase
 	{
 		public event Action<NSEvent> ClickHandler;
-		public LabelLayout Measurer;
+		public Native.TextMeasurer Measurer;
 		const float QUARTER_TURN = 1.5707964f;
 
 		private CGRect m_closeBoxFrame;
 		bool m_hoverClose;
-		public LatencyGraphView (TimeGraphContainerView timegraphView, TimeGraphViewModel tgvm, GraphBacking backing) : base (timegraphView, tgvm, backing)
+		public LatencyGraphView (TimeGraphContainerView timegraphView, Events.HostLatencyTracker tgvm, Assets.LatencyGraph backing) : base (timegraphView, tgvm, backing)
 		{
-			Measurer = new LabelLayout (new CTFont (StringTable.GetString565 (), 10.5f));
+			Measurer = new Native.TextMeasurer (new CTFont (StringTable.GetString565 (), 10.5f));
 			
-			nfloat extendedDescHeight = Measurer.A (StringTable.GetString580 ()).Height;
-			timegraphView.padding.bO = (double)(extendedDescHeight + 3f);
-			timegraphView.padding.bn = (double)(Measurer.A (StringTable.GetString581 ()).Width + 2);
+			nfloat extendedDescHeight = Measurer.Measure (StringTable.GetString580 ()).Height;
+			timegraphView.padding.Top = (double)(extendedDescHeight + 3f);
+			timegraphView.padding.Right = (double)(Measurer.Measure (StringTable.GetString581 ()).Width + 2);
 		}
 
 
 		string TargetDisplayName {
 			get {
-				if(GraphModel.e() > 0)
+				if(GraphModel.GetPosition() > 0)
 				{
-					return GraphModel.C().FullDisplayName + StringTable.aj () + LocalizationResources.Strings.TimeGraphHopLabel + StringTable.aj () + GraphModel.e().ToString();
+					return GraphModel.GetHost2().FullDisplayName + StringTable.aj () + LocalizationResources.Strings.TimeGraphHopLabel + StringTable.aj () + GraphModel.GetPosition().ToString();
 				}
-				return GraphModel.C().FullDisplayName;
+				return GraphModel.GetHost2().FullDisplayName;
 			}
 		}
 
 		public float GetSampleTimeScale ()
 		{
-			if(GraphRenderer.aln.ScaleSampleTimesMS > 0) { return GraphRenderer.aln.ScaleSampleTimesMS; } 
-			return GraphModel.N ();
+			if(GraphRenderer.settings.ScaleSampleTimesMS > 0) { return GraphRenderer.settings.ScaleSampleTimesMS; } 
+			return GraphModel.GetLatency ();
 		}
 
 		public override void DrawRect (CGRect dirtyRect)
@@ -60,12 +57,12 @@ namespace AlertLog.Views
 			ctx.MoveTo (0, 0);
 			ctx.AddLineToPoint (Bounds.Width, 0);
 
-			ctx.SetStrokeColor (ColorConverter.A (ThemeColors.kQ));
+			ctx.SetStrokeColor (Assets.CoreColorExtensions.ToCGColor (ThemeColors.kQ));
 			ctx.StrokePath ();
 
-			nfloat secondLineAdjust = (nfloat)Owner.padding.bm / 2f;
-			ctx.MoveTo (Bounds.Width - (nfloat)Owner.padding.bn, (nfloat)Owner.padding.bO);
-			ctx.AddLineToPoint ((nfloat)Owner.padding.bN, (nfloat)Owner.padding.bO);
+			nfloat secondLineAdjust = (nfloat)Owner.padding.Bottom / 2f;
+			ctx.MoveTo (Bounds.Width - (nfloat)Owner.padding.Right, (nfloat)Owner.padding.Top);
+			ctx.AddLineToPoint ((nfloat)Owner.padding.Left, (nfloat)Owner.padding.Top);
 			
 			nfloat jitterHeight = 0;
 			string jitterTar = StringTable.M ();
@@ -75,53 +72,53 @@ namespace AlertLog.Views
 
 				var jitterGraphBounds = Owner.GetGridModel ().Bounds;
 
-				if(GraphRenderer.aln.ScaleJitterMS > 0 || GraphRenderer.aln.JitterGraphTargetLine > Owner.GetGridModel ().JitterScale)
+				if(GraphRenderer.settings.ScaleJitterMS > 0 || GraphRenderer.settings.JitterGraphTargetLine > Owner.GetGridModel ().JitterScale)
 				{
-					jitterTar = GraphRenderer.aln.JitterGraphTargetLine.ToString();
-					jitterTopOffset = (nfloat)(Math.Round(GraphRenderer.aln.JitterGraphTargetLine / Owner.GetGridModel ().JitterScale * jitterGraphBounds.Height));
+					jitterTar = GraphRenderer.settings.JitterGraphTargetLine.ToString();
+					jitterTopOffset = (nfloat)(Math.Round(GraphRenderer.settings.JitterGraphTargetLine / Owner.GetGridModel ().JitterScale * jitterGraphBounds.Height));
 					jitterTopOffset = jitterGraphBounds.Height - jitterTopOffset;
-					jitterTopOffset -= Measurer.A (StringTable.GetString582 ()).Height / 2f;
+					jitterTopOffset -= Measurer.Measure (StringTable.GetString582 ()).Height / 2f;
 					if(jitterTopOffset < 0)
 					{
-						jitterTar = NumberFormatter.A ((double)(GraphRenderer.aln.ScaleJitterMS > 0 ? GraphRenderer.aln.ScaleJitterMS : Owner.GetGridModel ().JitterScale), 2).ToString ();
+						jitterTar = Math.Round ((double)(GraphRenderer.settings.ScaleJitterMS > 0 ? GraphRenderer.settings.ScaleJitterMS : Owner.GetGridModel ().JitterScale), 2).ToString ();
 						jitterTopOffset = 0;
 					}
 				}
 				else
 				{
-					jitterTar = NumberFormatter.A ((double)Owner.GetGridModel ().JitterScale, 2).ToString ();
+					jitterTar = Math.Round ((double)Owner.GetGridModel ().JitterScale, 2).ToString ();
 				}
 
-				ctx.SetStrokeColor (ColorConverter.A (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
-				ctx.AddLineToPoint ((nfloat)Owner.padding.bN, (nfloat)Owner.padding.bO + Owner.GetGridModel ().Bounds.Height);
+				ctx.SetStrokeColor (Assets.CoreColorExtensions.ToCGColor (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
+				ctx.AddLineToPoint ((nfloat)Owner.padding.Left, (nfloat)Owner.padding.Top + Owner.GetGridModel ().Bounds.Height);
 
-				ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.bn, (nfloat)Owner.padding.bO + Owner.GetGridModel ().Bounds.Height);
+				ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.Right, (nfloat)Owner.padding.Top + Owner.GetGridModel ().Bounds.Height);
 
-				ctx.MoveTo((nfloat)Owner.padding.bN, (nfloat)Owner.padding.bO + jitterHeight);
+				ctx.MoveTo((nfloat)Owner.padding.Left, (nfloat)Owner.padding.Top + jitterHeight);
 			}
 
-			ctx.AddLineToPoint ((nfloat)Owner.padding.bN, Bounds.Height + secondLineAdjust - (nfloat)Owner.padding.bm);
+			ctx.AddLineToPoint ((nfloat)Owner.padding.Left, Bounds.Height + secondLineAdjust - (nfloat)Owner.padding.Bottom);
 			
-			ctx.MoveTo (((nfloat)Owner.padding.bN) - secondLineAdjust, Bounds.Height - (nfloat)Owner.padding.bm);
+			ctx.MoveTo (((nfloat)Owner.padding.Left) - secondLineAdjust, Bounds.Height - (nfloat)Owner.padding.Bottom);
 			
-			ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.bn, Bounds.Height - (nfloat)Owner.padding.bm);
-			ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.bn, Bounds.Height + secondLineAdjust - (nfloat)Owner.padding.bm);
+			ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.Right, Bounds.Height - (nfloat)Owner.padding.Bottom);
+			ctx.AddLineToPoint (Bounds.Width - (nfloat)Owner.padding.Right, Bounds.Height + secondLineAdjust - (nfloat)Owner.padding.Bottom);
 			
-			ctx.SetStrokeColor (ColorConverter.A (ThemeColors.kp));
+			ctx.SetStrokeColor (Assets.CoreColorExtensions.ToCGColor (ThemeColors.kp));
 			
 			ctx.StrokePath ();
 			
 			ctx.RestoreState ();
 
 			string displayName = TargetDisplayName;
-			var nameSize = Measurer.A (displayName);
-			Measurer.a (ctx, displayName, 30, 0, nameSize.Height, NSColor.ControlText.CGColor);
+			var nameSize = Measurer.Measure (displayName);
+			Measurer.DrawText (ctx, displayName, 30, 0, nameSize.Height, NSColor.ControlText.CGColor);
 
-			var closeText = GraphModel.i ();
-			var closeSize = Measurer.A (closeText);
+			var closeText = GraphModel.FormatWindowLabel ();
+			var closeSize = Measurer.Measure (closeText);
 
 			nfloat closeSideLength = closeSize.Height - 2;
-			Measurer.A (ctx, closeText, Bounds.Width - (nfloat)19 - closeSideLength - 3, 0, closeSize.Height, NSColor.ControlText.CGColor);
+			Measurer.DrawRightAligned (ctx, closeText, Bounds.Width - (nfloat)19 - closeSideLength - 3, 0, closeSize.Height, NSColor.ControlText.CGColor);
 
 			m_closeBoxFrame = new CGRect (Bounds.Width - (nfloat)19 - closeSideLength, (nfloat)3, closeSideLength, closeSideLength);
 			var closeImage = AppDelegate.LoadImage (StringTable.GetString583 ()).AsCGImage (ref m_closeBoxFrame, null, (NSDictionary)null);
@@ -129,73 +126,73 @@ namespace AlertLog.Views
 			ctx.DrawImage (m_closeBoxFrame, closeImage);
 
 			if(Owner.GetGridModel ().ShowGuide) {
-				var jitterTarSize = Measurer.A (jitterTar);
-				Measurer.A (ctx, jitterTar, (nfloat)Owner.padding.bN - 1, (nfloat)Owner.padding.bO + jitterTopOffset, jitterTarSize.Height - 2, ColorConverter.A (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
+				var jitterTarSize = Measurer.Measure (jitterTar);
+				Measurer.DrawRightAligned (ctx, jitterTar, (nfloat)Owner.padding.Left - 1, (nfloat)Owner.padding.Top + jitterTopOffset, jitterTarSize.Height - 2, Assets.CoreColorExtensions.ToCGColor (ThemeColors.H (AppearanceMonitor.GetAppearanceState ()).a ()));
 			}
 			var sampleTimeScale = Convert.ToString (Math.Round (GetSampleTimeScale () * 100) / 100);
-			var sampleTimeSize = Measurer.A (sampleTimeScale);
-			Measurer.A (ctx, sampleTimeScale, (nfloat)Owner.padding.bN - 1, (nfloat)Owner.padding.bO + jitterHeight, sampleTimeSize.Height - 2, NSColor.ControlText.CGColor);
+			var sampleTimeSize = Measurer.Measure (sampleTimeScale);
+			Measurer.DrawRightAligned (ctx, sampleTimeScale, (nfloat)Owner.padding.Left - 1, (nfloat)Owner.padding.Top + jitterHeight, sampleTimeSize.Height - 2, NSColor.ControlText.CGColor);
 
 			var y1MsItem = StringTable.GetString582 ();
-			var y1Size = Measurer.A (y1MsItem);
-			nfloat y1Pos = (Bounds.Height - (nfloat)Owner.padding.bm - y1Size.Height);
-			if(y1Pos - 4 - sampleTimeSize.Height > Owner.padding.bO)
+			var y1Size = Measurer.Measure (y1MsItem);
+			nfloat y1Pos = (Bounds.Height - (nfloat)Owner.padding.Bottom - y1Size.Height);
+			if(y1Pos - 4 - sampleTimeSize.Height > Owner.padding.Top)
 			{
-				Measurer.A (ctx, y1MsItem, (nfloat)Owner.padding.bN - 1, y1Pos, y1Size.Height - 2, NSColor.ControlText.CGColor);
+				Measurer.DrawRightAligned (ctx, y1MsItem, (nfloat)Owner.padding.Left - 1, y1Pos, y1Size.Height - 2, NSColor.ControlText.CGColor);
 			}
 
 			string pcLostStr = string.Empty;
-			if(GraphRenderer.aln.GraphPacketLoss)
+			if(GraphRenderer.settings.GraphPacketLoss)
 			{
-				int pacpc = GraphRenderer.aln.LostPacketPc;
+				int pacpc = GraphRenderer.settings.LostPacketPc;
 				pcLostStr = pacpc == -1 ? string.Empty : pacpc.ToString ();
 			}
-			var pclSize = Measurer.A (pcLostStr);
-			Measurer.a (ctx, pcLostStr, Bounds.Width - (nfloat)Owner.padding.bn + 2, (nfloat)Owner.padding.bO + jitterHeight, pclSize.Height - 2, ColorConverter.A (ThemeColors.kP));
+			var pclSize = Measurer.Measure (pcLostStr);
+			Measurer.DrawText (ctx, pcLostStr, Bounds.Width - (nfloat)Owner.padding.Right + 2, (nfloat)Owner.padding.Top + jitterHeight, pclSize.Height - 2, Assets.CoreColorExtensions.ToCGColor (ThemeColors.kP));
 
 			ctx.SaveState ();
 			ctx.RotateCTM (-QUARTER_TURN);
 			ctx.TranslateCTM (-Bounds.Height, 0);
 
 
-			double latencyAxisMaxWidth = Bounds.Height - sampleTimeSize.Height*2 - Owner.padding.bO - Owner.padding.bm - jitterHeight;
+			double latencyAxisMaxWidth = Bounds.Height - sampleTimeSize.Height*2 - Owner.padding.Top - Owner.padding.Bottom - jitterHeight;
 			string latencyAxisStr = L.TimeGraphLatencyAxisLabel;
-			var latencyAxisSize = Measurer.A (latencyAxisStr);
+			var latencyAxisSize = Measurer.Measure (latencyAxisStr);
 			if(latencyAxisSize.Width > latencyAxisMaxWidth)
 			{
 				latencyAxisStr = L.TimeGraphLatencyAxisLabelShort;
-				latencyAxisSize = Measurer.A (latencyAxisStr);
+				latencyAxisSize = Measurer.Measure (latencyAxisStr);
 			}
 			if(latencyAxisSize.Width <= latencyAxisMaxWidth)
 			{
-				nfloat latencyAxisX = (nfloat)(latencyAxisMaxWidth / 2 + Owner.padding.bm + (double)sampleTimeSize.Height - latencyAxisSize.Width / 2); 
-				nfloat latencyAxisY = (nfloat)Math.Round (Owner.padding.bN -latencyAxisSize.Height - 2);
+				nfloat latencyAxisX = (nfloat)(latencyAxisMaxWidth / 2 + Owner.padding.Bottom + (double)sampleTimeSize.Height - latencyAxisSize.Width / 2); 
+				nfloat latencyAxisY = (nfloat)Math.Round (Owner.padding.Left -latencyAxisSize.Height - 2);
 				nfloat latencyAxisHeight = (nfloat)Math.Round (latencyAxisSize.Height - 2);
-				Measurer.a (ctx, latencyAxisStr, latencyAxisX, latencyAxisY, latencyAxisHeight, NSColor.ControlText.CGColor);
+				Measurer.DrawText (ctx, latencyAxisStr, latencyAxisX, latencyAxisY, latencyAxisHeight, NSColor.ControlText.CGColor);
 			}
 			
 			ctx.RestoreState ();
 
-			if(GraphRenderer.aln.GraphPacketLoss && !string.IsNullOrEmpty (pcLostStr))
+			if(GraphRenderer.settings.GraphPacketLoss && !string.IsNullOrEmpty (pcLostStr))
 			{
 				ctx.SaveState ();
 				ctx.RotateCTM (QUARTER_TURN);
 				ctx.TranslateCTM (0, -Bounds.Width);
 
-				double packetLossAxisMaxWidth = Bounds.Height - pclSize.Height - Owner.padding.bO - Owner.padding.bm - jitterHeight;
+				double packetLossAxisMaxWidth = Bounds.Height - pclSize.Height - Owner.padding.Top - Owner.padding.Bottom - jitterHeight;
 				string packetLossAxisStr = L.TimeGraphPacketLossLabel;
-				var packetLossAxisSize = Measurer.A (packetLossAxisStr);
+				var packetLossAxisSize = Measurer.Measure (packetLossAxisStr);
 				if(packetLossAxisSize.Width > packetLossAxisMaxWidth)
 				{
 					packetLossAxisStr = L.TimeGraphPacketLossLabelShort;
-					packetLossAxisSize = Measurer.A (packetLossAxisStr);
+					packetLossAxisSize = Measurer.Measure (packetLossAxisStr);
 				}
 				if(packetLossAxisSize.Width <= packetLossAxisMaxWidth)
 				{
-					nfloat packetLossAxisX = (nfloat)Math.Round (packetLossAxisMaxWidth / 2 - (double)(packetLossAxisSize.Width / 2) + (double)pclSize.Height + Owner.padding.bO + jitterHeight);
-					nfloat packetLossAxisY = (nfloat)Math.Round ((double)Owner.padding.bn / 2 - (double)(packetLossAxisSize.Height / 2));
+					nfloat packetLossAxisX = (nfloat)Math.Round (packetLossAxisMaxWidth / 2 - (double)(packetLossAxisSize.Width / 2) + (double)pclSize.Height + Owner.padding.Top + jitterHeight);
+					nfloat packetLossAxisY = (nfloat)Math.Round ((double)Owner.padding.Right / 2 - (double)(packetLossAxisSize.Height / 2));
 					nfloat packetLossAxisHeight = (nfloat)Math.Round (packetLossAxisSize.Height - 2);
-					Measurer.a (ctx, packetLossAxisStr, packetLossAxisX, packetLossAxisY, packetLossAxisHeight, ColorConverter.A (ThemeColors.ko));
+					Measurer.DrawText (ctx, packetLossAxisStr, packetLossAxisX, packetLossAxisY, packetLossAxisHeight, Assets.CoreColorExtensions.ToCGColor (ThemeColors.ko));
 				}
 		
 				ctx.RestoreState ();

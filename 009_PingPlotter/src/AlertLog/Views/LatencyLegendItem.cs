@@ -22,7 +22,7 @@ namespace AlertLog.Views
 
 		private NSColor fillColor;
 		private string label;
-		private CoreGraphics.CGColor textColor = F.ColorConverter.ToCGColor(c.ColorFactory.FromRgba(0f, 0f, 0.25f, 1f));
+		private CoreGraphics.CGColor textColor = Assets.CoreColorExtensions.ToCGColor(Caching.Color2.FromFloatRgba(0f, 0f, 0.25f, 1f));
 
 		public LatencyLegendItem(NSColor color) : base(true)
 		{
@@ -42,7 +42,7 @@ namespace AlertLog.Views
 
 			var size = textLayout.Measure(this.CursorActive());
 
-			textLayout.Draw(
+			textLayout.DrawText(
 				NSGraphicsContext.CurrentContext.GraphicsPort,
 				this.CursorActive(),
 				this.Bounds.Width / 2 - size.Width / 2,
@@ -52,6 +52,6 @@ namespace AlertLog.Views
 			);
 		}
 
-		private static e.LabelLayout textLayout = new e.LabelLayout(new CoreText.CTFont(NSFont.SystemFontOfSize(0).FontName, 11));
+		private static Native.TextMeasurer textLayout = new Native.TextMeasurer(new CoreText.CTFont(NSFont.SystemFontOfSize(0).FontName, 11));
 	}
 }

@@ -4,7 +4,6 @@ using CoreGraphics;
 using LocalizationResources;
 using c;
 using a;
-using F;
 using Controls;
 
 namespace AlertLog.Views
@@ -22,7 +21,7 @@ namespace AlertLog.Views
 		{
 		}
 
-		public QuickLiveScrollButton (TimeGraphContainerView tgvc, TimeGraphViewModel tgvm, GraphBacking backing) : base (tgvc, tgvm, backing)
+		public QuickLiveScrollButton (TimeGraphContainerView tgvc, Events.HostLatencyTracker tgvm, Assets.LatencyGraph backing) : base (tgvc, tgvm, backing)
 		{
 			ToolTip = Strings.TimeGraphQuickLiveScrollToolTip;
 			AlphaValue = 0;
@@ -30,6 +29,7 @@ namespace AlertLog.Views
 		} 
 		
 		bool readied;
+		NSTrackingArea trackingArea;
 		public void SetEnabled (bool ready)
 		{
 			readied = ready;
@@ -38,7 +38,9 @@ namespace AlertLog.Views
 		
 		public override void UpdateTrackingAreas ()
 		{
-			AddTrackingArea (new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow, this, null));
+			if (trackingArea != null) { RemoveTrackingArea (trackingArea); }
+			trackingArea = new NSTrackingArea(Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.MouseMoved | NSTrackingAreaOptions.ActiveInKeyWindow, this, null);
+			AddTrackingArea (trackingArea);
 		}
 
 		public override void MouseEntered (NSEvent theEvent)
@@ -67,7 +69,7 @@ namespace AlertLog.Views
 			var ctx = NSGraphicsContext.CurrentContext.GraphicsPort;
 
 			ctx.AddLines (new [] { new CGPoint (0, 0), new CGPoint (Bounds.Width, Bounds.Height/2),  new CGPoint (0,  Bounds.Height) });
-			ctx.SetFillColor (ColorConverter.A (ThemeColors.g (AppearanceMonitor.GetAppearanceState ())));
+			ctx.SetFillColor (Assets.CoreColorExtensions.ToCGColor (ThemeColors.g (AppearanceMonitor.GetAppearanceState ())));
 			ctx.FillPath ();
 		}
 	}

@@ -29,6 +29,6 @@ namespace AlertLog.Views
 			ViewExtensions.FitFrameToText(this);
 		}
 
-		private NSMutableAttributedString CreateAttributedString(string text) => new AttributedTextBuilder(text, attributes).A(NSLineBreakMode.TruncatingTail).A(NSColor.Text).b();
+		private NSMutableAttributedString CreateAttributedString(string text) => new AttributedTextBuilder(text, attributes).WithLineBreakMode(NSLineBreakMode.TruncatingTail).Color(NSColor.Text).Build();
 	}
 }

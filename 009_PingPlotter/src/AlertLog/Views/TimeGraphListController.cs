@@ -16,12 +16,12 @@ namespace AlertLog.Views {
 		private Dictionary<IHost, TimeGraphController> _timeGraphControllers = new Dictionary<IHost, TimeGraphController>();
 		private TimeGraphContainer _view;
 		private FlippedScrollView _scrollView;
-		private ControllerContext _summaryShim;
+		private Events.HostRegistry _summaryShim;
 		private CommentActionHandler _commentRequestHandler;
 		private Action<AlertCountChangedArgs> _graphToggledHandler;
 		private ProgressHandler _graphSelectedHandler;
 		public bool UseCustomOrder;
-		public IList<TimeGraphViewModel> targetOrder = new List<TimeGraphViewModel>();
+		public IList<Events.HostLatencyTracker> targetOrder = new List<Events.HostLatencyTracker>();
 		private bool _isSummaryFor = true;
 		private readonly DisplaySettings _displaySettings;
 		private int _graphMinHeight;
@@ -112,17 +112,17 @@ namespace AlertLog.Views {
 
 		public void SetSortEnabled(bool enabled) { _isSummaryFor = enabled; }
 
-		public TimeGraphListController(ControllerContext context, DisplaySettings displaySettings) {
+		public TimeGraphListController(Events.HostRegistry context, DisplaySettings displaySettings) {
 			_displaySettings = displaySettings;
 			AppDelegate.GeneralSettings().Changed += OnGeneralSettingsChanged;
 			_graphMinHeight = AppDelegate.GeneralSettings().TimeGraphHeight;
 			_summaryShim = context;
-			context.A(OnTimeGraphsChanged);
+			context.OnTrace += OnTimeGraphsChanged;
 		}
 
 		public override void LoadView() {
 			View = new TimeGraphContainer ();
-			View.A(LayoutGraphs);
+			View.SetLayoutHandler(LayoutGraphs);
 			View.WantsLayer = true;
 			View.Layer.BackgroundColor = NSColor.FromHsba(0.0f, 0.0f, 0.0f, 0.03f).CGColor;
 			SetDocumentView(new FlippedScrollView ());
@@ -134,7 +134,7 @@ namespace AlertLog.Views {
 			var scrollContentSize = GetDocumentView().ContentSize;
 			var controllers = _timeGraphControllers.Values.ToArray ();
 			if (_isSummaryFor) {
-				Array.Sort (controllers, (first, second) => first.TimeGraphVM.e() - second.TimeGraphVM.e());
+				Array.Sort (controllers, (first, second) => first.TimeGraphVM.GetPosition() - second.TimeGraphVM.GetPosition());
 			}
 			if (UseCustomOrder) {
 				Array.Sort (controllers, new Comparison<TimeGraphController>(CompareByTargetOrder));
@@ -154,7 +154,7 @@ namespace AlertLog.Views {
 			}
 			if (offset - scrollContentSize.Height > 1.0) {
 				scrollContentSize.Height = offset;
-				if (_summaryShim.a()) {
+				if (_summaryShim.IsSummary) {
 					View.ScrollPoint (new CGPoint (0, View.Bounds.Bottom));
 				}
 			}
@@ -189,47 +189,47 @@ namespace AlertLog.Views {
 			View.SetFrameSize (scrollContentSize);
 		}
 
-		void OnTimeGraphsChanged(CollectionChangeArgs change) {
+		void OnTimeGraphsChanged(Events.RegistryEventArgs change) {
 			BeginInvokeOnMainThread (delegate {
-				var targets = _summaryShim.G ();
-				foreach (var item in _timeGraphControllers.Where(c => !targets.Any(tgvm => tgvm.C() == c.Key)).ToList()) {
+				var targets = _summaryShim.GetAll ();
+				foreach (var item in _timeGraphControllers.Where(c => !targets.Any(tgvm => tgvm.GetHost2() == c.Key)).ToList()) {
 					_timeGraphControllers.Remove(item.Key);
 					item.Value.View.RemoveFromSuperview();
 					var removedHandler = _graphToggledHandler;
 					if (removedHandler != null) {
 						var removedArgs = new AlertCountChangedArgs();
-						removedArgs.A(false);
-						removedArgs.A(item.Value);
+						removedArgs.Added = false;
+						removedArgs.Controller = item.Value;
 						removedHandler(removedArgs);
 					}
-					item.Value.TimeGraphVM.a (OnGraphChanged);
+					item.Value.TimeGraphVM.RemovePositionChanged (OnGraphChanged);
 					item.Value.UpdateCommentRequest -= OnUpdateCommentRequest;
 				}
 
 				TimeGraphController newController = null;
-				foreach (var tgvm in targets.Where(tgvm => !_timeGraphControllers.ContainsKey(tgvm.C()))) {
-					var controller = new TimeGraphController(tgvm, AppDelegate.SettingsStore().GetClientConfiguration(tgvm.B().GetConfigurationID()).DisplaySettings);
+				foreach (var tgvm in targets.Where(tgvm => !_timeGraphControllers.ContainsKey(tgvm.GetHost2()))) {
+					var controller = new TimeGraphController(tgvm, AppDelegate.SettingsStore().GetClientConfiguration(tgvm.GetCollector().GetConfigurationID()).DisplaySettings);
 					View.AddSubview(controller.View);
 					var addedHandler = _graphToggledHandler;
 					if (addedHandler != null) {
 						var addedArgs = new AlertCountChangedArgs();
-						addedArgs.A(true);
-						addedArgs.A(controller);
+						addedArgs.Added = true;
+						addedArgs.Controller = controller;
 						addedHandler(addedArgs);
 					}
-					controller.View.SetFrameSize(new CGSize(View.Bounds.Width, View.Bounds.Height / targets.Count));
+					controller.View.SetFrameSize(new CGSize(View.Bounds.Width, View.Bounds.Height / targets.Length));
 					controller.View.Layout();
 					controller.UpdateCommentRequest += OnUpdateCommentRequest;
 					controller.TimeGraphSelected += OnTimeGraphSelected;
-					tgvm.p();
-					tgvm.A(OnGraphChanged);
-					_timeGraphControllers.Add(tgvm.C(), controller);
-					controller.ForSummary = _summaryShim.a();
+					tgvm.SignalWorker();
+					tgvm.AddPositionChanged(OnGraphChanged);
+					_timeGraphControllers.Add(tgvm.GetHost2(), controller);
+					controller.ForSummary = _summaryShim.IsSummary;
 					newController = controller;
 				}
 
-				if (newController != null && change.b() && (change.A().C() == newController.TimeGraphVM.C())) {
-					newController.TimeGraphVM.A(true);
+				if (newController != null && change.Activated && (change.Tracker.GetHost2() == newController.TimeGraphVM.GetHost2())) {
+					newController.TimeGraphVM.SetIsActive(true);
 				}
 
 				var splitViewController = (View.Window?.ContentView as BaseTraceWindowContentView);
@@ -245,14 +245,14 @@ namespace AlertLog.Views {
 		}
 
 		internal void ScrollToHost(IHost host, ICollector collector) {
-			if (View.Bounds.Height / _summaryShim.G().Count() > _graphMinHeight) {
+			if (View.Bounds.Height / _summaryShim.GetAll().Count() > _graphMinHeight) {
 				return;
 			}
 			var controllers = _timeGraphControllers.Values.ToArray ();
 			for (var i = 0; i < controllers.Length; i++) {
 				var controller = controllers [i];
-				if (controller.TimeGraphVM.C().Equals(host) && controller.TimeGraphVM.B().C().Equals(collector.C())) {
-					int top = _isSummaryFor && _summaryShim.a() ? (controller.TimeGraphVM.e() - 1) * _graphMinHeight : i * _graphMinHeight;
+				if (controller.TimeGraphVM.GetHost2().Equals(host) && controller.TimeGraphVM.GetCollector().CollectorID.Equals(collector.CollectorID)) {
+					int top = _isSummaryFor && _summaryShim.IsSummary ? (controller.TimeGraphVM.GetPosition() - 1) * _graphMinHeight : i * _graphMinHeight;
 					if (top > View.VisibleRect().Bottom || top < View.VisibleRect().Top) {
 						View.ScrollPoint (new CGPoint (0, top));
 					}
@@ -273,7 +273,7 @@ namespace AlertLog.Views {
 		public void SyncDisplaySettings() { // applies all settings to all graphs - useful for consistency across clients and new-client sync
 			var defaults = new Dictionary<string, DisplaySettings>();
 			foreach (var tgc in _timeGraphControllers.Values) {
-				var configuration = tgc.TimeGraphVM.B().GetConfigurationID();
+				var configuration = tgc.TimeGraphVM.GetCollector().GetConfigurationID();
 				if (!defaults.ContainsKey (configuration)) {
 					defaults [configuration] = AppDelegate.SettingsStore ().GetClientConfiguration (configuration).DisplaySettings;
 				}

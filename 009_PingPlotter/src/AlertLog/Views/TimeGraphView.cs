@@ -5,7 +5,6 @@ using Foundation;
 using Seldevel.Model;
 using Ui;
 using c;
-using F;
 using Controls;
 using AppUi;
 using App.Platform;
@@ -31,14 +30,23 @@ namespace AlertLog.Views
 
 		public override bool IsFlipped { get { return true; } }
 
-		CGColor BackMajorColor { get { return ColorConverter.A (ThemeColors.f (AppearanceMonitor.GetAppearanceState ())); } }
+		public TimeGraphHoverView (TimeGraphContainerView owner, Events.HostLatencyTracker model, Assets.LatencyGraph backing) : base (owner, model, backing)
+		{
+			m_detailPopup = new Lazy<HostPopover> (() => new HostPopover ());
+			m_timeAtPoint = owner.TimeAtPoint;
+			m_formatTimeLabel = (time, x) => model.BuildTooltip (time, (int)model.ComputeFraction (time));
+			m_xAtTime = owner.XAtTime;
+			m_isZoomEnabled = owner.IsZoomEnabled;
+		}
 
-		CGColor BackMinorColor { get { return ColorConverter.A (ThemeColors.D (AppearanceMonitor.GetAppearanceState ())); } }
+		CGColor BackMajorColor { get { return Assets.CoreColorExtensions.ToCGColor (ThemeColors.f (AppearanceMonitor.GetAppearanceState ())); } }
+
+		CGColor BackMinorColor { get { return Assets.CoreColorExtensions.ToCGColor (ThemeColors.D (AppearanceMonitor.GetAppearanceState ())); } }
 
 		public override void DrawRect (CGRect dirtyRect)
 		{
 			ThemeColors.StrokePaint paint = ThemeColors.h (AppearanceMonitor.GetAppearanceState ());
-			GraphRenderer.A (NSGraphicsContext.CurrentContext.GraphicsPort, Bounds, ColorConverter.A (paint.yL), BackMajorColor, BackMinorColor);
+			GraphRenderer.DrawSampleMarks (NSGraphicsContext.CurrentContext.GraphicsPort, Bounds, Assets.CoreColorExtensions.ToCGColor (paint.yL), BackMajorColor, BackMinorColor);
 		}
 
 		public override void UpdateTrackingAreas ()
@@ -128,10 +136,10 @@ namespace Controls
 		private readonly AttributedTextBuilder m_stringAttributes;
 		public HostPopover ()
 		{
-			m_stringAttributes = new AttributedTextBuilder().A((nfloat)1.1f).A(NSTextAlignment.Left);
+			m_stringAttributes = new AttributedTextBuilder().LineHeight((nfloat)1.1f).Alignment(NSTextAlignment.Left);
 			CommentLabelView label = new CommentLabelView (StringTable.M ());
-			label.A ((nfloat)6);
-			label.a ((nfloat)3);
+			label.SetHorizontalInset ((nfloat)6);
+			label.SetVerticalInset ((nfloat)3);
 			m_label = label;
 			ContentViewController = new NSViewController () { View = m_label};
 			Behavior = NSPopoverBehavior.Transient;
@@ -139,11 +147,11 @@ namespace Controls
 
 		public void ShowText(string text, NSView relativeView, CGRect relativeRect)
 		{
-			m_stringAttributes.A (text);
-			m_stringAttributes.A (NSColor.Text);
-			m_label.A ((NSAttributedString)m_stringAttributes.b ());
+			m_stringAttributes.Text (text);
+			m_stringAttributes.Color (NSColor.Text);
+			m_label.SetText ((NSAttributedString)m_stringAttributes.Build ());
 
-			m_label.D ();
+			m_label.SizeToFitText ();
 			ContentSize = m_label.Bounds.Size;
 
 			Show (relativeRect, relativeView, NSRectEdge.MinYEdge);

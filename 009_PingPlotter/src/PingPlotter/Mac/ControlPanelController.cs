@@ -15,7 +15,6 @@ using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.Utils;
-using AppContext = a.AppContext;
 
 namespace PingPlotter.Mac
 {
@@ -110,9 +109,9 @@ namespace PingPlotter.Mac
 
 		#region Constructor
 		private readonly DisplaySettings _settings;
-		private AppContext _controller;
+		private Events.TimeWindow _controller;
 
-		public ControlPanelController(GridType gridType, DisplaySettings settings, AppContext appContext) : base()
+		public ControlPanelController(GridType gridType, DisplaySettings settings, Events.TimeWindow appContext) : base()
 		{
 			GridMode = gridType;
 			_settings = settings;
@@ -128,8 +127,8 @@ namespace PingPlotter.Mac
 			IntervalDropdown = new LabeledFieldController(LocalizationResources.Strings.TraceIntervalLabel, LocalizationResources.Strings.TraceIntervalPlaceholder, TimeSpanParser.TimeSpanToDisplay(CurrentInterval), _traceIntervalDisplayValues.Select(item => new NamedOption { Label = item, Enabled = false }).ToList(), false);
 			IntervalDropdown.AddTabStopped(new Action<int>(StepInputValueChanged));
 			IntervalDropdown.AddTextChanged(new Action<string>(StepperEditingEnded));
-			appContext.AddTimeGraphModeChanged(AutoCalculatedFocusDurationClientUpdate);
-			appContext.AddDurationChanged(AutoCalculatedFocusDurationClientUpdate);
+			appContext.ModeChanged += AutoCalculatedFocusDurationClientUpdate;
+			appContext.RangeChanged += AutoCalculatedFocusDurationClientUpdate;
 			_timeSpanDerivedDisplayValues = LocalizationResources.Strings.FocusTimePresetValues.Split('|').ToList();
 			_timeSpanDerivedDisplayValues.Add(Strings.FocusTimeOptionAll);
 			_timeSpanDerivedDisplayValues.Add(Strings.FocusTimeOptionAuto);
@@ -142,9 +141,9 @@ namespace PingPlotter.Mac
 			SelectionPicker = new ServerComboBox(AppDelegate.configurationItems);
 			SelectionPicker.SelectionChanged += OnPresetSelected;
 			LatencyPanel = new LatencyLegendController(settings);
-			LatencyPanel.View.LatencyGoodItem.AddValueStepped(AddLatencyGood);
-			LatencyPanel.View.LatencyWarningItem.AddValueStepped(AdjustLatencyWarning);
-			LatencyPanel.View.LatencyCriticalItem.AddValueStepped(AdjustLatencyCritical);
+			LatencyPanel.View.LatencyGoodItem.DragMoved += AddLatencyGood;
+			LatencyPanel.View.LatencyWarningItem.DragMoved += AdjustLatencyWarning;
+			LatencyPanel.View.LatencyCriticalItem.DragMoved += AdjustLatencyCritical;
 			FooterPanel = new CheckboxViewController();
 			if (AppDelegate.Instance().HandleDefaultConfig())
 			{
@@ -174,7 +173,7 @@ namespace PingPlotter.Mac
 			PanelView.SetDetailsPanel(SelectionPicker);
 			PanelView.AddSubview(PanelView.GetDetailsPanel());
 			PanelView.SetCaptionLabel(new ReadOnlyTextView2(StringTable.GetClientPlaceholder()));
-			((NSMutableAttributedString)PanelView.GetCaptionLabel().TextStorage).SetString(new AttributedTextBuilder(StringTable.GetCaptionText()).AttributedStringWithAlignment(NSTextAlignment.Center).AttributedStringWithColor(NSColor.Text).Build());
+			((NSMutableAttributedString)PanelView.GetCaptionLabel().TextStorage).SetString(new AttributedTextBuilder(StringTable.GetCaptionText()).Alignment(NSTextAlignment.Center).Color(NSColor.Text).Build());
 			PanelView.AddSubview(PanelView.GetCaptionLabel());
 			PanelView.LatencyLegend = LatencyPanel.View;
 			PanelView.AddSubview(PanelView.LatencyLegend);
@@ -400,14 +399,14 @@ namespace PingPlotter.Mac
 			string input = fieldValue.Trim().ToLowerInvariant();
 			if (input.Contains(Strings.FocusTimeOptionAll.ToLowerInvariant()))
 			{
-				_controller.SetLimitOption(AppContext.TimeGraphMode.Forever);
+				_controller.Mode = Events.TimeWindow.TimeWindowMode.Relative;
 
 				return;
 			}
 
 			if (input.Contains(Strings.FocusTimeOptionAuto.ToLowerInvariant()))
 			{
-				_controller.SetLimitOption(AppContext.TimeGraphMode.Auto);
+				_controller.Mode = Events.TimeWindow.TimeWindowMode.Offset;
 
 				return;
 			}
@@ -419,11 +418,11 @@ namespace PingPlotter.Mac
 				return;
 			}
 
-			_controller.SetLimitOption(AppContext.TimeGraphMode.CountDuration);
-			_controller.SetDuration(parsedValue);
-			if (_controller.GetLimitOption() != AppContext.TimeGraphMode.CountDuration && _controller.GetLimitOption() != AppContext.TimeGraphMode.CountClock)
+			_controller.Mode = Events.TimeWindow.TimeWindowMode.Absolute;
+			_controller.Span = parsedValue;
+			if (_controller.Mode != Events.TimeWindow.TimeWindowMode.Absolute && _controller.Mode != Events.TimeWindow.TimeWindowMode.Anchored)
 			{
-				_controller.SetLimitOption(AppContext.TimeGraphMode.CountClock);
+				_controller.Mode = Events.TimeWindow.TimeWindowMode.Anchored;
 			}
 		}
 
@@ -453,17 +452,17 @@ namespace PingPlotter.Mac
 		{
 			get
 			{
-				if (_controller.GetLimitOption() == AppContext.TimeGraphMode.Forever)
+				if (_controller.Mode == Events.TimeWindow.TimeWindowMode.Relative)
 				{
 					return LocalizationResources.Strings.FocusTimeOptionAll;
 				}
 
-				if (_controller.GetLimitOption() == AppContext.TimeGraphMode.Auto)
+				if (_controller.Mode == Events.TimeWindow.TimeWindowMode.Offset)
 				{
 					return LocalizationResources.Strings.FocusTimeOptionAuto;
 				}
 
-				return TimeSpanParser.TimeSpanToDisplay(_controller.GetDuration());
+				return TimeSpanParser.TimeSpanToDisplay(_controller.Span);
 			}
 		}
 

@@ -14,8 +14,8 @@ namespace PingPlotter.Mac {
             BackgroundColor = NSColor.Clear;
             ForegroundColor = NSColor.Text;
 
-            var title = new AttributedTextBuilder(StringTable.CachedString768()).A(NSTextAlignment.Center).A(FontHelpers.MonospacedSystemFont(NSFont.SystemFontSize * 1.3f));
-            var str = title.b();
+            var title = new AttributedTextBuilder(StringTable.CachedString768()).Alignment(NSTextAlignment.Center).Font(FontHelpers.MonospacedSystemFont(NSFont.SystemFontSize * 1.3f));
+            var str = title.Build();
             AttributedTitle = str;
             this.Alignment = NSTextAlignment.Center;
 

@@ -29,11 +29,11 @@ namespace PingPlotter.Mac
             : base(menu, menuItem)
         {
             _isActive = isActive;
-            _descString = new AttributedTextBuilder(description).A(Font).A(NSLineBreakMode.Clipping).b();
+            _descString = new AttributedTextBuilder(description).Font(Font).WithLineBreakMode(NSLineBreakMode.Clipping).Build();
             if (_isActive) {
-                _descString.Append(new AttributedTextBuilder(StringTable.CachedString767()).A(Font).A(NSLineBreakMode.Clipping).B().b());
+                _descString.Append(new AttributedTextBuilder(StringTable.CachedString767()).Font(Font).WithLineBreakMode(NSLineBreakMode.Clipping).Bold().Build());
             }
-            _descStringSize = AttributedStringHelper.A(_descString);
+            _descStringSize = AttributedStringHelper.GetSize(_descString);
 
             _editButton = new EditHoverButton {
                 Hidden = true,
@@ -67,7 +67,7 @@ namespace PingPlotter.Mac
 
             if (_menuItem.Highlighted)
             {
-                AttributedStringHelper.A(_descString, TextColorHighlighted);
+                AttributedStringHelper.SetForegroundColor(_descString, TextColorHighlighted);
                 _deleteButton.Hidden = false;
                 _editButton.Hidden = false;
                 
@@ -79,7 +79,7 @@ namespace PingPlotter.Mac
                 context.AddLineToPoint(x, height);
                 context.StrokePath();
             } else {
-                AttributedStringHelper.A(_descString, TextColor);
+                AttributedStringHelper.SetForegroundColor(_descString, TextColor);
                 _deleteButton.Hidden = true;
                 _editButton.Hidden = true;
             }

@@ -470,7 +470,7 @@ namespace PingPlotter.Mac
             foreach (var row in rows)
             {
                 var existing = AppDelegate.OpenTraceWindows()
-                    .FirstOrDefault(t => row.Device.GetIpAddress().Equals(t.ViewModel?.GetTarget()?.IPAddress));
+                    .FirstOrDefault(t => row.Device.GetIpAddress().Equals(t.ViewModel?.GetGeneralSettings()?.IPAddress));
                 if (existing != null)
                     existing.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
                 else
@@ -480,7 +480,7 @@ namespace PingPlotter.Mac
                     {
                         if (AppDelegate.Instance().HandleDefaultConfig() && _agentComboBox.SelectedIndex > 0)
                         {
-                            ((TraceViewModel)window.ViewModel).SelectClientSentinel(_agentComboBox.SelectedId);
+                            ((Events.SessionBase)window.ViewModel).Advance(_agentComboBox.SelectedId);
                             window.OpenIPAddress(row.Device.GetIpAddress(), _agentComboBox.SelectedId);
                         }
                         else

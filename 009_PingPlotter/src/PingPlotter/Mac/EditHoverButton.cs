@@ -14,8 +14,8 @@ namespace PingPlotter.Mac {
             BackgroundColor = NSColor.Clear;
             ForegroundColor = NSColor.Text.ColorWithAlphaComponent(0.65f);
 
-            var title = new AttributedTextBuilder(StringTable.CachedString769()).A(NSTextAlignment.Center).A(FontHelpers.MonospacedSystemFont(NSFont.SystemFontSize * 1.5f, NSFontWeight.UltraLight));
-            var str = title.b();
+            var title = new AttributedTextBuilder(StringTable.CachedString769()).Alignment(NSTextAlignment.Center).Font(FontHelpers.MonospacedSystemFont(NSFont.SystemFontSize * 1.5f, NSFontWeight.UltraLight));
+            var str = title.Build();
             AttributedTitle = str;
             this.Alignment = NSTextAlignment.Center;
 

@@ -10,8 +10,6 @@ using Seldevel.Licensing;
 using Seldevel.ViewModel;
 using Seldevel.Model;
 using Seldevel.Utils;
-using ViewModels;
-using Rendering;
 using Controls;
 using ViewExtensions = Controls.ViewExtensions;
 using AppUi;
@@ -21,7 +19,6 @@ using Ui;
 using AlertLog.Views;
 using App.Platform;
 using a;
-using AppContext = a.AppContext;
 
 namespace PingPlotter.Mac
 {
@@ -35,12 +32,12 @@ namespace PingPlotter.Mac
             }
         }
 
-        private TimeGraphViewModel _timeGraphVM;
-        private GraphBacking _backing;
+        private Events.HostLatencyTracker _timeGraphVM;
+        private Assets.LatencyGraph _backing;
         private TimeGraphContextMenu contextMenu;
         public readonly DisplaySettings DisplaySettings;
 
-        public TimeGraphViewModel TimeGraphVM
+        public Events.HostLatencyTracker TimeGraphVM
         {
             get { return _timeGraphVM; }
             private set { _timeGraphVM = value; }
@@ -58,12 +55,12 @@ namespace PingPlotter.Mac
         public event ProgressHandler TimeGraphSelected;
         public CommentActionHandler UpdateCommentRequest;
 
-        public TimeGraphController(TimeGraphViewModel tgvm, DisplaySettings displaySettings)
+        public TimeGraphController(Events.HostLatencyTracker tgvm, DisplaySettings displaySettings)
         {
             DisplaySettings = displaySettings;
             TimeGraphVM = tgvm;
 
-            tgvm.SetPerformJitterViewRefresh((Func<bool>)Delegate.Combine(tgvm.GetPerformJitterViewRefresh(), new Func<bool>(delegate
+            tgvm.SetDisplayPredicate((Func<bool>)Delegate.Combine(tgvm.GetDisplayPredicate(), new Func<bool>(delegate
             {
                 return
                     (
@@ -73,7 +70,7 @@ namespace PingPlotter.Mac
                     );
             })));
 
-            _backing = new GraphBacking(displaySettings, tgvm, GetNativeScreenScale, GetPlotElementsPerPoint);
+            _backing = new Assets.LatencyGraph(displaySettings, tgvm, GetNativeScreenScale, GetPlotElementsPerPoint);
         }
 
         private float GetNativeScreenScale()
@@ -135,7 +132,7 @@ namespace PingPlotter.Mac
 
         private void SetupEventHandlers()
         {
-            _backing.DSettings.Changed += (delegate (DisplaySettings settings)
+            _backing.settings.Changed += (delegate (DisplaySettings settings)
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -144,9 +141,9 @@ namespace PingPlotter.Mac
                 });
             });
 
-            TimeGraphVM.AddDisplayTemporalChanged(TimeGraphVM_OnDisplayTemporalChange);
+            TimeGraphVM.AddWindowChanged(TimeGraphVM_OnDisplayTemporalChange);
 
-            _timeGraphVM.GetHopManager().AddAnyHopsUpdated(() =>
+            _timeGraphVM.GetState().ResolvedChanged += (() =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -156,12 +153,12 @@ namespace PingPlotter.Mac
                 });
             });
 
-            _timeGraphVM.AddMaxLatencyChanged((float maxLatency) =>
+            _timeGraphVM.AddLatencyChanged((float maxLatency) =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
                     var str = Math.Round((double)View.GetOverlay().GetSampleTimeScale(), 2).ToString();
-                    var ySize = View.GetOverlay().Measurer.MeasureString(str).Width + 3;
+                    var ySize = View.GetOverlay().Measurer.Measure(str).Width + 3;
                     var ySize2 = Math.Ceiling(Math.Max((double)ySize, 20.0));
                     if (ySize2 > View.padding.MinWidth)
                     {
@@ -174,7 +171,7 @@ namespace PingPlotter.Mac
                 });
             });
 
-            _timeGraphVM.AddHostChanged((int hostID) =>
+            _timeGraphVM.AddBucketsUpdated((int hostID) =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -183,7 +180,7 @@ namespace PingPlotter.Mac
                 });
             });
 
-            _timeGraphVM.AddHopChanged((int hopNumber, IHost host) =>
+            _timeGraphVM.AddHostPositionChanged((int hopNumber, IHost host) =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -192,7 +189,7 @@ namespace PingPlotter.Mac
             });
 
 
-            _timeGraphVM.AddHopsCleared(() =>
+            _timeGraphVM.AddFlushed(() =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -200,7 +197,7 @@ namespace PingPlotter.Mac
                 });
             });
 
-            _timeGraphVM.AddLoadingChanged((bool isLoading) =>
+            _timeGraphVM.AddBusyChanged((bool isLoading) =>
             {
                 BeginInvokeOnMainThread(() =>
                 {
@@ -208,12 +205,12 @@ namespace PingPlotter.Mac
                 });
             });
 
-            _timeGraphVM.AddHighlightedChanged(TimeGraphVM_IsHighlightedChanged);
+            _timeGraphVM.AddActiveChanged(TimeGraphVM_IsHighlightedChanged);
         }
 
-        private void TimeGraphVM_IsHighlightedChanged(TimeGraphViewModel tgvm)
+        private void TimeGraphVM_IsHighlightedChanged(Events.HostLatencyTracker tgvm)
         {
-            if (tgvm.IsHighlighted())
+            if (tgvm.GetIsActive())
             {
                 View.GetTimeScale().HideAnimated();
             }
@@ -227,20 +224,20 @@ namespace PingPlotter.Mac
         {
             BeginInvokeOnMainThread(() =>
             {
-                View.GetScrollbar().SetEnabled(!TimeGraphVM.GetHopManager().IsLive() || TimeGraphVM.GetHopManager().GetCaptureMode() == AppContext.TimeGraphMode.Live);
+                View.GetScrollbar().SetEnabled(!TimeGraphVM.GetState().IsLive || TimeGraphVM.GetState().Mode == Events.TimeWindow.TimeWindowMode.Anchored);
             });
         }
 
-        private void TimeGraphVM_OnDisplayTemporalChange(TimeGraphViewModel sender, DateTime ViewRightTime, TimeSpan ViewPeriod)
+        private void TimeGraphVM_OnDisplayTemporalChange(Events.HostLatencyTracker sender, DateTime ViewRightTime, TimeSpan ViewPeriod)
         {
             if (AppDelegate.CurrentLicense().EffectiveMode == LicenseStatusMode.Free)
             {
-                if (!TimeGraphVM.GetHopManager().IsLive())
+                if (!TimeGraphVM.GetState().IsLive)
                 {
-                    TimeGraphVM.ResumeLive();
+                    TimeGraphVM.ActivateIfPending();
                 }
 
-                if (TimeGraphVM.GetViewPeriod().TotalMinutes > 10.0)
+                if (TimeGraphVM.GetWindow().TotalMinutes > 10.0)
                 {
                     BeginInvokeOnMainThread(() =>
                     {
@@ -249,7 +246,7 @@ namespace PingPlotter.Mac
                     });
                     AppDelegate.UsageTracker()?.TrackEvent(StringTable.GetNagEventName());
 
-                    TimeGraphVM.SetViewPeriod(TimeSpan.FromMinutes(10.0));
+                    TimeGraphVM.SetWindow(TimeSpan.FromMinutes(10.0));
                 }
             }
             else if (
@@ -257,16 +254,16 @@ namespace PingPlotter.Mac
                 AppDelegate.CurrentLicense().EffectiveMode == 
                     LicenseStatusMode.Standard)
             {
-                if (TimeGraphVM.GetViewPeriod().TotalHours > 48.0)
+                if (TimeGraphVM.GetWindow().TotalHours > 48.0)
                 {
-                    TimeGraphVM.SetViewPeriod(TimeSpan.FromHours(48.0));
+                    TimeGraphVM.SetWindow(TimeSpan.FromHours(48.0));
                 }
             }
             else if (AppDelegate.CurrentLicense().IsProMode())
             {
-                if (TimeGraphVM.GetViewPeriod().TotalDays > 7.0)
+                if (TimeGraphVM.GetWindow().TotalDays > 7.0)
                 {
-                    TimeGraphVM.SetViewPeriod(TimeSpan.FromDays(7.0));
+                    TimeGraphVM.SetWindow(TimeSpan.FromDays(7.0));
                 }
             }
 
@@ -302,8 +299,8 @@ namespace PingPlotter.Mac
 
         private void Menu_WillOpen()
         {
-            double contextTimeToMsFactor = TimeGraphVM.GetViewPeriod().TotalMinutes / (double)View.GetPlotArea().Width * 20.0;
-            _lastContextComment = TimeGraphVM.FindCommentFor(View.GetPointerTime(), contextTimeToMsFactor, true);
+            double contextTimeToMsFactor = TimeGraphVM.GetWindow().TotalMinutes / (double)View.GetPlotArea().Width * 20.0;
+            _lastContextComment = TimeGraphVM.FindCommentWithinMinutes(View.GetPointerTime(), contextTimeToMsFactor, true);
 
             contextMenu.GetPanItem().Hidden = _lastContextComment == null;
             contextMenu.GetResetZoomItem().Hidden = _lastContextComment == null;
@@ -344,7 +341,7 @@ namespace PingPlotter.Mac
 
                 var item = new IntervalMenuOption(periods[i]);
 
-                if (interval == TimeGraphVM.GetViewPeriod())
+                if (interval == TimeGraphVM.GetWindow())
                 {
                     item.State = NSCellStateValue.On;
                 }
@@ -357,7 +354,7 @@ namespace PingPlotter.Mac
         private void DeleteComment_Activated(object sender, EventArgs e)
         {
             CheckCommentHandlerSet();
-            UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Delete);
+            UpdateCommentRequest(TimeGraphVM.GetCollector(), _lastContextComment, CommentAction.Delete);
         }
 
         private void CheckCommentHandlerSet()
@@ -370,7 +367,7 @@ namespace PingPlotter.Mac
 
         private void ShowTraceWindow_Activated(object sender, EventArgs e)
         {
-            var traceKey = TimeGraphVM.GetTrace().GetTraceKey();
+            var traceKey = TimeGraphVM.GetCollector().CollectorID;
             AppDelegate.OpenTraceWindow(traceKey, null, true);
         }
 
@@ -383,7 +380,7 @@ namespace PingPlotter.Mac
                 _lastContextComment.Text = updatedTimeComment.Item2;
 
                 CheckCommentHandlerSet();
-                UpdateCommentRequest(TimeGraphVM.GetTrace(), _lastContextComment, CommentAction.Update);
+                UpdateCommentRequest(TimeGraphVM.GetCollector(), _lastContextComment, CommentAction.Update);
             }
             catch (OperationCanceledException)
             {
@@ -401,7 +398,7 @@ namespace PingPlotter.Mac
                 // convert from local time from control, to recorded time
                 var comment = new IcmpSockets.Comment(timeComment.Item1.ToUniversalTime(), timeComment.Item2);
                 CheckCommentHandlerSet();
-                UpdateCommentRequest(TimeGraphVM.GetTrace(), comment, CommentAction.Create);
+                UpdateCommentRequest(TimeGraphVM.GetCollector(), comment, CommentAction.Create);
             }
             catch (OperationCanceledException)
             {
@@ -500,13 +497,13 @@ namespace PingPlotter.Mac
             // get left/right timestamps before selecting a new interval, so we can zoom in/out to center of the X axis
             nfloat x = View.XAtTime(View.GetPointerTime());
             nfloat percentIntoWindow = 1.0f - x / View.GetPlotArea().Width;
-            DateTime currentIntervalLeftTime = TimeGraphVM.GetStartTime() - TimeSpan.FromMilliseconds((double)percentIntoWindow * TimeGraphVM.GetViewPeriod().TotalMilliseconds);
+            DateTime currentIntervalLeftTime = TimeGraphVM.GetStartTime() - TimeSpan.FromMilliseconds((double)percentIntoWindow * TimeGraphVM.GetWindow().TotalMilliseconds);
             DateTime newIntervalLeftTime = currentIntervalLeftTime + TimeSpan.FromMilliseconds(interval.TotalMilliseconds * (double)percentIntoWindow);
-            newIntervalLeftTime = TimeGraphVM.GetStartTimeForIntervalAndEndTime(newIntervalLeftTime);
-            TimeGraphVM.SetViewPeriod(interval);
-            if (TimeGraphVM.GetHopManager().IsLive() == false)
+            newIntervalLeftTime = TimeGraphVM.ClampTimestamp(newIntervalLeftTime);
+            TimeGraphVM.SetWindow(interval);
+            if (TimeGraphVM.GetState().IsLive == false)
             {
-                TimeGraphVM.SetRightSideTime(newIntervalLeftTime);
+                TimeGraphVM.SetStartTime(newIntervalLeftTime);
             }
         }
 
@@ -533,19 +530,19 @@ namespace PingPlotter.Mac
                     timeSliderView.Slider.ResetPending = true;
                 }
             });
-            TimeGraphVM.StartLiveMode();
+            TimeGraphVM.ActivateIfPending();
         }
         private void View_Focused(DateTime date)
         {
             if (AppDelegate.CurrentLicense().IsFreeMode())
             {
                 AppDelegate.UsageTracker()?.TrackEvent(StringTable.GetNagEventName());
-                TimeGraphVM.GetHopManager().ChangeCaptureMode(AppContext.TimeGraphMode.Freeze);
+                TimeGraphVM.GetState().Mode = Events.TimeWindow.TimeWindowMode.Offset;
             }
             else
             {
                 // set 'Frame of Reference' to be the value of the time which set the last mouse down/right click
-                TimeGraphVM.SetViewCenterTime(date);
+                TimeGraphVM.RequestRefresh(date);
             }
         }
 
@@ -554,7 +551,7 @@ namespace PingPlotter.Mac
             if (AppDelegate.CurrentLicense().IsFreeMode())
             {
                 AppDelegate.UsageTracker()?.TrackSwipe();
-                TimeGraphVM.GetHopManager().ChangeCaptureMode(AppContext.TimeGraphMode.Freeze);
+                TimeGraphVM.GetState().Mode = Events.TimeWindow.TimeWindowMode.Offset;
             }
         }
 
@@ -569,10 +566,10 @@ namespace PingPlotter.Mac
 
         private void View_LeftClick()
         {
-            TimeGraphVM.SetHighlighted(false);
-            TimeGraphVM.SetHighlighted(true);
+            TimeGraphVM.SetIsActive(false);
+            TimeGraphVM.SetIsActive(true);
 
-            TimeGraphSelected(TimeGraphVM.GetTrace().GetTarget(), TimeGraphVM.GetHost().HostID);
+            TimeGraphSelected(TimeGraphVM.GetCollector().OriginalTarget, TimeGraphVM.GetHost2().HostID);
         }
     }
 }

@@ -4,10 +4,8 @@ using System;
 using System.Drawing;
 using c;
 using a;
-using F;
 using Controls;
 using App.Platform;
-using AppContext = a.AppContext;
 
 namespace PingPlotter.Mac
 {
@@ -15,7 +13,7 @@ namespace PingPlotter.Mac
 	{
 		public const float THICK_FOCUS_BORDER = 12f;
 
-		public TimeGraphFocusView (TimeGraphContainerView timegraphView, TimeGraphViewModel tgvm, GraphBacking backing) : base(timegraphView, tgvm, backing)
+		public TimeGraphFocusView (TimeGraphContainerView timegraphView, Events.HostLatencyTracker tgvm, Assets.LatencyGraph backing) : base(timegraphView, tgvm, backing)
 		{
 		}
 
@@ -31,9 +29,9 @@ namespace PingPlotter.Mac
 			AddCursorRect (new CGRect (displayBounds.Right - 4, 0, 8, Bounds.Height), NSCursor.ResizeLeftRightCursor);
 		}
 		private CGRect CalculateDisplayBounds () {
-			nfloat timeInViewStart = (nfloat)(GraphModel.I() - GraphModel.b().g ()).Ticks / (nfloat)GraphModel.h ().Ticks;
+			nfloat timeInViewStart = (nfloat)(GraphModel.GetStartTime() - GraphModel.GetState().ResolvedStart).Ticks / (nfloat)GraphModel.GetWindow ().Ticks;
 			nfloat displayBoundsLeft = NMath.Round (Bounds.Width - Bounds.Width * timeInViewStart);
-			nfloat timeInViewEnd = (nfloat)(GraphModel.I() - GraphModel.b().F ()).Ticks / (nfloat)GraphModel.h ().Ticks;
+			nfloat timeInViewEnd = (nfloat)(GraphModel.GetStartTime() - GraphModel.GetState().ResolvedEnd).Ticks / (nfloat)GraphModel.GetWindow ().Ticks;
 			nfloat displayBoundsRight = NMath.Round (Bounds.Width - Bounds.Width * timeInViewEnd);
 
 			CGRect displayBounds = new CGRect (displayBoundsLeft, 0, displayBoundsRight - displayBoundsLeft, Bounds.Height);
@@ -41,7 +39,7 @@ namespace PingPlotter.Mac
 		}
 		public override void DrawRect (CGRect dirtyRect)
 		{
-			if(GraphModel.b ().a () != AppContext.TimeGraphMode.LIVE_SCROLLING)
+			if(GraphModel.GetState ().Mode != Events.TimeWindow.TimeWindowMode.Anchored)
 			{
 				return;
 			}
@@ -58,7 +56,7 @@ namespace PingPlotter.Mac
 			nfloat topY = (Bounds.Height - gripWidth / 2);
 			ctx.MoveTo(displayBoundsLeft - 1, topY);
 			ctx.AddLineToPoint (displayBoundsRight + 1, topY);
-			ctx.SetStrokeColor (ColorConverter.A (ColorFactory.A (StringTable.GetString579 (), 0.35f)));
+			ctx.SetStrokeColor (Assets.CoreColorExtensions.ToCGColor (Caching.Color2.FromHexString (StringTable.GetString579 (), 0.35f)));
 
 			ctx.SetLineDash (0, null);
 			ctx.SetLineWidth (gripWidth);
@@ -71,7 +69,7 @@ namespace PingPlotter.Mac
 			ctx.AddLineToPoint (displayBoundsRight, gripWidth);
 
 
-			ctx.SetStrokeColor (ColorConverter.A (ColorFactory.A (StringTable.GetString579 (), 0.6f)));
+			ctx.SetStrokeColor (Assets.CoreColorExtensions.ToCGColor (Caching.Color2.FromHexString (StringTable.GetString579 (), 0.6f)));
 			ctx.SetLineDash (0, new nfloat [] {4, 4});
 			ctx.SetLineWidth (1);
 			ctx.StrokePath ();

@@ -15,9 +15,6 @@ namespace PingPlotter.Mac
     using AlertLog.Views;
     using App.Platform;
     using a;
-    using C;
-    using E;
-    using e;
     using Seldevel.Model;
     using Seldevel.ViewModel;
     using Seldevel.Settings;
@@ -33,7 +30,7 @@ namespace PingPlotter.Mac
         public event RowSelectionChangedDelegate RowSelectionChanged;
         public event SortRequestDelegate SortRequest;
         public event RowCountChangedDelegate RowCountChanged;
-        public event Action<TraceRow> OpenTargetWindowRequest;
+        public event Action<Events.RouteHostEntry> OpenTargetWindowRequest;
 
         public IsTargetHostDelegate IsTargetHost { get; set; }
         public Func<IHost> GetTargetHost { get; set; }
@@ -49,14 +46,14 @@ namespace PingPlotter.Mac
         private ColumnGridView _roundTripRow;
         private HostMenuBase _tableRowMenu;
         private float _lastMaxRouteLatency;
-        private ColumnDefRegistry _colDefs;
-        private ColumnDefRegistry _defaultColumnDefs;
-        private ControllerContext _tgvmCollection;
+        private ErrorReporting.ColumnDefList _colDefs;
+        private ErrorReporting.ColumnDefList _defaultColumnDefs;
+        private Events.HostRegistry _tgvmCollection;
         private GridType _gridType;
         private bool _isSortDescriptorChanging;
         private string _lastSortDescriptor;
         private readonly DisplaySettings _displaySettings;
-        public TraceGridTableView(GridType gridType, DisplaySettings displaySettings, ColumnDefRegistry colDefs, ColumnDefRegistry defaultColumnDefs, ControllerContext tgvmCollection)
+        public TraceGridTableView(GridType gridType, DisplaySettings displaySettings, ErrorReporting.ColumnDefList colDefs, ErrorReporting.ColumnDefList defaultColumnDefs, Events.HostRegistry tgvmCollection)
         {
             this.CanDrawConcurrently = true;
 
@@ -81,7 +78,7 @@ namespace PingPlotter.Mac
 
             this.ReloadData();
 
-            tgvmCollection.CollectionChanged += tgvmCollection_CollectionChanged;
+            tgvmCollection.OnTrace += tgvmCollection_CollectionChanged;
         }
 
         public void Reset()
@@ -91,20 +88,20 @@ namespace PingPlotter.Mac
             _roundTripRow.SetCenteredText(String.Empty);
         }
 
-        private void tgvmCollection_CollectionChanged(CollectionChangeArgs args)
+        private void tgvmCollection_CollectionChanged(Events.RegistryEventArgs args)
         {
             this.BeginInvokeOnMainThread(() =>
                 {
                     foreach (GridRowView row in _rows)
                     {
-                        if (row.GetRowData()?.Trace.ID == args.Trace)
+                        if (row.GetRowData()?.Collector?.CollectorID == args.Tracker.GetCollector()?.CollectorID)
                         {
-                            if (row.GetRowData()?.Host.HostID == args.Host)
+                            if (row.GetRowData()?.Host.HostID == args.Tracker.GetHost2().HostID)
                             {
-                                bool reloadOnChange = !(row.GetRowData().TimeGraphShown == args.Activated);
+                                bool reloadOnChange = !(row.GetRowData().Visible == args.Activated);
                                 if (reloadOnChange)
                                 {
-                                    row.GetRowData().TimeGraphShown = args.Activated;
+                                    row.GetRowData().Visible = args.Activated;
                                     row.UpdateRow(row.GetRowData());
                                 }
                             }
@@ -303,7 +300,7 @@ namespace PingPlotter.Mac
             }
         }
 
-        public ColumnDisplayState2 GetColumnDisplayStates()
+        public Events.ColumnDisplayStateView GetColumnDisplayStates()
         {
             List<ColumnDisplayState> states = new List<ColumnDisplayState>();
             foreach (NSTableColumn c in this.TableColumns())
@@ -319,10 +316,10 @@ namespace PingPlotter.Mac
                 states.Add(state);
             }
 
-            return new ColumnDisplayState2(states);
+            return new Events.ColumnDisplayStateView(states);
         }
 
-        public void ApplyColumnDisplayStates(ColumnDisplayState2 displayStates)
+        public void ApplyColumnDisplayStates(Events.ColumnDisplayStateView displayStates)
         {
             NSTableColumn[] cols = TableColumns();
 
@@ -383,13 +380,13 @@ namespace PingPlotter.Mac
             return selectionDict;
         }
 
-        public ReadOnlyCollection<TraceRow> GetSelectedRows()
+        public ReadOnlyCollection<Events.RouteHostEntry> GetSelectedRows()
         {
-            List<TraceRow> rows = new List<TraceRow>();
+            List<Events.RouteHostEntry> rows = new List<Events.RouteHostEntry>();
 
             foreach (nuint rowIndex in SelectedRows)
             {
-                TraceRow s = _rows[(int)rowIndex].GetRowData();
+                Events.RouteHostEntry s = _rows[(int)rowIndex].GetRowData();
 
                 if (s != null)
                     rows.Add(s);
@@ -398,13 +395,13 @@ namespace PingPlotter.Mac
             return rows.AsReadOnly();
         }
 
-        public ReadOnlyCollection<TraceRow> GetSelectedRowsNonEmpty()
+        public ReadOnlyCollection<Events.RouteHostEntry> GetSelectedRowsNonEmpty()
         {
-            List<TraceRow> rows = new List<TraceRow>();
+            List<Events.RouteHostEntry> rows = new List<Events.RouteHostEntry>();
 
             foreach (nuint rowIndex in SelectedRows)
             {
-                TraceRow s = _rows[(int)rowIndex].GetRowData();
+                Events.RouteHostEntry s = _rows[(int)rowIndex].GetRowData();
 
                 if (s != null && !s.Host.IsEmpty())
                     rows.Add(s);
@@ -428,12 +425,12 @@ namespace PingPlotter.Mac
             return rows.AsReadOnly();
         }
 
-        public ReadOnlyCollection<TraceRow> GetTraceGraphRows()
+        public ReadOnlyCollection<Events.RouteHostEntry> GetTraceGraphRows()
         {
             return _rows.Select(s => s.GetRowData()).ToList().AsReadOnly(); ;
         }
 
-        public ReadOnlyCollection<TraceRow> GetTraceGraphRowsNonEmpty()
+        public ReadOnlyCollection<Events.RouteHostEntry> GetTraceGraphRowsNonEmpty()
         {
             return _rows.Select(s => s.GetRowData()).Where(s => s != null && !s.Host.IsEmpty()).ToList().AsReadOnly(); ;
         }
@@ -545,11 +542,11 @@ namespace PingPlotter.Mac
             return origIndex;
         }
 
-        public void UpdateRows(int totalRowCount, Dictionary<int, TraceRow> updatedRows, float maxRouteLatency)
+        public void UpdateRows(int totalRowCount, Dictionary<int, Events.RouteHostEntry> updatedRows, float maxRouteLatency)
         {
             bool reloadRows = SetRowCount(totalRowCount);
 
-            foreach (KeyValuePair<int, TraceRow> updatedRow in updatedRows)
+            foreach (KeyValuePair<int, Events.RouteHostEntry> updatedRow in updatedRows)
                 _rows[updatedRow.Key].UpdateRow(updatedRow.Value);
 
             // the round trip row is shown when the last row belongs to the target host.
@@ -604,9 +601,9 @@ namespace PingPlotter.Mac
             LatencyCellHeader.SetCaption((_displaySettings.ScaleSampleTimesMS > 0 ? _displaySettings.ScaleSampleTimesMS : Math.Round(maxRouteLatency)).ToString());
         }
 
-        public GridRowView AddRow(TraceRow row, float maxRouteLatency)
+        public GridRowView AddRow(Events.RouteHostEntry row, float maxRouteLatency)
         {
-            GridRowView existingRow = _rows.FirstOrDefault(r => r.GetRowData().Host.HostID == row.Host.HostID && r.GetRowData().Trace.ID == row.Trace.ID);
+            GridRowView existingRow = _rows.FirstOrDefault(r => r.GetRowData().Host.HostID == row.Host.HostID && r.GetRowData().Collector.CollectorID == row.Collector.CollectorID);
 
             if(existingRow != null)
             {
@@ -624,11 +621,11 @@ namespace PingPlotter.Mac
             }
         }
 
-        public void RemoveRow(TraceRow row)
+        public void RemoveRow(Events.RouteHostEntry row)
         {
             for (int i = 0; i < _rows.Count; i++)
             {
-                if (_rows[i].GetRowData().Trace.ID == row.Trace.ID && _rows[i].GetRowData().Host.HostID == row.Host.HostID)
+                if (_rows[i].GetRowData().Collector.CollectorID == row.Collector.CollectorID && _rows[i].GetRowData().Host.HostID == row.Host.HostID)
                 {
                     _rows.RemoveAt(i);
                     this.ReloadData();
@@ -636,7 +633,7 @@ namespace PingPlotter.Mac
                 }
             }
 
-            throw new Exception(StringTable.HostNameNotFoundList() + row.HostNameRaw);
+            throw new Exception(StringTable.HostNameNotFoundList() + row.HostName);
         }
 
         public override NSMenu MenuForEvent(NSEvent theEvent)
@@ -672,9 +669,9 @@ namespace PingPlotter.Mac
             return _tableRowMenu.GetMenuBar();
         }
 
-        public delegate void RowDoubleClickedDelegate(TraceRow row);
+        public delegate void RowDoubleClickedDelegate(Events.RouteHostEntry row);
 
-        public delegate void RowSelectionChangedDelegate(IEnumerable<TraceRow> selectedRows);
+        public delegate void RowSelectionChangedDelegate(IEnumerable<Events.RouteHostEntry> selectedRows);
 
         public delegate void SortRequestDelegate(ColumnDef colDef, bool ascending);
 
@@ -686,7 +683,7 @@ namespace PingPlotter.Mac
 
         private bool IsTimegraphShown(IHost host)
         {
-            return _tgvmCollection.GetAll().FirstOrDefault(h => h.HostID == host.HostID) != null;
+            return _tgvmCollection.GetAll().FirstOrDefault(h => h.GetHost2().HostID == host.HostID) != null;
         }
 
         public void UpdateAgentColumn()

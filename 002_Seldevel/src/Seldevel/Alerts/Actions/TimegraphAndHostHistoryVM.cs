@@ -9,25 +9,26 @@ using ErrorReporting;
 using Events;
 using NGraphics;
 using Seldevel.Model;
-using static c.ThemeColors;
 
 namespace Seldevel.Alerts.Actions
 {
 	/// <summary>
-	/// The pictures an alert attaches: the trace graph (the hop grid of a trace view) and its hosts' time graphs, drawn
-	/// on image canvases through their CoreGraphics context.
+	/// The pictures of a trace view (an alert's attachments, a window's image export): its trace graph (the grid of hops,
+	/// or of a summary's targets) and its hosts' time graphs, drawn on canvases through their CoreGraphics context.
 	/// </summary>
 	public class TimegraphAndHostHistoryVM
 	{
+		public delegate ICanvas CanvasFactory(double width, double height);
+
 		private const double HeaderHeight = 20;
 		private const double RowHeight = 18;
 		private const double Padding = 4;
 
-		private readonly CollectorSession trace;
+		private readonly SessionBase trace;
 		private readonly RouteTraceMonitor history;
 		private readonly Native.TextMeasurer font = new Native.TextMeasurer(new CTFont(Resources.StringTable.GetText8(), 11f));
 
-		public TimegraphAndHostHistoryVM(CollectorSession trace, RouteTraceMonitor history)
+		public TimegraphAndHostHistoryVM(SessionBase trace, RouteTraceMonitor history)
 		{
 			this.trace = trace;
 			this.history = history;
@@ -42,20 +43,21 @@ namespace Seldevel.Alerts.Actions
 		}
 
 		/// <summary>
-		/// The trace graph over the time graphs of the trace's hosts, on one canvas made as tall as they need.
+		/// The trace graph (its columns as the grid shows them, when given) over the shown time graphs, on one canvas made
+		/// as tall as they need.
 		/// </summary>
-		public void RenderImage(double width, double timeGraphHeight, ColumnDefList columns, StrokePaint colors, Func<double, double, ICanvas> createCanvas, Action<string, object[]> log)
+		public void RenderImage(double width, double timeGraphHeight, ColumnDefList columns, ColumnDisplayStateView displayStates, CanvasFactory createCanvas, Action<string, object[]> log)
 		{
-			List<HostLatencyTracker> graphs = trace.GetSessionState().GetHosts().Select(trace.GetHostTraceInfo).ToList();
+			HostLatencyTracker[] graphs = trace.GetSessionState().GetAll();
 			double gridHeight = CalculateAutoGrowHeight();
-			CGContext context = ((CGContextCanvas)createCanvas(width, gridHeight + timeGraphHeight * graphs.Count)).Context;
-			log?.Invoke(AlertResource.AlertActionTimeAndTracegraphCreatePlatformCanvasDone, new object[] { trace.GetCollector().SessionID, width, gridHeight + timeGraphHeight * graphs.Count });
-			DrawTraceGraph(context, width, columns, colors);
-			for (int index = 0; index < graphs.Count; index++)
+			CGContext context = ((CGContextCanvas)createCanvas(width, gridHeight + timeGraphHeight * graphs.Length)).Context;
+			log?.Invoke(AlertResource.AlertActionTimeAndTracegraphCreatePlatformCanvasDone, new object[] { (trace as CollectorSession)?.GetSessionId(), width, gridHeight + timeGraphHeight * graphs.Length });
+			DrawTraceGraph(context, width, columns, displayStates);
+			for (int index = 0; index < graphs.Length; index++)
 			{
 				context.SaveState();
 				context.TranslateCTM(0, (nfloat)(gridHeight + timeGraphHeight * index));
-				DrawTimeGraph(graphs[index], context, width, timeGraphHeight, colors);
+				DrawTimeGraph(graphs[index], context, width, timeGraphHeight);
 				context.RestoreState();
 			}
 		}
@@ -63,9 +65,9 @@ namespace Seldevel.Alerts.Actions
 		/// <summary>
 		/// The trace graph alone.
 		/// </summary>
-		public void RenderImage(IImageCanvas canvas, Size size, ColumnDefList columns, StrokePaint colors)
+		public void RenderImage(IImageCanvas canvas, Size size, ColumnDefList columns, ColumnDisplayStateView displayStates)
 		{
-			DrawTraceGraph(((CGContextCanvas)canvas).Context, size.Width, columns, colors);
+			DrawTraceGraph(((CGContextCanvas)canvas).Context, size.Width, columns, displayStates);
 		}
 
 		/// <summary>
@@ -73,14 +75,14 @@ namespace Seldevel.Alerts.Actions
 		/// </summary>
 		public void RenderImage(HostLatencyTracker timegraph, IImageCanvas canvas, Size size)
 		{
-			DrawTimeGraph(timegraph, ((CGContextCanvas)canvas).Context, size.Width, size.Height, null);
+			DrawTimeGraph(timegraph, ((CGContextCanvas)canvas).Context, size.Width, size.Height);
 		}
 
-		private void DrawTimeGraph(HostLatencyTracker graph, CGContext context, double width, double height, StrokePaint colors)
+		private void DrawTimeGraph(HostLatencyTracker graph, CGContext context, double width, double height)
 		{
 			LatencyGraph drawing = new LatencyGraph(trace.Display, graph, () => 1f, () => 1f);
 			CGRect plot = new CGRect(0, 0, width, height - HeaderHeight);
-			drawing.DrawBands(context, plot, colors);
+			drawing.DrawBands(context, plot);
 			drawing.DrawSampleMarks(context, plot);
 			context.SaveState();
 			context.TranslateCTM(0, plot.Height);
@@ -90,11 +92,17 @@ namespace Seldevel.Alerts.Actions
 
 		/// <summary>
 		/// A header of the visible columns' captions and a row per hop: its texts, and its latency graph in the graph
-		/// column, which takes the width the others leave.
+		/// column, which takes the width the others leave. Display states give the columns' order, widths and hidden ones.
 		/// </summary>
-		private void DrawTraceGraph(CGContext context, double width, ColumnDefList columns, StrokePaint colors)
+		private void DrawTraceGraph(CGContext context, double width, ColumnDefList columns, ColumnDisplayStateView displayStates)
 		{
 			List<ColumnDef> visible = columns.Where(def => def.Visible).ToList();
+			if (displayStates != null)
+			{
+				visible = displayStates.Where(state => !state.Hidden).OrderBy(state => state.Index).Select(state => columns.GetByName(state.ColDefName)?.Clone()).Where(def => def != null).ToList();
+				foreach (ColumnDef def in visible)
+					def.Width = (float)displayStates.First(state => state.ColDefName == def.Name).Width;
+			}
 			double graphWidth = Math.Max(0, width - visible.Where(def => !(def is GraphColumnDef)).Sum(def => def.Width));
 			double y = 0;
 			DrawRow(context, visible, graphWidth, y, def => def.Caption, null);
@@ -115,7 +123,7 @@ namespace Seldevel.Alerts.Actions
 					renderer.SetSecondMarker(hop.PriorMeasure);
 					context.SaveState();
 					context.TranslateCTM(rect.X, rect.Y);
-					renderer.Draw(false, context, new CGRect(0, 0, rect.Width, rect.Height), trace.Display, colors);
+					renderer.Draw(false, context, new CGRect(0, 0, rect.Width, rect.Height), trace.Display);
 					context.RestoreState();
 				});
 			}
