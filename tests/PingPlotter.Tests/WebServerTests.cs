@@ -2,11 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using DeviceDiscovery;
 using IcmpSockets;
+using Archive;
+using Microsoft.AspNetCore.SignalR.Client;
+using Newtonsoft.Json.Linq;
 using SelfHostedWebAPI;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -34,8 +39,8 @@ namespace PingPlotter.Tests
             return port;
         }
 
-        [Fact]
-        public async Task ServesTheIndexPageAndRefusesTheApiWithoutLogin()
+        // the server on a free loopback port with log-in on (root user "admin"/"secret"), over the given engine
+        private async Task<int> StartServer(IPingServer pingServer)
         {
             Directory.CreateDirectory(_dataDirectory);
             var settingStorage = new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null);
@@ -45,16 +50,39 @@ namespace PingPlotter.Tests
             serverSettings.WebServerSettings.SecurePort = FreePort();
             serverSettings.WebServerSettings.EnableHTTPS = false;
             serverSettings.WebServerSettings.Authenticate = true;
+            serverSettings.WebServerSettings.Username = "admin";
+            serverSettings.WebServerSettings.Password = "secret";
             settingStorage.SaveServerSettings(serverSettings);
-            var pingServer = Fake.Create<IPingServer>(new Dictionary<string, Func<object[], object>>
-            {
-                ["GetAllHostStatDefs"] = args => new IHostStatDef[0],
-            });
             // no licence key: Free mode, so the server listens on this machine only
             var licenseService = new LicenseService(Fake.Create<IStateHolder>(new Dictionary<string, Func<object[], object>>()));
             var connection = await ServerConnection.Create(null, pingServer, licenseService, null, null);
 
             await SelfHostedWebServer.Start(connection, settingStorage, null, _dataDirectory, _dataDirectory, ex => { }, false);
+            return port;
+        }
+
+        private static IPingServer Engine(Dictionary<string, Func<object[], object>> members)
+        {
+            members["GetAllHostStatDefs"] = args => new IHostStatDef[0];
+            members.TryAdd("GetRunningCollectorsIDs", args => new string[0]);
+            members.TryAdd("GetAllSummaryDetails", args => new List<ISummaryDetails>());
+            return Fake.Create<IPingServer>(members);
+        }
+
+        private static HttpClient Client(int port, CookieContainer cookies = null)
+        {
+            return new HttpClient(new HttpClientHandler { CookieContainer = cookies ?? new CookieContainer() }) { BaseAddress = new Uri("http://localhost:" + port) };
+        }
+
+        private static Task<HttpResponseMessage> LogIn(HttpClient http, string username, string password)
+        {
+            return http.PostAsync("/api/account/login", JsonContent.Create(new { Username = username, Password = password }));
+        }
+
+        [Fact]
+        public async Task ServesTheIndexPageAndRefusesTheApiWithoutLogin()
+        {
+            var port = await StartServer(Engine(new Dictionary<string, Func<object[], object>>()));
 
             using (var http = new HttpClient())
             {
@@ -65,6 +93,83 @@ namespace PingPlotter.Tests
                 var users = await http.GetAsync("http://localhost:" + port + "/api/user");
                 Assert.Equal(HttpStatusCode.Unauthorized, users.StatusCode);
             }
+        }
+
+        [Fact]
+        public async Task RootCreatesAViewerWhoIsRefusedAnEdit()
+        {
+            var port = await StartServer(Engine(new Dictionary<string, Func<object[], object>>()));
+            var root = Client(port);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await LogIn(root, "admin", "wrong")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await LogIn(root, "admin", "secret")).StatusCode);
+            var created = await root.PostAsync("/api/user?password=view", JsonContent.Create(new { EmailAddress = "viewer@example.com", Roles = new string[0] }));
+            Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+
+            var viewer = Client(port);
+            Assert.Equal(HttpStatusCode.OK, (await LogIn(viewer, "viewer@example.com", "view")).StatusCode);
+            Assert.Contains("viewer@example.com", await viewer.GetStringAsync("/api/account/currentuser"));
+            var edit = await viewer.PostAsync("/api/user?password=x", JsonContent.Create(new { EmailAddress = "other@example.com", Roles = new string[0] }));
+            Assert.Equal(HttpStatusCode.Forbidden, edit.StatusCode);
+        }
+
+        [Fact]
+        public async Task LiveShareLinkOpensTheSharedSummary()
+        {
+            var summaries = new List<ISummaryDetails>
+            {
+                new SummaryDetails { UniqueID = "shared", Name = "Shared", Hosts = new List<ISummaryItem>() },
+                new SummaryDetails { UniqueID = "other", Name = "Other", Hosts = new List<ISummaryItem>() },
+            };
+            var port = await StartServer(Engine(new Dictionary<string, Func<object[], object>>
+            {
+                ["GetAllSummaryDetails"] = args => summaries,
+                ["FindSummaryByUniqueID"] = args => Fake.Create<ISummary>(new Dictionary<string, Func<object[], object>>()),
+            }));
+            var root = Client(port);
+            await LogIn(root, "admin", "secret");
+            var all = JArray.Parse(await root.GetStringAsync("/cmd/getsummaries"));
+            var summaryId = (string)all.Single(s => (string)s["Name"] == "Shared")["UniqueID"];
+
+            var link = JObject.Parse(await (await root.PostAsync("/api/liveshare", JsonContent.Create(new { SummaryID = summaryId, Active = true }))).Content.ReadAsStringAsync());
+            var url = await root.GetStringAsync("/api/liveshare/" + link["ShareId"] + "/url");
+            Assert.Equal("http://localhost:" + port + "/live/" + link["ShareId"] + "/" + link["SecurePW"], url);
+
+            var visitor = Client(port);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await visitor.GetAsync("/cmd/getsummaries")).StatusCode);
+            var opened = await visitor.PostAsync("/api/liveshare/open/" + link["ShareId"] + "/" + link["SecurePW"], null);
+            Assert.Equal(summaryId, await opened.Content.ReadAsStringAsync());
+            var shown = JArray.Parse(await visitor.GetStringAsync("/cmd/getsummaries"));
+            Assert.Equal("Shared", (string)Assert.Single(shown)["Name"]);
+            Assert.Single(JArray.Parse(await root.GetStringAsync("/api/liveshare/" + link["ShareId"] + "/history")));
+        }
+
+        [Fact]
+        public async Task HubClientGetsAPushWhenATargetsHopUpdates()
+        {
+            var traceHop = new TaskCompletionSource<TraceEventHandler>();
+            var collector = Fake.Create<ICollector>(new Dictionary<string, Func<object[], object>>
+            {
+                ["add_TraceHopEvent"] = args => { traceHop.TrySetResult((TraceEventHandler)args[0]); return null; },
+                ["get_SummaryId"] = args => "session-1",
+            });
+            var port = await StartServer(Engine(new Dictionary<string, Func<object[], object>>
+            {
+                ["GetRunningCollectorsIDs"] = args => new[] { "c1" },
+                ["GetCollectorByID"] = args => collector,
+            }));
+            var cookies = new CookieContainer();
+            await LogIn(Client(port, cookies), "admin", "secret");
+            var hub = new HubConnectionBuilder().WithUrl("http://localhost:" + port + "/mainHub", o => o.Cookies = cookies).Build();
+            var pushed = new TaskCompletionSource<string>();
+            hub.On<string, DateTime>("HostUpdated", (sessionId, traceDate) => pushed.TrySetResult(sessionId));
+            await hub.StartAsync();
+            await hub.InvokeAsync("Register", "session-1");
+
+            (await traceHop.Task.WaitAsync(TimeSpan.FromSeconds(10)))(new TraceEventData { CollectorId = "c1", HostID = 3, TraceDate = DateTime.UtcNow });
+
+            Assert.Equal("session-1", await pushed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            await hub.DisposeAsync();
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Hosting {
         }
 
         public async Task<AuthorizationResult> AuthorizeAsync(System.Security.Claims.ClaimsPrincipal user, object resource, string policyName) {
-            if (user.Identity.AuthenticationType == StringDecoder.GetString014()) {
+            if (user.Identity?.AuthenticationType == StringDecoder.GetString014()) {
                 // Second chance for root
                 return AuthorizationResult.Success();
             }

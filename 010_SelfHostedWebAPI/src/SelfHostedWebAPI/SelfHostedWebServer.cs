@@ -316,7 +316,7 @@ namespace SelfHostedWebAPI
             services.AddSingleton(settingStorage);
             services.AddSingleton<ISettingStorage>(settingStorage);
             services.AddSingleton<SelfHostedPingServerService>();
-            services.AddSingleton<SidekickService>();
+            services.AddScoped<SidekickService>();
             services.AddScoped<ISettingsService, SelfHostedSettingsService>();
             services.AddScoped<SelfHostedDataService>();
 
@@ -507,6 +507,7 @@ namespace SelfHostedWebAPI
             app.Use(UseCustomAuthMiddleware);
 
             app.UseRouting();
+            app.UseAuthorization();
             app.UseEndpoints(routes =>
             {
                 routes.MapHub<SharedSignalRHub>(StringDecoder.GetString070());

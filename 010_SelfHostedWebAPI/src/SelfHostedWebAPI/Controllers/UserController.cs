@@ -20,7 +20,7 @@ namespace SelfHostedWebAPI.Controllers
             _userService = userService;
         }
 
-        [Route("api/roles")]
+        [Route("/api/roles")]
         public WebClaimDefinition[] Claims()
         {
             return _userService.GetClaims();
@@ -74,7 +74,7 @@ namespace SelfHostedWebAPI.Controllers
         [HttpPost, Route("SendActivationLink")]
         public async Task<string> SendActivationLink(string email )
         {
-            await _userService.SendActivationEmail(email);
+            await _userService.SendActivationLink(email);
             return I18N.ActivationLinkSent();
         }
     }

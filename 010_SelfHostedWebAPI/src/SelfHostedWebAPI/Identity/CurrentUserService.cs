@@ -16,7 +16,7 @@ namespace SelfHostedWebAPI.Identity {
         private readonly UserManager<ApplicationUser> _userManager;
         private readonly SharedWebAPI.Services.WebServerSettingsProvider _settingsProvider;
         private readonly ILogger<CurrentUserService> _logger;
-        private readonly ClaimsPrincipal _principal;
+        private ClaimsPrincipal _principal => _httpContextAccessor.HttpContext?.User;
         private readonly IHttpContextAccessor _httpContextAccessor;
 
         public CurrentUserService(IServiceProvider serviceProvider, IHttpContextAccessor httpContextAccessor) {
@@ -25,7 +25,6 @@ namespace SelfHostedWebAPI.Identity {
             _settingsProvider = serviceProvider.GetService<SharedWebAPI.Services.WebServerSettingsProvider>(); 
             _logger = serviceProvider.GetService<ILogger<CurrentUserService>>();
             _httpContextAccessor = httpContextAccessor;
-            _principal = _httpContextAccessor.HttpContext.User;
         }      
 
         private async Task<ApplicationUser> GetUser() {

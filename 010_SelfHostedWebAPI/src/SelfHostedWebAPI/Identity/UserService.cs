@@ -23,7 +23,7 @@ namespace SelfHostedWebAPI.Identity
         private readonly SelfHostedEventBroadcastingService _eventBroadcastingService;
         private readonly WebServerSettingsProvider _settingsProvider;
 
-        private static readonly string[] _selfHostedValidPermissions = { "mag://idx", "mag://ide", "mag://add", "mag://dx", "mag://fe", "mag://dd", "mag://de" };
+        private static readonly string[] _selfHostedValidPermissions = { WebClaimDefinition.TARGET_MANAGEMENT_CLAIM, WebClaimDefinition.SUMMARY_MANAGEMENT_CLAIM, WebClaimDefinition.USER_MANAGEMENT_CLAIM, WebClaimDefinition.SETTINGS_MANAGEMENT_CLAIM, WebClaimDefinition.ALERTS_MANAGEMENT_CLAIM, WebClaimDefinition.SESSIONS_MANAGEMENT_CLAIM, WebClaimDefinition.LIVESHARE_MANAGEMENT_CLAIM };
 
         public UserService(SelfHostedEventBroadcastingService eventBroadcastingService,
             UserManager<ApplicationUser> userManager,

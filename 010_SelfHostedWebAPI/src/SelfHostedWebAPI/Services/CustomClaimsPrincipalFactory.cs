@@ -6,15 +6,16 @@ using System.Reflection;
 using System.Security.Claims;
 using System.Security.Principal;
 using System.Threading.Tasks;
+using Strings;
 
 namespace SelfHostedWebAPI.Services
 {
 	[Obfuscation(ApplyToMembers = true)]
 	internal class RootUserIdentity : IIdentity
 	{
-		public string AuthenticationType => "Write";
+		public string AuthenticationType => StringDecoder.GetString014();
 
-        public string Name => "Devices";
+        public string Name => StringDecoder.GetString015();
 
         public bool IsAuthenticated { get; set; } = false;
     }
@@ -34,7 +35,7 @@ namespace SelfHostedWebAPI.Services
 			if (user.IsRoot)
 			{
 #pragma warning disable CA1305 // Specify IFormatProvider
-				var rootClaims = WebClaimDefinition.Definitions.Select(c => new Claim(c.StorageString, "write", "boolean"));
+				var rootClaims = WebClaimDefinition.Definitions.Select(c => new Claim(c.StorageString, c.StorageString));
 #pragma warning restore CA1305 // Specify IFormatProvider
                 var identity = new ClaimsIdentity(new RootUserIdentity(), rootClaims);
 				return identity;

@@ -24,16 +24,7 @@ namespace SelfHostedWebAPI.Services
 			user.Username = "NO_USER_REQUIRED";
 			user.IsLiveshare = false;
 			user.IsUser = false;
-			user.Claims = new[] 
-			{
-				WebClaimDefinition.ViewUsers.StorageString,
-				WebClaimDefinition.AddUsers.StorageString,
-				WebClaimDefinition.DeleteUsers.StorageString,
-				WebClaimDefinition.ModifyUsersRole.StorageString,
-				WebClaimDefinition.ChangeUserAccessGroup.StorageString,
-				WebClaimDefinition.ViewAccessGroups.StorageString,
-				WebClaimDefinition.ManageAccessGroups.StorageString
-			}.AsEnumerable();
+			user.Claims = WebClaimDefinition.Definitions.Select(c => c.StorageString);
 			user.LicenseMode = _hostedDataService.GetLicense().EffectiveMode;
 
 			return user;

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using SharedWebAPI.Models;
 using Microsoft.AspNetCore.SignalR;
 using Seldevel.ExceptionManagement;
+using Strings;
 
 namespace SelfHostedWebAPI.Services
 {
@@ -108,7 +109,7 @@ namespace SelfHostedWebAPI.Services
 					LicenseMode = _selfHostedPingServerService.GetLicense().EffectiveMode
 				};
 			}
-			else if (context.User.Identity.AuthenticationType == "SelfHostedLiveShare")
+			else if (context.User.Identity.AuthenticationType == StringDecoder.GetString000())
 			{
 				return new ServiceUser
 				{

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Utils;
 using Seldevel.ExceptionManagement;
 using Seldevel.Utils;
+using Strings;
 
 namespace SelfHostedWebAPI.Services
 {
@@ -93,7 +94,7 @@ namespace SelfHostedWebAPI.Services
 
         public string BuildUrl(LiveShareLink link)
         {
-            return string.Format("{0}://{1}/app/live/view-summary/{2}/{3}", _httpContext.Request.Scheme, _httpContext.Request.Host, link.ShareId, link.SecurePW);
+            return string.Format(StringDecoder.GetString042(), _httpContext.Request.Scheme, _httpContext.Request.Host, link.ShareId, link.SecurePW);
         }
 
     }

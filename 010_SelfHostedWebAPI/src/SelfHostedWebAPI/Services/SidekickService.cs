@@ -18,7 +18,7 @@ namespace SelfHostedWebAPI.Services
 		private readonly SidekickHandler _sidekickHandler;
 
 		public const string SIDEKICK_SUMMARY_NAME = "Sidekick Targets";
-		private SemaphoreSlim _sidekickSummarySemaphore = new SemaphoreSlim(1);
+		private static SemaphoreSlim _sidekickSummarySemaphore = new SemaphoreSlim(1);
 
 		public SidekickService(SelfHostedDataService webDataService, SelfHostedPingServerService selfHostedPingServerService, IServiceProvider provider)
 		{

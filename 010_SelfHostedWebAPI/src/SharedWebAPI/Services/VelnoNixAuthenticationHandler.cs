@@ -14,6 +14,7 @@ using System.Security.Claims;
 using System.Security.Principal;
 using Microsoft.AspNetCore.Identity;
 using SharedWebAPI.Models;
+using Strings;
 
 namespace SharedWebAPI.Services
 {
@@ -33,7 +34,7 @@ namespace SharedWebAPI.Services
 		private bool _IsAuthenticated = false;
 
 		// The authentication type that was used in this case: LiveShare
-		public string AuthenticationType { get => nameof(_Strings.LiveShare); }
+		public string AuthenticationType { get => StringDecoder.GetString000(); }
 
 		// name of the authenticated user; in this case: LiveShare
 		public string Name { get => nameof(_Strings.LiveShare); }
@@ -88,7 +89,7 @@ namespace SharedWebAPI.Services
                     string liveShareID = cookieParts[0];
                     string liveSharePW = cookieParts[1];
 
-                    return await _dbContext.LiveShareLinks.FirstOrDefaultAsync(
+                    return await _dbContext.LiveShareLinks.AsAsyncEnumerable().FirstOrDefaultAsync(
                         l => l.ShareId == liveShareID 
                             && l.SecurePW == liveSharePW 
                             && l.Active
@@ -113,7 +114,7 @@ namespace SharedWebAPI.Services
 				ClaimsIdentity identity = new ClaimsIdentity(new LiveShareIdentity(), new Claim[] {
 					new Claim(nameof(_Strings.SummaryID), liveShareLink.SummaryID) });
 
-				AuthenticationTicket ticket = new AuthenticationTicket(new ClaimsPrincipal(identity), new AuthenticationProperties(), nameof(_Strings.LiveShare));
+				AuthenticationTicket ticket = new AuthenticationTicket(new ClaimsPrincipal(identity), new AuthenticationProperties(), StringDecoder.GetString000());
 
 				return AuthenticateResult.Success(ticket);
 			}
@@ -146,7 +147,7 @@ namespace SharedWebAPI.Services
 		private bool _IsAuthenticated = false;
 
 		// The authentication type that was used in this case: None
-		public string AuthenticationType { get => nameof(_Strings.None); }
+		public string AuthenticationType { get => StringDecoder.GetString001(); }
 
 		// name of the authenticated user; in this case: None
 		public string Name { get => nameof(_Strings.None); }
@@ -190,7 +191,7 @@ namespace SharedWebAPI.Services
 				WebClaimDefinition.Definitions.Select(
 					c => new Claim(c.StorageString, nameof(_Strings.Anonymous), nameof(_Strings.LiveShare))));
 
-			AuthenticationTicket ticket = new AuthenticationTicket(new ClaimsPrincipal(identity), new AuthenticationProperties(), nameof(_Strings.None));
+			AuthenticationTicket ticket = new AuthenticationTicket(new ClaimsPrincipal(identity), new AuthenticationProperties(), StringDecoder.GetString001());
 
 			return Task.FromResult(AuthenticateResult.Success(ticket));
 		}
