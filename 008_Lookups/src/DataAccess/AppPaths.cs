@@ -34,7 +34,7 @@ namespace DataAccess
 			this.warningHandler = warningHandler;
 		}
 
-		public static string DataDirectory { get; private set; }
+		public static string DataDirectory { get; internal set; }
 
 		/// <summary>
 		/// The open session stores by session guid.
@@ -90,13 +90,21 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// The session's database for data at the given time (unix ms): the one whose times hold it, else the newest.
+		/// The session's database for data at the given time (unix ms): the one whose times hold it, else the newest,
+		/// whose times then take the time in.
 		/// </summary>
 		public CachedDatabase GetDatabaseFor(string sessionGuid, long timestamp)
 		{
 			DateTime time = DateTimeExtensions.FromUnixTime(timestamp);
 			using (FileBucket.BucketLease lease = connections.GetBucket(sessionGuid).Open())
-				return lease.LastOrDefault(database => database.GetActiveRange().Contains(time)) ?? lease.Latest ?? lease.Oldest;
+			{
+				CachedDatabase found = lease.LastOrDefault(database => database.GetActiveRange().Contains(time));
+				if (found != null)
+					return found;
+				CachedDatabase newest = lease.Latest ?? lease.Oldest;
+				newest?.Include(time);
+				return newest;
+			}
 		}
 
 		public void GetTimeRange(out DateTime start, out DateTime end, string sessionGuid)
@@ -123,6 +131,23 @@ namespace DataAccess
 			pending.Enqueue(sample);
 			if (Interlocked.CompareExchange(ref writing, 1, 0) == 0)
 				Task.Run(WritePending);
+		}
+
+		/// <summary>
+		/// True while sample sets wait to be saved or are being saved.
+		/// </summary>
+		public bool HasPending()
+		{
+			return !pending.IsEmpty || Volatile.Read(ref writing) != 0;
+		}
+
+		/// <summary>
+		/// Returns once the queued sample sets are saved.
+		/// </summary>
+		public void WaitForPending()
+		{
+			while (HasPending())
+				Thread.Sleep(10);
 		}
 
 		private void WritePending()
@@ -172,6 +197,7 @@ namespace DataAccess
 					store.WriteSamples(group.Key, oldest, group);
 				foreach (PendingSample item in group)
 					group.Key.ExtendLower(item.GetSequence());
+				connections.WriteRange(group.Key);
 			}
 		}
 

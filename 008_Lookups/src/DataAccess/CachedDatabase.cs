@@ -133,6 +133,20 @@ namespace DataAccess
 		}
 
 		/// <summary>
+		/// Widens the times the database's data covers to take the time in.
+		/// </summary>
+		public void Include(DateTime time)
+		{
+			lock (sync)
+			{
+				if (time < createdAt)
+					createdAt = time;
+				if (time > lastUsed)
+					lastUsed = time;
+			}
+		}
+
+		/// <summary>
 		/// The highest sequence (sync id) stored here.
 		/// </summary>
 		public long GetLowerMark()

@@ -54,6 +54,9 @@ namespace DataAccess
 			if (DbCommand == null)
 				Attach(Db);
 			DbCommand.Connection = Db;
+			// A command made now takes the connection's open transaction, which a kept statement has to run in too.
+			using (SqliteCommand current = Db.CreateCommand())
+				DbCommand.Transaction = current.Transaction;
 			NeedPop = false;
 			return DbCommand;
 		}

@@ -12,7 +12,7 @@ namespace DataAccess
 	/// The databases of all sessions: the index (master) database, and each session's databases by its guid,
 	/// oldest first (the oldest keeps the session's hosts and routes and gives its ids).
 	/// </summary>
-	public class Connections
+	public partial class Connections
 	{
 		private readonly CachedDatabase master;
 		private readonly CancellationToken cancellationToken;
@@ -124,15 +124,18 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Closes the session's file connections, so that all written is in its files.
+		/// Closes the session's file connections, so that all written is in its files, and notes their times in the index.
 		/// </summary>
 		public void Flush(string sessionGuid)
 		{
 			using (FileBucket.BucketLease lease = GetBucket(sessionGuid).Open())
 			{
 				foreach (CachedDatabase database in lease.Where(database => !database.IsTemporaryMode() && !database.IsMemoryKind()))
+				{
+					WriteRange(database);
 					using (CachedDatabase.StoreSession session = database.OpenSession())
 						session.CloseSession(true);
+				}
 			}
 		}
 

@@ -66,6 +66,8 @@ namespace DataAccess
 
 		private CachedDatabase RefreshLatest(CachedDatabase database)
 		{
+			if (database == null)
+				return null;
 			var bucket = GetPartition(database.GetAlias());
 			using (var lease = bucket.Open())
 			{
@@ -236,13 +238,13 @@ namespace DataAccess
 
 		public void Remove(string key)
 		{
-			lock (buckets)
+			lock (this)
 				buckets.Remove(key);
 		}
 
 		public void ClearAll()
 		{
-			lock (buckets)
+			lock (this)
 				foreach (var bucket in buckets.Values)
 					using (var lease = bucket.Open())
 						lease.RemoveWhere(item => item.IsTemporaryMode());

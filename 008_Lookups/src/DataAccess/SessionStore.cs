@@ -27,7 +27,7 @@ using Seldevel.Utils;
 
 namespace DataAccess
 {
-    public class SessionStore : ISessionStore
+    public partial class SessionStore : ISessionStore
     {
         public SessionLock activeLock;
         public const int SchemaLevelInitial = 1001;
@@ -410,7 +410,7 @@ namespace DataAccess
             return false;
         }
 
-        public static void DeleteSession(CachedDatabase database)
+        public static void UpgradeSchema(CachedDatabase database)
         {
             int version = -1;
             database.ExecuteRead(connection =>
@@ -422,7 +422,7 @@ namespace DataAccess
                 }
             });
             int originalVersion = version;
-            SqliteExtensions.CheckSchemaVersion(database, version, InitialSchemaLevel);
+            SqliteExtensions.CheckSchemaVersion(database, FinalSchemaLevel, version);
             if (version < SchemaLevelInitial)
             {
                 try
@@ -477,7 +477,7 @@ namespace DataAccess
                         long highest = ScalarConverter.ToValue<long>(command.ExecuteScalar(), 0L);
                         command.CommandText = StringTable.LookupText676() + highest.ToString();
                         command.ExecuteNonQuery();
-                        SqliteExtensions.SetSchemaVersion(connection, SchemaLevelInitial);
+                        SqliteExtensions.SetSchemaVersion(connection, SchemaLevelIndexed);
                         transaction.Commit();
                         version = SchemaLevelIndexed;
                     }
@@ -1042,14 +1042,14 @@ namespace DataAccess
                     using (SqliteCommand command = connection.CreateCommand())
                     {
                         CachedEntry route = new CachedEntry();
-                        route.FirstSeen = routeId;
+                        route.Id = routeId;
                         command.CommandText = string.Format(StringTable.LookupText694(), routeId);
                         using (SqliteDataReader reader = command.ExecuteReader())
                         {
                             if (!reader.Read())
                                 return null;
                             route.Hash = reader.GetInt32(0);
-                            route.Id = reader.GetInt64(1);
+                            route.FirstSeen = reader.GetInt64(1);
                         }
 
                         command.CommandText = string.Format(StringTable.DecodedString301(), route.Id);
@@ -1091,19 +1091,14 @@ namespace DataAccess
                 sample.IsDirty = afterGap;
                 sample.Duration = time - previous;
                 sample.IsPinned = true;
-                bool isFirst = previous == DateTime.MinValue;
                 previous = time;
                 float first = BitConverter.ToSingle(buffer, 0);
-                float last = hopCount < 1 || hopCount * valueSize - 1 > buffer.Length
+                float last = hopCount < 1 || hopCount * valueSize > buffer.Length
                     ? FloatComparer.Missing
                     : BitConverter.ToSingle(buffer, (hopCount - 1) * valueSize);
                 if (first == FloatComparer.Gap)
                 {
                     afterGap = true;
-                }
-                else if (isFirst)
-                {
-                    afterGap = false;
                 }
                 else
                 {
@@ -1146,6 +1141,9 @@ namespace DataAccess
                     }
                 }
 
+                if (route == null)
+                    continue;
+
                 DateTime time = DateTimeExtensions.FromUnixTime(reader.GetInt64(2));
                 TimedEntry sample = new TimedEntry(route);
                 sample.Timestamp = time;
@@ -1153,19 +1151,14 @@ namespace DataAccess
                 sample.IsDirty = afterGap;
                 sample.Duration = time - previous;
                 sample.IsPinned = true;
-                bool isFirst = previous == DateTime.MinValue;
                 previous = time;
                 float[] values = new float[(int)route.Hops.LastHopNumber];
                 byte[] buffer = (byte[])reader.GetValue(3);
                 if (route.Hops.LastHopNumber != buffer.Length / 4)
                     brokenRoutes.Add((long)routeId);
-                Buffer.BlockCopy(buffer, 0, values, 0, buffer.Length);
+                Buffer.BlockCopy(buffer, 0, values, 0, Math.Min(buffer.Length, values.Length * 4));
                 if (values.FirstOrDefault() == FloatComparer.Gap)
                     afterGap = true;
-                else if (isFirst)
-                {
-                    afterGap = false;
-                }
                 else
                 {
                     afterGap = false;
@@ -1327,7 +1320,7 @@ namespace DataAccess
                         item.DbID = records.GetInt32(0);
                         item.Date = DateTimeExtensions.FromUnixTime(records.GetInt64(1));
                         item.Text = records.GetString(2);
-                        item.Acknowledged = (records.GetValue(5) as int?).GetValueOrDefault() == 1;
+                        item.Acknowledged = (records.GetValue(5) as long?).GetValueOrDefault() == 1;
                         long? group = records.GetValue(3) as long?;
                         item.CommentID = group.HasValue ? group.Value : collector.Comments.NextGroupId();
                         item.ObjectID = (records.GetValue(4) as long?).GetValueOrDefault();
@@ -1362,7 +1355,7 @@ namespace DataAccess
             if (databases == null)
                 return found;
             foreach (CachedDatabase database in databases.Where(database => !database.CommentsLoaded))
-                found = found || this.LoadExceptions(database, collector);
+                found = this.LoadExceptions(database, collector) || found;
             return found;
         }
 
@@ -1377,7 +1370,7 @@ namespace DataAccess
                     if (!database.HasValidRange())
                         database.Refresh();
                     if (database.GetLowerMark() > sequence)
-                        found = found || this.LoadExceptions(database, collector);
+                        found = this.LoadExceptions(database, collector) || found;
                 }
             }
 
@@ -1811,7 +1804,7 @@ namespace DataAccess
                         gap.Timestamp = gapTime;
                         foreach (KeyValuePair<ushort, NetworkHost> hop in gap.Entry.Hops)
                             gap.Hosts[hop.Key] = FloatComparer.Gap;
-                        using (connection.BeginTransaction())
+                        using (SqliteTransaction transaction = connection.BeginTransaction())
                         {
                             SampleSetInsert insert = lease.Oldest.GetOrCreateHelper<SampleSetInsert>(true);
                             this.CheckRouteSaved(route, StringTable.LookupText706());
@@ -1822,6 +1815,7 @@ namespace DataAccess
                             Buffer.BlockCopy(gap.Hosts.Values.ToArray(), 0, payload, 0, count * 4);
                             insert.PayloadParameter.Value = payload;
                             gap.Version = ((ScalarCommandBase)insert).ScalarLong();
+                            transaction.Commit();
                         }
                     }
                 });
@@ -2141,7 +2135,7 @@ namespace DataAccess
                     string directoryName = Path.GetDirectoryName(path);
                     if (!Directory.Exists(directoryName))
                         Directory.CreateDirectory(directoryName);
-                    SqliteConnection target = AppPaths.CreateConnection(path, false);
+                    using SqliteConnection target = AppPaths.CreateConnection(path, false);
                     target.Open();
                     SqliteExtensions.DropSchema(target);
                     SqliteExtensions.CreateAuxiliaryTables(target);
@@ -2157,9 +2151,9 @@ namespace DataAccess
                     {
                         sqlite3_backup backup = raw.sqlite3_backup_init(target.Handle, StringTable.LookupText381(), connection.Handle, StringTable.LookupText381());
                         int result = raw.sqlite3_backup_step(backup, -1);
+                        raw.sqlite3_backup_finish(backup);
                         if (result != raw.SQLITE_DONE)
                             throw new Exception(StringTable.LookupText707());
-                        raw.sqlite3_backup_finish(backup);
                     });
                     exported.Add(copy);
                 }
@@ -2326,10 +2320,10 @@ namespace DataAccess
                         command.SecondaryParameter.Value = bundle.ToJson(Formatting.None);
                         command.PrimaryParameter.Value = id;
                         ((CommandBase)command).ExecuteNonQuery();
-                        SqliteExtensions.UpsertPair(target, StringTable.DecodedString316(), StringTable.DecodedString187());
                         transaction.Commit();
                     }
                 });
+                SqliteExtensions.UpsertPair(target, StringTable.DecodedString316(), StringTable.DecodedString187());
             }
             catch (Exception ex)
             {
@@ -2415,11 +2409,11 @@ namespace DataAccess
                         {
                             TextQuerySecond command = database.GetOrCreateHelper<TextQuerySecond>(true);
                             command.ExecuteNonQuery();
-                            if (!ReferenceEquals(database, lease.Oldest))
-                                SqliteExtensions.UpsertPair(database, StringTable.DecodedString316(), StringTable.DecodedString317());
                             transaction.Commit();
                         }
                     });
+                    if (!ReferenceEquals(database, lease.Oldest))
+                        SqliteExtensions.UpsertPair(database, StringTable.DecodedString316(), StringTable.DecodedString317());
                 }
             }
         }

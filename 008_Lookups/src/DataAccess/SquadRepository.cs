@@ -21,6 +21,23 @@ namespace DataAccess
 			_exceptionHandler = exceptionHandler;
 		}
 
+		/// <summary>
+		/// Makes the squads' tables where they are missing.
+		/// </summary>
+		public static void CreateTables(SqliteConnection connection)
+		{
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "CREATE TABLE IF NOT EXISTS squads (squad_id INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT NOT NULL UNIQUE, created_timestamp INTEGER NOT NULL, description TEXT NOT NULL DEFAULT '');"
+					+ "CREATE TABLE IF NOT EXISTS squad_session (squad_id INTEGER NOT NULL, session_id TEXT NOT NULL, config_id TEXT NOT NULL DEFAULT '', trace_interval INTEGER NOT NULL DEFAULT 0, running_state INTEGER NOT NULL DEFAULT 0);"
+					+ "CREATE TABLE IF NOT EXISTS squad_summary (squad_summary_id INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT NOT NULL, description TEXT NOT NULL DEFAULT '', squad_id INTEGER NOT NULL, squad_summary_all_hosts INTEGER NOT NULL DEFAULT 0, created_timestamp DEFAULT CURRENT_TIMESTAMP);"
+					+ "CREATE TABLE IF NOT EXISTS squad_summary_entry (squad_summary_entry_id INTEGER PRIMARY KEY AUTOINCREMENT, squad_summary_id INTEGER NOT NULL, squad_id INTEGER NOT NULL DEFAULT 0, session_id TEXT NOT NULL, host_id INTEGER NOT NULL DEFAULT 0);"
+					+ "CREATE TABLE IF NOT EXISTS messages (message_id INTEGER PRIMARY KEY AUTOINCREMENT);"
+					+ "CREATE TABLE IF NOT EXISTS message_receipts (message_id INTEGER NOT NULL, squad_id INTEGER NOT NULL);";
+				command.ExecuteNonQuery();
+			}
+		}
+
 		public ISquad[] GetAllSquads()
 		{
 			List<ISquad> squads = new List<ISquad>();
@@ -35,7 +52,7 @@ namespace DataAccess
 			{
 				using (var command = sqliteConnection.CreateCommand())
 				{
-					command.Parameters.AddWithValue("$rowid", squadId);
+					command.Parameters.AddWithValue("$squad_id", squadId);
 
 					command.CommandText = "DELETE FROM messages WHERE message_id IN (SELECT message_receipts.message_id FROM message_receipts WHERE message_receipts.squad_id = $squad_id);";
 					command.ExecuteNonQuery();
@@ -115,7 +132,7 @@ namespace DataAccess
 					}
 					else
 					{
-						command.Parameters.AddWithValue("$rowid", squad.DbID);
+						command.Parameters.AddWithValue("$squad_id", squad.DbID);
 
 						command.CommandText = "UPDATE squads SET guid = $guid, created_timestamp = $created_timestamp, description = $description WHERE squad_id = $squad_id;";
 						command.ExecuteNonQuery();
@@ -145,7 +162,7 @@ namespace DataAccess
 						Squad outSquad = new Squad()
 						{
 							Guid = Guid.Parse(guid),
-							DbID = reader.GetInt32(reader.GetOrdinal("rowid")),
+							DbID = reader.GetInt32(reader.GetOrdinal("squad_id")),
 							Description = reader.GetString(reader.GetOrdinal("description")),
 							CreatedTimestamp = reader.GetInt64(reader.GetOrdinal("created_timestamp")).FromUnixTime()
 						};
@@ -184,7 +201,7 @@ namespace DataAccess
 					command.ExecuteNonQuery();
 					command.Parameters.Clear();
 
-					command.CommandText = "INSERT INTO squad_section(squad_id, section_id) VALUES($squad_id, $session_id);";
+					command.CommandText = "INSERT INTO squad_session(squad_id, session_id) VALUES($squad_id, $session_id);";
 					command.Parameters.AddWithValue("$session_id", guid);
 					command.Parameters.AddWithValue("$squad_id", squadId);
 					command.ExecuteNonQuery();
@@ -227,6 +244,7 @@ namespace DataAccess
 					command.Parameters.AddWithValue("$session_id", session.SessionID);
 					command.Parameters.AddWithValue("$squad_id", session.SquadDbID);
 					command.Parameters.AddWithValue("$running_state", session.RunningState);
+					command.Parameters.AddWithValue("$rowid", session.DbID);
 
 					if (command.ExecuteNonQuery() == 0)
 					{
@@ -251,7 +269,7 @@ namespace DataAccess
 				{
 					if (entry.DbID == 0)
 					{
-						command.CommandText = "INSERT INTO squad_summary_entry(squad_summary_id, rowid, session_id, host_id) VALUES($squad_summary_id, $rowid, $session_id, $host_id);";
+						command.CommandText = "INSERT INTO squad_summary_entry(squad_summary_id, squad_id, session_id, host_id) VALUES($squad_summary_id, $squad_id, $session_id, $host_id);";
 						command.Parameters.AddWithValue("$squad_summary_id", entry.SummaryDbID);
 						command.Parameters.AddWithValue("$squad_id", entry.SquadDbID);
 						command.Parameters.AddWithValue("$session_id", entry.SessionID);
@@ -262,7 +280,7 @@ namespace DataAccess
 					}
 					else
 					{
-						command.CommandText = "UPDATE squad_summary_entry SET squad_summary_id = $squad_summary_id, rowid = $rowid, session_id = $session_id, host_id = $host_id WHERE squad_summary_entry_id = $squad_summary_entry_id;";
+						command.CommandText = "UPDATE squad_summary_entry SET squad_summary_id = $squad_summary_id, squad_id = $squad_id, session_id = $session_id, host_id = $host_id WHERE squad_summary_entry_id = $rowid;";
 						command.Parameters.AddWithValue("$rowid", entry.DbID);
 						command.Parameters.AddWithValue("$squad_summary_id", entry.SummaryDbID);
 						command.Parameters.AddWithValue("$squad_id", entry.SquadDbID);
@@ -284,7 +302,7 @@ namespace DataAccess
 					command.Parameters.AddWithValue("$guid", summary.Guid.ToString());
 					command.Parameters.AddWithValue("$description", summary.Description);
 					command.Parameters.AddWithValue("$squad_id", summary.SquadDbID);
-					command.Parameters.AddWithValue("$all_squad_hosts", summary.IsAllTargets ? 1 : 0);
+					command.Parameters.AddWithValue("$squad_summary_all_hosts", summary.IsAllTargets ? 1 : 0);
 
 					if (summary.DbID == 0)
 					{
@@ -295,7 +313,7 @@ namespace DataAccess
 					}
 					else
 					{
-						command.Parameters.AddWithValue("$rowid", summary.DbID);
+						command.Parameters.AddWithValue("$squad_summary_id", summary.DbID);
 
 						command.CommandText = "UPDATE squad_summary SET guid = $guid, description = $description, squad_id = $squad_id, squad_summary_all_hosts = $squad_summary_all_hosts WHERE squad_summary_id = $squad_summary_id;";
 						command.ExecuteNonQuery();
@@ -312,7 +330,7 @@ namespace DataAccess
 				var outList = new List<ISquadSummary>();
 				using (var command = sqliteConnection.CreateCommand())
 				{
-					command.CommandText = "SELECT squad_summary_id, guid, squad_id, description, squad_summary_all_hosts FROM squad_summary ORDER BY created_timestamp DESC;";
+					command.CommandText = "SELECT squad_summary_id, guid, squad_id, description, squad_summary_all_hosts FROM squad_summary WHERE squad_id = $squad_id ORDER BY created_timestamp DESC;";
 
 					command.Parameters.AddWithValue("$squad_id", squadId);
 
@@ -324,7 +342,7 @@ namespace DataAccess
 							{
 								var summary = new SquadSummary
 								{
-									DbID = reader.GetInt32(reader.GetOrdinal("rowid")),
+									DbID = reader.GetInt32(reader.GetOrdinal("squad_summary_id")),
 									Guid = Guid.Parse(reader.GetString(reader.GetOrdinal("guid"))),
 									SquadDbID = reader.GetInt32(reader.GetOrdinal("squad_id")),
 									Description = reader.GetString(reader.GetOrdinal("description")),
@@ -384,12 +402,12 @@ namespace DataAccess
 				using (var command = sqliteConnection.CreateCommand())
 				{
 					command.CommandText = "DELETE FROM squad_summary_entry WHERE squad_summary_id = $squad_summary_id";
-					command.Parameters.AddWithValue("$rowid", summaryId);
+					command.Parameters.AddWithValue("$squad_summary_id", summaryId);
 					command.ExecuteNonQuery();
 					command.Parameters.Clear();
 
 					command.CommandText = "DELETE FROM squad_summary WHERE squad_summary_id = $squad_summary_id;";
-					command.Parameters.AddWithValue("$rowid", summaryId);
+					command.Parameters.AddWithValue("$squad_summary_id", summaryId);
 					command.ExecuteNonQuery();
 					command.Parameters.Clear();
 				}
@@ -403,7 +421,7 @@ namespace DataAccess
 				using (var command = sqliteConnection.CreateCommand())
 				{
 					command.CommandText = "DELETE FROM squad_summary_entry WHERE squad_summary_entry_id = $squad_summary_entry_id";
-					command.Parameters.AddWithValue("$rowid", summaryId);
+					command.Parameters.AddWithValue("$squad_summary_entry_id", summaryId);
 					command.ExecuteNonQuery();
 					command.Parameters.Clear();
 				}
@@ -441,7 +459,7 @@ namespace DataAccess
 						{
 							var squad = new Squad
 							{
-								DbID = reader.GetInt32(reader.GetOrdinal("rowid")),
+								DbID = reader.GetInt32(reader.GetOrdinal("squad_id")),
 								Guid = Guid.Parse(reader.GetString(reader.GetOrdinal("guid"))),
 								Description = reader.GetString(reader.GetOrdinal("description")),
 								CreatedTimestamp =

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using AlertClient;
+using App.Metrics;
+using Caching;
+using DataAccess;
+using ErrorReporting;
+using IcmpSockets;
+using Microsoft.Data.Sqlite;
+using Seldevel.Persistence;
+using Seldevel.Utils;
+using Xunit;
+
+namespace PingPlotter.Tests
+{
+    // The session storage in a folder of its own, as the engine and its collectors use it (ISessionManager, ICollectorSession).
+    public class SessionStorageTests : IDisposable
+    {
+        private static readonly DateTime T0 = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "pp-storage-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Exception> errors = new List<Exception>();
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        // A session with a target, a two-hop route, five sample sets (a gap before the fourth) and a comment, saved and closed.
+        private string SaveSession()
+        {
+            string id = Guid.NewGuid().ToString();
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            {
+                ICollectorSession session = storage.CreateSessionWithOptions(id, "target.test");
+                var samples = new MonitoredSampleSet(null);
+                var hosts = new Hosts(null);
+                var target = new NetworkHost(2, "target.test", IPAddress.Parse("10.0.0.2"));
+                var hop = new NetworkHost(1, "hop.test", IPAddress.Parse("10.0.0.1"));
+                hosts.SetTargetHost(target);
+                hosts.AddHostWithKnownID(hop);
+                session.RecordEvent(target, samples, hosts);
+                session.AssignHosts(hosts);
+                var route = new CachedEntry { Hash = 77, FirstSeen = T0.ToUnixTime() };
+                route.Hops[1] = hop;
+                route.Hops[2] = target;
+                session.RecordHop(route, samples, hosts);
+                foreach (int second in new[] { 0, 1, 2, 10, 11 })
+                {
+                    var set = new TimedEntry(second == 10, T0.AddSeconds(second), TimeSpan.FromSeconds(1), route);
+                    set.Hosts[1] = second;
+                    set.Hosts[2] = second + 0.5f;
+                    session.AddSample(set, samples, hosts);
+                }
+                session.ApplyFilter(new Comment(T0.AddSeconds(1), "modem restarted") { CommentID = 1 });
+                session.Flush();
+            }
+            return id;
+        }
+
+        [Fact]
+        public void HostsRoutesSampleSetsAndCommentsReadBackInANewStore()
+        {
+            string id = SaveSession();
+
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            {
+                var session = (SessionStore)storage.OpenSession(id, false);
+                var samples = new MonitoredSampleSet(null);
+                var hosts = new Hosts(null);
+                session.TryAddHost(samples, hosts, false);
+                session.ExportHops(samples, hosts, T0.AddMinutes(-1), T0.AddMinutes(1), 0, -1);
+                session.LoadExceptions(samples, T0.AddMinutes(-1), T0.AddMinutes(1));
+
+                Assert.Equal(("target.test", "10.0.0.2", 2), (hosts.TargetHost.HostName, hosts.TargetHost.IPAddress.ToString(), hosts.TargetHost.HostID));
+                Assert.Equal("hop.test", hosts.GetHostByHostID(1).HostName);
+                var sets = samples.Timeline.Values.ToList();
+                Assert.Equal(new[] { 0d, 1, 2, 10, 11 }, sets.Select(set => (set.Timestamp - T0).TotalSeconds));
+                Assert.Equal(new[] { false, false, false, true, false }, sets.Select(set => set.IsDirty));
+                Assert.All(sets, set => Assert.Equal(new[] { (float)(set.Timestamp - T0).TotalSeconds, (float)(set.Timestamp - T0).TotalSeconds + 0.5f }, set.Hosts.Values));
+                Assert.Equal((77L, T0.ToUnixTime()), (sets[0].Entry.Hash, sets[0].Entry.FirstSeen));
+                Assert.Equal(new[] { 1, 2 }, sets[0].Entry.Hops.GetHostIDs());
+                Assert.Equal((T0.AddSeconds(1), "modem restarted"), (samples.Comments.Single().Date, samples.Comments.Single().Text));
+            }
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ADatabaseAtLevel1004IsUpgradedTo1007()
+        {
+            string id = SaveSession();
+            string file = Directory.GetFiles(Path.Combine(folder, "SampleSets", id)).Single();
+            Execute(file, "PRAGMA user_version = 1004; DROP INDEX SampleSets_DateTime");
+
+            using (Connections storage = Connections.Open(folder, errors.Add))
+                storage.OpenSession(id, false);
+
+            Assert.Equal(1007L, Execute(file, "PRAGMA user_version"));
+            Assert.Equal(1L, Execute(file, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'SampleSets_DateTime'"));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ASquadListsItsTwoSessions()
+        {
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            {
+                string first = Guid.NewGuid().ToString(), second = Guid.NewGuid().ToString();
+                storage.CreateSessionWithOptions(first, "first.test");
+                storage.CreateSessionWithOptions(second, "second.test");
+                var squad = new Squad { Guid = Guid.NewGuid(), CreatedTimestamp = T0, Description = "Office" };
+                storage.SquadManager.SaveSquad(squad);
+                storage.SquadManager.AssignSquadMember(first, squad.DbID);
+                storage.SquadManager.AssignSquadMember(second, squad.DbID);
+
+                Assert.Equal("Office", storage.SquadManager.GetSquadByGuid(squad.Guid.ToString()).Description);
+                Assert.Equal(new[] { first, second }, storage.SquadManager.GetSquadSessions(squad.DbID).Select(session => session.SessionID));
+            }
+            Assert.Empty(errors);
+        }
+
+        private static object Execute(string file, string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + file + ";Pooling=False"))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    return command.ExecuteScalar();
+                }
+            }
+        }
+    }
+}
