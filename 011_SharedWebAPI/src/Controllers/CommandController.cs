@@ -7,9 +7,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using ScreenService;
 using SharedWebAPI.Models;
-using SharedWebAPI.Models.Extensions;
 using SharedWebAPI.Services;
-using SharedWebAPI.Utils;
 using Seldevel.Persistence;
 using Seldevel.Utils;
 
@@ -32,7 +30,7 @@ namespace SharedWebAPI.Controllers
         [Route("getscreen")]
         public ScreenDTO GetScreen(string screenName)
         {
-            return _webDataService.LoadSettingsPage(screenName, Request.JsonSerializerSettings());
+            return _webDataService.LoadSettingsPage(screenName, string.Empty);
         }
 
         [Route("getsettingslist")]
@@ -87,9 +85,7 @@ namespace SharedWebAPI.Controllers
         public async Task<bool> AddHostToSummary([FromQuery(Name = "host")] string hostQuery,
                                                  [FromQuery(Name = "ID")] string summaryId)
         {
-            var id = WebObjectId.FromString(summaryId);
-
-            await _webDataService.AddHostToSummary(hostQuery, id.ToLong());
+            await _webDataService.AddSummaryHost(summaryId, hostQuery);
             return true;
         }
 
@@ -99,7 +95,7 @@ namespace SharedWebAPI.Controllers
         public async Task<bool> RemoveFromSummary([FromQuery(Name = "host")] string hostQuery,
                                                   [FromQuery(Name = "ID")] string summaryId)
         {
-            await _webDataService.RemoveHostFromSummary(hostQuery, summaryId);
+            await _webDataService.RemoveTargetFromSummary(summaryId, hostQuery);
 
             return true;
         }
@@ -138,7 +134,7 @@ namespace SharedWebAPI.Controllers
         [Authorize("TargetManagement")]
         public async Task<bool> StopTrace([FromQuery(Name = "ID")] string webId)
         {
-            await _webDataService.PauseCollector(webId);
+            await _webDataService.PauseMeasurements(webId);
             return true;
         }
 
@@ -147,7 +143,7 @@ namespace SharedWebAPI.Controllers
         [Authorize("TargetManagement")]
         public async Task<bool> ResumeTrace([FromQuery(Name = "ID")] string webId)
         {
-            await _webDataService.ResumeCollector(webId);
+            await _webDataService.ResumeMeasurements(webId);
             return true;
         }
 
@@ -180,9 +176,9 @@ namespace SharedWebAPI.Controllers
         [HttpGet]
         [Route("finalHop")]
         [Authorize("TargetManagement")]
-        public bool TraceFinalHopOnly([FromQuery(Name = "Ids")] string[] ids)
+        public async Task<bool> TraceFinalHopOnly([FromQuery(Name = "Ids")] string[] ids)
         {
-            _webDataService.TraceFinalHopOnly(ids);
+            await _webDataService.TraceFinalHopOnly(ids);
 
             return true;
         }
@@ -192,7 +188,7 @@ namespace SharedWebAPI.Controllers
         [Authorize("TargetManagement")]
         public async Task<bool> UpdateConfigurationId(string webId, string configId)
         {
-            await _webDataService.UpdateConfigForCollector(webId, configId);
+            await _webDataService.AssignConfigToTarget(webId, configId);
 
             return true;
         }
@@ -202,7 +198,7 @@ namespace SharedWebAPI.Controllers
         [Authorize("TargetManagement")]
         public async Task<bool> UpdateTraceInterval(string webId, long traceIntervalInMS)
         {
-            await _webDataService.UpdateTraceIntervalForCollector(webId, TimeSpan.FromMilliseconds(traceIntervalInMS));
+            await _webDataService.SetTargetTraceInterval(webId, TimeSpan.FromMilliseconds(traceIntervalInMS));
 
             return true;
         }
@@ -222,7 +218,7 @@ namespace SharedWebAPI.Controllers
         [Route("sendsupportticket")]
         public async Task<bool> SendSupportTicket(string name, string email, string problemStatement, [FromBody]string webClientLog)
         {
-            await _webDataService.SendSupportTicket(name, email, problemStatement, Request.JsonSerializerSettings(),
+            await _webDataService.SendSupportTicket(name, email, problemStatement, string.Empty,
                                                     webClientLog);
 
             return true;
@@ -237,7 +233,7 @@ namespace SharedWebAPI.Controllers
         [Route("createcomment")]
         public async Task<CommentDTO> CreateComment(CommentDTO newComment)
         {
-            return await _webDataService.CreateComment(newComment);
+            return await _webDataService.AddComment(newComment);
         }
 
         [Authorize("TargetManagement")]
@@ -264,7 +260,7 @@ namespace SharedWebAPI.Controllers
         [Route("getcomments")]
         public async Task<IEnumerable<CommentDTO>> GetComments(string sessionWebId, DateTime startDate, DateTime endDate)
         {
-            return await _webDataService.GetCommentsForSession(sessionWebId, startDate, endDate);
+            return await _webDataService.PullCommentHistory(sessionWebId, startDate, endDate);
         }
 
         #endregion

@@ -45,7 +45,7 @@ namespace SharedWebAPI.Controllers
         [HttpGet]
         public async Task<TraceGraphRowsDTO> TraceGraphRows([FromQuery] IRowUpdateRequest[] requests, [FromQuery] string[] columnNames, [FromQuery] ListType listType, [FromQuery] string uniqueID)
         {
-            return await _webDataService.BuildTraceGraphRowsDTO(requests, columnNames, listType, uniqueID);
+            return await _webDataService.GetTraceGraphProperties(columnNames, listType, uniqueID, requests);
         }
         [Route("GetDefaultTraceHistory")]
         [HttpGet]
@@ -63,7 +63,7 @@ namespace SharedWebAPI.Controllers
             if (collector == null)
                 throw new NotFoundException(ap.fs.ai() + collectorID + ap.fs.aJ());
 
-            (string hostName, byte[] data) = await _webDataService.GetPP2Data(collectorID, beginTime ?? DateTime.MinValue, endTime.GetValueOrDefault(), maxSamples ?? -1);
+            (string hostName, byte[] data) = await _webDataService.CloseSessionAndReturnPingtreeBytes(collectorID, beginTime ?? DateTime.MinValue, endTime.GetValueOrDefault(), maxSamples ?? -1);
 
             return File(data, ap.fs.aj(), new String(hostName.Where(c => char.IsLetterOrDigit(c) || c == '-').ToArray()) + ap.fs.aK());
         }
@@ -83,7 +83,7 @@ namespace SharedWebAPI.Controllers
             if (!string.IsNullOrEmpty(summaryId))
                 summaryId = summaryId.DecodeFromUrl().ToString();
 
-            string sessionId = await _webDataService.ImportPP2File(summaryId, data);
+            string sessionId = await _webDataService.ConvertFileIntoSummary(summaryId, data);
             return new CollectorSessionIdDTO(sessionId).ToJSON();
         }
 
@@ -95,7 +95,7 @@ namespace SharedWebAPI.Controllers
         [HttpPost("[action]")]
         public async Task<int> AddSidekickFeedback([FromBody] FeedbackSubmissionDTO newFeedback)
         {
-            return await _webDataService.AddInsightFeedback(newFeedback);
+            return await _webDataService.AddSidekickFeedback(newFeedback);
         }
 
         public class AlertEventLogEntryDTO

@@ -25,7 +25,7 @@ namespace SharedWebAPI.Controllers
             return await _dataService.GetSessionsList(null);
         }
 
-        [HttpPatch("/")]
+        [HttpPatch]
         public async Task<bool> OpenSessions([FromBody] string[] sessionIDs)
         {
             await _dataService.PerformSessionListCommand(
@@ -39,7 +39,7 @@ namespace SharedWebAPI.Controllers
             return true;
         }
 
-        [HttpDelete("/")]
+        [HttpDelete]
         public async Task<bool> DeleteSessions([FromBody] string[] sessionIDs)
         {
             await _dataService.PerformSessionListCommand(
@@ -53,7 +53,7 @@ namespace SharedWebAPI.Controllers
             return true;
         }
 
-        [HttpPatch("/PerformSessionListCommand")]
+        [HttpPatch("PerformSessionListCommand")]
         public async Task<bool> PerformSessionListCommand([FromBody] SessionListCommand command)
         {
             await _dataService.PerformSessionListCommand(command);

@@ -29,7 +29,13 @@ namespace SharedWebAPI.Models
             HubSessionID = snapshot.HubSessionID;
             CollectorMode = snapshot.CollectorMode;
             MagnetoID = snapshot.MagnetoID;
+            IsIngested = true;
         }
+
+        /// <summary>
+        /// Whether the engine holds the session (every session of a self-hosted engine).
+        /// </summary>
+        public bool IsIngested { get; set; }
 
         string sessionID;
         public string SessionID

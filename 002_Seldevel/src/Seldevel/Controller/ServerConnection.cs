@@ -13,7 +13,7 @@ namespace Seldevel.Controller
     /// process): ping server, licence service and screen server, and the host statistics the engine offers.
     /// </summary>
     [Obfuscation(ApplyToMembers = true)]
-    public class ServerConnection
+    public partial class ServerConnection
     {
         public IPingServer PingServer { get; private set; }
 
@@ -22,6 +22,8 @@ namespace Seldevel.Controller
         public IScreenService ScreenService { get; private set; }
 
         public StatDefinitionList AllStatDefs { get; private set; }
+
+        public IAlertSystem AlertSystem { get; private set; }
 
         public ILicense License => LicenseService.GetCurrent();
 
@@ -32,6 +34,7 @@ namespace Seldevel.Controller
                 PingServer = pingServer,
                 LicenseService = licenseService,
                 ScreenService = screenService,
+                AlertSystem = alertSystem,
                 AllStatDefs = new StatDefinitionList(pingServer.GetAllHostStatDefs())
             });
         }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AddressChecks;
-using MagHubShared.Response_Models;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using SelfHostedWebMigrations;
 using SharedWebAPI;
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
@@ -16,7 +14,6 @@ using Utils;
 using Seldevel;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Model.Mask;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 
@@ -67,7 +64,7 @@ namespace SelfHostedWebAPI.Services
 
 			if (currentListType == ListType.Summary)
 			{
-				var summaryID = IdCodec.Decode(uniqueID.Remove(0, 4));
+				var summaryID = IdCodec.FromBase32(uniqueID.Remove(0, 4));
 
 				summary = _selfHostedPingServerService.FindSummaryByUniqueID(summaryID);
 				if (summary is null)
@@ -86,7 +83,7 @@ namespace SelfHostedWebAPI.Services
 				target = await _selfHostedPingServerService.GetCollectorBySessionID(tmp.First());
                 if (target is null)
 					throw new Exception($"Target Grid '{uniqueID}' not found");
-                uniqueID = target.Id;
+                uniqueID = target.SessionID;
 			}
 
 			if (requests.Length == 1 && string.IsNullOrEmpty(requests[0].ID))
@@ -96,21 +93,20 @@ namespace SelfHostedWebAPI.Services
 
                 if (currentListType == ListType.Summary) 
 				{
-					var collectors = await Task.WhenAll(summary!.GetSummaryItems().Select(GetCollector));
-					requests = collectors.Select(x => x.CreateRequestForAllSessions(start, end)).ToArray();
+					requests = summary!.Hosts.Select(x => new IRowUpdateRequest { ID = new ParsedSessionId(_selfHostedPingServerService.GetCollectorByID(x.CollectorID).SessionID, x.HostID).Serialize(), Start = start, End = end }).ToArray();
 				} 
 				else if (currentListType == ListType.Sentinel) 
 				{
                     var sessionSnapshots = (await _selfHostedPingServerService.GetAllStoredSessions()).Where(cs =>
                         cs.StartTime >= start && cs.EndTime <= end);
 
-					requests = sessionSnapshots.Select(s => s.CreateRequestForAllHosts()).ToArray();
+					requests = sessionSnapshots.Select(s => new IRowUpdateRequest { ID = s.SessionID, Start = start, End = end }).ToArray();
 				} 
 				else
 				{
-					var stats = target!.GetTraceStats(end, end);
-					var ints = stats?.GetIDs() ?? new int[0];
-                    requests = ints.Select(CreateRequestById).ToArray();
+					var stats = target!.GetTraceStats(end, end, null);
+					var ints = stats?.RouteHosts ?? new int[0];
+                    requests = ints.Select(id => new IRowUpdateRequest { ID = new ParsedSessionId(target.SessionID, id).Serialize(), Start = start, End = end }).ToArray();
                 }
 			}
 
@@ -139,18 +135,18 @@ namespace SelfHostedWebAPI.Services
 
 				var resolvedCollector = await _selfHostedPingServerService.GetCollectorBySessionID(first);
 
-				var host = resolvedCollector?.GetHosts(hostID).FirstOrDefault();
+				var host = resolvedCollector?.GetHosts(new[] { hostID }).FirstOrDefault();
 				if (host != null) 
 				{
 					try {
-                        var stats = resolvedCollector!.GetTraceStatsByHostIDs(new[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), allDefs.ToArray());
+                        var stats = resolvedCollector!.GetTraceStatsByHostIDs(new[] { host.HostID }, request.Start.ToUniversalTime(), request.End.ToUniversalTime(), allDefs.GetDefinitionNames());
                         stats.SetStatDefs(allDefs);
 
-                        var sessionSnapshot = resolvedCollector!.CreateSessionSnapshot(host, listType == ListType.Target ? i + 1 : 0, stats.GetStatValueSets()[0]);
+                        var sessionSnapshot = resolvedCollector!.CreateSessionSnapshot(host, listType == ListType.Target ? i + 1 : 0, stats.Stats[0]);
 
 						var row = sessionSnapshot.CreateRowDTO(columnDefs);
 
-						row.Editable = await UserPermission(sessionSnapshot.SessionID) == UserPermissionType.Edit;
+						row.Editable = await GetUserPermission() == UserPermissionType.Edit;
 
 						row.Start = request.Start;
 						row.End = request.End;
@@ -160,7 +156,7 @@ namespace SelfHostedWebAPI.Services
 						row.TraceInterval = resolvedCollector.GetTraceInterval().TotalSeconds;
 
 						row.IsRunning = resolvedCollector.GetStatus() == CollectorStatus.Running;
-						row.SentinelId = resolvedCollector.Id;
+						row.SentinelId = resolvedCollector.SentinelID;
 
 						rows.Add(row);
 					} catch (Exception) {
@@ -177,20 +173,20 @@ namespace SelfHostedWebAPI.Services
 			if (currentListType == ListType.Summary) {
 				result.Details = new SummaryDetailsDTO() {
 					SummaryName = summary.Name,
-					CanClose = !summary.IsSystemSummaryGrid(),
-					IsAllTargets = summary.IsSystemSummaryGrid(),
-					HostCount = summary.GetSummaryItems().Count,
+					CanClose = !summary.IsAllTargets,
+					IsAllTargets = summary.IsAllTargets,
+					HostCount = summary.Hosts.Count,
 
-					ConfigurationID = summary.Id,
+					ConfigurationID = summary.ConfigurationID,
 					ListType = ListType.Summary,
 					Editable = _currentUserService is null || await _currentUserService.HasTargetManagement(),
 				};
 
-				result.UniqueID = IDUtils.SummaryPrefix + IdCodec.Encode(summary.UniqueID);
+				result.UniqueID = IDUtils.SummaryPrefix + IdCodec.ToBase32(summary.UniqueID);
 			}
 			else if (currentListType == ListType.Sentinel) 
 			{
-				result.UniqueID = new ParsedSummaryIds(agent!.UniqueID, IdKind.Sentinel).ToIdString();
+				result.UniqueID = new ParsedSummaryIds(agent!.UniqueID, IdKind.Sentinel).Serialize();
 
                 var summaryDto = new SummaryDetailsDTO {
                     SummaryName = agent.Name,
@@ -208,7 +204,7 @@ namespace SelfHostedWebAPI.Services
 				var x = target!.GetGridDetails();
 				x.ListType = ListType.Target;
 
-				x.Editable = await UserPermission(target!) == UserPermissionType.Edit;
+				x.Editable = await GetUserPermission() == UserPermissionType.Edit;
 
 				result.Details = x;
 				result.UniqueID = uniqueID;
@@ -230,8 +226,8 @@ namespace SelfHostedWebAPI.Services
         {
             foreach (var id in ids.Select(ParsedSessionId.Parse))
             {
-                var collector = await GetCollectorBySessionId(id.GetIDValue());
-                collector.AdjustRoute(!collector.IsTracing());
+                var collector = await GetCollectorBySessionId(id.GetId());
+                collector.AdjustRoute(!collector.IsTracingToFullRoute());
             }
         }
 

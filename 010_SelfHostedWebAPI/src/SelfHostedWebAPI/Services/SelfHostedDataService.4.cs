@@ -7,7 +7,6 @@ using Seldevel.Model;
 using Seldevel.Persistence;
 using SharedWebAPI.Services;
 using Targets;
-using Resolution;
 using AddressChecks;
 using Strings;
 
@@ -15,16 +14,10 @@ namespace SelfHostedWebAPI.Services
 {
     public partial class SelfHostedDataService : IWebDataService
     {
-        public async Task<string> AddNewTarget(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode)
-        {
-            var collector = await CreateCollector(targetName, configId, traceInterval, agentId, persistenceMode);
-            return collector.GetID();
-        }
-
         public async Task<ICollector> CreateCollector(string targetName, string configId, double? traceInterval, long? agentId, byte? persistenceMode)
         {
-            var targetInfo = TargetInfo.Parse(targetName, false);
-            var targetIP = targetInfo.ResolvedIPForName();
+            var targetInfo = Caching.TargetResolver.A(targetName, false);
+            var targetIP = await Events.AddressResolver.ResolveAsync(_resolver, targetInfo);
             if (IPAddressChecks.IsLoopback(targetIP) && !((agentId.HasValue && agentId.Value > 0) || FensaNiaShared.SidekickSpecialNameLookupOptions.IsSidekickTarget(targetName)))
             {
                 targetIP = await HostResolver.GetServerPublicIP(_resolver, targetInfo);
@@ -46,9 +39,9 @@ namespace SelfHostedWebAPI.Services
             return collector;
         }
 
-        async Task<ICollector> CreateCollector(string targetName, IPAddress targetIP, TargetInfo targetInfo, string configId, TimeSpan traceIntervalTimeSpan, long? agentId)
+        async Task<ICollector> CreateCollector(string targetName, IPAddress targetIP, Caching.TargetResolver targetInfo, string configId, TimeSpan traceIntervalTimeSpan, long? agentId)
         {
-            var traceId = await _selfHostedPingServerService.CreateNewTraceAsync(targetInfo.GetTargetName(), targetIP, targetInfo.GetTargetUri(), configId, traceIntervalTimeSpan, null, true);
+            var traceId = await _selfHostedPingServerService.CreateNewTraceAsync(targetInfo.F(), targetIP, targetInfo.b(), configId, traceIntervalTimeSpan, null, true);
             var collector = await _selfHostedPingServerService.GetCollectorByIDAsync(traceId);
             if (collector == null)
                 throw new Exception(StringDecoder.GetString099() + traceId);
@@ -59,7 +52,7 @@ namespace SelfHostedWebAPI.Services
         {
             var idParts = sessionId.Split(new[] { StringDecoder.GetString043() }, StringSplitOptions.None);
             var collector = await ResetAndRestart(idParts);
-            return collector.GetID() + StringDecoder.GetString100();
+            return collector.SessionID + StringDecoder.GetString100();
         }
 
         async Task<ICollector> ResetAndRestart(string[] idParts)
@@ -69,7 +62,7 @@ namespace SelfHostedWebAPI.Services
             var traceInterval = await collector.GetTraceIntervalAsync();
             var target = collector.GetOriginalTargetWithAlias();
             var persistenceMode = await collector.GetPersistenceModeAsync();
-            var agentId = collector.GetAgentID();
+            var agentId = collector.HubSentinelID;
 
             collector.Close(false);
 
@@ -104,19 +97,19 @@ namespace SelfHostedWebAPI.Services
             foreach (var sessionId in sessionIds)
             {
                 var collector = await ResetAndRestart(sessionId.Split(new[] { StringDecoder.GetString043() }, StringSplitOptions.None));
-                if (!summary.IsReadOnly())
-                    summary.AddHost(collector.GetID(), collector.GetMainHost().HostID);
+                if (!summary.IsAllTargets)
+                    summary.AddHost(collector.CollectorID, collector.TargetHost.HostID);
             }
         }
 
         public async Task AddSummaryHost(string summaryId, string sessionId)
         {
             var summary = GetPingServerSummary(summaryId);
-            if (summary.IsReadOnly())
+            if (summary.IsAllTargets)
                 return;
             var sessionParts = sessionId.Split(new[] { StringDecoder.GetString043() }, StringSplitOptions.None);
             var collector = await GetCollector(sessionParts.First());
-            summary.AddHost(collector.GetCollectorID(), int.Parse(sessionParts.ElementAtOrDefault(1) ?? StringDecoder.GetString101()));
+            summary.AddHost(collector.CollectorID, int.Parse(sessionParts.ElementAtOrDefault(1) ?? StringDecoder.GetString101()));
         }
 
         protected async Task<UserPermissionType> GetUserPermission()

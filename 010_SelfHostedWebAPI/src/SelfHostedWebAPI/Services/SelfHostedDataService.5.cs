@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Http;
 using SharedWebAPI.Models;
 using SharedWebAPI.Services;
 
-using SelfHostedWebMigrations;
 
 
 using Seldevel.Controller;

@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using Nito.AsyncEx;
 
 using MetaUI;
-using MetaUI.Rendering;
 
 using Seldevel;
 using Seldevel.Controller;
@@ -26,14 +25,13 @@ using MagHubShared;
 using ScreenResources;
 
 using SharedWebAPI.Models;
-using SharedWebAPI.Hubs;
 using SharedWebAPI.Services;
 
-using SelfHostedWebAPI.Models;
 
 using ScreenService;
 
 using AddressChecks;
+using Targets;
 using Strings;
 
 namespace SelfHostedWebAPI.Services
@@ -105,7 +103,7 @@ namespace SelfHostedWebAPI.Services
         public async Task<SummaryDTO> GetSummaryAsDTO(string name)
         {
             var summary = _selfHostedPingServerService.CreateNewSummary(name);
-            string hostQuery = StringDecoder.GetString028() + IdCodec.b(summary.B());
+            string hostQuery = StringDecoder.GetString028() + IdCodec.ToBase32(summary.UniqueID);
             var uniqueSummary = await _selfHostedPingServerService.GetSummary(hostQuery);
             return new SummaryDTO
             {

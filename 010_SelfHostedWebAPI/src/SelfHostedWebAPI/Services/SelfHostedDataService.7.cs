@@ -12,16 +12,6 @@ using Seldevel.Utils;
 namespace SelfHostedWebAPI.Services {
     public partial class SelfHostedDataService : SharedWebAPI.Services.IWebDataService {
         /// <summary>
-        /// Adds the hosts to an existing summary
-        /// </summary>
-        public async Task AddTargetToSummary(string summaryId, string hostQuery) {
-            var collectorId = ParsedSessionId.Parse(hostQuery);
-
-            var collector = await GetCollector(collectorId.GetId());
-            var pingServerSummary = GetPingServerSummary(summaryId);
-            pingServerSummary.AddHost(collector.HostID, collectorId.GetConfigId() ?? 1);
-        }
-        /// <summary>
         /// Removes the hosts from an existing summary. Fails if no configuration ID is given.
         /// </summary>
         public async Task RemoveTargetFromSummary(string summaryId, string hostQuery) {
@@ -31,7 +21,7 @@ namespace SelfHostedWebAPI.Services {
 
             var pingServerSummary = GetPingServerSummary(summaryId);
             if (collectorId.GetConfigId() != null)
-                pingServerSummary.RemoveHost(collector.HostID, collectorId.GetConfigId().Value);
+                pingServerSummary.RemoveHost(collector.CollectorID, collectorId.GetConfigId().Value);
             else
                 throw new Exception(StringDecoder.GetString117());
         }
@@ -118,8 +108,8 @@ namespace SelfHostedWebAPI.Services {
         public async Task<(string HostID, byte[] Content)> CloseSessionAndReturnPingtreeBytes(string sessionID, DateTime beginRange, DateTime endRange, int MaxSampleCount) {
             var session = ParsedSessionId.Parse(sessionID);
             var collector = await GetCollectorBySessionId(session.GetId());
-            var bytes = await _selfHostedPingServerService.GetPingServer().SavePP2(collector.HostID, beginRange, endRange, MaxSampleCount, _selfHostedPingServerService.GetLicense().Mode);
-            return (collector.CollectorInfo.PreferredName, bytes);
+            var bytes = await _selfHostedPingServerService.GetPingServer().SavePP2(collector.CollectorID, beginRange, endRange, MaxSampleCount, _selfHostedPingServerService.GetLicense().Mode);
+            return (collector.TargetHost.PreferredName, bytes);
         }
 
         public async Task<string> ConvertFileIntoSummary(string summaryId, byte[] fileBytes) {
@@ -127,7 +117,7 @@ namespace SelfHostedWebAPI.Services {
             var id = GuidExtensions.ToBase32(Guid.NewGuid());
             var handle = _selfHostedPingServerService.GetPingServer().LoadPP2(fileBytes, null, -1, false, id, null, false, 0L);
             var collector = await _selfHostedPingServerService.GetPingServer().GetCollectorByIDAsync(handle);
-            var hostId = collector.CollectorInfo.HostID;
+            var hostId = collector.TargetHost.HostID;
             if (summary != null) {
                 await summary.AddHost(handle, hostId);
                 return id;

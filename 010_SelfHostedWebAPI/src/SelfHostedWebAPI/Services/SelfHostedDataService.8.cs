@@ -15,11 +15,8 @@ namespace SelfHostedWebAPI.Services
     using Seldevel.Model;
 
 
-    using RemoteDevTools.Model;
 
-    using Utils.Hasher;
 
-    using RemoteDevTools.Service.Summary;
 
     using Utils;
 
@@ -36,12 +33,12 @@ namespace SelfHostedWebAPI.Services
 
         public async Task<CommentDTO> AddComment(CommentDTO newComment)
         {
-            Targets.ParsedSessionId webId = Targets.ParsedSessionId.A(newComment.SessionWebId);
-            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.A());
-            E.CommentUpdate comment = new E.CommentUpdate();
-            comment.A(newComment.Text);
-            comment.A(newComment.When.ToUniversalTime());
-            comment.A(false);
+            Targets.ParsedSessionId webId = Targets.ParsedSessionId.Parse(newComment.SessionWebId);
+            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.GetId());
+            IcmpSockets.Comment comment = new IcmpSockets.Comment();
+            comment.Text = newComment.Text;
+            comment.Date = newComment.When.ToUniversalTime();
+            comment.Acknowledged = false;
             var testCmt = collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Create);
             newComment.Id = testCmt.CommentID.ToString();
             return newComment;
@@ -50,33 +47,33 @@ namespace SelfHostedWebAPI.Services
 
         public async Task UpdateComment(CommentDTO updatedComment)
         {
-            Targets.ParsedSessionId webId = Targets.ParsedSessionId.A(updatedComment.SessionWebId);
-            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.A());
-            E.CommentUpdate comment = new E.CommentUpdate();
-            comment.A((long) Convert.ToInt64(updatedComment.Id ?? throw new Exception(Strings.StringDecoder.GetString124())));
-            comment.A(updatedComment.Text);
-            comment.A(false);
-            comment.A(updatedComment.When.ToUniversalTime());
+            Targets.ParsedSessionId webId = Targets.ParsedSessionId.Parse(updatedComment.SessionWebId);
+            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.GetId());
+            IcmpSockets.Comment comment = new IcmpSockets.Comment();
+            comment.CommentID = (long) Convert.ToInt64(updatedComment.Id ?? throw new Exception(global::Strings.StringDecoder.GetString124()));
+            comment.Text = updatedComment.Text;
+            comment.Acknowledged = false;
+            comment.Date = updatedComment.When.ToUniversalTime();
             collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Update);
         }
 
 
         public async Task DeleteComment(string sessionWebId, long commentId)
         {
-            Targets.ParsedSessionId webId = Targets.ParsedSessionId.A(sessionWebId);
-            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.A());
-            E.CommentUpdate comment = new E.CommentUpdate();
-            comment.A((long) commentId);
+            Targets.ParsedSessionId webId = Targets.ParsedSessionId.Parse(sessionWebId);
+            Seldevel.Controller.ICollector collector = await GetCollectorBySessionId(webId.GetId());
+            IcmpSockets.Comment comment = new IcmpSockets.Comment();
+            comment.CommentID = (long) commentId;
             collector.UpdateComment(comment : (Seldevel.Model.IComment) comment, Seldevel.Model.CommentAction.Delete);
         }
         public async Task<IEnumerable<CommentDTO>> PullCommentHistory(string sessionWebId, DateTime startDate, DateTime endDate)
         {
-            Targets.ParsedSessionId webId = Targets.ParsedSessionId.A(sessionWebId);
-            Seldevel.Controller.ICollector? collector = await GetCollectorBySessionId(webId.A());
+            Targets.ParsedSessionId webId = Targets.ParsedSessionId.Parse(sessionWebId);
+            Seldevel.Controller.ICollector? collector = await GetCollectorBySessionId(webId.GetId());
             IEnumerable<Seldevel.Model.IComment> history = collector.GetComments().Where(cmt => cmt.Date >= startDate && cmt.Date < endDate).OrderBy(cmt => cmt.Date);
             return from cmt in history
             select
-            new CommentDTO { Id = cmt.CommentID.ToString(), Text = cmt.Text, Type = "", When = DateTime.SpecifyKind(cmt.Date, DateTimeKind.Utc), ExtraAttributesJson = "", SessionWebId = new Targets.ParsedSessionId(webId.A(), default(int?)).B() };
+            new CommentDTO { Id = cmt.CommentID.ToString(), Text = cmt.Text, Type = "", When = DateTime.SpecifyKind(cmt.Date, DateTimeKind.Utc), ExtraAttributesJson = "", SessionWebId = new Targets.ParsedSessionId(webId.GetId(), default(int?)).Serialize() };
         }
 
         #endregion

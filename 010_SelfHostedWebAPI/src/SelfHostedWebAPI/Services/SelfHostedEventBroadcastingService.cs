@@ -63,8 +63,8 @@ namespace SelfHostedWebAPI.Services
 
             // Send a message to clients with the event information. We need to spawn this off in its own working task
             // so the message service doesn't automatically block awaiting our response (the default case)
-            FireAndForget.Run(this._hubContext.Clients.Group(id.A())
-                .SendAsync(SignalRRegistrationConstants.COLL_TRACE_EVENT, id.A(), traceDateTime.ToLocalTime()), ex => { return; });
+            FireAndForget.Run(this._hubContext.Clients.Group(id.GetId())
+                .SendAsync(SignalRRegistrationConstants.COLL_TRACE_EVENT, id.GetId(), traceDateTime.ToLocalTime()), ex => { return; });
         }
 
         // Event will be triggered from comment
@@ -76,8 +76,8 @@ namespace SelfHostedWebAPI.Services
             // Send a message to clients with the event information. We need to spawn this off in its own working task
             // so the message service doesn't automatically block awaiting our response (the default case)
             Task? sendTask = this._hubContext.Clients
-                ?.Group(SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.A())
-                ?.SendAsync(SignalRRegistrationConstants.COMMENT_CHANGED, id.A(), commentDateTime.ToLocalTime(), changeType);
+                ?.Group(SignalRRegistrationConstants.COMMENT_GROUP_NOTIFICATION_PREFIX + id.GetId())
+                ?.SendAsync(SignalRRegistrationConstants.COMMENT_CHANGED, id.GetId(), commentDateTime.ToLocalTime(), changeType);
             if (sendTask == null)
                 return;
 
@@ -91,8 +91,8 @@ namespace SelfHostedWebAPI.Services
 
             // Send a message to clients with the event information. We need to spawn this off in its own working task
             // so the message service doesn't automatically block awaiting our response (the default case)
-            _ = this._hubContext.Clients.Group(id.A())
-                .SendAsync(SignalRRegistrationConstants.SIGNALROUTE_CHANGED, id.A());
+            _ = this._hubContext.Clients.Group(id.GetId())
+                .SendAsync(SignalRRegistrationConstants.SIGNALROUTE_CHANGED, id.GetId());
         }
         // Event will be triggered from a new trace for the summary
         public void Summary_TraceHopEvent(String webSummaryId, String sessionId, DateTime traceDateTime)

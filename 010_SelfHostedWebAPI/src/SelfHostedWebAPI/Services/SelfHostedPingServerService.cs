@@ -1,7 +1,6 @@
 using AddressChecks;
-using C;
+using ErrorReporting;
 using Hosting;
-using Resolution;
 using Strings;
 using Targets;
 using System;
@@ -56,8 +55,8 @@ namespace SelfHostedWebAPI.Services
                     //server tree may not have this collector
                     throw new Exception(StringDecoder.GetString087() + CollectorID + StringDecoder.GetString091());
                 }
-                _collectorToSessionMap[CollectorID] = collector.SummaryId;
-                return collector.SummaryId;
+                _collectorToSessionMap[CollectorID] = collector.SessionID;
+                return collector.SessionID;
             }
         }
 
@@ -108,8 +107,8 @@ namespace SelfHostedWebAPI.Services
             foreach (var def in SummaryColDefs)
                 def.Width *= 1.4;
             Connection.PingServer.CloudConnectAccountUpdated += CloudConnectAccountUpdated;
-            Connection.PingServer.SettingsChangedEventHandler += SettingsChangedEventHandler;
-            Connection.PingServer.SummaryListChanged += SummaryListChanged;
+            Connection.PingServer.SettingsChangedEvent += SettingsChangedEventHandler;
+            Connection.PingServer.SummaryListUpdated += SummaryListChanged;
 
             Connection.PingServer.CollectionStatusEvent += PingServerOnCollectionStatusEvent;
 
@@ -124,7 +123,7 @@ namespace SelfHostedWebAPI.Services
 
         private void PingServerOnCollectionStatusEvent(ICollectorStatusEventArgs args)
         {
-            if (args.NewStatus == CollectorStatus.Stopping || args.NewStatus == CollectorStatus.Starting)
+            if (args.NewStatus == CollectorStatus.Closed || args.NewStatus == CollectorStatus.Uninitialized)
                 return;
 
             RegisterCollectorEvents(args.CollectorID);
@@ -133,9 +132,9 @@ namespace SelfHostedWebAPI.Services
         private void RegisterCollectorEvents(string collectorId)
         {
             var collector = this.GetCollectorByID(collectorId);
-            collector.CommentChanged -= CollectorOnCommentsChanged;
+            collector.CommentsChanged -= CollectorOnCommentsChanged;
             collector.TraceHopEvent -= CollectorTraceHopEventHandler;
-            collector.CommentChanged += CollectorOnCommentsChanged;
+            collector.CommentsChanged += CollectorOnCommentsChanged;
             collector.TraceHopEvent += CollectorTraceHopEventHandler;
         }
 
@@ -171,8 +170,8 @@ namespace SelfHostedWebAPI.Services
                 {
                     var sm = PingServer.FindSummaryByUniqueID(ss.UniqueID);
                     sm.SummaryChanged += SvmOnSummaryChanged;
-                    sm.SummaryRenamedEvent += SvmOnSummaryRenamed;
-                    sm.SummaryTraceHopEvent += SvmOnTraceHopEvent;
+                    sm.SummaryRenamed += SvmOnSummaryRenamed;
+                    sm.TraceHopEvent += SvmOnTraceHopEvent;
                     summaryEventSubscribed[ss.UniqueID] = sm;
                 }
 
@@ -180,8 +179,8 @@ namespace SelfHostedWebAPI.Services
                 foreach (var ls in summaryEventSubscribed.Where(ls => !serverSummaries.Exists(ss => ss.UniqueID == ls.Key)).ToList())
                 {
                     ls.Value.SummaryChanged -= SvmOnSummaryChanged;
-                    ls.Value.SummaryRenamedEvent -= SvmOnSummaryRenamed;
-                    ls.Value.SummaryTraceHopEvent -= SvmOnTraceHopEvent;
+                    ls.Value.SummaryRenamed -= SvmOnSummaryRenamed;
+                    ls.Value.TraceHopEvent -= SvmOnTraceHopEvent;
                     summaryEventSubscribed.Remove(ls.Key);
                 }
             }
@@ -267,13 +266,13 @@ namespace SelfHostedWebAPI.Services
             var webid = summaryID.Substring(4);
             if (!string.IsNullOrEmpty(webid))
             {
-                webid = webid.DecodeString();
+                webid = IdCodec.FromBase32(webid);
             }
 
             ISummary sm = PingServer.GetAllTargetsSummary();
             if (sm.UniqueID == webid)
             {
-                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
+                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                 await targetVM.LoadTrace();
                 targetVM.OnExceptionHandler = ex => OnThreadException(ex);
                 targetVM.ZoomableViewModel.AutoScroll = true;
@@ -290,7 +289,7 @@ namespace SelfHostedWebAPI.Services
                 if (sm1 != null)
                 {
 
-                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
+                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                     await targetVM.LoadTrace();
                     targetVM.OnExceptionHandler = OnThreadException;
                     targetVM.ZoomableViewModel.AutoScroll = true;
@@ -457,7 +456,7 @@ namespace SelfHostedWebAPI.Services
 
             if (collector == null) return;
 
-            ParsedSessionId summaryId = new ParsedSessionId(collector.SummaryId, null);
+            ParsedSessionId summaryId = new ParsedSessionId(collector.SessionID, null);
 
             _eventBroadcastingService.CommentChanged(
                 summaryId,
@@ -473,7 +472,7 @@ namespace SelfHostedWebAPI.Services
 
             if (collector == null) return;
 
-            ParsedSessionId collectorId = new ParsedSessionId(collector.SummaryId, args.HostID);
+            ParsedSessionId collectorId = new ParsedSessionId(collector.SessionID, args.HostID);
 
             _eventBroadcastingService?.Coll_TraceHopEvent(collectorId, args.TraceDate);
 
@@ -662,6 +661,11 @@ namespace SelfHostedWebAPI.Services
         public ILicenseService GetLicenseService()
         {
             return Connection.LicenseService;
+        }
+
+        public Seldevel.Alerts.IAlertSystem GetAlertSystem()
+        {
+            return Connection.AlertSystem;
         }
 
 

@@ -1,0 +1,12 @@
+namespace Targets
+{
+    /// <summary>
+    /// What a grid id of the web interface names.
+    /// </summary>
+    public enum IdKind
+    {
+        Summary,
+        Sentinel,
+        Collector
+    }
+}
