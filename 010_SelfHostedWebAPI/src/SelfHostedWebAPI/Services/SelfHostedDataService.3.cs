@@ -42,6 +42,8 @@ namespace SelfHostedWebAPI.Services
                     var (liveShareID, liveSharePW) = (parts[0], parts[1]);
 					var liveShare = await _context.LiveShareLinks
 						.FirstOrDefaultAsync(m => m.ShareId == liveShareID && m.SecurePW == liveSharePW);
+                    if (liveShare is null)
+                        return new TraceGraphRowsDTO();
 
                     uniqueID = liveShare.SummaryID;
                     snapID = liveShare.DisplaySnapshotJson;
@@ -114,7 +116,7 @@ namespace SelfHostedWebAPI.Services
 
 			var allDefs = _selfHostedPingServerService.GetStatDefs();
 
-			var tmpDefs = listType == ListType.Summary || listType == ListType.LiveShare
+			var tmpDefs = currentListType == ListType.Summary
 				? _selfHostedPingServerService.GetSummaryColDefs(uniqueID) 
 				: _selfHostedPingServerService.GetTargetColDefs(uniqueID);
 
