@@ -1,25 +1,47 @@
-using System.Reflection;
+using System;
 
 namespace Targets
 {
     /// <summary>
-    /// A target's session id in the web interface, with the host (hop) it is about when there is one.
+    /// A target's id in the web interface: its session's id, and the host of the session's route when it names one
+    /// ("session_h_host").
     /// </summary>
-    [Obfuscation(ApplyToMembers = true)]
     public class ParsedSessionId
     {
-        private readonly string _sessionId;
-        private readonly int? _hostId;
+        private readonly string id;
+        private readonly int? hostId;
 
-        public ParsedSessionId(string sessionId, int? hostId)
+        public ParsedSessionId(string id, int? hostId)
         {
-            _sessionId = sessionId;
-            _hostId = hostId;
+            this.id = id;
+            this.hostId = hostId;
         }
 
+        public static ParsedSessionId Parse(string webId)
+        {
+            string[] parts = webId.Split(new[] { IDUtils.RowIdSeperator }, StringSplitOptions.None);
+            return new ParsedSessionId(parts[0], parts.Length > 1 && int.TryParse(parts[1], out int host) ? host : (int?)null);
+        }
+
+        /// <summary>
+        /// The session's id.
+        /// </summary>
         public string GetId()
         {
-            return _sessionId;
+            return id;
+        }
+
+        /// <summary>
+        /// The host's id, when the id names one.
+        /// </summary>
+        public int? GetConfigId()
+        {
+            return hostId;
+        }
+
+        public string Serialize()
+        {
+            return hostId == null ? id : id + IDUtils.RowIdSeperator + hostId;
         }
     }
 }
