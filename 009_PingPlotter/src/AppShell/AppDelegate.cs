@@ -310,7 +310,7 @@ namespace AppShell
 				}
 				PingServer().SettingsChangedEvent += OnServerEvent;
 				Controls.StatusBarController.Initialize();
-				Menus.Ia.B();
+				Menus.Ia.Create();
 				await (licenseTask ?? Task.FromResult(0));
 
 				if (await CheckForOtherInstancesAsync())
@@ -418,7 +418,7 @@ namespace AppShell
 		{
 			global::A.h.A<Menus.ISummary2>(OpenSummaryWindows(), window => window.RefreshAgentState());
 			global::A.h.A<Menus.TraceWindowController>(OpenTraceWindows(), window => window.RefreshAgentState());
-			Menus.Ia.a()?.i();
+			Menus.Ia.Instance()?.Refresh();
 		}
 
 		private void ShowCountdownIfNeeded()
@@ -816,7 +816,7 @@ namespace AppShell
 				RefreshAgentMenu();
 		}
 
-		private void RefreshAgentMenu() => Menus.Ia.a().C();
+		private void RefreshAgentMenu() => Menus.Ia.Instance().Refresh();
 
 		public void AddConnectionStateChangedHandler(Action handler)
 		{
@@ -958,7 +958,7 @@ namespace AppShell
 			{
 				if (license.InvalidReason == InvalidReason.VersionMismatch)
 				{
-					await ValidateLicenseAsync(Ui.DialogConfig.pb.BhC);
+					await ValidateLicenseAsync(Ui.DialogConfig.OverrideMode.Forced);
 				}
 				Terminate();
 				return;
@@ -991,7 +991,7 @@ namespace AppShell
 				var summaryDetails = PingServer().GetAllSummaryDetails();
 				foreach (var summaryWindow in OpenSummaryWindows())
 				{
-					if (!summaryDetails.Any(details => details.UniqueID == summaryWindow.ViewModel.g()))
+					if (!summaryDetails.Any(details => details.UniqueID == summaryWindow.ViewModel.GetUniqueID()))
 					{
 						OpenWindows().Remove(summaryWindow);
 						summaryWindow.Close();
@@ -1057,7 +1057,7 @@ namespace AppShell
 
 		private static async Task TrimCollectorsAsync()
 		{
-			Menus.Ia.a()?.b();
+			Menus.Ia.Instance()?.Refresh();
 			if (!CurrentLicense().IsProMode())
 			{
 				int allowed = 0;
@@ -1217,22 +1217,22 @@ namespace AppShell
 			isTerminating = true;
 			NSApplication.SharedApplication.Terminate(Instance());
 		}
-		public static async Task<(Seldevel.Licensing.ILicense, bool)> ValidateLicenseAsync(Ui.DialogConfig.pb mode)
+		public static async Task<(Seldevel.Licensing.ILicense, bool)> ValidateLicenseAsync(Ui.DialogConfig.OverrideMode mode)
 		{
 			Seldevel.Licensing.ILicense license = LicenseService().GetCurrent();
 			Seldevel.Licensing.ILicense validated = null;
 			if (license.InvalidReason == InvalidReason.VersionMismatch)
 			{
-				if (mode == Ui.DialogConfig.pb.Bhc)
+				if (mode == Ui.DialogConfig.OverrideMode.Licensed)
 				{
 					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, license.o()).ConfigureAwait(false);
 				}
-				else if (mode == Ui.DialogConfig.pb.BhC)
+				else if (mode == Ui.DialogConfig.OverrideMode.Forced)
 				{
 					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, StringTable.bJ());
 				}
 			}
-			if (mode == default(Ui.DialogConfig.pb))
+			if (mode == default(Ui.DialogConfig.OverrideMode))
 			{
 				validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, null).ConfigureAwait(false);
 			}
@@ -1348,7 +1348,7 @@ namespace AppShell
 			{
 				TraceWindows = OpenTraceWindows().Select(window => window.ContentView()).
 					Where(details => details != null).ToArray(),
-				SummaryWindows = OpenSummaryWindows().Select(window => window.TitlebarAccessory()).
+				SummaryWindows = OpenSummaryWindows().Select(window => window.GetWindowDetails()).
 					Where(details => details != null).ToArray()
 			};
 		}
@@ -1422,7 +1422,7 @@ namespace AppShell
 			{
 				if (collector != null)
 				{
-					var matching = OpenSummaryWindows().Where(window => window.ViewModel.b(collector.C()));
+					var matching = OpenSummaryWindows().Where(window => window.ViewModel.ContainsCollector(collector.CollectorID));
 					windows.AddRange(matching);
 				}
 				else
@@ -1441,7 +1441,7 @@ namespace AppShell
 				var summaryWindowController = await OpenAllTargetsSummaryAsync();
 				if (summaryWindowController != null)
 				{
-					await summaryWindowController.A(10, 3000);
+					await summaryWindowController.WaitForEntriesAsync(10, 3000);
 					if (((Events.SessionBase)summaryWindowController.ViewModel).TryGetCollector(collectorId, out collector))
 					{
 						windows.Add(summaryWindowController);
@@ -1580,7 +1580,7 @@ namespace AppShell
 
 		public static async Task<Menus.ISummary2> OpenSummaryWindowAsync(string uniqueId, Seldevel.ViewModel.SummaryWindowDetails details = null)
 		{
-			var summaryWindow = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.g() == uniqueId);
+			var summaryWindow = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.GetUniqueID() == uniqueId);
 			if (summaryWindow != null)
 			{
 				summaryWindow.Window.MakeKeyAndOrderFront(Instance());
@@ -1596,14 +1596,14 @@ namespace AppShell
 					var stateRoot = AlertLog.Views.LayoutPersistence.FindWorkspaceForSquad(squad);
 					if (stateRoot != null)
 					{
-						details = AlertLog.Views.LayoutPersistence.ReadWindowStates(stateRoot).SummaryWindows.FirstOrDefault(existing => existing?.SummaryUniqueID == summary.B());
+						details = AlertLog.Views.LayoutPersistence.ReadWindowStates(stateRoot).SummaryWindows.FirstOrDefault(existing => existing?.SummaryUniqueID == summary.UniqueID);
 					}
 				}
 				if (details != null)
 				{
 					try
 					{
-						summaryWindow.A(details);
+						summaryWindow.RestoreWindowDetails(details);
 					}
 					catch (Exception e)
 					{
@@ -1616,13 +1616,13 @@ namespace AppShell
 
 		public static async Task<Menus.ISummary2> OpenAllTargetsSummaryAsync()
 		{
-			var summaryWindowController = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.f());
+			var summaryWindowController = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.IsAllTargets());
 			if (summaryWindowController != null)
 			{
 				summaryWindowController.Window.MakeKeyAndOrderFront(Instance());
 				return summaryWindowController;
 			}
-			var uniqueID = PingServer().GetAllTargetsSummary()?.B();
+			var uniqueID = PingServer().GetAllTargetsSummary()?.UniqueID;
 			if (uniqueID == null)
 			{
 				return null;
@@ -2029,7 +2029,7 @@ namespace AppShell
 				window.RefreshAgentState();
 				window.ControlPanel().PanelView.NeedsLayout = true;
 			}
-			Menus.Ia.a().i();
+			Menus.Ia.Instance().Refresh();
 			Controls.StatusBarController.RefreshIcon();
 		}
 

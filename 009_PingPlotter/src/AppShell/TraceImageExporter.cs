@@ -26,7 +26,7 @@ namespace AppShell {
 				if(summary != null) {
 					var rows = from row in ((Ui.TraceWindowController2)summary).GridTableView ().Rows
 						select row.GetRowData ();
-					var rowCollection = new Events.RouteTraceMonitor (summary.ViewModel, summary.ViewModel.GetPrimarySample (), rows, summary.ViewModel.N ());
+					var rowCollection = new Events.RouteTraceMonitor (summary.ViewModel, summary.ViewModel.GetPrimarySample (), rows, summary.ViewModel.GetLatencyScale ());
 					renderer = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM (summary.ViewModel, rowCollection);
 					columns = summary.ViewModel.GetPrimarySample ();
 				}

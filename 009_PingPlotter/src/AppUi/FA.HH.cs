@@ -88,7 +88,7 @@ namespace AppUi {
 			view.MessageView.Value = message;
 
 			var modal = new SheetDialog<bool>(null, view, StringTable.M());
-			view.InputField.Activated += (sender, eventArgs) => modal.SetResult(false);
+			view.InputField.Activated += (sender, eventArgs) => modal.SetResult(true);
 
 			bool result;
 			try {

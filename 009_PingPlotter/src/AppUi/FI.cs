@@ -47,7 +47,7 @@ namespace AppUi {
 
 			View = new ContextMenuButton(this.ReapplyMode);
 
-			View.Menu = Menu.a();
+			View.Menu = Menu.GetMenu();
 
 			this.ApplyMode(Seldevel.Persistence.SessionPersistenceMode.AdHoc);
 		}

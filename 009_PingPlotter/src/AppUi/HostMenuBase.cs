@@ -12,6 +12,7 @@ using Ui;
 
 namespace AppUi
 {
+    using Strings = LocalizationResources.Strings;
     public abstract class HostMenuBase
     {
         private ActionMenuItem menuBar;
@@ -192,9 +193,9 @@ namespace AppUi
 
             //	Done configuring menu.
 
-            GetMenuBar().WillOpen(RefreshRootItem);
+            GetMenuBar().AddWillOpen(RefreshRootItem);
 
-            GetMenuBar().WillOpen(RefreshToggleItem);
+            GetMenuBar().AddWillOpen(RefreshToggleItem);
         }
 
         public virtual void RefreshRootItem()

@@ -40,7 +40,7 @@ namespace AppUi {
       this.Window = new Controls.KeyViewLoopWindow(contentRect, this.hasTitleBar ? NSWindowStyle.Titled | NSWindowStyle.Closable | NSWindowStyle.Resizable : NSWindowStyle.DocModal);
 
       if (this.hasTitleBar) {
-        this.Window.Title = AppShell.AppDelegate.BundleVersion() + "Software Update" + text;
+        this.Window.Title = AppShell.AppDelegate.BundleVersion() + " - " + text;
       }
 
       this.Window.ContentView = this.panel;

@@ -13,7 +13,6 @@ namespace AppUi
 
 		public override bool DoCommandBySelector(NSControl control, NSTextView textView, ObjCRuntime.Selector commandSelector)
 		{
-			Console.WriteLine(commandSelector.Name);
 			var name = commandSelector.Name;
 			if (name == StringTable.GetString430())
 			{

@@ -57,7 +57,6 @@ namespace AppUi {
       this.BezelStyle = NSTextFieldBezelStyle.Rounded;
       this.TextColor = NSColor.ControlText;
       this.BackgroundColor = NSColor.TextBackground.ColorWithAlphaComponent(.8f);
-      this.Activated += (sender, e) => Console.WriteLine("SJFDLSJD");
     }
 
     /// <summary>

@@ -69,7 +69,7 @@ namespace AppUi {
             menu.AddItem(markItem);
             menu.AddItem(unmarkItem);
 
-            menu.A(new Action(() =>
+            menu.AddWillOpen(new Action(() =>
             {
                 var td = GetSelectedRows();
                 deleteItem.Enabled = viewTracesItem.Enabled = openItem.Enabled = td.Any();
@@ -121,7 +121,7 @@ namespace AppUi {
                 if (selectedCount != 1 && AppDelegate.CurrentLicense().IsProMode())
                 {
                     await AppDelegate.OpenAllTargetsSummaryAsync();
-                    ISummary2 traceWindow = AppDelegate.OpenSummaryWindows().FirstOrDefault(trw => trw.ViewModel.f());
+                    ISummary2 traceWindow = AppDelegate.OpenSummaryWindows().FirstOrDefault(trw => trw.ViewModel.IsAllTargets());
 
                     ViewExtensions.ClearSelection(((TraceWindowController2)traceWindow).GridTableView());
 

@@ -75,6 +75,7 @@ namespace Controls
         public static void ShowWithButtons(string informativeText, string message = null, NSAlertStyle alertStyle = NSAlertStyle.Informational, params ActionButton[] buttons)
         {
             var alert = new NSAlert();
+            alert.AlertStyle = alertStyle;
             if (message != null)
             {
                 alert.MessageText = message;
@@ -95,6 +96,7 @@ namespace Controls
         public static T ShowWithValueButtons<T>(string informativeText, string message = null, NSAlertStyle alertStyle = NSAlertStyle.Informational, params NamedValue<T>[] buttons)
         {
             var alert = new NSAlert();
+            alert.AlertStyle = alertStyle;
             if (message != null)
             {
                 alert.MessageText = message;

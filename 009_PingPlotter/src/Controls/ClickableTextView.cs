@@ -42,14 +42,12 @@ namespace Controls
 			_clickHandler -= handler;
 		}
 
-		public override NSView HitTest(CGPoint point)
+		public override void MouseDown(NSEvent theEvent)
 		{
-			NSView nsview = base.HitTest(point);
-			if (nsview == this && _clickHandler != null)
+			if (_clickHandler != null)
 			{
 				_clickHandler();
 			}
-			return nsview;
 		}
 	}
 }

@@ -11,6 +11,7 @@ using LocalizationResources;
 
 namespace Controls
 {
+	using Strings = LocalizationResources.Strings;
 	public static class ExceptionAlert
 	{
 		public static Task<bool> ShowExceptionAlert (String exceptionInfo, NSWindow parentWindow = null)

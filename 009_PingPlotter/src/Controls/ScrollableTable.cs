@@ -88,6 +88,7 @@ namespace Controls
 					BackgroundColor = NSColor.Clear,
 				};
 			}
+			view.StringValue = _data.ElementAt((int)row)[_columnIndecies[tableColumn]];
 			
 			return view;
 		}
@@ -113,7 +114,7 @@ namespace Controls
 			
 			_hoverCursor = new NSCursor(nsImage, new CoreGraphics.CGPoint(10, 5));
 			MenuProvider = new AppMenu();
-			Menu = ((MenuBase)MenuProvider).NSMenu;
+			Menu = ((MenuBase)MenuProvider).GetMenu();
 		}
 		#region Overrides
 		public override bool MouseDownCanMoveWindow {

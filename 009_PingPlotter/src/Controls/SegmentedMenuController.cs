@@ -70,7 +70,7 @@ namespace Controls
 		{
 			if (View.SelectedSegment == 0)
 			{
-				firstSegmentAction();
+				firstSegmentAction?.Invoke();
 			}
 			else if (View.SelectedSegment == 1)
 			{

@@ -97,7 +97,6 @@ namespace Controls
 		{
 			IsRunning = true;
 			NSApplication.SharedApplication.BeginSheet(SheetWindow, _parentWindow);
-			Dismissed?.Invoke();
 		}
 		
 		public void Close()
@@ -107,6 +106,7 @@ namespace Controls
 				return;
 			}
 			IsRunning = false;
+			Dismissed?.Invoke();
 			
 			if (IsModal) {
 				NSApplication.SharedApplication.EndModalSession(_modalResponse);

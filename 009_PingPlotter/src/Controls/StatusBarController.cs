@@ -96,7 +96,7 @@ namespace Controls
 
             SetEnabled(AppShell.AppDelegate.GeneralSettings().IconInToolTray);
 
-            GetMenu().A(UpdateHideWindowsTitle);
+            GetMenu().AddWillOpen(UpdateHideWindowsTitle);
             GetHideWindowsItem().Activated += OnHideWindowsActivated;
             GetQuitItem().Activated += OnQuitActivated;
         }

@@ -60,7 +60,15 @@ namespace LocalizationResources
         public static string MaintenanceMenuWhatIsMaintenance => "What Is Maintenance?";
         public static string ManualTraceFinalHopComment => "Changed to trace the final hop only";
         public static string ManualTraceFullRouteComment => "Changed to trace the full route";
+        public static string MenuAppHide => "Hide PingPlotter";
+        public static string MenuAppHideOthers => "Hide Others";
         public static string MenuAppQuit => "Quit PingPlotter";
+        public static string MenuAppShowAll => "Show All";
+        public static string MenuFile => "File";
+        public static string MenuFileNewTraceWindow => "New Trace Window";
+        public static string MenuHelpPingPlotter => "PingPlotter Help";
+        public static string MenuWindow => "Window";
+        public static string MenuWindowAllTargetsSummary => "All Targets Summary";
         public static string PP2FileDialogSaveTitle => "Save Trace";
         public static string PP2FileLoading => "Loading the trace file...";
         public static string PP2FileLoadingCancelButton => "Cancel";

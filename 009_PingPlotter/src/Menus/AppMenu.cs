@@ -19,7 +19,7 @@ namespace Menus
 		protected override void BuildItems()
 		{
 			NSMenuItem[] items = new ActivatableMenuItem[] { ItemMenu };
-			SetItems(items);
+			AddItems(items);
 		}
 	}
 }

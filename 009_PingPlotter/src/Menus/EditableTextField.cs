@@ -12,19 +12,19 @@ namespace Menus
         private ContextHandler<ITypedControlHost> textChangedHandler;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void AddActivatedHandler(ContextHandler<IControlHost> handler) { lostFocusHandler = (ContextHandler<IControlHost>)Delegate.Combine(lostFocusHandler, handler); }
+        public void AddActivatedHandler(ContextHandler<IControlHost> handler) { lostFocusHandler = (ContextHandler<IControlHost>)System.Delegate.Combine(lostFocusHandler, handler); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void RemoveActivatedHandler(ContextHandler<IControlHost> handler) { lostFocusHandler = (ContextHandler<IControlHost>)Delegate.Remove(lostFocusHandler, handler); }
+        public void RemoveActivatedHandler(ContextHandler<IControlHost> handler) { lostFocusHandler = (ContextHandler<IControlHost>)System.Delegate.Remove(lostFocusHandler, handler); }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void AddClosedHandler(ContextHandler<IControlHost> handler) { gotFocusHandler = (ContextHandler<IControlHost>)Delegate.Combine(gotFocusHandler, handler); }
+        public void AddClosedHandler(ContextHandler<IControlHost> handler) { gotFocusHandler = (ContextHandler<IControlHost>)System.Delegate.Combine(gotFocusHandler, handler); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void RemoveClosedHandler(ContextHandler<IControlHost> handler) { gotFocusHandler = (ContextHandler<IControlHost>)Delegate.Remove(gotFocusHandler, handler); }
+        public void RemoveClosedHandler(ContextHandler<IControlHost> handler) { gotFocusHandler = (ContextHandler<IControlHost>)System.Delegate.Remove(gotFocusHandler, handler); }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void AddActivatedHandler(ContextHandler<ITypedControlHost> handler) { textChangedHandler = (ContextHandler<ITypedControlHost>)Delegate.Combine(textChangedHandler, handler); }
+        public void AddActivatedHandler(ContextHandler<ITypedControlHost> handler) { textChangedHandler = (ContextHandler<ITypedControlHost>)System.Delegate.Combine(textChangedHandler, handler); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public void RemoveActivatedHandler(ContextHandler<ITypedControlHost> handler) { textChangedHandler = (ContextHandler<ITypedControlHost>)Delegate.Remove(textChangedHandler, handler); }
+        public void RemoveActivatedHandler(ContextHandler<ITypedControlHost> handler) { textChangedHandler = (ContextHandler<ITypedControlHost>)System.Delegate.Remove(textChangedHandler, handler); }
 
         public NSControl GetControl() => this;
 

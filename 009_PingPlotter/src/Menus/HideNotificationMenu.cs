@@ -4,6 +4,7 @@ using Ui;
 
 namespace Menus
 {
+	using Strings = LocalizationResources.Strings;
 	/// <summary>Represents the hide notification dropdown menu.</summary>
 	public class HideNotificationMenu : MenuBase
 	{
@@ -13,7 +14,7 @@ namespace Menus
 		/// <summary>Initializes a new instance of the <see cref="HideNotificationMenu" /> class.</summary>
 		public HideNotificationMenu()
 		{
-			base.a().AutoEnablesItems = false;
+			base.GetMenu().AutoEnablesItems = false;
 		}
 
 		/// <summary>Gets the MenuItem</summary>
@@ -29,14 +30,14 @@ namespace Menus
 		}
 
 		/// <summary>Fills the menu with the correct menu entries.</summary>
-		protected override void A()
+		protected override void BuildItems()
 		{
 			NSMenuItem[] menuItems = new ActivatableMenuItem[]
 			{
 				HideItem()
 			};
 
-			A(menuItems);
+			AddItems(menuItems);
 		}
 	}
 }

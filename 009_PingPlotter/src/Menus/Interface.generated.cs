@@ -72,12 +72,12 @@ public class ScrollableWindowController : PingPlotter.Mac.BetterModalController
 	}
 	private ScrollableWindowController(AppKit.NSWindow window):base(window) {
 		AppKit.NSScrollView scrollView=new AppKit.NSScrollView(new CoreGraphics.CGRect(new CoreGraphics.CGPoint(0f, 0f), window.Frame.Size)) {
-			BackgroundColor = global::AppShell.ColorExtensions.ToNSColor(global::a.ContentLoader.bX)
+			BackgroundColor = global::AppShell.ColorExtensions.ToNSColor(global::a.ContentLoader.BackgroundColor)
 		};
-		_htmlView=new global::Ui.HtmlScrollView(scrollView, ScreenResourceLoader.Instance, global::a.ContentLoader.A());
+		_htmlView=new global::Ui.HtmlScrollView(scrollView, ScreenResourceLoader.Instance, global::a.ContentLoader.DefaultStyleSheet());
 		_contentLoader=new global::a.ContentLoader();
 		try {
-			_contentLoader.A(new global::a.ContentLoader.ContentCallback(this.ResolveContent));
+			_contentLoader.SetContentCallback(new global::a.ContentLoader.ContentCallback(this.ResolveContent));
 		} catch (System.Exception ex) {
 			global::Ui.ExceptionReporter.Current.ShowExceptionDialog(ex);
 		}

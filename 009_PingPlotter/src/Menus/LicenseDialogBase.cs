@@ -23,8 +23,8 @@ namespace Menus
 			: base(new DialogConfig(completeOnStatus, contentRoot, startPage, null))
 		{
 			this.completeOnStatus = completeOnStatus;
-			GetWindow().A(OnStatusModeSelected);
-			GetWindow().A(OnResult);
+			GetWindow().AddStatusModeSelectedHandler(OnStatusModeSelected);
+			GetWindow().AddResultHandler(OnResult);
 		}
 
 		public Task<LicenseResult> ShowAsync(bool skipConfirmation = false)

@@ -51,12 +51,12 @@ namespace Menus {
 		}
 
 		public StatusItemMenu() {
-			base.a().AutoEnablesItems = false;
+			base.GetMenu().AutoEnablesItems = false;
 			this.HideTargetItem().Hidden = !AppDelegate.CurrentLicense().IsProMode();
 		}
 
-		protected override void A() {
-			this.A(new NSMenuItem[] {
+		protected override void BuildItems() {
+			this.AddItems(new NSMenuItem[] {
 				this.CloseItem(),
 				this.HideTargetItem(),
 				this.SeparatorItem(),

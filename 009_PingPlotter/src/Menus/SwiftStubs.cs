@@ -35,7 +35,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)Delegate.Combine(handler2, d);
+                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)System.Delegate.Combine(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.activatedHandlers, value, handler2);
             }
             while (handler != handler2);
@@ -48,7 +48,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)Delegate.Remove(handler2, d);
+                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)System.Delegate.Remove(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.activatedHandlers, value, handler2);
             }
             while (handler != handler2);
@@ -61,7 +61,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)Delegate.Combine(handler2, d);
+                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)System.Delegate.Combine(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.closedHandlers, value, handler2);
             }
             while (handler != handler2);
@@ -74,7 +74,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)Delegate.Remove(handler2, d);
+                ContextHandler<IControlHost> value = (ContextHandler<IControlHost>)System.Delegate.Remove(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.closedHandlers, value, handler2);
             }
             while (handler != handler2);
@@ -87,7 +87,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<ComboBoxWithHistory> value = (ContextHandler<ComboBoxWithHistory>)Delegate.Combine(handler2, d);
+                ContextHandler<ComboBoxWithHistory> value = (ContextHandler<ComboBoxWithHistory>)System.Delegate.Combine(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.changedHandlers, value, handler2);
             }
             while (handler != handler2);
@@ -100,7 +100,7 @@ namespace Menus
             do
             {
                 handler2 = handler;
-                ContextHandler<ComboBoxWithHistory> value = (ContextHandler<ComboBoxWithHistory>)Delegate.Remove(handler2, d);
+                ContextHandler<ComboBoxWithHistory> value = (ContextHandler<ComboBoxWithHistory>)System.Delegate.Remove(handler2, d);
                 handler = Interlocked.CompareExchange(ref this.changedHandlers, value, handler2);
             }
             while (handler != handler2);

@@ -31,6 +31,7 @@ using TimeGraphMode = Events.TimeWindow.TimeWindowMode;
 
 namespace Menus
 {
+	using Strings = LocalizationResources.Strings;
 	/// <summary>
 	/// Provides common functionality for a traced target window.
 	/// </summary>

@@ -18,6 +18,7 @@ using Seldevel.ImportExport;
 
 namespace Menus
 {
+	using Strings = LocalizationResources.Strings;
 	public partial class TraceWindowController
 	{
 		protected override async void OnTargetInputChanged(string file)

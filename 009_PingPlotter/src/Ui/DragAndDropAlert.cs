@@ -17,6 +17,7 @@ using PingPlotter.Mac;
 
 namespace Ui
 {
+    using Strings = LocalizationResources.Strings;
     public static class ExportOptionsDialog
     {
         public static async Task<ExportOptions> ShowExportOptions (NSWindow parentWindow, SampleRange focusRange)
@@ -92,6 +93,7 @@ namespace Ui
 
 namespace PingPlotter.Mac
 {
+        using Strings = LocalizationResources.Strings;
         [Obfuscation (ApplyToMembers = true)]
         public class ExportAsTextSheetView : NSView
         {

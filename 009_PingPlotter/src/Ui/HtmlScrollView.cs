@@ -83,7 +83,7 @@ namespace Ui
 
             engine = new ContentPanel(
                 htmlView.LiteHtmlContainer,
-                new MainThreadInvoker(AppDelegate.Instance().InvokeOnMainThread),
+                new App.Metrics.ActionInvoker(AppDelegate.Instance().InvokeOnMainThread),
                 new Type[0]
                 );
             engine.SetEngineCallback(new EngineCallback(OnLoadLinkContent));

@@ -19,6 +19,7 @@ using LocalizationResources;
 
 namespace Ui
 {
+	using Strings = LocalizationResources.Strings;
 	public static class SupportTicketSender
 	{
 		public static async Task SendTextAsync(string text)

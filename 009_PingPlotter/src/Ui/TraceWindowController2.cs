@@ -28,6 +28,7 @@ using System.Threading;
 
 namespace Ui
 {
+    using Strings = LocalizationResources.Strings;
     public abstract class TraceWindowController2 : NSWindowController
     {
         public abstract void ReloadSettings();
@@ -203,7 +204,7 @@ namespace Ui
             ControlPanel().StateWatcher.Menu.GetNewTargetItem().Activated += OnMenuItemActivated;
             ControlPanel().StateWatcher.Menu.GetResetItem().Activated += HandleMenuCommand;
             ControlPanel().StateWatcher.Menu.GetCloseItem().Activated += HandleMenuAction;
-            ((MenuBase)ControlPanel().StateWatcher.Menu).a().A(new Action(UpdateMenuState));
+            ((MenuBase)ControlPanel().StateWatcher.Menu).GetMenu().AddWillOpen(new Action(UpdateMenuState));
             ControlPanel().AddClientSelected(new Action<long>(Session().Advance));
             Session().AddErrorHandler(new Archive.ErrorHandler(ExceptionReporter.Current.ShowExceptionDialog));
             ControlPanel().IntervalInput.AddHistoryRequestedHandler(new Action(UpdateTargetHistory));
@@ -306,7 +307,7 @@ namespace Ui
             ControlPanel().StateWatcher.Menu.GetNewTargetItem().Activated -= OnMenuItemActivated;
             ControlPanel().StateWatcher.Menu.GetResetItem().Activated -= HandleMenuCommand;
             ControlPanel().StateWatcher.Menu.GetCloseItem().Activated -= HandleMenuAction;
-            ((MenuBase)ControlPanel().StateWatcher.Menu).a().a(new Action(UpdateMenuState));
+            ((MenuBase)ControlPanel().StateWatcher.Menu).GetMenu().RemoveWillOpen(new Action(UpdateMenuState));
             ControlPanel().RemoveClientSelected(new Action<long>(Session().Advance));
             Session().RemoveErrorHandler(new Archive.ErrorHandler(ExceptionReporter.Current.ShowExceptionDialog));
             ControlPanel().IntervalInput.RemoveHistoryRequestedHandler(new Action(UpdateTargetHistory));
@@ -666,7 +667,7 @@ namespace Ui
                 {
                     if (this is ISummary2 z)
                     {
-                        ReadOnlyCollection<SummaryEntry> aa = z.ViewModel.C();
+                        ReadOnlyCollection<ISummaryItem> aa = z.ViewModel.GetEntries();
                         GridRowView ab = GridTableView().Rows.FirstOrDefault(ac => ac.GetRowData().Collector.CollectorID == y.CollectorID);
                         int ad = GridTableView().Rows.IndexOf(ab);
                         GridTableView().SelectRow(ad, false);
@@ -685,7 +686,7 @@ namespace Ui
                     ai.ShowWindow(null);
                     if (ai is ISummary2 al)
                     {
-                        ReadOnlyCollection<SummaryEntry> am = al.ViewModel.C();
+                        ReadOnlyCollection<ISummaryItem> am = al.ViewModel.GetEntries();
                         GridRowView an = ai.GridTableView().Rows.FirstOrDefault(ao => ao.GetRowData().Collector.CollectorID == ae.CollectorID);
                         int ap = ai.GridTableView().Rows.IndexOf(an);
                         ai.GridTableView().SelectRow(ap, false);

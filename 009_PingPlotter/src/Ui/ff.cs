@@ -12,6 +12,7 @@ using Ui;
 
 namespace Ui
 {
+    using Strings = LocalizationResources.Strings;
     public class UrlEventHandler : Foundation.NSObject
     {
         private const string HandleUrlSelector = "handleGetURLEvent:withReplyEvent:";
@@ -319,7 +320,7 @@ namespace Ui
             segmentedControl.AddSelectionHandler(OnSegmentSelected);
             segmentedControl.SegmentStyle = AppKit.NSSegmentStyle.SmallSquare;
             segmentedControl.SetImage(AppDelegate.LoadImage(StringTable.av()), 1);
-            segmentedControl.SetMenu((NSMenu)((MenuBase)menu).a(), 1);
+            segmentedControl.SetMenu((NSMenu)((MenuBase)menu).GetMenu(), 1);
             SetRenewLabel(Strings.MaintenanceMenuRenewNow);
             AddSubview((NSView)segmentedControl);
             menu.GetHideNotificationItem().Activated += OnHideNotification;
@@ -414,6 +415,7 @@ namespace Ui
 
 namespace Menus
 {
+    using Strings = LocalizationResources.Strings;
     public class MaintenanceMenu : MenuBase
     {
         private ActivatableMenuItem hideNotificationItem = new ActivatableMenuItem(Strings.MaintenanceMenuHideNotification);
@@ -474,7 +476,7 @@ namespace Menus
 
         protected override void BuildItems()
         {
-            A(new AppKit.NSMenuItem[8]
+            AddItems(new AppKit.NSMenuItem[8]
             {
                 (AppKit.NSMenuItem)GetHideNotificationItem(),
                 (AppKit.NSMenuItem)GetRemindInWeekItem(),
@@ -490,7 +492,7 @@ namespace Menus
         public MaintenanceMenu()
         : base()
         {
-            a().AutoEnablesItems = false;
+            GetMenu().AutoEnablesItems = false;
         }
     }
 }

@@ -92,10 +92,12 @@ namespace AppKit
     {
         public NSButton()
         {
+            Cell = new NSButtonCell(string.Empty);
         }
 
         public NSButton(CGRect frameRect) : base(frameRect)
         {
+            Cell = new NSButtonCell(string.Empty);
         }
 
         public NSButton(IntPtr handle) : base(handle)
@@ -128,6 +130,23 @@ namespace AppKit
 
         public void SetButtonType(NSButtonType aType)
         {
+        }
+    }
+
+    public class NSStepper : NSControl
+    {
+        public double MinValue { get; set; }
+
+        public double MaxValue { get; set; } = 100;
+
+        public double Increment { get; set; } = 1;
+
+        public bool ValueWraps { get; set; }
+
+        public nint IntValue
+        {
+            get => (nint)DoubleValue;
+            set => DoubleValue = value;
         }
     }
 
@@ -196,6 +215,8 @@ namespace AppKit
         public NSSearchField()
         {
         }
+
+        public bool SendsWholeSearchString { get; set; }
 
         public NSSearchField(IntPtr handle) : base(handle)
         {

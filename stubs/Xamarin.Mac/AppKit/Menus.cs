@@ -37,6 +37,12 @@ namespace AppKit
 
         public void RemoveItem(NSMenuItem item) => items.Remove(item);
 
+        public NSMenuItem ItemAt(nint index) => items[(int)index];
+
+        public void RemoveItemAt(nint index) => items.RemoveAt((int)index);
+
+        public void InsertItem(NSMenuItem newItem, nint index) => items.Insert((int)index, newItem);
+
         public void RemoveAllItems() => items.Clear();
 
         public void PerformActionForItem(nint index) => items[(int)index].RaiseActivated();

@@ -27,6 +27,8 @@ namespace AppKit
 
         public NSApplicationActivationPolicy ActivationPolicy { get; set; }
 
+        public NSMenu MainMenu { get; set; }
+
         public NSWindow KeyWindow { get; internal set; }
 
         public NSWindow MainWindow { get; internal set; }

@@ -58,7 +58,7 @@ namespace AppKit
 
         public bool PreventsApplicationTerminationWhenModal { get; set; } = true;
 
-        public bool IsVisible { get; private set; }
+        public bool IsVisible { get; set; }
 
         public nfloat AlphaValue { get; set; } = 1;
 
@@ -280,6 +280,8 @@ namespace AppKit
         public bool ShouldCloseDocument { get; set; }
 
         public virtual void Close() => Window?.Close();
+
+        public virtual void ShowWindow(NSObject sender) => Window?.MakeKeyAndOrderFront(sender);
     }
 
     public class NSViewController : NSResponder

@@ -120,5 +120,10 @@ namespace Foundation
         {
             text.Clear().Append(value?.Value);
         }
+
+        public void Append(NSAttributedString attrString)
+        {
+            text.Append(attrString?.Value);
+        }
     }
 }

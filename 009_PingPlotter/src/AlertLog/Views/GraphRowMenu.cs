@@ -6,6 +6,7 @@ using PingPlotter.Mac;
 
 namespace AlertLog.Views
 {
+    using Strings = LocalizationResources.Strings;
     public class GraphRowMenu : MenuBase
     {
         private GridRowView rowView;
@@ -37,9 +38,9 @@ namespace AlertLog.Views
 
         public ActivatableMenuItem GetShowGraphItem() => showGraphItem;
 
-        protected override void BuildMenu()
+        protected override void BuildItems()
         {
-            this.A(new MenuEntries[] {
+            this.AddItems(new MenuEntries[] {
                 new MenuEntries(this.GetPrimaryAction(), this.GetPrimaryItem(), new NSMenuItem[] { this.GetPrimaryCopyItem() }),
                 new MenuEntries(this.GetSecondaryAction(), this.GetSecondaryItem(), new NSMenuItem[] { this.GetSecondaryCopyItem() }),
                 new MenuEntries(null, this.GetShowGraphItem(), new NSMenuItem[0])

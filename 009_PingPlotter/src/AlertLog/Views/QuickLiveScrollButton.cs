@@ -8,6 +8,7 @@ using Controls;
 
 namespace AlertLog.Views
 {
+	using Strings = LocalizationResources.Strings;
 	public class QuickLiveScrollButton : GraphViewBase
 	{
 		public const float IconInset = 10f;

@@ -11,6 +11,7 @@ using Menus;
 
 namespace AlertLog.Views
 {
+	using Strings = LocalizationResources.Strings;
 	/// <summary>Represents a status bar shown the bottom of a window whenever there is a notice to be shown.</summary>
 	public class RenewBannerView : NSView
 	{
@@ -60,12 +61,12 @@ namespace AlertLog.Views
 
 			renewButton.SetImage(AppDelegate.LoadImage(StringTable.av()), 1);
 
-			renewButton.SetMenu(hideMenu.a(), 1);
+			renewButton.SetMenu(hideMenu.GetMenu(), 1);
 
 			SetButtonLabel(Strings.MaintenanceMenuRenewNow);
 			AddSubview(renewButton);
 
-			hideMenu.HideItem().Activated += ((sender, e) => renewHandler());
+			hideMenu.HideItem().Activated += ((sender, e) => renewHandler?.Invoke());
 		}
 
 		/// <summary>Gets the notification message.</summary>

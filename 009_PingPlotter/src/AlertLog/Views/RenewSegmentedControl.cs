@@ -54,7 +54,7 @@ namespace AlertLog.Views
 		{
 			if (SelectedSegment == 0)
 			{
-				selectionHandler();
+				selectionHandler?.Invoke();
 			}
 
 			SetSelected(false, 0);

@@ -81,7 +81,7 @@ namespace AlertLog.Views
 
 		private void OnRowSelected(int row)
 		{
-			optionSelected(options[row].Label);
+			optionSelected?.Invoke(options[row].Label);
 			Dismiss();
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ApplePlatformCommon.Mac.UI.Extensions;
 using AppKit;
 using CoreGraphics;
 using Foundation;
@@ -168,7 +167,7 @@ namespace AlertLog.Views
 		{
 			base.SelectRows(indexes, byExtendingSelection);
 			int index = (int)indexes.ToArray()[0];
-			rowSelected(index);
+			rowSelected?.Invoke(index);
 		}
 
 		public System.nfloat GetContentHeight()

@@ -1,4 +1,3 @@
-using ApplePlatformCommon.Mac.UI.Extensions;
 using AppKit;
 using CoreGraphics;
 using Foundation;

@@ -156,7 +156,7 @@ namespace AlertLog.Views
 
         protected override void BuildItems()
         {
-            A(new NSMenuItem[] { GetTimestampItem(), GetSeparatorItem1(), GetSeparatorItem2(), GetHideGraphItem(), GetSeparatorItem3(), GetResetFocusItem(), GetSeparatorItem4(), GetZoomItem(), GetPanItem(), GetResetZoomItem(), GetSeparatorItem5(), GetExportItem() });
+            AddItems(new NSMenuItem[] { GetTimestampItem(), GetSeparatorItem1(), GetSeparatorItem2(), GetHideGraphItem(), GetSeparatorItem3(), GetResetFocusItem(), GetSeparatorItem4(), GetZoomItem(), GetPanItem(), GetResetZoomItem(), GetSeparatorItem5(), GetExportItem() });
         }
 
         public void SetTimestamp(System.DateTime i)

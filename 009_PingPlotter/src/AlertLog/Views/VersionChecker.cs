@@ -15,6 +15,7 @@ using Seldevel.Utils;
 
 namespace AlertLog.Views
 {
+	using Strings = LocalizationResources.Strings;
 	/// <summary>Contains logic for the maintenance system.</summary>
 	public static class VersionChecker
 	{

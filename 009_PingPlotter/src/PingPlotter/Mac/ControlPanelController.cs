@@ -18,6 +18,7 @@ using Seldevel.Utils;
 
 namespace PingPlotter.Mac
 {
+	using Strings = LocalizationResources.Strings;
 	[Obfuscation(ApplyToMembers = false)]
 	public class ControlPanelController : NSViewController
 	{

@@ -14,6 +14,7 @@ using Controls;
 
 namespace PingPlotter.Mac
 {
+    using Strings = LocalizationResources.Strings;
     [Obfuscation(ApplyToMembers = true)]
     public class LoadingSheet
     {

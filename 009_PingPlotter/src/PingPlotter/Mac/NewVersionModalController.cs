@@ -21,6 +21,7 @@ using Ui;
 
 namespace PingPlotter.Mac
 {
+    using Strings = LocalizationResources.Strings;
     [Obfuscation(ApplyToMembers = true)]
     public class NewVersionHtmlView : LiteHtmlNSView
     {

@@ -1,6 +1,5 @@
 using AppKit;
 using CoreGraphics;
-using ApplePlatformCommon.Mac.UI.Extensions;
 
 namespace PingPlotter.Mac
 {

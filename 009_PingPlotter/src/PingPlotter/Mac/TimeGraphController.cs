@@ -457,8 +457,8 @@ namespace PingPlotter.Mac
                 var eventHandler = new SelectorCommandDelegate();
                 commentField.Delegate = eventHandler;
                 timeField.Delegate = eventHandler;
-                eventHandler.NewlineRequested += () => commentSheet.Proceed();
-                eventHandler.CancelRequested += () => commentSheet.Cancel();
+                eventHandler.NewlineRequested += () => commentSheet.SetResult(true);
+                eventHandler.CancelRequested += () => commentSheet.CancelSource.Cancel();
 
                 while (commentSheet.CancelSource == null || !commentSheet.CancelSource.IsCancellationRequested)
                 {

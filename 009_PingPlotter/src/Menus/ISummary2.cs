@@ -1,0 +1,102 @@
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
+using AppShell;
+using Seldevel.Model;
+using Seldevel.Settings;
+using Seldevel.ViewModel;
+using Ui;
+
+namespace Menus
+{
+	/// <summary>
+	/// A summary window: a row for each of the summary's hosts, traced on the summary's configuration (Pro mode only,
+	/// as AppDelegate.CreateSummaryAsync checks). Its view model is the summary's session, Annotations.LocalContext.
+	/// </summary>
+	public class ISummary2 : TraceWindowController2
+	{
+		[Obfuscation(Exclude = true)]
+		public Annotations.LocalContext ViewModel
+		{
+			get => (Annotations.LocalContext)Session();
+			set => SetSession(value);
+		}
+
+		public ISummary2(ISummary summary)
+		{
+			ViewModel = new Annotations.LocalContext(AppDelegate.PingServer(), AppDelegate.LicenseService(), DisplayOptions, AppDelegate.GeneralSettings(), AppDelegate.SummaryGrid(), summary);
+			Initialize(GridType.Summary);
+			Window.Title = GetWindowTitle();
+		}
+
+		/// <summary>Waits, looking every pollMilliseconds, until the summary has hosts or timeoutMilliseconds have passed.</summary>
+		public async Task WaitForEntriesAsync(int pollMilliseconds, int timeoutMilliseconds)
+		{
+			for (int waited = 0; ViewModel.GetEntries().Count == 0 && waited < timeoutMilliseconds; waited += pollMilliseconds)
+			{
+				await Task.Delay(pollMilliseconds);
+			}
+		}
+
+		public override string GetWindowTitle()
+		{
+			return ViewModel.GetSummary().Name;
+		}
+
+		public override void ReloadSettings()
+		{
+			string id = ViewModel.GetName();
+			ClientConfiguration settings = AppDelegate.SettingsStore().GetClientConfiguration(string.IsNullOrEmpty(id) ? AppDelegate.PingServer().GetDefaultConfigID() : id);
+			if (settings != null)
+			{
+				DisplayOptions.CopyFrom(settings.DisplaySettings);
+			}
+			RefreshAll();
+			Window.Title = GetWindowTitle();
+		}
+
+		/// <summary>The control panel's Reset item: clears the grid's results.</summary>
+		protected override void HandleMenuCommand(object sender, EventArgs e)
+		{
+			GridTableView().Reset();
+		}
+
+		/// <summary>The control panel's Close item.</summary>
+		protected override void HandleMenuAction(object sender, EventArgs e)
+		{
+			Close();
+		}
+
+		/// <summary>A summary has no collector of its own whose state the control panel follows.</summary>
+		public override void ActivateContent()
+		{
+		}
+
+		public override void DeactivateContent()
+		{
+		}
+
+		public SummaryWindowDetails GetWindowDetails()
+		{
+			return new SummaryWindowDetails
+			{
+				SummaryUniqueID = ViewModel.GetUniqueID(),
+				WindowPosition = AppDelegate.EnsureMinimumSize(RectExtensions.ToSeldevelRect(Window.Frame)),
+				SplitterBarLocation = Window.ContentView.TimeGraphSplitterSize,
+				ColumnDisplayStates = GridTableView().GetColumnDisplayStates(),
+				TimeGraphViewPeriod = SessionOptions().Tolerance
+			};
+		}
+
+		public void RestoreWindowDetails(SummaryWindowDetails details)
+		{
+			Window.SetFrame(RectExtensions.ToCGRect(AppDelegate.EnsureMinimumSize(details.WindowPosition)), true);
+			Window.ContentView.HiddenTimeGraphSplitterSize = details.SplitterBarLocation;
+			GridTableView().ApplyColumnDisplayStates(details.ColumnDisplayStates);
+			if (details.TimeGraphViewPeriod != default(TimeSpan) && !AppDelegate.CurrentLicense().IsFreeMode())
+			{
+				SessionOptions().Tolerance = details.TimeGraphViewPeriod;
+			}
+		}
+	}
+}
