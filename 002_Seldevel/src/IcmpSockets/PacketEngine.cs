@@ -32,6 +32,8 @@ namespace IcmpSockets {
         // Our process id which we use to identify the packets we've send out on the wire
         private ushort _processId;
 
+        private static int _engineCount;
+
         public bool HasBacklog
            => _outgoing.Count > 10;
 
@@ -121,7 +123,8 @@ namespace IcmpSockets {
             _started = true;
             _token = _cancellation.Token;
 
-            _processId = (ushort)Process.GetCurrentProcess().Id;
+            // each engine of the process its own identifier, so that engines do not take each other's replies
+            _processId = (ushort)(Process.GetCurrentProcess().Id + Interlocked.Increment(ref _engineCount));
             _routeProbe = new IcmpPackets.IcmpPacket() { Type = IcmpPackets.IcmpType.EchoRequest,
                                                          Code = 0,
                                                          Identifier = 0,

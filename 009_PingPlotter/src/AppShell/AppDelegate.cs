@@ -550,6 +550,50 @@ namespace AppShell
 			}
 		}
 
+		// Connects to the engine service (the installed one, or this process's own with --localservicemode); when none
+		// answers and none is installed, starts the engine in this process. An installed service that does not answer yet
+		// is waited for behind a loading sheet until it does or the user cancels.
+		private async Task ConnectWithLoadingSheetAsync()
+		{
+			ConnectionHolder holder = null;
+			try
+			{
+				holder = await ConnectAsync(true);
+			}
+			catch (System.Net.Sockets.SocketException)
+			{
+				if (!AppUi.ServiceInstaller.IsServicePlistPresent())
+				{
+					await StartLocalServerAsync();
+					return;
+				}
+			}
+			if (holder == null)
+			{
+				var loadingSheet = PingPlotter.Mac.LoadingSheet.Show(true, StringTable.CachedString803(), null);
+				try
+				{
+					while (holder == null)
+					{
+						try
+						{
+							holder = await ConnectAsync(true);
+						}
+						catch (System.Net.Sockets.SocketException)
+						{
+							await Task.Delay(TimeSpan.FromMilliseconds(300), loadingSheet.CancelToken.Token);
+						}
+					}
+				}
+				finally
+				{
+					loadingSheet.CancelToken.Cancel();
+				}
+			}
+			await holder.GetConnectFunc().Invoke();
+			Log()?.Info("Connected to the engine service.");
+		}
+
 		private async Task<ConnectionHolder> ConnectAsync(bool deferSetup)
 		{
 			Remoting.BasicTcpClient client = await AppUi.ServiceHost.ConnectAsync(false);
@@ -581,7 +625,7 @@ namespace AppShell
 				var licensing = new E.Ei(client.GetSingletonServiceIDByName(StringTable.CachedString935()), client);
 				SetLicenseService(licensing);
 				await licensing.A();
-				SetAlertSystem(new e.eC(client.GetSingletonServiceIDByName(StringTable.CachedString936()), client));
+				SetAlertSystem(new AlertClient.AlertSystemProxy(client.GetSingletonServiceIDByName(StringTable.CachedString936()), client));
 				SetScreenService(new ScreenService.RemoteScreenService(client.GetSingletonServiceIDByName(StringTable.CachedString937()), client));
 				SetSettingsStore(new Seldevel.Settings.SettingStorage(c.UserProfile.A().b(), new Seldevel.Settings.ReadResourceFileDelegate(Menus.ScreenResourceLoader.Instance.GetString)));
 				SyncConfigurations();
@@ -626,7 +670,7 @@ namespace AppShell
 			return holder;
 		}
 
-		private async void OnServerEvent(D.TicketSource source)
+		private async void OnServerEvent(Seldevel.Controller.ISendSupportTicketArgs source)
 		{
 			try
 			{

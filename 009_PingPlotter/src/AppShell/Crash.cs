@@ -146,7 +146,7 @@ namespace AppShell
 			fileTarget.FileName = text;
 			fileTarget.ArchiveAboveSize = 1000000L;
 			fileTarget.MaxArchiveFiles = 3;
-			fileTarget.ArchiveNumbering = ArchiveNumberingMode.Rolling;
+			fileTarget.ArchiveNumbering = "Rolling";
 			fileTarget.Layout = "${date}  ${message} ${exception:format=ToString,StackTrace}";
 			return fileTarget;
 		}
@@ -216,9 +216,9 @@ namespace AppShell
 		public static void VerifySqliteVersion()
 		{
 			string text = global::A.C.A(AppHost.Sqlite3LibVersion(), -1);
-			if (text != "3.43.2")
+			if (text != "3.53.3")
 			{
-				throw new Exception("The version of SQLite in use does not match the expected version. Expected 3.13.0, but got: " + text + ".");
+				throw new Exception("The version of SQLite in use does not match the expected version. Expected 3.53.3, but got: " + text + ".");
 			}
 		}
 

@@ -93,17 +93,17 @@ namespace AppUi
 
         private Ui.LicenseManager m_configStore;
 
-        public E.LicenseService GetLicenseService()
+        public IcmpSockets.LicenseService GetLicenseService()
         {
             return m_licenseService;
         }
 
-        private void SetLicenseService(E.LicenseService value)
+        private void SetLicenseService(IcmpSockets.LicenseService value)
         {
             m_licenseService = value;
         }
 
-        private E.LicenseService m_licenseService;
+        private IcmpSockets.LicenseService m_licenseService;
 
         public AlertSystem GetAlertSystem()
         {
@@ -133,6 +133,38 @@ namespace AppUi
         private string m_webServerPassword;
         private Action m_startWebServer;
         private AlertLog.Views.AppUpdateInstaller m_updateInstaller;
+
+        /// <summary>
+        /// Starts the engine and what it serves: settings, licence service, engine, alert system, screen server and the host
+        /// session, over the remoting server (the service) or in this process (transport null); then the cloud clients and,
+        /// when the settings or the licence ask for it, the web server.
+        /// </summary>
+        public Task StartAsync(Remoting.IServerTransport transport)
+        {
+            string dataDirectory = AppShell.AppHost.AppDataDirectory;
+            m_screenServer = new ScreenServer(new App.Metrics.ResourceLoader(), transport);
+            m_settingStorage = new SettingStorage(dataDirectory, (path, throwIfNotFound) => m_screenServer.GetStringResource(path));
+            m_stateStore = new Ui.LicenseStorage(getLicense);
+            m_licenseService = new IcmpSockets.LicenseService(m_stateStore, transport);
+            ILicense license = m_licenseService.GetCurrent();
+            m_settingStorage.EnsureDefaultSettingsCreated(license.EffectiveMode);
+            getPackGensFromLicensedMode(license.EffectiveMode);
+            DeviceDiscovery.HubConfiguration.PacketGenInfoList = m_packetGens;
+            patchBadPacketGenTypes(m_settingStorage.GetServerSettings());
+            m_pingServer = new AlertClient.CloudConnectHost(transport, m_settingStorage, null, dataDirectory);
+            m_pingServer.LicenseProvider = getLicense;
+            m_alertSystem = new AlertSystem(transport, m_pingServer, dataDirectory);
+            m_alertSystem.EmailSettings = m_settingStorage.GetServerSettings().EmailSettings;
+            configureAlertsFromLicensedMode(license.EffectiveMode);
+            m_alertSystem.Start();
+            m_hostSession = new F.HostSession(transport);
+            configureLicenseService(license);
+            m_licenseService.LicenseApplied += configureLicenseService;
+            m_pingServer.SettingsChangedEvent += runServerWebEnable;
+            m_pingServer.InitSentinelCollectors();
+            startSelfHostedWebServer();
+            return Task.CompletedTask;
+        }
 
         private async Task waitForServerAndOpen(string url, TimeSpan timeout)
         {
@@ -254,8 +286,8 @@ namespace AppUi
                 Name = "ICMP",
                 GenericPacketType = GenericPacketType.ICMP,
                 RequiredLicenseMode = LicenseStatusMode.Free,
-                CreateGenerator = info => new e.PacketSender(),
-                CreateSettings = info => new CoreFoundationPacketGenSettings(),
+                CreateGenerator = info => new IcmpSockets.PacketEngine(),
+                CreateSettings = info => new IcmpSockets.PacketEngineSettings(),
                 SettingMetaFactory = (info, settings) => metaFactory(info, settings)
             });
 
@@ -541,7 +573,7 @@ namespace AppUi
             {
                 LastMessageDateTime = DateTime.Now,
                 ServiceRunning = isRoot,
-                Platform = (int)c.UserProfile.GetRuntimePlatform().GetPlatform(),
+                Platform = (int)c.UserProfile.GetRuntimePlatform().GetProductOS(),
                 Version = c.UserProfile.GetAppInfo().GetVersion(),
                 MachineID = c.UserProfile.GetRuntimePlatform().GetMachineId(),
                 MachineName = c.UserProfile.GetRuntimePlatform().GetMachineName()

@@ -172,7 +172,7 @@ namespace AppUi
 
             LicenseChanged(host.GetLicenseService().GetCurrent());
 
-            host.GetLicenseService().A(LicenseChanged);
+            host.GetLicenseService().LicenseApplied += LicenseChanged;
 
             Logger().Info(string.Format(StringTable.CachedString841(), port));
 

@@ -65,7 +65,7 @@ namespace AlertLog.Views
 		/// <param name="scriptResult">The script run results to elaborate on.</param>
 		/// <param name="plotterName">The name of the plotter the version check was run on.</param>
 		/// <returns>A string contianing appropriate details from the results of a version check.</returns>
-		public static string BuildReport(D.Di scriptResult, string plotterName)
+		public static string BuildReport(D.DiagnosticInfo scriptResult, string plotterName)
 		{
 			StringBuilder builder = new StringBuilder();
 

@@ -117,7 +117,7 @@ namespace AlertLog.Views
                 global::C.CQ.A(ccd);
             }
         }
-        public static void RegisterAlertActions(ScreenService.ScreenServer i, global::AlertClient.CloudConnectHost i1, Seldevel.Alerts.AlertSystem i2, global::E.El i3)
+        public static void RegisterAlertActions(ScreenService.ScreenServer i, global::AlertClient.CloudConnectHost i1, Seldevel.Alerts.AlertSystem i2, global::IcmpSockets.LicenseService i3)
         {
             var currentLicenseStatus = i3.GetCurrent().EffectiveMode;
             var availableAlertActions = Packages.Value.Where(i4 => i4.Version == StringTable.CachedString931());

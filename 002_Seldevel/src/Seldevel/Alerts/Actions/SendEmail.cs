@@ -43,7 +43,7 @@ namespace Seldevel.Alerts.Actions
 
     public AlertConditionConfig AlertConditionConfig { get => _alertConditionConfig; set => _alertConditionConfig = value; }
 
-    public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out ChartKind platform, out string os, out string build);
+    public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out global::C.ProductPlatform platform, out string os, out string build);
 
     private class AttachTokenComparer : IEqualityComparer<AttachToken>
     {
