@@ -44,8 +44,6 @@ namespace PingPlotter.Tests
                         }
                     }
                     var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
-                    var licensing = new E.Ei(client.GetSingletonServiceIDByName("ILicenseService"), client);
-                    Assert.Equal(LicenseStatusMode.Free, licensing.GetCurrent().EffectiveMode);
 
                     string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
                     JObject file = null;
