@@ -3,9 +3,12 @@ using System;
 namespace Seldevel.ExceptionManagement
 {
     /// <summary>
-    /// The user interface stopped answering: reported with the frozen process's id in its data.
+    /// The app's main thread stopped answering.
     /// </summary>
     public class UIFrozenException : Exception
     {
+        public UIFrozenException() : base("The application stopped responding.")
+        {
+        }
     }
 }
