@@ -151,7 +151,7 @@ namespace PingPlotter.Tests
             var collector = Fake.Create<ICollector>(new Dictionary<string, Func<object[], object>>
             {
                 ["add_TraceHopEvent"] = args => { traceHop.TrySetResult((TraceEventHandler)args[0]); return null; },
-                ["get_SummaryId"] = args => "session-1",
+                ["get_SessionID"] = args => "session-1",
             });
             var port = await StartServer(Engine(new Dictionary<string, Func<object[], object>>
             {

@@ -139,7 +139,7 @@ namespace Annotations {
 
         string fileName = session.GetGeneralSettings()
             .PreferredName;
-        if (session.GetGeneralSettings().IncludeSettingsNameInTargetDesc && this.license.IsProMode()) {
+        if (((Events.SessionBase)session).GetGeneralSettings().IncludeSettingsNameInTargetDesc && this.license.IsProMode()) {
           string preferredName = session.GetGeneralSettings()
               .PreferredName;
           string configurationName = await session.ReadConfigurationNameAsync();

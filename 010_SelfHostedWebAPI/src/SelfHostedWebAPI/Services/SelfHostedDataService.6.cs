@@ -64,7 +64,7 @@ namespace SelfHostedWebAPI.Services
                         if (vals.Length == 2)
                         {
                             SetDynamicMember(entry, StringDecoder.GetString113(), int.Parse(vals[1]));
-                            SetDynamicMember(entry, StringDecoder.GetString114(), (await _selfHostedPingServerService.GetVMforCollector(vals[0])).K());
+                            SetDynamicMember(entry, StringDecoder.GetString114(), (await _selfHostedPingServerService.GetVMforCollector(vals[0])).GetSessionId());
                         }
                     }
                 }
@@ -107,15 +107,15 @@ namespace SelfHostedWebAPI.Services
             var uniqueSummary = await _selfHostedPingServerService.GetSummary(hostQuery);
             return new SummaryDTO
             {
-                Name = uniqueSummary.G(),
+                Name = uniqueSummary.GetName(),
 
                 CanClose = true,
 
-                TargetCount = uniqueSummary.C().Count(),
+                TargetCount = uniqueSummary.GetHosts().Count(),
 
                 CanChangeTargets = true,
 
-                IsAllTargets = uniqueSummary.f(),
+                IsAllTargets = uniqueSummary.IsAllTargets(),
                 UniqueID = hostQuery,
 
                 Editable = _currentUserService == null ? false : await _currentUserService.HasSummaryManagementClaim()

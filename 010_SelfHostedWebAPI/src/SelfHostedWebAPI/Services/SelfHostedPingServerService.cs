@@ -23,6 +23,8 @@ using ExpandoObject = System.Dynamic.ExpandoObject;
 using NGraphics;
 using ScreenService;
 using Size = NGraphics.Size;
+using Annotations;
+using Seldevel.Alerts.Actions;
 
 namespace SelfHostedWebAPI.Services
 {
@@ -98,14 +100,14 @@ namespace SelfHostedWebAPI.Services
             //
             TargetColDefs = (ColumnDefList)Connection.TargetColumnDefs.Clone();
             foreach (var def in TargetColDefs)
-                def.Width *= 1.4;
+                def.Width *= 1.4f;
 
             // Clone because we don't want the shared configuration's column definitions modified, since this column width is only for one user
             // in this particular shared configuration.
             SummaryColDefs = (ColumnDefList)Connection.SummaryColumnDefs.Clone();
 
             foreach (var def in SummaryColDefs)
-                def.Width *= 1.4;
+                def.Width *= 1.4f;
             Connection.PingServer.CloudConnectAccountUpdated += CloudConnectAccountUpdated;
             Connection.PingServer.SettingsChangedEvent += SettingsChangedEventHandler;
             Connection.PingServer.SummaryListUpdated += SummaryListChanged;
@@ -207,7 +209,7 @@ namespace SelfHostedWebAPI.Services
 
         }
 
-        public Task<CollectorViewModel> GetVMforCollector(string webID)
+        public Task<CollectorSession> GetVMforCollector(string webID)
         {
             string[] webids = webID.Split(new[] { @"_" }, StringSplitOptions.RemoveEmptyEntries);
             if (webids.Length > 1)
@@ -218,42 +220,39 @@ namespace SelfHostedWebAPI.Services
                 collectorID = webID;
             }
 
-            CollectorViewModel vm;
+            CollectorSession vm;
             var sessionID = PingServer.GetCollectorIDBySessionID(collectorID);
             var collector = PingServer.GetCollectorByID(sessionID);
-            vm = new CollectorViewModel(PingServer, Connection.LicenseService, GetCurrentDisplaySettings(collector?.GetConfigurationID()), GeneralSettings.GetDefaults(), TargetColDefs.Clone(), (action, delay) => { action(); })
-            {
-                OnExceptionHandler = OnThreadException
-            };
+            vm = new CollectorSession(PingServer, Connection.LicenseService, GetCurrentDisplaySettings(collector?.GetConfigurationID()), GeneralSettings.GetDefaults(), TargetColDefs.Clone(), (action, delay) => { action(); });
+            vm.AddErrorHandler(OnThreadException);
             if (collector != null)
             {
-                vm.LoadTrace(collector);
+                vm.AttachCollector(collector, false);
                 // reset graph
                 var focusPeriod = TimeSpan.FromMinutes(5);
-                vm.ZoomableViewModel.Period = focusPeriod;
-                vm.ZoomableViewModel.FocusPeriod = focusPeriod;
-                vm.ZoomableViewModel.VisiblePeriod = focusPeriod;
-                vm.DisplaySettingsViewModel.FocusPeriod = focusPeriod;
-                vm.ZoomableViewModel.VmEndTime = collector.GetDataTemporals().End;
-                vm.ZoomableViewModel.XTranslation = 0;
-                vm.ZoomableViewModel.AutoScroll = true;
+                vm.Timer.Tolerance = focusPeriod;
+                vm.Timer.Span = focusPeriod;
+                vm.Timer.ResolvedSpan = focusPeriod;
+                vm.Timer.AnchorTime = collector.GetDataTemporals().End;
+                vm.Timer.EndTime = vm.Timer.AnchorTime;
+                vm.Timer.IsActive = true;
             }
 
             return vm == null ? throw new Exception(@"Can not find collector trace for ID: " + webID) : Task.FromResult(vm);
         }
 
-        public IHost GetHost(CollectorViewModel tgm, string webID)
+        public IHost GetHost(CollectorSession tgm, string webID)
         {
             var hostIds = webID.Split(new[] { @"_" }, StringSplitOptions.RemoveEmptyEntries);
             IHost h;
             if (hostIds.Length == 1)
             {
-                h = tgm.GetTargetHost();
+                h = tgm.GetGeneralSettings();
             }
             else
             {
                 var ldx = int.Parse(hostIds[1]);
-                h = tgm.GetHost(ldx);
+                h = tgm.GetHostById(ldx);
             }
 
             return h == null ? throw new Exception(webID + @" can not find a valid host") : h;
@@ -261,7 +260,7 @@ namespace SelfHostedWebAPI.Services
 
 
         // This can return a summary or a target
-        public async Task<SummaryRecord> GetSummary(string summaryID)
+        public async Task<LocalContext> GetSummary(string summaryID)
         {
             var webid = summaryID.Substring(4);
             if (!string.IsNullOrEmpty(webid))
@@ -272,14 +271,14 @@ namespace SelfHostedWebAPI.Services
             ISummary sm = PingServer.GetAllTargetsSummary();
             if (sm.UniqueID == webid)
             {
-                var targetVM = new SummaryRecord(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
+                var targetVM = new LocalContext(PingServer, sm, GetCurrentDisplaySettings(sm.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                 await targetVM.LoadTrace();
-                targetVM.OnExceptionHandler = ex => OnThreadException(ex);
-                targetVM.ZoomableViewModel.AutoScroll = true;
-                targetVM.ZoomableViewModel.XTranslation = 0;
-                targetVM.ZoomableViewModel.Period = TimeSpan.FromMinutes(5);
-                targetVM.ZoomableViewModel.FocusPeriod = TimeSpan.FromMinutes(5);
-                targetVM.ZoomableViewModel.VisiblePeriod = TimeSpan.FromMinutes(5);
+                targetVM.AddErrorHandler(ex => OnThreadException(ex));
+                targetVM.Timer.IsActive = true;
+                targetVM.Timer.EndTime = targetVM.Timer.AnchorTime;
+                targetVM.Timer.Tolerance = TimeSpan.FromMinutes(5);
+                targetVM.Timer.Span = TimeSpan.FromMinutes(5);
+                targetVM.Timer.ResolvedSpan = TimeSpan.FromMinutes(5);
                 return targetVM;
             }
 
@@ -289,14 +288,14 @@ namespace SelfHostedWebAPI.Services
                 if (sm1 != null)
                 {
 
-                    var targetVM = new SummaryRecord(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
+                    var targetVM = new LocalContext(PingServer, sm1, GetCurrentDisplaySettings(sm1.ConfigurationID), SettingStorage.GetClientSettings().General, SummaryColDefs.Clone(), !Connection.License.IsFreeMode());
                     await targetVM.LoadTrace();
-                    targetVM.OnExceptionHandler = OnThreadException;
-                    targetVM.ZoomableViewModel.AutoScroll = true;
-                    targetVM.ZoomableViewModel.XTranslation = 0;
-                    targetVM.ZoomableViewModel.Period = TimeSpan.FromMinutes(5);
-                    targetVM.ZoomableViewModel.FocusPeriod = TimeSpan.FromMinutes(5);
-                    targetVM.ZoomableViewModel.VisiblePeriod = TimeSpan.FromMinutes(5);
+                    targetVM.AddErrorHandler(OnThreadException);
+                    targetVM.Timer.IsActive = true;
+                    targetVM.Timer.EndTime = targetVM.Timer.AnchorTime;
+                    targetVM.Timer.Tolerance = TimeSpan.FromMinutes(5);
+                    targetVM.Timer.Span = TimeSpan.FromMinutes(5);
+                    targetVM.Timer.ResolvedSpan = TimeSpan.FromMinutes(5);
                     return targetVM;
                 }
                 throw new TargetNotFoundException(@$"Summary with webID '{summaryID}' not found.  GetSummary");
@@ -355,7 +354,7 @@ namespace SelfHostedWebAPI.Services
             if (string.IsNullOrEmpty(webId))
                 throw new ArgumentNullException(@"webId");
 
-            var shareLink = new ScreenshotUploader(Connection.License, StringDecoder.GetString130() + Connection.License.Email);
+            var shareLink = new ReportUploader(Connection.License, StringDecoder.GetString130() + Connection.License.Email);
 
             var collectorId = PingServer.GetCollectorIDBySessionID(webId.Split('_').First());
             var collector = await PingServer.GetCollectorByIDAsync(collectorId);
@@ -373,7 +372,7 @@ namespace SelfHostedWebAPI.Services
 
             var vmcoll = await GetVMforCollector(webId);
 
-            var link = await shareLink.GeneratePublicShareLink(screenshot, vmcoll);
+            var link = await shareLink.ParseStreamAsync(screenshot, vmcoll);
             return link;
 
         }
@@ -388,37 +387,37 @@ namespace SelfHostedWebAPI.Services
                 throw new Exception(@"PlatformCanvasFactory is not defined");
             }
             var vm = await GetVMforCollector(collectorID);
-            var displaySettings = vm.DisplaySettingsViewModel;
-            var temporals = vm.GetCollectorTemporals();
-            var sampleData = vm.GetSampleDataCache();
-            var context = vm.ZoomableViewModel;
+            var temporals = vm.GetDataRange();
+            var sampleData = vm.GetSessionState();
+            var context = vm.Timer;
 
-            context.Period = displaySettings.FocusPeriod;
-            context.VisiblePeriod = focusEnd - focusStart;
-            context.FocusPeriod = focusEnd - focusStart;
-            context.CurrentTime = focusEnd;
+            context.Tolerance = context.Span;
+            context.ResolvedSpan = focusEnd - focusStart;
+            context.Span = focusEnd - focusStart;
+            context.EndTime = focusEnd;
 
 
-            context.NowPeriod = focusEnd;
-            context.VmEndTime = temporals.End;
-            context.VmStartTime = temporals.Start;
+            context.ResolvedEnd = focusEnd;
+            context.AnchorTime = temporals.End;
+            context.Reference = temporals.Start;
 
             var host = GetHost(vm, collectorID);
-            var sd = sampleData.GetSampleDataContext(host) ?? sampleData.GetTextReadyForNetworkTimeSample(host, vm.GetNetworkTimeSampleOptions());
+            var sd = sampleData.GetTracker(host, vm.GetCollectorId());
 
-            sd.ZoomContext = context.GetZoomContext();
+            sd.SetWindow(context.ResolvedSpan);
+            sd.SetStartTime(context.ResolvedEnd);
 
-            var sc = vm.GetSampleContext(host);
-            sc.Width = (int)width;
-            sc.Refresh(true, false);
+            var sc = vm.GetHostTraceInfo(host);
+            sc.SetResolution((int)width);
+            sc.PollBuckets(true, false);
 
-            vm.GetGraphTemporals().End = temporals.End;
+            vm.GetViewModel().Refresh(temporals.End);
 
-            var rt = new RenderTimeGraph(vm, vm.GetGraphTemporals());
+            var rt = new TimegraphAndHostHistoryVM(vm, vm.GetViewModel());
 
             screenshotCanvas = null;
 
-            rt.CreateTimeGraph(width, timeGraphHeight, TargetColDefs, null,
+            rt.RenderImage(width, timeGraphHeight, TargetColDefs, null,
                 (canvasWidth, canvasHeight) => screenshotCanvas = _nGraphicsService.CanvasCreator(new Size(canvasWidth, canvasHeight)),
                 null);
 

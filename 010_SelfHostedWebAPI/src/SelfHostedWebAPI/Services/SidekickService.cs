@@ -15,7 +15,7 @@ namespace SelfHostedWebAPI.Services
 	public class SidekickService
 	{
 		private readonly SelfHostedDataService _webDataService;
-		private readonly SidekickHandler _sidekickHandler;
+		private readonly App.Metrics.SidekickTargetService _sidekickHandler;
 
 		public const string SIDEKICK_SUMMARY_NAME = "Sidekick Targets";
 		private static SemaphoreSlim _sidekickSummarySemaphore = new SemaphoreSlim(1);
@@ -23,7 +23,7 @@ namespace SelfHostedWebAPI.Services
 		public SidekickService(SelfHostedDataService webDataService, SelfHostedPingServerService selfHostedPingServerService, IServiceProvider provider)
 		{
 			_webDataService = webDataService;
-			_sidekickHandler = new SidekickHandler(selfHostedPingServerService.GetPingServer(), provider.GetService<HostResolver>(), null);
+			_sidekickHandler = new App.Metrics.SidekickTargetService(selfHostedPingServerService.GetPingServer(), provider.GetService<HostResolver>(), null);
 		}
 
 		public async Task<SummaryDTO> GetSidekickSummary()
@@ -83,7 +83,7 @@ namespace SelfHostedWebAPI.Services
 			if (summaryDTO != null)
 			{
 				sidekickState.SidekickSummaryID = summaryDTO.UniqueID;
-				sidekickState.Targets = await _sidekickHandler.GetKnownTargetDefinitions();
+				sidekickState.Targets = await _sidekickHandler.ResolveTargetsAsync();
 			}
 
 			return sidekickState;
@@ -91,7 +91,7 @@ namespace SelfHostedWebAPI.Services
 
 		public async Task<SidekickTargetExport[]> GetExportUrls()
 		{
-			var targetDefinitions = await _sidekickHandler.GetKnownTargetDefinitions();
+			var targetDefinitions = await _sidekickHandler.ResolveTargetsAsync();
 			var outData = new List<SidekickTargetExport>();
 			foreach(var target in targetDefinitions)
 			{
@@ -111,7 +111,7 @@ namespace SelfHostedWebAPI.Services
 
 		public Task StartSidekick()
 		{
-			return _sidekickHandler.Init();
+			return _sidekickHandler.RefreshTargetsAsync();
 		}
 	}
 }
