@@ -24,7 +24,7 @@ namespace Menus
 
 		public ISummary2(ISummary summary)
 		{
-			ViewModel = new Annotations.LocalContext(AppDelegate.PingServer(), AppDelegate.LicenseService(), DisplayOptions, AppDelegate.GeneralSettings(), AppDelegate.SummaryGrid(), summary);
+			ViewModel = new Annotations.LocalContext(AppDelegate.PingServer(), summary, DisplayOptions, AppDelegate.GeneralSettings(), AppDelegate.SummaryGrid(), !AppDelegate.LicenseService().GetCurrent().IsFreeMode());
 			Initialize(GridType.Summary);
 			Window.Title = GetWindowTitle();
 		}
