@@ -151,7 +151,7 @@ namespace AppUi
             getPackGensFromLicensedMode(license.EffectiveMode);
             DeviceDiscovery.HubConfiguration.PacketGenInfoList = m_packetGens;
             patchBadPacketGenTypes(m_settingStorage.GetServerSettings());
-            m_pingServer = new AlertClient.CloudConnectHost(transport, m_settingStorage, null, dataDirectory);
+            m_pingServer = new AlertClient.CloudConnectHost(transport, m_settingStorage, DataAccess.Connections.Open(dataDirectory, ex => FileWatch.Logger.Log(ex.ToString())), dataDirectory);
             m_pingServer.LicenseProvider = getLicense;
             m_alertSystem = new AlertSystem(transport, m_pingServer, dataDirectory);
             m_alertSystem.EmailSettings = m_settingStorage.GetServerSettings().EmailSettings;
