@@ -13,7 +13,7 @@ namespace PingPlotter.Tests
 {
     public class LicenseServiceTests
     {
-        class MemoryState : IStateHolder
+        internal class MemoryState : IStateHolder
         {
             LicenseToken state;
             public void SetState(LicenseToken token) => state = LicenseToken.Parse(token.ToText());

@@ -24,7 +24,7 @@ namespace Ui
 			TextView = new NSTextView();
             TextView.Editable = false;
             TextView.Selectable = true;
-            TextView.Value = String.Join(Environment.NewLine, Enumerable.Repeat(text, 100));
+            TextView.Value = text;
 			TextView.VerticallyResizable = true;
             TextView.HorizontallyResizable = true;
             TextView.MaxSize = new CGSize(nfloat.MaxValue, nfloat.MaxValue);
@@ -66,7 +66,7 @@ namespace Ui
 			{
 				Editable = true,
 				Enabled = true,
-				StringValue = AppDelegate.GeneralSettings()?.SupportTicketName ?? string.Empty
+				StringValue = AppDelegate.PlatformConfig()?.SupportTicketName ?? string.Empty
             };
             NameInput.Frame = new CGRect(line_width, y, frame.Width - line_width, 22);
 			AddSubview(NameInput);
@@ -80,7 +80,7 @@ namespace Ui
             {
                 Editable = true,
                 Enabled = true,
-                StringValue = AppDelegate.GeneralSettings()?.SupportTicketEmail ?? string.Empty
+                StringValue = AppDelegate.PlatformConfig()?.SupportTicketEmail ?? string.Empty
             };
 			EmailInput.Frame = new CGRect(line_width, y, frame.Width - line_width, 22);
 			AddSubview(EmailInput);
@@ -139,7 +139,7 @@ namespace Ui
 
 			ScreenshotButton = new NSButton(new CGRect(12f, frame.Height - 12f, frame.Width, 12f));
 			ScreenshotButton.SetButtonType(NSButtonType.Switch);
-			ScreenshotButton.State = (AppDelegate.GeneralSettings().SupportTicketSendImage) ? NSCellStateValue.On : NSCellStateValue.Off;
+			ScreenshotButton.State = (AppDelegate.PlatformConfig().SupportTicketSendImage) ? NSCellStateValue.On : NSCellStateValue.Off;
 			ScreenshotButton.Title = LocalizationResources.Strings.SupportTicketDialogScreenshotNote;
 			AddSubview(ScreenshotButton);
 		}

@@ -460,7 +460,7 @@ namespace Ui
 			    | suppressDialog)
 				return;
 
-			if( AppDelegate.Instance != null)
+			if( AppDelegate.Instance() != null)
 				AppDelegate.Instance().BeginInvokeOnMainThread(
 					() => ShowDialog( bundle, window, completion, errorCode));
 		}
@@ -697,7 +697,7 @@ namespace Ui
 					string
 						typeName = serialized
 							.A()
-							.ExceptionType;
+							.FullTypeName;
 
 					Type
 						type = Type.GetType(

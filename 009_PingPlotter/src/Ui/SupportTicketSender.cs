@@ -16,6 +16,7 @@ using c;
 using D;
 using System.ComponentModel.DataAnnotations;
 using LocalizationResources;
+using ErrorReporting;
 
 namespace Ui
 {
@@ -34,14 +35,14 @@ namespace Ui
 			}
 		}
 		
-		public static async Task SendDataAsync(TicketSource ticketSource)
+		public static async Task SendDataAsync(Seldevel.Controller.ISendSupportTicketArgs ticketSource)
 		{
-			var exceptionBundle = ExceptionReporter.CreateBundle(new Exception(ticketSource.C()));
+			var exceptionBundle = ExceptionReporter.CreateBundle(new Exception(ticketSource.Source));
 			{
-				exceptionBundle.WebLog = ticketSource.b();
+				exceptionBundle.WebLog = ticketSource.WebClientLog;
 			}
 			
-			await SendBundleWithFilesAsync(exceptionBundle, CancellationToken.None, ticketSource.A(), ticketSource.a(), ticketSource.B());
+			await SendBundleWithFilesAsync(exceptionBundle, CancellationToken.None, ticketSource.Name, ticketSource.Email, ticketSource.ProblemStatement);
 		}
 		
 		public static async Task SendExceptionAsync(Exception ex)
@@ -102,12 +103,12 @@ namespace Ui
 			if ( exceptionBundle.Screenshot != null )
 			{
 				var shouldSend = supportView.Screenshot.ScreenshotButton.State == NSCellStateValue.On;
-				AppDelegate.GeneralSettings().SupportTicketSendImage = shouldSend;
+				AppDelegate.PlatformConfig().SupportTicketSendImage = shouldSend;
 			}
-			if( AppDelegate.GeneralSettings() != null )
+			if( AppDelegate.PlatformConfig() != null )
 			{
-				AppDelegate.GeneralSettings().SupportTicketEmail = email;
-				AppDelegate.GeneralSettings().SupportTicketName = name;
+				AppDelegate.PlatformConfig().SupportTicketEmail = email;
+				AppDelegate.PlatformConfig().SupportTicketName = name;
 				AppDelegate.SaveSettingsFile() ;
 			}
 			
@@ -130,14 +131,14 @@ namespace Ui
 			try
 			{
 				if( AppDelegate.LicenseService() != null )
-					sysstate.AddRange( await global::C.Cl.A( AppDelegate.LicenseService(), ct ) ) ;
+					sysstate.AddRange( await ServerHealthReports.GetLicenseDebugInfo( AppDelegate.LicenseService(), ct ) ) ;
 			}
 			catch {}
 			ct.ThrowIfCancellationRequested();
 			try
 			{
 				if ( AppDelegate.PingServer() != null )
-					sysstate.Add( await global::C.Cl.a( AppDelegate.PingServer(), ct ) ) ;
+					sysstate.Add( await ServerHealthReports.CheckDatabaseIntegrity( AppDelegate.PingServer(), ct ) ) ;
 			}
 			catch {}
 			ct.ThrowIfCancellationRequested();
@@ -164,29 +165,29 @@ namespace Ui
 			
 			try
 			{
-				var local_communications_folders = new List<global::C.Cl.A>();
-				var localFolder = new global::C.Cl.A();
-				localFolder.a( StringTable.GetString594() );
-				localFolder.A( Path.Combine( AppHost.GetAppDataPath ( false ), StringTable.Du() ) );
+				var local_communications_folders = new List<ServerHealthReports.DiagnosticTarget>();
+				var localFolder = new ServerHealthReports.DiagnosticTarget();
+				localFolder.Title = StringTable.GetString594();
+				localFolder.BasePath = Path.Combine( AppHost.GetAppDataPath ( false ), StringTable.Du() );
 				local_communications_folders.Add( localFolder );
-				var roamingFolder = new global::C.Cl.A();
-				roamingFolder.a( StringTable.GetString595() );
-				roamingFolder.A( Path.Combine( AppHost.GetAppDataPath ( true ), StringTable.Du() ) );
+				var roamingFolder = new ServerHealthReports.DiagnosticTarget();
+				roamingFolder.Title = StringTable.GetString595();
+				roamingFolder.BasePath = Path.Combine( AppHost.GetAppDataPath ( true ), StringTable.Du() );
 				local_communications_folders.Add( roamingFolder );
 				try
 				{
 					var ohfolder = AppDelegate.PingServer().GetCustomDataFolder();
 					if(!string.IsNullOrEmpty( ohfolder ))
 					{
-						var customFolder = new global::C.Cl.A();
-						customFolder.a( StringTable.GetString596() );
-						customFolder.A( Path.Combine( ohfolder, StringTable.Du() ) );
+						var customFolder = new ServerHealthReports.DiagnosticTarget();
+						customFolder.Title = StringTable.GetString596();
+						customFolder.BasePath = Path.Combine( ohfolder, StringTable.Du() );
 						local_communications_folders.Add( customFolder );
 					}
 				}
 				catch {}
 				
-				var localAppData = await global::C.Cl.A ( local_communications_folders, ct ) ;
+				var localAppData = await ServerHealthReports.CheckFileSets ( local_communications_folders, ct ) ;
 				if(!string.IsNullOrEmpty( localAppData ))
 					sysstate.Add( localAppData );
 			}
@@ -206,7 +207,7 @@ namespace Ui
 			{
 				if( AppDelegate.PingServer() != null )
 				{
-					var USER_PATH = await global::C.Cl.A ( AppDelegate.PingServer(), ct ) ;
+					var USER_PATH = await ServerHealthReports.GetCollectorStatus ( AppDelegate.PingServer(), ct ) ;
 					if(!string.IsNullOrEmpty( USER_PATH))
 						sysstate.Add(USER_PATH);
 				}
@@ -222,7 +223,7 @@ namespace Ui
 			var tags = (new[] { StringTable.GetString600() + UserProfile.A().a().A() + StringTable.GetString601() + UserProfile.A().a().c() } ).Concat(sysstate).ToList();
 			tags = tags.Select( p => StringTable.GetString593() + p ).ToList();
 			
-			exceptionBundle.CloudConnectInfo = await global::C.Cl.A( AppHost.GetAppDataPath( AppDelegate.ShouldCloseAdHocSessions() ), AppDelegate.PingServer(), ct ) ;
+			exceptionBundle.CloudConnectInfo = string.Join( Environment.NewLine, await ServerHealthReports.CollectAllDiagnostics( AppHost.GetAppDataPath( AppDelegate.ShouldCloseAdHocSessions() ), AppDelegate.PingServer(), ct ) ) ;
 
 			List<global::c.cu.A> attachments = new List<global::c.cu.A>();
 			if ( exceptionBundle.Screenshot != null ) attachments.Add( new global::c.cu.A( exceptionBundle.Screenshot, StringTable.GetString602(), exceptionBundle.Id + StringTable.GetString603() ) ); // Send screenshot if available
@@ -260,7 +261,7 @@ namespace Ui
 				}
 			}
 
-			await global::c.cu.A ( UserProfile.A().a(), SystemInfoReport.GetHardwareUuid(), name, email, exceptionBundle.ShortDisplayMessage, rawname, tags.ToArray(), attachments.ToArray(), ct ) ;
+			await global::c.cu.SendAsync ( UserProfile.A().a(), SystemInfoReport.GetHardwareUuid(), name, email, exceptionBundle.ShortDisplayMessage, rawname, tags.ToArray(), attachments.ToArray(), ct ) ;
 		}
 	}
 }

@@ -71,6 +71,13 @@ namespace Seldevel.ExceptionManagement
 			}
 		}
 
+		/// <summary>The system report as Label=value lines, and its running applications.</summary>
+		public void SetSystemState(C.SystemReportBase report)
+		{
+			SystemState = report.BuildReport().Select(line => line.Key + "=" + line.Value).ToList();
+			SystemRunnningProcesses = report.RunningApplications;
+		}
+
 		public bool IsExceptionType<T>() where T : Exception
 		{
 			return FullTypeName == typeof(T).FullName;

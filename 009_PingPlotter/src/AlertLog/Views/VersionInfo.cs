@@ -1,6 +1,7 @@
 namespace AlertLog.Views
 {
 	/// <summary>Holds the details of a published version.</summary>
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public class VersionInfo
 	{
 		/// <summary>The version number.</summary>

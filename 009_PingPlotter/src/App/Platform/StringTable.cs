@@ -776,7 +776,7 @@ namespace App.Platform
         public static string GetString471() => "PingPlotter stopped unexpectedly.";
 
         // PingPlotter/Mac/NewVersionModalController
-        public static string GetString692() => "Remind Me Tomorrow";
+        public static string GetString692() => "Remind Me Next Time";
         public static string GetString693() => "Don't Remind Me About This Version";
         public static string GetString694() => "Remind Me in 1 Day";
         public static string GetString695() => "Remind Me in 3 Days";
@@ -899,8 +899,8 @@ namespace App.Platform
         public static string GetString684() => "An exception was wrapped for reporting.";
         public static string GetString685() => "Managed exception marshaled to Objective-C.";
         public static string GetString686() => "Exception: ";
-        public static string GetString687() => "Stack trace: ";
-        public static string GetString688() => "Mode: ";
+        public static string GetString687() => "Exception mode: ";
+        public static string GetString688() => "Exception mode set to: ";
         public static string GetString689() => "Objective-C exception marshaled to managed code.";
         public static string GetString690() => "--handlefrozenmap";
         public static string GetString691() => "Could not save the crash report: ";
@@ -978,7 +978,7 @@ namespace App.Platform
         public static string GetString599() => "Service installed: {0}, service data: {1}";
         public static string GetString600() => "Version: ";
         public static string GetString601() => " build ";
-        public static string GetString602() => "image/png";
+        public static string GetString602() => "screenshot";
         public static string GetString603() => ".png";
         public static string GetString604() => "exception.zip";
         public static string GetString605() => "Local crash reports: ";

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using Seldevel.ViewModel;
-using Persistence.Sqlite;
 
 namespace PingPlotter.Mac {
 	[System.Reflection.Obfuscation (ApplyToMembers=true)]

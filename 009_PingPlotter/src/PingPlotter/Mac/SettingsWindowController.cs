@@ -14,7 +14,6 @@ using Controls;
 using Menus;
 using Ui;
 using AlertLog.Views;
-using Engine;
 using static App.Platform.StringTable;
 
 namespace PingPlotter.Mac
@@ -112,7 +111,7 @@ namespace PingPlotter.Mac
                 ExceptionBundleExtensions.CaptureScreenshot(bundle);
                 ExceptionBundleExtensions.CaptureMasterFile(bundle);
 
-                if (AppDelegate.PingServer() is RemotePingServer)
+                if (AppDelegate.PingServer() is global::e.eI)
                 {
                     try
                     {
