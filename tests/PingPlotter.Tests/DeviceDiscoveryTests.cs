@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -8,13 +9,16 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
+using AlertLog.Views;
 using DeviceDiscovery;
+using Seldevel.NetworkDiscovery;
 using SsdpRadar;
 using Xunit;
 
 namespace PingPlotter.Tests
 {
-    // Local device discovery on loopback only: no probe, search or answer leaves 127.0.0.0/8.
+    // Local device discovery on loopback only: no probe, search or answer leaves 127.0.0.0/8 (the subnet scan: the network
+    // namespace the test makes).
     public class DeviceDiscoveryTests
     {
         private class OneNeighbour : IProbeResults
@@ -35,6 +39,59 @@ namespace PingPlotter.Tests
             stop.Cancel();
             Assert.True(found.Task.IsCompleted, "no device found at " + address);
             return found.Task.Result;
+        }
+
+        private class NoNames : IAddressResolver
+        {
+            public string[] ResolveAddresses(IPAddress address, bool useCache) => new string[0];
+            public void Dispose() { }
+        }
+
+        // The Local Devices panel's view model, with its packet engine pinger, scans the subnet of a namespace whose two ends of
+        // a veth pair have 10.77.0.2/28 and 10.77.0.10/28 (they answer; the rest of the /28 does not); sorted by its IP column
+        // as the panel sorts, .2 comes before .10. Stopped within 1.5 s: the sweep (whose unanswered probes time out after 1 s)
+        // repeats only a second after it ends, on a thread outside the namespace.
+        [Fact]
+        public async Task ViewModelListsTheDevicesOfASubnetScanAndSortsThem()
+        {
+            var ns = "pp-lnd-" + Environment.ProcessId;
+            PacketEngineTests.Run("ip", $"netns add {ns}");
+            try
+            {
+                PacketEngineTests.Run("ip", $"-n {ns} link set lo up");
+                PacketEngineTests.Run("ip", $"-n {ns} link add v0 type veth peer name v1");
+                PacketEngineTests.Run("ip", $"-n {ns} addr add 10.77.0.2/28 dev v0");
+                PacketEngineTests.Run("ip", $"-n {ns} addr add 10.77.0.10/28 dev v1");
+                PacketEngineTests.Run("ip", $"-n {ns} link set v0 up");
+                PacketEngineTests.Run("ip", $"-n {ns} link set v1 up");
+                var viewModel = NetworkScanner.Create<PacketPinger, ArpTable, NoNames>();
+                viewModel.Mdns.IsEnabled = viewModel.Ssdp.IsEnabled = viewModel.Arp.IsEnabled = false;
+                var found = new TaskCompletionSource<DeviceInfo[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+                viewModel.AddResultHandler(args => { if (viewModel.GetDevices().Count() == 2) found.TrySetResult(viewModel.GetDevices().ToArray()); });
+
+                // The sweep reads the interfaces, and the pinger's engine opens its sockets, on the thread that starts the scan.
+                int entered = -1;
+                var start = new Thread(() =>
+                {
+                    using var probeNs = File.OpenHandle("/run/netns/" + ns);
+                    if ((entered = PacketEngineTests.setns((int)probeNs.DangerousGetHandle(), 0x40000000)) == 0)
+                        viewModel.Start();
+                });
+                start.Start();
+                start.Join();
+                Assert.Equal(0, entered);
+                await Task.WhenAny(found.Task, Task.Delay(1500));
+                viewModel.Dispose();
+
+                Assert.True(found.Task.IsCompleted, "the scan did not list both addresses");
+                var sorted = found.Task.Result.OrderBy(device => device.GetColumnValue(DeviceInfoColumnType.IP));
+                Assert.Equal(new[] { "10.77.0.2", "10.77.0.10" }, sorted.Select(device => device.IPAddressText));
+                Assert.All(sorted, device => Assert.Equal(new[] { StringConstants.PROTO_SUBNET_SCAN_NAME }, device.ProtocolList));
+            }
+            finally
+            {
+                PacketEngineTests.Run("ip", $"netns del {ns}");
+            }
         }
 
         [Fact]

@@ -43,9 +43,9 @@ namespace PingPlotter.Tests
         }
 
         [DllImport("libc", SetLastError = true)]
-        private static extern int setns(int fd, int nstype);
+        internal static extern int setns(int fd, int nstype);
 
-        private static void Run(string file, string arguments)
+        internal static void Run(string file, string arguments)
         {
             using var process = Process.Start(new ProcessStartInfo(file, arguments));
             process.WaitForExit();

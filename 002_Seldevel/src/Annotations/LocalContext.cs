@@ -35,6 +35,12 @@ namespace Annotations
 		/// <summary>The latency scale the summary's rows are drawn with.</summary>
 		public float GetLatencyScale() => 1f;
 
+		/// <summary>The targets of the summary's loaded collectors.</summary>
+		public IEnumerable<IHost> GetTargets()
+		{
+			return collectors.Select(collector => collector.TargetHost);
+		}
+
 		public ReadOnlyCollection<ISummaryItem> GetEntries()
 		{
 			return (summary.Hosts ?? new List<ISummaryItem>()).AsReadOnly();

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Threading.Tasks;
 using AppShell;
+using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Settings;
 using Seldevel.ViewModel;
@@ -36,6 +37,14 @@ namespace Menus
 			{
 				await Task.Delay(pollMilliseconds);
 			}
+		}
+
+		/// <summary>Traces the address on the engine's default configuration and adds its target to the summary as a row.</summary>
+		public async Task AddRowAsync(System.Net.IPAddress address)
+		{
+			string collectorId = await AppDelegate.PingServer().CreateNewTraceAsync(address.ToString(), address, null, AppDelegate.PingServer().GetDefaultConfigID(), AppDelegate.PingServer().GetDefaultTraceInterval(), null, true);
+			ICollector collector = await AppDelegate.PingServer().GetCollectorByIDAsync(collectorId);
+			await ViewModel.AddHost(collectorId, collector.TargetHost.HostID);
 		}
 
 		public override string GetWindowTitle()

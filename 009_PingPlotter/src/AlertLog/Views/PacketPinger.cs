@@ -9,11 +9,13 @@ namespace AlertLog.Views
 	using e;
 	using Foundation;
 	using Seldevel.PacketGenerator;
+	using DeviceDiscovery;
+	using IcmpSockets;
 
 
-	public class PacketPinger : PingSessionBase, IDisposable
+	public class PacketPinger : IPingClient, IDisposable
 	{
-		private PacketSender packetSender;
+		private PacketEngine packetSender;
 		private ConcurrentDictionary<PacketInformation, TaskCompletionSource<object>> pendingPackets;
 
 
@@ -21,15 +23,15 @@ namespace AlertLog.Views
 		{
 			pendingPackets = new ();
 		
-			packetSender = new PacketSender();
-			packetSender.A(() => NSThread.Priority = 1);
+			packetSender = new PacketEngine();
+			packetSender.OnBeforeSend = () => NSThread.Priority = 1;
 			packetSender.Start();
 			
-			packetSender.A(OnPacketReceived);
+			packetSender.PacketCompleted += OnPacketReceived;
 		}
 		
 		/// <exception cref="OperationCanceledException">Operation was cancelled.</exception>
-		public async Task<PingReply> PingAsync(IPAddress targetAddress, IPAddress sourceAddress, byte ttl, byte serviceType, int timeoutMs, byte[] payload, CancellationToken cancellationToken)
+		public async Task<PingResult> ProbeAsync(IPAddress targetAddress, IPAddress sourceAddress, byte ttl, byte serviceType, int timeoutMs, byte[] payload, CancellationToken cancellationToken)
 		{
 			var current = new TaskCompletionSource<object>();
 			var pi = new PacketInformation(
@@ -54,9 +56,9 @@ namespace AlertLog.Views
 			await current.Task;
 			
 			if (pi.Latency >= 0)
-				return new PingReply(pi.TargetAddress, pi.ReplyAddress, TimeSpan.FromTicks((long)(pi.Latency * 10000)), string.Empty);
+				return new PingResult(pi.TargetAddress, pi.ReplyAddress, TimeSpan.FromTicks((long)(pi.Latency * 10000)), string.Empty);
 				
-			return new PingReply(pi.TargetAddress, string.Empty);
+			return new PingResult(pi.TargetAddress, string.Empty);
 		}
 		
 		private void OnPacketReceived(object sender, PacketInformation packet)
@@ -70,7 +72,7 @@ namespace AlertLog.Views
 
 		public void Dispose()
 		{
-			packetSender.a(OnPacketReceived);
+			packetSender.PacketCompleted -= OnPacketReceived;
 			packetSender.Stop();
 			
 			// Cancel all pending pings.

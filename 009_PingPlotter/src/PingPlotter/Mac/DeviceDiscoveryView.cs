@@ -22,6 +22,7 @@ namespace PingPlotter.Mac
 	using Ui;
 	using Seldevel.Model;
 	using Seldevel.NetworkDiscovery;
+	using DeviceDiscovery;
 
     /// <summary>
     /// The main view of the Local Devices panel
@@ -43,8 +44,8 @@ namespace PingPlotter.Mac
             _enumColEDict = new Dictionary<DeviceInfoColumnType, NSTableColumn>(Enum.GetValues(typeof(DeviceInfoColumnType)).Length);
 
             // Initialize ViewModel
-            ViewModel = DiscoveryViewModel.Create<PacketPinger, PacketReceiver, ViewModelCreationController>();
-            ViewModel.AddAlertOrExceptionHandler((ex) =>
+            ViewModel = NetworkScanner.Create<PacketPinger, ArpTable, ReverseDnsResolver>();
+            ViewModel.AddErrorHandler((ex) =>
             {
                 if (NSThread.IsMain)
                     ExceptionReporter.Current.ShowException(ex, false, Window, null, null);
@@ -53,8 +54,8 @@ namespace PingPlotter.Mac
                     BeginInvokeOnMainThread(() => ExceptionReporter.Current.ShowException(ex, false, Window, null, null));
                 }
             });
-            ViewModel.AddProtocolEnabledToggledHandler(ViewModel_ProtocolEnabledToggled);
-            ViewModel.InitAsync().FireAndForget();
+            ViewModel.AddProtocolChangedHandler(ViewModel_ProtocolEnabledToggled);
+            ViewModel.ProbeSet.LoadVendorDatabase();
 
             // Initialize _tableView
             _tableView = new NSTableView();
@@ -79,11 +80,11 @@ namespace PingPlotter.Mac
                 _tableView.AddColumn(nsColumn);
             }
 
-            _enumColEDict[DeviceInfoColumnType.IpAddress].Width = 115;
-            _enumColEDict[DeviceInfoColumnType.MdnsHostname].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.UpnpFriendlyName].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.NetbiosName].Width = 135;
-            _enumColEDict[DeviceInfoColumnType.PingRoundTrip].Width = 50;
+            _enumColEDict[DeviceInfoColumnType.IP].Width = 115;
+            _enumColEDict[DeviceInfoColumnType.Hostname].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.Descriptions].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.MacVender].Width = 135;
+            _enumColEDict[DeviceInfoColumnType.PingLatency].Width = 50;
 
             _tableView.Source = _deviceTableSource = new DeviceTableSource(
                 GetRowView, GetRowCount);
@@ -110,35 +111,35 @@ namespace PingPlotter.Mac
             AddSubview(_selectMethodsLabel);
 
             _methodBtnSubnetPing = new NSButton();
-            _methodBtnSubnetPing.Title = ViewModel.SubnetPing.GetName();
+            _methodBtnSubnetPing.Title = ViewModel.SubnetScan.Name;
             _methodBtnSubnetPing.SetButtonType(NSButtonType.Switch);
-            _methodBtnSubnetPing.State = ViewModel.SubnetPing.IsEnabled() ? NSCellStateValue.On : NSCellStateValue.Off;
+            _methodBtnSubnetPing.State = ViewModel.SubnetScan.IsEnabled ? NSCellStateValue.On : NSCellStateValue.Off;
             ViewExtensions.FitButtonWidth(_methodBtnSubnetPing, BUTTON_HEIGHT);
-            _methodBtnSubnetPing.Activated += (s, e) => { ViewModel.SubnetPing.SetEnabled(_methodBtnSubnetPing.State == NSCellStateValue.On); };
+            _methodBtnSubnetPing.Activated += (s, e) => { ViewModel.SubnetScan.IsEnabled = _methodBtnSubnetPing.State == NSCellStateValue.On; };
             AddSubview(_methodBtnSubnetPing);
 
             _methodBtnZeroconf = new NSButton();
-            _methodBtnZeroconf.Title = ViewModel.Zeroconf.GetName();
+            _methodBtnZeroconf.Title = ViewModel.Mdns.Name;
             _methodBtnZeroconf.SetButtonType(NSButtonType.Switch);
-            _methodBtnZeroconf.State = ViewModel.Zeroconf.IsEnabled() ? NSCellStateValue.On : NSCellStateValue.Off;
+            _methodBtnZeroconf.State = ViewModel.Mdns.IsEnabled ? NSCellStateValue.On : NSCellStateValue.Off;
             ViewExtensions.FitButtonWidth(_methodBtnZeroconf, BUTTON_HEIGHT);
-            _methodBtnZeroconf.Activated += (s, e) => { ViewModel.Zeroconf.SetEnabled(_methodBtnZeroconf.State == NSCellStateValue.On); };
+            _methodBtnZeroconf.Activated += (s, e) => { ViewModel.Mdns.IsEnabled = _methodBtnZeroconf.State == NSCellStateValue.On; };
             AddSubview(_methodBtnZeroconf);
 
             _methodBtnSsdp = new NSButton();
-            _methodBtnSsdp.Title = ViewModel.UPnP.GetName();
+            _methodBtnSsdp.Title = ViewModel.Ssdp.Name;
             _methodBtnSsdp.SetButtonType(NSButtonType.Switch);
-            _methodBtnSsdp.State = ViewModel.UPnP.IsEnabled() ? NSCellStateValue.On : NSCellStateValue.Off;
+            _methodBtnSsdp.State = ViewModel.Ssdp.IsEnabled ? NSCellStateValue.On : NSCellStateValue.Off;
             ViewExtensions.FitButtonWidth(_methodBtnSsdp, BUTTON_HEIGHT);
-            _methodBtnSsdp.Activated += (s, e) => { ViewModel.UPnP.SetEnabled(_methodBtnSsdp.State == NSCellStateValue.On); };
+            _methodBtnSsdp.Activated += (s, e) => { ViewModel.Ssdp.IsEnabled = _methodBtnSsdp.State == NSCellStateValue.On; };
             AddSubview(_methodBtnSsdp);
 
             _methodBtnArp = new NSButton();
-            _methodBtnArp.Title = ViewModel.NetBios.GetName();
+            _methodBtnArp.Title = ViewModel.Arp.Name;
             _methodBtnArp.SetButtonType(NSButtonType.Switch);
-            _methodBtnArp.State = ViewModel.NetBios.IsEnabled() ? NSCellStateValue.On : NSCellStateValue.Off;
+            _methodBtnArp.State = ViewModel.Arp.IsEnabled ? NSCellStateValue.On : NSCellStateValue.Off;
             ViewExtensions.FitButtonWidth(_methodBtnArp, BUTTON_HEIGHT);
-            _methodBtnArp.Activated += (s, e) => { ViewModel.NetBios.SetEnabled(_methodBtnArp.State == NSCellStateValue.On); };
+            _methodBtnArp.Activated += (s, e) => { ViewModel.Arp.IsEnabled = _methodBtnArp.State == NSCellStateValue.On; };
             AddSubview(_methodBtnArp);
 
             _methodBtns = new[] { _methodBtnSubnetPing, _methodBtnZeroconf, _methodBtnSsdp, _methodBtnArp };
@@ -182,9 +183,9 @@ namespace PingPlotter.Mac
             AddSubview(_openTargetBtn);
 
             // Setup bindings
-            ViewModel.AddRunningToggledHandler(ViewModel_RunningToggled);
-            ViewModel.AddCollectionChangedHandler(new CollectionChangedHandler(ViewModel_CollectionChanged));
-            ViewModel.StartDeviceDiscovery();
+            ViewModel.AddStateChangedHandler(ViewModel_RunningToggled);
+            ViewModel.AddResultHandler(new PacketRecordHandler(ViewModel_CollectionChanged));
+            ViewModel.Start();
         }
 
         public override bool IsFlipped
@@ -192,7 +193,7 @@ namespace PingPlotter.Mac
             get { return true; }
         }
 
-        public DiscoveryViewModel ViewModel { get; private set; }
+        public NetworkScanner ViewModel { get; private set; }
 
         #region Private fields
         private NSTextField _selectMethodsLabel;
@@ -242,7 +243,7 @@ namespace PingPlotter.Mac
             IOrderedEnumerable<DeviceDiscoveryRowViewHolder> sortedRowsVals = null;
             foreach (var sortDesc in structSortDescriptors)
             {
-                Func<DeviceDiscoveryRowViewHolder, IComparable> selector = r => r.Device.Get(sortDesc.Item1);
+                Func<DeviceDiscoveryRowViewHolder, IComparable> selector = r => r.Device.GetColumnValue(sortDesc.Item1);
                 if (sortedRowsVals == null)
                     if (sortDesc.Item2)
                         sortedRowsVals = _rowViewHolders.OrderBy(selector);
@@ -269,7 +270,7 @@ namespace PingPlotter.Mac
             return _rowViewHolders[rowsIdx];
         }
 
-        private void ViewModel_ProtocolEnabledToggled(ProtocolToggle protoocol)
+        private void ViewModel_ProtocolEnabledToggled(DiscoveryProtocol protoocol)
         {
             UpdateColumnDisplays();
         }
@@ -279,17 +280,17 @@ namespace PingPlotter.Mac
         /// </summary>
         private void UpdateColumnDisplays()
         {
-            var col = _enumColEDict[DeviceInfoColumnType.PingRoundTrip];
-            col.Hidden = !ViewModel.SubnetPing.IsEnabled();
+            var col = _enumColEDict[DeviceInfoColumnType.PingLatency];
+            col.Hidden = !ViewModel.SubnetScan.IsEnabled;
 
-            col = _enumColEDict[DeviceInfoColumnType.MdnsHostname];
-            col.Hidden = !ViewModel.NetBios.IsEnabled();
+            col = _enumColEDict[DeviceInfoColumnType.Hostname];
+            col.Hidden = !ViewModel.Mdns.IsEnabled;
 
-            col = _enumColEDict[DeviceInfoColumnType.UpnpFriendlyName];
-            col.Hidden = !ViewModel.NetBios.IsEnabled();
+            col = _enumColEDict[DeviceInfoColumnType.Descriptions];
+            col.Hidden = !ViewModel.Ssdp.IsEnabled;
 
-            col = _enumColEDict[DeviceInfoColumnType.Mac];
-            col.Hidden = !ViewModel.UPnP.IsEnabled() && !ViewModel.Zeroconf.IsEnabled();
+            col = _enumColEDict[DeviceInfoColumnType.MacAddr];
+            col.Hidden = !ViewModel.Ssdp.IsEnabled && !ViewModel.Mdns.IsEnabled;
         }
 
         private void TableView_DoubleClick(object sender, EventArgs e)
@@ -307,9 +308,9 @@ namespace PingPlotter.Mac
                 var summary = await GetSummary();
                 foreach (var row in rows)
                 {
-                    if (summary.ViewModel.GetTargets().Any(s => s.Address.IPAddress.Equals(row.Device.GetIpAddress())))
+                    if (summary.ViewModel.GetTargets().Any(s => s.IPAddress.Equals(row.Device.IPAddress)))
                         continue;
-                    await summary.AddRowAsync(row.Device.GetIpAddress());
+                    await summary.AddRowAsync(row.Device.IPAddress);
                 }
                 summary.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
             }
@@ -354,11 +355,11 @@ namespace PingPlotter.Mac
                 var menu = new NSMenu();
                 var rowViewHolder = GetRowFromTableIndex((int)row);
                 menu.AddItem(new NSMenuItem(StringConstants.MENU_ITEM_COPY_IP,
-                    (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.GetIpString())));
+                    (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.IPAddressText)));
                 menu.AddItem(new NSMenuItem(StringConstants.MENU_ITEM_COPY_MAC,
-                    (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.GetMac())));
+                    (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.MacAddressText)));
                 menu.AddItem(new NSMenuItem(StringConstants.MENU_ITEM_COPY_HOSTNAME,
-                              (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.GetHostname())));
+                              (s, e) => PasteboardHelper.CopyToClipboard(rowViewHolder.Device.Hostname)));
                 return menu;
             }
 
@@ -392,7 +393,7 @@ namespace PingPlotter.Mac
             }
         }
 
-        private void ViewModel_CollectionChanged(CollectionChange args)
+        private void ViewModel_CollectionChanged(ScanResultArgs args)
         {
             if (!NSThread.IsMain)
             {
@@ -400,21 +401,21 @@ namespace PingPlotter.Mac
                 return;
             }
 
-            if (args.GetChangeKind() == CollectionChangeKind.Updated)
+            if (args.Key == PairSlot.Primary)
             {
-                var vh = _rowViewHolders[args.GetIndex()];
+                var vh = _rowViewHolders[args.Index];
                 if (vh != null)
                 {
-                    _rowViewHolders[args.GetIndex()].UpdateDevice(args.GetDevice());
+                    _rowViewHolders[args.Index].UpdateDevice(args.Device);
                 }
             }
             else
             {
                 var row = new DeviceDiscoveryRowViewHolder();
-                row.UpdateDevice(args.GetDevice());
+                row.UpdateDevice(args.Device);
                 _rowViewHolders.Add(row);
                 if (_rowSortMap != null)
-                    _rowSortMap[args.GetIndex()] = args.GetIndex();
+                    _rowSortMap[args.Index] = args.Index;
                 ReloadTableDataPreservingSelection();
             }
         }
@@ -433,7 +434,7 @@ namespace PingPlotter.Mac
 
         private void ViewModel_RunningToggled()
         {
-            if (ViewModel.IsRunning())
+            if (ViewModel.IsRunning)
             {
                 _toggleRunBtn.Title = StringConstants.BTN_STOP_SCAN;
             }
@@ -444,7 +445,7 @@ namespace PingPlotter.Mac
 
             foreach (var b in _methodBtns)
             {
-                b.Enabled = !ViewModel.IsRunning();
+                b.Enabled = !ViewModel.IsRunning;
             }
             _toggleRunBtn.Enabled = true;
         }
@@ -470,7 +471,7 @@ namespace PingPlotter.Mac
             foreach (var row in rows)
             {
                 var existing = AppDelegate.OpenTraceWindows()
-                    .FirstOrDefault(t => row.Device.GetIpAddress().Equals(t.ViewModel?.GetGeneralSettings()?.IPAddress));
+                    .FirstOrDefault(t => row.Device.IPAddress.Equals(t.ViewModel?.GetGeneralSettings()?.IPAddress));
                 if (existing != null)
                     existing.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
                 else
@@ -481,10 +482,10 @@ namespace PingPlotter.Mac
                         if (AppDelegate.Instance().HandleDefaultConfig() && _agentComboBox.SelectedIndex > 0)
                         {
                             ((Events.SessionBase)window.ViewModel).Advance(_agentComboBox.SelectedId);
-                            window.OpenIPAddress(row.Device.GetIpAddress(), _agentComboBox.SelectedId);
+                            window.OpenIPAddress(row.Device.IPAddress, _agentComboBox.SelectedId);
                         }
                         else
-                            window.OpenIPAddress(row.Device.GetIpAddress(), null);
+                            window.OpenIPAddress(row.Device.IPAddress, null);
                     }
                 }
             }
@@ -505,10 +506,10 @@ namespace PingPlotter.Mac
         {
             try
             {
-                var strings = ViewModel.GetDevicesString();
+                var strings = ViewModel.IsRunning ? ViewModel.GetDevices().Select(device => string.Join(StringTable.GetDeviceFieldSeparator(), device.GetColumnTexts())).ToList() : null;
                 if (strings == null)
                     strings = _rowViewHolders.Select(row => string.Join(
-                        StringTable.GetDeviceFieldSeparator(), row.Device.ToStringParts())).ToList();
+                        StringTable.GetDeviceFieldSeparator(), row.Device.GetColumnTexts())).ToList();
                 if (strings == null)
                     throw new Exception(StringTable.CachedString879());
                 var saveDialog = new SaveFileDialog(
@@ -539,14 +540,14 @@ namespace PingPlotter.Mac
 
         private void ToggleRunBtn_Activated(object sender, EventArgs e)
         {
-            if (ViewModel.IsRunning())
+            if (ViewModel.IsRunning)
             {
                 _toggleRunBtn.Enabled = false;
-                ViewModel.StopMethodsAsync();
+                ViewModel.Stop();
             }
             else
             {
-                if (ViewModel.DiscoveryProtocols.Any(p => p.IsEnabled()))
+                if (ViewModel.Protocols.Any(p => p.IsEnabled))
                 {
                     _rowSortMap = null;
                     _rowViewHolders.Clear();
@@ -557,11 +558,11 @@ namespace PingPlotter.Mac
 
                     if (AppDelegate.Instance().HandleDefaultConfig() && _agentComboBox.SelectedIndex > 0)
                     {
-                        ScanCommandRunner.FireAndForget(ViewModel.StartMethodsAsync(AppDelegate.PingServer(), _agentComboBox.SelectedId),
+                        ScanCommandRunner.A(ViewModel.StartAsync(AppDelegate.PingServer(), _agentComboBox.SelectedId),
                             ExceptionReporter.Current.ShowExceptionDialog);
                     }
                     else
-                        ViewModel.StartDeviceDiscovery();
+                        ViewModel.Start();
                 }
                 else
                     AlertDialog.ShowMessage(StringConstants.ALERT_ENABLE_METHOD_TO_START);
