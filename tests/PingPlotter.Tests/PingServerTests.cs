@@ -23,11 +23,29 @@ namespace PingPlotter.Tests
 
         public PingServerTests()
         {
-            Directory.CreateDirectory(_dataDirectory);
-            var settings = new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null);
+            _server = Engine(_dataDirectory);
+        }
+
+        internal static IPingServer Engine(string dataDirectory)
+        {
+            Directory.CreateDirectory(dataDirectory);
+            var settings = new SettingStorage(dataDirectory, (path, throwIfNotFound) => null);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Standard);
             settings.GetServerConfiguration().Engine.Timeout = TimeSpan.FromSeconds(1);
-            _server = new CloudConnectHost(null, settings, null, _dataDirectory);
+            return new CloudConnectHost(null, settings, null, dataDirectory);
+        }
+
+        // A trace of 127.0.0.1 every 200 ms, paused after the number of traces.
+        internal static ICollector TraceLoopback(IPingServer server, int traceCount)
+        {
+            ICollector collector = server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromMilliseconds(200), null, false));
+            var traces = new SemaphoreSlim(0);
+            collector.TraceCompleteEvent += args => traces.Release();
+            collector.Start();
+            for (int i = 0; i < traceCount; i++)
+                Assert.True(traces.Wait(TimeSpan.FromSeconds(10)), "no trace completed");
+            collector.Pause();
+            return collector;
         }
 
         public void Dispose()
@@ -36,11 +54,11 @@ namespace PingPlotter.Tests
             Directory.Delete(_dataDirectory, true);
         }
 
-        private string Csv(string collectorID)
+        internal static string Csv(IPingServer server, string collectorID)
         {
             using (var stream = new MemoryStream())
             {
-                _server.SaveCsv(collectorID, stream);
+                server.SaveCsv(collectorID, stream);
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
@@ -48,14 +66,8 @@ namespace PingPlotter.Tests
         [Fact]
         public async Task LoopbackTraceGoesIntoASummaryAndThroughAPp2FileAndCsv()
         {
-            string id = _server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromMilliseconds(200), null, false);
-            ICollector collector = _server.GetCollectorByID(id);
-            var traces = new SemaphoreSlim(0);
-            collector.TraceCompleteEvent += args => traces.Release();
-            collector.Start();
-            for (int i = 0; i < 3; i++)
-                Assert.True(traces.Wait(TimeSpan.FromSeconds(10)), "no trace completed");
-            collector.Pause();
+            ICollector collector = TraceLoopback(_server, 3);
+            string id = collector.CollectorID;
 
             int target = collector.TargetHost.HostID;
             var stats = collector.GetTraceStats(DateTime.MinValue, DateTime.UtcNow.AddMinutes(1), new StatDefinitionList(HostStatDef.All).GetDefinitionNames());
@@ -75,10 +87,10 @@ namespace PingPlotter.Tests
             string loaded = _server.LoadPP2(file, null, -1, false, null, null);
             Assert.NotEqual(id, loaded);
             Assert.Equal("127.0.0.1", _server.GetCollectorByID(loaded).OriginalTarget);
-            string csv = Csv(id);
+            string csv = Csv(_server, id);
             Assert.True(csv.Split('\n').Length > 3, csv);
             Assert.Contains("127.0.0.1", csv);
-            Assert.Equal(csv, Csv(loaded));
+            Assert.Equal(csv, Csv(_server, loaded));
         }
     }
 }

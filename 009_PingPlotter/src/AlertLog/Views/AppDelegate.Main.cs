@@ -182,11 +182,11 @@ namespace AlertLog.Views
 				var cancelToken = loadingSheet.CancelToken.Token;
 				cancelToken.Register (() => {
 					if (!openTask.Loading.Value.IsCompleted) {
-						openTask.Progress.CancellationSource.Cancel ();
+						openTask.Progress.GetCancellationSource ().Cancel ();
 					}
 				});
-				openTask.Progress.AddProgressHandler (new ProgressChangedHandler (args => loadingSheet.ProgressPercent = args.ProgressPercent));
-				openTask.Progress.AddTitleHandler (new ProgressObserver (title => loadingSheet.Title = title));
+				openTask.Progress.AddProgressListener (new Archive.ProgressChangedHandler (args => loadingSheet.ProgressPercent = args.ProgressPercent));
+				openTask.Progress.AddMessageListener (new Events.LogMessageHandler (title => loadingSheet.Title = title));
 
 				var loadState = await openTask.Loading.Value;
 				SaveWorkspace (loadState.State);
