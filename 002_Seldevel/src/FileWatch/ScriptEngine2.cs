@@ -34,6 +34,9 @@ namespace FileWatch
             }
         }
 
+        // The name the scripts run are known by (in their errors) when Run is given none.
+        public string SourceName { get; set; }
+
         public Engine GetNativeEngine()
         {
             return engine;
@@ -47,7 +50,7 @@ namespace FileWatch
         // Runs script code (its functions stay defined for Execute).
         public void Run(string script, string source = null)
         {
-            engine.Execute(script, source ?? "script");
+            engine.Execute(script, source ?? SourceName ?? "script");
         }
 
         // Calls the script's function of that name, if it has one.

@@ -1,5 +1,7 @@
-// Stand-in for the macOS Security framework: authorization and trust. No privileges can be had here: a privileged run reports the user cancelled.
+// Stand-in for the macOS Security framework: authorization and trust. No privileges can be had here: a privileged run writes
+// what it would run to the standard error and reports the user cancelled.
 using System;
+using System.Linq;
 
 namespace Security
 {
@@ -7,7 +9,11 @@ namespace Security
     {
         public static Authorization Create(AuthorizationFlags flags) => new Authorization();
 
-        public int ExecuteWithPrivileges(string pathToTool, AuthorizationFlags flags, string[] args) => (int)AuthorizationStatus.Canceled;
+        public int ExecuteWithPrivileges(string pathToTool, AuthorizationFlags flags, string[] args)
+        {
+            Console.Error.WriteLine("Would run as administrator: " + string.Join(" ", new[] { pathToTool }.Concat(args ?? new string[0])));
+            return (int)AuthorizationStatus.Canceled;
+        }
 
         public void Dispose()
         {

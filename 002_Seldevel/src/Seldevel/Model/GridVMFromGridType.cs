@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ErrorReporting;
 using Events;
@@ -29,12 +30,24 @@ namespace Seldevel.Model
 			new CompactColumnDef(AgentName, "Agent the target is traced from", 100, row => row.Collector?.GetSentinelName()) { GridType = GridType.Summary },
 		};
 
+		private static readonly List<ColumnDef> registered = new List<ColumnDef>();
+
+		/// <summary>
+		/// Adds a custom column (the settings' or a package's) to the ones grids show.
+		/// </summary>
+		public static void Register(ColumnDef def)
+		{
+			lock (registered)
+				registered.Add(def);
+		}
+
 		/// <summary>
 		/// Copies of the columns a grid of the type shows (the agent's only when agents are on), requested with the statistics given.
 		/// </summary>
 		public static ColumnDefList Create(GridType gridType, LicenseStatusMode mode, bool magnetoEnabled, StatDefinitionList statDefs)
 		{
-			return new ColumnDefList(All.Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
+			lock (registered)
+				return new ColumnDefList(All.Concat(registered).Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
 		}
 	}
 }

@@ -63,7 +63,7 @@ namespace AlertLog.Views
                                 ExpandoObjectConverter())
                     };
                 });
-                var settingsMetaFactory = new global::b.bc((i2, generatorSettings) =>
+                var settingsMetaFactory = new DeviceDiscovery.PacketGeneratorFactory((i2, generatorSettings) =>
                 {
                     var traitsPath = Path.Combine(config.Name, i2.OtherParameters.Value<string>(StringTable.CachedString928()));
                     var htmlTemplatePath = Path.Combine(config.Name, i2.OtherParameters.Value<string>(StringTable.GetString405()));
@@ -105,7 +105,7 @@ namespace AlertLog.Views
                 var customcolscript = File.ReadAllText(customcolscripttext);
                 customcolbundle[StringTable.GetString510()] = customcolscript;
                 var col2 = new global::E.Ep(customcolbundle);
-                global::C.CQ.A(col2);
+                Seldevel.Model.GridVMFromGridType.Register(col2);
             }
         }
         public static void RegisterCustomColumns(Seldevel.Settings.SettingStorage i)
@@ -114,7 +114,7 @@ namespace AlertLog.Views
             var ccds = xxs.Where(i1 => i1.Length > 0).Select(i2 => new global::e.eH(i2));
             foreach (var ccd in ccds)
             {
-                global::C.CQ.A(ccd);
+                Seldevel.Model.GridVMFromGridType.Register(ccd);
             }
         }
         public static void RegisterAlertActions(ScreenService.ScreenServer i, global::AlertClient.CloudConnectHost i1, Seldevel.Alerts.AlertSystem i2, global::IcmpSockets.LicenseService i3)
@@ -138,40 +138,40 @@ namespace AlertLog.Views
                 if (col1.Archive == null)
                 {
                     if (currentLicenseStatus == Seldevel.Licensing.LicenseStatusMode.Professional)
-                        i.ResourceLoader.A((i5, i6) =>
+                        i.ResourceLoader.AddResolver((i5, i6) =>
                         {
-                            if (i6.dW)
+                            if (i6.Handled)
                                 return;
-                            if (!i6.dV.StartsWith(resourceRootDirectory, StringComparison.Ordinal))
+                            if (!i6.Path.StartsWith(resourceRootDirectory, StringComparison.Ordinal))
                                 return;
-                            var willever = i6.dV.Substring(resourceRootDirectory.Length);
+                            var willever = i6.Path.Substring(resourceRootDirectory.Length);
                             if (!string.IsNullOrWhiteSpace(willever))
                             {
                                 var candidatePath = Path.Combine(col1.Name, willever);
                                 if (!IsWithinDirectory(col1.Name, candidatePath))
                                     return;
-                                i6.dV = candidatePath;
-                                i6.dv = File.ReadAllBytes(i6.dV);
-                                i6.dW = true;
+                                i6.Path = candidatePath;
+                                i6.Data = File.ReadAllBytes(i6.Path);
+                                i6.Handled = true;
                             }
                         });
                 }
                 else
-                    i.ResourceLoader.A((i5, i6) =>
+                    i.ResourceLoader.AddResolver((i5, i6) =>
                     {
-                        if (i6.dW)
+                        if (i6.Handled)
                             return;
-                        if (!i6.dV.StartsWith(resourceRootDirectory, StringComparison.Ordinal))
+                        if (!i6.Path.StartsWith(resourceRootDirectory, StringComparison.Ordinal))
                             return;
-                        var willever = i6.dV.Substring(resourceRootDirectory.Length);
+                        var willever = i6.Path.Substring(resourceRootDirectory.Length);
                         if (!string.IsNullOrWhiteSpace(willever) && col1.Archive != null)
                         {
                             var resource = global::D.DB.A(col1.Archive, willever);
-                            i6.dv = resource;
-                            i6.dW = true;
+                            i6.Data = resource;
+                            i6.Handled = true;
                         }
                     });
-                metadata[StringTable.GetString510()] = i.ResourceLoader.c(resourceRootDirectory + metadata.Value<string>(StringTable.GetString515()));
+                metadata[StringTable.GetString510()] = i.ResourceLoader.GetText(resourceRootDirectory + metadata.Value<string>(StringTable.GetString515()));
                 actionType.Constructor = () =>
                 {
                     var aa = new Seldevel.Alerts.Actions.ScriptedAlertAction();
@@ -179,14 +179,14 @@ namespace AlertLog.Views
                     aa.PingServer = i1;
                     aa.AlertSystem = i2;
                     aa.LicenseService = i3;
-                    aa.Engine.A(StringTable.CachedString932() + actionType.Name);
+                    aa.Engine.SourceName = StringTable.CachedString932() + actionType.Name;
                     var alert = aa;
                     if (actionType.ID == StringTable.CachedString933())
                     {
-                        alert.Engine.A(StringTable.CachedString865(), (Func<bool>) StartupLaunchSettings.IsLaunchEnabled);
+                        alert.Engine.SetValue(StringTable.CachedString865(), (Func<bool>) StartupLaunchSettings.IsLaunchEnabled);
                     }
-                    alert.Engine.a(metadata.Value<string>(StringTable.GetString510()));
-                    var settingsJson = i.ResourceLoader.c(resourceRootDirectory + metadata.Value<string>(StringTable.CachedString927()));
+                    alert.Engine.Run(metadata.Value<string>(StringTable.GetString510()));
+                    var settingsJson = i.ResourceLoader.GetText(resourceRootDirectory + metadata.Value<string>(StringTable.CachedString927()));
                     var conv = new Newtonsoft.Json.Converters.ExpandoObjectConverter();
                     var settings = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(settingsJson, conv);
                     alert.Settings = settings;
