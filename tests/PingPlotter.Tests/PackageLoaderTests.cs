@@ -13,7 +13,7 @@ namespace PingPlotter.Tests
     {
         private static void WritePackage(string path)
         {
-            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
             {
                 using (var writer = new StreamWriter(zip.CreateEntry("manifest.json").Open()))
                     writer.Write("{ \"type\": \"parser\", \"id\": \"test\", \"name\": \"Test\", \"engine\": \"engine.js\" }");

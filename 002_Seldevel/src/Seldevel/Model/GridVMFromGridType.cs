@@ -7,13 +7,14 @@ using Seldevel.Licensing;
 namespace Seldevel.Model
 {
 	/// <summary>
-	/// The columns of the trace grid and of summaries: <see cref="All"/> of them, and the ones a grid of a type shows.
+	/// The columns of the trace grid and of summaries: <see cref="All"/> of them (the custom columns added to them), and the
+	/// ones a grid of a type shows.
 	/// </summary>
 	public static class GridVMFromGridType
 	{
 		public const string AgentName = "Agent";
 
-		public static readonly ColumnDef[] All =
+		public static readonly List<ColumnDef> All = new List<ColumnDef>
 		{
 			new IdColumnDef("Hop", "Hop number", 36, row => row.Index.ToString()),
 			new ColumnDef("Count", "Samples sent", 50, ColumnAlignment.Right, row => row.Sent.ToString()),
@@ -30,15 +31,13 @@ namespace Seldevel.Model
 			new CompactColumnDef(AgentName, "Agent the target is traced from", 100, row => row.Collector?.GetSentinelName()) { GridType = GridType.Summary },
 		};
 
-		private static readonly List<ColumnDef> registered = new List<ColumnDef>();
-
 		/// <summary>
 		/// Adds a custom column (the settings' or a package's) to the ones grids show.
 		/// </summary>
 		public static void Register(ColumnDef def)
 		{
-			lock (registered)
-				registered.Add(def);
+			lock (All)
+				All.Add(def);
 		}
 
 		/// <summary>
@@ -46,8 +45,8 @@ namespace Seldevel.Model
 		/// </summary>
 		public static ColumnDefList Create(GridType gridType, LicenseStatusMode mode, bool magnetoEnabled, StatDefinitionList statDefs)
 		{
-			lock (registered)
-				return new ColumnDefList(All.Concat(registered).Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
+			lock (All)
+				return new ColumnDefList(All.Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
 		}
 	}
 }
