@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ErrorReporting;
 using Events;
@@ -6,13 +7,14 @@ using Seldevel.Licensing;
 namespace Seldevel.Model
 {
 	/// <summary>
-	/// The columns of the trace grid and of summaries: <see cref="All"/> of them, and the ones a grid of a type shows.
+	/// The columns of the trace grid and of summaries: <see cref="All"/> of them (the custom columns added to them), and the
+	/// ones a grid of a type shows.
 	/// </summary>
 	public static class GridVMFromGridType
 	{
 		public const string AgentName = "Agent";
 
-		public static readonly ColumnDef[] All =
+		public static readonly List<ColumnDef> All = new List<ColumnDef>
 		{
 			new IdColumnDef("Hop", "Hop number", 36, row => row.Index.ToString()),
 			new ColumnDef("Count", "Samples sent", 50, ColumnAlignment.Right, row => row.Sent.ToString()),
@@ -30,11 +32,21 @@ namespace Seldevel.Model
 		};
 
 		/// <summary>
+		/// Adds a custom column (the settings' or a package's) to the ones grids show.
+		/// </summary>
+		public static void Register(ColumnDef def)
+		{
+			lock (All)
+				All.Add(def);
+		}
+
+		/// <summary>
 		/// Copies of the columns a grid of the type shows (the agent's only when agents are on), requested with the statistics given.
 		/// </summary>
 		public static ColumnDefList Create(GridType gridType, LicenseStatusMode mode, bool magnetoEnabled, StatDefinitionList statDefs)
 		{
-			return new ColumnDefList(All.Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
+			lock (All)
+				return new ColumnDefList(All.Where(def => def.GridType.HasFlag(gridType) && (magnetoEnabled || def.Name != AgentName)).Select(def => def.Clone())) { StatDefs = statDefs };
 		}
 	}
 }
