@@ -50,6 +50,13 @@ namespace FileWatch
             engine.Execute(script, source ?? "script");
         }
 
+        // As the app's pages name them (the page's document): a value, a script added, a script run.
+        public void Add(string name, object value) => SetValue(name, value);
+
+        public void Add(string script) => Run(script);
+
+        public void Execute(string script) => Run(script);
+
         // Calls the script's function of that name, if it has one.
         public object Execute(string function, object[] args)
         {

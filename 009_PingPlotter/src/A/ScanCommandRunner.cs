@@ -14,6 +14,25 @@ namespace A
             FileWatch.TaskHelper.OnFault(task, onFault);
         }
 
+        /// <summary>Starts the app at the bundle path again a moment after this one has quit, and quits; a failure goes to the
+        /// handler.</summary>
+        public static void RelaunchWithDelay(string bundlePath, Action<Exception> onFault)
+        {
+            try
+            {
+                new Foundation.NSTask
+                {
+                    LaunchPath = App.Platform.StringTable.GetString433(),
+                    Arguments = new[] { App.Platform.StringTable.GetString434(), App.Platform.StringTable.GetString435() + bundlePath + App.Platform.StringTable.cY() }
+                }.Launch();
+                AppKit.NSApplication.SharedApplication.Terminate(null);
+            }
+            catch (Exception e)
+            {
+                onFault(e);
+            }
+        }
+
         /// <summary>Completes the source as the task completes.</summary>
         public static void A<T>(Task<T> task, TaskCompletionSource<T> completion)
         {

@@ -87,7 +87,7 @@ public class ScrollableWindowController : PingPlotter.Mac.BetterModalController
 		_htmlView.Dispose();
 		base.Dispose();
 	}
-	private global::d.ContentPanel ResolveContent(string path) {
+	private global::Annotations.DomPageHost ResolveContent(string path) {
 		return _htmlView.GetHtmlEngine();
 	}
 }

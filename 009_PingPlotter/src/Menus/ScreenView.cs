@@ -626,7 +626,7 @@ namespace Menus
             IDictionary<string, object> request = new ExpandoObject();
             request[StringTable.CachedString872()] = StringTable.CachedString873();
             request[StringTable.CachedString874()] = actionName;
-            var result = (IDictionary<string, object>)RunActionAsync(StringTable.CachedString875(), (ExpandoObject)request);
+            var result = (IDictionary<string, object>)m_ScreenService.DoAction(new ScreenRequest { Page = StringTable.CachedString875(), WorkingStateData = WorkingStateData, EditableSettings = EditableSettings, RequestParams = (ExpandoObject)request }).WorkingStateData;
             var values = result[StringTable.CachedString876()] as ExpandoObject ?? new ExpandoObject();
             var settings = values.ToDictionary(p => p.Key, p => p.Value as string);
 
@@ -640,7 +640,7 @@ namespace Menus
                 emailRequest[StringTable.CachedString992()] = target.HostID;
                 emailRequest[StringTable.CachedString993()] = target.SessionID;
                 emailRequest[StringTable.CachedString994()] = a_Validate;
-                var response = (IDictionary<string, object>)RunActionAsync(StringTable.CachedString875(), (ExpandoObject)emailRequest);
+                var response = (IDictionary<string, object>)m_ScreenService.DoAction(new ScreenRequest { Page = StringTable.CachedString875(), WorkingStateData = WorkingStateData, EditableSettings = EditableSettings, RequestParams = (ExpandoObject)emailRequest }).WorkingStateData;
                 return response[StringTable.CachedString876()] as string;
             };
 

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Foundation;
 using AppKit;
-using AngleSharp.Dom.Css;
-using AngleSharp.Parser;
-using AngleSharp.Dom.Html;
+using AngleSharp.Css.Dom;
+using AngleSharp.Html.Parser;
+using AngleSharp.Html.Dom;
 using LiteHtmlSharp;
 using LiteHtmlSharp.Mac;
 using LiteHtmlSharp.CoreGraphics;
 using AppUi;
-using d;
+using ContentPanel = Annotations.DomPageHost;
 using AppShell;
 using Menus;
 using Controls;
@@ -149,12 +149,12 @@ namespace Ui
             }
         }
 
-        public A.HtmlDocument GetDocument()
+        public FileWatch.ScriptEngine2 GetDocument()
         {
             return engine.GetDocument();
         }
 
-        public void SetDocument(A.HtmlDocument loadingCompletedDecision)
+        public void SetDocument(FileWatch.ScriptEngine2 loadingCompletedDecision)
         {
             engine.SetDocument(loadingCompletedDecision);
         }
@@ -452,7 +452,7 @@ namespace Ui
             string defaultFontName = container.DefaultFontName;
             var defaultFontColor = container.DefaultFontColor;
 
-            ICssStyleDeclaration hel = controlElement.HtmlElement.Style;
+            ICssStyleDeclaration hel = controlElement.HtmlElement.GetStyle();
 
             visualControl.Font = NSFont.FromFontName(defaultFontName, defaultFontSize);
             visualControl.SetTextColor(defaultFontColor);

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Ui
 {
-    public class ResourceByteLoader : B.ResourceHandlerBase
+    public class ResourceByteLoader : App.Metrics.ResourceLoader
     {
         public ResourceByteLoader() : base()
         {
@@ -12,17 +12,17 @@ namespace Ui
 
         public override byte[] LoadBytes(string path)
         {
-            B.ResourceRequest request = new B.ResourceRequest();
-            request.dV = path;
-            request.dW = false;
+            App.Metrics.ResourceRequest request = new App.Metrics.ResourceRequest();
+            request.Path = path;
+            request.Handled = false;
             A(request);
             
-            B.ResourceResult result = new B.ResourceResult();
-            result.dU = path;
-            result.du = request.dW ? request.dv : ScreenResources.Resources.GetBytes(TrimLeadingSeparators(path), true);
+            App.Metrics.ResourceResult result = new App.Metrics.ResourceResult();
+            result.Path = path;
+            result.Data = request.Handled ? request.Data : ScreenResources.Resources.GetBytes(TrimLeadingSeparators(path), true);
             A(result);
 
-            return result.du;
+            return result.Data;
         }
 
         private string TrimLeadingSeparators(string path)

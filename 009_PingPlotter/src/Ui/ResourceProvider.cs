@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using AppKit;
-using B;
+using App.Metrics;
 using Foundation;
 using a;
 using c;
@@ -9,11 +9,11 @@ using App.Platform;
 
 namespace Ui
 {
-    public class ResourceProvider : ResourceHandlerBase
+    public class ResourceProvider : ResourceLoader
     {
         static bool? sApproved;
 
-        public void RegisterResource(string moduleId, ay fragment)
+        public void RegisterResource(string moduleId, System.IO.Compression.ZipArchive fragment)
         {
             this.dY[moduleId] = fragment;
         }
@@ -73,7 +73,7 @@ namespace Ui
                     {
                         if (Directory.GetFileSystemEntries(path).Length > 0)
                         {
-                            return az.A(path, true);
+                            return FileWatch.PackageSigner.PackDirectory(path, true);
                         }
                     }
                 }

@@ -134,7 +134,18 @@ namespace AppKit
 
         public NSObject ItemAtRow(nint row) => DataSource?.GetChild(this, row, null);
 
+        /// <summary>Selecting rows tells the delegate, as the selection-changed notification does.</summary>
+        public override void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
+        {
+            base.SelectRows(indexes, byExtendingSelection);
+            Delegate?.SelectionDidChange(null);
+        }
+
         public void ExpandItem(NSObject item, bool expandChildren)
+        {
+        }
+
+        public void ReloadItem(NSObject item, bool reloadChildren)
         {
         }
     }

@@ -1,15 +1,29 @@
 using System;
+using System.Collections.Generic;
+using System.IO.Compression;
 using System.Reflection;
 using System.Text;
+using Mustache;
 
 namespace App.Metrics
 {
     // The screens' files (pages, scripts, styles, layouts) by path: what a resolver added for it gives (a package's
-    // files), else the file embedded in the program (ScreenResources); null when there is none.
+    // files), else the file embedded in the program (ScreenResources); null when there is none. A subclass may load
+    // them otherwise (LoadBytes) and keep modules' packages (dY); a page's text can be filled in as a template.
     [Obfuscation(ApplyToMembers = true)]
     public class ResourceLoader
     {
+        // The width and height a page's window opens at, until its document is laid out.
+        private const int PageWidth = 480;
+        private const int PageHeight = 360;
+
         private event EventHandler<ResourceRequest> Resolving;
+
+        // A file was loaded (by a subclass that tells).
+        public event EventHandler<ResourceResult> Loaded;
+
+        // The modules' packages opened, by module name.
+        protected readonly Dictionary<string, ZipArchive> dY = new Dictionary<string, ZipArchive>();
 
         public void AddResolver(EventHandler<ResourceRequest> resolver)
         {
@@ -18,8 +32,13 @@ namespace App.Metrics
 
         public byte[] ResolveBytes(string path)
         {
+            return LoadBytes(path);
+        }
+
+        public virtual byte[] LoadBytes(string path)
+        {
             ResourceRequest request = new ResourceRequest { Path = path };
-            Resolving?.Invoke(this, request);
+            A(request);
             return request.Handled ? request.Data : ScreenResources.Resources.GetBytes(path, false);
         }
 
@@ -27,6 +46,34 @@ namespace App.Metrics
         {
             byte[] data = ResolveBytes(path);
             return data == null ? null : Encoding.UTF8.GetString(data).Trim('\uFEFF');
+        }
+
+        // The names the app's pages call these by.
+        public byte[] a(string path) => ResolveBytes(path);
+
+        public string c(string path) => GetText(path);
+
+        // The size a module's window opens at.
+        public void A(string module, out int width, out int height)
+        {
+            width = PageWidth;
+            height = PageHeight;
+        }
+
+        // The page at the path, its template filled with the values.
+        public string A(string path, Dictionary<string, object> values)
+        {
+            return new FormatCompiler().Compile(GetText(path)).Render(values);
+        }
+
+        protected void A(ResourceRequest request)
+        {
+            Resolving?.Invoke(this, request);
+        }
+
+        protected void A(ResourceResult result)
+        {
+            Loaded?.Invoke(this, result);
         }
     }
 
@@ -39,5 +86,14 @@ namespace App.Metrics
         public byte[] Data;
 
         public bool Handled;
+    }
+
+    // A file as it was loaded: its path and its bytes.
+    [Obfuscation(ApplyToMembers = true)]
+    public class ResourceResult : EventArgs
+    {
+        public string Path;
+
+        public byte[] Data;
     }
 }

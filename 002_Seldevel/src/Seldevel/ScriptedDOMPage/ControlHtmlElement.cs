@@ -48,6 +48,7 @@ namespace Seldevel.ScriptedDOMPage
         public event Action<ControlHtmlElement> RemovedFromDom;
         public event Action<ControlHtmlElement> IsDisabledStateChanged;
         public event Action<ControlHtmlElement, IHtmlElement, string> AttributeChanged;
+        public event Action<ControlHtmlElement> GainedFocus;
 
         protected ControlHtmlElement(IHtmlElement htmlElement, ActionInvoker invokeOnUIThread)
         {
@@ -102,6 +103,18 @@ namespace Seldevel.ScriptedDOMPage
             {
                 IsDisabledStateChanged?.Invoke(control);
             }
+        }
+
+        // The element takes the page's focus (its native control follows), or gives it up.
+        public void Focus()
+        {
+            HtmlElement.DoFocus();
+            GainedFocus?.Invoke(this);
+        }
+
+        public void Blur()
+        {
+            HtmlElement.DoBlur();
         }
 
         public void TriggerRemovedFromDom()

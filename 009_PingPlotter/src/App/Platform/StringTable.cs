@@ -825,6 +825,7 @@ namespace App.Platform
         public static string GetString710() => "ID";
         public static string ChooseName() => "Choose";
         public static string CloudConnectName() => "PingPlotter Cloud";
+        public static string ConfigIDParameter() => "configID";
         public static string ConfigClone() => "Duplicate Configuration";
         public static string ConfigMoveDownName() => "Move Down";
         public static string ConfigRemove() => "Remove Configuration";

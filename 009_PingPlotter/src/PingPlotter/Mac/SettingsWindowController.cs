@@ -14,7 +14,7 @@ using Controls;
 using Menus;
 using Ui;
 using AlertLog.Views;
-using Engine;
+using RemotePingServer = e.eI;
 using static App.Platform.StringTable;
 
 namespace PingPlotter.Mac
