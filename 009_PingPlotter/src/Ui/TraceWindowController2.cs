@@ -589,7 +589,7 @@ namespace Ui
                 return;
             }
 
-            TitlebarAccessory()?.View?.FreeWareBanner?.A(u);
+            TitlebarAccessory()?.View?.FreeWareBanner?.NavigateTo(u);
         }
 
         public void ShowHistoryAnalysisNag()
