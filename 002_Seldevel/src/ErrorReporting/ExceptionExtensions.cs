@@ -8,7 +8,7 @@ using Remoting;
 
 namespace ErrorReporting {
     public static class ExceptionExtensions {
-        public static bool IsIgnorableException(Exception exception) => exception is OperationCanceledException || exception is ServiceNotFoundException || ((exception as CI)?.a<ServiceNotFoundException>() ?? false);
+        public static bool IsIgnorableException(Exception exception) => exception is OperationCanceledException || exception is ServiceNotFoundException || ((exception as AggregateException)?.InnerExceptions.Any(inner => inner is ServiceNotFoundException) ?? false);
 
         public static IEnumerable<Exception> EnumerateInnerExceptions(this Exception exception) {
             var current = exception;

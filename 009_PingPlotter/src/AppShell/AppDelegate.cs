@@ -1900,7 +1900,7 @@ namespace AppShell
 				{
 					var savePanel = new Controls.SaveFileDialog(LocalizationResources.Strings.ImageExportDialogTitle, controller.GetWindowTitle(), new[] { StringTable.GetString562() });
 					string path = await savePanel.PickPathAsync();
-					outputStream = File.Open(path, FileMode.OpenOrCreate);
+					outputStream = File.Open(path, FileMode.Create);
 				}
 				else
 				{

@@ -214,7 +214,7 @@ namespace AppUi {
             cancellationSource = new CancellationTokenSource();
             var allResults = await Task.Run(() => AppDelegate.PingServer().GetAllStoredSessions());
             var savedSources = ((SessionTableDelegate)SessionTable.Delegate);
-            var sourcesStorage = allResults.Where(x => x.CollectorMode != CollectorMode.Standalone).OrderByDescending(x => x.EndTime).Select(srr => savedSources.AddSnapshot(srr)).ToList();
+            var sourcesStorage = allResults.Where(x => x.CollectorMode != CollectorMode.Sentinel).OrderByDescending(x => x.EndTime).Select(srr => savedSources.AddSnapshot(srr)).ToList();
 
             sourcesStorage.ForEach(AttachCheckboxHandler);
 
@@ -236,6 +236,7 @@ namespace AppUi {
                 }
                 catch (OperationCanceledException)
                 {
+                     loadingSheet?.CancelToken.Cancel();
                      return;
                 }
                 catch
@@ -266,7 +267,7 @@ namespace AppUi {
             string collectorId = AppDelegate.PingServer().GetCollectorIDBySessionID(thisSessionForClientCheckbox.Session.SessionID);
             var collectorInSessions = AppDelegate.PingServer().GetCollectorByID(collectorId);
 
-            collectorInSessions?.SetDynamicDnsMode(thisItemCheckbox.State == NSCellStateValue.On ? DynamicDnsMode.Enabled : DynamicDnsMode.Disabled);
+            collectorInSessions?.SetDynamicDnsMode(thisItemCheckbox.State == NSCellStateValue.On ? DynamicDnsMode.Auto : DynamicDnsMode.Off);
         }
 
         private void AddColumn(ColumnDefinition n)
@@ -426,7 +427,7 @@ namespace AppUi {
                 {
                     NSButton checkbox = new NSButton();
                     checkbox.SetButtonType(NSButtonType.Switch);
-                    checkbox.State = this.Session.DynamicDnsMode == DynamicDnsMode.Enabled ? NSCellStateValue.On : NSCellStateValue.Off;
+                    checkbox.State = this.Session.DynamicDnsMode == DynamicDnsMode.Auto ? NSCellStateValue.On : NSCellStateValue.Off;
                     checkbox.Title = StringTable.CachedString765();
                     thisItemView = checkbox as NSView;
                 }

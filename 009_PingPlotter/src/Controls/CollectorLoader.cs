@@ -34,7 +34,7 @@ namespace Controls {
 				progress_window.SetProgress(c.ProgressPercent);
 			};
 
-			var b_task = Task.Run(() => AppDelegate.PingServer().LoadPP2(data, progress.LoaderID, maxentries));
+			var b_task = Task.Run(() => AppDelegate.PingServer().LoadPP2(data, progress.LoaderID, maxentries, false, null, null));
 
 			var completed_task = await Task.WhenAny(taskA, b_task);
 

@@ -153,7 +153,7 @@ namespace Menus
             var selectedItems = this.hostSelector.Invoke().Where(x => x.GetRowData()?.Collector != null).ToList();
             var selectedCollectors = this.hostSelector.Invoke().Select(x => x.GetRowData()?.Collector).Where(x => x != null).Distinct().ToList();
 
-            var stoppedItems = selectedItems.Where(x => x.GetRowData().CollectorState == CollectorStatus.Stopped).ToList();
+            var stoppedItems = selectedItems.Where(x => x.GetRowData().CollectorState == CollectorStatus.Paused).ToList();
             var runningItems = selectedItems.Where(x => x.GetRowData().CollectorState == CollectorStatus.Running).ToList();
 
 			var collectorTotal = stoppedItems.Count + runningItems.Count;
@@ -200,7 +200,7 @@ namespace Menus
 					this.GetFinalHopItem().Title = setToShortLocalizedString;
 					this.GetFullRouteItem().Title = setToFullLocalizedString;
 
-					if (string.IsNullOrEmpty(item.GetRowData().Collector.IPv6Address()) == true)
+					if (string.IsNullOrEmpty(item.GetRowData().Collector.GetSentinelName()) == true)
 					{
 						this.GetFinalHopItem().Hidden = !isFullRoute;
 						this.GetFullRouteItem().Hidden = !this.GetFinalHopItem().Hidden;
@@ -241,13 +241,13 @@ namespace Menus
                 var collector = selectedCollectors.FirstOrDefault();
 
 				this.GetRenameHostItem().Enabled = true;
-                this.GetRenameHostItem().Title = StringTable.GetString743() + (collector.GetConnection()?.PreferredName ?? string.Empty);
+                this.GetRenameHostItem().Title = StringTable.GetString743() + (collector.TargetHost?.PreferredName ?? string.Empty);
 
 				if (isProMode == true)
 				{
 					var item = selectedItems.FirstOrDefault();
 
-					if (string.IsNullOrEmpty(item.GetRowData().Collector.IPv6Address()) == true)
+					if (string.IsNullOrEmpty(item.GetRowData().Collector.GetSentinelName()) == true)
 					{
 						this.GetFinalHopItem().Hidden = !collector.IsTracingToFullRoute();
 						this.GetFullRouteItem().Hidden = !this.GetFinalHopItem().Hidden;
@@ -299,7 +299,7 @@ namespace Menus
 			else if (stoppedItems.Count == 1)
 			{
 				this.GetRootMenu().Enabled = true;
-                this.GetRootMenu().Title = StringTable.GetString747() + stoppedItems[0].GetRowData().GetTargetName();
+                this.GetRootMenu().Title = StringTable.GetString747() + stoppedItems[0].GetRowData().AliasName;
 			}
 			else
 			{

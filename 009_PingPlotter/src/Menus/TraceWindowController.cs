@@ -13,7 +13,7 @@ using AppUi;
 using b;
 using Controls;
 using CoreGraphics;
-using d;
+using FensaNiaShared;
 using Foundation;
 using LocalizationResources;
 using MagHubShared;
@@ -181,7 +181,7 @@ namespace Menus
 
 		public override void DeactivateContent()
 		{
-			if (base.ControlPanel()?.d() == null
+			if (base.ControlPanel()?.ClientDropdown == null
 				|| !AppDelegate.Instance()
 					.HandleDefaultConfig())
 			{
@@ -197,28 +197,28 @@ namespace Menus
 			else
 			{
 				CollectorStatus? status = viewModel.GetCollector()?.GetStatus();
-				isTracing = status == CollectorStatus.Tracing;
+				isTracing = status == CollectorStatus.Running;
 			}
 
 			if (isTracing)
 			{
 				base.ControlPanel()
-					.d()
-					.A(false);
+					.ClientDropdown
+					.SetPopupVisible(false);
 				base.ControlPanel()
-					.D()
-					.A(AppDelegate.Instance()
+					.IntervalDropdown
+					.SetPopupVisible(AppDelegate.Instance()
 						.IsMagnetoConnected());
 				base.ControlPanel()
-					.c()
-					.A(AppDelegate.Instance()
+					.FocusDropdown
+					.SetPopupVisible(AppDelegate.Instance()
 						.IsMagnetoConnected());
 				return;
 			}
 
 			base.ControlPanel()
-				.d()
-				.A(AppDelegate.Instance()
+				.ClientDropdown
+				.SetPopupVisible(AppDelegate.Instance()
 					.IsMagnetoConnected());
 		}
 
@@ -440,7 +440,7 @@ namespace Menus
 				if (alreadyHidden != Window.ContentView.TimeSliderView.Hidden)
 				{
 					Window.ContentViewController.StatusBarModel()
-						.C();
+						.LayoutGraphs();
 				}
 			}
 			else
@@ -540,7 +540,7 @@ namespace Menus
 
 				return details;
 			}
-            catch (Exception ex) when (global::C.Ci.A(ex))
+            catch (Exception ex) when (ErrorReporting.ExceptionExtensions.IsIgnorableException(ex))
 			{
 				return null;
 			}
@@ -602,7 +602,7 @@ namespace Menus
 			{
 				CollectorStatus status = ViewModel.GetElapsed();
 				if (status == CollectorStatus.Paused
-					|| status == CollectorStatus.Tracing)
+					|| status == CollectorStatus.Running)
 				{
 					SessionPersistenceMode? persistenceMode = ViewModel.GetPersistedMode();
 					if (persistenceMode == SessionPersistenceMode.PersistLocally)
@@ -757,8 +757,8 @@ namespace Menus
 				if (createNew
 					&& ViewModel.HasCollector
 					&& ViewModel.GetOriginalTarget() == resolver.Target.F()
-					&& !ViewModel.GetCollector()
-						.a())
+					&& ViewModel.GetCollector()
+						.GetStatus() != CollectorStatus.Running)
 				{
 					await resolver.ResolveSentinelAsync()
 						.ConfigureAwait(false);
@@ -813,7 +813,7 @@ namespace Menus
 				{
 					if (ViewModel.GetCollector() != null
 						&& ViewModel.GetCollector()
-							.a()
+							.GetStatus() == CollectorStatus.Running
 						&& !AppDelegate.Instance()
 							.ConfirmAgentStop())
 					{
@@ -871,7 +871,7 @@ namespace Menus
 			if (AppDelegate.Instance()
 				.HandleDefaultConfig())
 			{
-				SetTraceInterval(collector.D());
+				SetTraceInterval(collector.HubSentinelID);
 			}
 
 			if (ViewModel.GetCollector() != null)
@@ -955,7 +955,7 @@ namespace Menus
 		{
 			BeginInvokeOnMainThread(() =>
 			{
-				if (args.NewStatus == CollectorStatus.Disposed)
+				if (args.NewStatus == CollectorStatus.Closed)
 				{
 					Close();
 					return;
@@ -965,8 +965,8 @@ namespace Menus
 					.HandleDefaultConfig())
 				{
 					base.ControlPanel()
-						?.d()
-						?.A(
+						?.ClientDropdown
+						?.SetPopupVisible(
 							AppDelegate.Instance()
 								.IsMagnetoConnected()
 							&& args.NewStatus == CollectorStatus.Paused
@@ -987,7 +987,7 @@ namespace Menus
 
 				base.ControlPanel()
 					.ApplyIconTheme(
-						args.NewStatus == CollectorStatus.Tracing
+						args.NewStatus == CollectorStatus.Running
 					);
 				base.ControlPanel()
 					.StateWatcher
@@ -1002,11 +1002,11 @@ namespace Menus
 					.Menu.GetCloseItem()
 					.Enabled = true;
 				base.ControlPanel()
-					.a(((Events.SessionBase)ViewModel).GetInterval());
+					.ApplyInterval(((Events.SessionBase)ViewModel).GetInterval());
 				base.ApplyClientConfiguration();
 
 				//Track recent targets once the trace is established.
-				if (args.NewStatus == CollectorStatus.Tracing)
+				if (args.NewStatus == CollectorStatus.Running)
 				{
 					base.AddTargetToHistory(
 						Caching.TargetResolver.A(

@@ -128,7 +128,7 @@ namespace Menus
 					);
 				}
 			}
-			catch (AggregateException e)
+			catch (Exception e)
 			{
 				ExceptionReporter.Current
 					.ShowExceptionDialog(e);
@@ -308,7 +308,7 @@ namespace Menus
 				);
 
 				string filepath = await fileDialog.PickPathAsync();
-				FileStream fileStream = new FileStream(
+				using FileStream fileStream = new FileStream(
 					filepath,
 					File.Exists(filepath)
 						? FileMode.Truncate

@@ -270,7 +270,7 @@ namespace Ui
 			if (!String.IsNullOrEmpty(statusMessage))
 			{
 				string currentMessage = View?.CloudConnectStatusBar?.Message().Trim() ?? StringTable.m_EmptyString();
-				string currentMessageHelp = View?.MaintenanceStatusBar?.GetRenewLabel().Trim() ?? StringTable.m_EmptyString();
+				string currentMessageHelp = View?.CloudConnectStatusBar?.ButtonLabel().Trim() ?? StringTable.m_EmptyString();
 				if ( currentMessage != statusMessage.Trim() || currentMessageHelp != statusMessageHelp.Trim())
 				{
 					SetCloudConnectBarVisible(true);
@@ -298,8 +298,8 @@ namespace Ui
 				}
 				else if (AppDelegate.CurrentLicense().GetSubscriptionState() == SubscriptionStatus.Terminated)
 				{
-					statusMessageHelp = StringTable.m_MaintenanceStatusMessage_Expired();
-					statusMessage = StringTable.m_MaintenanceStatusMessageHelp_Expired();
+					statusMessage = StringTable.m_MaintenanceStatusMessage_Expired();
+					statusMessageHelp = StringTable.m_MaintenanceStatusMessageHelp_Expired();
 				}
 			}
 			else
@@ -341,7 +341,7 @@ namespace Ui
 			if (!String.IsNullOrEmpty(statusMessage))
 			{
 				string currentMessage = View?.MaintenanceStatusBar?.GetMessage().Trim() ?? StringTable.m_EmptyString();
-				string currentMessageHelp = View?.MaintenanceStatusBar.GetRenewLabel().Trim() ?? StringTable.m_EmptyString();
+				string currentMessageHelp = View?.MaintenanceStatusBar?.GetRenewLabel().Trim() ?? StringTable.m_EmptyString();
 				if ( currentMessage != statusMessage.Trim() ||
 					currentMessageHelp != statusMessageHelp.Trim())
 				{

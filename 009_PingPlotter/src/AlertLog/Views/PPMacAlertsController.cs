@@ -77,9 +77,9 @@ namespace AlertLog.Views
         private void LoadEntries ()
         {
             cancellationSource = new System.Threading.CancellationTokenSource ();
-            var query         = new e.AlertLogSource ( AppDelegate.AlertSystem () , AppDelegate.PingServer () );
+            var query         = new AlertClient.AlertLogViewModel ( AppDelegate.AlertSystem () , AppDelegate.PingServer () );
             var tableDelegate = ( AlertLogTableDelegate ) Table.Delegate;
-            var returnList    = query.GetEntries ().Select ( x => tableDelegate.AddRow ( x ) ).ToList ();
+            var returnList    = query.GetLogEntries ().Select ( x => tableDelegate.AddRow ( x ) ).ToList ();
 
             Table.ReloadData ();
             Table.SortDescriptors = new []{ new NSSortDescriptor ( StringTable.GetString456 () , ascending: false ) };

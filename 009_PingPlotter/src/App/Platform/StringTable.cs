@@ -1012,8 +1012,8 @@ namespace App.Platform
         public static string m_MaintInvalidHelpMessage() => "Details";
         public static string m_MaintenanceStatusMessage() => "Your maintenance has ended; renew to keep receiving updates.";
         public static string m_MaintenanceStatusMessageHelp() => "Renew";
-        public static string m_MaintenanceStatusMessageHelp_Expired() => "Your subscription has expired.";
-        public static string m_MaintenanceStatusMessage_Expired() => "Renew";
+        public static string m_MaintenanceStatusMessageHelp_Expired() => "Renew";
+        public static string m_MaintenanceStatusMessage_Expired() => "Your subscription has expired.";
         public static string m_ResetCRACNTAgent() => "Import";
         public static string m_StartupSetupInstructions() => "Set Up";
         public static string m_TrialStatusMessage() => "Your maintenance ends in ";

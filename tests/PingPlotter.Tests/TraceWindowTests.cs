@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using AppShell;
+using Xunit;
+
+namespace PingPlotter.Tests
+{
+    // The trace window as the app opens it (AppDelegate.OpenTraceWindow: new Menus.TraceWindowController()), on the engine the
+    // app runs in its own process when no service answers (AppDelegate.StartLocalServerAsync).
+    public class TraceWindowTests
+    {
+        private static async Task<bool> WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                await Task.Delay(100);
+            return condition();
+        }
+
+        [Fact]
+        public async Task ALoopbackTraceFillsTheGridAndItsPp2FileReopensWithTheSameRows()
+        {
+            var app = new AppDelegate();
+            await (Task)typeof(AppDelegate).GetMethod("StartLocalServerAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, null);
+
+            var window = new Menus.TraceWindowController();
+            await window.OpenTraceTargetAsync("127.0.0.1");
+            Assert.True(await WaitFor(() => window.GridTableView().Rows.Any()), "no grid rows");
+            window.ViewModel.PauseCollector();
+            string[] rows = window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
+            Assert.Contains("127.0.0.1", rows);
+
+            string file = Path.Combine(Path.GetTempPath(), "pp-window-" + Guid.NewGuid().ToString("N") + ".pp2");
+            using (var stream = File.Create(file))
+                await window.ViewModel.ExportTraceDataAsync(stream);
+            var reopened = new Menus.TraceWindowController();
+            reopened.ShowFreeWareBanner(file);
+            Assert.True(await WaitFor(() => reopened.GridTableView().Rows.Count == rows.Length), "the reopened file shows other rows");
+            Assert.Equal(rows, reopened.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray());
+            File.Delete(file);
+        }
+    }
+}
