@@ -100,7 +100,8 @@ namespace AlertLog.Views
 
         public void Refresh ()
         {
-            Toolbar.Close ();
+            ( ( AlertLogTableDelegate ) Table.Delegate ).Rows.Clear ();
+            LoadEntries ();
         }
 
         public void Dismiss ()
@@ -138,7 +139,7 @@ namespace AlertLog.Views
             {
                 var value = d.Entry;
 
-                if ( key == StringTable.GetString456 () ) return value.Timestamp.ToString ();
+                if ( key == StringTable.GetString456 () ) return value.Timestamp;
                 if ( key == StringTable.CachedString899 () ) return value.HostName;
                 if ( key == StringTable.GetDescriptionColumnTitle () ) return value.Description;
                 if ( key == StringTable.CachedString900 () ) return value.ConditionState.ToString ();

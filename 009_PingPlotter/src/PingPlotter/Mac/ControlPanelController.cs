@@ -220,7 +220,7 @@ namespace PingPlotter.Mac
 				ClientDropdown = new LabeledFieldController(StringTable.GetClientLabel(), StringTable.GetClientPlaceholder(), StringTable.GetClientDefaultText(), AsViewModel(selections), true);
 				ClientDropdown.AddSelectionChanged(new Action<string>(AddressSelectionChanged));
 				ClientDropdown.AddTabStopped(new Action<int>(AddressSelectionStringValueChanged));
-				ClientDropdown.AddFocusLost(new Action<string>(ClientSubscriptionsAddressValueChanged));
+				ClientDropdown.AddTextChanged(new Action<string>(ClientSubscriptionsAddressValueChanged));
 
 				if (PanelView.ThirdValueBox == null)
 				{
