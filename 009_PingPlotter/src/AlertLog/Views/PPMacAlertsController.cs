@@ -77,9 +77,9 @@ namespace AlertLog.Views
         private void LoadEntries ()
         {
             cancellationSource = new System.Threading.CancellationTokenSource ();
-            var query         = new e.AlertLogSource ( AppDelegate.AlertSystem () , AppDelegate.PingServer () );
+            var query         = new AlertClient.AlertLogViewModel ( AppDelegate.AlertSystem () , AppDelegate.PingServer () );
             var tableDelegate = ( AlertLogTableDelegate ) Table.Delegate;
-            var returnList    = query.GetEntries ().Select ( x => tableDelegate.AddRow ( x ) ).ToList ();
+            var returnList    = query.GetLogEntries ().Select ( x => tableDelegate.AddRow ( x ) ).ToList ();
 
             Table.ReloadData ();
             Table.SortDescriptors = new []{ new NSSortDescriptor ( StringTable.GetString456 () , ascending: false ) };
@@ -100,7 +100,8 @@ namespace AlertLog.Views
 
         public void Refresh ()
         {
-            Toolbar.Close ();
+            ( ( AlertLogTableDelegate ) Table.Delegate ).Rows.Clear ();
+            LoadEntries ();
         }
 
         public void Dismiss ()
@@ -138,7 +139,7 @@ namespace AlertLog.Views
             {
                 var value = d.Entry;
 
-                if ( key == StringTable.GetString456 () ) return value.Timestamp.ToString ();
+                if ( key == StringTable.GetString456 () ) return value.Timestamp;
                 if ( key == StringTable.CachedString899 () ) return value.HostName;
                 if ( key == StringTable.GetDescriptionColumnTitle () ) return value.Description;
                 if ( key == StringTable.CachedString900 () ) return value.ConditionState.ToString ();
