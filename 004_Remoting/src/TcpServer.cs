@@ -261,7 +261,7 @@ namespace Remoting
             _host = host;
             _port = port;
             _wasDisconnected = false;
-            _handshakeTaskResult = new TaskCompletionSource<HandshakeResponse>();
+            _handshakeTaskResult = new TaskCompletionSource<HandshakeResponse>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             _serverHost = host.Trim() + ":" + port;
 

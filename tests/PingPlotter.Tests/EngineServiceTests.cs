@@ -16,6 +16,7 @@ namespace PingPlotter.Tests
 {
     // The program started as the engine service (--localservicemode, its own data folder), reached over remoting as the
     // app reaches it; it traces 127.0.0.1 only.
+    [Collection("App")]
     public class EngineServiceTests
     {
         [Fact]

@@ -64,6 +64,7 @@ namespace PingPlotter.Tests
         public ISample Add(string name, int lastOctet) => DoRemoteFunction<ISample>(nameof(Add), name, lastOctet);
     }
 
+    [Collection("App")]
     public class RemotingTests
     {
         static async Task<(BasicTcpServer, BasicTcpClient, SampleStoreProxy)> ConnectAsync()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using AppShell;
 using Xunit;
@@ -10,6 +9,7 @@ namespace PingPlotter.Tests
 {
     // The trace window as the app opens it (AppDelegate.OpenTraceWindow: new Menus.TraceWindowController()), on the engine the
     // app runs in its own process when no service answers (AppDelegate.StartLocalServerAsync).
+    [Collection("App")]
     public class TraceWindowTests
     {
         private static async Task<bool> WaitFor(Func<bool> condition)
@@ -19,14 +19,20 @@ namespace PingPlotter.Tests
             return condition();
         }
 
+        private static T OnMain<T>(AppDelegate app, Func<T> make)
+        {
+            T made = default;
+            app.InvokeOnMainThread(() => made = make());
+            return made;
+        }
+
         [Fact]
         public async Task ALoopbackTraceFillsTheGridAndItsPp2FileReopensWithTheSameRows()
         {
-            var app = new AppDelegate();
-            await (Task)typeof(AppDelegate).GetMethod("StartLocalServerAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, null);
+            AppDelegate app = await AppUnderTest.Started;
 
-            var window = new Menus.TraceWindowController();
-            await window.OpenTraceTargetAsync("127.0.0.1");
+            var window = OnMain(app, () => new Menus.TraceWindowController());
+            await OnMain(app, () => window.OpenTraceTargetAsync("127.0.0.1"));
             Assert.True(await WaitFor(() => window.GridTableView().Rows.Any()), "no grid rows");
             window.ViewModel.PauseCollector();
             string[] rows = window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
@@ -35,8 +41,8 @@ namespace PingPlotter.Tests
             string file = Path.Combine(Path.GetTempPath(), "pp-window-" + Guid.NewGuid().ToString("N") + ".pp2");
             using (var stream = File.Create(file))
                 await window.ViewModel.ExportTraceDataAsync(stream);
-            var reopened = new Menus.TraceWindowController();
-            reopened.ShowFreeWareBanner(file);
+            var reopened = OnMain(app, () => new Menus.TraceWindowController());
+            app.InvokeOnMainThread(() => reopened.ShowFreeWareBanner(file));
             Assert.True(await WaitFor(() => reopened.GridTableView().Rows.Count == rows.Length), "the reopened file shows other rows");
             Assert.Equal(rows, reopened.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray());
             File.Delete(file);

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace PingPlotter.Tests
 {
+    [Collection("App")]
     public class VersionCheckTests
     {
         [Fact]

@@ -20,6 +20,7 @@ using Xunit;
 
 namespace PingPlotter.Tests
 {
+    [Collection("App")]
     public class WebServerTests : IDisposable
     {
         private readonly string _dataDirectory = Path.Combine(Path.GetTempPath(), "pp-web-" + Guid.NewGuid().ToString("N"));

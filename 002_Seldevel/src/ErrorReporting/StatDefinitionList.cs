@@ -30,16 +30,31 @@ namespace ErrorReporting
 
 		private static readonly string[] KnownNames = { LabelName, DescriptionName, StatusName, PinnedName, LockedName, MinName, MaxName, AvgName, PeakName, JitterName, SentName, LostName, RetriesName, HostStatDef.CurrentName };
 
-		private readonly IHostStatDef[] definitions;
+		private readonly List<IHostStatDef> definitions;
+		private readonly HashSet<string> gridColumnNames = new HashSet<string>();
 
 		public StatDefinitionList(IEnumerable<IHostStatDef> definitions)
 		{
-			this.definitions = definitions?.ToArray() ?? new IHostStatDef[0];
+			this.definitions = definitions?.ToList() ?? new List<IHostStatDef>();
 		}
 
 		public int[] GetDefinitionNames()
 		{
 			return definitions.Select(d => d.StatDefID).ToArray();
+		}
+
+		/// <summary>
+		/// Adds a statistic the grids show, numbered after the others, unless one of its name is there: a package's custom
+		/// column, or (custom false) a grid column of the program's own, which is not listed among the custom columns.
+		/// </summary>
+		public void A(IHostStatDef definition, bool custom = true)
+		{
+			if (definitions.Any(d => d.Name == definition.Name))
+				return;
+			definition.StatDefID = definitions.Count == 0 ? 1 : definitions.Max(d => d.StatDefID) + 1;
+			definitions.Add(definition);
+			if (!custom)
+				gridColumnNames.Add(definition.Name);
 		}
 
 		public ColumnToken<string> Label => Find<string>(LabelName);
@@ -59,7 +74,7 @@ namespace ErrorReporting
 
 		public IEnumerable<ColumnToken<string>> CustomColumns
 		{
-			get { return definitions.Where(d => !KnownNames.Contains(d.Name)).Select(d => new ColumnToken<string>(d)); }
+			get { return definitions.Where(d => !KnownNames.Contains(d.Name) && !gridColumnNames.Contains(d.Name)).Select(d => new ColumnToken<string>(d)); }
 		}
 
 		private ColumnToken<T> Find<T>(string name)

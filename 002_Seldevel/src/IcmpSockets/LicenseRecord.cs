@@ -15,10 +15,12 @@ namespace IcmpSockets
 		// The public key the server's bundles are verified against (LicenseService.SetStaticToken); with none, no bundle verifies.
 		public static string Va;
 		readonly LicenseService service;
-		readonly string id = Guid.NewGuid ().ToString ("N");
+		string id = Guid.NewGuid ().ToString ("N");
 		string machineId;
 		string key;
 		string username;
+		string email;
+		bool applied;
 		DeviceDiscovery.LicenseRecord bundle;
 		LicenseStatusMode mode = LicenseStatusMode.Free;
 		LicenseStatusMode effectiveMode = LicenseStatusMode.Free;
@@ -224,21 +226,26 @@ namespace IcmpSockets
 			return GetEOMTDate () > DateTime.UtcNow;
 		}
 
-		public LicenseStatusMode EffectiveMode => effectiveMode;
+		// The setters are for a licence read from the engine service's connection (it has no service or bundle of its own).
+		public LicenseStatusMode EffectiveMode { get => effectiveMode; private set => effectiveMode = value; }
 
-		public LicenseStatusMode Mode => mode;
+		public LicenseStatusMode Mode { get => mode; private set => mode = value; }
 
-		public EntitlementSource Source => source;
+		public EntitlementSource Source { get => source; private set => source = value; }
 
-		public InvalidReason InvalidReason => reason;
+		public InvalidReason InvalidReason { get => reason; private set => reason = value; }
 
 		public ExceptionBundle ExceptionBundle => exceptionBundle;
 
-		public string LicenseKeyCode => key;
+		public string LicenseKeyCode { get => key; private set => key = value; }
 
-		public string Username => username;
+		public string Username { get => username; private set => username = value; }
 
-		public string Email => bundle?.GetEmail ();
+		public string Email { get => bundle?.GetEmail () ?? email; private set => email = value; }
+
+		public string LicenseID { get => id; private set => id = value; }
+
+		public bool IsApplied { get => service != null ? service.GetCurrent () == this : applied; private set => applied = value; }
 
 		public string GetLicenseChecksum ()
 		{

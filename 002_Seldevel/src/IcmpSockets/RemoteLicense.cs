@@ -34,6 +34,8 @@ namespace IcmpSockets
 		public string LicenseKeyCode => license.LicenseKeyCode;
 		public string Username => license.Username;
 		public string Email => license.Email;
+		public string LicenseID => license.LicenseID;
+		public bool IsApplied => license.IsApplied;
 		public string GetLicenseChecksum () => license.GetLicenseChecksum ();
 		public string GetMessage () => license.GetMessage ();
 		public bool IsValid () => license.IsValid ();

@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace A
 {
@@ -11,6 +13,14 @@ namespace A
         public static string A(IntPtr text, int length)
         {
             return length < 0 ? Marshal.PtrToStringUTF8(text) : Marshal.PtrToStringUTF8(text, length);
+        }
+
+        /// <summary>
+        /// The checksum of a text: the SHA-256 of its UTF-8 bytes, in hexadecimal.
+        /// </summary>
+        public static string a(string text)
+        {
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
         }
     }
 }

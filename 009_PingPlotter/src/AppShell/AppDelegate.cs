@@ -643,7 +643,7 @@ namespace AppShell
 				{
 					if (columnDef is E.Ep customColumn)
 					{
-						HostStatCollection().A(new E.Es(customColumn.A()));
+						HostStatCollection().A(new E.Es(customColumn.Name));
 					}
 					else
 					{
@@ -903,13 +903,13 @@ namespace AppShell
 
 		public static async Task ApplyLicenseAsync(Seldevel.Licensing.ILicense license)
 		{
-			if (!license.G())
+			if (!license.IsApplied)
 			{
 				license.Apply(license.EffectiveMode);
 			}
 			PingPlotter.Mac.BetterModalController.CloseAll();
 			await Task.Delay(300);
-			if (license.a() || license.EffectiveMode == LicenseStatusMode.Free)
+			if (license.IsValid() || license.EffectiveMode == LicenseStatusMode.Free)
 			{
 				if (!license.IsValid())
 				{
@@ -937,7 +937,7 @@ namespace AppShell
 				}
 				return;
 			}
-			if (license.g())
+			if (license.ComponentMode())
 			{
 				return;
 			}
@@ -968,7 +968,7 @@ namespace AppShell
 					{
 						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.GetMessage(), new[] { LocalizationResources.Strings.DialogOkayButton });
 					}
-					else if (license.ExceptionBundle != null && license.ExceptionBundle.FullTypeName == typeof(b.bw).FullName)
+					else if (license.ExceptionBundle != null && license.ExceptionBundle.FullTypeName == typeof(IcmpSockets.ServerRejectedException).FullName)
 					{
 						await Menus.MessageDialog.ShowAsync(BundleVersion(), license.ExceptionBundle.ShortDisplayMessage, new[] { LocalizationResources.Strings.DialogOkayButton });
 					}
@@ -1179,7 +1179,7 @@ namespace AppShell
 				SaveWindowLayout();
 				foreach (var window in OpenWindows())
 				{
-					window.Window.Delegate.b(OnWindowClosed);
+					window.Window.Delegate.RemoveFinalCloseHandler(OnWindowClosed);
 				}
 			}
 			catch (Exception e)
@@ -1269,7 +1269,7 @@ namespace AppShell
 			{
 				if (mode == Ui.DialogConfig.OverrideMode.Licensed)
 				{
-					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, license.o()).ConfigureAwait(false);
+					validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, license.ServerValue(StringTable.bJ())).ConfigureAwait(false);
 				}
 				else if (mode == Ui.DialogConfig.OverrideMode.Forced)
 				{
@@ -1280,7 +1280,7 @@ namespace AppShell
 			{
 				validated = await LicenseService().ValidateLicenseKey(license.LicenseKeyCode, license.Username, null, null).ConfigureAwait(false);
 			}
-			return (validated, license.EffectiveMode == validated.c());
+			return (validated, license.EffectiveMode == validated.Mode);
 		}
 		public static bool MoveToApplicationsFolder(ref Security.Authorization authorization)
 		{
@@ -1546,7 +1546,7 @@ namespace AppShell
 				}
 				var configuration = GetSelectedConfiguration();
 				var tracerouteViewController = new Menus.TraceWindowController();
-				tracerouteViewController.Window.Delegate.B(OnWindowClosed);
+				tracerouteViewController.Window.Delegate.AddFinalCloseHandler(OnWindowClosed);
 				((Ui.TraceWindowController2)tracerouteViewController).ControlPanel().SelectionPicker.SelectItemByName(configuration);
 				PositionNewWindow(tracerouteViewController.Window);
 				tracerouteViewController.Window.MakeKeyAndOrderFront(Instance());
@@ -1591,7 +1591,7 @@ namespace AppShell
 			}
 			var collector = Task.Run(() => PingServer().GetCollectorByID(collectorId)).GetAwaiter().GetResult();
 			traceroute.OnCollectorStarted(collector);
-			if (collector.D() >= 0)
+			if (collector.HubSentinelID >= 0)
 			{
 				((Events.SessionBase)traceroute.ViewModel).Advance(collector.HubSentinelID);
 			}
@@ -1701,7 +1701,7 @@ namespace AppShell
 
 			string configuration = GetSelectedConfiguration();
 			var summaryWindow = new Menus.ISummary2(target);
-			summaryWindow.Window.Delegate.B(OnWindowClosed);
+			summaryWindow.Window.Delegate.AddFinalCloseHandler(OnWindowClosed);
 			PositionNewWindow(summaryWindow.Window);
 			summaryWindow.ControlPanel().SelectionPicker.SelectItemByName(configuration);
 			summaryWindow.Window.MakeKeyAndOrderFront(Instance());
@@ -1947,9 +1947,9 @@ namespace AppShell
 			foreach (string collectorId in collectorIds)
 			{
 				var collector = PingServer().GetCollectorByID(collectorId);
-				if (collector.D().Equals(sentinel.ID))
+				if (collector.HubSentinelID.Equals(sentinel.ID))
 				{
-					summary.AddHost(collectorId, collector.E().HostID);
+					summary.AddHost(collectorId, collector.GetTargetHost().HostID);
 				}
 			}
 			return summary;

@@ -147,6 +147,7 @@ namespace AppUi
             m_stateStore = new Ui.LicenseStorage(getLicense);
             m_licenseService = new IcmpSockets.LicenseService(m_stateStore, transport);
             ILicense license = m_licenseService.GetCurrent();
+            m_settingStorage.ServerConfigurationCreated += configuration => configuration.Engine.PingTypeID = CoreFPackGenGuid;
             m_settingStorage.EnsureDefaultSettingsCreated(license.EffectiveMode);
             getPackGensFromLicensedMode(license.EffectiveMode);
             DeviceDiscovery.HubConfiguration.PacketGenInfoList = m_packetGens;

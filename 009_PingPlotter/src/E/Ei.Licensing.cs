@@ -19,11 +19,10 @@ namespace E
         /// </summary>
         public Task A() => DoRemoteFunctionAsync<ILicense>(nameof(GetCurrent));
 
-        // The service's answer is sent back, not the values it puts in the out parameters.
+        // The service's answer is sent back, not the values it puts in the out parameters: those are the same check's here.
         public bool CanApplyLicenseKey(string licenseKey, out DeviceDiscovery.KeyApplyResult parsedKey, out string error)
         {
-            parsedKey = null;
-            error = null;
+            IcmpSockets.LicenseRecord.A(licenseKey, out parsedKey, out error);
             return DoRemoteFunction<bool>(nameof(CanApplyLicenseKey), licenseKey, null, null);
         }
         public event DeviceDiscovery.LicenseHandler LicenseApplied { add => SubscribeEvent(value); remove => UnsubscribeEvent(value); }

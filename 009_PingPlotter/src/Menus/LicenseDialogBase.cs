@@ -43,7 +43,7 @@ namespace Menus
 
 		protected override bool WindowShouldClose(NSObject sender)
 		{
-			bool flag = true;
+			bool flag = CanClose;
 			if (!skipConfirmation && !AppDelegate.CurrentLicense().IsValid())
 			{
 				bool confirmed = LicenseManager.ShowCloseConfirmation();

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using AppKit;
 using Foundation;
 using LiteHtmlSharp.Mac;
+using App.Metrics;
 using App.Platform;
 using AppShell;
 using Controls;
@@ -22,7 +23,7 @@ namespace Menus
 		public ISessionSnapshot Snapshot { get { return snapshot; } protected set { snapshot = value; } }
 
 		public SessionMenuEntry(NSMenu mainMenu, NSMenuItem menuItem, ISessionSnapshot snapshot)
-			: base(mainMenu, menuItem, snapshot.TargetDescription, snapshot.J())
+			: base(mainMenu, menuItem, snapshot.TargetDescription, snapshot.DescribeStatus())
 		{
 			Snapshot = snapshot;
 		}

@@ -404,7 +404,7 @@ namespace Ui
         public override void LoadView()
         {
             View = new BaseTraceWindowTitlebarView();
-            if (AppDelegate.CurrentLicense().IsFreeMode() || AppDelegate.CurrentLicense().h())
+            if (AppDelegate.CurrentLicense().IsFreeMode() || AppDelegate.CurrentLicense().Source == Seldevel.Licensing.EntitlementSource.Trial)
             {
                 View.FreeWareBanner = new HtmlPanelView();
                 View.AddSubview(View.FreeWareBanner);

@@ -369,7 +369,7 @@ namespace Menus
 
 			ViewModel.GetViewModel().Interval = TimeSpan.FromMilliseconds(50);
 
-			((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Offset;
+			((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Absolute;
 			((Events.SessionBase)ViewModel).Timer.Span = DisplayOptions.FocusPeriod;
 			((Events.SessionBase)ViewModel).Timer.Tolerance = DisplayOptions.GraphPeriod;
 			((Events.SessionBase)ViewModel).Timer.ResolvedChanged += TimeGraphViewChanged;
@@ -487,7 +487,7 @@ namespace Menus
 		{
 			try
 			{
-				Window.ContentViewController.d();
+				_ = Window.ContentViewController.View;
 
 				if (!ViewModel.HasCollector)
 				{
@@ -522,7 +522,7 @@ namespace Menus
 					.Tolerance;
 
 				if (base.SessionOptions()
-					.Mode == TimeGraphMode.Offset)
+					.Mode == TimeGraphMode.Absolute)
 				{
 					details.FocusPeriod = -1;
 				}
@@ -900,14 +900,14 @@ namespace Menus
 			{
 				TimeSpan focusPeriod = TimeSpan.FromMilliseconds(details.FocusPeriod);
 				base.SessionOptions()
-					.Mode = TimeGraphMode.Absolute;
+					.Mode = TimeGraphMode.Anchored;
 				base.SessionOptions()
 					.Span = focusPeriod;
 			}
 			else if (details.FocusPeriod == -1d)
 			{
 				base.SessionOptions()
-					.Mode = TimeGraphMode.Offset;
+					.Mode = TimeGraphMode.Absolute;
 			}
 			else if (details.FocusPeriod == -2d)
 			{
@@ -1226,12 +1226,12 @@ namespace Menus
 				.GetCurrent()
 				.IsFreeMode())
 			{
-				((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Offset;
+				((Events.SessionBase)ViewModel).Timer.Mode = TimeGraphMode.Absolute;
 				ShowHistoryAnalysisNag();
 			}
 
 			if (base.SessionOptions()
-					.Mode == TimeGraphMode.Absolute)
+					.Mode == TimeGraphMode.Anchored)
 			{
 				Window.ContentView.TimeSliderView.Slider
 						.DoubleValue =

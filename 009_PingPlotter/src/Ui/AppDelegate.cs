@@ -7,6 +7,7 @@ using App.Platform;
 using b;
 using c;
 using C;
+using DeviceDiscovery;
 using Seldevel.Common;
 using Seldevel.Licensing;
 using Seldevel.Utils;
@@ -78,7 +79,7 @@ namespace Ui
 
 			ProductOs = ProductOS.Mac;
 			Platform = ProductPlatform.Player;
-			ProductName = global::Controls.SystemInfoReport.GetHardwareUuid();
+			ProductName = StringTable.bO();
 
 			MachineName = Environment.MachineName;
 			UserName = Environment.UserName;
@@ -94,12 +95,12 @@ namespace Ui
 		/// Gets the locations.
 		/// </summary>
 		/// <value>The locations.</value>
-		public IEnumerable<ILicenseSource> Entries => m_settingStoreLocations;
+		public IEnumerable<IPayload> Entries => m_settingStoreLocations;
 
 		/// <summary>
 		/// List of all locations that we will attempt to save to
 		/// </summary>
-		private List<ILicenseSource> m_settingStoreLocations;
+		private List<IPayload> m_settingStoreLocations;
 
         /// <summary>
         /// Delegate to get the license
@@ -180,7 +181,7 @@ namespace Ui
 				global::Controls.SystemInfoReport.GetSerialNumber(), global::Controls.SystemInfoReport.GetHardwareUuid()
 			};
 
-			m_settingStoreLocations = new List<ILicenseSource>();
+			m_settingStoreLocations = new List<IPayload>();
 
 			for(int i = 0; i < sharedFolders.Length; i++)
 			{
@@ -211,7 +212,7 @@ namespace Ui
         /// <returns><c>true</c> if the license is valid.</returns>
         public bool IsLicenseValid()
         {
-            return LicenseData.B(GetPreferencesString()).HM == StringTable.br();
+            return LicenseToken.Parse(GetPreferencesString()).Source == StringTable.br();
         }
 
         private String GetPreferencesString()
@@ -271,14 +272,14 @@ namespace Ui
 		/// <summary>
 		/// Saves the license data
 		/// </summary>
-		public void SaveLicense(LicenseData options)
+		public override void SaveLicense(LicenseToken options)
 		{
 			File.WriteAllText(
 				GetLicensePath(),
-				options.A());
+				options.Encode());
 
 			File.WriteAllText(
-				GetSecondaryPath(), options.d());
+				GetSecondaryPath(), options.ToText());
 
 			var settingsString = GetPreferencesString();
 			if (settingsString != null)
@@ -294,21 +295,21 @@ namespace Ui
 		/// Loads the license data
 		/// </summary>
 		/// <returns>The license data.</returns>
-		public LicenseData LoadLicense()
+		public override LicenseToken LoadLicense()
 		{
-			LicenseData settingsOptions = null;
-			LicenseInfo licenseData = null;
+			LicenseToken settingsOptions = null;
+			DeviceDiscovery.LicenseRecord licenseData = null;
 
 			if(File.Exists(GetSecondaryPath()))
 			{
-				settingsOptions = LicenseData.B(File.ReadAllText(GetSecondaryPath()));
-				licenseData = LicenseInfo.a(settingsOptions.Hj, global::E.EL.Va, false);
+				settingsOptions = LicenseToken.Parse(File.ReadAllText(GetSecondaryPath()));
+				licenseData = DeviceDiscovery.LicenseRecord.FromPayload(settingsOptions.Payload, IcmpSockets.LicenseRecord.Va, false);
 			}
 
 			var settingsString = GetPreferencesString();
 			if(settingsString != null)
 			{
-				LicenseInfo bundledLicenseData = LicenseInfo.a(settingsString, global::E.EL.Va, false);
+				DeviceDiscovery.LicenseRecord bundledLicenseData = DeviceDiscovery.LicenseRecord.FromPayload(settingsString, IcmpSockets.LicenseRecord.Va, false);
 
 				bool shouldOverwriteWithLocal = false;
 
@@ -327,29 +328,29 @@ namespace Ui
 				if(shouldOverwriteWithLocal)
 				{
 					licenseData = bundledLicenseData;
-					settingsOptions = new LicenseData();
+					settingsOptions = new LicenseToken();
 				}
 			}
 
 			if(settingsOptions == null)
 			{
-				settingsOptions = new LicenseData();
+				settingsOptions = new LicenseToken();
 			}
 
 			if(File.Exists(GetLicensePath()))
 			{
-				settingsOptions.A(File.ReadAllText(GetLicensePath()));
+				settingsOptions.LoadEncoded(File.ReadAllText(GetLicensePath()));
 			}
 
-			settingsOptions.Hj = licenseData?.j();
+			settingsOptions.Payload = licenseData?.GetServerToken();
 
-			if(string.IsNullOrEmpty(settingsOptions.Hk))
+			if(string.IsNullOrEmpty(settingsOptions.ProductName))
 			{
-				settingsOptions.Hk = licenseData?.f(StringTable.bs());
+				settingsOptions.ProductName = licenseData?.GetAttribute(StringTable.bs());
 			}
-			if(string.IsNullOrEmpty(settingsOptions.Hk))
+			if(string.IsNullOrEmpty(settingsOptions.ProductName))
 			{
-				settingsOptions.Hk = Environment.UserName;
+				settingsOptions.ProductName = Environment.UserName;
 			}
 
 			return settingsOptions;
@@ -358,7 +359,7 @@ namespace Ui
 		/// <summary>
 		/// Removes the local license files
 		/// </summary>
-		public void DeleteLicenseFiles()
+		public override void DeleteLicenseFiles()
 		{
 			if(File.Exists(GetLicensePath()))
 			{

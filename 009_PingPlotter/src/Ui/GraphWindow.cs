@@ -1,6 +1,5 @@
 using AppKit;
 using CoreGraphics;
-using d;
 using a;
 using Controls;
 using NGraphics;

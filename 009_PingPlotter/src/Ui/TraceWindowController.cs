@@ -218,7 +218,7 @@ namespace Ui
 		public void HideUserAlerts()
 		{
 			View.UserAlertView?.RemoveFromSuperview();
-			View.UserAlertView?.SetExpanded(false);
+			View.UserAlertView?.Teardown(false);
 			View.UserAlertView = null;
 			View.SplitView.SetFrameSize(View.Frame.Size);
 			_userAlertViewController?.Dispose();
@@ -453,7 +453,7 @@ namespace Ui
                 {
 					pCallingCollector.UpdateComment(pCommentToEdit, pAction);
                 }
-                catch (RequiresImportToStartException)
+                catch (DataAccess.SessionHasNotBeenPersistedException)
                 {
                     this.BeginInvokeOnMainThread(doOnMainThread);
                 }

@@ -1,30 +1,34 @@
 using System.Collections.Generic;
-using System.IO;
 using DeviceDiscovery;
 using Seldevel.Licensing;
 
 namespace c
 {
     /// <summary>
-    /// Where the licence service keeps its licence token: the file "license.token" in the data folder.
+    /// Where the licence service keeps its licence token: the local licence store (Ui.LicenseStorage) saves, loads and
+    /// deletes it.
     /// </summary>
     public abstract class LicenseStoreBase : IStateHolder
     {
-        public static string GetTokenPath() => Path.Combine(global::AppShell.AppHost.AppDataDirectory, "license.token");
+        public abstract void SaveLicense(LicenseToken options);
+
+        public abstract LicenseToken LoadLicense();
+
+        public abstract void DeleteLicenseFiles();
 
         public virtual void SetState(LicenseToken state)
         {
-            File.WriteAllText(GetTokenPath(), state.ToText());
+            SaveLicense(state);
         }
 
         public virtual LicenseToken GetState()
         {
-            return File.Exists(GetTokenPath()) ? LicenseToken.Parse(File.ReadAllText(GetTokenPath())) : null;
+            return LoadLicense();
         }
 
         public virtual void Reset()
         {
-            File.Delete(GetTokenPath());
+            DeleteLicenseFiles();
         }
 
         public virtual IEnumerable<IPayload> GetItems() => null;

@@ -169,7 +169,7 @@ namespace AppKit
 
         public string HeaderToolTip { get; set; }
 
-        public NSTableHeaderCell HeaderCell { get; set; }
+        public NSTableHeaderCell HeaderCell { get; set; } = new NSTableHeaderCell();
 
         public NSTableColumnResizing ResizingMask { get; set; }
 

@@ -125,6 +125,7 @@ namespace AppKit
 
         public void AddTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController)
         {
+            childViewController.View.window = this;
         }
 
         public void LayoutIfNeeded()
@@ -187,9 +188,17 @@ namespace AppKit
         {
         }
 
-        public void EndSheet(NSWindow sheetWindow) => sheetWindow.OrderOut(this);
+        public void EndSheet(NSWindow sheetWindow) => EndSheet(sheetWindow, NSModalResponse.OK);
 
-        public void EndSheet(NSWindow sheetWindow, NSModalResponse returnCode) => EndSheet(sheetWindow);
+        public void EndSheet(NSWindow sheetWindow, NSModalResponse returnCode)
+        {
+            sheetWindow.OrderOut(this);
+            var ended = sheetWindow.sheetEnded;
+            sheetWindow.sheetEnded = null;
+            ended?.Invoke((nint)(long)returnCode);
+        }
+
+        internal Action<nint> sheetEnded;
 
         public virtual void PerformClose(NSObject sender)
         {
@@ -393,7 +402,14 @@ namespace AppKit
             onEnded?.Invoke();
         }
 
-        public void BeginSheetForResponse(NSWindow window, Action<nint> onEnded) => onEnded?.Invoke(RunModal());
+        // A sheet showing a view of its own (a progress bar) stays until the program ends it; others are answered at once.
+        public void BeginSheetForResponse(NSWindow window, Action<nint> onEnded)
+        {
+            if (AccessoryView != null)
+                Window.sheetEnded = onEnded;
+            else
+                onEnded?.Invoke(RunModal());
+        }
     }
 
     public class NSPopover : NSResponder

@@ -48,6 +48,7 @@ namespace Foundation
         internal static void Run(Action first = null)
         {
             Adopt();
+            SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
             stopRequested = false;
             depth++;
             try
@@ -66,6 +67,14 @@ namespace Foundation
         internal static void Stop()
         {
             Post(() => stopRequested = true);
+        }
+
+        // As on the Mac, awaits begun on the main thread continue on it.
+        sealed class MainLoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => MainLoop.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state) => MainLoop.Send(() => d(state));
         }
     }
 }

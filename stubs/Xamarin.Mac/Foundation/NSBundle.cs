@@ -90,6 +90,12 @@ namespace Foundation
             lock (values)
                 return values.TryGetValue(defaultName, out var value) ? value : null;
         }
+
+        public void SetString(string value, string defaultName)
+        {
+            lock (values)
+                values[defaultName] = value;
+        }
     }
 
     public class NSLocale : NSObject

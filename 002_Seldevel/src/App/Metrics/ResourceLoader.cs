@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Text;
@@ -17,6 +18,8 @@ namespace App.Metrics
         private const int PageWidth = 480;
         private const int PageHeight = 360;
 
+        private const string PackageScheme = "zip://";
+
         private event EventHandler<ResourceRequest> Resolving;
 
         // A file was loaded (by a subclass that tells).
@@ -30,9 +33,22 @@ namespace App.Metrics
             Resolving += resolver;
         }
 
+        // A module's file ("zip://<module>/<file>") comes from the module's package (LoadBytes of the module's name),
+        // opened once and kept; any other path is loaded as it is.
         public byte[] ResolveBytes(string path)
         {
-            return LoadBytes(path);
+            if (!path.StartsWith(PackageScheme, StringComparison.Ordinal))
+            {
+                return LoadBytes(path);
+            }
+
+            string[] parts = path.Substring(PackageScheme.Length).Split('/', 2);
+            if (!dY.TryGetValue(parts[0], out ZipArchive package))
+            {
+                dY[parts[0]] = package = new ZipArchive(new MemoryStream(LoadBytes(parts[0])));
+            }
+
+            return D.DB.A(package, parts.Length > 1 ? parts[1] : string.Empty);
         }
 
         public virtual byte[] LoadBytes(string path)

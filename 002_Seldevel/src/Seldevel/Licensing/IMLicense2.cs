@@ -35,16 +35,31 @@ namespace Seldevel.Licensing
 
 		bool IsMaintenanceActive();
 
+		// The [Member]s are what a licence carries over the connection to the engine service.
 		/// <summary>The mode in use; may be below <see cref="Mode"/> when the user chose so.</summary>
+		[ Member( 1 ) ]
 		LicenseStatusMode EffectiveMode { get; }
 		/// <summary>The mode this licence entitles to.</summary>
+		[ Member( 2 ) ]
 		LicenseStatusMode Mode { get; }
+		[ Member( 3 ) ]
 		EntitlementSource Source { get; }
+		[ Member( 4 ) ]
 		InvalidReason InvalidReason { get; }
+		// Not carried: its nested lists and maps do not serialize.
 		ExceptionManagement.ExceptionBundle ExceptionBundle { get; }
+		[ Member( 6 ) ]
 		string LicenseKeyCode { get; }
+		[ Member( 7 ) ]
 		string Username { get; }
+		[ Member( 8 ) ]
 		string Email { get; }
+		/// <summary>The id the licence service keeps this licence under (<see cref="GetLicenseChecksum"/>).</summary>
+		[ Member( 9 ) ]
+		string LicenseID { get; }
+		/// <summary>Whether this is the licence the service uses now (applied).</summary>
+		[ Member( 10 ) ]
+		bool IsApplied { get; }
 		/// <summary>The id the licence service keeps this licence under.</summary>
 		string GetLicenseChecksum();
 		string GetMessage();

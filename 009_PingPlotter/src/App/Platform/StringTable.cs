@@ -794,10 +794,10 @@ namespace App.Platform
         public static string CachedString961() => "The download failed with status {0}.";
         public static string AlwaysRemindText() => "Remind Me Later";
         public static string ArgumentSeparator() => " ";
-        public static string BackgroundColorAttribute() => "background";
+        public static string BackgroundColorAttribute() => "newversion";
         public static string MessageKey() => "message";
         public static string PayloadScriptSuffix() => "\"";
-        public static string TextColorAttribute() => "text";
+        public static string TextColorAttribute() => "/index.html";
 
         // PingPlotter/Mac/PlatformSettings.Mac
         public static string V() => "PlatformSettings";
@@ -1034,8 +1034,8 @@ namespace App.Platform
         public static string bV() => "Close PingPlotter and stop tracing?";
         public static string bW() => "Close button clicked.";
         public static string bX() => "http://help.example/kb/maintenance";
-        public static string bt() => "powerup";
-        public static string bu() => "trace";
+        public static string bt() => "register";
+        public static string bu() => "paste";
         public static string bv() => "Window closed.";
         public static string bw() => "Window close was refused.";
     }

@@ -120,7 +120,18 @@ namespace PingPlotter.Mac
         /// <param name="sender">Sender.</param>
         protected virtual bool WindowShouldClose(NSObject sender)
         {
-            return true;
+            return CanClose;
+        }
+
+        /// <summary>
+        /// Whether the user may close the window now
+        /// </summary>
+        protected virtual bool CanClose
+        {
+            get
+            {
+                return true;
+            }
         }
 
         /// <summary>

@@ -1,0 +1,16 @@
+using Seldevel.Model;
+
+namespace E
+{
+	/// <summary>
+	/// A grid column of the program's own as a host statistic of the app's list (AppDelegate.HostStatCollection), by the
+	/// column's name (the app passes no caption of its own).
+	/// </summary>
+	public class Et : HostStatDef
+	{
+		public Et(string name, string caption)
+		{
+			Name = name;
+		}
+	}
+}
