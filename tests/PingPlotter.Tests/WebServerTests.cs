@@ -115,6 +115,23 @@ namespace PingPlotter.Tests
         }
 
         [Fact]
+        public async Task KeyValueSetIsReadBackAfterARestart()
+        {
+            var root = Client(await StartServer(Engine(new Dictionary<string, Func<object[], object>>())));
+            await LogIn(root, "admin", "secret");
+            Assert.True(bool.Parse(await (await root.PutAsync("/api/kvp/set?kvpType=Account&key=GoogleBackupPass&value=first", null)).Content.ReadAsStringAsync()));
+            await root.PutAsync("/api/kvp/set?kvpType=Account&key=GoogleBackupPass&value=second", null);
+
+            SelfHostedWebServer.Stop();
+            root = Client(await StartServer(Engine(new Dictionary<string, Func<object[], object>>())));
+            await LogIn(root, "admin", "secret");
+            Assert.Equal("second", await root.GetStringAsync("/api/kvp/get?kvpType=Account&key=GoogleBackupPass"));
+            var entry = Assert.Single(JArray.Parse(await root.GetStringAsync("/api/kvp/list?kvpType=Account")));
+            Assert.Equal("GoogleBackupPass", (string)entry["Key"]);
+            Assert.Equal("second", (string)entry["Value"]);
+        }
+
+        [Fact]
         public async Task LiveShareLinkOpensTheSharedSummary()
         {
             var summaries = new List<ISummaryDetails>

@@ -321,6 +321,7 @@ namespace SelfHostedWebAPI
             services.AddScoped<SelfHostedDataService>();
 
             services.AddScoped<ILiveShareService, SelfHostedLiveShareService>();
+            services.AddScoped<IKVPService, SelfHostedKVPService>();
             services.AddScoped<IWebDataService, SelfHostedDataService>(sp => sp.GetService<SelfHostedDataService>());
 
             services.AddScoped<SelfHostedAccountService>();

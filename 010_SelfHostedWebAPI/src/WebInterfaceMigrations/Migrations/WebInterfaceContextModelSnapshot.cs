@@ -209,6 +209,22 @@ namespace WebInterfaceMigrations.Migrations
                     b.ToTable("AspNetUsers", (string)null);
                 });
 
+            modelBuilder.Entity("SharedWebAPI.Models.KVPValueEntry", b =>
+                {
+                    b.Property<int>("KVPType")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Key")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Value")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("KVPType", "Key");
+
+                    b.ToTable("KVPValues");
+                });
+
             modelBuilder.Entity("SharedWebAPI.Models.LiveShareHistory", b =>
                 {
                     b.Property<long>("DbId")
