@@ -5,7 +5,7 @@
 // own, sends heartbeats at the interval a client sets, passes a console's message to the agent its SentinelID names and
 // an agent's message to the console its MagnetoUniqueID names, and sends an agent what it is given to send (SendAsync);
 // what it sends an agent is numbered as the hub numbers its messages. No accounts, sessions, stored messages or web API.
-// Run it alone (dotnet run) or start it from a test.
+// Run it alone (dotnet run; Ctrl+C or SIGTERM stops it) or start it from a test.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -17,6 +17,7 @@ using MagHubShared.Serialization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace MagHub
@@ -164,7 +165,7 @@ namespace MagHub
             {
                 hub.Connected += connect => Console.WriteLine($"{connect.UniqueID} connected (last message received: {connect.LastMessageReceivedID})");
                 Console.WriteLine($"PingPlotter Cloud hub stand-in at {Prefix}; point an agent at it with {Prefix}client?id=<agent id>&key=<key>");
-                Thread.Sleep(Timeout.Infinite);
+                hub.app.WaitForShutdown();
             }
         }
     }
