@@ -1,12 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
+using AlertClient;
+using DataAccess;
 using MagHub;
 using MagHubClient;
 using MagHubShared;
 using MagHubShared.ClientConnection;
+using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
+using MagHubShared.Serialization;
+using MagHubShared.SessionSyncState;
+using Seldevel.Licensing;
+using Seldevel.Settings;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -49,6 +59,60 @@ namespace PingPlotter.Tests
                     client.Close();
                 }
             }
+        }
+
+        // The engine is the agent; a console asks it through the hub for a trace of 127.0.0.1 and gets its hosts, route
+        // and sample sets.
+        [Fact]
+        public async Task ConsoleStartsATraceOnTheAgentThroughTheHubAndReceivesItsSamples()
+        {
+            string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-agent-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataDirectory);
+            var settings = new SettingStorage(dataDirectory, (path, throwIfNotFound) => null);
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Standard);
+            settings.GetServerConfiguration().Engine.Timeout = TimeSpan.FromSeconds(1);
+            Assert.True(MagHubConfigUrl.TryParse(HubStandIn.Prefix + "magneto?id=console-1&key=secret", out var consoleUrl));
+            var console = new MagnetoClient(consoleUrl, "machine-2", "1.0", 3, 0);
+            var received = new BufferBlock<SessionDataUpdateMessage>();
+            console.MessageReceived += message => received.Post(message as SessionDataUpdateMessage);
+            using (var hub = new HubStandIn())
+            using (var storage = Connections.Open(dataDirectory, ex => { }))
+            using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
+            {
+                try
+                {
+                    agent.UseMagHubConfigUrl(HubStandIn.Prefix + "client?id=agent-2&key=secret");
+                    console.StartConnectionMaintainer();
+                    for (int i = 0; i < 150 && !(agent.Hub.SentinelClient.IsConnected && console.ConnectionState == MagHubClientConnectionState.ConnectionEstablished); i++)
+                        await Task.Delay(100);
+
+                    var result = await console.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(new CancellationTokenSource(Wait).Token,
+                        new CreateNewSessionMessage { RequestUniqueID = "request-1", SentinelID = agent.Hub.SentinelClient.SentinelID, MagnetoUniqueID = "console-1", SessionUniqueId = "session-1", SessionID = 1, TargetDescription = "127.0.0.1", TraceInterval = 1000 },
+                        r => r.SessionUniqueID == "session-1");
+                    Assert.True(result.Successful, result.ErrorMessage);
+                    Assert.Equal("127.0.0.1", result.TargetIPAddress);
+
+                    var data = new Dictionary<SessionDataType, object[]>();
+                    while (!data.ContainsKey(SessionDataType.SampleSet))
+                    {
+                        SessionDataUpdateMessage message = await received.ReceiveAsync(Wait);
+                        if (message?.SessionUniqueID == "session-1")
+                            data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
+                    }
+                    HostMessageData target = data[SessionDataType.Host].Cast<HostMessageData>().Single(host => host.IPAddress == "127.0.0.1");
+                    RouteMessageData route = data[SessionDataType.Route].Cast<RouteMessageData>().Single();
+                    Assert.Equal(new[] { target.HostID }, route.HostIDs);
+                    SampleSetMessageData sample = data[SessionDataType.SampleSet].Cast<SampleSetMessageData>().First();
+                    Assert.Equal(route.ObjectID, sample.RouteID);
+                    Assert.True(BitConverter.ToSingle(sample.Latencies, 0) >= 0);
+                }
+                finally
+                {
+                    console.Close();
+                    agent.Hub.SentinelClient.Close();
+                }
+            }
+            Directory.Delete(dataDirectory, true);
         }
     }
 }

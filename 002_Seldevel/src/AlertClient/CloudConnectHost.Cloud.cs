@@ -2,14 +2,24 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using aka;
 using Annotations;
+using App.Metrics;
+using Caching;
+using DeviceDiscovery;
+using Events;
+using IcmpSockets;
 using MagHubClient;
 using MagHubShared;
+using MagHubShared.Messaging.Messages.HubMessages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
+using MagHubShared.Serialization;
+using MagHubShared.SessionSyncState;
 using Nito.AsyncEx;
 using Seldevel.Controller;
 using Seldevel.Licensing;
@@ -58,6 +68,8 @@ namespace AlertClient
                 disconnectHandlers?.Invoke(new SentinelConnectionChangedArgs { Connected = state.IsConnected() });
             };
             client.ConnectionEstablished += client.SendClientDetails;
+            client.SentinelSessionClosed += close => CloseSentinelSession(close.SessionUniqueID);
+            client.SyncStatesUpdated += ApplySentinelSyncStates;
             client.MessageInboxObservable.Subscribe(message => FileWatch.TaskHelper.OnFault(OnSentinelMessageAsync(client, message), OnConnectionError));
         }
 
@@ -76,7 +88,179 @@ namespace AlertClient
                     var devices = await clientFactory().DiscoverAsync(Messages2.LocalNetworkName());
                     await client.SendOutboundMessage(new LndDataMessage { SentinelID = client.SentinelID, RequestGuid = request.RequestGuid, MagnetoUniqueID = request.MagnetoUniqueID, LndDevices = ToLndDevices(devices.ToArray()) });
                     break;
+                case CreateNewSessionMessage request:
+                    await client.SendOutboundMessage(await CreateSentinelSessionAsync(client, request));
+                    break;
+                case SessionSyncStatesMessage syncStates:
+                    client.UpdateSyncStateList(syncStates.SyncStates ?? new SentinelSessionSyncState[0]);
+                    break;
+                case AutoUpdateMessage update:
+                    await Task.Run(() => statusChangedHandlers?.Invoke(new VersionUpdateArgs { Version = update.Version, FileBytes = update.FileBytes }));
+                    break;
             }
+        }
+
+        // A trace a console asked this agent for: a session of its own in Sentinel mode, stored, started and answered with
+        // its target's address; asked again, the session that runs is answered.
+        private async Task<CreateNewSessionResultMessage> CreateSentinelSessionAsync(SentinelClient client, CreateNewSessionMessage request)
+        {
+            var result = new CreateNewSessionResultMessage
+            {
+                RequestUniqueID = request.RequestUniqueID,
+                SentinelID = client.SentinelID,
+                SentinelUniqueID = client.SentinelUniqueID,
+                SessionUniqueID = request.SessionUniqueId,
+                SessionID = request.SessionID,
+                MagnetoUniqueID = request.MagnetoUniqueID
+            };
+            using (await _lockBySessionUniqueId.GetOrAdd(request.SessionUniqueId, _ => new AsyncLock()).LockAsync())
+            {
+                CallSession collector = FindSessionById(request.SessionUniqueId);
+                if (collector == null)
+                {
+                    string configID;
+                    try
+                    {
+                        configID = ReceiveSentinelConfiguration(request);
+                    }
+                    catch (Exception ex)
+                    {
+                        result.RefusedReason = SessionRefusedReason.ConfigurationError;
+                        result.ErrorMessage = ex.Message;
+                        return result;
+                    }
+
+                    TargetResolver target = TargetResolver.A(request.TargetDescription, false);
+                    IPAddress address;
+                    try
+                    {
+                        address = AddressResolver.Resolve(timer, target);
+                    }
+                    catch (Exception ex) when (ex is AddressResolutionException || ex is SocketException)
+                    {
+                        result.ErrorMessage = string.Format(Messages2.TargetNotResolved(), request.TargetDescription, ex.Message);
+                        return result;
+                    }
+                    collector = StartSentinelSession(client, request, configID, address, target.StaticIPAddress.Equals(IPAddress.None) ? target.HostName : null);
+                }
+                result.Successful = true;
+                result.TargetIPAddress = collector.TargetHost.IPAddress.ToString();
+                result.TargetHostname = collector.TargetHost.HostName;
+            }
+            return result;
+        }
+
+        // The console's configuration (its JSON, when it sends one) joins this agent's, with this agent's packet type of the
+        // console's generic one; returns its id.
+        private string ReceiveSentinelConfiguration(CreateNewSessionMessage request)
+        {
+            if (!string.IsNullOrEmpty(request.ConfigJson))
+                ReceiveServerConfiguration(request.ConfigJson);
+            ServerConfiguration config = ApplicationSettings().GetServerConfiguration(request.ConfigID);
+            if (!string.IsNullOrEmpty(request.GenericPacketType))
+                config.Engine.PingTypeID = HubConfiguration.PacketGenInfoList.GetIdByGenericTypeName(request.GenericPacketType);
+            return config.ID;
+        }
+
+        private CallSession StartSentinelSession(SentinelClient client, CreateNewSessionMessage request, string configID, IPAddress address, string hostName)
+        {
+            ICollectorSession store = persistenceStore.CreateSessionWithOptions(request.SessionUniqueId, request.TargetDescription, request.MagnetoUniqueID, request.TargetDescription, client.SentinelID, request.SessionID, CollectorMode.Sentinel, false, false, request.SessionID);
+            CallSession collector = StartNewPingSession(CollectorMode.Sentinel, request.SessionUniqueId, request.SessionID, request.MagnetoUniqueID, client.SentinelUniqueID, client.SentinelID, onMagnetoDisconnect: null);
+            store.SetPersistenceMode(SessionPersistenceMode.PersistLocally);
+            collector.SetController(store.GetController());
+            collector.SetSessionPersistenceStore(store);
+            collector.SetTargetDescription(request.TargetDescription, address, hostName);
+            collector.SetConfiguration(configID);
+            if (request.TraceInterval > 0)
+                collector.SetTraceInterval(TimeSpan.FromMilliseconds(request.TraceInterval));
+
+            client.AddSessionSyncState(new SentinelSessionSyncState
+            {
+                SentinelID = client.SentinelID,
+                SessionID = request.SessionID,
+                SessionUniqueID = request.SessionUniqueId,
+                OriginalTarget = request.TargetDescription,
+                TraceInterval = request.TraceInterval,
+                TraceStatus = TraceStatusEnum.Running,
+                ConfigurationID = configID,
+                ConfigurationJSON = request.ConfigJson,
+                GenericPacketType = request.GenericPacketType
+            });
+            // a host whose name changed is numbered again, so that it goes out again
+            collector.HostNameChanged += args => collector.Hosts.GetHostByHostID(args.HostID)?.SetLastUpdated(0);
+            collector.TraceCompleteEvent += args => FileWatch.TaskHelper.OnFault(SendSentinelSessionDataAsync(client, collector, request.SessionID, request.MagnetoUniqueID), OnConnectionError);
+            collector.Start();
+            AddPingSession(collector);
+            return collector;
+        }
+
+        // Sends the console what the hub does not hold of the session yet (what follows its sync state): the hosts and routes
+        // before the sample sets that use them, then the comments. A host is numbered when it is new or changed, a sample
+        // set once it is stored (the storage is given a second for the queued ones; one stored later goes with the next trace).
+        private async Task SendSentinelSessionDataAsync(SentinelClient client, CallSession collector, long sessionID, string magnetoUniqueID)
+        {
+            using (await _lockBySessionUniqueId.GetOrAdd(collector.SessionID, _ => new AsyncLock()).LockAsync())
+            {
+                if (!client.IsConnected || FindSessionById(collector.SessionID) != collector)
+                    return;
+                for (int wait = 0; wait < 50 && persistenceStore.HasPendingChanges(); wait++)
+                    await Task.Delay(20);
+                SentinelSessionSyncState state = client.GetSyncStateForSession(sessionID);
+                NetworkHost[] hosts = collector.Hosts.GetHosts();
+                long lastHostUpdate = hosts.Select(host => host.GetLastUpdated()).DefaultIfEmpty().Max();
+                foreach (NetworkHost host in hosts.Where(host => host.GetLastUpdated() == 0))
+                    host.SetLastUpdated(++lastHostUpdate);
+                TimedEntry[] samples;
+                using (collector.SampleSet.BeginOperation(nameof(SendSentinelSessionDataAsync)))
+                    samples = collector.SampleSet.Timeline.Values.Where(sample => sample.Version > state.LastSampleSetID).ToArray();
+
+                await SendSessionDataAsync(client, state, magnetoUniqueID, hosts.Select(host => host.ToHostMessageData()));
+                await SendSessionDataAsync(client, state, magnetoUniqueID, samples.Select(sample => sample.Entry).Distinct().Select(route => route.ToRouteMessageData()));
+                await SendSessionDataAsync(client, state, magnetoUniqueID, samples.Select(sample => sample.ToSampleSetMessageData()));
+                await SendSessionDataAsync(client, state, magnetoUniqueID, collector.GetComments().Cast<Comment>().Select(comment => comment.ToCommentMessageData()));
+            }
+        }
+
+        // The items of one kind past the sync state's last one, in one message; the sync state then holds the last sent.
+        private static async Task SendSessionDataAsync<T>(SentinelClient client, SentinelSessionSyncState state, string magnetoUniqueID, IEnumerable<T> items) where T : ISentinelMessageIncrementingData
+        {
+            SessionDataType dataType = SessionDataTypeMapping.GetSessionDataType<T>();
+            T[] data = items.Where(item => item.ObjectID > state.GetProp(dataType)).OrderBy(item => item.ObjectID).ToArray();
+            if (data.Length == 0 || !client.IsConnected)
+                return;
+            await client.SendOutboundMessage(new SessionDataUpdateMessage
+            {
+                SentinelID = state.SentinelID,
+                SessionID = state.SessionID,
+                SessionUniqueID = state.SessionUniqueID,
+                MagnetoUniqueID = magnetoUniqueID,
+                DataType = dataType,
+                Data = Serializer.Instance.Pack(typeof(T[]), data)
+            });
+            state.SetProp(dataType, data[data.Length - 1].ObjectID);
+        }
+
+        // The hub's sync states name the sessions this agent runs: one it no longer names closes, one it holds stopped
+        // pauses, one it holds running runs; each goes on sending from the data the hub holds.
+        private void ApplySentinelSyncStates(SentinelSessionSyncState[] states)
+        {
+            foreach (CallSession collector in GetAllCollectors().Where(c => c.Mode == CollectorMode.Sentinel))
+            {
+                SentinelSessionSyncState state = states.FirstOrDefault(s => s.SessionUniqueID == collector.SessionID);
+                if (state == null)
+                    CloseCollector(collector.CollectorID);
+                else if (state.TraceStatus == TraceStatusEnum.Stopped)
+                    collector.Pause();
+                else if (state.TraceStatus == TraceStatusEnum.Running)
+                    collector.Start();
+            }
+        }
+
+        private void CloseSentinelSession(string sessionUniqueID)
+        {
+            CallSession collector = FindSessionById(sessionUniqueID);
+            if (collector?.Mode == CollectorMode.Sentinel)
+                CloseCollector(collector.CollectorID);
         }
 
         private LndDeviceData[] ToLndDevices(DiscoveredDeviceInfoDTO[] devices)

@@ -162,6 +162,8 @@ namespace AppUi
             configureLicenseService(license);
             m_licenseService.LicenseApplied += configureLicenseService;
             m_pingServer.SettingsChangedEvent += runServerWebEnable;
+            m_updateInstaller = new AlertLog.Views.AppUpdateInstaller(m_pingServer, m_settingStorage.GetDownloadFolder);
+            m_pingServer.VersionUpdateEvent += update => m_updateInstaller.InstallUpdate(new D.UpdateArchive(update.Version, update.FileBytes));
             m_pingServer.InitSentinelCollectors();
             startSelfHostedWebServer();
             return Task.CompletedTask;

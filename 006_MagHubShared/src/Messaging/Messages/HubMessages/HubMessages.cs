@@ -69,7 +69,7 @@ namespace MagHubShared.Messaging.Messages.HubMessages
     }
 
     /// <summary>
-    /// The hub ends a client's connection.
+    /// The hub closes one of an agent's sessions (the agent's client raises SentinelSessionClosed with it).
     /// </summary>
     [Obfuscation(ApplyToMembers = true)]
     [MagHubMessageType(MagHubMessageRootType.HubMessage, (byte)6)]
@@ -79,6 +79,18 @@ namespace MagHubShared.Messaging.Messages.HubMessages
         [MessagePackMember(0)]
         [Key(0)]
         public string Reason { get; set; }
+
+        [MessagePackMember(1)]
+        [Key(1)]
+        public long SentinelID { get; set; }
+
+        [MessagePackMember(2)]
+        [Key(2)]
+        public long SessionID { get; set; }
+
+        [MessagePackMember(3)]
+        [Key(3)]
+        public string SessionUniqueID { get; set; }
     }
 
     [Obfuscation(ApplyToMembers = true)]
@@ -89,5 +101,23 @@ namespace MagHubShared.Messaging.Messages.HubMessages
         [MessagePackMember(0)]
         [Key(0)]
         public string ProgressMessage { get; set; }
+    }
+
+    /// <summary>
+    /// An update of the program the hub sends an agent: its version and the bytes of its zip archive. The agent installs
+    /// it and reports its progress with <see cref="AutoUpdateProgressMessage"/>s.
+    /// </summary>
+    [Obfuscation(ApplyToMembers = true)]
+    [MagHubMessageType(MagHubMessageRootType.HubMessage, (byte)8)]
+    [MessagePackObject(false)]
+    public class AutoUpdateMessage
+    {
+        [MessagePackMember(0)]
+        [Key(0)]
+        public string Version { get; set; }
+
+        [MessagePackMember(1)]
+        [Key(1)]
+        public byte[] FileBytes { get; set; }
     }
 }

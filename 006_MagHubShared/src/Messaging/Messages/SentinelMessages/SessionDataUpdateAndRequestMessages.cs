@@ -1,3 +1,4 @@
+using MagHubShared.SessionSyncState;
 using MessagePack;
 using MsgPack.Serialization;
 using System.Reflection;
@@ -107,5 +108,57 @@ namespace MagHubShared.Messaging.Messages.SentinelMessages
         [MessagePackMember(1)]
         [Key(1)]
         public string ExceptionBundleJson { get; set; }
+    }
+
+    /// <summary>
+    /// New data of one kind of an agent's session, for the console that started it: the items of
+    /// <see cref="DataType"/>'s class (<see cref="SessionDataTypeMapping"/>) packed as one array, in increasing ObjectID order.
+    /// </summary>
+    [Obfuscation(ApplyToMembers = true)]
+    [MagHubMessageType(MagHubMessageRootType.SentinelMessage, (byte)1)]
+    [MessagePackObject(false)]
+    public class SessionDataUpdateMessage
+    {
+        [MessagePackMember(0)]
+        [Key(0)]
+        public long SentinelID { get; set; }
+
+        [MessagePackMember(1)]
+        [Key(1)]
+        public long SessionID { get; set; }
+
+        [MessagePackMember(2)]
+        [Key(2)]
+        public string SessionUniqueID { get; set; }
+
+        [MessagePackMember(3)]
+        [Key(3)]
+        public string MagnetoUniqueID { get; set; }
+
+        [MessagePackMember(4)]
+        [Key(4)]
+        public SessionDataType DataType { get; set; }
+
+        [MessagePackMember(5)]
+        [Key(5)]
+        public byte[] Data { get; set; }
+    }
+
+    /// <summary>
+    /// The hub's sync states of an agent's sessions: the sessions the agent is to run, whether each is running or stopped,
+    /// and the last data of each that the hub holds, so the agent sends on from there.
+    /// </summary>
+    [Obfuscation(ApplyToMembers = true)]
+    [MagHubMessageType(MagHubMessageRootType.SentinelMessage, (byte)2)]
+    [MessagePackObject(false)]
+    public class SessionSyncStatesMessage
+    {
+        [MessagePackMember(0)]
+        [Key(0)]
+        public long SentinelID { get; set; }
+
+        [MessagePackMember(1)]
+        [Key(1)]
+        public SentinelSessionSyncState[] SyncStates { get; set; }
     }
 }
