@@ -1,26 +1,34 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using AppShell;
+using MetaUI;
 using PingPlotter.Mac;
+using Seldevel.ScriptedDOMPage;
 using Seldevel.Settings;
+using Seldevel.ViewModel;
 using Xunit;
 
 namespace PingPlotter.Tests
 {
     // The app with its engine in this process (as AppDelegate starts it when no engine service answers); its settings
-    // window opened as the HTML windows open it, on the default configuration's page.
+    // window opened as the HTML windows open it, on the default configuration's pages.
     [Collection("App")]
     public class SettingsWindowTests
     {
+        private static T Field<T>(SettingsWindowController window, string name) =>
+            (T)typeof(SettingsWindowController).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+
         [Fact]
         public async Task ConfigurationPageComesFromTheScreenServerAndAValueSetThroughItsBridgeIsSaved()
         {
             await AppUnderTest.Started;
             string dataDirectory = new Ui.AppInfo().DataFolder;
             var window = new SettingsWindowController(App.Platform.StringTable.DefaultPingConfigName());
-            var page = (Ui.HtmlScrollView)typeof(SettingsWindowController).GetField("_scriptedPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            var page = Field<Ui.HtmlScrollView>(window, "_scriptedPage");
             Assert.Contains("name=\"Engine.MaxHops\" value=\"35\"", page.GetContainer().Document.Html);
 
             // Unlicensed the app is Free: it keeps only the first configuration's shared settings (SettingStorage.SaveServerSettings).
@@ -29,6 +37,48 @@ namespace PingPlotter.Tests
             window.ContentView.ButtonSave.SendAction(null, null);
 
             Assert.Equal(20, new SettingStorage(dataDirectory, null).GetServerConfiguration(id).Shared.LatencyLevelWarn);
+        }
+
+        [Fact]
+        public async Task PacketTypeChosenOnItsPageIsTheOneATraceOfTheConfigurationProbesWith()
+        {
+            AppDelegate app = await AppUnderTest.Started;
+            SettingsWindowController window = null;
+            app.InvokeOnMainThread(() => window = new SettingsWindowController(App.Platform.StringTable.EditPingConfigName()));
+            var page = Field<Ui.HtmlScrollView>(window, "_scriptedPage");
+            Assert.Contains("<option value=\"CoreFoundationPacketGen\" selected=\"\">ICMP</option>", page.GetContainer().Document.Html);
+
+            // chosen as the list control chooses it; the page comes back with UDP's own settings
+            app.InvokeOnMainThread(() =>
+            {
+                var select = (SelectControlHtmlElement)page.GetDocument().Execute("getControl", new object[] { "pingType" });
+                select.SelectedOptionIndex = select.GetOptions().FindIndex(o => o.Value == "UnixUdpPacketGen");
+            });
+            for (int i = 0; i < 50 && !page.GetContainer().Document.Html.Contains("id=\"TargetPortStart\" value=\"33434\""); i++)
+                await Task.Delay(100);
+            Assert.Contains("id=\"TargetPortStart\" value=\"33434\"", page.GetContainer().Document.Html);
+
+            // Free mode keeps no packet type (SettingStorage.SaveServerSettings): the window's settings go to an engine
+            // behind that check, as the view model's Save hands them on.
+            string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-packettype-" + Guid.NewGuid().ToString("N"));
+            using (var engine = (AlertClient.CloudConnectHost)PingServerTests.Engine(dataDirectory))
+            using (var capture = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp) { ReceiveTimeout = 10000 })
+            {
+                engine.SaveMetaSettings(new MetaSettings { Root = Field<SettingsViewModel>(window, "_viewModel").Settings[SettingIDs.CLIENT_CONFIGURATION_SERVER_CHANGES] });
+                capture.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                string id = AppDelegate.SettingsStore().GetServerConfiguration().ID;
+                engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, id, TimeSpan.FromMilliseconds(500), null, true);
+
+                // a UDP datagram to the packet type's ports on 127.0.0.1 (IPv4 header, then the UDP header's ports)
+                var packet = new byte[1500];
+                int port;
+                do
+                {
+                    capture.Receive(packet);
+                    port = (packet[(packet[0] & 0x0f) * 4 + 2] << 8) | packet[(packet[0] & 0x0f) * 4 + 3];
+                } while (port < 33434 || port > 33625);
+            }
+            Directory.Delete(dataDirectory, true);
         }
     }
 }

@@ -44,11 +44,13 @@ namespace Annotations
 
         public Container GetContainer() => HtmlContainer;
 
-        // A new script engine, for the next page.
+        // A new script engine, for the next page; its buttons ask for Cloud Connect by these functions.
         public void Refresh()
         {
             Render2();
             Renderer.SetValue(GetControlFunction, new Func<string, ControlHtmlElement>(GetControlForId));
+            Renderer.SetValue("buyCloudConnect", new Action(() => BuyCloudConnect?.Invoke()));
+            Renderer.SetValue("disableCloudConnect", new Action(() => DisableCloudConnect?.Invoke()));
         }
 
         public void NavigateTo(string html) => SetTemplate(html);

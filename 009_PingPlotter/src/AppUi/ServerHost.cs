@@ -154,6 +154,9 @@ namespace AppUi
             patchBadPacketGenTypes(m_settingStorage.GetServerSettings());
             m_pingServer = new AlertClient.CloudConnectHost(transport, m_settingStorage, DataAccess.Connections.Open(dataDirectory, ex => FileWatch.Logger.Log(ex.ToString())), dataDirectory);
             m_pingServer.LicenseProvider = getLicense;
+            // the settings pages read the engine (its packet generators) and the licence service
+            m_screenServer.ScriptAddins["pingServer"] = m_pingServer;
+            m_screenServer.ScriptAddins["licenseService"] = m_licenseService;
             m_alertSystem = new AlertSystem(transport, m_pingServer, dataDirectory);
             m_alertSystem.EmailSettings = m_settingStorage.GetServerSettings().EmailSettings;
             configureAlertsFromLicensedMode(license.EffectiveMode);

@@ -12,16 +12,19 @@ namespace PingPlotter.Mac
 		/// <summary>
 		/// Shows the outline item's settings page: the page of its template from the screen server, over the settings
 		/// being edited (for a named configuration, the page is told its ID). The page's actions (runAction) change
-		/// them through the screen server; Save keeps them.
+		/// them through the screen server; Save keeps them. A packet type page, when first shown, has the
+		/// configuration's ping-specific settings filled from its packet type.
 		/// </summary>
 		private void LoadSettingsPage(SettingsOutlineItem item)
 		{
+			bool shownBefore = item == _context;
 			_context = item;
 			IDictionary<string, object> parameters = new ExpandoObject();
 			if (item.NamedConfigServerRoot != null)
 			{
-				_viewModel.CurrentConfigMeta = item.NamedConfigServerRoot;
-				parameters[ConfigIDParameter()] = item.NamedConfigServerRoot[GetString710()].ValueStr;
+				parameters[ConfigIDParameter()] = SelectConfiguration();
+				if (item.MergePacketType && !shownBefore)
+					_viewModel.SetInitialPingType();
 			}
 
 			var page = AppDelegate.ScreenService().GetPage(new ScreenRequest
@@ -42,6 +45,7 @@ namespace PingPlotter.Mac
 		/// </summary>
 		private void RunSettingsAction(string action, ExpandoObject parameters)
 		{
+			string pingType = _viewModel.GetPingType();
 			var result = AppDelegate.ScreenService().DoAction(new ScreenRequest
 			{
 				Page = action,
@@ -49,6 +53,23 @@ namespace PingPlotter.Mac
 				RequestParams = parameters
 			});
 			_viewModel.Settings = result.EditableSettings;
+			if (_context?.NamedConfigServerRoot != null)
+			{
+				SelectConfiguration();
+				if (_context.MergePacketType && _viewModel.GetPingType() != pingType)
+					_viewModel.SetPingType(_viewModel.GetPingType());
+			}
+		}
+
+		/// <summary>
+		/// The configuration of the page shown becomes the view model's current one, found by its ID in the settings
+		/// being edited (a page's action over the engine service's connection hands back new ones); its ID.
+		/// </summary>
+		private string SelectConfiguration()
+		{
+			string id = _context.NamedConfigServerRoot[GetString710()].ValueStr;
+			_viewModel.CurrentConfigMeta = _viewModel.SearchConfigForID(PingConfigsName(), id);
+			return id;
 		}
 
 		/// <summary>

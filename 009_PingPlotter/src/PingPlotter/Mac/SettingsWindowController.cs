@@ -78,6 +78,7 @@ namespace PingPlotter.Mac
             _viewModel = new SettingsViewModel(() => AppDelegate.CurrentLicense(), AppDelegate.PingServer(),
                 AppDelegate.SettingsStore());
             _viewModel.Load();
+            _viewModel.PingTypeChanged += ViewModel_PingTypeChanged;
 
             _scriptedPage = new HtmlScrollView(ContentView.PageScrollView, ScreenResourceLoader.Instance, SettingsWindowController.MasterCss);
             _scriptedPage.SetEngineCallback(new B.EngineCallback(path => ScreenResourceLoader.Instance.ReadString(path)));
