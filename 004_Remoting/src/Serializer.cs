@@ -23,6 +23,7 @@ namespace Remoting
         readonly Dictionary<string, Type> _registeredTypes;
         readonly Dictionary<Type, string> _contractNames = new Dictionary<Type, string>();
         readonly HashSet<Type> _prepared = new HashSet<Type>();
+        const int RemotableContractIDMember = 10000;
 
         public Serializer(VersionInfo versionInfo, Dictionary<Type, Type> subTypes, Dictionary<string, Type> registeredTypes, List<Type> surrogateTypes)
         {
@@ -114,6 +115,8 @@ namespace Remoting
                 throw new TypeDeserializationException(typeName);
             }
 
+            // A service object arrives as this side's proxy of its contract, built from its contract ID (see Prepare).
+            type = _subTypes.TryGetValue(type, out var proxy) && typeof(Remotable).IsAssignableFrom(proxy) ? proxy : type;
             return Deserialize(type, bytes);
         }
 
@@ -189,6 +192,12 @@ namespace Remoting
                         meta.Add(member.Id, member.Property.Name);
                         Prepare(member.Property.PropertyType);
                     }
+                }
+
+                // A service object (and its proxy) travels as a reference: its contract ID, beside the contract's members.
+                if (contract != null && typeof(RemotableBase).IsAssignableFrom(type) && members.All(m => m.Property.Name != nameof(RemotableBase.ContractID)))
+                {
+                    meta.Add(RemotableContractIDMember, nameof(RemotableBase.ContractID));
                 }
 
                 if (!type.IsInterface && type.GetConstructor(Type.EmptyTypes) == null)

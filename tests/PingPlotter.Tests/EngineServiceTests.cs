@@ -10,6 +10,7 @@ using Remoting;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
+using Seldevel.Model;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -19,8 +20,9 @@ namespace PingPlotter.Tests
     [Collection("App")]
     public class EngineServiceTests
     {
-        [Fact]
-        public async Task ServiceTracesForAClientAndStopsWhenTerminated()
+        // Starts the program as the engine service in a data folder of its own and hands the use the engine's proxy, as a
+        // second process reaches it (ExceptionReporter.ConfigureRemoting as the program's start, the client's contracts).
+        private static async Task WithServiceAsync(Func<e.eI, Task> use)
         {
             string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
@@ -31,6 +33,7 @@ namespace PingPlotter.Tests
             {
                 try
                 {
+                    Ui.ExceptionReporter.ConfigureRemoting();
                     RemoteHelper.Init(ConstructType.ClientContext);
                     var client = new BasicTcpClient(new APIInfo("PingPlotterService", 1, 1));
                     for (DateTime until = DateTime.UtcNow.AddSeconds(60); ; await Task.Delay(300))
@@ -44,21 +47,7 @@ namespace PingPlotter.Tests
                         {
                         }
                     }
-                    var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
-
-                    string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
-                    JObject file = null;
-                    for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
-                    {
-                        await Task.Delay(200);
-                        using (var zip = new GZipStream(new MemoryStream(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free)), CompressionMode.Decompress))
-                        using (var reader = new StreamReader(zip))
-                            file = JObject.Parse(reader.ReadToEnd());
-                    }
-                    int target = file.Value<int>("TargetHostID");
-                    Assert.Equal("127.0.0.1", file["Hosts"].Single(h => h.Value<int>("ID") == target).Value<string>("IP"));
-                    Assert.True(file["Samples"].Count() >= 3);
-                    Assert.All(file["Samples"], s => Assert.True(s["Latencies"].Last().Value<float>() >= 0));
+                    await use(new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client));
                     client.Dispose();
                 }
                 finally
@@ -68,6 +57,50 @@ namespace PingPlotter.Tests
                     Directory.Delete(dataDirectory, true);
                 }
             }
+        }
+
+        [Fact]
+        public Task ServiceTracesForAClientAndStopsWhenTerminated()
+        {
+            return WithServiceAsync(async engine =>
+            {
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                JObject file = null;
+                for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
+                {
+                    await Task.Delay(200);
+                    using (var zip = new GZipStream(new MemoryStream(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free)), CompressionMode.Decompress))
+                    using (var reader = new StreamReader(zip))
+                        file = JObject.Parse(reader.ReadToEnd());
+                }
+                int target = file.Value<int>("TargetHostID");
+                Assert.Equal("127.0.0.1", file["Hosts"].Single(h => h.Value<int>("ID") == target).Value<string>("IP"));
+                Assert.True(file["Samples"].Count() >= 3);
+                Assert.All(file["Samples"], s => Assert.True(s["Latencies"].Last().Value<float>() >= 0));
+            });
+        }
+
+        // The service hands out its collectors and summaries as references the client builds proxies from: calls and
+        // events go to the service's own objects.
+        [Fact]
+        public Task CollectorsAndSummariesReachTheClientAsRemoteObjects()
+        {
+            return WithServiceAsync(async engine =>
+            {
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                ICollector collector = await engine.GetCollectorByIDAsync(id).WaitAsync(TimeSpan.FromSeconds(30));
+                var hop = new TaskCompletionSource<ITraceEventArgs>();
+                collector.TraceHopEvent += args => hop.TrySetResult(args);
+
+                Assert.Equal(id, (await hop.Task.WaitAsync(TimeSpan.FromSeconds(30))).CollectorId);
+                Assert.Equal("127.0.0.1", collector.GetHosts(collector.GetHostIDs()).Single().IPAddress.ToString());
+                Assert.Equal(CollectorStatus.Paused, collector.Pause());
+                Assert.Equal(CollectorStatus.Paused, engine.GetCollectorByID(id).GetStatus());
+
+                ISummary summary = engine.CreateNewSummary("loopback");
+                summary.AddHost(id, collector.GetTargetHost().HostID);
+                Assert.Equal(id, engine.FindSummaryByUniqueID(summary.UniqueID).Hosts.Single().CollectorID);
+            });
         }
     }
 }

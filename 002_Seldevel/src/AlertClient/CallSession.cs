@@ -403,7 +403,7 @@ namespace AlertClient
 
 		public IHost[] GetHosts(int[] hostIDs)
 		{
-			return hostIDs.Select(id => (IHost)Hosts.GetHostByHostID(id)).ToArray();
+			return hostIDs.Select(id => Hosts.GetHostByHostID(id)).ToArray();
 		}
 
 		public int[] GetHostIDs()

@@ -55,6 +55,10 @@ namespace Seldevel.Model
 	[Contract(1)]
 	public interface IBatchTraceCompleteArgs
 	{
+		[Member(1)]
+		string CollectorID { get; set; }
+		[Member(2)]
+		DateTime TraceDate { get; set; }
 	}
 
 	/// <remarks>Remoted</remarks>
