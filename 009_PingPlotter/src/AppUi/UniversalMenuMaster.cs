@@ -77,7 +77,7 @@ namespace AppUi
             {
                 foreach (var connection in connections)
 	            {
-		            AppDelegate.PingServer().AddHostToSummary(summaryUniqueID, connection.Collector.OriginalTarget, connection.Host.HostID);
+		            AppDelegate.PingServer().AddHostToSummary(summaryUniqueID, connection.Collector.CollectorID, connection.Host.HostID);
 	            }
 
                 await AppDelegate.OpenSummaryWindowAsync(summaryUniqueID, null);
