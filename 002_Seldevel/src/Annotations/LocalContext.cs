@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ErrorReporting;
 using Seldevel.Controller;
@@ -19,6 +20,15 @@ namespace Annotations
 		private readonly ISummary summary;
 		private Events.HostRegistry hostRegistry;
 		private List<ICollector> collectors = new List<ICollector>();
+		private readonly List<Events.RouteHostEntry> rows = new List<Events.RouteHostEntry>();
+		private readonly SemaphoreSlim refreshing = new SemaphoreSlim(1);
+		private int refreshQueued;
+
+		/// <summary>
+		/// Raised, off the window's thread, when rows of the summary's grid changed: the row count, the changed rows by
+		/// position, the largest peak latency and whether no row has sent a probe yet.
+		/// </summary>
+		public event Events.SampleBatchHandler RowsChanged;
 
 		public LocalContext(IPingServer pingServer, ISummary summary, DisplaySettings displaySettings, GeneralSettings generalSettings, ColumnDefList columns, bool isLicensed) : base(pingServer, displaySettings, generalSettings)
 		{
@@ -128,6 +138,102 @@ namespace Annotations
 				Timer.Reference = collectors.Min(c => c.GetDataTemporals().Start);
 				Timer.AnchorTime = collectors.Max(c => c.GetDataTemporals().End);
 			}
+		}
+
+		/// <summary>
+		/// The grid's rows: a target of the summary each, in the summary's order.
+		/// </summary>
+		public List<Events.RouteHostEntry> GetRows()
+		{
+			lock (rows)
+				return rows.ToList();
+		}
+
+		/// <summary>
+		/// Keeps the rows up to date with the summary's hosts and their trace events until the session is disposed.
+		/// </summary>
+		public void FollowSummary()
+		{
+			summary.TraceHopEvent += OnTraceHop;
+			summary.SummaryChanged += OnSummaryChanged;
+			QueueRefresh();
+		}
+
+		private void OnTraceHop(string collectorId, ITraceEventArgs args) => QueueRefresh();
+
+		private void OnSummaryChanged(ISummaryChangedEventArgs args) => QueueRefresh();
+
+		// One refresh runs at a time; the events that come meanwhile are served by one more.
+		private void QueueRefresh()
+		{
+			if (Interlocked.Exchange(ref refreshQueued, 1) == 0)
+				Task.Run(RefreshRowsAsync);
+		}
+
+		/// <summary>
+		/// Brings the rows to the summary's hosts and their statistics over the time window, and tells RowsChanged
+		/// what changed.
+		/// </summary>
+		public async Task RefreshRowsAsync()
+		{
+			await refreshing.WaitAsync();
+			try
+			{
+				Interlocked.Exchange(ref refreshQueued, 0);
+				await LoadTrace();
+				var changed = new Dictionary<int, Events.RouteHostEntry>();
+				int count, removed;
+				float peak;
+				bool idle;
+				lock (rows)
+				{
+					var items = GetEntries().Select(item => (Item: item, Collector: collectors.FirstOrDefault(c => c.CollectorID == item.CollectorID))).Where(entry => entry.Collector != null).ToList();
+					removed = rows.RemoveAll(row => !items.Any(entry => IsRowOf(row, entry.Item)));
+					foreach (var (item, collector) in items)
+					{
+						Events.RouteHostEntry row = rows.FirstOrDefault(r => IsRowOf(r, item));
+						bool isNew = row == null;
+						if (isNew)
+						{
+							row = new Events.RouteHostEntry(rows.Count + 1) { Collector = collector };
+							rows.Add(row);
+						}
+						bool rowChanged = row.Update(rows.IndexOf(row) + 1, true, collector.GetHost(item.HostID)) | isNew;
+						IRouteHostStats stats = collector.GetTraceStatsByHostIDs(new[] { item.HostID }, Timer.ResolvedStart, Timer.ResolvedEnd, GetPrimarySample().StatDefs.GetDefinitionNames());
+						stats?.SetStatDefs(GetPrimarySample().StatDefs);
+						IRouteHostStat stat = stats?.Stats?.FirstOrDefault(s => s.HostID == item.HostID);
+						if (stat != null)
+							rowChanged |= row.UpdateFrom(stat);
+						if (rowChanged)
+							changed[rows.IndexOf(row)] = row;
+					}
+					peak = rows.Select(row => row.PeakLatency).Where(latency => !float.IsNaN(latency)).DefaultIfEmpty(0f).Max();
+					idle = rows.All(row => row.Sent == 0);
+					count = rows.Count;
+				}
+				if (changed.Count > 0 || removed > 0)
+					RowsChanged?.Invoke(count, changed, peak, idle);
+			}
+			catch (Exception e)
+			{
+				RaiseError(e);
+			}
+			finally
+			{
+				refreshing.Release();
+			}
+		}
+
+		private static bool IsRowOf(Events.RouteHostEntry row, ISummaryItem item)
+		{
+			return row.Collector.CollectorID == item.CollectorID && row.Host.HostID == item.HostID;
+		}
+
+		public override void Dispose()
+		{
+			summary.TraceHopEvent -= OnTraceHop;
+			summary.SummaryChanged -= OnSummaryChanged;
+			base.Dispose();
 		}
 
 		/// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using AppShell;
@@ -26,8 +28,31 @@ namespace Menus
 		public ISummary2(ISummary summary)
 		{
 			ViewModel = new Annotations.LocalContext(AppDelegate.PingServer(), summary, DisplayOptions, AppDelegate.GeneralSettings(), AppDelegate.SummaryGrid(), !AppDelegate.LicenseService().GetCurrent().IsFreeMode());
+			ViewModel.Timer.Span = DisplayOptions.FocusPeriod;
+			ViewModel.Timer.Tolerance = DisplayOptions.GraphPeriod;
+			ViewModel.Timer.IsActive = true;
 			Initialize(GridType.Summary);
 			Window.Title = GetWindowTitle();
+			ViewModel.RowsChanged += ShowRows;
+			ViewModel.FollowSummary();
+		}
+
+		/// <summary>The summary's rows into the grid: the changed ones added or updated, those gone taken out.</summary>
+		private void ShowRows(int rowCount, Dictionary<int, Events.RouteHostEntry> changed, float peakLatency, bool isIdle)
+		{
+			BeginInvokeOnMainThread(() =>
+			{
+				List<Events.RouteHostEntry> rows = ViewModel.GetRows();
+				foreach (Events.RouteHostEntry gone in GridTableView().Rows.Select(row => row.GetRowData()).Where(row => !rows.Contains(row)).ToList())
+				{
+					GridTableView().RemoveRow(gone);
+				}
+				foreach (Events.RouteHostEntry row in changed.Values)
+				{
+					GridTableView().AddRow(row, peakLatency).UpdateRow(row);
+				}
+				GridTableView().UpdateMaxLatency(peakLatency);
+			});
 		}
 
 		/// <summary>Waits, looking every pollMilliseconds, until the summary has hosts or timeoutMilliseconds have passed.</summary>
