@@ -62,6 +62,7 @@ namespace LocalizationResources
         public static string ManualTraceFullRouteComment => "Changed to trace the full route";
         public static string MenuAppHide => "Hide PingPlotter";
         public static string MenuAppHideOthers => "Hide Others";
+        public static string MenuAppPreferences => "Preferences…";
         public static string MenuAppQuit => "Quit PingPlotter";
         public static string MenuAppShowAll => "Show All";
         public static string MenuFile => "File";

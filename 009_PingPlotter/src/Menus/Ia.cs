@@ -10,8 +10,8 @@ namespace Menus
 	using Strings = LocalizationResources.Strings;
 
 	/// <summary>
-	/// The main menu (the menu bar): the application menu, File, Window and Help, whose items call the AppDelegate's
-	/// actions. The all-targets summary is offered in Pro mode only, as summaries are.
+	/// The main menu (the menu bar): the application menu (About, Preferences…), File, Window and Help, whose items call
+	/// the app's actions. The all-targets summary is offered in Pro mode only, as summaries are.
 	/// </summary>
 	public class Ia
 	{
@@ -20,6 +20,8 @@ namespace Menus
 		private readonly NSMenu mainMenu = new NSMenu();
 
 		private readonly NSMenuItem allTargetsItem;
+
+		private static PingPlotter.Mac.SettingsWindowController settingsWindow;
 
 		public static Ia Instance()
 		{
@@ -37,6 +39,9 @@ namespace Menus
 		private Ia()
 		{
 			AddMenu(AppDelegate.BundleVersion(),
+				Item(StringTable.GetString587(), () => DebugInfoTrigger.Create()),
+				Item(Strings.MenuAppPreferences, ShowSettings),
+				NSMenuItem.SeparatorItem,
 				Item(Strings.MenuAppHide, AppDelegate.HideApplication),
 				Item(Strings.MenuAppHideOthers, AppDelegate.HideOtherApplications),
 				Item(Strings.MenuAppShowAll, AppDelegate.ShowAllWindows),
@@ -90,6 +95,18 @@ namespace Menus
 			{
 				ExceptionReporter.Current.ShowExceptionDialog(e);
 			}
+		}
+
+		/// <summary>The settings window, one at a time.</summary>
+		private static void ShowSettings()
+		{
+			if (settingsWindow == null)
+			{
+				settingsWindow = new PingPlotter.Mac.SettingsWindowController();
+				WindowPlacement.CenterWindow(settingsWindow.Window);
+				settingsWindow.Closing += () => settingsWindow = null;
+			}
+			settingsWindow.Window.MakeKeyAndOrderFront(AppDelegate.Instance());
 		}
 
 		private static void ShowLocalDevices()
