@@ -37,19 +37,21 @@ namespace AppKit
 
         public NSWindow[] DangerousWindows => windows.ToArray();
 
+        // The windows in the order they were last brought to the front, the frontmost last.
         internal void AddWindow(NSWindow window)
         {
-            if (!windows.Contains(window))
-                windows.Add(window);
+            windows.Remove(window);
+            windows.Add(window);
         }
 
+        // As on macOS, when the key or main window goes the frontmost window left that can takes its place.
         internal void RemoveWindow(NSWindow window)
         {
             windows.Remove(window);
             if (KeyWindow == window)
-                KeyWindow = null;
+                KeyWindow = windows.LastOrDefault(w => w.IsVisible && w.CanBecomeKeyWindow);
             if (MainWindow == window)
-                MainWindow = null;
+                MainWindow = windows.LastOrDefault(w => w.IsVisible && w.CanBecomeMainWindow);
             if (windows.Count == 0 && running && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed(this))
                 Terminate(this);
         }

@@ -162,14 +162,17 @@ namespace AppKit
         {
         }
 
+        // As on macOS, the window becomes key and main only where it can (a panel never becomes main).
         public void MakeKeyAndOrderFront(NSObject sender)
         {
             OrderFront(sender);
             var previous = NSApplication.SharedApplication.KeyWindow;
-            NSApplication.SharedApplication.KeyWindow = this;
-            if (previous != null && previous != this)
+            if (CanBecomeKeyWindow)
+                NSApplication.SharedApplication.KeyWindow = this;
+            if (previous != null && previous != NSApplication.SharedApplication.KeyWindow)
                 previous.DidResignKey?.Invoke(previous, EventArgs.Empty);
-            NSApplication.SharedApplication.MainWindow = this;
+            if (CanBecomeMainWindow)
+                NSApplication.SharedApplication.MainWindow = this;
         }
 
         public void OrderFront(NSObject sender)
@@ -219,6 +222,8 @@ namespace AppKit
     public class NSPanel : NSWindow
     {
         public bool FloatingPanel { get; set; }
+
+        public override bool CanBecomeMainWindow => false;
     }
 
     public class NSSavePanel : NSPanel
@@ -345,11 +350,16 @@ namespace AppKit
 
     public class NSAlert : NSObject
     {
+        // NSAlertDefaultReturn: what a modal run of an alert made by WithMessage answers for its default button (others answer NSAlertButtonReturn).
+        const long DefaultReturn = 1;
+
         readonly List<NSButton> buttons = new List<NSButton>();
+
+        bool answersDefaultReturn;
 
         public static NSAlert WithMessage(string message, string defaultButton, string alternateButton, string otherButton, string full)
         {
-            var alert = new NSAlert { MessageText = message, InformativeText = full };
+            var alert = new NSAlert { MessageText = message, InformativeText = full, answersDefaultReturn = true };
             foreach (var title in new[] { defaultButton ?? "OK", alternateButton, otherButton })
                 if (title != null)
                     alert.AddButton(title);
@@ -389,7 +399,7 @@ namespace AppKit
         {
             if (buttons.Count > 0)
                 buttons[0].PerformClick(this);
-            return (nint)(long)NSAlertButtonReturn.First;
+            return (nint)(answersDefaultReturn ? DefaultReturn : (long)NSAlertButtonReturn.First);
         }
 
         public nint RunSheetModal(NSWindow window) => RunModal();
