@@ -92,7 +92,17 @@ namespace Remoting
             }
 
             TraceMessage?.Invoke(message);
-            var bytes = message.Serialize(_contractHelper.GetSerializer(connection.Info.NegotiatedAPI));
+            var serializer = _contractHelper.GetSerializer(connection.Info.NegotiatedAPI);
+            byte[] bytes;
+            try
+            {
+                bytes = message.Serialize(serializer);
+            }
+            catch (Exception ex) when (message.Type == MessageType.Response && message.Error == null)
+            {
+                // a reply that cannot be serialized goes back as the error, so the caller does not wait for it
+                bytes = Message.CreateResponse(message, new RemoteError(ex)).Serialize(serializer);
+            }
             Write(connection, TransportDirective.Message, bytes);
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
@@ -36,6 +37,10 @@ namespace Remoting
 
             _prepared.Add(typeof(IPAddress));
             _model.Add(typeof(IPAddress), false).SetSurrogate(typeof(IPAddressSurrogate));
+            _prepared.Add(typeof(JObject));
+            var json = _model.Add(typeof(JObject), false);
+            json.IgnoreListHandling = true;
+            json.SetSurrogate(typeof(JsonSurrogate<JObject>));
             foreach (var type in surrogateTypes ?? new List<Type>())
             {
                 _prepared.Add(type);
@@ -174,11 +179,17 @@ namespace Remoting
                     return;
                 }
 
+                bool isSubType = IsSubType(type);
+                if (isSubType)
+                {
+                    Prepare(type.BaseType);
+                }
+
                 var contract = FindContract(type);
                 var members = contract != null
                     ? contract.GetInterfaces().Append(contract).SelectMany(i => i.GetProperties())
                         .Select(p => (Id: p.GetCustomAttribute<Member>()?.MemberID ?? 0, Property: p)).Where(m => m.Id > 0).ToList()
-                    : type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
+                    : type.GetProperties(BindingFlags.Public | BindingFlags.Instance | (isSubType ? BindingFlags.DeclaredOnly : 0)).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
                         .OrderBy(p => p.Name, StringComparer.Ordinal).Select((p, i) => (Id: i + 1, Property: p)).ToList();
 
                 var meta = _model.Add(type, false);
@@ -196,9 +207,14 @@ namespace Remoting
                     meta.UseConstructor = false;
                 }
 
-                if (type.IsInterface && _subTypes.TryGetValue(type, out var concrete))
+                if (type.IsInterface && (_subTypes.TryGetValue(type, out var concrete) || (concrete = ConstructClassOfAnotherSide(type)) != null))
                 {
                     meta.ConstructType = concrete;
+                }
+
+                if (contract == null && type.IsClass)
+                {
+                    AddSubTypes(meta);
                 }
 
                 if (contract != null)
@@ -218,6 +234,38 @@ namespace Remoting
                 }
             }
         }
+
+        /// <summary>
+        /// The class another side constructs for a contract this side constructs none for: this side only sends them, and
+        /// writes its instances as that class.
+        /// </summary>
+        static Type ConstructClassOfAnotherSide(Type contract)
+        {
+            return contract.Assembly.GetExportedTypes().Where(t => t.IsDefined(typeof(ConstructClass), false) && contract.IsAssignableFrom(t))
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// A [ConstructClass] class derived from a plain class of its assembly (both without a contract) crosses as itself
+        /// where that class is expected: a sub-type of it, numbered after its members, that adds its own members.
+        /// </summary>
+        bool IsSubType(Type type)
+        {
+            return type.IsClass && type.BaseType != typeof(object) && type.BaseType?.Assembly == type.Assembly && type.IsDefined(typeof(ConstructClass), false)
+                && FindContract(type) == null && FindContract(type.BaseType) == null;
+        }
+
+        void AddSubTypes(MetaType meta)
+        {
+            var subTypes = meta.Type.Assembly.GetExportedTypes().Where(t => t.BaseType == meta.Type && IsSubType(t)).OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            for (int i = 0; i < subTypes.Count; i++)
+            {
+                meta.AddSubType(SubTypeFieldNumber + i, subTypes[i]);
+                Prepare(subTypes[i]);
+            }
+        }
+
+        const int SubTypeFieldNumber = 1000;
 
         [ProtoContract]
         class IPAddressSurrogate

@@ -5,11 +5,15 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using ErrorReporting;
+using MetaUI;
 using Newtonsoft.Json.Linq;
 using Remoting;
+using Seldevel.Alerts;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
+using Seldevel.Settings;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -19,8 +23,9 @@ namespace PingPlotter.Tests
     [Collection("App")]
     public class EngineServiceTests
     {
-        [Fact]
-        public async Task ServiceTracesForAClientAndStopsWhenTerminated()
+        // Starts the service in a data folder of its own, connects to it as a second process does (README), runs the test
+        // and stops the service with SIGTERM.
+        static async Task WithServiceAsync(Func<BasicTcpClient, string, Task> test)
         {
             string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
@@ -31,6 +36,7 @@ namespace PingPlotter.Tests
             {
                 try
                 {
+                    Ui.ExceptionReporter.ConfigureRemoting();
                     RemoteHelper.Init(ConstructType.ClientContext);
                     var client = new BasicTcpClient(new APIInfo("PingPlotterService", 1, 1));
                     for (DateTime until = DateTime.UtcNow.AddSeconds(60); ; await Task.Delay(300))
@@ -44,21 +50,7 @@ namespace PingPlotter.Tests
                         {
                         }
                     }
-                    var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
-
-                    string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
-                    JObject file = null;
-                    for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
-                    {
-                        await Task.Delay(200);
-                        using (var zip = new GZipStream(new MemoryStream(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free)), CompressionMode.Decompress))
-                        using (var reader = new StreamReader(zip))
-                            file = JObject.Parse(reader.ReadToEnd());
-                    }
-                    int target = file.Value<int>("TargetHostID");
-                    Assert.Equal("127.0.0.1", file["Hosts"].Single(h => h.Value<int>("ID") == target).Value<string>("IP"));
-                    Assert.True(file["Samples"].Count() >= 3);
-                    Assert.All(file["Samples"], s => Assert.True(s["Latencies"].Last().Value<float>() >= 0));
+                    await test(client, dataDirectory);
                     client.Dispose();
                 }
                 finally
@@ -68,6 +60,76 @@ namespace PingPlotter.Tests
                     Directory.Delete(dataDirectory, true);
                 }
             }
+        }
+
+        [Fact]
+        public async Task ServiceTracesForAClientAndStopsWhenTerminated()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                JObject file = null;
+                for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
+                {
+                    await Task.Delay(200);
+                    using (var zip = new GZipStream(new MemoryStream(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free)), CompressionMode.Decompress))
+                    using (var reader = new StreamReader(zip))
+                        file = JObject.Parse(reader.ReadToEnd());
+                }
+                int target = file.Value<int>("TargetHostID");
+                Assert.Equal("127.0.0.1", file["Hosts"].Single(h => h.Value<int>("ID") == target).Value<string>("IP"));
+                Assert.True(file["Samples"].Count() >= 3);
+                Assert.All(file["Samples"], s => Assert.True(s["Latencies"].Last().Value<float>() >= 0));
+            });
+        }
+
+        // Object-typed setting values (MetaSetting.Value), a server configuration's Engine part and alert JObject data cross.
+        [Fact]
+        public async Task SettingsSavedAndAlertsMadeOverTheServiceAreKept()
+        {
+            await WithServiceAsync((client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+                var alerts = new AlertClient.AlertSystemProxy(client.GetSingletonServiceIDByName("IAlertSystem"), client);
+
+                MetaSettings settings = MetaSettings.Deserialize(engine.GetSettingMetaUI("Configurations").Settings);
+                settings["Configurations"].Children[0]["Engine.TraceInterval"].SetValue(TimeSpan.FromSeconds(4));
+                settings["Configurations"].Children[0]["Engine.MaxHops"].SetValue(20);
+                engine.SaveMetaSettings(settings);
+                alerts.SaveAlertConfigs(new[] { new AlertComponentConfigBundle { AlertConfig = new AlertConfig { Name = "Slow" },
+                    ConditionConfig = new AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100 } } } });
+
+                var engineSettings = ((ServerConfiguration)engine.GetConfiguration(engine.GetDefaultConfigID())).Engine;
+                Assert.Equal(TimeSpan.FromSeconds(4), engineSettings.TraceInterval);
+                Assert.Equal(20, engineSettings.MaxHops);
+                Assert.Equal("00:00:02.5000000", engine.GetNewServerConfig()["Engine.TraceInterval"].ValueStr);
+                Assert.Equal(1, alerts.GetAlertConfigCount());
+                Assert.Contains("\"LatencyThreshold\": 100", File.ReadAllText(Path.Combine(dataDirectory, "alerts.json")));
+                return Task.CompletedTask;
+            });
+        }
+
+        // A list of a contract the service only sends (IPacketGenInfo), a sub-class of a result (RouteStatResult) and the
+        // statistics a StatsHolder holds cross.
+        [Fact]
+        public async Task PacketGeneratorsAndTraceStatisticsReachTheClient()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                await Task.Delay(1500);
+
+                Assert.Contains(engine.PacketGenerators(), generator => generator.Name == "ICMP");
+                var definitions = new StatDefinitionList(engine.GetAllHostStatDefs());
+                var result = Assert.IsType<RouteStatResult>(Assert.Single(engine.GetTraceStatsByWebRequests(
+                    new IPingserverWebStatRequest[] { new PingserverWebStatRequest { ID = id, Start = DateTime.Now.AddMinutes(-1), End = DateTime.Now.AddMinutes(1) } },
+                    definitions.GetDefinitionNames())));
+                Assert.Equal(id, result.ID);
+                Assert.True(definitions.Sent.GetValue(Assert.Single(result.Stats.Stats)) >= 3);
+            });
         }
     }
 }

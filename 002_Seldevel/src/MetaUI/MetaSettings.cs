@@ -1,10 +1,13 @@
 using System.Reflection;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using Remoting;
 
 namespace MetaUI
 {
     // The settings tree of an object (or of several, side by side under a nameless root) as the editor pages get it.
     [Obfuscation(ApplyToMembers = true)]
+    [HasSurrogateType(typeof(JsonSurrogate<MetaSettings>))]
     public class MetaSettings
     {
         public MetaSetting Root { get; set; } = new MetaSetting();
@@ -35,6 +38,13 @@ namespace MetaUI
         public void Init()
         {
             Link(Root);
+        }
+
+        // Read as it crosses remoting (JsonSurrogate), it is linked so.
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            Init();
         }
 
         private static void Link(MetaSetting setting)

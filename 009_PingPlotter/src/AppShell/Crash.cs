@@ -25,6 +25,8 @@ namespace AppShell
 
 		private static Lazy<LogFactory> logFactory = new Lazy<LogFactory>(CreateLogFactory);
 
+		private static PosixSignalRegistration[] stopSignals;
+
 		private static Lazy<string> appDataDirectory = new Lazy<string>(() => AppHost.EnsureAppDataDirectory(CommandLineOptions.Instance.ServiceMode));
 
 		[DllImport("e_sqlite3", EntryPoint = "sqlite3_libversion")]
@@ -64,6 +66,8 @@ namespace AppShell
 			PackageLoader.RegisterPackageFiles(Seldevel.Licensing.LicenseStatusMode.Unknown);
 			if (CommandLineOptions.Instance.ServiceMode || CommandLineOptions.Instance.LocalServiceMode) {
 				ServiceHost serviceHost = new ServiceHost();
+				// Ctrl+C and SIGTERM run the service's Stop before the program ends
+				stopSignals = new[] { PosixSignalRegistration.Create(PosixSignal.SIGINT, context => serviceHost.Stop()), PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => serviceHost.Stop()) };
 				if (CommandLineOptions.Instance.LocalServiceMode) {
 					serviceHost.StartAndWait();
 				} else {

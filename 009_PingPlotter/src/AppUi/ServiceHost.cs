@@ -131,7 +131,7 @@ namespace AppUi
                 NSProcessInfo.ProcessInfo.EndActivity(_Activity);
             }
 
-            _AppTermination.TrySetCanceled();
+            _AppTermination?.TrySetCanceled();
 
             CoreFoundation.CFRunLoop.Main.Stop();
         }

@@ -16,6 +16,7 @@ namespace Seldevel.ExceptionManagement
 	/// </summary>
 	[Obfuscation(ApplyToMembers = true)]
 	[ConstructClass(ConstructType.JSONDeserializeConstructor)]
+	[HasSurrogateType(typeof(JsonSurrogate<ExceptionBundle>))]
 	public class ExceptionBundle
 	{
 		public string Id { get; set; }

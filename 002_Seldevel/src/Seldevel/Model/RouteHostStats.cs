@@ -14,6 +14,9 @@ namespace Seldevel.Model
         System.DateTime RangeStart { get; set; }
         [Member(3)]
         System.DateTime RangeEnd { get; set; }
+        // The values by statistic, as they cross remoting.
+        [Member(4)]
+        string SerializedValues { get; set; }
         StatDefinitionList StatDefs { get; }
         T GetValue<T>(ColumnToken<T> columnType, T defaultValue = default(T));
         T GetValue<T>(IHostStatDef columnType, T defaultValue = default(T));

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ErrorReporting;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Remoting;
 
 namespace Seldevel.Model
@@ -19,6 +22,13 @@ namespace Seldevel.Model
 		public DateTime RangeEnd { get; set; }
 		public StatDefinitionList StatDefs { get; set; }
 
+		// The values as JSON; read back, each is converted to the type it is asked for (GetValue).
+		public string SerializedValues
+		{
+			get => JsonConvert.SerializeObject(values);
+			set => values = JsonConvert.DeserializeObject<Dictionary<int, JToken>>(value).ToDictionary(entry => entry.Key, entry => (object)entry.Value);
+		}
+
 		public T GetValue<T>(ColumnToken<T> columnType, T defaultValue = default(T))
 		{
 			return columnType == null ? defaultValue : GetValue(columnType.Definition, defaultValue);
@@ -26,8 +36,8 @@ namespace Seldevel.Model
 
 		public T GetValue<T>(IHostStatDef columnType, T defaultValue = default(T))
 		{
-			if (columnType != null && values.TryGetValue(columnType.StatDefID, out object value) && value is T)
-				return (T)value;
+			if (columnType != null && values.TryGetValue(columnType.StatDefID, out object value) && (value is T || value is JToken))
+				return value is JToken token ? token.ToObject<T>() : (T)value;
 			return defaultValue;
 		}
 

@@ -7,6 +7,7 @@ namespace Seldevel.Settings;
 
 [Obfuscation(ApplyToMembers = true)]
 [ConstructClass(ConstructType.SavedSquad)]
+[HasSurrogateType(typeof(SettingsSurrogate<ServerConfiguration>))]
 public class ServerConfiguration : BaseConfiguration
 {
 	private CollectorSettings bjk;
