@@ -131,5 +131,24 @@ namespace PingPlotter.Tests
                 Assert.True(definitions.Sent.GetValue(Assert.Single(result.Stats.Stats)) >= 3);
             });
         }
+
+        // A key the licence server refused, applied as Professional or switched to it, leaves Free in force; the
+        // refusal reaches the client.
+        [Fact]
+        public async Task UnacceptedLicenceAppliedInAnotherModeLeavesFreeInForce()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var licensing = new E.Ei(client.GetSingletonServiceIDByName("ILicenseService"), client);
+
+                ILicense refused = await licensing.ValidateLicenseKey("abcd-1234-efgh", "user", "user@example.com", null);
+                licensing.ApplyLicense(refused.LicenseID, LicenseStatusMode.Professional);
+                licensing.ChangeEffectiveMode(LicenseStatusMode.Professional);
+
+                Assert.True(refused.ExceptionBundle.IsExceptionType<IcmpSockets.ServerRejectedException>());
+                Assert.True(licensing.GetCurrent().IsFreeMode());
+                Assert.NotEqual(LicenseStatusMode.Professional, licensing.GetStoredEffectiveMode());
+            });
+        }
     }
 }

@@ -96,7 +96,8 @@ namespace IcmpSockets
 			}
 		}
 
-		// Uses the licence in the given mode from now on, and stores it so.
+		// Uses the licence in the given mode from now on, and stores it so. A mode it does not entitle to (a licence the
+		// server has not accepted entitles to Free only) leaves it in Free, the unlicensed mode, and stores nothing.
 		public void c (LicenseStatusMode type)
 		{
 			if (type == LicenseStatusMode.Free) {
@@ -105,14 +106,18 @@ namespace IcmpSockets
 			if (Entitles (type)) {
 				effectiveMode = type;
 			} else {
-				Fail (InvalidReason.EffectiveModeNotEntitled);
+				reason = InvalidReason.EffectiveModeNotEntitled;
+				effectiveMode = LicenseStatusMode.Free;
 			}
 			D (type);
 		}
 
-		// Stores the licence and the mode for the next start.
+		// Stores the licence and the mode for the next start: only a mode it entitles to.
 		public void D (LicenseStatusMode type)
 		{
+			if (!Entitles (type)) {
+				return;
+			}
 			service.Platform.StatusMode = type;
 			service.Platform.SetPayload (bundle?.GetRawAttribute (Messages2.DR ()), bundle?.GetRawAttribute (Messages2.Dr ()));
 		}
@@ -235,7 +240,7 @@ namespace IcmpSockets
 
 		public InvalidReason InvalidReason { get => reason; private set => reason = value; }
 
-		public ExceptionBundle ExceptionBundle => exceptionBundle;
+		public ExceptionBundle ExceptionBundle { get => exceptionBundle; private set => exceptionBundle = value; }
 
 		public string LicenseKeyCode { get => key; private set => key = value; }
 

@@ -46,7 +46,7 @@ namespace Seldevel.Licensing
 		EntitlementSource Source { get; }
 		[ Member( 4 ) ]
 		InvalidReason InvalidReason { get; }
-		// Not carried: its nested lists and maps do not serialize.
+		[ Member( 5 ) ]
 		ExceptionManagement.ExceptionBundle ExceptionBundle { get; }
 		[ Member( 6 ) ]
 		string LicenseKeyCode { get; }
