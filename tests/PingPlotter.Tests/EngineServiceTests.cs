@@ -5,12 +5,16 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using ErrorReporting;
+using MetaUI;
 using Newtonsoft.Json.Linq;
 using Remoting;
+using Seldevel.Alerts;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.Settings;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -20,9 +24,9 @@ namespace PingPlotter.Tests
     [Collection("App")]
     public class EngineServiceTests
     {
-        // Starts the program as the engine service in a data folder of its own and hands the use the engine's proxy, as a
-        // second process reaches it (ExceptionReporter.ConfigureRemoting as the program's start, the client's contracts).
-        private static async Task WithServiceAsync(Func<e.eI, Task> use)
+        // Starts the service in a data folder of its own, connects to it as a second process does (README), runs the test
+        // and stops the service with SIGTERM.
+        static async Task WithServiceAsync(Func<BasicTcpClient, string, Task> test)
         {
             string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-service-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataDirectory);
@@ -47,7 +51,7 @@ namespace PingPlotter.Tests
                         {
                         }
                     }
-                    await use(new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client));
+                    await test(client, dataDirectory);
                     client.Dispose();
                 }
                 finally
@@ -60,10 +64,12 @@ namespace PingPlotter.Tests
         }
 
         [Fact]
-        public Task ServiceTracesForAClientAndStopsWhenTerminated()
+        public async Task ServiceTracesForAClientAndStopsWhenTerminated()
         {
-            return WithServiceAsync(async engine =>
+            await WithServiceAsync(async (client, dataDirectory) =>
             {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+
                 string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
                 JObject file = null;
                 for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
@@ -83,10 +89,11 @@ namespace PingPlotter.Tests
         // The service hands out its collectors and summaries as references the client builds proxies from: calls and
         // events go to the service's own objects.
         [Fact]
-        public Task CollectorsAndSummariesReachTheClientAsRemoteObjects()
+        public async Task CollectorsAndSummariesReachTheClientAsRemoteObjects()
         {
-            return WithServiceAsync(async engine =>
+            await WithServiceAsync(async (client, dataDirectory) =>
             {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
                 string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
                 ICollector collector = await engine.GetCollectorByIDAsync(id).WaitAsync(TimeSpan.FromSeconds(30));
                 var hop = new TaskCompletionSource<ITraceEventArgs>();
@@ -100,6 +107,72 @@ namespace PingPlotter.Tests
                 ISummary summary = engine.CreateNewSummary("loopback");
                 summary.AddHost(id, collector.GetTargetHost().HostID);
                 Assert.Equal(id, engine.FindSummaryByUniqueID(summary.UniqueID).Hosts.Single().CollectorID);
+            });
+        }
+
+        // Object-typed setting values (MetaSetting.Value), a server configuration's Engine part and alert JObject data cross.
+        [Fact]
+        public async Task SettingsSavedAndAlertsMadeOverTheServiceAreKept()
+        {
+            await WithServiceAsync((client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+                var alerts = new AlertClient.AlertSystemProxy(client.GetSingletonServiceIDByName("IAlertSystem"), client);
+
+                MetaSettings settings = MetaSettings.Deserialize(engine.GetSettingMetaUI("Configurations").Settings);
+                settings["Configurations"].Children[0]["Engine.TraceInterval"].SetValue(TimeSpan.FromSeconds(4));
+                settings["Configurations"].Children[0]["Engine.MaxHops"].SetValue(20);
+                engine.SaveMetaSettings(settings);
+                alerts.SaveAlertConfigs(new[] { new AlertComponentConfigBundle { AlertConfig = new AlertConfig { Name = "Slow" },
+                    ConditionConfig = new AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100 } } } });
+
+                var engineSettings = ((ServerConfiguration)engine.GetConfiguration(engine.GetDefaultConfigID())).Engine;
+                Assert.Equal(TimeSpan.FromSeconds(4), engineSettings.TraceInterval);
+                Assert.Equal(20, engineSettings.MaxHops);
+                Assert.Equal("00:00:02.5000000", engine.GetNewServerConfig()["Engine.TraceInterval"].ValueStr);
+                Assert.Equal(1, alerts.GetAlertConfigCount());
+                Assert.Contains("\"LatencyThreshold\": 100", File.ReadAllText(Path.Combine(dataDirectory, "alerts.json")));
+                return Task.CompletedTask;
+            });
+        }
+
+        // A list of a contract the service only sends (IPacketGenInfo), a sub-class of a result (RouteStatResult) and the
+        // statistics a StatsHolder holds cross.
+        [Fact]
+        public async Task PacketGeneratorsAndTraceStatisticsReachTheClient()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                await Task.Delay(1500);
+
+                Assert.Contains(engine.PacketGenerators(), generator => generator.Name == "ICMP");
+                var definitions = new StatDefinitionList(engine.GetAllHostStatDefs());
+                var result = Assert.IsType<RouteStatResult>(Assert.Single(engine.GetTraceStatsByWebRequests(
+                    new IPingserverWebStatRequest[] { new PingserverWebStatRequest { ID = id, Start = DateTime.Now.AddMinutes(-1), End = DateTime.Now.AddMinutes(1) } },
+                    definitions.GetDefinitionNames())));
+                Assert.Equal(id, result.ID);
+                Assert.True(definitions.Sent.GetValue(Assert.Single(result.Stats.Stats)) >= 3);
+            });
+        }
+
+        // A key the licence server refused, applied as Professional or switched to it, leaves Free in force; the
+        // refusal reaches the client.
+        [Fact]
+        public async Task UnacceptedLicenceAppliedInAnotherModeLeavesFreeInForce()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var licensing = new E.Ei(client.GetSingletonServiceIDByName("ILicenseService"), client);
+
+                ILicense refused = await licensing.ValidateLicenseKey("abcd-1234-efgh", "user", "user@example.com", null);
+                licensing.ApplyLicense(refused.LicenseID, LicenseStatusMode.Professional);
+                licensing.ChangeEffectiveMode(LicenseStatusMode.Professional);
+
+                Assert.True(refused.ExceptionBundle.IsExceptionType<IcmpSockets.ServerRejectedException>());
+                Assert.True(licensing.GetCurrent().IsFreeMode());
+                Assert.NotEqual(LicenseStatusMode.Professional, licensing.GetStoredEffectiveMode());
             });
         }
     }
