@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using AlertClient;
+using App.Metrics;
 using ErrorReporting;
 using Seldevel.Controller;
 using Seldevel.Licensing;
@@ -26,13 +27,13 @@ namespace PingPlotter.Tests
             _server = Engine(_dataDirectory);
         }
 
-        internal static IPingServer Engine(string dataDirectory)
+        internal static IPingServer Engine(string dataDirectory, ISessionManager sessionStore = null)
         {
             Directory.CreateDirectory(dataDirectory);
             var settings = new SettingStorage(dataDirectory, (path, throwIfNotFound) => null);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Standard);
             settings.GetServerConfiguration().Engine.Timeout = TimeSpan.FromSeconds(1);
-            return new CloudConnectHost(null, settings, null, dataDirectory);
+            return new CloudConnectHost(null, settings, sessionStore, dataDirectory);
         }
 
         // A trace of 127.0.0.1 every 200 ms, paused after the number of traces.

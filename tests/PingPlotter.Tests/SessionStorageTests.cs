@@ -10,6 +10,7 @@ using DataAccess;
 using ErrorReporting;
 using IcmpSockets;
 using Microsoft.Data.Sqlite;
+using Seldevel.Controller;
 using Seldevel.Persistence;
 using Seldevel.Utils;
 using Xunit;
@@ -83,6 +84,27 @@ namespace PingPlotter.Tests
                 Assert.Equal((77L, T0.ToUnixTime()), (sets[0].Entry.Hash, sets[0].Entry.FirstSeen));
                 Assert.Equal(new[] { 1, 2 }, sets[0].Entry.Hops.GetHostIDs());
                 Assert.Equal((T0.AddSeconds(1), "modem restarted"), (samples.Comments.Single().Date, samples.Comments.Single().Text));
+            }
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ARunningTracesSamplesReadBackAfterTheEngineIsOpenedAgain()
+        {
+            string sessionID, csv;
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                ICollector collector = PingServerTests.TraceLoopback(server, 3);
+                sessionID = collector.SessionID;
+                csv = PingServerTests.Csv(server, collector.CollectorID);
+            }
+
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                Assert.Equal("127.0.0.1", server.GetStoredSessionSnapshot(sessionID).TargetIP.ToString());
+                Assert.Equal(csv, PingServerTests.Csv(server, server.LoadSession(sessionID)));
             }
             Assert.Empty(errors);
         }

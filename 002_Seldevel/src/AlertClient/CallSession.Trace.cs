@@ -207,9 +207,17 @@ namespace AlertClient
 					latencies[last] = answer == null ? FloatComparer.Loss : LatencyOf(answer);
 				}
 
-				CachedEntry route = SampleSet.SampleStore.GetOrAdd(new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hops.GetHostIDs())) }, out bool found);
-				if (!found)
+				// A new route is stored first: a stored session gives it its id, else it takes the next id of the routes in memory.
+				CachedEntry route = SampleSet.SampleStore.Entries.FirstOrDefault(known => known.Hops.HasSameHosts(hops));
+				if (route == null)
+				{
+					route = new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hops.GetHostIDs())), IsStable = true };
 					PersistenceInterface.RecordHop(route, SampleSet, Hosts);
+					if (route.Id == 0)
+						SampleSet.SampleStore.Add(route);
+					else
+						SampleSet.SampleStore.TryAdd(route);
+				}
 				lock (PinnedRoutes)
 				{
 					PinnedRoutes.Clear();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Metrics;
@@ -253,9 +254,34 @@ namespace DataAccess
 				paths.GetTimeRange(out DateTime start, out DateTime end, snapshot.SessionID);
 				snapshot.StartTime = start;
 				snapshot.EndTime = end;
+				ReadTargetHost(snapshot);
 			}
 
 			return snapshots.ToArray();
+		}
+
+		// The target's address and name, from the host the session's oldest database names as its target (none: IPAddress.None).
+		private void ReadTargetHost(SessionSnapshot snapshot)
+		{
+			snapshot.TargetIP = IPAddress.None;
+			using (FileBucket.BucketLease lease = GetBucket(snapshot.SessionID).Open())
+			{
+				lease.Oldest?.ExecuteRead(connection =>
+				{
+					using (SqliteCommand command = connection.CreateCommand())
+					{
+						command.CommandText = "SELECT Address, Hostname FROM Hosts WHERE ID = (SELECT TargetHost FROM Sessions LIMIT 1)";
+						using (SqliteDataReader reader = command.ExecuteReader())
+						{
+							if (reader.Read() && IPAddress.TryParse(reader.GetValue(0) as string, out IPAddress address))
+							{
+								snapshot.TargetIP = address;
+								snapshot.TargetName = reader.GetValue(1) as string;
+							}
+						}
+					}
+				});
+			}
 		}
 
 		public string[] GetSessionIds()
