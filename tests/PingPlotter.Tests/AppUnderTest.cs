@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using AppShell;
 
@@ -13,6 +15,16 @@ namespace PingPlotter.Tests
     // one at a time.
     internal static class AppUnderTest
     {
+        // The program's data folder for the test run, emptied first: no squad, session or layout of an earlier run opens again.
+        [ModuleInitializer]
+        internal static void UseNewDataFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pp-app");
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            PingPlotter.Mac.CommandLineOptions.Instance.AppDataPath = folder;
+        }
+
         private static readonly Lazy<Task<AppDelegate>> started = new Lazy<Task<AppDelegate>>(StartAsync);
 
         public static Task<AppDelegate> Started => started.Value;

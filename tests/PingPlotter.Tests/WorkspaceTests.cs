@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AlertLog.Views;
+using DataAccess;
 using Newtonsoft.Json.Linq;
 using PingPlotter.Mac;
 using Seldevel.Controller;
@@ -24,6 +25,26 @@ namespace PingPlotter.Tests
         public void Dispose()
         {
             Directory.Delete(_dataDirectory, true);
+        }
+
+        [Fact]
+        public void ATracesLayoutIsRestoredAfterTheEngineIsStartedAgain()
+        {
+            string folder = Path.Combine(_dataDirectory, "engine"), sessionID;
+            using (Connections storage = Connections.Open(folder, e => throw e))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                sessionID = PingServerTests.TraceLoopback(server, 1).SessionID;
+                LayoutPersistence.SaveWindowStates(server.GetRunningSquad(), new WindowStatesLayout { TraceWindows = new[] { new TraceWindowDetails { SessionID = sessionID } } });
+            }
+
+            using (Connections storage = Connections.Open(folder, e => throw e))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                string restored = LayoutPersistence.FindWorkspaceForSquad(server.GetRunningSquad()).ReadWindowStates().TraceWindows.Single().SessionID;
+                Assert.Equal(sessionID, restored);
+                Assert.NotNull(server.GetCollectorIDBySessionID(restored));
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using aka;
 using App.Metrics;
 using Archive;
@@ -62,6 +63,7 @@ namespace AlertClient
             errorHandling = new CollectorWatcher(shutdownToken, watcherSignal, RaiseException, GetLicenseStatus, GetAllCollectors);
             pendingTask = RunBatchFlushLoop();
             new Thread(RunCollectionLoop) { IsBackground = true }.Start();
+            Task.Run(RunLastSquadAsync).Wait();
         }
 
         public event CollectorStatusListener CollectionStatusEvent { add => AddCancelRequested(value); remove => RemoveCancelRequested(value); }
@@ -188,6 +190,7 @@ namespace AlertClient
             watcherSignal.Set();
             foreach (CallSession collector in GetAllCollectors())
                 collector.Close(true);
+            PrimaryChannel?.Release();
             base.Dispose();
         }
     }

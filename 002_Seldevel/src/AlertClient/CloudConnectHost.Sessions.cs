@@ -203,6 +203,23 @@ namespace AlertClient
             return OpenSquad(squadGuid, false);
         }
 
+        // The engine's start: the squad it ran last (ServerSettings.LastSquadGuid) runs again, or a new one when there is
+        // none or it cannot be opened.
+        private async Task RunLastSquadAsync()
+        {
+            try
+            {
+                string last = settingsStore.GetServerSettings().LastSquadGuid;
+                if (!string.IsNullOrEmpty(last) && (await OpenSquad(last, false)).Status == OpenSquadResultStatus.Success)
+                    return;
+            }
+            catch (Exception ex)
+            {
+                logMessage?.Invoke(ex.ToString());
+            }
+            await StartNewSquad(string.Empty);
+        }
+
         // Loads the squad's session with its configuration and interval; it runs again if it was running.
         private void RestoreSession(ISquadSession squadSession)
         {

@@ -51,9 +51,9 @@ namespace AlertClient
 				currentSquad = squad;
 				currentSquad.IsCurrentlyRunning = true;
 				currentSquad.IsNewlyCreated = isNewlyCreated;
-				ServerSettings serverSettings = CloudConnectHost.SettingsStore().GetServerSettings();
+				ServerSettings serverSettings = settingsStore.GetServerSettings();
 				serverSettings.LastSquadGuid = currentSquad.Guid.ToString();
-				CloudConnectHost.SettingsStore().SaveServerSettings(serverSettings);
+				settingsStore.SaveServerSettings(serverSettings);
 				if (!SessionLock.TryOpenExisting(Messages2.SquadChannelPrefix() + squadGuid, out PrimaryChannel))
 				{
 					PrimaryChannel = new SessionLock(1, 1, Messages2.SquadChannelPrefix() + squadGuid);
