@@ -353,6 +353,16 @@ namespace AlertClient
 		public void PersistEntities(string progressLoaderID)
 		{
 			PersistenceInterface.SetPersistenceMode(SessionPersistenceMode.PersistLocally);
+			// The routes in memory are stored before their sample sets, each taking the id the storage gives it.
+			CachedEntry[] routes = SampleSet.SampleStore.Entries.ToArray();
+			foreach (CachedEntry route in routes)
+				SampleSet.SampleStore.Remove(route);
+			foreach (CachedEntry route in routes)
+			{
+				route.Id = 0;
+				PersistenceInterface.RecordHop(route, SampleSet, Hosts);
+				SampleSet.SampleStore.TryAdd(route);
+			}
 			PersistenceInterface.UpdateProgress(SampleSet, Hosts, null);
 		}
 

@@ -231,12 +231,12 @@ namespace AlertClient
                 collector.Start();
         }
 
-        // The running squad keeps the collector's session.
-        private void AddToRunningSquad(CallSession collector)
+        // The running squad keeps the collector's session, to run again (a loaded file's: to stay paused) when the squad opens.
+        private void AddToRunningSquad(CallSession collector, CollectorStatus state = CollectorStatus.Running)
         {
             if (persistenceStore == null || currentSquad == null)
                 return;
-            SquadSession squadSession = new SquadSession { SessionID = collector.SessionID, SquadDbID = currentSquad.DbID, ConfigID = collector.GetConfigurationID(), TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds, RunningState = (int)CollectorStatus.Running };
+            SquadSession squadSession = new SquadSession { SessionID = collector.SessionID, SquadDbID = currentSquad.DbID, ConfigID = collector.GetConfigurationID(), TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds, RunningState = (int)state };
             persistenceStore.SquadManager.SaveSquadSession(squadSession);
             squadSessions[collector.SessionID] = squadSession;
         }
@@ -289,7 +289,8 @@ namespace AlertClient
 
         /// <summary>
         /// Loads a .pp2 file (see <see cref="SessionExporter"/>) as a new collector (with the id given, if any), reporting to
-        /// the loader's progress; into the session storage too when asked. Returns the collector's id.
+        /// the loader's progress; into the session storage too when asked, and into the running squad for a workspace.
+        /// Returns the collector's id.
         /// </summary>
         public string LoadPP2(byte[] fileBytes, string loaderID, int numOfSamples, bool importToDB, string newCollectorID, string targetDescription, bool bWorkspace = false, long SessionDBID = 0)
         {
@@ -318,6 +319,8 @@ namespace AlertClient
                     progressInfos.TryRemove(loaderID, out _);
             }
             AddPingSession(collector);
+            if (bWorkspace)
+                AddToRunningSquad(collector, CollectorStatus.Paused);
             return collector.CollectorID;
         }
 

@@ -196,6 +196,7 @@ namespace Seldevel.Settings
                     settingsFile.Configurations[0].Shared = settings.Configurations[0].Shared;
                     settingsFile.CloudServerSettings = settings.CloudServerSettings;
                     settingsFile.SentinelSquadGuid = settings.SentinelSquadGuid;
+                    settingsFile.LastSquadGuid = settings.LastSquadGuid;
                     settingsFile.UpdateSettings = settings.UpdateSettings;
                 }
                 SaveSettings(SettingsFileServerPath, settingsFile);
