@@ -203,6 +203,23 @@ namespace AlertClient
             return OpenSquad(squadGuid, false);
         }
 
+        // The engine's start: the squad it ran last (ServerSettings.LastSquadGuid) runs again, or a new one when there is
+        // none or it cannot be opened.
+        private async Task RunLastSquadAsync()
+        {
+            try
+            {
+                string last = settingsStore.GetServerSettings().LastSquadGuid;
+                if (!string.IsNullOrEmpty(last) && (await OpenSquad(last, false)).Status == OpenSquadResultStatus.Success)
+                    return;
+            }
+            catch (Exception ex)
+            {
+                logMessage?.Invoke(ex.ToString());
+            }
+            await StartNewSquad(string.Empty);
+        }
+
         // Loads the squad's session with its configuration and interval; it runs again if it was running.
         private void RestoreSession(ISquadSession squadSession)
         {
@@ -214,12 +231,12 @@ namespace AlertClient
                 collector.Start();
         }
 
-        // The running squad keeps the collector's session.
-        private void AddToRunningSquad(CallSession collector)
+        // The running squad keeps the collector's session, to run again (a loaded file's: to stay paused) when the squad opens.
+        private void AddToRunningSquad(CallSession collector, CollectorStatus state = CollectorStatus.Running)
         {
             if (persistenceStore == null || currentSquad == null)
                 return;
-            SquadSession squadSession = new SquadSession { SessionID = collector.SessionID, SquadDbID = currentSquad.DbID, ConfigID = collector.GetConfigurationID(), TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds, RunningState = (int)CollectorStatus.Running };
+            SquadSession squadSession = new SquadSession { SessionID = collector.SessionID, SquadDbID = currentSquad.DbID, ConfigID = collector.GetConfigurationID(), TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds, RunningState = (int)state };
             persistenceStore.SquadManager.SaveSquadSession(squadSession);
             squadSessions[collector.SessionID] = squadSession;
         }
@@ -272,7 +289,8 @@ namespace AlertClient
 
         /// <summary>
         /// Loads a .pp2 file (see <see cref="SessionExporter"/>) as a new collector (with the id given, if any), reporting to
-        /// the loader's progress; into the session storage too when asked. Returns the collector's id.
+        /// the loader's progress; into the session storage too when asked, and into the running squad for a workspace.
+        /// Returns the collector's id.
         /// </summary>
         public string LoadPP2(byte[] fileBytes, string loaderID, int numOfSamples, bool importToDB, string newCollectorID, string targetDescription, bool bWorkspace = false, long SessionDBID = 0)
         {
@@ -301,6 +319,8 @@ namespace AlertClient
                     progressInfos.TryRemove(loaderID, out _);
             }
             AddPingSession(collector);
+            if (bWorkspace)
+                AddToRunningSquad(collector, CollectorStatus.Paused);
             return collector.CollectorID;
         }
 
