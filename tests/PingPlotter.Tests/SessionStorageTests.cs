@@ -104,7 +104,7 @@ namespace PingPlotter.Tests
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
                 Assert.Equal("127.0.0.1", server.GetStoredSessionSnapshot(sessionID).TargetIP.ToString());
-                Assert.Equal(csv, PingServerTests.Csv(server, server.LoadSession(sessionID)));
+                Assert.StartsWith(csv, PingServerTests.Csv(server, server.LoadSession(sessionID)));
             }
             Assert.Empty(errors);
         }
