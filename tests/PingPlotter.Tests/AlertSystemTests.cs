@@ -6,7 +6,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
+using AlertClient;
 using Archive;
+using Caching;
+using ErrorReporting;
 using IcmpSockets;
 using Newtonsoft.Json.Linq;
 using Seldevel.Alerts;
@@ -39,18 +42,25 @@ namespace PingPlotter.Tests
     }
 
     /// <summary>
-    /// An alert "Slow" (latency over 100 ms in the last 10 seconds) on host 5 of a running collector whose
-    /// traces the test makes up, with one action; the alert system keeps its data in a folder of its own.
+    /// An alert "Slow" (latency over 100 ms or 10% loss in the last 10 seconds) on host 5 of a running collector whose
+    /// traces, one each half second, the test makes up: their sample sets go into a collector's sample store, which the
+    /// condition reads as on a running trace. One action; the alert system keeps its data in a folder of its own.
     /// </summary>
     public partial class AlertSystemTests : IDisposable
     {
+        private static readonly DateTime T0 = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        private static readonly TimeSpan Interval = TimeSpan.FromMilliseconds(500);
         private readonly string _dataDirectory = Path.Combine(Path.GetTempPath(), "pp-alerts-" + Guid.NewGuid().ToString("N"));
         private readonly IPingServer _pingServer;
+        private readonly CallSession _samples = new CallSession(null, Fake.Create<Seldevel.Settings.ISettingStorage>(new Dictionary<string, Func<object[], object>> { ["GetServerConfiguration"] = a => new Seldevel.Settings.ServerConfiguration() }));
+        private readonly CachedEntry _route = new CachedEntry { IsStable = true };
         private TraceEventNotifier _traceComplete;
-        private float _latency;
+        private int _traces;
 
         public AlertSystemTests()
         {
+            _route.Hops[1] = new NetworkHost(5, "target.test", IPAddress.Loopback);
+            _samples.SampleSet.SampleStore.Add(_route);
             var host = Fake.Create<IHost>(new Dictionary<string, Func<object[], object>>
             {
                 ["get_HostID"] = a => 5,
@@ -65,7 +75,9 @@ namespace PingPlotter.Tests
                 ["get_TargetHost"] = a => host,
                 ["GetHost"] = a => host,
                 ["add_TraceCompleteEvent"] = a => _traceComplete = (TraceEventNotifier)a[0],
-                ["GetDataPointBuckets"] = a => new Eq(new List<IDataPointBucket> { new DataPointBucket { AverageLatency = _latency, LatencyCount = 1 } })
+                ["GetTraceInterval"] = a => Interval,
+                ["GetDataTemporals"] = a => _samples.GetDataTemporals(),
+                ["GetDataPointBuckets"] = a => _samples.GetDataPointBuckets((int)a[0], (DateTime)a[1], (DateTime)a[2], (long)a[3], (bool)a[4], (bool)a[5])
             });
             _pingServer = Fake.Create<IPingServer>(new Dictionary<string, Func<object[], object>>
             {
@@ -91,7 +103,7 @@ namespace PingPlotter.Tests
                 new AlertComponentConfigBundle
                 {
                     AlertConfig = new AlertConfig { Name = "Slow" },
-                    ConditionConfig = new AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100 } },
+                    ConditionConfig = new AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100, ["PacketLossThreshold"] = 10 } },
                     ActionConfigs = { new AlertActionConfig { ActionType = actionType, StateTrigger = trigger, ConfigData = actionSettings } }
                 }
             });
@@ -100,22 +112,32 @@ namespace PingPlotter.Tests
             return system;
         }
 
+        // Traces in turn, each a sample set with the host's latency (FloatComparer.Loss: unanswered) taken when the trace started.
         private void Trace(params float[] latencies)
         {
             foreach (var latency in latencies)
             {
-                _latency = latency;
-                _traceComplete(new TraceEventData { CollectorId = "c1", HostID = 5, TraceDate = DateTime.Now, RouteHosts = new[] { 5 } });
+                var started = T0 + Interval * _traces++;
+                var sample = new TimedEntry(false, started, Interval, _route) { IsPinned = true };
+                sample.Hosts[1] = latency;
+                _samples.SampleSet.Timeline.TryInsert(sample);
+                _traceComplete(new TraceEventData { CollectorId = "c1", HostID = 5, TraceDate = started, RouteHosts = new[] { 5 } });
             }
         }
 
+        private static float[] Repeat(float latency, int traces) => Enumerable.Repeat(latency, traces).ToArray();
+
         [Fact]
-        public void LatencyConditionFiresOnceAndClears_LogToFileAppendsItsLines()
+        public void LossConditionFiresOnceAndClearsOverAnOutage_LogToFileAppendsItsLines()
         {
             var logFile = Path.Combine(_dataDirectory, "alert-events.log");
             var system = StartAlert(() => new LogToFile(), ConditionStateTrigger.NotifyOnFailAndPass, new JObject { ["LogFile"] = logFile });
 
-            Trace(20, 300, 350, 300, 40, 30);
+            // 15 s answered, 10 s unanswered, then answered for the alert's 10 s window: it clears within that window
+            Trace(Repeat(20, 30));
+            Trace(Repeat(FloatComparer.Loss, 20));
+            Assert.Single(File.ReadAllLines(logFile));
+            Trace(Repeat(20, 20));
 
             var lines = File.ReadAllLines(logFile);
             Assert.Equal(2, lines.Length);
@@ -139,7 +161,7 @@ namespace PingPlotter.Tests
                 return action;
             }, ConditionStateTrigger.NotifyOnFail, new JObject());
 
-            Trace(300);
+            Trace(20, 300);
 
             Assert.Equal(new[] { "Slow on target.test, changed: true" }, reports);
         }
@@ -161,7 +183,7 @@ namespace PingPlotter.Tests
                 ["Body"] = "alert={{AlertName}}"
             });
 
-            Trace(300);
+            Trace(20, 300);
 
             var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(20));
             var body = new StreamReader(context.Request.InputStream).ReadToEnd();

@@ -49,6 +49,16 @@ namespace Seldevel.Alerts
             return buckets?.Points?.Where(p => p.HasData).ToList() ?? new List<IDataPointBucket>();
         }
 
+        /// <summary>
+        /// The collector's trace interval (one second while it has none): the size of the buckets a condition reads, so that
+        /// a window of the past seconds is held to within one trace of its length.
+        /// </summary>
+        protected static TimeSpan TraceInterval(ICollector collector)
+        {
+            var interval = collector.GetTraceInterval();
+            return interval > TimeSpan.Zero ? interval : TimeSpan.FromSeconds(1);
+        }
+
         protected static double AverageLatency(List<IDataPointBucket> samples)
         {
             var count = samples.Sum(p => p.LatencyCount);

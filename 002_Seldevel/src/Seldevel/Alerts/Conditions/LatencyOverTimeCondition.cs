@@ -27,8 +27,7 @@ namespace Seldevel.Alerts.Conditions
 
         public override bool IsMet(ICollector collector, int hostID, ITraceEventArgs traceEvent)
         {
-            var span = TimeSpan.FromSeconds(PastSeconds);
-            var samples = GetSamples(collector, hostID, traceEvent.TraceDate, span, span);
+            var samples = GetSamples(collector, hostID, traceEvent.TraceDate, TimeSpan.FromSeconds(PastSeconds), TraceInterval(collector));
             if (samples.Count == 0)
                 return false;
             return (LatencyThreshold > 0 && AverageLatency(samples) > LatencyThreshold) ||

@@ -28,9 +28,7 @@ namespace Seldevel.Alerts.Conditions
 
         public override bool IsMet(ICollector collector, int hostID, ITraceEventArgs traceEvent)
         {
-            var interval = collector.GetTraceInterval();
-            if (interval <= TimeSpan.Zero)
-                interval = TimeSpan.FromSeconds(1);
+            var interval = TraceInterval(collector);
             var samples = GetSamples(collector, hostID, traceEvent.TraceDate, TimeSpan.FromTicks(interval.Ticks * (SampleCount + 1)), interval);
             var failed = samples.Skip(Math.Max(0, samples.Count - SampleCount)).Count(p => p.LostPacketCount > 0 || p.AverageLatency > LatencyThreshold);
             return failed >= FailCount;
