@@ -16,28 +16,25 @@ namespace PingPlotter.Tests
     // SendEmail's test, on the alert AlertSystemTests sets up.
     public partial class AlertSystemTests
     {
+        // The action's default templates: the HTML one shows the time graph by its attachment tag.
         [Fact]
-        public async Task SendEmailDeliversTheRenderedTemplateToTheSmtpServer()
+        public async Task SendEmailDeliversTheDefaultTemplateToTheSmtpServer()
         {
             var smtp = new TcpListener(IPAddress.Loopback, 0);
             smtp.Start();
             var received = ReceiveMailAsync(smtp);
-            var system = StartAlert(() => new SendEmail(), ConditionStateTrigger.NotifyOnFail, new JObject
-            {
-                ["SendEmailTo"] = "ops@example.test",
-                ["EmailBodyTemplate"] = "<p>{{AlertName}} on {{Host.FullDisplayName}}</p>",
-                ["EmailTextBodyTemplate"] = "{{AlertName}} on {{Host.FullDisplayName}}"
-            });
+            var system = StartAlert(() => new SendEmail(), ConditionStateTrigger.NotifyOnFail, new JObject { ["SendEmailTo"] = "ops@example.test" });
             system.EmailSettings = new EmailSettings { ReturnAddress = "pingplotter@example.test", SmtpServer = "127.0.0.1", ServerPort = ((IPEndPoint)smtp.LocalEndpoint).Port, UseStartTls = false };
 
-            Trace(300);
+            Trace(20, 300);
 
             var mail = await received.WaitAsync(TimeSpan.FromSeconds(20));
             smtp.Stop();
             Assert.Contains("To: ops@example.test", mail);
             Assert.Contains("Subject: target.test Down!", mail);
-            Assert.Contains("Slow on target.test (127.0.0.1)", mail);
-            Assert.Contains("<p>Slow on target.test (127.0.0.1)</p>", mail);
+            Assert.Contains("Alert \"Slow\" fired for target.test (127.0.0.1)", mail);
+            Assert.Contains("<h2>Alert \"Slow\" fired for target.test (127.0.0.1)</h2>", mail);
+            Assert.Contains("<img src=\"cid:target.test-timegraph.png\" />", mail);
             Assert.Equal("Sent email, to ops@example.test", system.GetAlertLogEntries().Single().ActionDesc);
         }
 

@@ -135,8 +135,7 @@ namespace Seldevel.Alerts
         {
             var target = collector?.TargetHost?.PreferredName ?? collector?.OriginalTarget ?? "target";
             target = new string(target.Select(c => Path.GetInvalidFileNameChars().Contains(c) || c == ' ' ? '_' : c).ToArray());
-            var kind = token.StartsWith("attach_", StringComparison.Ordinal) ? token.Substring("attach_".Length) : token;
-            return target + "-" + kind + (token == Constants.ALERT_ACTION_ATTACH_CONFIG_BACKUP ? ".pp2" : ".png");
+            return target + "-" + token + (token == Constants.ALERT_ACTION_ATTACH_CONFIG_BACKUP ? ".pp2" : ".png");
         }
     }
 }
