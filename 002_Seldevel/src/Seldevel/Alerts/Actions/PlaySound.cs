@@ -8,7 +8,8 @@ using Seldevel.Settings;
 namespace Seldevel.Alerts.Actions
 {
     /// <summary>
-    /// Plays a sound file through the host program's player; without one it only notes the sound it would play.
+    /// Plays a sound file (a path, or a file name in the program's Sounds folder) through the host program's player; without
+    /// one it only notes the sound it would play.
     /// </summary>
     [Obfuscation(ApplyToMembers = true)]
     public class PlaySound : AlertAction
@@ -17,7 +18,7 @@ namespace Seldevel.Alerts.Actions
 
         public override string TypeName => "Play a Sound";
 
-        [Setting("Sounds/alert.wav")]
+        [Setting("alert.wav")]
         public string SoundFile { get; set; }
 
         [MetaSettingIgnore]
