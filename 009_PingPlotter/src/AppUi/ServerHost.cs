@@ -389,6 +389,8 @@ namespace AppUi
                     obj.PP2Path = AppShell.AppHost.LogDirectory;
             });
 
+            AlertLog.Views.PackageLoader.RegisterAlertActions(m_screenServer, m_pingServer, m_alertSystem, m_licenseService);
+
             m_alertSystem.AlertConditions.Clear();
             RegisterAlertCondition<LatencyOverTimeCondition>(StringTable.GetString397());
             RegisterAlertCondition<LatencySampleCountCondition>(StringTable.GetString398());
