@@ -11,8 +11,9 @@ namespace PingPlotter.Tests
     // thread, the engine in this process as AppDelegate starts it when no engine service answers
     // (StartLocalServerAsync), and what AppDelegate.StartupAsync sets up after connecting, before any window opens.
     // Tests that use the app, the web server tests (the app's engine host starts and stops the one web server on its
-    // settings) and the remoting tests (the remoting's contract types are set process-wide) are in the "App" collection,
-    // one at a time.
+    // settings), the remoting tests (the remoting's contract types are set process-wide), the tests that open a session
+    // storage (its files go under the process's one data folder, AppPaths.DataDirectory, the last one opened) and the
+    // workspace tests (the app's layout file) are in the "App" collection, one at a time.
     internal static class AppUnderTest
     {
         // The program's data folder for the test run, emptied first: no squad, session or layout of an earlier run opens again.

@@ -21,6 +21,7 @@ using Xunit;
 
 namespace PingPlotter.Tests
 {
+    [Collection("App")]
     public class SentinelClientTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);

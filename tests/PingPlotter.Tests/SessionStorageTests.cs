@@ -18,6 +18,7 @@ using Xunit;
 namespace PingPlotter.Tests
 {
     // The session storage in a folder of its own, as the engine and its collectors use it (ISessionManager, ICollectorSession).
+    [Collection("App")]
     public class SessionStorageTests : IDisposable
     {
         private static readonly DateTime T0 = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);

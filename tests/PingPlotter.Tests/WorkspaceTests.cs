@@ -18,6 +18,7 @@ using Xunit;
 namespace PingPlotter.Tests
 {
     // Two engines, each in a folder of its own, no session storage: the first traces 127.0.0.1 and exports, the second opens.
+    [Collection("App")]
     public class WorkspaceTests : IDisposable
     {
         private readonly string _dataDirectory = Path.Combine(Path.GetTempPath(), "pp-workspace-" + Guid.NewGuid().ToString("N"));
