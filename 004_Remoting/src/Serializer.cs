@@ -219,6 +219,7 @@ namespace Remoting
                 if (type.IsInterface && (_subTypes.TryGetValue(type, out var concrete) || (concrete = ConstructClassOfAnotherSide(type)) != null))
                 {
                     meta.ConstructType = concrete;
+                    meta.UseConstructor = concrete.GetConstructor(Type.EmptyTypes) != null;
                 }
 
                 if (contract == null && type.IsClass)
@@ -246,12 +247,13 @@ namespace Remoting
 
         /// <summary>
         /// The class another side constructs for a contract this side constructs none for: this side only sends them, and
-        /// writes its instances as that class.
+        /// writes its instances as that class; or, where this side holds the contract's service objects, as those (a
+        /// service object in a member, such as a summary-changed argument's summary, crosses by its contract's members).
         /// </summary>
         static Type ConstructClassOfAnotherSide(Type contract)
         {
-            return contract.Assembly.GetExportedTypes().Where(t => t.IsDefined(typeof(ConstructClass), false) && contract.IsAssignableFrom(t))
-                .OrderBy(t => t.FullName, StringComparer.Ordinal).FirstOrDefault();
+            var classes = contract.Assembly.GetExportedTypes().Where(t => contract.IsAssignableFrom(t)).OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            return classes.FirstOrDefault(t => typeof(RemotableService).IsAssignableFrom(t)) ?? classes.FirstOrDefault(t => t.IsDefined(typeof(ConstructClass), false));
         }
 
         /// <summary>

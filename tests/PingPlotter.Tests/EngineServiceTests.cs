@@ -105,8 +105,11 @@ namespace PingPlotter.Tests
                 Assert.Equal(CollectorStatus.Paused, engine.GetCollectorByID(id).GetStatus());
 
                 ISummary summary = engine.CreateNewSummary("loopback");
+                var changed = new TaskCompletionSource<ISummaryChangedEventArgs>();
+                summary.SummaryChanged += args => changed.TrySetResult(args);
                 summary.AddHost(id, collector.GetTargetHost().HostID);
                 Assert.Equal(id, engine.FindSummaryByUniqueID(summary.UniqueID).Hosts.Single().CollectorID);
+                Assert.Equal(summary.UniqueID, (await changed.Task.WaitAsync(TimeSpan.FromSeconds(30))).Summary.UniqueID);
             });
         }
 

@@ -34,6 +34,11 @@ namespace PingPlotter.Tests
             var window = OnMain(app, () => new Menus.TraceWindowController());
             await OnMain(app, () => window.OpenTraceTargetAsync("127.0.0.1"));
             Assert.True(await WaitFor(() => window.GridTableView().Rows.Any()), "no grid rows");
+            // the time graph's buckets, polled off the main thread as its worker polls them
+            var timeGraph = window.ViewModel.GetHostTraceInfo(window.ViewModel.GetCollector().GetTargetHost());
+            timeGraph.SetResolution(60);
+            timeGraph.PollBuckets(true, false);
+            Assert.Contains(timeGraph.BuildRows(), column => column.IsActive && column.SucceededCount2 > 0);
             window.ViewModel.PauseCollector();
             string[] rows = window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
             Assert.Contains("127.0.0.1", rows);

@@ -812,8 +812,12 @@ namespace Events
         private T InvokeWithTimeout<T>(Func<T> task, TimeSpan after)
         {
             var result = default(T);
+            var done = new ManualResetEventSlim();
             DelayedActionHandler invoker = this.GetScheduler() ?? ((action, delay) => action());
-            invoker(() => result = task(), after);
+            // the trace window's scheduler runs the task later, on the main thread: wait for it as long as asked
+            invoker(() => { result = task(); done.Set(); }, after);
+            if (!done.Wait(after))
+                throw new TimeoutException();
             return result;
         }
 
