@@ -208,7 +208,7 @@ namespace AlertClient
 				}
 
 				// A new route is stored first: a stored session gives it its id, else it takes the next id of the routes in memory.
-				CachedEntry route = SampleSet.SampleStore.Entries.FirstOrDefault(known => known.Hops.HasSameHosts(hops));
+				CachedEntry route = SampleSet.SampleStore.FindBySameHosts(hops);
 				if (route == null)
 				{
 					route = new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hops.GetHostIDs())), IsStable = true };

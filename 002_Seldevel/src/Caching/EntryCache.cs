@@ -199,6 +199,17 @@ namespace Caching
 		}
 
 		/// <summary>
+		/// The entry covering the same hosts at the same hops, if any.
+		/// </summary>
+		public CachedEntry FindBySameHosts(RouteHosts hops)
+		{
+			lock (entries)
+			{
+				return entries.FirstOrDefault(b => b.Hops.HasSameHosts(hops));
+			}
+		}
+
+		/// <summary>
 		/// Locates either an existing entry covering the same hosts as this one, or else adds this one to the entries and returns this.
 		/// </summary>
 		/// <param name="item">The entry in question.</param>
@@ -212,7 +223,7 @@ namespace Caching
 				item.IsStable = true;
 
 				// already exists?
-				CachedEntry rh = entries.Where(b => b.Hops.HasSameHosts(item.Hops)).FirstOrDefault();
+				CachedEntry rh = FindBySameHosts(item.Hops);
 
 				if (rh != null)
 				{
