@@ -63,6 +63,13 @@ namespace PingPlotter.Tests
             }
         }
 
+        static JObject ReadPp2(byte[] data)
+        {
+            using (var zip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+            using (var reader = new StreamReader(zip))
+                return JObject.Parse(reader.ReadToEnd());
+        }
+
         [Fact]
         public async Task ServiceTracesForAClientAndStopsWhenTerminated()
         {
@@ -75,14 +82,37 @@ namespace PingPlotter.Tests
                 for (int i = 0; i < 50 && !(file?["Samples"] is JArray samples && samples.Count >= 3); i++)
                 {
                     await Task.Delay(200);
-                    using (var zip = new GZipStream(new MemoryStream(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free)), CompressionMode.Decompress))
-                    using (var reader = new StreamReader(zip))
-                        file = JObject.Parse(reader.ReadToEnd());
+                    file = ReadPp2(await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free));
                 }
                 int target = file.Value<int>("TargetHostID");
                 Assert.Equal("127.0.0.1", file["Hosts"].Single(h => h.Value<int>("ID") == target).Value<string>("IP"));
                 Assert.True(file["Samples"].Count() >= 3);
                 Assert.All(file["Samples"], s => Assert.True(s["Latencies"].Last().Value<float>() >= 0));
+                // an engine's error reaches the client as the engine threw it
+                Assert.Equal("There is no stored session none.", Assert.Throws<InvalidOperationException>(() => engine.LoadSession("none")).Message);
+            });
+        }
+
+        // A .pp2 file opens over the service as the app opens it (Controls.CollectorLoader): its progress followed on the
+        // service's progress info, then the loaded collector found by its ID.
+        [Fact]
+        public async Task APp2FileOpensOverTheServiceWithItsProgress()
+        {
+            await WithServiceAsync(async (client, dataDirectory) =>
+            {
+                var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
+                string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
+                await Task.Delay(1500);
+                byte[] file = await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free);
+
+                IProgressInfo progress = engine.CreateProgressInfo();
+                var done = new TaskCompletionSource<float>();
+                progress.ProgressChanged += args => { if (args.ProgressPercent >= 100) done.TrySetResult(args.ProgressPercent); };
+                ICollector collector = engine.GetCollectorByID(engine.LoadPP2(file, progress.LoaderID, 1000, false, null, null));
+
+                Assert.Equal(100, await done.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+                Assert.Equal("127.0.0.1", collector.GetTargetHost().IPAddress.ToString());
+                Assert.Equal(ReadPp2(file)["Samples"].Count(), ReadPp2(await engine.SavePP2(collector.CollectorID, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free))["Samples"].Count());
             });
         }
 

@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using ErrorReporting;
 using Newtonsoft.Json;
 using Remoting;
 
@@ -61,6 +62,7 @@ namespace Seldevel.ExceptionManagement
 
 		public ExceptionBundle(Exception exception)
 		{
+			exception = exception.FirstNonIgnorableException();
 			Id = Guid.NewGuid().ToString();
 			DateTimeOccured = DateTime.UtcNow;
 			FullTypeName = exception.GetType().FullName;
