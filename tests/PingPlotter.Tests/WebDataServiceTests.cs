@@ -88,6 +88,11 @@ namespace PingPlotter.Tests
             ICollector copy = await dataService.GetCollectorBySessionId(imported.Split("_h_")[0]);
             Assert.Equal((await dataService.GetCollectorBySessionId(id)).OriginalTarget, copy.OriginalTarget);
 
+            // closing one of the two targets leaves the other alone in All Targets and in the summary
+            await commands.AddHostToSummary(imported, summary.UniqueID);
+            Assert.True(await commands.Close(imported));
+            Assert.All(await commands.GetSummaries(), s => Assert.Equal(1, s.TargetCount));
+
             Assert.NotNull(await new SessionsController(dataService).GetSessionsList());
         }
     }

@@ -100,10 +100,12 @@ namespace AlertClient
         /// </summary>
         public void CloseCollector(string collectorID)
         {
-            CallSession collector = FindCollector(collectorID);
-            if (collector == null)
-                return;
-            collector.Close(false);
+            FindCollector(collectorID)?.Close(false);
+        }
+
+        // The collector's Closed status: it leaves the engine and the summaries.
+        private void OnCollectorClosed(CallSession collector)
+        {
             RemoveCollector(collector, true);
             foreach (PingEvent summary in GetAllSummaries())
                 summary.RemoveAllHostsFromSession(collector.SessionID);

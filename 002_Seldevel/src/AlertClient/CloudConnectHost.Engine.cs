@@ -155,7 +155,13 @@ namespace AlertClient
         {
             collectorsByCollectorId[collector.CollectorID] = collector;
             collectorsBySessionId[collector.SessionID] = collector;
-            collector.StatusChanged += args => cancelHandlers?.Invoke(args);
+            collector.StatusChanged += args =>
+            {
+                cancelHandlers?.Invoke(args);
+                // a collector closed by its own Close leaves the engine as one CloseCollector closes (not while the engine is disposed)
+                if (args.NewStatus == CollectorStatus.Closed && !shutdownToken.IsCancellationRequested)
+                    OnCollectorClosed(collector);
+            };
             collector.ConfigurationChanged += args => retryHandlers?.Invoke(new SettingsChangedEventArgs { CollectorID = args.CollectorID, ConfigID = args.ConfigurationID });
             collector.PersistenceModeChanged += args =>
             {
