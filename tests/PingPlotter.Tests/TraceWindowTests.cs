@@ -51,6 +51,13 @@ namespace PingPlotter.Tests
             Assert.True(await WaitFor(() => reopened.GridTableView().Rows.Count == rows.Length), "the reopened file shows other rows");
             Assert.Equal(rows, reopened.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray());
             File.Delete(file);
+
+            // Free: New Trace Window with another window in front (the trial countdown) asks, then replaces the trace window there is
+            Assert.NotNull(OnMain(app, () => AppDelegate.CreateTraceWindow()));
+            var countdown = new AppKit.NSWindow(new CoreGraphics.CGRect(0, 0, 200, 100), AppKit.NSWindowStyle.Titled, AppKit.NSBackingStore.Buffered, false);
+            app.InvokeOnMainThread(() => countdown.MakeKeyAndOrderFront(null));
+            var replacing = OnMain(app, () => AppDelegate.CreateTraceWindow());
+            Assert.Equal(new[] { replacing }, AppDelegate.OpenTraceWindows());
         }
     }
 }

@@ -1519,7 +1519,7 @@ namespace AppShell
 				}
 				if (CurrentLicense().EffectiveMode == LicenseStatusMode.Free && OpenTraceWindows().Count >= 1)
 				{
-					GetMainWindowController().ShowFreeWareBanner(StringTable.r());
+					((Ui.TraceWindowController2)OpenTraceWindows().First()).ShowFreeWareBanner(StringTable.r());
 					if (Controls.AlertDialog.ConfirmOkCancel(BundleVersion(), LocalizationResources.Strings.FreeLimitationSimultaneousTargets))
 					{
 						var traceroute = OpenTraceWindows().First();
