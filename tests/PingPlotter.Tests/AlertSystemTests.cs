@@ -116,13 +116,16 @@ namespace PingPlotter.Tests
         private void Trace(params float[] latencies)
         {
             foreach (var latency in latencies)
-            {
-                var started = T0 + Interval * _traces++;
-                var sample = new TimedEntry(false, started, Interval, _route) { IsPinned = true };
-                sample.Hosts[1] = latency;
-                _samples.SampleSet.Timeline.TryInsert(sample);
-                _traceComplete(new TraceEventData { CollectorId = "c1", HostID = 5, TraceDate = started, RouteHosts = new[] { 5 } });
-            }
+                Complete(_traces++, latency);
+        }
+
+        private void Complete(int trace, float latency)
+        {
+            var started = T0 + Interval * trace;
+            var sample = new TimedEntry(false, started, Interval, _route) { IsPinned = true };
+            sample.Hosts[1] = latency;
+            _samples.SampleSet.Timeline.TryInsert(sample);
+            _traceComplete(new TraceEventData { CollectorId = "c1", HostID = 5, TraceDate = started, RouteHosts = new[] { 5 } });
         }
 
         private static float[] Repeat(float latency, int traces) => Enumerable.Repeat(latency, traces).ToArray();
@@ -147,6 +150,25 @@ namespace PingPlotter.Tests
             Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.PassChanged }, log.Select(e => e.ConditionState));
             Assert.All(log, e => Assert.Equal("Logged to " + logFile, e.ActionDesc));
             Assert.Equal(2, new AlertSystem(null, _pingServer, _dataDirectory).GetAlertLogEntries().Count());
+        }
+
+        [Fact]
+        public void TracesThatTimeOutAfterTheAnswersAreBackDoNotFlipTheState()
+        {
+            var system = StartAlert(() => new LogToFile(), ConditionStateTrigger.NotifyOnFailAndPass, new JObject { ["LogFile"] = Path.Combine(_dataDirectory, "alert-events.log") });
+
+            // the outage's last 6 traces complete (time out) only when answered ones started after them have completed
+            Trace(Repeat(20, 30));
+            Trace(Repeat(FloatComparer.Loss, 14));
+            _traces += 6;
+            Trace(Repeat(20, 14));
+            for (var late = 44; late < 50; late++)
+            {
+                Complete(late, FloatComparer.Loss);
+                Trace(20);
+            }
+
+            Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.PassChanged }, system.GetAlertLogEntries().Select(e => e.ConditionState));
         }
 
         [Fact]

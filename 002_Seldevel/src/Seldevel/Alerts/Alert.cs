@@ -16,6 +16,7 @@ namespace Seldevel.Alerts
     {
         private readonly object m_Sync = new object();
         private bool m_Failing;
+        private DateTime m_Newest;
 
         public Alert(AlertConfig config, ICollector collector, int hostID, AlertCondition condition, IList<AlertAction> actions)
         {
@@ -70,6 +71,10 @@ namespace Seldevel.Alerts
         {
             lock (m_Sync)
             {
+                // A trace older than the newest one judged completed late (it timed out): the next trace reads its samples.
+                if (traceEvent.TraceDate < m_Newest)
+                    return;
+                m_Newest = traceEvent.TraceDate;
                 bool failing;
                 try
                 {
