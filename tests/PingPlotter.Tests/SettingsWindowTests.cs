@@ -46,13 +46,20 @@ namespace PingPlotter.Tests
             SettingsWindowController window = null;
             app.InvokeOnMainThread(() => window = new SettingsWindowController(App.Platform.StringTable.EditPingConfigName()));
             var page = Field<Ui.HtmlScrollView>(window, "_scriptedPage");
+            var viewModel = Field<SettingsViewModel>(window, "_viewModel");
             Assert.Contains("<option value=\"CoreFoundationPacketGen\" selected=\"\">ICMP</option>", page.GetContainer().Document.Html);
 
-            // chosen as the list control chooses it; the page comes back with UDP's own settings
+            // Free mode: the page offers ICMP only (UDP needs Standard), and the window does not take UDP
+            Assert.DoesNotContain("UnixUdpPacketGen", page.GetContainer().Document.Html);
+            string id = AppDelegate.SettingsStore().GetServerConfiguration().ID;
+            app.InvokeOnMainThread(() => page.GetDocument().Execute("runAction('Settings/set.html', { configID: '" + id + "', path: 'Engine.PingTypeID', value: 'UnixUdpPacketGen' })"));
+            Assert.Equal("CoreFoundationPacketGen", viewModel.GetPingType());
+
+            // behind the licence check: UDP taken as the window takes a packet type; the page comes back with UDP's own settings
             app.InvokeOnMainThread(() =>
             {
-                var select = (SelectControlHtmlElement)page.GetDocument().Execute("getControl", new object[] { "pingType" });
-                select.SelectedOptionIndex = select.GetOptions().FindIndex(o => o.Value == "UnixUdpPacketGen");
+                viewModel.CurrentConfigMeta[SettingIDs.CLIENT_CONFIGURATION][SettingIDs.CLIENT_CONFIGURATION_PING_TYPE].SetValue("UnixUdpPacketGen");
+                viewModel.SetPingType("UnixUdpPacketGen");
             });
             for (int i = 0; i < 50 && !page.GetContainer().Document.Html.Contains("id=\"TargetPortStart\" value=\"33434\""); i++)
                 await Task.Delay(100);
@@ -64,19 +71,20 @@ namespace PingPlotter.Tests
             using (var engine = (AlertClient.CloudConnectHost)PingServerTests.Engine(dataDirectory))
             using (var capture = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp) { ReceiveTimeout = 10000 })
             {
-                engine.SaveMetaSettings(new MetaSettings { Root = Field<SettingsViewModel>(window, "_viewModel").Settings[SettingIDs.CLIENT_CONFIGURATION_SERVER_CHANGES] });
+                engine.SaveMetaSettings(new MetaSettings { Root = viewModel.Settings[SettingIDs.CLIENT_CONFIGURATION_SERVER_CHANGES] });
                 capture.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                string id = AppDelegate.SettingsStore().GetServerConfiguration().ID;
                 engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, id, TimeSpan.FromMilliseconds(500), null, true);
 
-                // a UDP datagram to the packet type's ports on 127.0.0.1 (IPv4 header, then the UDP header's ports)
+                // a UDP datagram to the packet type's ports on 127.0.0.1 (IPv4 header, then the UDP header's ports), of the
+                // configuration's packet size
                 var packet = new byte[1500];
-                int port;
+                int port, length;
                 do
                 {
-                    capture.Receive(packet);
+                    length = capture.Receive(packet);
                     port = (packet[(packet[0] & 0x0f) * 4 + 2] << 8) | packet[(packet[0] & 0x0f) * 4 + 3];
                 } while (port < 33434 || port > 33625);
+                Assert.Equal(56, length);
             }
             Directory.Delete(dataDirectory, true);
         }

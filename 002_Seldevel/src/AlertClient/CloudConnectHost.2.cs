@@ -19,7 +19,10 @@ namespace AlertClient
 {
     public partial class CloudConnectHost : RemotableService, IPingServer, IPingServerSettings, IDisposable
     {
-        public List<IPacketGenInfo> PacketGenerators() => HubConfiguration.PacketGenInfoList.Select(p => (IPacketGenInfo)p).ToList();
+        // The packet types the licence mode covers (a package's, with no mode of its own, came by the licence already).
+        public List<IPacketGenInfo> PacketGenerators() => HubConfiguration.PacketGenInfoList
+            .Where(p => p.RequiredLicenseMode == LicenseStatusMode.Unknown || IcmpSockets.LicenseRecord.Entitles(licenseStatusSource(), p.RequiredLicenseMode))
+            .Select(p => (IPacketGenInfo)p).ToList();
 
         public List<INetworkInterfaceData> NetworkInterfaces()
         {

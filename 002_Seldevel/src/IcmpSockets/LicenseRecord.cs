@@ -161,6 +161,12 @@ namespace IcmpSockets
 
 		bool Entitles (LicenseStatusMode type)
 		{
+			return Entitles (mode, type);
+		}
+
+		// The mode covers what the type needs: Free is covered by every mode, Standard by Professional too.
+		public static bool Entitles (LicenseStatusMode mode, LicenseStatusMode type)
+		{
 			return type == LicenseStatusMode.Free || type == mode || (mode == LicenseStatusMode.Professional && type == LicenseStatusMode.Standard);
 		}
 

@@ -74,7 +74,7 @@ namespace e
                 int localPort = ((IPEndPoint)socket.LocalEndPoint).Port;
                 pending[localPort] = probe;
                 packet.SetSentNow();
-                socket.SendTo(packet.Cargo ?? new byte[Math.Max(0, packet.PacketSize)], new IPEndPoint(packet.TargetAddress, port));
+                socket.SendTo(DeviceDiscovery.PayloadBuilder.Build(packet.PacketSize - 28, packet.Cargo), new IPEndPoint(packet.TargetAddress, port));
                 Task.Delay(packet.Timeout).ContinueWith(t => Complete(localPort, null));
             }
         }
