@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using AlertClient;
 using App.Metrics;
 using Caching;
@@ -11,6 +12,7 @@ using ErrorReporting;
 using IcmpSockets;
 using Microsoft.Data.Sqlite;
 using Seldevel.Controller;
+using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Utils;
 using Xunit;
@@ -90,13 +92,14 @@ namespace PingPlotter.Tests
         }
 
         [Fact]
-        public void ARunningTracesSamplesReadBackAfterTheEngineIsOpenedAgain()
+        public void ARunningTracesSamplesAndCommentReadBackAfterTheEngineIsOpenedAgain()
         {
             string sessionID, csv;
             using (Connections storage = Connections.Open(folder, errors.Add))
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
                 ICollector collector = PingServerTests.TraceLoopback(server, 3);
+                collector.UpdateComment(new Comment(DateTime.UtcNow, "modem restarted"), CommentAction.Create);
                 sessionID = collector.SessionID;
                 csv = PingServerTests.Csv(server, collector.CollectorID);
             }
@@ -105,7 +108,32 @@ namespace PingPlotter.Tests
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
                 Assert.Equal("127.0.0.1", server.GetStoredSessionSnapshot(sessionID).TargetIP.ToString());
-                Assert.StartsWith(csv, PingServerTests.Csv(server, server.LoadSession(sessionID)));
+                string loaded = server.LoadSession(sessionID);
+                Assert.StartsWith(csv, PingServerTests.Csv(server, loaded));
+                Assert.Equal("modem restarted", server.GetCollectorByID(loaded).GetComments().Single().Text);
+            }
+            Assert.Empty(errors);
+        }
+
+        // Closing a squad saves its sessions back; it is closed and opened twice (the second time with the sessions it read).
+        [Fact]
+        public async Task AReopenedSquadKeepsItsSessionsAndItsSummarysHosts()
+        {
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                ISummary summary = server.CreateNewSummary("Both");
+                foreach (ICollector collector in new[] { PingServerTests.TraceLoopback(server, 1), PingServerTests.TraceLoopback(server, 1) })
+                    server.AddHostToSummary(summary.UniqueID, collector.CollectorID, collector.TargetHost.HostID);
+                string squad = server.GetRunningSquad().Guid.ToString();
+                for (int i = 0; i < 2; i++)
+                {
+                    await server.StartNewSquad("other");
+                    Assert.Equal(OpenSquadResultStatus.Success, (await server.OpenSquad(squad)).Status);
+                }
+
+                Assert.Equal(2, server.GetCollectorSessionData().Length);
+                Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "Both").Hosts.Count);
             }
             Assert.Empty(errors);
         }

@@ -30,7 +30,7 @@ namespace AlertClient
 	{
 		private readonly ISettingStorage settings;
 		private readonly object statusLock = new object();
-		private readonly List<Comment> comments = new List<Comment>();
+		private List<Comment> comments => SampleSet.Comments;
 		private readonly HashSet<int> hostsWithAlert = new HashSet<int>();
 		private readonly ConcurrentDictionary<int, HostEvents> hostEvents = new ConcurrentDictionary<int, HostEvents>();
 		private ServerConfiguration configuration;

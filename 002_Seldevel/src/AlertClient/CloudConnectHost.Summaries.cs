@@ -138,11 +138,11 @@ namespace AlertClient
                 IsAllTargets = summary.IsAllTargets,
                 Guid = Guid.Parse(summary.UniqueID),
                 SquadDbID = currentSquad.DbID,
-                Description = summary.Name,
-                Entries = summary.GetEntries().Select(e => (ISquadSummaryEntry)new SquadSummaryEntry { DbID = e.DbID, SummaryDbID = summary.DbID, SquadDbID = currentSquad.DbID, SessionID = e.SessionID, HostID = e.HostID }).ToList()
+                Description = summary.Name
             };
             persistenceStore.SquadManager.SaveSquadSummary(stored);
             summary.DbID = stored.DbID;
+            summary.StoreEntries(persistenceStore.SquadManager, currentSquad.DbID);
         }
     }
 }

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using aka;
+using App.Metrics;
 using Archive;
 using ErrorReporting;
 using Remoting;
 using Seldevel.Controller;
 using Seldevel.Model;
+using Seldevel.Persistence;
 
 namespace AlertClient
 {
@@ -20,6 +22,8 @@ namespace AlertClient
         private readonly CloudConnectHost owner;
         private readonly List<Entry> entries = new List<Entry>();
         private readonly Dictionary<string, Action> collectorSubscriptions = new Dictionary<string, Action>();
+        // The stored ids of the hosts taken out since the summary was last stored.
+        private readonly List<int> removedDbIDs = new List<int>();
 
         public event NamedTraceHandler TraceHopEvent;
         public event HostNameResolvedHandler HostNameResolved;
@@ -65,12 +69,21 @@ namespace AlertClient
         }
 
         /// <summary>
-        /// The session, host and stored id of each host of the summary.
+        /// Stores the hosts not stored yet with the summary (its DbID) in the squad, and deletes the stored hosts taken out since.
         /// </summary>
-        internal (string SessionID, int HostID, int DbID)[] GetEntries()
+        internal void StoreEntries(ISquadManager squads, int squadDbID)
         {
             lock (entries)
-                return entries.Select(e => (e.Collector.SessionID, e.HostID, e.DbID)).ToArray();
+            {
+                foreach (Entry entry in entries.Where(e => e.DbID == 0))
+                {
+                    SquadSummaryEntry stored = new SquadSummaryEntry { SummaryDbID = DbID, SquadDbID = squadDbID, SessionID = entry.Collector.SessionID, HostID = entry.HostID };
+                    squads.SaveSquadSummaryEntry(stored);
+                    entry.DbID = stored.DbID;
+                }
+                removedDbIDs.ForEach(squads.DeleteSummaryEntries);
+                removedDbIDs.Clear();
+            }
         }
 
         public void SetConfigID(string configID)
@@ -157,6 +170,7 @@ namespace AlertClient
                     entry.Events.HostNameChanged -= entry.HostNameChanged;
                     entries.Remove(entry);
                 }
+                removedDbIDs.AddRange(removed.Select(e => e.DbID).Where(id => id != 0));
                 foreach (string collectorID in removed.Select(e => e.Collector.CollectorID).Distinct().Where(id => entries.All(e => e.Collector.CollectorID != id)))
                 {
                     collectorSubscriptions[collectorID]();

@@ -124,7 +124,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Closes the session's file connections, so that all written is in its files, and notes their times in the index.
+		/// Closes the session's file connections, so that all written is in its files (its comments are read again by the next
+		/// collector that loads it), and notes their times in the index.
 		/// </summary>
 		public void Flush(string sessionGuid)
 		{
@@ -133,6 +134,7 @@ namespace DataAccess
 				foreach (CachedDatabase database in lease.Where(database => !database.IsTemporaryMode() && !database.IsMemoryKind()))
 				{
 					WriteRange(database);
+					database.CommentsLoaded = false;
 					using (CachedDatabase.StoreSession session = database.OpenSession())
 						session.CloseSession(true);
 				}

@@ -817,7 +817,7 @@ namespace DataAccess
             {
                 if (samples.Count > 0)
                 {
-                    while (collector.Timeline.Count > 0 && samples[samples.Count - 1].Timestamp >= collector.Timeline.Keys[0])
+                    while (collector.Timeline.Count > 0 && DateTimeExtensions.ToUnixTime(samples[samples.Count - 1].Timestamp) >= DateTimeExtensions.ToUnixTime(collector.Timeline.Keys[0]))
                     {
                         samples.RemoveAt(samples.Count - 1);
                         if (samples.Count == 0)
@@ -1302,7 +1302,7 @@ namespace DataAccess
             bool found = false;
             if (database.CommentsLoaded)
                 return found;
-            HashSet<long> seenGroups = new HashSet<long>();
+            HashSet<long> seenGroups = new HashSet<long>(collector.Comments.Select(item => item.CommentID));
             List<Comment> events = new List<Comment>();
             database.CommentsLoaded = true;
             database.ExecuteRead(connection =>
@@ -1600,6 +1600,8 @@ namespace DataAccess
         public void EnsureSamplesLoaded(MonitoredSampleSet collector, Hosts hosts, DateTime start, DateTime end, int limit, int filter)
         {
             this.EnsureOpen();
+            lock (collector.Comments)
+                this.LoadExceptions(collector, start, end);
             DateTime from = start;
             DateTime to = end;
             using (collector.BeginOperation(StringTable.DecodedString306(), start, end))

@@ -89,6 +89,7 @@ namespace DataAccess
 							{
 								var ss = new SquadSession {
 									DbID = reader.GetInt32(reader.GetOrdinal("rowid")),
+									SquadDbID = squadId,
 									SessionID = reader.GetString(reader.GetOrdinal("session_id")),
 									ConfigID = reader.GetString(reader.GetOrdinal("config_id")),
 									TraceInterval = reader.GetInt32(reader.GetOrdinal("trace_interval")),
@@ -250,6 +251,7 @@ namespace DataAccess
 					{
 						command.CommandText = "INSERT INTO squad_session(config_id, trace_interval, session_id, squad_id, running_state) VALUES($config_id, $trace_interval, $session_id, $squad_id, $running_state);";
 						command.ExecuteNonQuery();
+						session.DbID = sqliteConnection.GetLastInsertId();
 					}
 					command.Parameters.Clear();
 				}
@@ -357,7 +359,7 @@ namespace DataAccess
 						}
 					}
 
-                    command.CommandText = "SELECT squad_summary_entry.squad_summary_entry_id, squad_summary_entry.squad_summary_id, squad_session.squad_id, squad_summary_entry.rowid, squad_summary_entry.session_id, squad_summary_entry.host_id FROM squad_summary_entry INNER JOIN squad_session ON squad_session.rowid = squad_summary_entry.rowid WHERE squad_session.squad_id = $squad_id";
+                    command.CommandText = "SELECT squad_summary_entry_id, squad_summary_id, squad_id, session_id, host_id FROM squad_summary_entry WHERE squad_id = $squad_id";
 
 					using (var reader = command.ExecuteReader())
 					{
@@ -366,7 +368,7 @@ namespace DataAccess
 							try
 							{
 								var entry = new SquadSummaryEntry {
-									DbID = reader.GetInt32(reader.GetOrdinal("rowid")),
+									DbID = reader.GetInt32(reader.GetOrdinal("squad_summary_entry_id")),
 									SummaryDbID = reader.GetInt32(reader.GetOrdinal("squad_summary_id")),
 									SquadDbID = reader.GetInt32(reader.GetOrdinal("squad_id")),
 									SessionID = reader.GetString(reader.GetOrdinal("session_id")),
