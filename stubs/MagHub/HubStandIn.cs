@@ -48,6 +48,8 @@ namespace MagHub
             app.UseWebSockets();
             app.Map("/sentinel", context => ServeClientAsync(context, "sentinel"));
             app.Map("/magneto", context => ServeClientAsync(context, "magneto"));
+            // a stop waits for the open requests: the clients' sockets go when it begins
+            app.Lifetime.ApplicationStopping.Register(DropConnections);
             app.StartAsync().GetAwaiter().GetResult();
         }
 

@@ -63,7 +63,7 @@ namespace PingPlotter.Tests
         }
 
         // The engine is the agent; a console asks it through the hub for a trace of 127.0.0.1 and gets its hosts, route
-        // and sample sets.
+        // and sample sets; restarted, the agent runs the session the hub names running again and sends on from there.
         [Fact]
         public async Task ConsoleStartsATraceOnTheAgentThroughTheHubAndReceivesItsSamples()
         {
@@ -76,41 +76,66 @@ namespace PingPlotter.Tests
             var console = new MagnetoClient(consoleUrl, "machine-2", "1.0", 3, 0);
             var received = new BufferBlock<SessionDataUpdateMessage>();
             console.MessageReceived += message => received.Post(message as SessionDataUpdateMessage);
-            using (var hub = new HubStandIn())
-            using (var storage = Connections.Open(dataDirectory, ex => { }))
-            using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
+            async Task<Dictionary<SessionDataType, object[]>> ReceiveSamplesAsync()
             {
-                try
+                var data = new Dictionary<SessionDataType, object[]>();
+                while (!data.ContainsKey(SessionDataType.SampleSet))
                 {
-                    agent.UseMagHubConfigUrl(HubStandIn.Prefix + "client?id=agent-2&key=secret");
-                    console.StartConnectionMaintainer();
-                    for (int i = 0; i < 150 && !(agent.Hub.SentinelClient.IsConnected && console.ConnectionState == MagHubClientConnectionState.ConnectionEstablished); i++)
-                        await Task.Delay(100);
-
-                    var result = await console.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(new CancellationTokenSource(Wait).Token,
-                        new CreateNewSessionMessage { RequestUniqueID = "request-1", SentinelID = agent.Hub.SentinelClient.SentinelID, MagnetoUniqueID = "console-1", SessionUniqueId = "session-1", SessionID = 1, TargetDescription = "127.0.0.1", TraceInterval = 1000 },
-                        r => r.SessionUniqueID == "session-1");
-                    Assert.True(result.Successful, result.ErrorMessage);
-                    Assert.Equal("127.0.0.1", result.TargetIPAddress);
-
-                    var data = new Dictionary<SessionDataType, object[]>();
-                    while (!data.ContainsKey(SessionDataType.SampleSet))
-                    {
-                        SessionDataUpdateMessage message = await received.ReceiveAsync(Wait);
-                        if (message?.SessionUniqueID == "session-1")
-                            data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
-                    }
-                    HostMessageData target = data[SessionDataType.Host].Cast<HostMessageData>().Single(host => host.IPAddress == "127.0.0.1");
-                    RouteMessageData route = data[SessionDataType.Route].Cast<RouteMessageData>().Single();
-                    Assert.Equal(new[] { target.HostID }, route.HostIDs);
-                    SampleSetMessageData sample = data[SessionDataType.SampleSet].Cast<SampleSetMessageData>().First();
-                    Assert.Equal(route.ObjectID, sample.RouteID);
-                    Assert.True(BitConverter.ToSingle(sample.Latencies, 0) >= 0);
+                    SessionDataUpdateMessage message = await received.ReceiveAsync(Wait);
+                    if (message?.SessionUniqueID == "session-1")
+                        data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
                 }
-                finally
+                return data;
+            }
+            using (var hub = new HubStandIn())
+            {
+                SampleSetMessageData sample;
+                using (var storage = Connections.Open(dataDirectory, ex => { }))
+                using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
                 {
-                    console.Close();
-                    agent.Hub.SentinelClient.Close();
+                    try
+                    {
+                        agent.UseMagHubConfigUrl(HubStandIn.Prefix + "client?id=agent-2&key=secret");
+                        console.StartConnectionMaintainer();
+                        for (int i = 0; i < 150 && !(agent.Hub.SentinelClient.IsConnected && console.ConnectionState == MagHubClientConnectionState.ConnectionEstablished); i++)
+                            await Task.Delay(100);
+
+                        var result = await console.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(new CancellationTokenSource(Wait).Token,
+                            new CreateNewSessionMessage { RequestUniqueID = "request-1", SentinelID = agent.Hub.SentinelClient.SentinelID, MagnetoUniqueID = "console-1", SessionUniqueId = "session-1", SessionID = 1, TargetDescription = "127.0.0.1", TraceInterval = 1000 },
+                            r => r.SessionUniqueID == "session-1");
+                        Assert.True(result.Successful, result.ErrorMessage);
+                        Assert.Equal("127.0.0.1", result.TargetIPAddress);
+
+                        var data = await ReceiveSamplesAsync();
+                        HostMessageData target = data[SessionDataType.Host].Cast<HostMessageData>().Single(host => host.IPAddress == "127.0.0.1");
+                        RouteMessageData route = data[SessionDataType.Route].Cast<RouteMessageData>().Single();
+                        Assert.Equal(new[] { target.HostID }, route.HostIDs);
+                        sample = data[SessionDataType.SampleSet].Cast<SampleSetMessageData>().First();
+                        Assert.Equal(route.ObjectID, sample.RouteID);
+                        Assert.True(BitConverter.ToSingle(sample.Latencies, 0) >= 0);
+                    }
+                    finally
+                    {
+                        agent.Hub.SentinelClient.Close();
+                    }
+                }
+                using (var storage = Connections.Open(dataDirectory, ex => { }))
+                using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
+                {
+                    try
+                    {
+                        agent.UseMagHubConfigUrl(HubStandIn.Prefix + "client?id=agent-2&key=secret");
+                        for (int i = 0; i < 150 && !agent.Hub.SentinelClient.IsConnected; i++)
+                            await Task.Delay(100);
+                        received.TryReceiveAll(out _);
+                        await hub.SendAsync("agent-2", new SessionSyncStatesMessage { SyncStates = new[] { new SentinelSessionSyncState { SessionID = 1, SessionUniqueID = "session-1", OriginalTarget = "127.0.0.1", TraceInterval = 1000, TraceStatus = TraceStatusEnum.Running, LastHostUpdateID = long.MaxValue, LastRouteID = long.MaxValue, LastSampleSetID = sample.ObjectID } } });
+                        Assert.All((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>(), next => Assert.True(next.ObjectID > sample.ObjectID));
+                    }
+                    finally
+                    {
+                        console.Close();
+                        agent.Hub.SentinelClient.Close();
+                    }
                 }
             }
             Directory.Delete(dataDirectory, true);

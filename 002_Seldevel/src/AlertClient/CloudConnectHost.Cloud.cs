@@ -69,7 +69,7 @@ namespace AlertClient
             };
             client.ConnectionEstablished += client.SendClientDetails;
             client.SentinelSessionClosed += close => CloseSentinelSession(close.SessionUniqueID);
-            client.SyncStatesUpdated += ApplySentinelSyncStates;
+            client.SyncStatesUpdated += states => ApplySentinelSyncStates(client, states);
             client.MessageInboxObservable.Subscribe(message => FileWatch.TaskHelper.OnFault(OnSentinelMessageAsync(client, message), OnConnectionError));
         }
 
@@ -100,8 +100,8 @@ namespace AlertClient
             }
         }
 
-        // A trace a console asked this agent for: a session of its own in Sentinel mode, stored, started and answered with
-        // its target's address; asked again, the session that runs is answered.
+        // A trace a console asked this agent for: a session of its own in Sentinel mode, stored (one stored already is
+        // reopened), started and answered with its target's address; asked again, the session that runs is answered.
         private async Task<CreateNewSessionResultMessage> CreateSentinelSessionAsync(SentinelClient client, CreateNewSessionMessage request)
         {
             var result = new CreateNewSessionResultMessage
@@ -164,7 +164,7 @@ namespace AlertClient
 
         private CallSession StartSentinelSession(SentinelClient client, CreateNewSessionMessage request, string configID, IPAddress address, string hostName)
         {
-            ICollectorSession store = persistenceStore.CreateSessionWithOptions(request.SessionUniqueId, request.TargetDescription, request.MagnetoUniqueID, request.TargetDescription, client.SentinelID, request.SessionID, CollectorMode.Sentinel, false, false, request.SessionID);
+            ICollectorSession store = persistenceStore.OpenSession(request.SessionUniqueId, false) ?? persistenceStore.CreateSessionWithOptions(request.SessionUniqueId, request.TargetDescription, request.MagnetoUniqueID, request.TargetDescription, client.SentinelID, request.SessionID, CollectorMode.Sentinel, false, false, request.SessionID);
             CallSession collector = StartNewPingSession(CollectorMode.Sentinel, request.SessionUniqueId, request.SessionID, request.MagnetoUniqueID, client.SentinelUniqueID, client.SentinelID, onMagnetoDisconnect: null);
             store.SetPersistenceMode(SessionPersistenceMode.PersistLocally);
             collector.SetController(store.GetController());
@@ -241,8 +241,9 @@ namespace AlertClient
         }
 
         // The hub's sync states name the sessions this agent runs: one it no longer names closes, one it holds stopped
-        // pauses, one it holds running runs; each goes on sending from the data the hub holds.
-        private void ApplySentinelSyncStates(SentinelSessionSyncState[] states)
+        // pauses, one it holds running runs (a stored one not loaded, as after a restart, is opened and started); each goes
+        // on sending from the data the hub holds.
+        private void ApplySentinelSyncStates(SentinelClient client, SentinelSessionSyncState[] states)
         {
             foreach (CallSession collector in GetAllCollectors().Where(c => c.Mode == CollectorMode.Sentinel))
             {
@@ -253,6 +254,12 @@ namespace AlertClient
                     collector.Pause();
                 else if (state.TraceStatus == TraceStatusEnum.Running)
                     collector.Start();
+            }
+            foreach (SentinelSessionSyncState state in states.Where(s => s.TraceStatus == TraceStatusEnum.Running && FindSessionById(s.SessionUniqueID) == null))
+            {
+                ISessionSnapshot stored = persistenceStore.GetSnapshot(state.SessionUniqueID);
+                if (stored?.CollectorMode == CollectorMode.Sentinel)
+                    FileWatch.TaskHelper.OnFault(CreateSentinelSessionAsync(client, new CreateNewSessionMessage { SessionUniqueId = state.SessionUniqueID, SessionID = state.SessionID, MagnetoUniqueID = stored.MagnetoID, TargetDescription = state.OriginalTarget, TraceInterval = (uint)state.TraceInterval, ConfigID = state.ConfigurationID, ConfigJson = state.ConfigurationJSON, GenericPacketType = state.GenericPacketType }), OnConnectionError);
             }
         }
 

@@ -121,6 +121,9 @@ namespace DataAccess
 					command.Parameters.AddWithValue("@FileName", database.GetFileName());
 					command.Parameters.AddWithValue("@Folder", name);
 					command.ExecuteNonQuery();
+					command.CommandText = "UPDATE Sessions SET MagnetoID = @MagnetoID WHERE ID = @SessionDbID";
+					command.Parameters.AddWithValue("@MagnetoID", label);
+					command.ExecuteNonQuery();
 				}
 			});
 			Register(database);
