@@ -265,9 +265,6 @@ namespace Remoting
 
             _serverHost = host.Trim() + ":" + port;
 
-            Task.Factory.StartNew(MessageSender, TaskCreationOptions.LongRunning);
-            Task.Factory.StartNew(MessageProcessor, TaskCreationOptions.LongRunning);
-            
             if (!onlyForConnectionVerification)
             {
                 SetupActionDispatcher();
@@ -278,6 +275,9 @@ namespace Remoting
             {                
                 await _client.ConnectAsync(host, port);
                 _clientStream = _client.GetStream();
+                // started once connected: the loops of an attempt that was refused would share the stream with the next one's
+                Task.Factory.StartNew(MessageSender, TaskCreationOptions.LongRunning);
+                Task.Factory.StartNew(MessageProcessor, TaskCreationOptions.LongRunning);
                 StartServicerThread(ReadMessages);
                 SendHandshake();
                 var timeoutTask = Task.Delay(TimeSpan.FromSeconds(30));

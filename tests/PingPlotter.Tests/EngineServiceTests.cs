@@ -106,7 +106,7 @@ namespace PingPlotter.Tests
                 byte[] file = await engine.SavePP2(id, default(DateTime), default(DateTime), -1, LicenseStatusMode.Free);
 
                 IProgressInfo progress = engine.CreateProgressInfo();
-                var done = new TaskCompletionSource<float>();
+                var done = new TaskCompletionSource<float>(TaskCreationOptions.RunContinuationsAsynchronously);
                 progress.ProgressChanged += args => { if (args.ProgressPercent >= 100) done.TrySetResult(args.ProgressPercent); };
                 ICollector collector = engine.GetCollectorByID(engine.LoadPP2(file, progress.LoaderID, 1000, false, null, null));
 
@@ -126,7 +126,7 @@ namespace PingPlotter.Tests
                 var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
                 string id = engine.CreateNewTrace("127.0.0.1", null, null, null, TimeSpan.FromMilliseconds(200), null, true);
                 ICollector collector = await engine.GetCollectorByIDAsync(id).WaitAsync(TimeSpan.FromSeconds(30));
-                var hop = new TaskCompletionSource<ITraceEventArgs>();
+                var hop = new TaskCompletionSource<ITraceEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
                 collector.TraceHopEvent += args => hop.TrySetResult(args);
 
                 Assert.Equal(id, (await hop.Task.WaitAsync(TimeSpan.FromSeconds(30))).CollectorId);
@@ -135,7 +135,7 @@ namespace PingPlotter.Tests
                 Assert.Equal(CollectorStatus.Paused, engine.GetCollectorByID(id).GetStatus());
 
                 ISummary summary = engine.CreateNewSummary("loopback");
-                var changed = new TaskCompletionSource<ISummaryChangedEventArgs>();
+                var changed = new TaskCompletionSource<ISummaryChangedEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
                 summary.SummaryChanged += args => changed.TrySetResult(args);
                 summary.AddHost(id, collector.GetTargetHost().HostID);
                 Assert.Equal(id, engine.FindSummaryByUniqueID(summary.UniqueID).Hosts.Single().CollectorID);

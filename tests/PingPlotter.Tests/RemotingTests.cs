@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Remoting;
 using Xunit;
@@ -67,7 +69,7 @@ namespace PingPlotter.Tests
     [Collection("App")]
     public class RemotingTests
     {
-        static async Task<(BasicTcpServer, BasicTcpClient, SampleStoreProxy)> ConnectAsync()
+        static async Task<(BasicTcpServer, BasicTcpClient, SampleStoreProxy)> ConnectAsync(bool refusedFirst = false)
         {
             ContractHelper.Init(ConstructType.Xamarin, typeof(Remotable).Assembly, typeof(RemotingTests).Assembly);
             ContractHelper.Init(ConstructType.Client, typeof(Remotable).Assembly, typeof(RemotingTests).Assembly);
@@ -75,6 +77,13 @@ namespace PingPlotter.Tests
             new SampleStoreService(server);
             server.Start(0, false);
             var client = new BasicTcpClient(new APIInfo("1.0", 1, 1));
+            if (refusedFirst)
+            {
+                var closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                closed.Stop();
+                await Assert.ThrowsAsync<SocketException>(() => client.Connect("127.0.0.1", ((IPEndPoint)closed.LocalEndpoint).Port));
+            }
             await client.Connect("127.0.0.1", server.Port);
             return (server, client, new SampleStoreProxy(client.GetSingletonServiceIDByName("SampleStore"), client));
         }
@@ -93,6 +102,22 @@ namespace PingPlotter.Tests
             Assert.Equal("first", returned.Name);
             Assert.Equal(IPAddress.Parse("127.0.0.5"), returned.Address);
             Assert.Equal("first", raised.Name);
+            client.Dispose();
+            server.Dispose();
+        }
+
+        // A client connected after a refused attempt (as one waiting for the service retries) sends its calls apart.
+        [Fact]
+        public async Task CallsOfAClientConnectedAfterARefusedAttemptAllComeBack()
+        {
+            var (server, client, store) = await ConnectAsync(refusedFirst: true);
+            string[] names = Enumerable.Range(0, 3000).Select(i => "sample" + i).ToArray();
+
+            // 30 callers at once, each making its calls one after another
+            var callers = names.Chunk(100).Select(chunk => Task.Factory.StartNew(() => chunk.Select(name => store.Add(name, 5).Name).ToArray(), TaskCreationOptions.LongRunning));
+            string[][] returned = await Task.WhenAll(callers).WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(names, returned.SelectMany(r => r));
             client.Dispose();
             server.Dispose();
         }
