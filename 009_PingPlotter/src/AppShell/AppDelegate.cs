@@ -1519,10 +1519,10 @@ namespace AppShell
 				}
 				if (CurrentLicense().EffectiveMode == LicenseStatusMode.Free && OpenTraceWindows().Count >= 1)
 				{
-					((Ui.TraceWindowController2)OpenTraceWindows().First()).ShowFreeWareBanner(StringTable.r());
+					var traceroute = OpenTraceWindows().First();
+					((Ui.TraceWindowController2)traceroute).ShowFreeWareBanner(StringTable.r());
 					if (Controls.AlertDialog.ConfirmOkCancel(BundleVersion(), LocalizationResources.Strings.FreeLimitationSimultaneousTargets))
 					{
-						var traceroute = OpenTraceWindows().First();
 						try
 						{
 							traceroute.ViewModel.DetachCollector(true);
