@@ -92,10 +92,12 @@ namespace PingPlotter.Tests
             Directory.Delete(_dataDirectory, true);
         }
 
-        private AlertSystem StartAlert(Func<AlertAction> action, ConditionStateTrigger trigger, JObject actionSettings)
+        private AlertSystem StartAlert(Func<AlertAction> action, ConditionStateTrigger trigger, JObject actionSettings, Func<AlertCondition> condition = null, JObject conditionSettings = null)
         {
             var system = new AlertSystem(null, _pingServer, _dataDirectory);
-            system.AlertConditions.Add("LatencyOverTime", new AlertConditionType { ID = "LatencyOverTime", Constructor = () => new LatencyOverTimeCondition() });
+            condition ??= () => new LatencyOverTimeCondition();
+            var conditionType = condition().TypeID;
+            system.AlertConditions.Add(conditionType, new AlertConditionType { ID = conditionType, Constructor = condition });
             var actionType = action().TypeID;
             system.AlertActions.Add(actionType, new AlertActionType { ID = actionType, Constructor = () => { var a = action(); a.ActionType = actionType; a.PingServer = _pingServer; a.AlertSystem = system; return a; } });
             system.SaveAlertConfigs(new[]
@@ -103,7 +105,7 @@ namespace PingPlotter.Tests
                 new AlertComponentConfigBundle
                 {
                     AlertConfig = new AlertConfig { Name = "Slow" },
-                    ConditionConfig = new AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100, ["PacketLossThreshold"] = 10 } },
+                    ConditionConfig = new AlertConditionConfig { ConditionType = conditionType, ConfigData = conditionSettings ?? new JObject { ["PastSeconds"] = 10, ["LatencyThreshold"] = 100, ["PacketLossThreshold"] = 10 } },
                     ActionConfigs = { new AlertActionConfig { ActionType = actionType, StateTrigger = trigger, ConfigData = actionSettings } }
                 }
             });
@@ -169,6 +171,28 @@ namespace PingPlotter.Tests
             }
 
             Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.PassChanged }, system.GetAlertLogEntries().Select(e => e.ConditionState));
+        }
+
+        [Fact]
+        public void SampleCountConditionCountsTheNewestSamples()
+        {
+            var system = StartAlert(() => new LogToFile(), ConditionStateTrigger.NotifyOnFailAndPass, new JObject { ["LogFile"] = Path.Combine(_dataDirectory, "alert-events.log") },
+                () => new LatencySampleCountCondition(), new JObject { ["SampleCount"] = 4, ["FailCount"] = 3, ["LatencyThreshold"] = 100 });
+            ConditionTriggeredState[] States() => system.GetAlertLogEntries().Select(e => e.ConditionState).ToArray();
+
+            // it fails at the third lost trace of the newest four, and passes at the second answered one
+            Trace(Repeat(20, 10));
+            Trace(Repeat(FloatComparer.Loss, 2));
+            Assert.Empty(States());
+            Trace(FloatComparer.Loss);
+            Assert.Equal(new[] { ConditionTriggeredState.FailChanged }, States());
+            Trace(Repeat(FloatComparer.Loss, 10));
+            Trace(20);
+            Assert.Single(States());
+            Trace(20);
+            Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.PassChanged }, States());
+            Trace(Repeat(20, 10));
+            Assert.Equal(2, States().Length);
         }
 
         [Fact]

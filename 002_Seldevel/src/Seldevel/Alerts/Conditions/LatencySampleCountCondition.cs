@@ -30,7 +30,8 @@ namespace Seldevel.Alerts.Conditions
         {
             var interval = TraceInterval(collector);
             var samples = GetSamples(collector, hostID, traceEvent.TraceDate, TimeSpan.FromTicks(interval.Ticks * (SampleCount + 1)), interval);
-            var failed = samples.Skip(Math.Max(0, samples.Count - SampleCount)).Count(p => p.LostPacketCount > 0 || p.AverageLatency > LatencyThreshold);
+            // the buckets come newest first
+            var failed = samples.Take(SampleCount).Count(p => p.LostPacketCount > 0 || p.AverageLatency > LatencyThreshold);
             return failed >= FailCount;
         }
     }
