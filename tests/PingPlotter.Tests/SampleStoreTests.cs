@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -8,6 +9,7 @@ using Annotations;
 using App.Metrics;
 using Archive;
 using Caching;
+using DataAccess;
 using ErrorReporting;
 using Seldevel.Licensing;
 using Seldevel.Model;
@@ -17,6 +19,7 @@ using Xunit;
 namespace PingPlotter.Tests
 {
     // A collector's sample store holding made-up sample sets of host 5, one a second from T0 (-1: lost).
+    [Collection("App")]
     public class SampleStoreTests
     {
         private static readonly DateTime T0 = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
@@ -48,6 +51,26 @@ namespace PingPlotter.Tests
             Assert.Equal(2, points.Count);
             Assert.Equal((1, 3, 10f, 30f, 20f, 20f, true), (points[0].LostPacketCount, points[0].LatencyCount, points[0].LatencyMinimum, points[0].LatencyMaximum, points[0].AverageLatency, points[0].Jitter, points[0].IsStartTrace));
             Assert.Equal((2, 2, 25f, 50f, 37.5f, 12.5f, false), (points[1].LostPacketCount, points[1].LatencyCount, points[1].LatencyMinimum, points[1].LatencyMaximum, points[1].AverageLatency, points[1].Jitter, points[1].IsStartTrace));
+        }
+
+        // A running trace of 127.0.0.1 whose sample sets are also stored: buckets of ranges that begin before, at and after
+        // its first sample count each sample set once.
+        [Fact]
+        public void ARunningTracesStoredSampleSetsAreBucketedOnce()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pp-buckets-" + Guid.NewGuid().ToString("N"));
+            using (var storage = Connections.Open(folder, e => throw e))
+            using (var server = PingServerTests.Engine(folder, storage))
+            {
+                var collector = (CallSession)PingServerTests.TraceLoopback(server, 3);
+                var samples = collector.SampleSet.Timeline.Values.ToList();
+                foreach (var start in new[] { samples[0].Timestamp.AddSeconds(-1), samples[0].Timestamp, samples[0].Timestamp.AddMilliseconds(1) })
+                {
+                    var points = collector.GetDataPointBuckets(collector.GetTargetHost().HostID, start, DateTime.UtcNow, TimeSpan.FromMilliseconds(200).Ticks, false).Points;
+                    Assert.Equal(samples.Select(set => (1, set.Hosts[1])), points.OrderByDescending(p => p.UnitNumber).Select(p => (p.LatencyCount, p.AverageLatency)));
+                }
+            }
+            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -16,6 +16,7 @@ using IcmpSockets;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
+using Seldevel.Utils;
 using Utils;
 
 namespace AlertClient
@@ -80,7 +81,8 @@ namespace AlertClient
 			bool startsTrace = true;
 			while (!token.IsCancellationRequested)
 			{
-				DateTime started = Clock.UtcNow;
+				// whole milliseconds, as the storage keeps it
+				DateTime started = Clock.UtcNow.ToUnixTime().FromUnixTime();
 				try
 				{
 					if (TargetHost == null || IsTargetResolveDue())
