@@ -200,7 +200,7 @@ namespace ErrorReporting {
                     return null;
                 }
 
-                if (endIndex > 0) {
+                if (endIndex > 0 || (endIndex == 0 && sampleSet.Timeline.Keys[0] <= end)) {
                     combined = new List<TimedEntry> (endIndex - startIndex);
                     if (!rangeLoaded) {
                         lock (session.RecentFetches) {
