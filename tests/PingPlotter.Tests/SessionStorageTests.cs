@@ -138,6 +138,61 @@ namespace PingPlotter.Tests
             Assert.Empty(errors);
         }
 
+        // Of a squad of four targets one is closed and one deleted while another squad runs; of the two left one is paused and
+        // one runs at a changed interval when the engine stops.
+        [Fact]
+        public async Task ASquadComesBackAfterARestartWithoutItsClosedAndDeletedSessionsAndAsItsSessionsWere()
+        {
+            string running, paused;
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                ICollector[] collectors = Enumerable.Range(0, 4).Select(i => PingServerTests.TraceLoopback(server, 1)).ToArray();
+                ISummary summary = server.CreateNewSummary("All four");
+                foreach (ICollector collector in collectors)
+                    server.AddHostToSummary(summary.UniqueID, collector.CollectorID, collector.TargetHost.HostID);
+                (running, paused) = (collectors[0].SessionID, collectors[1].SessionID);
+                server.CloseCollector(collectors[2].CollectorID);
+                string squad = server.GetRunningSquad().Guid.ToString();
+                await server.StartNewSquad("other");
+                server.DeleteSession(collectors[3].SessionID);
+                Assert.Equal(OpenSquadResultStatus.Success, (await server.OpenSquad(squad)).Status);
+                ICollector restarted = await server.GetCollectorBySessionId(running);
+                restarted.Start();
+                restarted.SetTraceInterval(TimeSpan.FromMilliseconds(400));
+            }
+
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                var restored = server.GetCollectorSessionData().ToDictionary(data => data.SessionID, data => server.GetCollectorByID(data.CollectorID));
+                Assert.Equal(new[] { running, paused }.OrderBy(id => id), restored.Keys.OrderBy(id => id));
+                Assert.Equal((CollectorStatus.Running, 400d), (restored[running].GetStatus(), restored[running].GetTraceInterval().TotalMilliseconds));
+                Assert.Equal((CollectorStatus.Paused, 200d), (restored[paused].GetStatus(), restored[paused].GetTraceInterval().TotalMilliseconds));
+                Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "All four").Hosts.Count);
+            }
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ADeletedCommentStaysDeletedAndALaterOneKeepsItsTextAfterARestart()
+        {
+            string sessionID;
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+            {
+                ICollector collector = PingServerTests.TraceLoopback(server, 1);
+                collector.UpdateComment(collector.UpdateComment(new Comment(DateTime.UtcNow, "modem restarted"), CommentAction.Create), CommentAction.Delete);
+                collector.UpdateComment(new Comment(DateTime.UtcNow, "cable replaced"), CommentAction.Create);
+                sessionID = collector.SessionID;
+            }
+
+            using (Connections storage = Connections.Open(folder, errors.Add))
+            using (IPingServer server = PingServerTests.Engine(folder, storage))
+                Assert.Equal("cable replaced", server.GetCollectorByID(server.LoadSession(sessionID)).GetComments().Single().Text);
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void ADatabaseAtLevel1004IsUpgradedTo1007()
         {

@@ -555,6 +555,8 @@ namespace AlertClient
 			}
 			if (action != CommentAction.Delete)
 				PersistenceInterface.ApplyFilter(kept);
+			else
+				PersistenceInterface.DeleteRecord(kept.DbID);
 			CommentsChanged?.Invoke(new CommentChangedArgs { Comment = kept, Action = action, CollectorID = CollectorID });
 			return kept;
 		}

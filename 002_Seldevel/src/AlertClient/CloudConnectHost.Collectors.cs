@@ -103,10 +103,12 @@ namespace AlertClient
             FindCollector(collectorID)?.Close(false);
         }
 
-        // The collector's Closed status: it leaves the engine and the summaries.
+        // The collector's Closed status: it leaves the engine, the running squad and the summaries.
         private void OnCollectorClosed(CallSession collector)
         {
             RemoveCollector(collector, true);
+            if (squadSessions.TryRemove(collector.SessionID, out ISquadSession squadSession))
+                persistenceStore.SquadManager.RemoveSquadSession(squadSession.DbID);
             foreach (PingEvent summary in GetAllSummaries())
                 summary.RemoveAllHostsFromSession(collector.SessionID);
         }

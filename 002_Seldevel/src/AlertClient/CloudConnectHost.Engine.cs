@@ -162,6 +162,10 @@ namespace AlertClient
                 if (args.NewStatus == CollectorStatus.Closed && !shutdownToken.IsCancellationRequested)
                     OnCollectorClosed(collector);
             };
+            // the running squad keeps the collector's state, configuration and interval as they change
+            collector.StatusChanged += args => SaveSquadSession(collector);
+            collector.ConfigurationChanged += args => SaveSquadSession(collector);
+            collector.TraceIntervalChanged += args => SaveSquadSession(collector);
             collector.ConfigurationChanged += args => retryHandlers?.Invoke(new SettingsChangedEventArgs { CollectorID = args.CollectorID, ConfigID = args.ConfigurationID });
             collector.PersistenceModeChanged += args =>
             {

@@ -56,6 +56,7 @@ namespace AlertClient
             if (collector != null)
                 CloseCollector(collector.CollectorID);
             persistenceStore?.DeleteSession(sessionID);
+            persistenceStore?.SquadManager.DeleteSquadByGuid(sessionID);
             joinHandlers?.Invoke(new SessionPersistenceUpdateArgs { UpdateType = SessionPersistenceUpdateType.SessionDeleted, SessionID = sessionID });
             return sessionID;
         }
@@ -220,15 +221,17 @@ namespace AlertClient
             await StartNewSquad(string.Empty);
         }
 
-        // Loads the squad's session with its configuration and interval; it runs again if it was running.
+        // Loads the squad's session with its configuration and interval; it runs again if it was running, else it is paused.
         private void RestoreSession(ISquadSession squadSession)
         {
             CallSession collector = FindCollector(LoadSession(squadSession.SessionID));
-            squadSessions[squadSession.SessionID] = squadSession;
             collector.SetConfiguration(squadSession.ConfigID);
             collector.SetTraceInterval(TimeSpan.FromMilliseconds(squadSession.TraceInterval));
             if (squadSession.RunningState == (int)CollectorStatus.Running)
                 collector.Start();
+            else
+                collector.Pause();
+            squadSessions[squadSession.SessionID] = squadSession;
         }
 
         // The running squad keeps the collector's session, to run again (a loaded file's: to stay paused) when the squad opens.
@@ -239,6 +242,17 @@ namespace AlertClient
             SquadSession squadSession = new SquadSession { SessionID = collector.SessionID, SquadDbID = currentSquad.DbID, ConfigID = collector.GetConfigurationID(), TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds, RunningState = (int)state };
             persistenceStore.SquadManager.SaveSquadSession(squadSession);
             squadSessions[collector.SessionID] = squadSession;
+        }
+
+        // The running squad keeps the collector's configuration, interval and state as they are now; a closed one's as they were.
+        private void SaveSquadSession(CallSession collector)
+        {
+            if (!squadSessions.TryGetValue(collector.SessionID, out ISquadSession squadSession) || collector.GetStatus() == CollectorStatus.Closed)
+                return;
+            squadSession.ConfigID = collector.GetConfigurationID();
+            squadSession.TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds;
+            squadSession.RunningState = (int)collector.GetStatus();
+            persistenceStore.SquadManager.SaveSquadSession(squadSession);
         }
 
         /// <summary>
@@ -252,14 +266,7 @@ namespace AlertClient
             if (squad != null && persistenceStore != null)
             {
                 foreach (CallSession collector in collectorsByCollectorId.Values)
-                {
-                    if (!squadSessions.TryGetValue(collector.SessionID, out ISquadSession squadSession))
-                        continue;
-                    squadSession.ConfigID = collector.GetConfigurationID();
-                    squadSession.TraceInterval = (int)collector.GetTraceInterval().TotalMilliseconds;
-                    squadSession.RunningState = (int)collector.GetStatus();
-                    persistenceStore.SquadManager.SaveSquadSession(squadSession);
-                }
+                    SaveSquadSession(collector);
             }
             squadSessions.Clear();
             CloseCollectors();

@@ -212,6 +212,7 @@ namespace Annotations {
 		}
 		public void Pause() {}
 		public void ApplyFilter(Comment comment) {}
+		public void DeleteRecord(int id) {}
 		public void SetTimeout(int timeout) {}
 		public void Attach(NetworkHost host) {}
 		public void SetPersistenceMode(Seldevel.Persistence.SessionPersistenceMode mode) {

@@ -114,6 +114,8 @@ namespace App.Metrics
 
         void ApplyFilter(Comment comment);
 
+        void DeleteRecord(int id);
+
         void SetTimeout(int timeout);
 
         void Flush();
