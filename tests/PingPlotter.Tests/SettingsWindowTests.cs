@@ -40,6 +40,40 @@ namespace PingPlotter.Tests
         }
 
         [Fact]
+        public async Task PacketSizeSavedInTheWindowIsTheOneATraceAlreadyRunningProbesWith()
+        {
+            AppDelegate app = await AppUnderTest.Started;
+            string id = AppDelegate.SettingsStore().GetServerConfiguration().ID;
+            string collectorID = AppDelegate.PingServer().CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, id, TimeSpan.FromMilliseconds(500), null, true);
+            SettingsWindowController window = null;
+            app.InvokeOnMainThread(() => window = new SettingsWindowController(App.Platform.StringTable.DefaultPingConfigName()));
+            var page = Field<Ui.HtmlScrollView>(window, "_scriptedPage");
+            try
+            {
+                using (var capture = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp) { ReceiveTimeout = 10000 })
+                {
+                    capture.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                    app.InvokeOnMainThread(() => page.GetDocument().Execute("runAction('Settings/set.html', { configID: '" + id + "', path: 'Engine.PacketSize', value: '123' })"));
+                    app.InvokeOnMainThread(() => window.ContentView.ButtonSave.SendAction(null, null));
+
+                    // an echo request (ICMP type 8 after the IPv4 header) to 127.0.0.1 of the saved size, within seconds
+                    var packet = new byte[1500];
+                    int length;
+                    DateTime until = DateTime.UtcNow.AddSeconds(10);
+                    do
+                        length = capture.Receive(packet);
+                    while ((length != 123 || packet[(packet[0] & 0x0f) * 4] != 8) && DateTime.UtcNow < until);
+                    Assert.Equal(123, length);
+                }
+            }
+            finally
+            {
+                AppDelegate.PingServer().CloseCollector(collectorID);
+                AppDelegate.SettingsStore().GetServerConfiguration(id).Engine.PacketSize = 56;
+            }
+        }
+
+        [Fact]
         public async Task PacketTypeChosenOnItsPageIsTheOneATraceOfTheConfigurationProbesWith()
         {
             AppDelegate app = await AppUnderTest.Started;

@@ -107,6 +107,16 @@ namespace AlertClient
 				{
 					return;
 				}
+				catch (Exception ex)
+				{
+					// a trace stopped while it was sent (its packet generator stopped) is not paused for it
+					if (!token.IsCancellationRequested)
+					{
+						UINotice?.Invoke(string.Format(Messages2.TraceNotSent(), OriginalTarget, ex.Message));
+						Pause();
+					}
+					return;
+				}
 			}
 		}
 

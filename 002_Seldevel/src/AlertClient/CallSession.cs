@@ -263,6 +263,15 @@ namespace AlertClient
 		{
 			configuration = settings.GetServerConfiguration(configID);
 			IsTracingFullRoute = !configuration.Engine.FinalHopOnly;
+			lock (statusLock)
+			{
+				// a running trace goes on with the packet generator of the configuration's ping type
+				if (status == CollectorStatus.Running)
+				{
+					StopTracing();
+					StartTracing();
+				}
+			}
 			ConfigurationChanged?.Invoke(new ConfigurationChangedArgs { CollectorID = CollectorID, ConfigurationID = configuration.ID, ConfigurationName = configuration.Name });
 		}
 

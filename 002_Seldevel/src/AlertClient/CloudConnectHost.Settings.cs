@@ -47,6 +47,13 @@ namespace AlertClient
             ServerSettings serverSettings = settingsStore.GetServerSettings();
             settings.Root.Save(serverSettings);
             settingsStore.SaveServerSettings(serverSettings);
+            // the saved configurations are new objects: the collectors take theirs again, keeping the route they trace
+            foreach (CallSession collector in GetAllCollectors())
+            {
+                bool fullRoute = collector.IsTracingFullRoute;
+                collector.SetConfiguration(collector.GetConfigurationID());
+                collector.IsTracingFullRoute = fullRoute;
+            }
             retryHandlers?.Invoke(new SettingsChangedEventArgs());
         }
 

@@ -387,6 +387,7 @@ namespace aka
         // The collector (AlertClient/CallSession*.cs)
         public static string TargetWithAlias() => "{0} ({1})";
         public static string TargetNotResolved() => "The target {0} could not be resolved: {1}";
+        public static string TraceNotSent() => "The trace of {0} could not be sent, so it is paused: {1}";
         public static string TargetAddressChanged() => "The address of {0} changed from {1} to {2}.";
         public static string AddSampleSet() => "Add sample set";
         public static string ReadSampleSets() => "Read sample sets";
