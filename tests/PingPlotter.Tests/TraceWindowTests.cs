@@ -26,6 +26,27 @@ namespace PingPlotter.Tests
             return made;
         }
 
+        // the time graph of the window's target: its buckets, polled off the main thread as its worker polls them, hold answers
+        private static bool Fills(Menus.TraceWindowController window)
+        {
+            var timeGraph = window.ViewModel.GetHostTraceInfo(window.ViewModel.GetCollector().GetTargetHost());
+            timeGraph.SetResolution(60);
+            timeGraph.PollBuckets(true, false);
+            return timeGraph.BuildRows().Any(column => column.IsActive && column.SucceededCount2 > 0);
+        }
+
+        // the window shows time graphs, each of its own collector
+        private static bool OnlyItsGraphs(AppDelegate app, Menus.TraceWindowController window)
+        {
+            var collectors = OnMain(app, () => window.ViewModel2().GetTimeGraphs().Select(graph => graph.TimeGraphVM.GetCollector().CollectorID).ToArray());
+            return collectors.Any() && collectors.All(id => id == window.ViewModel.GetCollectorId());
+        }
+
+        private static string[] Addresses(Menus.TraceWindowController window)
+        {
+            return window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
+        }
+
         [Fact]
         public async Task ALoopbackTraceFillsTheGridAndItsPp2FileReopensWithTheSameRows()
         {
@@ -34,11 +55,8 @@ namespace PingPlotter.Tests
             var window = OnMain(app, () => new Menus.TraceWindowController());
             await OnMain(app, () => window.OpenTraceTargetAsync("127.0.0.1"));
             Assert.True(await WaitFor(() => window.GridTableView().Rows.Any()), "no grid rows");
-            // the time graph's buckets, polled off the main thread as its worker polls them
-            var timeGraph = window.ViewModel.GetHostTraceInfo(window.ViewModel.GetCollector().GetTargetHost());
-            timeGraph.SetResolution(60);
-            timeGraph.PollBuckets(true, false);
-            Assert.Contains(timeGraph.BuildRows(), column => column.IsActive && column.SucceededCount2 > 0);
+            Assert.True(Fills(window), "the time graph is empty");
+            Assert.True(await WaitFor(() => window.ViewModel.GetDataRange().End > window.ViewModel.GetDataRange().Start), "a second trace never came");
             window.ViewModel.PauseCollector();
             string[] rows = window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
             Assert.Contains("127.0.0.1", rows);
@@ -50,6 +68,15 @@ namespace PingPlotter.Tests
             app.InvokeOnMainThread(() => reopened.ShowFreeWareBanner(file));
             Assert.True(await WaitFor(() => reopened.GridTableView().Rows.Count == rows.Length), "the reopened file shows other rows");
             Assert.Equal(rows, reopened.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray());
+
+            // a new target typed into the same window, then the file loaded into it: the window shows the new collector's graphs alone
+            await OnMain(app, () => window.OpenTraceTargetAsync("127.0.0.2"));
+            Assert.True(await WaitFor(() => OnlyItsGraphs(app, window)), "the closed collector's time graph stays");
+            Assert.True(await WaitFor(() => Addresses(window).SequenceEqual(new[] { "127.0.0.2" })), "no grid row of the new target");
+            Assert.True(await WaitFor(() => Fills(window)), "the new target's time graph is empty");
+            app.InvokeOnMainThread(() => window.ShowFreeWareBanner(file));
+            Assert.True(await WaitFor(() => OnlyItsGraphs(app, window) && Addresses(window).SequenceEqual(rows)), "the typed target's time graph stays");
+            Assert.True(await WaitFor(() => Fills(window)), "the loaded file's time graph is empty");
             File.Delete(file);
 
             // Free: New Trace Window with another window in front (the trial countdown) asks, then replaces the trace window there is

@@ -172,15 +172,12 @@ namespace Events
 		}
 
 		/// <summary>
-		/// The collector went away: the graphs drop their buckets.
+		/// The collector went away: its graphs leave the registry.
 		/// </summary>
 		public void ClearTraceData()
 		{
 			foreach (HostLatencyTracker tracker in GetAll())
-			{
-				tracker.TrimSamplesFrom(DateTime.MinValue);
-				tracker.RaiseFlushed();
-			}
+				Hide(tracker);
 		}
 
 		public void Close()
