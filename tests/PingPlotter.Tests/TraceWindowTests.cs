@@ -58,7 +58,7 @@ namespace PingPlotter.Tests
             Assert.True(Fills(window), "the time graph is empty");
             Assert.True(await WaitFor(() => window.ViewModel.GetDataRange().End > window.ViewModel.GetDataRange().Start), "a second trace never came");
             window.ViewModel.PauseCollector();
-            string[] rows = window.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray();
+            string[] rows = Addresses(window);
             Assert.Contains("127.0.0.1", rows);
 
             string file = Path.Combine(Path.GetTempPath(), "pp-window-" + Guid.NewGuid().ToString("N") + ".pp2");
@@ -67,7 +67,7 @@ namespace PingPlotter.Tests
             var reopened = OnMain(app, () => new Menus.TraceWindowController());
             app.InvokeOnMainThread(() => reopened.ShowFreeWareBanner(file));
             Assert.True(await WaitFor(() => reopened.GridTableView().Rows.Count == rows.Length), "the reopened file shows other rows");
-            Assert.Equal(rows, reopened.GridTableView().Rows.Select(r => r.GetRowData().Address.ToString()).ToArray());
+            Assert.Equal(rows, Addresses(reopened));
 
             // a new target typed into the same window, then the file loaded into it: the window shows the new collector's graphs alone
             await OnMain(app, () => window.OpenTraceTargetAsync("127.0.0.2"));
