@@ -74,6 +74,11 @@ namespace PingPlotter.Tests
             Assert.True(await WaitFor(() => OnlyItsGraphs(app, window)), "the closed collector's time graph stays");
             Assert.True(await WaitFor(() => Addresses(window).SequenceEqual(new[] { "127.0.0.2" })), "no grid row of the new target");
             Assert.True(await WaitFor(() => Fills(window)), "the new target's time graph is empty");
+            // a name that does not resolve: the window's sheet (not the exception window), and the trace goes on
+            string tracing = window.ViewModel.GetCollectorId();
+            await OnMain(app, () => window.OpenTraceTargetAsync("no-such-host.invalid"));
+            Assert.Equal(tracing, window.ViewModel.GetCollectorId());
+            Assert.Equal(Seldevel.Controller.CollectorStatus.Running, window.ViewModel.GetCollector().GetStatus());
             app.InvokeOnMainThread(() => window.ShowFreeWareBanner(file));
             Assert.True(await WaitFor(() => OnlyItsGraphs(app, window) && Addresses(window).SequenceEqual(rows)), "the typed target's time graph stays");
             Assert.True(await WaitFor(() => Fills(window)), "the loaded file's time graph is empty");

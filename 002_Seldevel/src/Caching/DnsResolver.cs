@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using DeviceDiscovery;
+using Events;
 
 namespace Caching
 {
@@ -11,7 +12,14 @@ namespace Caching
 	{
 		public IPAddress[] ResolveHost(string hostName, AddressFamily addressFamily)
 		{
-			return Dns.GetHostAddresses(hostName, addressFamily);
+			try
+			{
+				return Dns.GetHostAddresses(hostName, addressFamily);
+			}
+			catch (SocketException e)
+			{
+				throw new AddressResolutionException(e.Message, e);
+			}
 		}
 
 		public string[] ReverseLookup(IPAddress address, bool useCache)
