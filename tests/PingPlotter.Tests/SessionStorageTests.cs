@@ -139,11 +139,11 @@ namespace PingPlotter.Tests
         }
 
         // Of a squad of four targets one is closed and one deleted while another squad runs; of the two left one is paused and
-        // one runs at a changed interval when the engine stops.
+        // one runs at a changed interval when the engine stops. The closed one is reopened (twice) and its interval changed.
         [Fact]
         public async Task ASquadComesBackAfterARestartWithoutItsClosedAndDeletedSessionsAndAsItsSessionsWere()
         {
-            string running, paused;
+            string running, paused, reopened;
             using (Connections storage = Connections.Open(folder, errors.Add))
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
@@ -151,7 +151,7 @@ namespace PingPlotter.Tests
                 ISummary summary = server.CreateNewSummary("All four");
                 foreach (ICollector collector in collectors)
                     server.AddHostToSummary(summary.UniqueID, collector.CollectorID, collector.TargetHost.HostID);
-                (running, paused) = (collectors[0].SessionID, collectors[1].SessionID);
+                (running, paused, reopened) = (collectors[0].SessionID, collectors[1].SessionID, collectors[2].SessionID);
                 server.CloseCollector(collectors[2].CollectorID);
                 string squad = server.GetRunningSquad().Guid.ToString();
                 await server.StartNewSquad("other");
@@ -160,15 +160,19 @@ namespace PingPlotter.Tests
                 ICollector restarted = await server.GetCollectorBySessionId(running);
                 restarted.Start();
                 restarted.SetTraceInterval(TimeSpan.FromMilliseconds(400));
+                server.GetCollectorByID(server.LoadSession(reopened)).SetTraceInterval(TimeSpan.FromMilliseconds(300));
+                server.LoadSession(reopened);
             }
 
             using (Connections storage = Connections.Open(folder, errors.Add))
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
                 var restored = server.GetCollectorSessionData().ToDictionary(data => data.SessionID, data => server.GetCollectorByID(data.CollectorID));
-                Assert.Equal(new[] { running, paused }.OrderBy(id => id), restored.Keys.OrderBy(id => id));
+                Assert.Equal(new[] { running, paused, reopened }.OrderBy(id => id), restored.Keys.OrderBy(id => id));
+                Assert.Equal(3, storage.SquadManager.GetSquadSessions(server.GetRunningSquad().DbID).Length);
                 Assert.Equal((CollectorStatus.Running, 400d), (restored[running].GetStatus(), restored[running].GetTraceInterval().TotalMilliseconds));
                 Assert.Equal((CollectorStatus.Paused, 200d), (restored[paused].GetStatus(), restored[paused].GetTraceInterval().TotalMilliseconds));
+                Assert.Equal((CollectorStatus.Paused, 300d), (restored[reopened].GetStatus(), restored[reopened].GetTraceInterval().TotalMilliseconds));
                 Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "All four").Hosts.Count);
             }
             Assert.Empty(errors);

@@ -22,9 +22,16 @@ namespace AlertClient
         #region Sessions
 
         /// <summary>
-        /// A collector of the stored session (the one already serving it, if any), with the session's hosts and samples.
+        /// A collector of the stored session (the one already serving it, if any), with the session's hosts and samples; a
+        /// session reopened joins the running squad in the state it is in.
         /// </summary>
         public string LoadSession(string sessionID)
+        {
+            return LoadSession(sessionID, true);
+        }
+
+        // The squad opening restores its sessions' collectors without their joining it again.
+        private string LoadSession(string sessionID, bool joinSquad)
         {
             CallSession loaded = FindSessionById(sessionID);
             if (loaded != null)
@@ -44,6 +51,8 @@ namespace AlertClient
                 pendingCollectors.TryRemove(collector.CollectorID, out _);
             }
             AddPingSession(collector);
+            if (joinSquad)
+                AddToRunningSquad(collector, collector.GetStatus());
             return collector.CollectorID;
         }
 
@@ -224,7 +233,7 @@ namespace AlertClient
         // Loads the squad's session with its configuration and interval; it runs again if it was running, else it is paused.
         private void RestoreSession(ISquadSession squadSession)
         {
-            CallSession collector = FindCollector(LoadSession(squadSession.SessionID));
+            CallSession collector = FindCollector(LoadSession(squadSession.SessionID, false));
             collector.SetConfiguration(squadSession.ConfigID);
             collector.SetTraceInterval(TimeSpan.FromMilliseconds(squadSession.TraceInterval));
             if (squadSession.RunningState == (int)CollectorStatus.Running)
