@@ -17,6 +17,7 @@ using MagHubShared.Serialization;
 using MagHubShared.SessionSyncState;
 using Seldevel.Licensing;
 using Seldevel.Settings;
+using Seldevel.Utils;
 using Xunit;
 
 namespace PingPlotter.Tests
@@ -63,7 +64,8 @@ namespace PingPlotter.Tests
         }
 
         // The engine is the agent; a console asks it through the hub for a trace of 127.0.0.1 and gets its hosts, route
-        // and sample sets; restarted, the agent runs the session the hub names running again and sends on from there.
+        // and sample sets; restarted, the agent runs the session the hub names running again and sends on from there: the
+        // stored sample sets past the one the console holds, once each, then the new ones.
         [Fact]
         public async Task ConsoleStartsATraceOnTheAgentThroughTheHubAndReceivesItsSamples()
         {
@@ -90,6 +92,7 @@ namespace PingPlotter.Tests
             using (var hub = new HubStandIn())
             {
                 SampleSetMessageData sample;
+                var held = new List<SampleSetMessageData>();
                 using (var storage = Connections.Open(dataDirectory, ex => { }))
                 using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
                 {
@@ -110,15 +113,19 @@ namespace PingPlotter.Tests
                         HostMessageData target = data[SessionDataType.Host].Cast<HostMessageData>().Single(host => host.IPAddress == "127.0.0.1");
                         RouteMessageData route = data[SessionDataType.Route].Cast<RouteMessageData>().Single();
                         Assert.Equal(new[] { target.HostID }, route.HostIDs);
-                        sample = data[SessionDataType.SampleSet].Cast<SampleSetMessageData>().First();
+                        held.AddRange(data[SessionDataType.SampleSet].Cast<SampleSetMessageData>());
+                        sample = held[0];
                         Assert.Equal(route.ObjectID, sample.RouteID);
                         Assert.True(BitConverter.ToSingle(sample.Latencies, 0) >= 0);
+                        while (held.Count < 3)
+                            held.AddRange((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>());
                     }
                     finally
                     {
                         agent.Hub.SentinelClient.Close();
                     }
                 }
+                long restarted = DateTime.UtcNow.ToUnixTime();
                 using (var storage = Connections.Open(dataDirectory, ex => { }))
                 using (var agent = new CloudConnectHost(null, settings, storage, dataDirectory))
                 {
@@ -129,7 +136,11 @@ namespace PingPlotter.Tests
                             await Task.Delay(100);
                         received.TryReceiveAll(out _);
                         await hub.SendAsync("agent-2", new SessionSyncStatesMessage { SyncStates = new[] { new SentinelSessionSyncState { SessionID = 1, SessionUniqueID = "session-1", OriginalTarget = "127.0.0.1", TraceInterval = 1000, TraceStatus = TraceStatusEnum.Running, LastHostUpdateID = long.MaxValue, LastRouteID = long.MaxValue, LastSampleSetID = sample.ObjectID } } });
-                        Assert.All((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>(), next => Assert.True(next.ObjectID > sample.ObjectID));
+                        var sent = new List<SampleSetMessageData>();
+                        while (!sent.Any(next => next.SampleSetDateTime > restarted))
+                            sent.AddRange((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>());
+                        Assert.Equal(held.Skip(1).Select(next => next.ObjectID), sent.Take(held.Count - 1).Select(next => next.ObjectID));
+                        Assert.Equal(sent.Select(next => next.ObjectID).Distinct().OrderBy(id => id), sent.Select(next => next.ObjectID));
                     }
                     finally
                     {

@@ -164,11 +164,18 @@ namespace AlertClient
 
         private CallSession StartSentinelSession(SentinelClient client, CreateNewSessionMessage request, string configID, IPAddress address, string hostName)
         {
+            ISessionSnapshot stored = persistenceStore.GetSnapshot(request.SessionUniqueId);
             ICollectorSession store = persistenceStore.OpenSession(request.SessionUniqueId, false) ?? persistenceStore.CreateSessionWithOptions(request.SessionUniqueId, request.TargetDescription, request.MagnetoUniqueID, request.TargetDescription, client.SentinelID, request.SessionID, CollectorMode.Sentinel, false, false, request.SessionID);
             CallSession collector = StartNewPingSession(CollectorMode.Sentinel, request.SessionUniqueId, request.SessionID, request.MagnetoUniqueID, client.SentinelUniqueID, client.SentinelID, onMagnetoDisconnect: null);
             store.SetPersistenceMode(SessionPersistenceMode.PersistLocally);
             collector.SetController(store.GetController());
             collector.SetSessionPersistenceStore(store);
+            // a stored session (as after a restart) goes on with its hosts and sample sets, so the console gets those it lacks
+            if (stored != null)
+            {
+                store.TryAddHost(collector.SampleSet, collector.Hosts, false);
+                collector.EnsureSampleRangeLoaded(stored.StartTime, stored.EndTime, 0, -1);
+            }
             collector.SetTargetDescription(request.TargetDescription, address, hostName);
             collector.SetConfiguration(configID);
             if (request.TraceInterval > 0)
