@@ -11,6 +11,7 @@ using Xunit;
 
 namespace PingPlotter.Tests
 {
+    [Collection("App")]
     public class LicenseServiceTests
     {
         internal class MemoryState : IStateHolder
