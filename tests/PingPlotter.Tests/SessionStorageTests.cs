@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -11,6 +12,7 @@ using DataAccess;
 using ErrorReporting;
 using IcmpSockets;
 using Microsoft.Data.Sqlite;
+using Newtonsoft.Json.Linq;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Persistence;
@@ -138,29 +140,53 @@ namespace PingPlotter.Tests
             Assert.Empty(errors);
         }
 
-        // Of a squad of four targets one is closed and one deleted while another squad runs; of the two left one is paused and
-        // one runs at a changed interval when the engine stops. The closed one is reopened (twice) and its interval changed.
+        // A .pp2 file of a session whose route has three hops (hosts 2, 3 and the target 4) and three sample sets.
+        private static byte[] ThreeHopFile()
+        {
+            var file = new JObject
+            {
+                ["Target"] = "target.test", ["TargetHostID"] = 4, ["TraceInterval"] = "00:00:01",
+                ["Hosts"] = new JArray(Enumerable.Range(2, 3).Select(id => new JObject { ["ID"] = id, ["IP"] = "10.0.0." + id, ["Name"] = "host" + id + ".test" })),
+                ["Routes"] = new JArray { new JArray(2, 3, 4) },
+                ["Samples"] = new JArray(Enumerable.Range(0, 3).Select(i => new JObject { ["Time"] = T0.AddSeconds(i), ["Duration"] = "00:00:01", ["Route"] = 0, ["Latencies"] = new JArray(1f + i, 2f + i, 3f + i) }))
+            };
+            using (var buffer = new MemoryStream())
+            {
+                using (var zip = new GZipStream(buffer, CompressionMode.Compress, true))
+                using (var writer = new StreamWriter(zip))
+                    writer.Write(file.ToString());
+                return buffer.ToArray();
+            }
+        }
+
+        // Of a squad of three targets and a session of a three-hop route imported into it, the imported one is closed and a
+        // target deleted while another squad runs; of the two left one is paused and one runs at a changed interval when the
+        // engine stops. The closed one is reopened (twice) with its hops and sample sets and its interval changed.
         [Fact]
         public async Task ASquadComesBackAfterARestartWithoutItsClosedAndDeletedSessionsAndAsItsSessionsWere()
         {
-            string running, paused, reopened;
+            string running, paused, reopened, csv;
             using (Connections storage = Connections.Open(folder, errors.Add))
             using (IPingServer server = PingServerTests.Engine(folder, storage))
             {
-                ICollector[] collectors = Enumerable.Range(0, 4).Select(i => PingServerTests.TraceLoopback(server, 1)).ToArray();
-                ISummary summary = server.CreateNewSummary("All four");
+                ICollector[] collectors = Enumerable.Range(0, 3).Select(i => PingServerTests.TraceLoopback(server, 1)).ToArray();
+                ISummary summary = server.CreateNewSummary("All three");
                 foreach (ICollector collector in collectors)
                     server.AddHostToSummary(summary.UniqueID, collector.CollectorID, collector.TargetHost.HostID);
-                (running, paused, reopened) = (collectors[0].SessionID, collectors[1].SessionID, collectors[2].SessionID);
-                server.CloseCollector(collectors[2].CollectorID);
+                string imported = server.LoadPP2(ThreeHopFile(), null, -1, true, null, null, true);
+                csv = PingServerTests.Csv(server, imported);
+                (running, paused, reopened) = (collectors[0].SessionID, collectors[1].SessionID, server.GetCollectorByID(imported).SessionID);
+                server.CloseCollector(imported);
                 string squad = server.GetRunningSquad().Guid.ToString();
                 await server.StartNewSquad("other");
-                server.DeleteSession(collectors[3].SessionID);
+                server.DeleteSession(collectors[2].SessionID);
                 Assert.Equal(OpenSquadResultStatus.Success, (await server.OpenSquad(squad)).Status);
                 ICollector restarted = await server.GetCollectorBySessionId(running);
                 restarted.Start();
                 restarted.SetTraceInterval(TimeSpan.FromMilliseconds(400));
-                server.GetCollectorByID(server.LoadSession(reopened)).SetTraceInterval(TimeSpan.FromMilliseconds(300));
+                string loaded = server.LoadSession(reopened);
+                Assert.Equal(csv, PingServerTests.Csv(server, loaded));
+                server.GetCollectorByID(loaded).SetTraceInterval(TimeSpan.FromMilliseconds(300));
                 server.LoadSession(reopened);
             }
 
@@ -173,7 +199,8 @@ namespace PingPlotter.Tests
                 Assert.Equal((CollectorStatus.Running, 400d), (restored[running].GetStatus(), restored[running].GetTraceInterval().TotalMilliseconds));
                 Assert.Equal((CollectorStatus.Paused, 200d), (restored[paused].GetStatus(), restored[paused].GetTraceInterval().TotalMilliseconds));
                 Assert.Equal((CollectorStatus.Paused, 300d), (restored[reopened].GetStatus(), restored[reopened].GetTraceInterval().TotalMilliseconds));
-                Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "All four").Hosts.Count);
+                Assert.Equal(csv, PingServerTests.Csv(server, restored[reopened].CollectorID));
+                Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "All three").Hosts.Count);
             }
             Assert.Empty(errors);
         }

@@ -94,7 +94,7 @@ namespace AlertClient
                 RouteHosts hops = new RouteHosts();
                 for (int slot = 1; slot <= hostIDs.Length; slot++)
                     hops.Add((ushort)slot, collector.Hosts.GetHostByHostID(hostIDs[slot - 1]) ?? collector.Hosts.EmptyHost);
-                return collector.SampleSet.SampleStore.GetOrAdd(new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hostIDs)) }, out _);
+                return collector.SampleSet.SampleStore.GetOrAdd(new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hostIDs)) & int.MaxValue }, out _);
             }).ToArray();
 
             List<SampleRecord> samples = file.Samples;
