@@ -206,8 +206,11 @@ namespace AlertClient
 				}
 				else
 				{
-					// The route ends where the target answered; when it did not, after the last hop that did.
+					// The route ends where the target answered; when it did not, after the last hop that did. A target known at a hop
+					// where its probe went unanswered (no other host answering in its place) lost that answer: it stays at its hop.
 					PacketInformation answer = results.FirstOrDefault(p => target.MatchesAddress(p.ReplyAddress));
+					if (!(answer?.Hop <= targetHop))
+						answer = results.FirstOrDefault(p => p.Hop == targetHop && p.ReplyAddress == null) ?? answer;
 					ushort last = (ushort)(answer?.Hop ?? (results.LastOrDefault(p => p.ReplyAddress != null)?.Hop ?? 0) + 1);
 					targetHop = answer?.Hop ?? 0;
 					for (ushort slot = 1; slot < last; slot++)
