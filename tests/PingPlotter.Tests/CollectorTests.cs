@@ -2,8 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -128,7 +128,7 @@ namespace PingPlotter.Tests
                 Ip($"netns exec {router} sysctl -qw net.ipv4.ip_forward=1 net.ipv4.icmp_ratelimit=0");
 
                 // ICMP as the engine service registers it: a packet engine of the collector's own
-                var icmp = new PacketGenInfo { ID = "ICMP in " + tracer, CreateGenerator = info => new IcmpSockets.PacketEngine(), CreateSettings = info => new IcmpSockets.PacketEngineSettings() };
+                var icmp = new PacketGenInfo { ID = "ICMP in " + tracer, CreateGenerator = info => new PacketEngine(), CreateSettings = info => new PacketEngineSettings() };
                 HubConfiguration.PacketGenInfoList = new List<PacketGenInfo>(HubConfiguration.PacketGenInfoList) { icmp };
                 _settings.GetServerConfiguration().Engine.PingTypeID = icmp.ID;
                 var collector = Collector("10.73.2.2");

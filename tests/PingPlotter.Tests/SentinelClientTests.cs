@@ -15,6 +15,7 @@ using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MagHubShared.Serialization;
 using MagHubShared.SessionSyncState;
+using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Settings;
 using Seldevel.Utils;
@@ -64,8 +65,9 @@ namespace PingPlotter.Tests
         }
 
         // The engine is the agent; a console asks it through the hub for a trace of 127.0.0.1 and gets its hosts, route
-        // and sample sets; restarted, the agent runs the session the hub names running again and sends on from there: the
-        // stored sample sets past the one the console holds, once each, then the new ones.
+        // and sample sets, and the target again when it is renamed; restarted, the agent runs the session the hub names
+        // running again and sends on from there: the stored sample sets past the one the console holds, once each, then the
+        // new ones, and the hosts it loaded and renames past the last host the console holds.
         [Fact]
         public async Task ConsoleStartsATraceOnTheAgentThroughTheHubAndReceivesItsSamples()
         {
@@ -77,6 +79,7 @@ namespace PingPlotter.Tests
             Assert.True(MagHubConfigUrl.TryParse(HubStandIn.Prefix + "magneto?id=console-1&key=secret", out var consoleUrl));
             var console = new MagnetoClient(consoleUrl, "machine-2", "1.0", 3, 0);
             var received = new BufferBlock<SessionDataUpdateMessage>();
+            var hostsSent = new List<HostMessageData>();
             console.MessageReceived += message => received.Post(message as SessionDataUpdateMessage);
             async Task<Dictionary<SessionDataType, object[]>> ReceiveSamplesAsync()
             {
@@ -86,8 +89,17 @@ namespace PingPlotter.Tests
                     SessionDataUpdateMessage message = await received.ReceiveAsync(Wait);
                     if (message?.SessionUniqueID == "session-1")
                         data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
+                    if (message?.SessionUniqueID == "session-1" && message.DataType == SessionDataType.Host)
+                        hostsSent.AddRange(data[SessionDataType.Host].Cast<HostMessageData>());
                 }
                 return data;
+            }
+            async Task RenameTargetAsync(CloudConnectHost agent, string alias)
+            {
+                ICollector collector = await agent.GetCollectorBySessionId("session-1");
+                collector.RenameHost(collector.TargetHost.HostID, alias);
+                for (int i = 0; i < 10 && !hostsSent.Any(host => host.Alias == alias); i++)
+                    await ReceiveSamplesAsync();
             }
             using (var hub = new HubStandIn())
             {
@@ -119,6 +131,7 @@ namespace PingPlotter.Tests
                         Assert.True(BitConverter.ToSingle(sample.Latencies, 0) >= 0);
                         while (held.Count < 3)
                             held.AddRange((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>());
+                        await RenameTargetAsync(agent, "modem");
                     }
                     finally
                     {
@@ -135,12 +148,15 @@ namespace PingPlotter.Tests
                         for (int i = 0; i < 150 && !agent.Hub.SentinelClient.IsConnected; i++)
                             await Task.Delay(100);
                         received.TryReceiveAll(out _);
-                        await hub.SendAsync("agent-2", new SessionSyncStatesMessage { SyncStates = new[] { new SentinelSessionSyncState { SessionID = 1, SessionUniqueID = "session-1", OriginalTarget = "127.0.0.1", TraceInterval = 1000, TraceStatus = TraceStatusEnum.Running, LastHostUpdateID = long.MaxValue, LastRouteID = long.MaxValue, LastSampleSetID = sample.ObjectID } } });
+                        await hub.SendAsync("agent-2", new SessionSyncStatesMessage { SyncStates = new[] { new SentinelSessionSyncState { SessionID = 1, SessionUniqueID = "session-1", OriginalTarget = "127.0.0.1", TraceInterval = 1000, TraceStatus = TraceStatusEnum.Running, LastHostUpdateID = hostsSent.Last().ObjectID, LastRouteID = long.MaxValue, LastSampleSetID = sample.ObjectID } } });
                         var sent = new List<SampleSetMessageData>();
                         while (!sent.Any(next => next.SampleSetDateTime > restarted))
                             sent.AddRange((await ReceiveSamplesAsync())[SessionDataType.SampleSet].Cast<SampleSetMessageData>());
                         Assert.Equal(held.Skip(1).Select(next => next.ObjectID), sent.Take(held.Count - 1).Select(next => next.ObjectID));
                         Assert.Equal(sent.Select(next => next.ObjectID).Distinct().OrderBy(id => id), sent.Select(next => next.ObjectID));
+                        await RenameTargetAsync(agent, "router");
+                        Assert.Equal(new[] { "", "modem", "modem", "router" }, hostsSent.Select(host => host.Alias ?? ""));
+                        Assert.Equal(hostsSent.Select(host => host.ObjectID).Distinct().OrderBy(id => id), hostsSent.Select(host => host.ObjectID));
                     }
                     finally
                     {

@@ -202,8 +202,9 @@ namespace AlertClient
         }
 
         // Sends the console what the hub does not hold of the session yet (what follows its sync state): the hosts and routes
-        // before the sample sets that use them, then the comments. A host is numbered when it is new or changed, a sample
-        // set once it is stored (the storage is given a second for the queued ones; one stored later goes with the next trace).
+        // before the sample sets that use them, then the comments. A host is numbered when it is new or changed (past the
+        // hub's last one, so that it goes out, also after a restart), a sample set once it is stored (the storage is given a
+        // second for the queued ones; one stored later goes with the next trace).
         private async Task SendSentinelSessionDataAsync(SentinelClient client, CallSession collector, long sessionID, string magnetoUniqueID)
         {
             using (await _lockBySessionUniqueId.GetOrAdd(collector.SessionID, _ => new AsyncLock()).LockAsync())
@@ -214,7 +215,7 @@ namespace AlertClient
                     await Task.Delay(20);
                 SentinelSessionSyncState state = client.GetSyncStateForSession(sessionID);
                 NetworkHost[] hosts = collector.Hosts.GetHosts();
-                long lastHostUpdate = hosts.Select(host => host.GetLastUpdated()).DefaultIfEmpty().Max();
+                long lastHostUpdate = hosts.Select(host => host.GetLastUpdated()).Append(state.LastHostUpdateID).Max();
                 foreach (NetworkHost host in hosts.Where(host => host.GetLastUpdated() == 0))
                     host.SetLastUpdated(++lastHostUpdate);
                 TimedEntry[] samples;
