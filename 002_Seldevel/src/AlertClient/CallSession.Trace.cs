@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using aka;
-using Annotations;
 using Caching;
 using DeviceDiscovery;
 using ErrorReporting;
@@ -223,11 +222,10 @@ namespace AlertClient
 				}
 
 				// A new route is stored first: a stored session gives it its id, else it takes the next id of the routes in memory.
-				// Its hash is kept to 31 bits, as the storage reads a route's hash as a 32-bit int.
 				CachedEntry route = SampleSet.SampleStore.FindBySameHosts(hops);
 				if (route == null)
 				{
-					route = new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hops.GetHostIDs())) & int.MaxValue, IsStable = true };
+					route = new CachedEntry { Hops = hops, Hash = hops.GetHash(), IsStable = true };
 					PersistenceInterface.RecordHop(route, SampleSet, Hosts);
 					if (route.Id == 0)
 						SampleSet.SampleStore.Add(route);

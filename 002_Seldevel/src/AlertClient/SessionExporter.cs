@@ -7,7 +7,6 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using aka;
-using Annotations;
 using Caching;
 using ErrorReporting;
 using IcmpSockets;
@@ -94,7 +93,7 @@ namespace AlertClient
                 RouteHosts hops = new RouteHosts();
                 for (int slot = 1; slot <= hostIDs.Length; slot++)
                     hops.Add((ushort)slot, collector.Hosts.GetHostByHostID(hostIDs[slot - 1]) ?? collector.Hosts.EmptyHost);
-                return collector.SampleSet.SampleStore.GetOrAdd(new CachedEntry { Hops = hops, Hash = FnvHasher.ComputeHash(string.Join(",", hostIDs)) & int.MaxValue }, out _);
+                return collector.SampleSet.SampleStore.GetOrAdd(new CachedEntry { Hops = hops, Hash = hops.GetHash() }, out _);
             }).ToArray();
 
             List<SampleRecord> samples = file.Samples;

@@ -26,5 +26,13 @@ namespace ErrorReporting
 		{
 			return Values.Select(host => host?.HostID ?? -1).ToArray();
 		}
+
+		/// <summary>
+		/// The route's hash: FNV-1a of its host ids, kept to 31 bits, as the storage reads a route's hash as a 32-bit int.
+		/// </summary>
+		public long GetHash()
+		{
+			return Annotations.FnvHasher.ComputeHash(string.Join(",", GetHostIDs())) & int.MaxValue;
+		}
 	}
 }
