@@ -93,18 +93,6 @@ namespace PingPlotter.Tests
             return long.Parse(lines[1 + rule].Split(' ', StringSplitOptions.RemoveEmptyEntries)[0]);
         }
 
-        // The collector's packet engine, and its sockets, belong to the namespace of the thread that starts it.
-        private static void StartIn(string ns, ICollector collector)
-        {
-            using (var home = File.OpenHandle("/proc/thread-self/ns/net"))
-            using (var probeNs = File.OpenHandle("/run/netns/" + ns))
-            {
-                Assert.Equal(0, PacketEngineTests.setns((int)probeNs.DangerousGetHandle(), 0x40000000));
-                try { collector.Start(); }
-                finally { Assert.Equal(0, PacketEngineTests.setns((int)home.DangerousGetHandle(), 0x40000000)); }
-            }
-        }
-
         // The target (10.73.2.2) is two hops away: the tracer's namespace, a router's forwarding, the target's. Once the route is
         // known the target drops every second answer and the router every third; then the target's address moves onto the
         // router (the route gets shorter) and back (longer).
@@ -136,7 +124,7 @@ namespace PingPlotter.Tests
                 collector.TraceCompleteEvent += args => routes.Add(args.RouteHosts);
                 int[] NextRoute() { Assert.True(routes.TryTake(out int[] next, TimeSpan.FromSeconds(10)), "no trace completed"); return next; }
 
-                StartIn(tracer, collector);
+                PacketEngineTests.InNamespace(tracer, () => collector.Start());
                 int[] route = NextRoute();
                 int targetID = collector.TargetHost.HostID;
                 Assert.Equal(new[] { IPAddress.Parse("10.73.1.2"), IPAddress.Parse("10.73.2.2") }, route.Select(id => collector.GetHost(id).IPAddress));
@@ -164,7 +152,7 @@ namespace PingPlotter.Tests
                 Ip($"netns exec {target} iptables -F");
                 Ip($"netns exec {router} iptables -F");
                 Ip($"-n {router} addr add 10.73.2.2/32 dev lo");
-                StartIn(tracer, collector);
+                PacketEngineTests.InNamespace(tracer, () => collector.Start());
                 Assert.True(Enumerable.Range(0, 20).Any(i => NextRoute().SequenceEqual(new[] { targetID })), "the shorter route was not found");
                 Ip($"-n {router} addr del 10.73.2.2/32 dev lo");
                 Assert.True(Enumerable.Range(0, 20).Any(i => NextRoute().SequenceEqual(route)), "the longer route was not found");

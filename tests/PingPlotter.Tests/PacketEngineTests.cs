@@ -52,6 +52,19 @@ namespace PingPlotter.Tests
             Assert.Equal(0, process.ExitCode);
         }
 
+        // Runs start on this thread in the namespace, then returns the thread to its own: a packet engine's threads, and the
+        // sockets they open, belong to the namespace of the thread that starts it.
+        internal static void InNamespace(string ns, Action start)
+        {
+            using (var home = File.OpenHandle("/proc/thread-self/ns/net"))
+            using (var probeNs = File.OpenHandle("/run/netns/" + ns))
+            {
+                Assert.Equal(0, setns((int)probeNs.DangerousGetHandle(), 0x40000000));
+                try { start(); }
+                finally { Assert.Equal(0, setns((int)home.DangerousGetHandle(), 0x40000000)); }
+            }
+        }
+
         [Fact]
         public void ProbeWithoutAnswerIsReportedAsTimeout()
         {
@@ -62,15 +75,8 @@ namespace PingPlotter.Tests
                 Run("ip", $"-n {ns} link set lo up");
                 Run("ip", $"netns exec {ns} sysctl -qw net.ipv4.icmp_echo_ignore_all=1");
 
-                // The engine's threads, and the sockets they open, belong to the namespace of the thread that starts it
                 var engine = new PacketEngine();
-                using (var home = File.OpenHandle("/proc/thread-self/ns/net"))
-                using (var probeNs = File.OpenHandle("/run/netns/" + ns))
-                {
-                    Assert.Equal(0, setns((int)probeNs.DangerousGetHandle(), 0x40000000));
-                    try { engine.Start(); }
-                    finally { Assert.Equal(0, setns((int)home.DangerousGetHandle(), 0x40000000)); }
-                }
+                InNamespace(ns, engine.Start);
 
                 var result = SendAndWait(engine, Probe(64));
 

@@ -87,9 +87,10 @@ namespace PingPlotter.Tests
                 while (!data.ContainsKey(SessionDataType.SampleSet))
                 {
                     SessionDataUpdateMessage message = await received.ReceiveAsync(Wait);
-                    if (message?.SessionUniqueID == "session-1")
-                        data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
-                    if (message?.SessionUniqueID == "session-1" && message.DataType == SessionDataType.Host)
+                    if (message?.SessionUniqueID != "session-1")
+                        continue;
+                    data[message.DataType] = ((Array)Serializer.Instance.Unpack(SessionDataTypeMapping.GetTypeForSessionData(message.DataType).MakeArrayType(), message.Data)).Cast<object>().ToArray();
+                    if (message.DataType == SessionDataType.Host)
                         hostsSent.AddRange(data[SessionDataType.Host].Cast<HostMessageData>());
                 }
                 return data;
