@@ -202,7 +202,7 @@ namespace Assets
                     context.AddLineToPoint(trackWidth * (nfloat) (this.maxLatency / scale) + tickHalf, centerY + tickHalf);
                     context.MoveTo(minX, centerY);
                     context.AddLineToPoint(maxX, centerY);
-                    context.SetStrokeColor(extras == null ? null : extras.C().ToCGColor());
+                    context.SetStrokeColor((extras?.C() ?? kC).ToCGColor());
                     context.DrawPath(CGPathDrawingMode.Stroke);
                 }
             }
