@@ -211,7 +211,7 @@ namespace Assets
 		/// <param name="path">Combined name with folder, name, and extension.</param>
 		public static FileStream OpenStreamByPath (string path, bool throwIfNotFound = true)
 		{
-			string folder = Path.GetFileName (Path.GetDirectoryName (path));
+			string folder = Path.GetDirectoryName (path).TrimStart ('/');
 			string nameWithoutExtension = Path.GetFileNameWithoutExtension (path);
 			string extension = Path.GetExtension (path);
 			return OpenStream (folder, nameWithoutExtension, extension, throwIfNotFound);
@@ -295,7 +295,7 @@ namespace Assets
 		/// <param name="throwIfNotFound">If set to <c>true</c> throw if not found.</param>
 		public static string ReadTextByPath (string path, bool throwIfNotFound = true)
 		{
-			string folder = Path.GetFileName (Path.GetDirectoryName (path));
+			string folder = Path.GetDirectoryName (path).TrimStart ('/');
 			string nameWithoutExtension = Path.GetFileNameWithoutExtension (path);
 			string extension = Path.GetExtension (path);
 			return ReadText (folder, nameWithoutExtension, extension, throwIfNotFound);

@@ -103,7 +103,7 @@ namespace Menus
 
         public static FileStream OpenFileFromPath(string path, bool shouldThrow = true)
         {
-            var directory = Path.GetFileName(Path.GetDirectoryName(path));
+            var directory = Path.GetDirectoryName(path).TrimStart('/');
             var nameWithoutExtension = Path.GetFileNameWithoutExtension(path);
             var extension = Path.GetExtension(path);
 
@@ -168,7 +168,7 @@ namespace Menus
 
         public static string ReadStringFromPath(string path, bool shouldThrow = true)
         {
-            var directory = Path.GetFileName(Path.GetDirectoryName(path));
+            var directory = Path.GetDirectoryName(path).TrimStart('/');
             var nameWithoutExtension = Path.GetFileNameWithoutExtension(path);
             var extension = Path.GetExtension(path);
 
