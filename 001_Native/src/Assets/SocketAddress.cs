@@ -50,7 +50,7 @@ namespace Assets {
 			} else if  (endpoint.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6) {
 				// Socket address structure sockaddr_in6 (28 bytes for IPv6)
 				var buffer = new byte [28];
-					buffer[0] = 32; // Length (byte)
+					buffer[0] = 28; // Length (byte)
 					buffer[1] = 30; // Address Family AF_INET6 (byte)
 					buffer[2] = (byte)(endpoint.Port >> 8); // Port MSB
 					buffer[3] = (byte)(endpoint.Port & 0xFF); // Port LSB
