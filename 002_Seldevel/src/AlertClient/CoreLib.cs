@@ -48,12 +48,6 @@ namespace AlertClient
 						Status = OpenSquadResultStatus.SquadNotFound
 					};
 				}
-				currentSquad = squad;
-				currentSquad.IsCurrentlyRunning = true;
-				currentSquad.IsNewlyCreated = isNewlyCreated;
-				ServerSettings serverSettings = settingsStore.GetServerSettings();
-				serverSettings.LastSquadGuid = currentSquad.Guid.ToString();
-				settingsStore.SaveServerSettings(serverSettings);
 				if (!SessionLock.TryOpenExisting(Messages2.SquadChannelPrefix() + squadGuid, out PrimaryChannel))
 				{
 					PrimaryChannel = new SessionLock(1, 1, Messages2.SquadChannelPrefix() + squadGuid);
@@ -63,6 +57,12 @@ namespace AlertClient
 					PrimaryChannel = null;
 					throw new SessionAlreadyInUseException(Messages2.SessionInUseMessageStart() + squad.Description + Messages2.SessionInUseMessageEnd());
 				}
+				currentSquad = squad;
+				currentSquad.IsCurrentlyRunning = true;
+				currentSquad.IsNewlyCreated = isNewlyCreated;
+				ServerSettings serverSettings = settingsStore.GetServerSettings();
+				serverSettings.LastSquadGuid = currentSquad.Guid.ToString();
+				settingsStore.SaveServerSettings(serverSettings);
 				ISquadSession[] array = persistenceStore.SquadManager.GetSquadSessions(squad.DbID);
 				if (array.Any())
 				{
@@ -190,7 +190,7 @@ namespace AlertClient
 			{
 				found = await clientFactory().DiscoverAsync(request.SpecialName);
 			}
-			DiscoveredDeviceInfoDTO[] array = found.ToArray();
+			DiscoveredDeviceInfoDTO[] array = found?.ToArray() ?? new DiscoveredDeviceInfoDTO[0];
 			return new SidekickTargetLookupResultMessage
 			{
 				LndDevices = ToLndDevices(array),
