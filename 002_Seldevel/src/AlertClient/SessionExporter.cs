@@ -85,7 +85,7 @@ namespace AlertClient
             collector.OriginalTarget = file.Target;
             collector.FirstStartedAt = file.FirstStartedAt;
             foreach (HostRecord record in file.Hosts)
-                collector.Hosts.AddHostWithKnownID(new NetworkHost(record.ID, record.Name ?? string.Empty, IPAddress.Parse(record.IP), record.Alias));
+                collector.Hosts.AddHostWithKnownID(new NetworkHost(record.ID, record.Name ?? string.Empty, record.IP == null ? null : IPAddress.Parse(record.IP), record.Alias));
             collector.Hosts.SetTargetHost(collector.Hosts.GetHostByHostID(file.TargetHostID));
 
             CachedEntry[] routes = file.Routes.Select(hostIDs =>
