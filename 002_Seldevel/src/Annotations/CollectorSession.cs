@@ -113,7 +113,7 @@ namespace Annotations {
 			return collector?.GetConfigurationName();
 		}
 		public System.Threading.Tasks.Task<string> ReadConfigurationNameAsync() {
-			return collector?.GetConfigurationNameAsync();
+			return collector?.GetConfigurationNameAsync() ?? System.Threading.Tasks.Task.FromResult<string>(null);
 		}
 
 		/// <summary>
