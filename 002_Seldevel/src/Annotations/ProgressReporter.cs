@@ -88,7 +88,7 @@ namespace Annotations {
         }
 
         public void ReportStatus(string message) {
-            MessageReceived?.Invoke(message);
+            StatusChanged?.Invoke(message);
         }
 
         public void ReportError(string message, Exception exception) {
