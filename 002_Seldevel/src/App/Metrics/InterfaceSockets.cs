@@ -40,9 +40,13 @@ namespace App.Metrics
             get
             {
                 if (_v4Socket == null)
+                {
                     _v4Socket = RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
                         ? new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Icmp)
                         : new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
+                    if (_ipv4Addr != null)
+                        _v4Socket.Bind(new IPEndPoint(_ipv4Addr, 0));
+                }
                 _v4Socket.Blocking = false;
                 return _v4Socket;
             }
@@ -53,9 +57,13 @@ namespace App.Metrics
             get
             {
                 if (_v6Socket == null)
+                {
                     _v6Socket = RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
                         ? new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.IcmpV6)
                         : new Socket(AddressFamily.InterNetworkV6, SocketType.Raw, ProtocolType.IcmpV6);
+                    if (_ipv6Addr != null)
+                        _v6Socket.Bind(new IPEndPoint(_ipv6Addr, 0));
+                }
                 _v6Socket.Blocking = false;
                 return _v6Socket;
             }
