@@ -161,9 +161,9 @@ namespace AlertClient
 				ICollector collector = collectorsByDevice.Keys.ElementAt(i);
 				IRouteHostStats hostStats = collector.GetTraceStatsByHostIDs(new int[1] { collector.TargetHost.HostID }, startTimeUtc, DateTime.UtcNow, statDefs.Select(d => d.StatDefID).ToArray());
 				hostStats.SetStatDefs(new StatDefinitionList(statDefs));
-				float floatRank = hostStats.Stats[0].GetValue<float>(statDefs.First(d => d.Name == StatDefinitionList.AvgName), 0f);
-				int intRank = hostStats.Stats[0].GetValue<int>(statDefs.First(d => d.Name == HostStatDef.HopName), 0);
-				source[i] = (collector, floatRank, intRank);
+				float floatRank = hostStats.Stats[0].GetValue<float>(statDefs.First(d => d.Name == StatDefinitionList.AvgName), float.MaxValue);
+				int intRank = hostStats.Stats[0].GetValue<int>(statDefs.First(d => d.Name == HostStatDef.HopName), int.MaxValue);
+				source[i] = (collector, float.IsNaN(floatRank) ? float.MaxValue : floatRank, intRank);
 			}
 			foreach (KeyValuePair<ICollector, DiscoveredDeviceInfoDTO> item in collectorsByDevice)
 			{

@@ -166,9 +166,9 @@ namespace App.Metrics
 					DateTime.UtcNow,
 					hsd.Select( d => d.StatDefID ).ToArray() );
 				route.SetStatDefs( new StatDefinitionList( hsd ) );
-				var responseTime = route.Stats[0].GetValue<float>( hsd.First( d => d.Name == aka.Messages2.aO() ), 0f );
-				var numHops = route.Stats[0].GetValue<int>( hsd.First( d => d.Name == aka.Messages2.eN() ), 0 );
-				cherryArray[i] = (col, responseTime, numHops);
+				var responseTime = route.Stats[0].GetValue<float>( hsd.First( d => d.Name == aka.Messages2.aO() ), float.MaxValue );
+				var numHops = route.Stats[0].GetValue<int>( hsd.First( d => d.Name == aka.Messages2.eN() ), int.MaxValue );
+				cherryArray[i] = (col, float.IsNaN( responseTime ) ? float.MaxValue : responseTime, numHops);
 			}
 
 			foreach ( var col in colDevMap.Keys )
