@@ -160,7 +160,7 @@ namespace Caching
 		{
 			TimedEntry clone = new TimedEntry
 			{
-				entry = entry,
+				Entry = entry,
 			};
 			clone.Version = Version;
 			clone.Hosts = Hosts;
@@ -398,7 +398,7 @@ namespace Caching
 		public IEnumerable<TimedEntry> Between(DateTime start, DateTime end)
 		{
 			int after = IndexOf(start);
-			int i_start = ((after >= 0) ? (after + 1) : ~after);
+			int i_start = ((after >= 0) ? after : ~after);
 			int found_first_match = -1;
 			int count_this = 0;
 			for (int i = i_start; i < Count; ++i)
