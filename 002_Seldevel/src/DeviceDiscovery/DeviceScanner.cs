@@ -66,6 +66,7 @@ namespace DeviceDiscovery
             }
             catch (Exception ex)
             {
+                _addressMatcher?.TrySetException(ex);
                 OnError?.Invoke(ex);
                 return;
             }
@@ -93,13 +94,19 @@ namespace DeviceDiscovery
                     var buffer = new BufferBlock<HostAddressPair>();
                     TaskHelper.OnFault(Task.Run(() =>
                     {
-                        var probeResults = _probeResultsFactory();
-                        var entries = probeResults.GetEntries();
-                        foreach (var entry in entries)
+                        try
                         {
-                            buffer.Post(entry);
+                            var probeResults = _probeResultsFactory();
+                            var entries = probeResults.GetEntries();
+                            foreach (var entry in entries)
+                            {
+                                buffer.Post(entry);
+                            }
                         }
-                        buffer.Complete();
+                        finally
+                        {
+                            buffer.Complete();
+                        }
                     }, token), HandleCommonErrors);
 
                     while (!token.IsCancellationRequested)
