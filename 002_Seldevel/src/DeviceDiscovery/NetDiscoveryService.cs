@@ -249,7 +249,7 @@ namespace DeviceDiscovery
 
 		public IEnumerable<DeviceInfo> GetDevices()
 		{
-			return this._registry.A();
+			return this._registry?.A() ?? Enumerable.Empty<DeviceInfo>();
 		}
 
 		public async Task StartAsync(IPingServer pingServer, long sentinelId)
