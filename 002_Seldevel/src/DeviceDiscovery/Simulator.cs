@@ -87,7 +87,7 @@ namespace IcmpSockets
 			= new SortedList<long, PacketInformation>();
 		private AutoResetEvent wakeSignal = new AutoResetEvent(false);
 		private System.Net.Http.HttpClient httpClient;
-		private readonly System.Threading.CancellationTokenSource
+		private System.Threading.CancellationTokenSource
 			cancellationSource = new System.Threading.CancellationTokenSource();
 		private System.Threading.CancellationToken cancellationToken;
 		private bool started;
@@ -98,6 +98,8 @@ namespace IcmpSockets
 			this.httpClient = new System.Net.Http.HttpClient();
 
 			this.started = true;
+			if (this.cancellationSource.IsCancellationRequested)
+				this.cancellationSource = new System.Threading.CancellationTokenSource();
 			this.cancellationToken = this.cancellationSource.Token;
 			var cc = new Action(this.RunDispatchLoop);
 			var cv = System.Threading.Tasks.Task.Factory.StartNew(
@@ -123,7 +125,8 @@ namespace IcmpSockets
 		}
 		private void RunDispatchLoop()
 		{
-			while (!this.cancellationToken.IsCancellationRequested)
+			var token = this.cancellationToken;
+			while (!token.IsCancellationRequested)
 			{
 				var now = Clock2.GetTimestamp();
 				t wait;
@@ -209,7 +212,11 @@ namespace IcmpSockets
 					var bg = Clock2.GetTimestamp();
 					var dp = bg + delay.Ticks;
 					lock (this.pending)
+					{
+						while (this.pending.ContainsKey(dp))
+							dp++;
 						this.pending.Add(dp, packet);
+					}
 				}
 				this.wakeSignal.Set();
 			}
