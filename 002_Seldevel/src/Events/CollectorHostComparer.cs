@@ -7,9 +7,10 @@ namespace Events
 	{
 		public int Compare(RouteHostEntry x, RouteHostEntry y)
 		{
-			string xID = x.Collector.CollectorID + x.Host.HostID.ToString();
-			string yID = y.Collector.CollectorID + y.Host.HostID.ToString();
-			return xID.CompareTo(yID);
+			int result = string.Compare(x.Collector.CollectorID, y.Collector.CollectorID);
+			if (result != 0)
+				return result;
+			return x.Host.HostID.CompareTo(y.Host.HostID);
 		}
 	}
 }
