@@ -1145,7 +1145,7 @@ namespace Events
                             if (index == 0)
                             {
                                 sliceDisplayPoint.IsPaused = true;
-                                maxNext.AverageLatency = FloatComparer.Missing;
+                                sliceDisplayPoint.MinLatency = FloatComparer.Missing;
                                 sliceDisplayPoint.TotalCount = i;
                                 sliceDisplayPoint.IsActive = true;
                                 continue;
@@ -1421,7 +1421,7 @@ namespace Events
         public IComment FindCommentWithin(DateTime updater, TimeSpan timeSpan, bool useCache = true)
         {
             IComment found = null;
-            if (commentsDirty && useCache)
+            if (commentsDirty || !useCache)
             {
                 comments = this.GetCollector().GetComments();
                 commentsDirty = false;
@@ -1444,7 +1444,7 @@ namespace Events
         /// <returns>A list containing all relevant comments.</returns>
         public List<IComment> GetComments2(bool useCache = true)
         {
-            if (commentsDirty && useCache)
+            if (commentsDirty || !useCache)
             {
                 comments = this.GetCollector().GetComments();
                 commentsDirty = false;
