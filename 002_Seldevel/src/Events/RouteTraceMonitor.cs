@@ -528,7 +528,7 @@ namespace Events
 
                 bool modified = tc.SetMeasures(nearestValidGood, nearestValidBad);
 
-                if (tc.SetLatency(maxPing))
+                if (tc.SetLatency(SampleScale))
                 {
                     modified = true;
                 }
@@ -881,7 +881,7 @@ namespace Events
                 }
                 catch (Exception e)
                 {
-                    errorRaised(e);
+                    errorRaised?.Invoke(e);
                 }
             }
         }
