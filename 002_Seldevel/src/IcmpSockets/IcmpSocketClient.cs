@@ -114,7 +114,7 @@ namespace IcmpSockets
             EnsureWinsockInitialized();
             try
             {
-                upRawICMP = NativeSocket.CreateIcmpSocket(SocketType.Raw);
+                upRawICMP = NativeSocket.CreateIcmpSocket(socketType);
                 IsIPv4Available = upRawICMP.ToInt64() > Convert.ToInt64(-1);
             }
             catch (SocketException e) when (e.SocketErrorCode == SocketError.AccessDenied)
@@ -123,7 +123,7 @@ namespace IcmpSockets
             }
             try
             {
-                upRawICMPv6 = NativeSocket.CreateIcmpv6Socket(SocketType.Raw);
+                upRawICMPv6 = NativeSocket.CreateIcmpv6Socket(socketType);
                 IsIPv6Available = upRawICMPv6.ToInt64() > Convert.ToInt64(-1);
             }
             catch (SocketException e) when (e.SocketErrorCode == SocketError.AccessDenied)
@@ -282,7 +282,10 @@ namespace IcmpSockets
                         this.nextPacketId = 0;
 
                     if (!this.ConcurrentDictonary.TryAdd(v, i))
-                        throw new Exception(aka.Messages2.DuplicatePacketId());
+                    {
+                        this.ErrorRaised?.Invoke(new Exception(aka.Messages2.DuplicatePacketId()), i.CollectorID);
+                        continue;
+                    }
 
                     if (i.TargetAddress.AddressFamily == AddressFamily.InterNetwork)
                     {
@@ -394,9 +397,9 @@ namespace IcmpSockets
                 {
                     if (wL == (int)ErrnoValue.InvalidArgument || wL == (int)ErrnoValue.BadFileDescriptor)
                     {
-                        upRawICMP = NativeSocket.CreateIcmpSocket(SocketType.Raw);
-                        int i = 0;
-                        return this.SetTtlIPv4(m, ref i);
+                        upRawICMP = NativeSocket.CreateIcmpSocket(socketType);
+                        size = m;
+                        return NativeSocket.SetSocketOption(upRawICMP, SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, ref size, sizeof(int)) != -1;
                     }
                     if (this.ReopenIPv4Socket(ref upRawICMP))
                     {
@@ -420,9 +423,9 @@ namespace IcmpSockets
                 {
                     if (wL == (int)ErrnoValue.InvalidArgument || wL == (int)ErrnoValue.BadFileDescriptor)
                     {
-                        upRawICMPv6 = NativeSocket.CreateIcmpv6Socket(SocketType.Raw);
-                        int i = 0;
-                        return this.SetHopLimitIPv6(m, ref i);
+                        upRawICMPv6 = NativeSocket.CreateIcmpv6Socket(socketType);
+                        size = m;
+                        return NativeSocket.SetSocketOption(upRawICMPv6, SocketOptionLevel.IPv6, SocketOptionName.IpTimeToLive, ref size, sizeof(int)) != -1;
                     }
                     if (this.ReopenIPv6Socket(ref upRawICMPv6))
                     {
