@@ -76,7 +76,7 @@ namespace IcmpSockets
         ConcurrentDictionary<ushort, PacketInformation> ConcurrentDictonary = new ConcurrentDictionary<ushort, PacketInformation>();
 
         // CancellationToken to cancel our tasks
-        private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
         CancellationToken _cancellationToken;
 
         private readonly AutoResetEvent wqEvent = new AutoResetEvent(false);
@@ -103,6 +103,12 @@ namespace IcmpSockets
         public void Start()
         {
             this.isStarted = true;
+            if (this._cancellationTokenSource.IsCancellationRequested)
+                this._cancellationTokenSource = new CancellationTokenSource();
+            if (this.pendingPackets.IsAddingCompleted)
+                this.pendingPackets = new BlockingCollection<PacketInformation>();
+            if (this.receivedPackets.IsAddingCompleted)
+                this.receivedPackets = new BlockingCollection<ReceivedPacket>();
 
             this._cancellationToken = this._cancellationTokenSource.Token;
             this.msCorrelation = (ushort)Process.GetCurrentProcess().Id;

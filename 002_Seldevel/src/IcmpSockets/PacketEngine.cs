@@ -95,7 +95,7 @@ namespace IcmpSockets {
         // to the ICMP sequence numbers
         private ConcurrentDictionary<ushort, PacketInformation> _pending =
             new ConcurrentDictionary<ushort, PacketInformation>();
-        private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
+        private CancellationTokenSource _cancellation = new CancellationTokenSource();
         private CancellationToken _token;
 
         // Our ipv4 socket -- we use just one for all targets
@@ -121,6 +121,10 @@ namespace IcmpSockets {
 
         public void Start() {
             _started = true;
+            if (_cancellation.IsCancellationRequested)
+                _cancellation = new CancellationTokenSource();
+            if (_outgoing.IsAddingCompleted)
+                _outgoing = new BlockingCollection<PacketInformation>();
             _token = _cancellation.Token;
 
             // each engine of the process its own identifier, so that engines do not take each other's replies
