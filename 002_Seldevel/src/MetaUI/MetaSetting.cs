@@ -134,14 +134,16 @@ namespace MetaUI
                     Save(group);
                     return group;
                 case MetaSettingType.List:
-                    Type listType = type.IsInterface || type == typeof(object) ? typeof(List<object>) : type;
+                    Type listType = type.IsArray ? typeof(List<>).MakeGenericType(type.GetElementType())
+                        : type.IsInterface && type.IsGenericType ? typeof(List<>).MakeGenericType(type.GetGenericArguments()[0])
+                        : type.IsInterface || type == typeof(object) ? typeof(List<object>) : type;
                     Type itemType = listType.IsGenericType ? listType.GetGenericArguments()[0] : typeof(object);
                     IList list = (IList)Activator.CreateInstance(listType);
                     foreach (MetaSetting child in Children)
                     {
                         list.Add(child.ToObject(null, itemType));
                     }
-                    return list;
+                    return type.IsArray ? listType.GetMethod("ToArray").Invoke(list, null) : list;
                 default:
                     return ConvertValue(Value, type);
             }
