@@ -54,6 +54,7 @@ namespace ScreenService {
 
             public void MergeTraitsFromString(string traitStr, string mergePath) {
                 if(this.Traits == null) {
+                    traitStr = traitStr.Trim('\uFEFF', '\u200B');
                     this.Traits = JsonConvert.DeserializeObject<TraitTree>(traitStr);
                     Traits.Settings = Result.EditableSettings;
                 } else {
