@@ -38,6 +38,7 @@ namespace Seldevel.Alerts.Actions
         private double _MaxRequestFrequency;
         private DateTime _LastRequestDateTime;
         private Int32 _ConditionFailedCount;
+        private Boolean _LastRequestSucceeded;
         private ConcurrentQueue<RestRequestIem> _restRequestQueue;
 
         public override String TypeID
@@ -274,6 +275,7 @@ namespace Seldevel.Alerts.Actions
 
                 using (var response = await client.SendAsync(request))
                 {
+                    _LastRequestSucceeded = response.IsSuccessStatusCode;
                     var responseStr =
                         _t1518 +
                         (int)response.StatusCode + _t1519 + response.StatusCode.ToString() + _t1520 + Environment.NewLine + Environment.NewLine;
@@ -334,6 +336,11 @@ namespace Seldevel.Alerts.Actions
                     {
                         RenderJsonAsTemplates(prop);
                     }
+                }
+                else if (token is JValue val && val.Type == JTokenType.String &&
+                         val.ToString().Contains(_t1523))
+                {
+                    val.Value = RenderTemplate(val.ToString(), null, null);
                 }
                 else if (token != null)
                 {
@@ -427,7 +434,9 @@ namespace Seldevel.Alerts.Actions
 
                 try
                 {
-                    await PerformRestRequest(item);
+                    var result = await PerformRestRequest(item);
+                    if (!_LastRequestSucceeded)
+                        throw new HttpRequestException(result);
                     _restRequestQueue.TryDequeue(out item);
                 }
                 catch (Exception ex)
