@@ -89,7 +89,7 @@ namespace Seldevel.Alerts
                     smtp.ServerCertificateValidationCallback = ValidateServerCertificate;
 
                     var cancellationToken = cancellationTokenSource.Token;
-                    await smtp.ConnectAsync(emailSettings.SmtpServer, emailSettings.ServerPort, emailSettings.UseStartTls ? SecureSocketOptions.Auto : SecureSocketOptions.None, cancellationToken);
+                    await smtp.ConnectAsync(emailSettings.SmtpServer, emailSettings.ServerPort, emailSettings.UseStartTls ? (emailSettings.UseSmtpAuth && emailSettings.ServerPort != 465 ? SecureSocketOptions.StartTls : SecureSocketOptions.Auto) : SecureSocketOptions.None, cancellationToken);
     
                     smtp.AuthenticationMechanisms.Remove("XOAUTH2");
     
