@@ -253,7 +253,7 @@ namespace Seldevel.Controller
         {
             if (AdvCargo != AdvancedCargo.Default)
             {
-                var txt = Encoding.UTF8.GetBytes(AdvCargoValue);
+                var txt = Encoding.UTF8.GetBytes(AdvCargoValue ?? string.Empty);
                 return txt;
             }
             else
