@@ -20,7 +20,7 @@ namespace Seldevel.ScriptedDOMPage
 
         public float Min
         {
-            get => float.Parse(HtmlElement.GetAttribute("min"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            get => ParseAttribute("min", 0f);
             set 
             {
                 if (Min != value)
@@ -31,7 +31,7 @@ namespace Seldevel.ScriptedDOMPage
         }
         public float Max
         {
-            get => float.Parse(HtmlElement.GetAttribute("max"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            get => ParseAttribute("max", 100f);
             set
             {
                 if (Max != value)
@@ -42,7 +42,7 @@ namespace Seldevel.ScriptedDOMPage
         }
         public float Step
         {
-            get => float.Parse(HtmlElement.GetAttribute("step"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            get => ParseAttribute("step", 1f);
             set
             {
                 if (Step != value)
@@ -54,7 +54,7 @@ namespace Seldevel.ScriptedDOMPage
 
         public float Value
         {
-            get => float.Parse(HtmlElement.GetAttribute("Value"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            get => ParseAttribute("Value", Min + (Max - Min) / 2f);
             set
             {
                 if (Value != value)
@@ -62,6 +62,12 @@ namespace Seldevel.ScriptedDOMPage
                     HtmlElement.SetAttribute("Value", value.ToString(CultureInfo.InvariantCulture));
                 }
             }
+        }
+
+        private float ParseAttribute(string name, float defaultValue)
+        {
+            var text = HtmlElement.GetAttribute(name);
+            return text == null ? defaultValue : float.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         public override string Type => "range";
