@@ -32,7 +32,7 @@ namespace Seldevel.Settings
             foreach (var prop in props)
             {
                 var defaultValue = GetPropertyDefault(prop);
-                if (defaultValue != null && defaultValue.GetType() != prop.PropertyType)
+                if (defaultValue != null && !prop.PropertyType.IsInstanceOfType(defaultValue))
                 {
                     defaultValue = Convert.ChangeType(defaultValue, prop.PropertyType);
                 }
@@ -160,6 +160,11 @@ namespace Seldevel.Settings
                         var jArr = new JArray();
                         foreach (var item in vlist)
                         {
+                            if (item == null || IsPrimitive(item.GetType()))
+                            {
+                                jArr.Add(new JValue(item));
+                                continue;
+                            }
                             var jobj = new JObject();
                             LoadJObject(item.GetType(), item, jobj);
                             jArr.Add(jobj);
