@@ -58,7 +58,13 @@ namespace Seldevel.Utils {
 		private readonly Task _task;
 
 		public Promise(Action<Action<System.Object>, Action<Exception>> resolver) {
-			_task = Task.Run(() => { resolver(Resolve, Reject); });
+			_task = Task.Run(() => {
+				try {
+					resolver(Resolve, Reject);
+				} catch (Exception exception) {
+					Reject(exception);
+				}
+			});
 		}
 
 		/// <summary>
@@ -66,16 +72,16 @@ namespace Seldevel.Utils {
 		/// </summary>
 		/// <param name="onResolved"></param>
 		public Promise then(Func<System.Object, Object> onResolved) {
-			if (Status == PromiseStatus.Resolved) {
-				//当Promise任务已经执行成功，将调用onResolved
-				try {
-					onResolved(ResolvedValue);
-				} catch (Exception exception) {
-					Reject(exception);
-				}
-			} else {
-				//多线程可能调用同一个任务的then，所以需要锁住队列
-				lock (resolveLock) {
+			//多线程可能调用同一个任务的then，所以需要锁住队列
+			lock (resolveLock) {
+				if (Status == PromiseStatus.Resolved) {
+					//当Promise任务已经执行成功，将调用onResolved
+					try {
+						onResolved(ResolvedValue);
+					} catch (Exception exception) {
+						Reject(exception);
+					}
+				} else {
 					queueResolveCallbacks.Enqueue(onResolved);
 				}
 			}
@@ -88,11 +94,11 @@ namespace Seldevel.Utils {
 		/// </summary>
 		/// <param name="onRejected"></param>
 		public Promise @catch(Action<Exception> onRejected) {
-			if (Status == PromiseStatus.Rejected) {
-				onRejected(RejectedException);
-			} else {
-				//调用了catch()方法，将回调函数加入失败队列；多线程条件下可能调用同一Promise的catch()，所以这里加锁
-				lock (rejectLock) {
+			//调用了catch()方法，将回调函数加入失败队列；多线程条件下可能调用同一Promise的catch()，所以这里加锁
+			lock (rejectLock) {
+				if (Status == PromiseStatus.Rejected) {
+					onRejected(RejectedException);
+				} else {
 					queueRejectCallbacks.Enqueue(onRejected);
 				}
 			}
@@ -121,7 +127,13 @@ namespace Seldevel.Utils {
 			lock (resolveLock) {
 				while (queueResolveCallbacks.Count > 0) {
 					var cb = queueResolveCallbacks.Dequeue();
-					var r = cb.Invoke(value);
+					object r;
+					try {
+						r = cb.Invoke(value);
+					} catch (Exception exception) {
+						Reject(exception);
+						break;
+					}
 					if (r != null) {
 						//如果回调返回值，赋值给value留给下次回调使用
 						value = r;
