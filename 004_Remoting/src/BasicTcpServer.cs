@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -135,8 +136,8 @@ namespace Remoting
                 while (TransportHelper.ReadBytes(connection.Stream, header, HEADER_SIZE) != -1)
                 {
                     var directive = (TransportDirective)header[0];
-                    var buffer = new byte[BitConverter.ToInt32(header, 1)];
-                    if (TransportHelper.ReadBytes(connection.Stream, buffer, buffer.Length) == -1)
+                    var buffer = ReadFrame(connection, BitConverter.ToInt32(header, 1));
+                    if (buffer == null)
                     {
                         break;
                     }
@@ -163,6 +164,34 @@ namespace Remoting
             }
 
             Drop(connection);
+        }
+
+        static byte[] ReadFrame(Connection connection, int length)
+        {
+            // the buffer grows with the bytes that actually arrive, not with the announced length
+            var buffer = new byte[Math.Min(length, Math.Max(connection.Socket.ReceiveBufferSize, 1))];
+            int read = 0;
+            try
+            {
+                while (read < length)
+                {
+                    if (read == buffer.Length)
+                    {
+                        Array.Resize(ref buffer, (int)Math.Min(length, 2L * buffer.Length));
+                    }
+                    int count = connection.Stream.Read(buffer, read, buffer.Length - read);
+                    if (count <= 0)
+                    {
+                        return null;
+                    }
+                    read += count;
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            {
+                return null;
+            }
+            return buffer;
         }
 
         void Handshake(Connection connection, HandshakeRequest request)
