@@ -204,10 +204,34 @@ namespace Remoting
                     {
                         vi.Types.Add(iv.Type);
                     }
+                    else if (iv.Version > vi.Version && !_registerdTypes.ContainsKey(vi.Version + "_" + kv.Key))
+                    {
+                        Type lower = FindLowerVersion(kv.Key, vi.Version);
+                        if (lower != null)
+                        {
+                            vi.Types.Add(lower);
+                        }
+                    }
                 }
 
                 vi.Serializer = new Serializer(vi, _subTypes, _registerdTypes, surrogateTypes);
             }
+        }
+
+        private Type FindLowerVersion(string name, int version)
+        {
+            Type found = null;
+            int foundVersion = int.MinValue;
+            foreach (int v in _versions.Keys)
+            {
+                Type t;
+                if (v < version && v > foundVersion && _registerdTypes.TryGetValue(v + "_" + name, out t))
+                {
+                    found = t;
+                    foundVersion = v;
+                }
+            }
+            return found;
         }
 
         public Serializer GetSerializer(int version)
