@@ -52,8 +52,13 @@ namespace Remoting
         /// <param name="transport"></param>
         public virtual void SetTransport(IClientTransport transport)
         {
+            if (_transport != null)
+            {
+                _transport.ConnectionChangedEvent -= OnConnectionChanged;
+            }
             _transport = transport;
             _transport.RegisterRemotable(this);
+            _transport.ConnectionChangedEvent -= OnConnectionChanged;
             _transport.ConnectionChangedEvent += OnConnectionChanged;
         }
 
@@ -93,6 +98,10 @@ namespace Remoting
             }
             catch (Exception ex)
             {
+                if (message.Type == MessageType.InvokeFunction)
+                {
+                    _transport.SendMessageAsync(Message.CreateResponse(message, new RemoteError(ex.InnerException ?? ex)));
+                }
                 ContextExceptionEvent?.Invoke(this, ex);
             }
 
@@ -363,12 +372,14 @@ namespace Remoting
 
         public void UnsubscribeEvent(Delegate callback, [CallerMemberName] string eventName = null)
         {
-            if (!CheckUsable(false))
+            if (IsDisposed)
                 return;
             if (_eventHandlers.ContainsKey(eventName))
             {
                 _eventHandlers.Remove(eventName, callback);
             }
+            if (!CheckUsable(false))
+                return;
 
             UnregisterEventFromServerWhenNoEvents(eventName);
         }
@@ -378,6 +389,10 @@ namespace Remoting
             if (!IsDisposed)
             {
                 _transport?.UnregisterRemotable(this);
+                if (_transport != null)
+                {
+                    _transport.ConnectionChangedEvent -= OnConnectionChanged;
+                }
             }
             base.Dispose();
         }
