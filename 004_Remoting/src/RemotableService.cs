@@ -197,6 +197,8 @@ namespace Remoting
                 }
                 catch (Exception ex)
                 {
+                    if (ex is TargetInvocationException && ex.InnerException != null)
+                        ex = ex.InnerException;
                     if (ex is AggregateException)
                         ex = (ex as AggregateException).InnerException;
                     returnValue = new RemoteError(ex);
