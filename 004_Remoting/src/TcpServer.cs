@@ -261,6 +261,8 @@ namespace Remoting
             _host = host;
             _port = port;
             _wasDisconnected = false;
+            _cancelToken.Cancel();
+            _cancelToken = new CancellationTokenSource();
             _handshakeTaskResult = new TaskCompletionSource<HandshakeResponse>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             _serverHost = host.Trim() + ":" + port;
@@ -469,11 +471,12 @@ namespace Remoting
         async Task MessageProcessor()
         {
             Thread.CurrentThread.Name = "Remoting/TcpClient/InboxProcessor";
+            var cancelToken = _cancelToken.Token;
             try
             {
-                while (!_cancelToken.IsCancellationRequested)
+                while (!cancelToken.IsCancellationRequested)
                 {
-                    var inboxItem = await _inbox.ReceiveAsync(_cancelToken.Token);
+                    var inboxItem = await _inbox.ReceiveAsync(cancelToken);
                     try
                     {
                         var serializer = _contractHelper.GetSerializer(NegotiatedAPI);
@@ -492,7 +495,7 @@ namespace Remoting
                                         {
                                             ws.TryGetTarget(out var svc);
                                             return svc;
-                                        }).ToList();
+                                        }).Where(svc => svc != null).ToList();
                                     }
                                 }
 
@@ -561,11 +564,12 @@ namespace Remoting
         async Task MessageSender()
         {
             Thread.CurrentThread.Name = "Remoting/TcpClient/OutboxSender";
+            var cancelToken = _cancelToken.Token;
             try
             {
-                while(!_cancelToken.IsCancellationRequested)
+                while(!cancelToken.IsCancellationRequested)
                 {                    
-                    var o = await _outbox.ReceiveAsync(_cancelToken.Token);
+                    var o = await _outbox.ReceiveAsync(cancelToken);
                     try
                     {
                         if (_clientStream != null)
