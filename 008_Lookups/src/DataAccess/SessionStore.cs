@@ -865,7 +865,7 @@ namespace DataAccess
             }
             else
             {
-                long lowest = collector.Timeline.Values.Where(sample => sample.Version > 0L).Max(sample => sample.Version);
+                long lowest = collector.Timeline.Values.Where(sample => sample.Version > 0L).Select(sample => sample.Version).DefaultIfEmpty(firstId).Min();
                 if (lowest > firstId)
                     missing.Add((firstId, lowest - 1L));
                 long highest = collector.Timeline.Values.Max(sample => sample.Version);
@@ -1180,7 +1180,7 @@ namespace DataAccess
             }
 
             if (brokenRoutes.Count > 0)
-                Task.Run(() => SqliteExtensions.PurgeRowsBatch(connection, brokenRoutes.Distinct().ToList(), this.Completed));
+                SqliteExtensions.PurgeRowsBatch(connection, brokenRoutes.Distinct().ToList(), this.Completed);
             return samples;
         }
 
