@@ -213,7 +213,7 @@ namespace AlertLog.Views
 			var cp = ConvertPointFromView (theEvent.LocationInWindow, null);
 			if(m_closeBoxFrame.Contains (cp)) {
 				CloseButtonHover = true;
-				DrawRect (default(CGRect));
+				NeedsDisplay = true;
 			}
 			else
 			{
