@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace AlertLog.Views
@@ -26,7 +27,16 @@ namespace AlertLog.Views
 			{
 				string manifest = Path.Combine(folder, ManifestName);
 				if (File.Exists(manifest))
-					packages.Add(CreatePackage(JObject.Parse(File.ReadAllText(manifest)), folder, null));
+				{
+					try
+					{
+						packages.Add(CreatePackage(JObject.Parse(File.ReadAllText(manifest)), folder, null));
+					}
+					catch (JsonReaderException)
+					{
+						// A package with a malformed manifest is skipped.
+					}
+				}
 			}
 			foreach (string file in Directory.GetFiles(PackageDirectory, "*.zip"))
 			{
