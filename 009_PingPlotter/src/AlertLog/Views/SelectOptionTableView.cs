@@ -166,6 +166,8 @@ namespace AlertLog.Views
 		public override void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
 		{
 			base.SelectRows(indexes, byExtendingSelection);
+			if (indexes.Count == 0)
+				return;
 			int index = (int)indexes.ToArray()[0];
 			rowSelected?.Invoke(index);
 		}
