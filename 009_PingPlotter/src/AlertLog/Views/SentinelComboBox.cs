@@ -94,7 +94,7 @@ namespace AlertLog.Views
 		private void OnSelectionChanged(object sender, EventArgs e)
 		{
 			ComboItem item = items.Find(new Predicate<ComboItem>(IsSelectedItem));
-			SelectedId = item.GetId();
+			SelectedId = (item ?? items[0]).GetId();
 			FindSelectedSentinel();
 		}
 
