@@ -138,7 +138,6 @@ namespace AlertLog.Views {
 			}
 			if (UseCustomOrder) {
 				Array.Sort (controllers, new Comparison<TimeGraphController>(CompareByTargetOrder));
-				targetOrder.Clear ();
 			}
 			nfloat offset = 0.0f;
 			for (var i = 0; i < controllers.Length; i++) {
