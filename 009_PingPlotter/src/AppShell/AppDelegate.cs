@@ -1457,8 +1457,9 @@ namespace AppShell
 			Seldevel.Controller.ICollector collector = null;
 			foreach (var traceWindow in OpenTraceWindows())
 			{
-				if (((Events.SessionBase)traceWindow.ViewModel).TryGetCollector(collectorId, out collector))
+				if (((Events.SessionBase)traceWindow.ViewModel).TryGetCollector(collectorId, out var found))
 				{
+					collector = found;
 					windows.Add(traceWindow);
 				}
 			}
@@ -1473,8 +1474,9 @@ namespace AppShell
 				{
 					foreach (var otherWindow in OpenSummaryWindows())
 					{
-						if (((Events.SessionBase)otherWindow.ViewModel).TryGetCollector(collectorId, out collector))
+						if (((Events.SessionBase)otherWindow.ViewModel).TryGetCollector(collectorId, out var foundInSummary))
 						{
+							collector = foundInSummary;
 							windows.Add(otherWindow);
 						}
 					}
