@@ -27,6 +27,9 @@ namespace AppShell
 
 		private static PosixSignalRegistration[] stopSignals;
 
+		[ThreadStatic]
+		private static bool resolvingAssembly;
+
 		private static Lazy<string> appDataDirectory = new Lazy<string>(() => AppHost.EnsureAppDataDirectory(CommandLineOptions.Instance.ServiceMode));
 
 		[DllImport("e_sqlite3", EntryPoint = "sqlite3_libversion")]
@@ -106,12 +109,21 @@ namespace AppShell
 		private static Assembly ResolveAssembly(object i, ResolveEventArgs j)
 		{
 			AssemblyName assemblyName = new AssemblyName(j.Name);
+			if (resolvingAssembly)
+			{
+				return null;
+			}
+			resolvingAssembly = true;
 			try
 			{
 				return Assembly.Load(assemblyName);
 			}
 			catch
 			{
+			}
+			finally
+			{
+				resolvingAssembly = false;
 			}
 			string directoryName = Path.GetDirectoryName(typeof(AppHost).Assembly.Location);
 			string text = Path.Combine(directoryName, assemblyName.Name + ".dll");
