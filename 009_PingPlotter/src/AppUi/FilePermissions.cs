@@ -22,7 +22,7 @@ namespace AppUi
         {
             NSFileAttributes attributes = NSFileManager.DefaultManager.GetAttributes(filePath);
 
-            return attributes.PosixPermissions;
+            return attributes?.PosixPermissions;
         }
     }
 }
