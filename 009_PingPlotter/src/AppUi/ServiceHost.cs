@@ -265,6 +265,8 @@ namespace AppUi
             {
                 ExceptionReporter.Current.RecordException(x);
 
+                _CompletionSource.TrySetException(x);
+
                 _AppTermination.SetResult(null);
 
                 CoreFoundation.CFRunLoop.Main.Stop();
