@@ -257,7 +257,9 @@ namespace AppUi
 
 			try {
 
-				var all_tasks = Task.WhenAny (new [] { timeout, WaitForServiceReadyAsync (loading.CancelToken.Token) });
+				var all_tasks = await Task.WhenAny (new [] { timeout, WaitForServiceReadyAsync (loading.CancelToken.Token) });
+				if (all_tasks == timeout)
+					throw new OperationCanceledException ();
 				await all_tasks;
 				loading.CancelToken.Cancel ();
 			} catch (OperationCanceledException) {
@@ -371,6 +373,7 @@ namespace AppUi
 			try {
 				if (!StartService (auth)) {
 					AlertDialog.ShowInformative (StringTable.DQ (), StringTable.CachedString819 ());
+					return false;
 				}
 			} catch (Exception e) {
 				ShowErrorAlert (StringTable.CachedString801 (), new Exception (StringTable.CachedString820 (), e));
