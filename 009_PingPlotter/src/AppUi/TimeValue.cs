@@ -10,7 +10,7 @@ namespace AppUi
 		public TimeValue(TimeSpan span)
 		{
 			Seconds = (long)span.TotalSeconds;
-			Nanoseconds = span.Ticks * 100L;
+			Nanoseconds = (span.Ticks % TimeSpan.TicksPerSecond) * 100L;
 		}
 	}
 	public struct SchedulingInfo
