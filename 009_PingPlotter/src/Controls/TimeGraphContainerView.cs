@@ -186,11 +186,11 @@ namespace Controls
 		}
 
 		CGPoint ScrollAreaMin {
-			get { return ConvertPointFromView (new CGPoint (GetRuler ().Frame.Left, GetRuler ().Frame.Bottom), null); }
+			get { return ConvertPointToView (new CGPoint (GetRuler ().Frame.Left, GetRuler ().Frame.Bottom), null); }
 		}
 
 		CGPoint ScrollAreaMax {
-			get { return ConvertPointFromView (new CGPoint (GetRuler ().Frame.Right, GetRuler ().Frame.Top), null); }
+			get { return ConvertPointToView (new CGPoint (GetRuler ().Frame.Right, GetRuler ().Frame.Top), null); }
 		}
 
 		public Margins padding = new Margins {

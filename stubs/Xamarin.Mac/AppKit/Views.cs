@@ -212,6 +212,8 @@ namespace AppKit
 
         public CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;
 
+        public CGPoint ConvertPointToView(CGPoint aPoint, NSView aView) => aPoint;
+
         public virtual void DrawRect(CGRect dirtyRect)
         {
         }
