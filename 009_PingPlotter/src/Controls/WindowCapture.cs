@@ -6,7 +6,7 @@ using Foundation;
 namespace Controls {
 	public static class WindowCapture {
 		public static byte[] CaptureWindowImage(this NSWindow window) {
-			var image = CGImage.ScreenImage((int)window.WindowNumber, CGRect.Empty);
+			var image = CGImage.ScreenImage((int)window.WindowNumber, CGRect.Null);
 
 			if (image == null) {
 				return null;

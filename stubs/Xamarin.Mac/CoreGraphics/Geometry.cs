@@ -57,6 +57,8 @@ namespace CoreGraphics
     {
         public static readonly CGRect Empty = new CGRect(0, 0, 0, 0);
 
+        public static readonly CGRect Null = new CGRect(float.PositiveInfinity, float.PositiveInfinity, 0, 0);
+
         public CGRect(nfloat x, nfloat y, nfloat width, nfloat height)
         {
             X = x;
