@@ -191,26 +191,43 @@ namespace Menus
                                     return;
                                 }
 
-                                if (result.WorkingStateData != null)
+                                BeginInvokeOnMainThread(() =>
                                 {
-                                    WorkingStateData = result.WorkingStateData;
-                                    m_HtmlController.GetDocument().Add(StringTable.CachedString851(), WorkingStateData);
-                                }
+                                    try
+                                    {
+                                        if (result.WorkingStateData != null)
+                                        {
+                                            WorkingStateData = result.WorkingStateData;
+                                            m_HtmlController.GetDocument().Add(StringTable.CachedString851(), WorkingStateData);
+                                        }
 
-                                if (result.EditableSettings != null)
-                                {
-                                    EditableSettings = result.EditableSettings;
-                                    m_HtmlController.GetDocument().Add(StringTable.EditableSettingsKey(), EditableSettings);
-                                }
+                                        if (result.EditableSettings != null)
+                                        {
+                                            EditableSettings = result.EditableSettings;
+                                            m_HtmlController.GetDocument().Add(StringTable.EditableSettingsKey(), EditableSettings);
+                                        }
 
-                                if (!string.IsNullOrEmpty(result.SerializedTraits))
-                                {
-                                    TraitTree = JsonConvert.DeserializeObject<MetaUI.TraitTree>(result.SerializedTraits);
-                                    m_HtmlController.GetDocument().Add(StringTable.TraitTreeKey(), TraitTree);
-                                }
+                                        if (!string.IsNullOrEmpty(result.SerializedTraits))
+                                        {
+                                            TraitTree = JsonConvert.DeserializeObject<MetaUI.TraitTree>(result.SerializedTraits);
+                                            m_HtmlController.GetDocument().Add(StringTable.TraitTreeKey(), TraitTree);
+                                        }
 
-                                var html = result.HTML.Trim('\uFEFF', '\u200B');
-                                BeginInvokeOnMainThread(() => resolved(html));
+                                        var html = result.HTML.Trim('\uFEFF', '\u200B');
+                                        resolved(html);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        try
+                                        {
+                                            rejected(new Exception(StringTable.CachedString982() + a_Action + StringTable.ColonSeparator() + ex.Message));
+                                        }
+                                        catch (Exception inner)
+                                        {
+                                            ExceptionReporter.Current.ShowExceptionDialog(inner);
+                                        }
+                                    }
+                                });
                             }
                             catch (Exception e)
                             {
@@ -523,7 +540,7 @@ namespace Menus
             var result = savePanel.RunModal();
             if (result == (int) NSModalResponse.OK)
             {
-                return savePanel.DirectoryUrl.Path;
+                return savePanel.Url.Path;
             }
             else
             {

@@ -407,7 +407,7 @@ namespace PingPlotter.Mac
 
             if (result == 1)
             {
-                return highlightedFolder.DirectoryUrl.Path;
+                return highlightedFolder.Url.Path;
             }
 
             return null;
