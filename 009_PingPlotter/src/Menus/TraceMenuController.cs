@@ -279,12 +279,14 @@ namespace Menus
                     else if (fullTrailCount > 0)
 					{
                         this.GetFullRouteItem().Hidden = true;
+                        this.GetFinalHopItem().Hidden = false;
 
                         this.GetFinalHopItem().Title = multipleSetToShortTitle;
 					}
 					else if (shortTrailCount > 0)
 					{
                         this.GetFinalHopItem().Hidden = true;
+                        this.GetFullRouteItem().Hidden = false;
 
                         this.GetFullRouteItem().Title = multipleSetToFullTitle;
 					}
