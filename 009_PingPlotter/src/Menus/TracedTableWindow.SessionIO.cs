@@ -210,6 +210,11 @@ namespace Menus
 				NSAppleScript script = new NSAppleScript(source);
 				script.ExecuteAndReturnError(out NSDictionary error);
 			}
+			catch (Exception ex)
+			{
+				ExceptionReporter.Current
+					.ShowException(ex, false, Window, null, null);
+			}
 			finally
 			{
 				File.Delete(dataFilePath);
@@ -333,6 +338,11 @@ namespace Menus
 			catch (OperationCanceledException)
 			{
 				// Thrown when the user presses the cancel button.
+			}
+			catch (Exception ex)
+			{
+				ExceptionReporter.Current
+					.ShowException(ex, false, Window, null, null);
 			}
 		}
 	}
