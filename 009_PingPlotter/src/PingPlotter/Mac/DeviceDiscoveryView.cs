@@ -499,7 +499,7 @@ namespace PingPlotter.Mac
 
         private void AddAllToSummaryBtn_Activated(object sender, EventArgs e)
         {
-            AddToSummary(_rowViewHolders);
+            AddToSummary(_rowViewHolders.ToArray());
         }
 
         private async void ExportToCSVBtn_Activated(object sender, EventArgs e)
