@@ -262,6 +262,7 @@ namespace PingPlotter.Mac
                 if (contextItem != null)
                 {
                     _viewModel.MoveConfigUp(contextItem.NamedConfigClientRoot[GetString710()].ValueStr);
+                    BuildOutlineView();
                 }
             };
 
@@ -273,6 +274,7 @@ namespace PingPlotter.Mac
                 if (contextItem != null)
                 {
                     _viewModel.MoveConfigDown(contextItem.NamedConfigClientRoot[GetString710()].ValueStr);
+                    BuildOutlineView();
                 }
             };
 
