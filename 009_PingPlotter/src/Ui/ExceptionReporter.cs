@@ -648,6 +648,7 @@ namespace Ui
 				Exception
 					ex)
 			{
+				completion.TrySetResult( true);
 				Current?.ShowExceptionDialog( ex);
 			}
 		}
