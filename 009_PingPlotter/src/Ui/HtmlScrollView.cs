@@ -106,8 +106,15 @@ namespace Ui
 
         private async void OnMagnetoConfigRequested(string url)
         {
-            var configString = await AppDelegate.PingServer().TestMagnetoConfiguration(url);
-            AlertDialog.ShowMessage(configString);
+            try
+            {
+                var configString = await AppDelegate.PingServer().TestMagnetoConfiguration(url);
+                AlertDialog.ShowMessage(configString);
+            }
+            catch (Exception exception)
+            {
+                ExceptionReporter.Current.ShowExceptionDialog(exception);
+            }
         }
         private async void OnSentinelConfigRequested()
         {
