@@ -34,7 +34,7 @@ namespace Ui
 
         private void OnLinkRequested(string str)
         {
-            this.linkHandler.Invoke(str);
+            this.linkHandler?.Invoke(str);
         }
     }
 }
