@@ -100,7 +100,7 @@ namespace Ui
 			}
 			
 			rawname = supportView.SupportRequestForm.BodyInput.StringValue;
-			if ( exceptionBundle.Screenshot != null )
+			if ( exceptionBundle.Screenshot != null && AppDelegate.PlatformConfig() != null )
 			{
 				var shouldSend = supportView.Screenshot.ScreenshotButton.State == NSCellStateValue.On;
 				AppDelegate.PlatformConfig().SupportTicketSendImage = shouldSend;
@@ -115,8 +115,14 @@ namespace Ui
 			var sending = LoadingSheet.Show( true, Strings.SupportTicketDialogSending, null ) ;
 			CancellationToken ct = sending.CancelToken.Token;
 			ct.Register( () => loadingSheet.Close() );
-			await Task.Run( () => SendBundleWithFilesAsync( exceptionBundle, ct, name, email, rawname ) );
-			sending.CancelToken.Cancel();
+			try
+			{
+				await Task.Run( () => SendBundleWithFilesAsync( exceptionBundle, ct, name, email, rawname ) );
+			}
+			finally
+			{
+				sending.CancelToken.Cancel();
+			}
 			AlertDialog.ShowMessage(Strings.SupportTicketDialogSent);
 		}
 
