@@ -74,7 +74,15 @@ namespace e
                 int localPort = ((IPEndPoint)socket.LocalEndPoint).Port;
                 pending[localPort] = probe;
                 packet.SetSentNow();
-                socket.SendTo(DeviceDiscovery.PayloadBuilder.Build(packet.PacketSize - 28, packet.Cargo), new IPEndPoint(packet.TargetAddress, port));
+                try
+                {
+                    socket.SendTo(DeviceDiscovery.PayloadBuilder.Build(packet.PacketSize - 28, packet.Cargo), new IPEndPoint(packet.TargetAddress, port));
+                }
+                catch (SocketException)
+                {
+                    Complete(localPort, null);
+                    continue;
+                }
                 Task.Delay(packet.Timeout).ContinueWith(t => Complete(localPort, null));
             }
         }
