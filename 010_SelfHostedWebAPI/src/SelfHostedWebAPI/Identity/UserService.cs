@@ -70,7 +70,10 @@ namespace SelfHostedWebAPI.Identity
 
             list.Add(rootUser);
 
-            return await Task.WhenAll(list.Select(async u => await ConvertApplicationUserToDTO(u)));
+            UserDTO[] dtos = new UserDTO[list.Count];
+            for (int i = 0; i < list.Count; i++)
+                dtos[i] = await ConvertApplicationUserToDTO(list[i]);
+            return dtos;
         }
 
         public async Task<UserDTO> GetUser(string id)
@@ -115,6 +118,13 @@ namespace SelfHostedWebAPI.Identity
             ApplicationUser editedUser = await _userManager.FindByIdAsync(id);
             if (editedUser == null)
                 throw new NotFoundException($"User with Id '{id}' could not be found.");
+
+            foreach (var validator in _userManager.PasswordValidators)
+            {
+                var validationResult = await validator.ValidateAsync(_userManager, editedUser, newPassword);
+                if (!validationResult.Succeeded)
+                    throw new Exception(validationResult.Errors.First().Description);
+            }
 
             var removePasswordResult = await _userManager.RemovePasswordAsync(editedUser);
             if (!removePasswordResult.Succeeded)
