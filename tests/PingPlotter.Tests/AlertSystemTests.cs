@@ -226,18 +226,24 @@ namespace PingPlotter.Tests
             {
                 ["RestAddress"] = "http://127.0.0.1:" + port + "/alert?host={{Host.PreferredName}}",
                 ["RestMethod"] = "POST",
-                ["Body"] = "alert={{AlertName}}"
+                ["Body"] = "alert={{AlertName}}",
+                ["RetrySeconds"] = 1
             });
 
             Trace(20, 300);
 
             var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(20));
             var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-            context.Response.Close();
             Assert.Equal("POST", context.Request.HttpMethod);
             Assert.Equal("target.test", context.Request.QueryString["host"]);
             Assert.Equal("alert=Slow", body);
             Assert.Equal("Web request queued", system.GetAlertLogEntries().Single().ActionDesc);
+            context.Response.StatusCode = 500;
+            context.Response.Close();
+            // the server's error is retried: the request comes again
+            var retried = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(body, new StreamReader(retried.Request.InputStream).ReadToEnd());
+            retried.Response.Close();
         }
     }
 }

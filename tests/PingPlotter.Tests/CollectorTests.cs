@@ -56,9 +56,11 @@ namespace PingPlotter.Tests
             return stats.Stats.Length == 0 ? 0 : definitions.Sent.GetValue(stats.Stats[0]);
         }
 
+        // The probes carry the string cargo chosen, here one that has no text yet.
         [Fact]
         public void LoopbackIsARouteOfOneHopWithLatenciesUntilPaused()
         {
+            _settings.GetServerConfiguration().Engine.AdvCargo = AdvancedCargo.String;
             var collector = Collector("127.0.0.1");
             var traces = new SemaphoreSlim(0);
             collector.TraceCompleteEvent += args => traces.Release();

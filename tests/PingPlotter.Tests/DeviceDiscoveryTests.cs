@@ -111,10 +111,12 @@ namespace PingPlotter.Tests
             Assert.All(results, r => Assert.Equal(r.Address, r.ResponseAddress));
         }
 
+        // The ARP table, which could not be read the first time, is read again.
         [Fact]
         public async Task ArpEntryGetsTheVendorOfItsMacPrefix()
         {
-            var scanner = new DeviceScanner(() => new PingClient(), () => new OneNeighbour(), () => new ReverseDnsResolver());
+            int reads = 0;
+            var scanner = new DeviceScanner(() => new PingClient(), () => reads++ == 0 ? throw new IOException("ARP table busy") : new OneNeighbour(), () => new ReverseDnsResolver());
             scanner.LoadVendorDatabase();
             scanner.Matcher = await scanner.MatcherTask;
 

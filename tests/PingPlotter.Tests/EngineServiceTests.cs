@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using ErrorReporting;
@@ -29,11 +30,7 @@ namespace PingPlotter.Tests
         static async Task WithServiceAsync(Func<BasicTcpClient, string, Task> test)
         {
             string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-service-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataDirectory);
-            var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string arg in new[] { typeof(AlertClient.CloudConnectHost).Assembly.Location, "--localservicemode", "--appdata", dataDirectory })
-                start.ArgumentList.Add(arg);
-            using (Process service = Process.Start(start))
+            using (Process service = StartService(dataDirectory))
             {
                 try
                 {
@@ -58,6 +55,39 @@ namespace PingPlotter.Tests
                 {
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();
                     Assert.True(service.WaitForExit(30000), "the service did not stop");
+                    Directory.Delete(dataDirectory, true);
+                }
+            }
+        }
+
+        static Process StartService(string dataDirectory)
+        {
+            Directory.CreateDirectory(dataDirectory);
+            var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string arg in new[] { typeof(AlertClient.CloudConnectHost).Assembly.Location, "--localservicemode", "--appdata", dataDirectory })
+                start.ArgumentList.Add(arg);
+            return Process.Start(start);
+        }
+
+        // A service that cannot listen on its port (taken by another program) ends with the error instead of waiting for ever.
+        [Fact]
+        public void AServiceWhosePortIsTakenEnds()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, AppUi.ServiceHost.LocalServicePort);
+            listener.Start();
+            string dataDirectory = Path.Combine(Path.GetTempPath(), "pp-service-" + Guid.NewGuid().ToString("N"));
+            using (Process service = StartService(dataDirectory))
+            {
+                try
+                {
+                    Assert.True(service.WaitForExit(30000), "the service did not end");
+                    Assert.NotEqual(0, service.ExitCode);
+                }
+                finally
+                {
+                    listener.Stop();
+                    if (!service.HasExited)
+                        service.Kill();
                     Directory.Delete(dataDirectory, true);
                 }
             }
@@ -174,6 +204,9 @@ namespace PingPlotter.Tests
         [Fact]
         public async Task PacketGeneratorsAndTraceStatisticsReachTheClient()
         {
+            // a package of the user's own whose manifest is not JSON is left out; the service starts with the others
+            Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Packages", "broken"));
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Packages", "broken", "manifest.json"), "{ not json");
             await WithServiceAsync(async (client, dataDirectory) =>
             {
                 var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using IcmpSockets;
 using Seldevel.PacketGenerator;
@@ -13,8 +15,8 @@ namespace PingPlotter.Tests
     // Probes go to 127.0.0.1 only; the unanswered one goes to 127.0.0.1 in a network namespace of its own that ignores echoes.
     public class PacketEngineTests
     {
-        private static PacketInformation Probe(ushort hop) =>
-            new PacketInformation(null, DateTime.UtcNow, IPAddress.Loopback, null, hop, 64,
+        private static PacketInformation Probe(ushort hop, IPAddress target = null) =>
+            new PacketInformation(null, DateTime.UtcNow, target ?? IPAddress.Loopback, null, hop, 64,
                 TimeSpan.FromMilliseconds(1500), TimeSpan.Zero, 0, null, false, null);
 
         private static PacketInformation SendAndWait(PacketEngine engine, PacketInformation probe)
@@ -40,6 +42,24 @@ namespace PingPlotter.Tests
             Assert.False(result.IsTimeout);
             Assert.Equal(IPAddress.Loopback, result.ReplyAddress);
             Assert.InRange(result.Latency, 0f, 1500f);
+        }
+
+        // A UDP probe that cannot be sent (to the broadcast address) is reported as timed out; the probe after it is sent.
+        [Fact]
+        public void UdpProbeThatCannotBeSentTimesOutAndTheNextIsSent()
+        {
+            var generator = new e.UnixUdpPacketGen();
+            generator.Start();
+            var completed = new ConcurrentDictionary<IPAddress, PacketInformation>();
+            var both = new CountdownEvent(2);
+            generator.PacketCompleted += (sender, packet) => { completed[packet.TargetAddress] = packet; both.Signal(); };
+
+            generator.SendPackets(Probe(64, IPAddress.Broadcast), Probe(64));
+
+            Assert.True(both.Wait(TimeSpan.FromSeconds(10)), "no result reported");
+            generator.Stop();
+            Assert.True(completed[IPAddress.Broadcast].IsTimeout);
+            Assert.Equal(IPAddress.Loopback, completed[IPAddress.Loopback].ReplyAddress);
         }
 
         [DllImport("libc", SetLastError = true)]

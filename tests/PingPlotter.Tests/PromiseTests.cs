@@ -43,6 +43,10 @@ namespace PingPlotter.Tests
 
             Assert.Same(promise.GetTask(), finished);
             await Assert.ThrowsAsync<TimeoutException>(() => promise.GetTask());
+            // a resolver that throws rejects its promise
+            var throwing = new Promise((resolve, reject) => throw new TimeoutException());
+            Assert.Same(throwing.GetTask(), await Task.WhenAny(throwing.GetTask(), Task.Delay(5000)));
+            await Assert.ThrowsAsync<TimeoutException>(() => throwing.GetTask());
         }
     }
 }

@@ -118,6 +118,7 @@ namespace PingPlotter.Tests
         }
 
         // Closing a squad saves its sessions back; it is closed and opened twice (the second time with the sessions it read).
+        // Another engine is refused the squad while the first runs it, and opens it once the first has left it.
         [Fact]
         public async Task AReopenedSquadKeepsItsSessionsAndItsSummarysHosts()
         {
@@ -136,6 +137,12 @@ namespace PingPlotter.Tests
 
                 Assert.Equal(2, server.GetCollectorSessionData().Length);
                 Assert.Equal(2, server.GetAllSummaryDetails().Single(s => s.Name == "Both").Hosts.Count);
+                using (IPingServer second = PingServerTests.Engine(folder, storage))
+                {
+                    await Assert.ThrowsAsync<SessionAlreadyInUseException>(() => second.OpenSquad(squad));
+                    await server.StartNewSquad("other");
+                    Assert.Equal(OpenSquadResultStatus.Success, (await second.OpenSquad(squad)).Status);
+                }
             }
             Assert.Empty(errors);
         }

@@ -85,6 +85,20 @@ namespace PingPlotter.Tests
             Assert.Equal(60f, timeGraph.GetLatency());
         }
 
+        // A window that starts before the first sample set leaves the series' buckets as they were: drawn again, it is the same.
+        [Fact]
+        public void ATimeGraphStartingBeforeItsFirstSampleDrawsTheSameTwice()
+        {
+            var timeGraph = TraceView(new float[4], new float[] { 10, 30, 40, 20 }).GetHostTraceInfo(Target);
+            timeGraph.SetWindow(TimeSpan.FromSeconds(8));
+            timeGraph.SetStartTime(T0.AddSeconds(4));
+            timeGraph.SetResolution(8);
+            timeGraph.PollBuckets(true, false);
+
+            var first = timeGraph.BuildRows().Where(column => column.IsActive).Select(column => (column.TotalCount, column.MinLatency)).ToList();
+            Assert.Equal(first, timeGraph.BuildRows().Where(column => column.IsActive).Select(column => (column.TotalCount, column.MinLatency)).ToList());
+        }
+
         [Fact]
         public void ACommentTypedAsTenMinutesAgoLandsInTheMiddleOfATwentyMinuteGraph()
         {

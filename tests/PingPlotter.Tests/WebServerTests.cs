@@ -112,6 +112,10 @@ namespace PingPlotter.Tests
             Assert.Contains("viewer@example.com", await viewer.GetStringAsync("/api/account/currentuser"));
             var edit = await viewer.PostAsync("/api/user?password=x", JsonContent.Create(new { EmailAddress = "other@example.com", Roles = new string[0] }));
             Assert.Equal(HttpStatusCode.Forbidden, edit.StatusCode);
+            // a new password that the password rules refuse leaves the viewer's own in force
+            string id = (await created.Content.ReadFromJsonAsync<SelfHostedWebAPI.Identity.UserDTO>()).Id;
+            Assert.False((await root.PatchAsync($"/api/user?id={id}&newPassword=%20", null)).IsSuccessStatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await LogIn(Client(port), "viewer@example.com", "view")).StatusCode);
         }
 
         [Fact]
