@@ -16,8 +16,8 @@ namespace PingPlotter.Tests
         {
             AppDelegate app = await AppUnderTest.Started;
             Seldevel.Model.ISummary summary = AppDelegate.PingServer().CreateNewSummary("two targets");
-            Menus.ISummary2 window = null;
-            app.InvokeOnMainThread(() => window = new Menus.ISummary2(summary));
+            Menus.SummaryWindowController window = null;
+            app.InvokeOnMainThread(() => window = new Menus.SummaryWindowController(summary));
             await window.AddRowAsync(IPAddress.Parse("127.0.0.1"));
             await window.AddRowAsync(IPAddress.Parse("127.0.0.2"));
 

@@ -95,7 +95,7 @@ namespace AppShell
 		private static void SetOpenWindows(List<Ui.TraceWindowController2> value) { openWindows = value; }
 
 		public static System.Collections.ObjectModel.ReadOnlyCollection<Menus.TraceWindowController> OpenTraceWindows() => OpenWindows().OfType<Menus.TraceWindowController>().ToList().AsReadOnly();
-		public static System.Collections.ObjectModel.ReadOnlyCollection<Menus.ISummary2> OpenSummaryWindows() => OpenWindows().OfType<Menus.ISummary2>().ToList().AsReadOnly();
+		public static System.Collections.ObjectModel.ReadOnlyCollection<Menus.SummaryWindowController> OpenSummaryWindows() => OpenWindows().OfType<Menus.SummaryWindowController>().ToList().AsReadOnly();
 
 		public static Seldevel.Settings.SettingStorage SettingsStore() => settingsStore;
 		private static void SetSettingsStore(Seldevel.Settings.SettingStorage value) { settingsStore = value; }
@@ -416,7 +416,7 @@ namespace AppShell
 
 		private void RefreshAllWindows()
 		{
-			global::A.h.A<Menus.ISummary2>(OpenSummaryWindows(), window => window.RefreshAgentState());
+			global::A.h.A<Menus.SummaryWindowController>(OpenSummaryWindows(), window => window.RefreshAgentState());
 			global::A.h.A<Menus.TraceWindowController>(OpenTraceWindows(), window => window.RefreshAgentState());
 			Menus.Ia.Instance()?.Refresh();
 		}
@@ -1440,7 +1440,7 @@ namespace AppShell
 			return text;
 		}
 
-		public static Menus.ISummary2 GetKeySummaryWindow() => OpenSummaryWindows().FirstOrDefault(window => window.Window.IsKeyWindow);
+		public static Menus.SummaryWindowController GetKeySummaryWindow() => OpenSummaryWindows().FirstOrDefault(window => window.Window.IsKeyWindow);
 		public static Menus.TraceWindowController GetKeyTraceWindow(bool requireActive = false)
 		{
 			var traceWindow = OpenTraceWindows().FirstOrDefault(window => window.Window.IsKeyWindow);
@@ -1624,7 +1624,7 @@ namespace AppShell
 			return traceroute;
 		}
 
-		public static async Task<Menus.ISummary2> OpenSummaryWindowAsync(string uniqueId, Seldevel.ViewModel.SummaryWindowDetails details = null)
+		public static async Task<Menus.SummaryWindowController> OpenSummaryWindowAsync(string uniqueId, Seldevel.ViewModel.SummaryWindowDetails details = null)
 		{
 			var summaryWindow = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.GetUniqueID() == uniqueId);
 			if (summaryWindow != null)
@@ -1660,7 +1660,7 @@ namespace AppShell
 			return summaryWindow;
 		}
 
-		public static async Task<Menus.ISummary2> OpenAllTargetsSummaryAsync()
+		public static async Task<Menus.SummaryWindowController> OpenAllTargetsSummaryAsync()
 		{
 			var summaryWindowController = OpenSummaryWindows().FirstOrDefault(window => window.ViewModel.IsAllTargets());
 			if (summaryWindowController != null)
@@ -1676,12 +1676,12 @@ namespace AppShell
 			return await OpenSummaryWindowAsync(uniqueID, null);
 		}
 
-		public async Task<Menus.ISummary2> CreateSummaryWindowFromLibrary()
+		public async Task<Menus.SummaryWindowController> CreateSummaryWindowFromLibrary()
 		{
 			return await OpenAllTargetsSummaryAsync();
 		}
 
-		public static async Task<Menus.ISummary2> CreateSummaryAsync(Seldevel.Model.ISummary summary = null, string name = null)
+		public static async Task<Menus.SummaryWindowController> CreateSummaryAsync(Seldevel.Model.ISummary summary = null, string name = null)
 		{
 			if (!CurrentLicense().IsProMode())
 			{
@@ -1702,7 +1702,7 @@ namespace AppShell
 			}
 
 			string configuration = GetSelectedConfiguration();
-			var summaryWindow = new Menus.ISummary2(target);
+			var summaryWindow = new Menus.SummaryWindowController(target);
 			summaryWindow.Window.Delegate.AddFinalCloseHandler(OnWindowClosed);
 			PositionNewWindow(summaryWindow.Window);
 			summaryWindow.ControlPanel().SelectionPicker.SelectItemByName(configuration);

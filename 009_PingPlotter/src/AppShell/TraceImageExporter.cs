@@ -22,7 +22,7 @@ namespace AppShell {
 				renderer = new Seldevel.Alerts.Actions.TimegraphAndHostHistoryVM (traceController.ViewModel, traceController.ViewModel.GetViewModel ());
 				columns = ((Events.SessionBase)traceController.ViewModel).GetPrimarySample ();
 			} else {
-				var summary = controller as Menus.ISummary2;
+				var summary = controller as Menus.SummaryWindowController;
 				if(summary != null) {
 					var rows = from row in ((Ui.TraceWindowController2)summary).GridTableView ().Rows
 						select row.GetRowData ();

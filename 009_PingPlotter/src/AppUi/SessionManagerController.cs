@@ -121,7 +121,7 @@ namespace AppUi {
                 if (selectedCount != 1 && AppDelegate.CurrentLicense().IsProMode())
                 {
                     await AppDelegate.OpenAllTargetsSummaryAsync();
-                    ISummary2 traceWindow = AppDelegate.OpenSummaryWindows().FirstOrDefault(trw => trw.ViewModel.IsAllTargets());
+                    SummaryWindowController traceWindow = AppDelegate.OpenSummaryWindows().FirstOrDefault(trw => trw.ViewModel.IsAllTargets());
 
                     ViewExtensions.ClearSelection(((TraceWindowController2)traceWindow).GridTableView());
 

@@ -655,7 +655,7 @@ namespace Ui
             try
             {
                 ICollector y = null;
-                if (this is ISummary2)
+                if (this is SummaryWindowController)
                 {
                     Controls.ViewExtensions.ClearSelection(GridTableView());
                 }
@@ -665,7 +665,7 @@ namespace Ui
 
                 if (y != null)
                 {
-                    if (this is ISummary2 z)
+                    if (this is SummaryWindowController z)
                     {
                         ReadOnlyCollection<ISummaryItem> aa = z.ViewModel.GetEntries();
                         GridRowView ab = GridTableView().Rows.FirstOrDefault(ac => ac.GetRowData().Collector.CollectorID == y.CollectorID);
@@ -684,7 +684,7 @@ namespace Ui
                 foreach (TraceWindowController2 ai in ah)
                 {
                     ai.ShowWindow(null);
-                    if (ai is ISummary2 al)
+                    if (ai is SummaryWindowController al)
                     {
                         ReadOnlyCollection<ISummaryItem> am = al.ViewModel.GetEntries();
                         GridRowView an = ai.GridTableView().Rows.FirstOrDefault(ao => ao.GetRowData().Collector.CollectorID == ae.CollectorID);

@@ -215,7 +215,7 @@ namespace PingPlotter.Mac
         private Dictionary<int, int> _rowSortMap;
         private Dictionary<NSTableColumn, DeviceInfoColumnType> _colEnumDict;
         private Dictionary<DeviceInfoColumnType, NSTableColumn> _enumColEDict;
-        private ISummary2 _summary;
+        private SummaryWindowController _summary;
         #endregion
 
         #region Private/public methods
@@ -329,7 +329,7 @@ namespace PingPlotter.Mac
         /// Gets the Summary window
         /// </summary>
         /// <returns>The summary.</returns>
-        private async Task<ISummary2> GetSummary()
+        private async Task<SummaryWindowController> GetSummary()
         {
             if (_summary == null)
             {

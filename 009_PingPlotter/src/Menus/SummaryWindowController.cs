@@ -16,7 +16,7 @@ namespace Menus
 	/// A summary window: a row for each of the summary's hosts, traced on the summary's configuration (Pro mode only,
 	/// as AppDelegate.CreateSummaryAsync checks). Its view model is the summary's session, Annotations.LocalContext.
 	/// </summary>
-	public class ISummary2 : TraceWindowController2
+	public class SummaryWindowController : TraceWindowController2
 	{
 		[Obfuscation(Exclude = true)]
 		public Annotations.LocalContext ViewModel
@@ -25,7 +25,7 @@ namespace Menus
 			set => SetSession(value);
 		}
 
-		public ISummary2(ISummary summary)
+		public SummaryWindowController(ISummary summary)
 		{
 			ViewModel = new Annotations.LocalContext(AppDelegate.PingServer(), summary, DisplayOptions, AppDelegate.GeneralSettings(), AppDelegate.SummaryGrid(), !AppDelegate.LicenseService().GetCurrent().IsFreeMode());
 			ViewModel.Timer.Span = DisplayOptions.FocusPeriod;
