@@ -48,12 +48,6 @@ namespace AlertClient
 						Status = OpenSquadResultStatus.SquadNotFound
 					};
 				}
-				currentSquad = squad;
-				currentSquad.IsCurrentlyRunning = true;
-				currentSquad.IsNewlyCreated = isNewlyCreated;
-				ServerSettings serverSettings = settingsStore.GetServerSettings();
-				serverSettings.LastSquadGuid = currentSquad.Guid.ToString();
-				settingsStore.SaveServerSettings(serverSettings);
 				if (!SessionLock.TryOpenExisting(Messages2.SquadChannelPrefix() + squadGuid, out PrimaryChannel))
 				{
 					PrimaryChannel = new SessionLock(1, 1, Messages2.SquadChannelPrefix() + squadGuid);
@@ -63,6 +57,12 @@ namespace AlertClient
 					PrimaryChannel = null;
 					throw new SessionAlreadyInUseException(Messages2.SessionInUseMessageStart() + squad.Description + Messages2.SessionInUseMessageEnd());
 				}
+				currentSquad = squad;
+				currentSquad.IsCurrentlyRunning = true;
+				currentSquad.IsNewlyCreated = isNewlyCreated;
+				ServerSettings serverSettings = settingsStore.GetServerSettings();
+				serverSettings.LastSquadGuid = currentSquad.Guid.ToString();
+				settingsStore.SaveServerSettings(serverSettings);
 				ISquadSession[] array = persistenceStore.SquadManager.GetSquadSessions(squad.DbID);
 				if (array.Any())
 				{
@@ -161,9 +161,9 @@ namespace AlertClient
 				ICollector collector = collectorsByDevice.Keys.ElementAt(i);
 				IRouteHostStats hostStats = collector.GetTraceStatsByHostIDs(new int[1] { collector.TargetHost.HostID }, startTimeUtc, DateTime.UtcNow, statDefs.Select(d => d.StatDefID).ToArray());
 				hostStats.SetStatDefs(new StatDefinitionList(statDefs));
-				float floatRank = hostStats.Stats[0].GetValue<float>(statDefs.First(d => d.Name == StatDefinitionList.AvgName), 0f);
-				int intRank = hostStats.Stats[0].GetValue<int>(statDefs.First(d => d.Name == HostStatDef.HopName), 0);
-				source[i] = (collector, floatRank, intRank);
+				float floatRank = hostStats.Stats[0].GetValue<float>(statDefs.First(d => d.Name == StatDefinitionList.AvgName), float.MaxValue);
+				int intRank = hostStats.Stats[0].GetValue<int>(statDefs.First(d => d.Name == HostStatDef.HopName), int.MaxValue);
+				source[i] = (collector, float.IsNaN(floatRank) ? float.MaxValue : floatRank, intRank);
 			}
 			foreach (KeyValuePair<ICollector, DiscoveredDeviceInfoDTO> item in collectorsByDevice)
 			{
@@ -190,7 +190,7 @@ namespace AlertClient
 			{
 				found = await clientFactory().DiscoverAsync(request.SpecialName);
 			}
-			DiscoveredDeviceInfoDTO[] array = found.ToArray();
+			DiscoveredDeviceInfoDTO[] array = found?.ToArray() ?? new DiscoveredDeviceInfoDTO[0];
 			return new SidekickTargetLookupResultMessage
 			{
 				LndDevices = ToLndDevices(array),

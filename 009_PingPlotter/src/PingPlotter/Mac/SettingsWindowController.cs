@@ -262,6 +262,7 @@ namespace PingPlotter.Mac
                 if (contextItem != null)
                 {
                     _viewModel.MoveConfigUp(contextItem.NamedConfigClientRoot[GetString710()].ValueStr);
+                    BuildOutlineView();
                 }
             };
 
@@ -273,6 +274,7 @@ namespace PingPlotter.Mac
                 if (contextItem != null)
                 {
                     _viewModel.MoveConfigDown(contextItem.NamedConfigClientRoot[GetString710()].ValueStr);
+                    BuildOutlineView();
                 }
             };
 
@@ -407,7 +409,7 @@ namespace PingPlotter.Mac
 
             if (result == 1)
             {
-                return highlightedFolder.DirectoryUrl.Path;
+                return highlightedFolder.Url.Path;
             }
 
             return null;
