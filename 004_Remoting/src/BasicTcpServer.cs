@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -170,26 +169,16 @@ namespace Remoting
         {
             // the buffer grows with the bytes that actually arrive, not with the announced length
             var buffer = new byte[Math.Min(length, Math.Max(connection.Socket.ReceiveBufferSize, 1))];
-            int read = 0;
-            try
+            for (int read = 0; read < length; read = buffer.Length)
             {
-                while (read < length)
+                if (read == buffer.Length)
                 {
-                    if (read == buffer.Length)
-                    {
-                        Array.Resize(ref buffer, (int)Math.Min(length, 2L * buffer.Length));
-                    }
-                    int count = connection.Stream.Read(buffer, read, buffer.Length - read);
-                    if (count <= 0)
-                    {
-                        return null;
-                    }
-                    read += count;
+                    Array.Resize(ref buffer, (int)Math.Min(length, 2L * buffer.Length));
                 }
-            }
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
-            {
-                return null;
+                if (TransportHelper.ReadBytes(connection.Stream, buffer, buffer.Length - read, read) == -1)
+                {
+                    return null;
+                }
             }
             return buffer;
         }

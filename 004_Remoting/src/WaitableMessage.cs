@@ -65,16 +65,16 @@ namespace Remoting
     public static class TransportHelper
     {
         /// <summary>
-        /// Reads exactly count bytes into buffer; -1 once the stream has ended or was closed.
+        /// Reads exactly count bytes into buffer, from offset on; -1 once the stream has ended or was closed.
         /// </summary>
-        public static int ReadBytes(Stream stream, byte[] buffer, int count)
+        public static int ReadBytes(Stream stream, byte[] buffer, int count, int offset = 0)
         {
             int read = 0;
             try
             {
                 while (read < count)
                 {
-                    int n = stream.Read(buffer, read, count - read);
+                    int n = stream.Read(buffer, offset + read, count - read);
                     if (n <= 0)
                     {
                         return -1;
