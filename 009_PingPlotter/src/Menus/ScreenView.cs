@@ -167,6 +167,19 @@ namespace Menus
             return new Promise(
                 (resolved, rejected) =>
                 {
+                    // on the main thread: the action's failure rejects the promise, or is shown when rejecting fails too
+                    void RejectWith(Exception e)
+                    {
+                        try
+                        {
+                            rejected(new Exception(StringTable.CachedString982() + a_Action + StringTable.ColonSeparator() + e.Message));
+                        }
+                        catch (Exception inner)
+                        {
+                            ExceptionReporter.Current.ShowExceptionDialog(inner);
+                        }
+                    }
+
                     Task.Run(() =>
                         {
                             try
@@ -218,30 +231,13 @@ namespace Menus
                                     }
                                     catch (Exception ex)
                                     {
-                                        try
-                                        {
-                                            rejected(new Exception(StringTable.CachedString982() + a_Action + StringTable.ColonSeparator() + ex.Message));
-                                        }
-                                        catch (Exception inner)
-                                        {
-                                            ExceptionReporter.Current.ShowExceptionDialog(inner);
-                                        }
+                                        RejectWith(ex);
                                     }
                                 });
                             }
                             catch (Exception e)
                             {
-                                BeginInvokeOnMainThread(() =>
-                                {
-                                    try
-                                    {
-                                        rejected(new Exception(StringTable.CachedString982() + a_Action + StringTable.ColonSeparator() + e.Message));
-                                    }
-                                    catch (Exception inner)
-                                    {
-                                        ExceptionReporter.Current.ShowExceptionDialog(inner);
-                                    }
-                                });
+                                BeginInvokeOnMainThread(() => RejectWith(e));
                             }
                         })
                         .ContinueWith(t =>
