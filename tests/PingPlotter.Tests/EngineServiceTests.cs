@@ -205,8 +205,8 @@ namespace PingPlotter.Tests
         public async Task PacketGeneratorsAndTraceStatisticsReachTheClient()
         {
             // a package of the user's own whose manifest is not JSON is left out; the service starts with the others
-            Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Packages", "broken"));
-            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Packages", "broken", "manifest.json"), "{ not json");
+            string broken = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Packages", "broken")).FullName;
+            File.WriteAllText(Path.Combine(broken, "manifest.json"), "{ not json");
             await WithServiceAsync(async (client, dataDirectory) =>
             {
                 var engine = new e.eI(client.GetSingletonServiceIDByName("IPingServer"), client);
