@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using DeviceDiscovery;
 using IcmpSockets;
@@ -41,7 +42,7 @@ namespace PingPlotter.Tests
         }
 
         // the server on a free loopback port with log-in on (root user "admin"/"secret"), over the given engine
-        private async Task<int> StartServer(IPingServer pingServer)
+        private async Task<int> StartServer(IPingServer pingServer, bool https = false)
         {
             Directory.CreateDirectory(_dataDirectory);
             var settingStorage = new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null);
@@ -49,7 +50,7 @@ namespace PingPlotter.Tests
             var port = FreePort();
             serverSettings.WebServerSettings.Port = port;
             serverSettings.WebServerSettings.SecurePort = FreePort();
-            serverSettings.WebServerSettings.EnableHTTPS = false;
+            serverSettings.WebServerSettings.EnableHTTPS = https;
             serverSettings.WebServerSettings.Authenticate = true;
             serverSettings.WebServerSettings.Username = "admin";
             serverSettings.WebServerSettings.Password = "secret";
@@ -94,6 +95,25 @@ namespace PingPlotter.Tests
                 var users = await http.GetAsync("http://localhost:" + port + "/api/user");
                 Assert.Equal(HttpStatusCode.Unauthorized, users.StatusCode);
             }
+        }
+
+        // HTTPS on with no certificate file: the server makes one for its data folder, under a password of its own each time
+        [Fact]
+        public async Task HttpsWithoutACertificateServesOneMadeUnderItsOwnPassword()
+        {
+            var passwords = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                SelfHostedWebServer.Stop();
+                await StartServer(Engine(new Dictionary<string, Func<object[], object>>()), true);
+                var settings = new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null).GetServerSettings().WebServerSettings;
+                string thumbprint = X509CertificateLoader.LoadPkcs12FromFile(settings.CertificatePath, settings.CertificatePassword).Thumbprint;
+                using (var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => certificate.Thumbprint == thumbprint }))
+                    Assert.Equal(HttpStatusCode.OK, (await http.GetAsync("https://localhost:" + settings.SecurePort + "/")).StatusCode);
+                passwords.Add(settings.CertificatePassword);
+                File.Delete(settings.CertificatePath);
+            }
+            Assert.NotEqual(passwords[0], passwords[1]);
         }
 
         [Fact]

@@ -8,27 +8,22 @@ namespace SelfHostedWebAPI
 {
     /// <summary>
     /// Where the web server's HTTPS certificate is kept when the settings name none: a file in the data folder holding
-    /// the self-signed "pingplotter-self-signed" certificate, made the first time it is asked for.
+    /// the self-signed "pingplotter-self-signed" certificate, made anew under the given password each time it is asked for.
     /// </summary>
     public static class CertificatePaths
     {
-        // the password VerifyHTTPSSettings stores with the path
-        private const string SelfSignedPassword = "1234";
-
-        public static string Combine(string dataFolder, string fileName)
+        // password: the one VerifyHTTPSSettings stores with the path
+        public static string Combine(string dataFolder, string fileName, string password)
         {
             var path = Path.Combine(dataFolder, fileName);
-            if (!File.Exists(path))
-            {
-                using var rsa = RSA.Create(2048);
-                var request = new CertificateRequest("CN=" + StringDecoder.GetString003(), rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                var names = new SubjectAlternativeNameBuilder();
-                names.AddDnsName("localhost");
-                names.AddDnsName(Environment.MachineName);
-                request.CertificateExtensions.Add(names.Build());
-                using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(10));
-                File.WriteAllBytes(path, certificate.Export(X509ContentType.Pfx, SelfSignedPassword));
-            }
+            using var rsa = RSA.Create(2048);
+            var request = new CertificateRequest("CN=" + StringDecoder.GetString003(), rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName("localhost");
+            names.AddDnsName(Environment.MachineName);
+            request.CertificateExtensions.Add(names.Build());
+            using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(10));
+            File.WriteAllBytes(path, certificate.Export(X509ContentType.Pfx, password));
             return path;
         }
     }

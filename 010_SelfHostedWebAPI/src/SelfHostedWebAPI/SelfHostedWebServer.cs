@@ -163,9 +163,10 @@ namespace SelfHostedWebAPI
             {
                 if (string.IsNullOrEmpty(_webServerSettings.CertificatePath) || File.Exists(_webServerSettings.CertificatePath) == false)
                 {
-                    var filePath = CertificatePaths.Combine(dataFolder, "million.pfx");
+                    var password = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24));
+                    var filePath = CertificatePaths.Combine(dataFolder, "million.pfx", password);
                     _webServerSettings.CertificatePath = filePath;
-                    _webServerSettings.CertificatePassword = "1234";
+                    _webServerSettings.CertificatePassword = password;
                     settingStorage.SaveServerSettings(serverSettings);
                     if (isService)
                     {
