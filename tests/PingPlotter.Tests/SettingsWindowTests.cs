@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -82,6 +83,16 @@ namespace PingPlotter.Tests
             var page = Field<Ui.HtmlScrollView>(window, "_scriptedPage");
             var viewModel = Field<SettingsViewModel>(window, "_viewModel");
             Assert.Contains("<option value=\"CoreFoundationPacketGen\" selected=\"\">ICMP</option>", page.GetContainer().Document.Html);
+            // options that the page's script puts in place of the list's: the list holds them alone, the selected one shown
+            var controls = (System.Collections.Generic.Dictionary<ControlHtmlElement, Ui.IControlHost>)typeof(Ui.HtmlScrollView).GetField("controlsByElement", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            ControlHtmlElement pingType = null;
+            for (int i = 0; i < 50 && pingType == null; i++, await Task.Delay(100))
+                app.InvokeOnMainThread(() => pingType = controls.Keys.FirstOrDefault(control => control.ID == "pingType" && controls[control].GetControl().Superview != null));
+            var list = (Menus.ComboBoxWithHistory)controls[pingType];
+            app.InvokeOnMainThread(() => pingType.HtmlElement.InnerHtml = "<option value=\"a\">A</option><option value=\"b\" selected>B</option>");
+            for (int i = 0; i < 50 && list.StringValue == ""; i++)
+                await Task.Delay(100);
+            Assert.Equal("B", list.StringValue);
 
             // Free mode: the page offers ICMP only (UDP needs Standard), and the window does not take UDP
             Assert.DoesNotContain("UnixUdpPacketGen", page.GetContainer().Document.Html);

@@ -397,6 +397,7 @@ namespace Ui
             Action optionSetup = () =>
             {
                 var options = controlElement.GetOptions();
+                selectControl.ClearItems();
                 foreach (var option in options)
                 {
                     selectControl.AddItem(option.Text, option.Value, option.Selected);
