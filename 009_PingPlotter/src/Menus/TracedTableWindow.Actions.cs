@@ -101,14 +101,22 @@ namespace Menus
 
 		private async void OnViewActivated()
 		{
-			SessionPersistenceMode? persistenceMode = await ViewModel.GetPersistenceModeAsync();
-			if (persistenceMode == SessionPersistenceMode.PersistLocally)
+			try
 			{
-				await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc);
+				SessionPersistenceMode? persistenceMode = await ViewModel.GetPersistenceModeAsync();
+				if (persistenceMode == SessionPersistenceMode.PersistLocally)
+				{
+					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.AdHoc);
+				}
+				else
+				{
+					await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally);
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				await ViewModel.SetPersistenceModeAsync(SessionPersistenceMode.PersistLocally);
+				ExceptionReporter.Current
+					.ShowException(ex, false, Window, null, null);
 			}
 		}
 
