@@ -348,7 +348,7 @@ namespace Annotations {
 			}
 
 			if (pendingPersistenceMode != null) {
-				collector.SetPersistenceMode(pendingPersistenceMode.Value);
+				collector.SetPersistenceMode(pendingPersistenceMode.Value).GetAwaiter().GetResult();
 				pendingPersistenceMode = null;
 				SetPersistedMode(null);
 			}
