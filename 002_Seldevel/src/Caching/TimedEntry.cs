@@ -202,7 +202,7 @@ namespace Caching
 			Timestamp = DateTime.MinValue;
 			Duration = TimeSpan.Zero;
 			
-			entry = cachedEntry;
+			Entry = cachedEntry;
 
 			Hosts = HostScores.ForRoute(cachedEntry.Hops);
 		}
