@@ -86,9 +86,16 @@ namespace PingPlotter.Tests
             // options that the page's script puts in place of the list's: the list holds them alone, the selected one shown
             var controls = (System.Collections.Generic.Dictionary<ControlHtmlElement, Ui.IControlHost>)typeof(Ui.HtmlScrollView).GetField("controlsByElement", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
             ControlHtmlElement pingType = null;
-            for (int i = 0; i < 50 && pingType == null; i++, await Task.Delay(100))
-                app.InvokeOnMainThread(() => pingType = controls.Keys.FirstOrDefault(control => control.ID == "pingType" && controls[control].GetControl().Superview != null));
-            var list = (Menus.ComboBoxWithHistory)controls[pingType];
+            Menus.ComboBoxWithHistory list = null;
+            for (int i = 0; i < 50 && pingType == null; i++)
+            {
+                await Task.Delay(100);
+                app.InvokeOnMainThread(() =>
+                {
+                    pingType = controls.Keys.FirstOrDefault(control => control.ID == "pingType" && controls[control].GetControl().Superview != null);
+                    list = pingType == null ? null : (Menus.ComboBoxWithHistory)controls[pingType];
+                });
+            }
             app.InvokeOnMainThread(() => pingType.HtmlElement.InnerHtml = "<option value=\"a\">A</option><option value=\"b\" selected>B</option>");
             for (int i = 0; i < 50 && list.StringValue == ""; i++)
                 await Task.Delay(100);

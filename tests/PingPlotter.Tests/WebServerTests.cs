@@ -104,13 +104,13 @@ namespace PingPlotter.Tests
             var passwords = new List<string>();
             for (int i = 0; i < 2; i++)
             {
-                SelfHostedWebServer.Stop();
                 await StartServer(Engine(new Dictionary<string, Func<object[], object>>()), true);
                 var settings = new SettingStorage(_dataDirectory, (path, throwIfNotFound) => null).GetServerSettings().WebServerSettings;
                 string thumbprint = X509CertificateLoader.LoadPkcs12FromFile(settings.CertificatePath, settings.CertificatePassword).Thumbprint;
                 using (var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => certificate.Thumbprint == thumbprint }))
                     Assert.Equal(HttpStatusCode.OK, (await http.GetAsync("https://localhost:" + settings.SecurePort + "/")).StatusCode);
                 passwords.Add(settings.CertificatePassword);
+                SelfHostedWebServer.Stop();
                 File.Delete(settings.CertificatePath);
             }
             Assert.NotEqual(passwords[0], passwords[1]);
